@@ -1,0 +1,17 @@
+using System;
+
+namespace Client.Screens {
+    public class ChildHostState : State {
+        public Action ChildAddedCallback;
+
+        public ChildHostState() {
+        }
+
+        public virtual void EnsureChildOpen() {
+            if (!State.GetState<LoadingState>().h()) {
+                this.AddChild<LoadingState>();
+                this.ChildAddedCallback.Invoke();
+            }
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+using b;
+
+namespace Client.Screens
+{
+    public class ConfirmState : State
+    {
+        public Button ButtonCancel;
+        public Button ButtonOk;
+        public Text Text;
+
+        private bool confirmed;
+
+        public ConfirmState()
+        {
+        }
+
+        public bool IsConfirmed()
+        {
+            return confirmed;
+        }
+
+        private void SetConfirmed(bool k)
+        {
+            confirmed = k;
+        }
+
+        public override void OnEnable2()
+        {
+            base.OnEnable2();
+            a((ConsoleState)GuiReader.LoadGui("StateConfirm"));
+            ButtonOk.sh = OnButtonClicked;
+            ButtonCancel.sh = OnButtonClicked;
+            lq = true;
+        }
+
+        private void OnButtonClicked(Button k)
+        {
+            SetConfirmed(k == ButtonOk);
+            J();
+        }
+    }
+}

@@ -1,0 +1,60 @@
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+using System;
+using System.Collections.Generic;
+
+namespace Client.Screens {
+    public class CountrySelectState : State {
+        public List<KeyValuePair<string, string>> countries;
+        public Button ButtonClose;
+        public Button ButtonCountry;
+
+        public CountrySelectState() {
+        }
+
+        public override void OnEnable2() {
+            this.lq = true;
+            this.a(GuiReader.LoadGui("StateMenuSelCountry"));
+            this.ButtonClose.sh = new Action<Button>(this.OnCloseClicked);
+            this.BuildCountryButtons();
+        }
+
+        private void OnCountryClicked(object sender) {
+            State.GetState<Registration>().OnInfoToggledIndex(Convert.ToInt32(((Button)sender).f().Replace("Button", string.Empty)));
+            this.J();
+        }
+
+        private void BuildCountryButtons() {
+            this.ButtonCountry.sh = new Action<Button>(this.OnCountryClicked);
+            float offsetX = 0f;
+            float offsetY = 0f;
+            float? rowY = this.ButtonCountry.j();
+            for (int i = 1; i < this.countries.Count; i++) {
+                Button button = this.ButtonCountry.B(false) as Button;
+                if (button != null) {
+                    ((Control)button).A("Button" + i);
+                    ((TextControl)button).SetText(this.countries[i].Value);
+                    if ((i % 2) != 0) {
+                        float? left = this.ButtonCountry.G();
+                        float? width = this.ButtonCountry.k();
+                        float? right = (left.HasValue && width.HasValue) ? new float?(left.GetValueOrDefault() + width.GetValueOrDefault()) : null;
+                        float? columnX = (right.HasValue) ? new float?(right.GetValueOrDefault() + offsetX) : null;
+                        button.b(columnX);
+                    } else {
+                        float? height = this.ButtonCountry.e();
+                        float? nextRow = (rowY.HasValue && height.HasValue) ? new float?(rowY.GetValueOrDefault() + height.GetValueOrDefault()) : null;
+                        rowY = (nextRow.HasValue) ? new float?(nextRow.GetValueOrDefault() + offsetY) : null;
+                    }
+                    button.c(rowY);
+                    this.ButtonCountry.g().A(button);
+                }
+            }
+            ((Control)this.ButtonCountry).A("Button" + 0);
+            ((TextControl)this.ButtonCountry).SetText(this.countries[0].Value);
+        }
+
+        private void OnCloseClicked(Button button) {
+            this.J();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Magic;
+using Magic.Core;
+using Magic.Gui.Unity;
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+
+namespace Client.Screens
+{
+  public class GameOptionsMenu : State
+  {
+	  public override void OnEnable2()
+    {
+      this.LoadXml(GuiReader.LoadGui("StateMenuOptionsGame"));
+    }
+  }
+}

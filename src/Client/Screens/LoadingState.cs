@@ -1,0 +1,182 @@
+using System;
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+using UnityEngine;
+using b;
+using Persistence;
+using App.AssetBundles;
+
+namespace Client.Screens
+{
+    public class LoadingState : State
+    {
+        public Button ButtonCancelLoading;
+        public Canvas CanvasCancelLoading;
+        public Image ImageBackground;
+        public Image ImageLoading;
+        public Label LabelPercentage;
+        public Label LabelTitel;
+        public bool IsLoadingReady;
+        public bool ExitOnFinish;
+        private static string loadingTitle;
+        private static string preparingTitle;
+        private bool stopped;
+
+        public LoadingState()
+        {
+        }
+
+        public override void OnDisable2()
+        {
+            IsLoadingReady = false;
+            CoroutineRunner.A();
+            loadingTitle = string.Empty;
+            preparingTitle = string.Empty;
+            base.OnDisable2();
+        }
+
+        public override void OnEnable2()
+        {
+            base.OnEnable2();
+            B(true);
+            lq = false;
+            ExitOnFinish = true;
+            stopped = false;
+            b(true);
+            if (IsLoadingReady)
+            {
+                StartLoading();
+            }
+            else
+            {
+                CoroutineRunner.A(StartLoading, 0.5);
+            }
+        }
+
+        public override void OnEvent(object k, ref bool l)
+        {
+            base.OnEvent(k, ref l);
+            if (k is bS)
+            {
+                ControlNode.f().C(CloseStates);
+                stopped = true;
+            }
+        }
+
+        public override void ConsumeBackPress(ref bool k)
+        {
+            k = true;
+            if (CanvasCancelLoading.st && ButtonCancelLoading != null && ButtonCancelLoading.st && ButtonCancelLoading.d())
+            {
+                CancelLoading();
+            }
+        }
+
+        public override void UpdateLoadingPhase()
+        {
+            base.UpdateLoadingPhase();
+            if (stopped)
+            {
+                return;
+            }
+            switch (ControlNode.f().A())
+            {
+                case LoadingPhase.BUNDLES:
+                    break;
+                case LoadingPhase.POSTACTIONS:
+                    if (F() == null)
+                    {
+                        StartLoading();
+                        CoroutineRunner.A();
+                    }
+                    break;
+                case LoadingPhase.FINISHED:
+                    if (ExitOnFinish)
+                    {
+                        ((ControlNode)this).c().J();
+                    }
+                    else
+                    {
+                        J();
+                    }
+                    break;
+                default:
+                    AppLog.F();
+                    break;
+            }
+            if (F() != null)
+            {
+                UpdateProgress();
+            }
+        }
+
+        protected virtual void StartLoading()
+        {
+            if (!((ControlNode)this).h() || F() != null)
+            {
+                return;
+            }
+            a((ConsoleState)GuiReader.LoadGui("StateLoading"));
+            if (F() != null)
+            {
+                F().ss = UpdateProgress;
+                F().A();
+            }
+            ButtonCancelLoading.sh = OnCancelClicked;
+            b(false);
+            lq = true;
+            UpdateProgress();
+        }
+
+        private void CancelLoading()
+        {
+            ControlNode.jv.H();
+        }
+
+        private void CloseStates(ControlNode k)
+        {
+            var l = k as State;
+            if (l == null)
+            {
+                k.C(CloseStates);
+                return;
+            }
+            if (!l.e())
+            {
+                l.J();
+            }
+            k.C(CloseStates);
+        }
+
+        private void UpdateProgress()
+        {
+            if (string.IsNullOrEmpty(loadingTitle))
+            {
+                loadingTitle = Localization.a(LabelTitel.E());
+            }
+            if (string.IsNullOrEmpty(preparingTitle))
+            {
+                preparingTitle = Localization.a(LabelTitel.E() + ".Preparing");
+            }
+			
+			Int32 num, num2, num3, num4;
+
+            State.GetState<AssetBundleManager>().GetLoadingStatistics(out num, out num2, out num3, out num4);
+			
+            bool flag = num2 > 0 && num < num2;
+            float num5 = flag ? Mathf.Clamp01(num / (float)num2) : ((num4 <= 0) ? 1f : Mathf.Clamp01(num3 / (float)num4));
+            LabelPercentage.st = (CanvasCancelLoading.st = flag);
+            LabelPercentage.SetText(!flag ? string.Empty : Cp.A(num, num2));
+            int num6 = Mathf.FloorToInt(Time.time) % 4;
+            string text = (ControlNode.f().A() != LoadingPhase.POSTACTIONS) ? loadingTitle : preparingTitle;
+            LabelTitel.SetText(text.PadRight(num6 + text.Length, '.'));
+            ImageLoading.c(ImageBackground.H().width * num5);
+            ImageLoading.st = ((!flag || AppLog.d() != MagicPlatform.MOBILE) && ImageLoading.H().width > 0f);
+        }
+
+        private void OnCancelClicked(Button k)
+        {
+            CancelLoading();
+        }
+    }
+}

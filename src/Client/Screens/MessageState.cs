@@ -1,0 +1,34 @@
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+using b;
+
+namespace Client.Screens
+{
+    public class MessageState : State
+    {
+        public Button ButtonOk;
+        public Text Text;
+
+        public MessageState()
+        {
+        }
+
+        public override void OnEnable2()
+        {
+            lq = true;
+            a((ConsoleState)GuiReader.LoadGui("StateMessage"));
+            ButtonOk.sh = OnButtonClicked;
+            base.OnEnable2();
+        }
+
+        public override void ConsumeBackPress(ref bool k)
+        {
+            k = true;
+        }
+
+        private void OnButtonClicked(Button k)
+        {
+            J();
+        }
+    }
+}

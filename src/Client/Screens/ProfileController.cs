@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Magic.Game.Common.Profile;
+using GameServer;
+using UnityEngine;
+
+namespace Client.Screens
+{
+    public class ProfileController : ConfigHolder<XmlProfiles>
+    {
+        public ProfileController()
+        {
+        }
+
+        public new XmlProfile Config()
+        {
+            if (base.Config().ProfilList != null)
+            {
+                base.Config().CurrentProfile = Mathf.Clamp(base.Config().CurrentProfile, 0, base.Config().ProfilList.Count - 1);
+                return base.Config().ProfilList[base.Config().CurrentProfile];
+            }
+            return null;
+        }
+
+        public XmlProfile SelectOrAddProfile(string k, string l)
+        {
+            for (int i = 0; i < base.Config().ProfilList.Count; i++)
+            {
+                if (base.Config().ProfilList[i].Player.Nickname == k)
+                {
+                    XmlProfile xmlProfile = base.Config().ProfilList[base.Config().CurrentProfile = i];
+                    xmlProfile.Player.Password = l;
+                    return xmlProfile;
+                }
+            }
+            base.Config().ProfilList.Add(new XmlProfile(k, l));
+            base.Config().CurrentProfile = base.Config().ProfilList.Count - 1;
+            RemoveDefaultProfiles();
+            return base.Config().ProfilList[base.Config().CurrentProfile];
+        }
+
+        public XmlProfile SelectOrAddSocialProfile(string k, string l, SocialNetworkType m)
+        {
+            for (int i = 0; i < base.Config().ProfilList.Count; i++)
+            {
+                if (base.Config().ProfilList[i].Player.Nickname == k)
+                {
+                    XmlProfile xmlProfile = base.Config().ProfilList[base.Config().CurrentProfile = i];
+                    xmlProfile.Player.SocialId = l;
+                    xmlProfile.Player.SocialNetworkType = (int)m;
+                    return xmlProfile;
+                }
+            }
+            base.Config().ProfilList.Add(new XmlProfile(k, l, m));
+            base.Config().CurrentProfile = base.Config().ProfilList.Count - 1;
+            RemoveDefaultProfiles();
+            return base.Config().ProfilList[base.Config().CurrentProfile];
+        }
+
+        public new XmlProfile Load()
+        {
+            XmlProfiles xmlProfiles = base.Config();
+            XmlProfiles xmlProfiles2 = base.Config();
+            xmlProfiles.CurrentProfile = (xmlProfiles2.CurrentProfile = xmlProfiles2.CurrentProfile + 1) % base.Config().ProfilList.Count;
+            Config().IsOnline = false;
+            return Config();
+        }
+
+        public new XmlProfile LoadDefault()
+        {
+            XmlProfiles xmlProfiles = base.Config();
+            XmlProfiles xmlProfiles2 = base.Config();
+            xmlProfiles.CurrentProfile = (xmlProfiles2.CurrentProfile = (xmlProfiles2.CurrentProfile - 1 + base.Config().ProfilList.Count) % base.Config().ProfilList.Count);
+            Config().IsOnline = false;
+            ControlNode.a(new ProfileChangedSignal(), true);
+            return Config();
+        }
+
+        public new bool Save()
+        {
+            return CurrentConfig != null && CurrentConfig.ProfilList != null && CurrentConfig.ProfilList.Count > 0 && !CurrentConfig.ProfilList[0].IsDefaultProfile;
+        }
+
+        public new void UsesPlayerPrefs()
+        {
+            base.Config().ProfilList.Remove(Config());
+            base.Config().CurrentProfile %= base.Config().ProfilList.Count;
+            Config().IsOnline = false;
+        }
+
+        public XmlProfile UpdateCurrentProfile(string k, string l)
+        {
+            XmlProfile xmlProfile = base.Config().ProfilList[base.Config().CurrentProfile];
+            xmlProfile.Player.Nickname = k;
+            xmlProfile.Player.Password = l; 
+            return xmlProfile;
+        }
+
+        public XmlProfile UpdateCurrentSocialProfile(string k, string l, SocialNetworkType m)
+        {
+            XmlProfile xmlProfile = base.Config().ProfilList[base.Config().CurrentProfile];
+            xmlProfile.Player.Nickname = k;
+            xmlProfile.Player.SocialId = l;
+            xmlProfile.Player.SocialNetworkType = (int)m;
+            return xmlProfile;
+        }
+
+        private void RemoveDefaultProfiles()
+        {
+            for (int i = 0; i < base.Config().ProfilList.Count; i++)
+            {
+                if (base.Config().ProfilList[i].IsDefaultProfile)
+                {
+                    base.Config().ProfilList.RemoveAt(i);
+                    if (i < base.Config().CurrentProfile)
+                    {
+                        base.Config().CurrentProfile--;
+                    }
+                    i--;
+                }
+            }
+        }
+
+        public class ProfileChangedSignal
+        {
+            public ProfileChangedSignal()
+            {
+            }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+
+namespace Client.Screens
+{
+    public class QuickHelp : State
+    {
+        public Button ButtonOk;
+        public Text Text;
+
+        public QuickHelp()
+        {
+        }
+
+        public override void OnEnable2()
+        {
+            this.lq = true;
+            this.a(GuiReader.LoadGui("StateMenuQuickHelp"));
+            this.ButtonOk.sh = new System.Action<Button>(this.OnOkClicked);
+            this.Text.SetText(global::b.Localization.a(this.Text.E() + "." + base.c().GetType().Name));
+        }
+
+        private void OnOkClicked(Button button)
+        {
+            this.J();
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using Magic.Gui.Unity.Controls;
+using b;
+using GameServer;
+
+namespace Client.Screens {
+    public class QuickRegistration : Registration {
+        public QuickRegistration() {
+        }
+
+        protected override void OnSubmit() {
+            base.OnSubmit();
+            Magic.Game.Common.User.XmlUserConfig userConfig = State.GetState<UserConfigState>().Config();
+            RegisterData registerData = new RegisterData() {
+                Nick = ((TextControl)this.TextInputNickname).Caption(),
+                Password = AppLog.B(((TextControl)this.TextInputPassword).Caption()),
+                Email = ((TextControl)this.TextInputEmail).Caption(),
+                Location = new int?(1),
+                ClientEdition = State.GetState<EditionSettings>().Edition.Id,
+                Language = userConfig.Language,
+                HardwareInfo = PlatformInfo.b(),
+                InstallationId = AppLog.C(),
+                InfoMode = this.GetAcceptedIndices()
+            };
+            State.GetState<StateNetworkTransfer>().AddRegisterCommand(registerData);
+            this.AddChild<StateNetworkTransfer>();
+        }
+    }
+}

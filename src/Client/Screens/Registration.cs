@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Generic;
+using b;
+using Protocols;
+using Magic.Game.Common.Profile;
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+using UnityEngine;
+using Canvas = Magic.Gui.Unity.Controls.Canvas;
+
+namespace Client.Screens
+{
+    public class Registration : State
+    {
+        protected static Color errorColor = new Color(1f, 0f, 0f);
+        protected static Color validColor = new Color(0f, 1f, 0f);
+        public Button ButtonBack;
+        public Button ButtonNext;
+        [Platform(new MagicPlatform[] {
+            MagicPlatform.MOBILE
+        })]
+        public Canvas CanvasInputInvisible;
+        [Platform(new MagicPlatform[] {
+            MagicPlatform.MOBILE
+        })]
+        public Canvas CanvasInputVisible;
+        public Label LabelConfirmD;
+        public Label LabelEmailD;
+        public Label LabelNicknameD;
+        public Label LabelPasswordD;
+        public bool isSaveMode;
+        public TextInput TextInputConfirm;
+        public TextInput TextInputEmail;
+        public TextInput TextInputNickname;
+        public TextInput TextInputPassword;
+        private List<bool> acceptedInfos;
+
+        public Registration()
+        {
+        }
+
+        public override void OnChildClosed(ControlNode child)
+        {
+            LoginCredentials credentials;
+            XmlProfile currentProfile;
+            XmlProfile profile;
+            base.OnChildClosed(child);
+            StateNetworkTransfer transfer = child as StateNetworkTransfer;
+            if (transfer != null && !transfer.GetIsDone())
+            {
+                if (transfer.HasRegisterCommand() || transfer.GetCommand<SetRegisterDataRequest>() != null)
+                {
+                    State.GetState<StateNetworkTransfer>().AddCredentialsLogin(((TextControl)this.TextInputNickname).Caption(), AppLog.B(((TextControl)this.TextInputPassword).Caption()));
+                    this.AddChild<StateNetworkTransfer>();
+                    return;
+                }
+                if (transfer.IsCommandQueueEmpty())
+                {
+                    credentials = State.GetState<StateNetworkTransfer>().GetTransfer();
+                    AppLog.A(transfer.GetIsDone() || credentials != null);
+                    if (!transfer.GetIsDone() && credentials != null)
+                    {
+                        currentProfile = State.GetState<ProfileController>().Config();
+                        if (currentProfile.IsDefaultProfile)
+                        {
+                            profile = ((credentials.uS != null) && (credentials.uS.Length > 0)) ? State.GetState<ProfileController>().UpdateCurrentSocialProfile(credentials.un, credentials.uS, SocialNetworkType.FACEBOOK) : State.GetState<ProfileController>().UpdateCurrentProfile(credentials.un, credentials.uO);
+                            profile.Settings.OnlineSaved = false;
+                        }
+                        else
+                        {
+                            profile = ((credentials.uS != null) && (credentials.uS.Length > 0)) ? State.GetState<ProfileController>().SelectOrAddSocialProfile(credentials.un, credentials.uS, SocialNetworkType.FACEBOOK) : State.GetState<ProfileController>().SelectOrAddProfile(credentials.un, credentials.uO);
+                        }
+                        profile.IsOnline = true;
+                        State.GetState<ProfileController>().Save();
+                    }
+                    this.J();
+                }
+            }
+        }
+
+        public override void OnEnable2()
+        {
+            base.OnEnable2();
+            this.lq = true;
+            this.a(GuiReader.LoadGui("StateMenuRegister"));
+            this.ButtonBack.sh = new System.Action<Button>(this.OnBackClicked);
+            this.ButtonNext.SetText(global::b.Localization.a(this.ButtonNext.E() + (this.isSaveMode ? ".Register" : ".Save")));
+            this.ButtonNext.sh = new System.Action<Button>(this.OnNextClicked);
+            this.ButtonNext.a(false);
+            this.acceptedInfos = new List<bool>();
+            int num = 1;
+            while (true)
+            {
+                Canvas controlById = this.F().GetControlById<Canvas>("CanvasInfo" + num);
+                if (controlById == null)
+                {
+                    break;
+                }
+                string infoText = global::b.Localization.a("RegistrationInfoText" + num, string.Empty);
+                bool flag = !string.IsNullOrEmpty(infoText);
+                controlById.st = flag;
+                if (flag)
+                {
+                    bool item = infoText.StartsWith("[+]");
+                    this.acceptedInfos.Add(item);
+                    infoText = infoText.Replace("[+]", string.Empty).Replace("[-]", string.Empty).Trim();
+                    Image image = controlById.GetControlById<Image>("ImageAccepted");
+                    Image image2 = controlById.GetControlById<Image>("ImageDeclined");
+                    Button button = controlById.GetControlById<Button>("ButtonInfo");
+                    Text text = controlById.GetControlById<Text>("TextInfo");
+                    AppLog.A((image != null) && (image2 != null) && (button != null) && (text != null));
+                    image.st = item;
+                    image2.st = !item;
+                    button.sh = new Action<Button>(this.OnInfoClicked);
+                    text.SetText(infoText);
+                }
+                num++;
+            }
+        }
+
+        public override void ValidateInputs()
+        {
+            bool passwordValid;
+            base.ValidateInputs();
+            bool flag = this.TextInputNickname.Caption();
+            this.LabelNicknameD.SetTextColor(!flag ? errorColor : validColor);
+            bool flag2 = this.TextInputPassword.Caption();
+            this.LabelPasswordD.SetTextColor(!flag2 ? errorColor : validColor);
+            bool flag3 = this.TextInputConfirm.Caption() && (((TextControl)this.TextInputPassword).Caption() == ((TextControl)this.TextInputConfirm).Caption());
+            this.LabelConfirmD.SetTextColor(!flag3 ? errorColor : validColor);
+            bool flag4 = this.TextInputEmail.Caption();
+            this.LabelEmailD.SetTextColor(!flag4 ? errorColor : validColor);
+            if ((this.CanvasInputVisible != null) && this.CanvasInputVisible.st)
+            {
+                passwordValid = flag2;
+            }
+            else
+            {
+                passwordValid = true;
+            }
+            bool flag6 = passwordValid && flag3;
+            this.ButtonNext.a(flag && (flag6 && flag4));
+        }
+
+        protected virtual void OnSubmit()
+        {
+        }
+
+        protected string GetAcceptedIndices()
+        {
+            string str = string.Empty;
+            for (int i = 0; i < this.acceptedInfos.Count; i++)
+            {
+                if (this.acceptedInfos[i])
+                {
+                    str = str + i + ((i < (this.acceptedInfos.Count - 1)) ? "," : string.Empty);
+                }
+            }
+            return str;
+        }
+
+        public virtual void OnInfoToggledIndex(int index)
+        {
+        }
+
+        private void OnInfoClicked(Button button)
+        {
+            Canvas canvas = button.g() as Canvas;
+            Image image = button.g().GetControlById<Image>("ImageAccepted");
+            Image image2 = button.g().GetControlById<Image>("ImageDeclined");
+            AppLog.A((canvas != null) && (image != null) && (image2 != null));
+            image.st = !image.st;
+            image2.st = !image2.st;
+            int num = Convert.ToInt32(canvas.f().Replace("CanvasInfo", string.Empty));
+            this.acceptedInfos[num - 1] = image.st;
+        }
+
+        private void OnBackClicked(Button button)
+        {
+            this.ChangeState(this.lR);
+        }
+
+        private void OnNextClicked(Button button)
+        {
+            this.OnSubmit();
+        }
+    }
+}

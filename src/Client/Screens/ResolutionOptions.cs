@@ -1,0 +1,93 @@
+using Magic.Game.Common.User;
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+using UnityEngine;
+
+namespace Client.Screens
+{
+    public class ResolutionOptions : State
+    {
+        public Button ButtonResApply;
+        public Button ButtonResDec;
+        public Button ButtonResInc;
+        public Label LabelRes;
+        public RadioButton RadioButtonFullscreen;
+        private int resolutionHeight;
+        private int resolutionWidth;
+
+        public ResolutionOptions()
+        {
+        }
+
+        public override void OnEnable2()
+        {
+            this.a(GuiReader.LoadGui("StateMenuOptionsGraphics"));
+            this.RadioButtonFullscreen.Selected(Screen.fullScreen);
+            this.resolutionWidth = Screen.width;
+            this.resolutionHeight = Screen.height;
+            this.LabelRes.SetText(this.resolutionWidth + "x" + this.resolutionHeight);
+            this.ButtonResApply.sh = new System.Action<Button>(this.OnApplyClicked);
+            this.ButtonResInc.sh = new System.Action<Button>(this.OnIncreaseClicked);
+            this.ButtonResDec.sh = new System.Action<Button>(this.OnDecreaseClicked);
+        }
+
+        public override void OnUpdate()
+        {
+            if (this.ButtonResApply != null)
+            {
+                this.ButtonResApply.a(this.resolutionWidth != Screen.width && this.resolutionHeight != Screen.height);
+            }
+            base.OnUpdate();
+        }
+
+        private void OnApplyClicked(Button button)
+        {
+            XmlUserConfig config = State.GetState<UserConfigState>().Config();
+            config.ResX = this.resolutionWidth;
+            config.ResY = this.resolutionHeight;
+            config.Fullscreen = this.RadioButtonFullscreen.Caption();
+            Screen.SetResolution(this.resolutionWidth, this.resolutionHeight, this.RadioButtonFullscreen.Caption());
+        }
+
+        private void StepResolution(bool increase)
+        {
+            int index;
+            if (increase)
+            {
+                for (index = 0; index < Screen.resolutions.Length; index++)
+                {
+                    if (Screen.resolutions[index].width > this.resolutionWidth && Screen.resolutions[index].height > this.resolutionHeight)
+                    {
+                        this.resolutionWidth = Screen.resolutions[index].width;
+                        this.resolutionHeight = Screen.resolutions[index].height;
+                        this.LabelRes.SetText(this.resolutionWidth + "x" + this.resolutionHeight);
+                        return;
+                    }
+                }
+            }
+            else
+            {
+                for (index = Screen.resolutions.Length - 1; index >= 0; index--)
+                {
+                    if (Screen.resolutions[index].width < this.resolutionWidth && Screen.resolutions[index].height < this.resolutionHeight)
+                    {
+                        this.resolutionWidth = Screen.resolutions[index].width;
+                        this.resolutionHeight = Screen.resolutions[index].height;
+                        this.LabelRes.SetText(this.resolutionWidth + "x" + this.resolutionHeight);
+                        return;
+                    }
+                }
+            }
+        }
+
+        private void OnIncreaseClicked(Button button)
+        {
+            this.StepResolution(true);
+        }
+
+        private void OnDecreaseClicked(Button button)
+        {
+            this.StepResolution(false);
+        }
+    }
+}

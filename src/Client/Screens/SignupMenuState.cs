@@ -1,0 +1,34 @@
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+using System;
+
+namespace Client.Screens {
+    public class SignupMenuState : State {
+        public Button ButtonBack;
+        public Button ButtonLogin;
+        public Button ButtonRegister;
+
+        public SignupMenuState() {
+        }
+
+        public override void OnEnable2() {
+            this.lq = true;
+            this.a(GuiReader.LoadGui("StateMenuSignup"));
+            this.ButtonBack.sh = new Action<Button>(this.OnBackClicked);
+            this.ButtonRegister.sh = new Action<Button>(this.OnRegisterClicked);
+            this.ButtonLogin.sh = new Action<Button>(this.OnLoginClicked);
+        }
+
+        private void OnBackClicked(Button button) {
+            this.J();
+        }
+
+        private void OnRegisterClicked(Button button) {
+            this.ChangeState<ConsentMenu>();
+        }
+
+        private void OnLoginClicked(Button button) {
+            this.ChangeState<LoginMenu>();
+        }
+    }
+}

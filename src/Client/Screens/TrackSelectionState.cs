@@ -1,0 +1,23 @@
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+using System;
+using UnityEngine;
+
+namespace Client.Screens {
+    public class TrackSelectionState : State {
+        public Button ButtonBack;
+
+        public TrackSelectionState() {
+        }
+
+        protected override void OnLateEnable() {
+            base.OnLateEnable();
+            this.a(GuiReader.LoadGui("StateMenuTrackSelection"));
+            this.ButtonBack.sh = new Action<Button>(this.OnBackClicked);
+        }
+
+        private void OnBackClicked(Button button) {
+            this.ChangeState<MainMenu>();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using GameServer;
+using Magic.Game.Common.User;
+using System.Xml.Serialization;
+
+namespace Client.Screens
+{
+  public class UserConfigState : ConfigHolder<XmlUserConfig>
+  {
+  }
+}

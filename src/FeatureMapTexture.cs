@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class FeatureMapTexture : MonoBehaviour {
+	public Texture2D FeatureMap;
+	
+	
+}

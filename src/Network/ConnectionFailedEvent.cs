@@ -1,0 +1,9 @@
+namespace Network
+{
+	public class ConnectionFailedEvent : NetworkEvent
+	{
+		public ConnectionFailedEvent()
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace Network
+{
+	public class ConnectionOpenedEvent : NetworkEvent
+	{
+		public ConnectionOpenedEvent()
+		{
+		}
+	}
+}

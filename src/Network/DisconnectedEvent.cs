@@ -1,0 +1,12 @@
+namespace Network
+{
+	public class DisconnectedEvent : NetworkEvent
+	{
+		public bool CleanClose;
+
+		public DisconnectedEvent(bool cleanClose)
+		{
+			this.CleanClose = cleanClose;
+		}
+	}
+}

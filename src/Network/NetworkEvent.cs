@@ -1,0 +1,9 @@
+namespace Network
+{
+	public abstract class NetworkEvent
+	{
+		protected NetworkEvent()
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace Network
+{
+	public class ResetEvent : NetworkEvent
+	{
+		public ResetEvent()
+		{
+		}
+	}
+}

@@ -1,0 +1,9 @@
+namespace Network
+{
+    public abstract class ServerCommand : Command
+    {
+        public ServerCommand() : base(null, "server")
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Network
+{
+	public class TransportFactory
+	{
+		public static HttpRequest Create()
+		{
+			return new SocketWwwTransport();
+		}
+	}
+}

@@ -1,0 +1,78 @@
+using System;
+
+using UnityEngine;
+
+
+namespace Persistence
+{
+	public class DownloadFailedState : State
+	{
+		private UnityEngine.Texture2D mSplashTexture;
+		private Rect mRetryRect;
+		private GUIStyle mLabelStyle;
+		private bool mSplashLoadFailed;
+		private Rect mCancelRect;
+		private Rect mMessageRect;
+
+		public override void B()
+		{
+		  base.B();
+		  if (!mSplashLoadFailed && mSplashTexture == null)
+		  {
+		    mSplashTexture = Cp.a("SplashLoading.png");
+		    mSplashLoadFailed = (null == ((UnityEngine.Object) mSplashTexture));
+		  }
+		  if ((null != ((UnityEngine.Object) b.AppState.Get().LF)) && (mLabelStyle == null))
+		  {
+		    mLabelStyle = new GUIStyle(b.AppState.Get().LF.FindStyle("Label"));
+		    mLabelStyle.alignment = TextAnchor.MiddleCenter;
+		    mLabelStyle.normal.textColor = UnityEngine.Color.black;
+		    float scale = (UnityEngine.Screen.height / 320f);
+		    mMessageRect = new Rect((0f * ((float) UnityEngine.Screen.width)), (((float) UnityEngine.Screen.height) - (50f * scale)), (float) UnityEngine.Screen.width, (25f * scale));
+		    mRetryRect = new Rect((((float) UnityEngine.Screen.width) * 0.5f) - (110f * scale), (((float) UnityEngine.Screen.height) - (25f * scale)), (100f * scale), (25f * scale));
+		    mCancelRect = new Rect((((float) UnityEngine.Screen.width) * 0.5f) + (10f * scale), (((float) UnityEngine.Screen.height) - (25f * scale)), (100f * scale), (25f * scale));
+		  }
+		  string label = this.GetMessageText();
+		  UnityEngine.GUI.Label(mMessageRect, label, mLabelStyle);
+		  if (UnityEngine.GUI.Button(mRetryRect, this.GetRetryText()))
+		  {
+		    this.J();
+		  }
+		  if (UnityEngine.GUI.Button(mCancelRect, this.GetCancelText()))
+		  {
+		    State.GetState<OnlineUpdateManager>().i();
+		    State.GetState<b.AppState>().F();
+		  }
+		}
+
+		private string GetCancelText()
+		{
+		  SystemLanguage systemLanguage = UnityEngine.Application.systemLanguage;
+		  if (systemLanguage != SystemLanguage.German)
+		  {
+		    return "Cancel";
+		  }
+		  return "Abbrechen";
+		}
+
+		private string GetMessageText()
+		{
+		  SystemLanguage systemLanguage = UnityEngine.Application.systemLanguage;
+		  if (systemLanguage != SystemLanguage.German)
+		  {
+		    return "Download failed";
+		  }
+		  return "Download fehlgeschlagen";
+		}
+
+		private string GetRetryText()
+		{
+		  SystemLanguage systemLanguage = UnityEngine.Application.systemLanguage;
+		  if (systemLanguage != SystemLanguage.German)
+		  {
+		    return "Retry";
+		  }
+		  return "Wiederholen";
+		}
+	}
+}

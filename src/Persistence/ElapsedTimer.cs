@@ -1,0 +1,36 @@
+using UnityEngine;
+
+namespace Persistence {
+    public class ElapsedTimer {
+        private TimeBase mTimeBase;
+        private double? mTimestamp;
+
+        public ElapsedTimer(TimeBase timeBase) {
+            this.mTimeBase = timeBase;
+        }
+
+        public double GetElapsed() {
+            double? timestamp = this.mTimestamp;
+            if (!timestamp.HasValue) {
+                b.AppLog.A("no timestamp set");
+                return 0.0;
+            }
+            return this.GetCurrentTime() - this.mTimestamp.Value;
+        }
+
+        public void SetTimestamp() {
+            this.mTimestamp = new double?(this.GetCurrentTime());
+        }
+
+        private double GetCurrentTime() {
+            switch (this.mTimeBase) {
+                case TimeBase.REALTIME:
+                    return b.AppLog.E();
+                case TimeBase.GAMETIME:
+                    return (double) Time.time;
+            }
+            b.AppLog.A("invalid value in mTimeBase");
+            return 0.0;
+        }
+    }
+}

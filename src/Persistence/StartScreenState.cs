@@ -1,0 +1,23 @@
+using UnityEngine;
+
+
+namespace Persistence
+{
+	public class StartScreenState : State
+	{
+		public static bool Flag;
+
+		public void OnGUI()
+		{
+		  if (UnityEngine.GUI.Button(new Rect(0f, 0f, (float) UnityEngine.Screen.width, (float) UnityEngine.Screen.height), "Start"))
+		  {
+		    Cp splashState = State.GetState<Cp>();
+		    if (!((ControlNode) b.AppState.Get()).h() && !((ControlNode) splashState).h())
+		    {
+		      ControlNode.jv.AddChild(splashState);
+		    }
+		    this.J();
+		  }
+		}
+	}
+}

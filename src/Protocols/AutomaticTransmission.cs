@@ -1,0 +1,201 @@
+using UnityEngine;
+using App.AssetBundles;
+namespace Protocols
+{
+	/// <summary>
+	/// 自动挡逻辑
+	/// </summary>
+    public class AutomaticTransmission : DriveNode
+    {
+		public bool			autoShift			= true;
+		/// <summary>
+		/// 当前档位
+		/// </summary>
+		public int			gear				= 0;
+		private float		shiftTimer			= 0f;
+		private SteeringModel	gearModel		= null;
+		private float		shiftDelay			= 0.1f;
+		private float		shiftCooldown		= 0f;
+		private const float ShiftHoldTime		= 1.5f;
+        public AutomaticTransmission() { }
+		public override float ComputeOutputSpeed(float deltaTime){
+            if (gear == 0)
+            {
+                return vQ.vS;
+            }
+            float total = 0f;
+            int count = 0;
+			int i;
+            for (i = 0; i < 2; i++)
+            {
+                DriveNode child = vq[i];
+                if (child != null)
+                {
+                    total += child.ComputeOutputSpeed(deltaTime);
+                    count++;
+                }
+            }
+            total /= count;
+            vS = total;
+            float ratio = gearModel.A(gear);
+
+            float output = total / ratio;
+
+            return output;
+        }
+        public override bool A(VehicleController vehicle)
+        {
+            bool bound = base.A(vehicle);
+            if (bound)
+            {
+                gearModel = vehicle.Parameters.XW;
+                return gearModel != null;
+            }
+            return false;
+        }
+        public override void Reset()
+        {
+            gear = 0;
+            shiftTimer = 0;
+            shiftCooldown = 0;
+        }
+		/// <summary>
+		/// 自动挡逻辑
+		/// </summary>
+        public override void Update(float timeStep)
+        {
+            if (vQ == null)
+            {
+                return;
+            }
+            if (autoShift)
+            {
+                this.UpdateAutoShift(timeStep);
+            }
+            float ratio = gearModel.A(gear);
+            if (ratio != 0f)
+            {
+                vR = vQ.vR / ratio;
+                vS = vQ.vS * ratio;
+            }
+            else
+            {
+                vR = 0f;
+            }
+            base.Update(timeStep);
+        }
+        private void ShiftTo(int newGear)
+        {
+            gear = newGear;
+            shiftTimer = shiftDelay;
+            shiftCooldown = ShiftHoldTime;
+        }
+        private float TorqueForGear(int targetGear)
+        {
+			float ratio = gearModel.A(targetGear);
+            if (ratio == 0f)
+            {
+                return 0f;
+            }
+            if ((vQ == null) || !(vQ is EngineWheel))
+            {
+                return 0f;
+            }
+            EngineWheel engine = vQ as EngineWheel;
+			float wheelSpeed = vS / ratio;			
+            float torque = engine.ComputeEngineTorque(engine.ToRpm(wheelSpeed));
+            return torque;
+		}
+        private void UpdateAutoShift(float deltaTime)
+        {
+			if ((vQ == null) || !(vQ is EngineWheel))
+			{
+				return;
+			}
+			EngineWheel engine = vQ as EngineWheel;
+			EngineData data = engine.engineData;
+			if (data == null)
+			{
+				return;
+			}
+			if (gear < 0)
+			{
+				engine.isBraking = true;
+				return;
+			}
+			engine.isBraking = false;
+			if (0f < shiftTimer)
+			{
+				engine.throttle = 0f;
+				shiftTimer -= 1f;
+				if (shiftTimer >= 0f)
+				{
+					engine.throttle = 1f;
+				}
+			}
+			if (engine.IsStalled())
+			{
+				return;
+			}
+			if (shiftCooldown > 0f)
+			{
+				shiftCooldown -= deltaTime;
+			}
+			if ((engine.throttleInput > 0f) && (gear == 0))
+			{
+                this.ShiftTo(1);
+                return;
+            }
+            bool shifted = false;
+            bool repeat;
+
+            do
+            {
+                repeat = false;
+                if ((gear < gearModel.A()) && (engine.throttleInput > 0f) && (vR > 0f))
+                {
+                    int currentGear = gear;
+                    int nextGear = currentGear + 1;
+                    float nextTorque = this.TorqueForGear(nextGear);
+                    float currentTorque = this.TorqueForGear(currentGear);
+                    float nextSpeed = vS / gearModel.A(nextGear);
+                    float nextRpm = engine.ToRpm(nextSpeed);
+                    nextTorque /= gearModel.A(nextGear);
+                    currentTorque /= gearModel.A(currentGear);
+                    if ((nextTorque > currentTorque) && (nextRpm >= data.idleRpm))
+                    {
+                        gear = nextGear;
+                        shifted = true;
+                        shiftCooldown = ShiftHoldTime;
+                    }
+                }
+            }
+            while (repeat);
+            if (!shifted)
+            {
+                do
+                {
+                    repeat = false;
+                    if (gear > 1)
+                    {
+                        int currentGear2 = gear;
+                        int lowerGear = currentGear2 - 1;
+						float lowerTorque = this.TorqueForGear(lowerGear);
+						float currentTorque2 = this.TorqueForGear(currentGear2);
+                        float lowerSpeed = vS / gearModel.A(lowerGear);
+                        float lowerRpm = engine.ToRpm(lowerSpeed);
+                        lowerTorque /= gearModel.A(lowerGear);
+                        currentTorque2 /= gearModel.A(currentGear2);
+                        if ((lowerTorque > currentTorque2) && (lowerRpm <= data.shiftRpm))
+                        {
+                            gear = lowerGear;
+                            repeat = true;
+                            shiftCooldown = 0.75f;
+                        }
+                    }
+                }
+                while (repeat);
+            }
+        }
+    }
+}

@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using App.AssetBundles;
+namespace Protocols
+{
+    public class EngineData
+    {
+		public float friction				= 160f;
+		public List<float>	gearRatios		= new List<float>();
+		public List<float>	torqueCurve		= new List<float>();			//N.M（扭矩）
+
+		public float		inertia		= 4f;									//点火惯性比
+		public float		brakeFactor		= 8.0E-002f;							//反向加速度比例
+		public float		clutchInertia		= 1f;
+		public float		idleRpm		= 500f;	//怠速						//最低转速
+		public float		redlineRpm		= 6000f;									//最高转速
+		public float		shiftRpm		= 4500f;
+
+        public EngineData() { }
+		public float PeakTorqueRpm()
+		{
+			float peakTorque = 0f;
+			float peakRpm = 0f;
+			int count = gearRatios.Count;
+			for (int i = 0; i < count; i++)
+			{
+
+				if (peakTorque < torqueCurve[i])
+				{
+					peakTorque = torqueCurve[i];
+					peakRpm = gearRatios[i];
+				}
+			}
+
+			return peakRpm;
+		}
+		public float TorqueAt(float rpm){
+			int lower;
+			int upper;
+			this.FindSegment(out lower,out upper, rpm);
+			if (lower == upper)
+			{
+				return torqueCurve[lower];
+			}
+			lower = lower < gearRatios.Count ? lower : gearRatios.Count - 1;
+			upper = upper < gearRatios.Count ? upper : gearRatios.Count - 1;
+			float lowerRpm = gearRatios[lower];
+			float upperRpm = gearRatios[upper];
+			float lowerTorque = torqueCurve[lower];
+			float upperTorque = torqueCurve[upper];
+			float t;
+			if (lowerRpm == upperRpm)
+			{
+				t = 0f;
+			}
+			else
+			{
+				t = (rpm - lowerRpm) / (upperRpm - lowerRpm);
+				t = Persistence.MathUtil.C(1f, t);
+				t = Persistence.MathUtil.b(0f, t);
+			}
+			float torque= lowerTorque * (1f - t) + (upperTorque * t);	
+			return torque;
+		}
+		public bool FindSegment(out int lower, out int upper, float rpm)
+		{
+			int i;
+			int count = gearRatios.Count;
+			for (i = 0; i < count; i++)
+			{
+				if (rpm < gearRatios[i])
+				{
+					break;
+				}
+			}
+			if (i == 0)
+			{
+				lower = i;
+				upper = i;
+			}
+			else if (i >= count)
+			{
+				lower = count - 1;
+				upper = count - 1;
+			}
+			else
+			{
+				lower = i - 1;
+				upper = i;
+			}
+			return true;
+		}
+	}  
+}

@@ -1,0 +1,60 @@
+using UnityEngine;
+//物理学相关
+using App.AssetBundles;
+
+namespace Protocols
+{
+    /// <summary>
+    /// 工具类
+    /// 添加一些小功能
+    /// </summary>
+    public class PhysicsConvert
+    {
+        /// <summary>
+        /// 用大小和质量创建长方形的惯性张量
+        /// </summary>
+        public static GameServer.PositionSample ComputeInertia(GameServer.PositionSample size, float mass)
+        {
+            float xx = size.oG * size.oG;
+            float yy = size.og * size.og;
+            float zz = size.oH * size.oH;
+            GameServer.PositionSample inertia = new GameServer.PositionSample((yy + zz) * mass / 12, (xx + zz) * mass / 12, (xx + yy) * mass / 12);
+            return inertia;
+        }
+        /// <summary>
+        /// Unity世界坐标转化倒游戏世界坐标
+        /// </summary>
+        public static GameServer.PositionSample ToPositionSample(Vector3 vector)
+        {
+            return new GameServer.PositionSample(vector.x, vector.y, vector.z);
+        }
+        /// <summary>
+        /// 游戏世界坐标到的Unity世界
+        /// </summary>
+        public static Vector3 ToVector3(GameServer.PositionSample position)
+        {
+            return new Vector3(position.oG, position.og, position.oH);
+        }
+        public static GameServer.Float4 ToFloat4(Quaternion rotation)
+        {
+            return new GameServer.Float4(rotation.x, rotation.y, rotation.z, rotation.w);
+        }
+        public static Quaternion ToQuaternion(GameServer.Float4 rotation)
+        {
+            return new Quaternion(rotation.Ox, rotation.OY, rotation.Oy, rotation.OX);
+        }
+        public static Quaternion ToQuaternion(GameServer.Transform3D transform)
+        {
+            GameServer.Float4 rotation = GameServer.Float4.A(transform);
+            return new Quaternion(rotation.Ox, rotation.OY, rotation.Oy, rotation.OX);
+        }
+        public static GameServer.Transform3D ToTransform3D(Quaternion rotation)
+        {
+            GameServer.Float4 value = new GameServer.Float4(rotation.x, rotation.y, rotation.z, rotation.w);
+            return GameServer.Transform3D.a(value);
+        }
+
+
+    }
+
+}

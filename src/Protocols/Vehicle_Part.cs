@@ -1,0 +1,1094 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using b;
+using GameServer;
+using Persistence;
+using Protocols;
+using Tuning;
+
+namespace Protocols
+{
+	public class VehicleController
+	{
+		protected const float SteerScale = 1.2f;
+
+		protected const int RearAxleIndex = 2;
+
+		private const int WheelCount = 4;
+
+		protected const int WheelSlots = 4;
+
+		public bool DebugLogging;
+
+		public bool IsPlaced;
+
+		public bool IsBraking;
+
+		public bool IsHandbraking;
+
+		public bool IsEngineOn;
+
+		public bool IsReversing;
+
+		public bool Disabled;
+
+		public bool LogForces;
+
+		public bool IsSliding;
+
+		public float Throttle;
+
+		public float DistanceTravelled;
+
+		public float Steering;
+
+		public VehicleParameters Parameters;
+
+		protected float AccumulatedLoad;
+
+		protected float DriveTorque;
+
+		protected EngineWheel Chassis;
+
+		protected AutomaticTransmission Engine;
+
+		private float pendingForce;
+
+		private int stepIndex;
+
+		protected float TimeSinceAnyContact;
+
+		protected float TimeSinceAllContact;
+
+		protected SpinLimiter SpinLimit;
+
+		protected ControlState Snapshot;
+
+		private PositionSample position;
+
+		private Transform3D transform;
+
+		private PhysicsObject body;
+
+		private PhysicsWorld probe;
+
+		public float SpeedFactor = 1f;
+
+		public Brake[] BrakeUnits = new Brake[4];
+
+		public Wheel[] Wheels = new Wheel[4];
+
+		protected DifferentialDrive[] Suspensions = new DifferentialDrive[2];
+
+		protected ClutchModel[] Axles = new ClutchModel[2];
+
+		private float accumulatedMomentum = 1f;
+
+		protected float ForceScale = 1f;
+
+		protected bool controlEnabled = true;
+
+		private int substepCount = 1;
+
+		private Wheel.WheelSample[,] wheelSamples = new Wheel.WheelSample[4, 2];
+
+		private Wheel.WheelSample[] blendedSamples = new Wheel.WheelSample[4];
+
+		public PositionSample GetPosition()
+		{
+			return position;
+		}
+
+		private void SetPosition(PositionSample value)
+		{
+			position = value;
+		}
+
+		public Transform3D GetTransform()
+		{
+			return transform;
+		}
+
+		private void SetTransform(Transform3D value)
+		{
+			transform = value;
+		}
+
+		public float SpeedKmh()
+		{
+			float speedKmh = ComputeSpeed() * 60f * 60f / 1000f;
+			return speedKmh;
+		}
+
+		public int CurrentGear()
+		{
+			return Engine.gear;
+		}
+
+		public ControlState GetState()
+		{
+			return GetOrCreateState();
+		}
+
+		public bool IsEnabled()
+		{
+			return !Disabled;
+		}
+
+		public void SetEnabled(bool enabled)
+		{
+			Disabled = !enabled;
+		}
+
+		public bool HasControl()
+		{
+			return controlEnabled;
+		}
+
+		public void SetControl(bool enabled)
+		{
+			SetHasControl(enabled);
+		}
+
+		public PhysicsObject GetBody()
+		{
+			return body;
+		}
+
+		protected void SetBody(PhysicsObject value)
+		{
+			body = value;
+		}
+
+		public PhysicsWorld GetProbe()
+		{
+			return probe;
+		}
+
+		protected void SetProbe(PhysicsWorld value)
+		{
+			probe = value;
+		}
+
+		public float GetBodySpeed()
+		{
+			return Chassis.angularSpeed;
+		}
+
+		public VehicleController(PhysicsWorld world)
+		{
+			SetProbe(world);
+		}
+
+		public void PlaceOnGround(PositionSample target, Transform3D rotation, PositionSample offset)
+		{
+			PositionSample start = target;
+			start.og = 5000f;
+			PositionSample end = start;
+			end.og = 0f - end.og;
+			PhysicsWorld.BodyFilter filter = IsDifferentBody;
+			bool found = GetProbe().Raycast(out RayHit hit, start, end, uint.MaxValue, filter);
+			if (!found)
+			{
+				AppLog.A("Could not find somewhere to place vehicle on ground", null);
+				return;
+			}
+			Reset();
+			offset += new PositionSample(0f, 1f, 0f) + Parameters.CenterOfGravity;
+			GetBody().stateBuffer.a(hit.position + offset, Float4.A(rotation));
+			IsPlaced = true;
+		}
+
+		protected void UpdateContactTimers(float deltaTime)
+		{
+			bool anyGrounded = false;
+			bool allGrounded = true;
+			for (int i = 0; i < 4; i++)
+			{
+				anyGrounded |= Wheels[i].IsGrounded;
+				allGrounded &= Wheels[i].IsGrounded;
+			}
+			if (anyGrounded)
+			{
+				TimeSinceAnyContact = 0f;
+			}
+			else
+			{
+				TimeSinceAnyContact += deltaTime;
+			}
+			if (allGrounded)
+			{
+				TimeSinceAllContact = 0f;
+			}
+			else
+			{
+				TimeSinceAllContact += deltaTime;
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public float ComputeSpeed()
+		{
+			Transform3D current = GetTransform();
+			float speed = PositionSample.B(GetBody().C(), current.A(2));
+			if (DebugLogging)
+			{
+				AppLog.a($"speed={BitConverter.DoubleToInt64Bits(speed):X}", null);
+			}
+			return speed;
+		}
+
+		public PositionSample GetVelocity()
+		{
+			return GetBody().C();
+		}
+
+		public PositionSample GetNormalizedForward()
+		{
+			PositionSample result = GetVelocity();
+			result.c();
+			return result;
+		}
+
+		public bool HasContactFor(float seconds)
+		{
+			return TimeSinceAnyContact >= seconds;
+		}
+
+		public void AccumulateWheelLoads(PhysicsObject other, List<PositionSample> points, List<PositionSample> normals, List<float> loads)
+		{
+			float speedSum = 0f;
+			float loadSum = 0f;
+			for (int l = 0; l < points.Count; l++)
+			{
+				PositionSample pointVelocity = GetBody().a(points[l]);
+				speedSum += pointVelocity.d();
+				loadSum += loads[l];
+			}
+			accumulatedMomentum += speedSum;
+			AccumulatedLoad += loadSum;
+		}
+
+		public virtual void OnFixedStep(float deltaTime)
+		{
+		}
+
+		public bool IsDifferentBody(PhysicsObject other, PositionSample point, float distance)
+		{
+			if (object.ReferenceEquals(other, GetBody()))
+			{
+				return false;
+			}
+			return true;
+		}
+
+		public virtual void Reset()
+		{
+			DistanceTravelled = 0f;
+			accumulatedMomentum = 0f;
+			AccumulatedLoad = 0f;
+			TimeSinceAnyContact = 0f;
+			TimeSinceAllContact = 0f;
+			SpeedFactor = 1f;
+			Throttle = 0f;
+			for (int i = 0; i < 4; i++)
+			{
+				if (Wheels[i] != null)
+				{
+					Wheels[i].Reset();
+				}
+				if (BrakeUnits[i] != null)
+				{
+					BrakeUnits[i].Reset();
+				}
+			}
+			for (int j = 0; j < 2; j++)
+			{
+				if (Suspensions[j] != null)
+				{
+					Suspensions[j].Reset();
+				}
+			}
+			if (Chassis != null)
+			{
+				Chassis.Reset();
+			}
+			if (Engine != null)
+			{
+				Engine.Reset();
+			}
+			GetBody().c(PositionSample.oM);
+			GetBody().B(PositionSample.oM);
+			pendingForce = 0f;
+			stepIndex = 0;
+			IsSliding = false;
+		}
+
+		public void SetSpinLimit(int limit)
+		{
+			if (limit != 0)
+			{
+				SpinLimit = new SpinLimiter(limit);
+			}
+		}
+
+		public virtual void SetHasControl(bool enabled)
+		{
+			controlEnabled = enabled;
+		}
+
+		public virtual void Update(float timeStep)
+		{
+			SetPosition(GetBody().stateBuffer.b());
+			SetTransform(Transform3D.a(GetBody().stateBuffer.C()));
+			UpdateState(timeStep);
+			accumulatedMomentum = 0f;
+			AccumulatedLoad = 0f;
+			pendingForce = 0f;
+			stepIndex = -1;
+		}
+
+		protected virtual bool UpdateState(float deltaTime)
+		{
+			if (Snapshot == null)
+			{
+				return false;
+			}
+			if (Chassis != null)
+			{
+				Snapshot.Speed = Chassis.angularSpeed;
+				Snapshot.SpeedLimit = Chassis.throttleInput;
+			}
+			if (Engine != null)
+			{
+				Snapshot.Gear = Engine.gear;
+			}
+			float maxForceFactor = 0f;
+			for (int i = 0; i < 4; i++)
+			{
+				Wheel wheel = Wheels[i];
+				if (wheel == null)
+				{
+					continue;
+				}
+				Snapshot.WheelGrounded[i] = wheel.IsGrounded;
+				if (wheel.IsGrounded && wheel.Contact.contactInfo != null)
+				{
+					Snapshot.WheelIndices[i] = wheel.Contact.contactInfo.VL;
+				}
+				if (wheel.IsActive())
+				{
+					maxForceFactor = MathUtil.b(maxForceFactor, MathUtil.d(wheel.GetForceFactor()));
+				}
+			}
+			Snapshot.Torque = maxForceFactor;
+			Snapshot.Momentum = accumulatedMomentum;
+			Snapshot.Load = AccumulatedLoad;
+			Snapshot.Velocity = GetVelocity();
+			return true;
+		}
+
+		protected ControlState GetOrCreateState()
+		{
+			if (Snapshot == null)
+			{
+				Snapshot = new ControlState();
+				Snapshot.RawSpeed = Chassis.engineData.idleRpm;
+				Snapshot.MaxSpeed = Chassis.engineData.redlineRpm;
+				Snapshot.WheelGrounded.Clear();
+				Snapshot.WheelIndices.Clear();
+				for (int i = 0; i < Wheels.Length; i++)
+				{
+					Snapshot.WheelGrounded.Add(false);
+					Snapshot.WheelIndices.Add(0);
+				}
+			}
+			return Snapshot;
+		}
+	}
+	public class ControlState
+	{
+		public float TotalDistance;
+
+		public float Load;
+
+		public int Gear;
+
+		public float Speed;
+
+		public float RawSpeed;
+
+		public float MaxSpeed;
+
+		public float Momentum;
+
+		public float SpeedLimit;
+
+		public bool Grounded;
+
+		public float Torque;
+
+		public float Ratio;
+
+		public PositionSample Velocity;
+
+		public List<int> WheelIndices = new List<int>();
+
+		public List<bool> WheelGrounded = new List<bool>();
+	}
+	public class VehicleParameters
+	{
+		public float BrakeFade;
+
+		public float BrakeFadeRate;
+
+		public PhysicsShape Shifter;
+
+		public float PeakTorque;
+
+		public float IdleRpm;
+
+		public float MaxSpeed;
+
+		public SteeringModel.SteeringCurve SteeringProfile;
+
+		public VehicleSettings Aero = new VehicleSettings();
+
+		public float MaxBrakeTorque = 5000f;
+
+		public PositionSample ReferenceAxis = PositionSample.oM;
+
+		public float DragCoefficient = 0.21780002f;
+
+		public float RollingResistance = 0.6f;
+
+		public float AirDensity = 1.2f;
+
+		public float Friction = 0.9f;
+
+		public float MaxEngineForce = 40000f;
+
+		public ClutchSettings Gearbox = new ClutchSettings();
+
+		public float Epsilon = 1E-07f;
+
+		public PositionSample CenterOffset = PositionSample.oM;
+
+		public PositionSample EyePosition = new PositionSample(0f, 1.6f, 0f);
+
+		public float SuspensionTravel = 0.3f;
+
+		public PositionSample CenterOfMassShift = PositionSample.oM;
+
+		public EngineData Diff = new EngineData();
+
+		public PositionSample LocalOffset = PositionSample.oM;
+
+		public PositionSample CameraPivot = new PositionSample(0f, 3.1f, 0f);
+
+		public PositionSample AnchorOffset = PositionSample.oM;
+
+		public PositionSample SeatPosition = new PositionSample(0f, 0.675f, 2.2f);
+
+		public float Mass = 1600f;
+
+		public PositionSample CenterOfGravity = PositionSample.oM;
+
+		public float MaxSteerAngle = 6f;
+
+		public float MinSteerAngle = 5f;
+
+		public PositionSample RestPosition = PositionSample.oM;
+
+		public PositionSample PivotPoint = PositionSample.oM;
+
+		public PositionSample ViewPoint = new PositionSample(0f, 1.6f, 0f);
+
+		public BrakeSettings Brakes = new BrakeSettings();
+
+		public float SpeedScale = 1f;
+
+		public float SteerRangeLow = 35f;
+
+		public float SteerRangeHigh = 10f;
+
+		public float SteerLimitLow = 180f;
+
+		public float SteerLimitHigh = 80f;
+
+		public float SteerSpeedMax = 180f;
+
+		public float SteerSpeedMin = 180f;
+
+		public PositionSample BodySize = new PositionSample(1.9f, 1.32f, 4.8f);
+
+		public SteeringModel Steer = new SteeringModel();
+
+		public WheelSettings WheelDefaults = new WheelSettings();
+
+		public PositionSample[] WheelOffsets = new PositionSample[4]
+		{
+			new PositionSample(-1f, 0f, 1.5f),
+			new PositionSample(1f, 0f, 1.5f),
+			new PositionSample(-1f, 0f, -1.5f),
+			new PositionSample(1f, 0f, -1.5f)
+		};
+
+		public float GetSteerRangeAngle(float speed)
+		{
+			float blend = (speed - SteerSpeedMin) / (SteerSpeedMax - SteerSpeedMin);
+			blend = MathUtil.C(1f, blend);
+			blend = MathUtil.b(0f, blend);
+			blend = MathUtil.F(blend * (float)Math.PI / 2f);
+			float angle = SteerRangeLow * (1f - blend) + SteerRangeHigh * blend;
+			return angle;
+		}
+
+		public float GetSteerLimit(float speed)
+		{
+			float blend = (speed - SteerSpeedMin) / (SteerSpeedMax - SteerSpeedMin);
+			blend = MathUtil.C(1f, blend);
+			blend = MathUtil.b(0f, blend);
+			blend = MathUtil.F(blend * (float)Math.PI / 2f);
+			float limit = SteerLimitLow * (1f - blend) + SteerLimitHigh * blend;
+			return limit;
+		}
+	}
+	public class TireForceModel : Wheel
+	{
+		private const float SlipDecay = 0.001f;
+
+		private PositionSample patchLongitudinal;
+
+		public float DifferentialSlipVelocity;
+
+		public float LastLateralVelocity;
+
+		public float LastLongitudinalVelocity;
+
+		private PositionSample patchLateral;
+
+		public float MaxForceMultiplier;
+
+		private TireProfile tireProfile;
+
+		private PositionSample patchVelocity;
+
+		public float SlipState;
+
+		public float SlipDirection;
+
+		public float SlipCurveMultiplier;
+
+		public float LateralSlipIntegral;
+
+		public TireForceModel()
+		{
+		}
+
+		public override bool CalculateForces(float deltaTime, out PositionSample point, out PositionSample force)
+		{
+			transform = GetSteeredTransform();
+			UpdatePatchVelocity(deltaTime);
+			UpdateSlipAngle(deltaTime);
+			UpdateSlipRatio(deltaTime);
+			if (!IsGrounded)
+			{
+				point = PositionSample.oM;
+				force = PositionSample.oM;
+				SetActive(false);
+				ForceFactor = 0f;
+				return false;
+			}
+			return ComputeTireForces(deltaTime, out point, out force);
+		}
+
+		public override bool Attach(DifferentialDrive differential, WheelSettings settings)
+		{
+			bool attached = base.Attach(differential, settings);
+			if (!attached)
+			{
+				return false;
+			}
+			SetRadius(settings.Radius);
+			if (settings.Profile != null)
+			{
+				tireProfile = settings.Profile;
+				return true;
+			}
+			return false;
+		}
+
+		public override void Reset()
+		{
+			patchLateral = PositionSample.oM;
+			patchLongitudinal = PositionSample.oM;
+			patchVelocity = PositionSample.oM;
+			DifferentialSlipVelocity = 0f;
+			LastLongitudinalVelocity = 0f;
+			LateralSlipIntegral = 0f;
+			LastLateralVelocity = 0f;
+			SlipDirection = 1f;
+			SlipState = -1f;
+			SlipCurveMultiplier = 1.5f;
+			MaxForceMultiplier = 2.5f;
+			base.Reset();
+		}
+
+		private void ComputePatchAxes(out PositionSample longitudinal, out PositionSample lateral, PositionSample normal)
+		{
+			Transform3D steered = transform;
+			PositionSample side = steered.A(0);
+			float projection = PositionSample.B(side, normal);
+			side += normal * (0f - projection);
+			side.c();
+			PositionSample forward = steered.A(2);
+			projection = PositionSample.B(forward, normal);
+			forward += normal * (0f - projection);
+			forward.c();
+			lateral = side;
+			longitudinal = forward;
+		}
+
+		private bool ComputeTireForces(float deltaTime, out PositionSample point, out PositionSample force)
+		{
+			float latStiffness = tireProfile.WC;
+			float longStiffness = tireProfile.Wd;
+			float frictionScale = tireProfile.Wf;
+			float loadFalloff = tireProfile.Wb;
+			float longGripRatio = tireProfile.WD;
+			float curveShapeA = tireProfile.WE;
+			float curveShapeB = tireProfile.We;
+			float slideThreshold = tireProfile.WF;
+			float planeReaction = RideHeight + tireProfile.Wc;
+			float muY = frictionScale * MathUtil.D((0f - loadFalloff) * planeReaction);
+			float muX = muY * longGripRatio;
+			float latForce;
+			float longForce;
+			float normSlipAngle = latStiffness * TanSlipAngle / (muY * planeReaction);
+			float normSlipRatio = longStiffness * SlipVelocity / (muX * planeReaction);
+			float k2 = normSlipAngle * normSlipAngle + normSlipRatio * normSlipRatio;
+			float k = MathUtil.f(k2);
+			if (c().DebugLogging)
+			{
+				AppLog.a($"muY={BitConverter.DoubleToInt64Bits(muY):X}", null);
+				AppLog.a($"muX={BitConverter.DoubleToInt64Bits(muX):X}", null);
+				AppLog.a($"planeReaction={BitConverter.DoubleToInt64Bits(planeReaction):X}", null);
+				AppLog.a($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle):X}", null);
+				AppLog.a($"SlipVelocity={BitConverter.DoubleToInt64Bits(SlipVelocity):X}", null);
+				AppLog.a($"normSlipAngle={BitConverter.DoubleToInt64Bits(normSlipAngle):X}", null);
+				AppLog.a($"normSlipRatio={BitConverter.DoubleToInt64Bits(normSlipRatio):X}", null);
+				AppLog.a($"k2={BitConverter.DoubleToInt64Bits(k2):X}", null);
+				AppLog.a($"k={BitConverter.DoubleToInt64Bits(k):X}", null);
+			}
+			if (k < 0.0001f)
+			{
+				longForce = longStiffness * SlipVelocity;
+				latForce = latStiffness * TanSlipAngle;
+				if (c().DebugLogging)
+				{
+					AppLog.a(string.Concat("longStiff=", longStiffness, " SlipVelocity=", SlipVelocity), null);
+					AppLog.a($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle):X}", null);
+					AppLog.a($"latForce1={BitConverter.DoubleToInt64Bits(latForce):X}", null);
+				}
+			}
+			else
+			{
+				float curve = tireProfile.A(k, curveShapeA, curveShapeB);
+				if (c().DebugLogging)
+				{
+					AppLog.a($"R={BitConverter.DoubleToInt64Bits(curve):X} SlipCurveMulti={BitConverter.DoubleToInt64Bits(SlipCurveMultiplier):X}", null);
+				}
+				curve *= SlipCurveMultiplier;
+				float quarterK2 = k2 / 4f;
+				float longTerm = normSlipRatio * (longStiffness + latStiffness * quarterK2);
+				float latTerm = normSlipAngle * latStiffness * (1f + quarterK2);
+				float scale = curve / MathUtil.f(longTerm * longTerm + latTerm * latTerm);
+				float normFx = scale * longTerm;
+				float normFy = (0f - scale) * latTerm;
+				latForce = normFy * muY * planeReaction;
+				longForce = normFx * muX * planeReaction;
+				if (c().DebugLogging)
+				{
+					AppLog.a($"normFx={BitConverter.DoubleToInt64Bits(normFx):X} muX={BitConverter.DoubleToInt64Bits(muX):X}", null);
+				}
+			}
+			float forceLen2 = latForce * latForce + longForce * longForce;
+			float maxForce = planeReaction * muX * 0.85f;
+			float maxForce2 = maxForce * maxForce;
+			maxForce2 *= MaxForceMultiplier;
+			if (c().DebugLogging)
+			{
+				AppLog.a(string.Concat("longForce=", longForce, " k=", k), null);
+				AppLog.a($"longForce={BitConverter.DoubleToInt64Bits(longForce):X}", null);
+				AppLog.a($"forceLen2={BitConverter.DoubleToInt64Bits(forceLen2):X}", null);
+				AppLog.a($"maxForce={BitConverter.DoubleToInt64Bits(maxForce):X}", null);
+				AppLog.a($"MaxForceMulti={BitConverter.DoubleToInt64Bits(MaxForceMultiplier):X}", null);
+				AppLog.a($"maxForce2={BitConverter.DoubleToInt64Bits(maxForce2):X}", null);
+			}
+			SetActive(false);
+			ForceFactor = 0f;
+			if (maxForce2 <= forceLen2 && maxForce2 > 1E-05f)
+			{
+				float ratio = maxForce2 / forceLen2;
+				latForce *= ratio;
+				longForce *= ratio;
+			}
+			if (MathUtil.d(k) > slideThreshold)
+			{
+				float slide = 1f - slideThreshold / MathUtil.d(k);
+				SetActive(true);
+				ForceFactor = slide;
+			}
+			float sign = 1f;
+			float lateralDot = PositionSample.B(patchVelocity, patchLateral);
+			if (lateralDot > 0f)
+			{
+				sign = -1f;
+			}
+			PositionSample lateral = patchLateral * MathUtil.d(latForce) * sign;
+			PositionSample longitudinal = patchLongitudinal * longForce * (0f - SlipDirection);
+			force = lateral + longitudinal;
+			if (c().LogForces)
+			{
+				string text = "x=" + BitConverter.DoubleToInt64Bits(force.oG).ToString("X") + " y=" + BitConverter.DoubleToInt64Bits(force.oH).ToString("X") + " z=" + BitConverter.DoubleToInt64Bits(force.og).ToString("X");
+				AppLog.a("forceOut=" + text, null);
+			}
+			point = Contact.position;
+			return true;
+		}
+
+		private void UpdateSlipAngle(float deltaTime)
+		{
+			if (!IsGrounded)
+			{
+				SlipAngle = 0f;
+				TanSlipAngle = 0f;
+				LateralSlipIntegral = 0f;
+				LastLateralVelocity = 0f;
+				return;
+			}
+			PositionSample lateral = patchLateral;
+			PositionSample longitudinal = patchLongitudinal;
+			if (c().LogForces)
+			{
+				AppLog.a($"mVelWorld X={BitConverter.DoubleToInt64Bits(patchVelocity.oG),16:X} Y={BitConverter.DoubleToInt64Bits(patchVelocity.og),16:X} Z={BitConverter.DoubleToInt64Bits(patchVelocity.oH),16:X}", null);
+			}
+			float lateralSpeed = PositionSample.B(lateral, patchVelocity);
+			float longitudinalSpeed = PositionSample.B(longitudinal, patchVelocity);
+			float speedSquared = lateralSpeed * lateralSpeed + longitudinalSpeed * longitudinalSpeed;
+			if (c().DebugLogging)
+			{
+				AppLog.a($"lV={BitConverter.DoubleToInt64Bits(lateralSpeed),16:X}", null);
+				AppLog.a($"lU={BitConverter.DoubleToInt64Bits(longitudinalSpeed),16:X}", null);
+				AppLog.a($"lVt2={BitConverter.DoubleToInt64Bits(speedSquared),16:X}", null);
+			}
+			float relaxationLength = 0.091f;
+			float damping = 0.000005f;
+			SlipState = -1f;
+			if (speedSquared >= 25f)
+			{
+				SlipAngle = MathUtil.A(lateralSpeed, longitudinalSpeed);
+				TanSlipAngle = MathUtil.G(SlipAngle);
+				LateralSlipIntegral = 0f;
+				if (c().DebugLogging)
+				{
+					AppLog.a($"SlipAngle={BitConverter.DoubleToInt64Bits(SlipAngle),16:X}", null);
+					AppLog.a($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle),16:X}", null);
+				}
+				return;
+			}
+			if (MathUtil.B(LastLateralVelocity, lateralSpeed))
+			{
+				LateralSlipIntegral *= SlipDecay;
+			}
+			LastLateralVelocity = lateralSpeed;
+			float absLongitudinal = MathUtil.d(longitudinalSpeed);
+			float delta = lateralSpeed / relaxationLength - absLongitudinal / relaxationLength * LateralSlipIntegral;
+			LateralSlipIntegral += delta * deltaTime;
+			TanSlipAngle = LateralSlipIntegral + damping * delta;
+			TanSlipAngle = MathUtil.C(10f, TanSlipAngle);
+			TanSlipAngle = MathUtil.b(-10f, TanSlipAngle);
+			SlipAngle = MathUtil.b(TanSlipAngle);
+			if (c().DebugLogging)
+			{
+				AppLog.a($"lDelta={BitConverter.DoubleToInt64Bits(delta):X}", null);
+				AppLog.a($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle),16:X}", null);
+				AppLog.a($"SlipAngle={BitConverter.DoubleToInt64Bits(SlipAngle),16:X}", null);
+			}
+		}
+
+		private void UpdateSlipRatio(float deltaTime)
+		{
+			if (!IsGrounded)
+			{
+				SlipVelocity = 0f;
+				DifferentialSlipVelocity = 0f;
+				return;
+			}
+			PositionSample longitudinal = patchLongitudinal;
+			if (c().DebugLogging)
+			{
+				AppLog.a(string.Concat("mVelWorld=", patchVelocity, " mPatchLong=", patchLongitudinal), null);
+			}
+			float patchSpeed = PositionSample.B(patchVelocity, longitudinal);
+			float wheelSpeed = AngularVelocity * GetRadius();
+			if (patchSpeed < 0f)
+			{
+				SlipDirection = -1f;
+			}
+			else
+			{
+				SlipDirection = 1f;
+			}
+			float relaxationLength = 0.11f;
+			float relaxationSteps = MathUtil.d(patchSpeed) * deltaTime / relaxationLength;
+			if (relaxationSteps > 0.5f)
+			{
+				float slipRatio = wheelSpeed / patchSpeed - 1f;
+				slipRatio = MathUtil.b(-10f, slipRatio);
+				slipRatio = MathUtil.C(10f, slipRatio);
+				SlipVelocity = 0f - slipRatio;
+				if (c().DebugLogging)
+				{
+					AppLog.a(string.Concat(new object[] { "SlipVelocity=", SlipVelocity, " lLongWheelSpeed=", wheelSpeed, "lLongPatchSpeed=", patchSpeed }), null);
+				}
+				return;
+			}
+			if (c().DebugLogging)
+			{
+				AppLog.a(string.Concat(new object[] { "LastLongVel=", LastLongitudinalVelocity, " lLongPatchSpeed=", patchSpeed, " DifferentialSlipVelocity=", DifferentialSlipVelocity }), null);
+			}
+			if (MathUtil.B(LastLongitudinalVelocity, patchSpeed))
+			{
+				DifferentialSlipVelocity = (0f - DifferentialSlipVelocity) * SlipDecay;
+			}
+			LastLongitudinalVelocity = patchSpeed;
+			float delta;
+			if (patchSpeed < 0f)
+			{
+				delta = (0f - patchSpeed + wheelSpeed) / relaxationLength + patchSpeed / relaxationLength * DifferentialSlipVelocity;
+			}
+			else
+			{
+				delta = (patchSpeed - wheelSpeed) / relaxationLength - patchSpeed / relaxationLength * DifferentialSlipVelocity;
+			}
+			DifferentialSlipVelocity += delta * deltaTime;
+			DifferentialSlipVelocity = MathUtil.b(-10f, DifferentialSlipVelocity);
+			DifferentialSlipVelocity = MathUtil.C(10f, DifferentialSlipVelocity);
+			SlipVelocity = DifferentialSlipVelocity;
+		}
+
+		private void UpdatePatchVelocity(float deltaTime)
+		{
+			if (!IsGrounded)
+			{
+				patchLateral = PositionSample.oM;
+				patchLongitudinal = PositionSample.oM;
+				patchVelocity = PositionSample.oM;
+				return;
+			}
+			PositionSample anchor = WorldAnchor;
+			patchVelocity = c().GetBody().a(anchor);
+			ComputePatchAxes(out patchLongitudinal, out patchLateral, Contact.normal);
+		}
+	}
+	public class Wheel : DriveNode
+	{
+		public float RollAngle;
+
+		public float AngularVelocity;
+
+		public RayHit Contact;
+
+		public bool IsGrounded;
+
+		public PositionSample LastPosition;
+
+		public PositionSample WorldAnchor;
+
+		public float SlipAngle;
+
+		public float SlipVelocity;
+
+		public float RideHeight;
+
+		public float TanSlipAngle;
+
+		private DifferentialDrive differential;
+
+		protected float ForceFactor;
+
+		protected Transform3D transform;
+
+		private WheelSettings settings;
+
+		private float radius;
+
+		private bool active;
+
+		public WheelSettings GetSettings()
+		{
+			return settings;
+		}
+
+		protected void SetSettings(WheelSettings value)
+		{
+			settings = value;
+		}
+
+		public float GetRadius()
+		{
+			return radius;
+		}
+
+		protected void SetRadius(float value)
+		{
+			radius = value;
+		}
+
+		public float GetForceFactor()
+		{
+			return (!IsActive()) ? 0f : ForceFactor;
+		}
+
+		public bool IsActive()
+		{
+			return active;
+		}
+
+		protected void SetActive(bool value)
+		{
+			active = value;
+		}
+
+		public Wheel()
+		{
+			Reset();
+		}
+
+		public override bool Detach()
+		{
+			differential = null;
+			return base.Detach();
+		}
+
+		public override void Reset()
+		{
+			AngularVelocity = 0f;
+			RollAngle = 0f;
+			SlipAngle = 0f;
+			TanSlipAngle = 0f;
+			SlipVelocity = 0f;
+			RideHeight = 0f;
+			SetActive(false);
+			ForceFactor = 0f;
+			base.Reset();
+		}
+
+		public virtual bool AddSlipWork(PositionSample point, PositionSample force)
+		{
+			base.c().GetBody().A(point, force);
+			Transform3D steered = transform;
+			PositionSample axis = steered.A(0);
+			PositionSample lastPosition = LastPosition;
+			PositionSample offset = point - lastPosition;
+			PositionSample torque = PositionSample.c(offset, force);
+			float amount = PositionSample.B(torque, axis);
+			vR += amount;
+			return true;
+		}
+
+		public virtual bool CalculateForces(float deltaTime, out PositionSample point, out PositionSample force)
+		{
+			point = PositionSample.oM;
+			force = PositionSample.oM;
+			return false;
+		}
+
+		public float GetCompression()
+		{
+			if (differential == null)
+			{
+				return 0f;
+			}
+			return differential.ComputeSteerAngle();
+		}
+
+		protected Transform3D GetSteeredTransform()
+		{
+			Transform3D vehicleTransform = base.c().GetTransform();
+			float angle = GetCompression();
+			Transform3D result = ((!(angle == 0f)) ? (Transform3D.A(PositionSample.ol, GetCompression()) * vehicleTransform) : vehicleTransform);
+			return result;
+		}
+
+		public virtual bool Attach(DifferentialDrive drive, WheelSettings wheelSettings)
+		{
+			differential = drive;
+			SetSettings(wheelSettings);
+			vQ = drive;
+			b(GetSettings().Damping);
+			C(GetSettings().Stiffness);
+			return base.A(differential.c());
+		}
+
+		public void UpdateRotation(float deltaTime)
+		{
+			AngularVelocity += vR * base.a() * base.B() * deltaTime;
+			RollAngle += AngularVelocity * deltaTime;
+			vS = AngularVelocity;
+			RollAngle = MathUtil.a(MathUtil.a(RollAngle, (float)Math.PI * 2f) + (float)Math.PI * 2f, (float)Math.PI * 2f);
+		}
+
+		private float GetSurfaceSpeed()
+		{
+			float surfaceSpeed = AngularVelocity * GetRadius();
+			return surfaceSpeed;
+		}
+
+		public struct WheelSample
+		{
+			public float Compression;
+
+			public PositionSample Direction;
+
+			public PositionSample Force;
+
+			public bool IsContact;
+
+			public float Speed;
+
+			public float Torque;
+
+			public void Blend(WheelSample from, WheelSample to, float weight)
+			{
+				Speed = from.Speed * (1f - weight) + to.Speed * weight;
+				Compression = from.Compression * (1f - weight) + to.Compression * weight;
+				Torque = from.Torque * (1f - weight) + to.Torque * weight;
+				Force = from.Force * (1f - weight) + to.Force * weight;
+				Direction = from.Direction * (1f - weight) + to.Direction * weight;
+				Direction.c();
+			}
+		}
+	}
+}
+namespace Tuning
+{
+	public class WheelSettings
+	{
+		public float Inertia;
+
+		public float Damping = 15f;
+
+		public float Radius = 0.3f;
+
+		public float Stiffness = 1.5f;
+
+		public TireProfile Profile = new TireProfile();
+
+		public float SlipFactor = 0.3f;
+	}
+}

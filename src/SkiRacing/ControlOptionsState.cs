@@ -1,0 +1,127 @@
+using System;
+using Magic.Gui.Unity.Controls;
+using C = global::GameServer;
+using U = global::StartMenu;
+
+namespace SkiRacing
+{
+	public class ControlOptionsState : State
+	{
+		public Magic.Gui.Unity.Controls.Button ButtonAutoAccel;
+		public Magic.Gui.Unity.Controls.Button ButtonCamTilt;
+		public Magic.Gui.Unity.Controls.Button ButtonTilt;
+		public Magic.Gui.Unity.Controls.Canvas CanvasTiltSettings;
+		public Magic.Gui.Unity.Controls.Image ImageControls;
+		public Magic.Gui.Unity.Controls.Label LabelAutoAccelValue;
+		public Magic.Gui.Unity.Controls.Label LabelCamTiltValue;
+		public Magic.Gui.Unity.Controls.Label LabelTiltValue;
+		public Magic.Gui.Unity.Controls.Slider SliderSensitivity;
+		private System.Boolean autoAccel;
+		private System.Boolean camTilt;
+		private System.Single initialSensitivity;
+		private System.Single sensitivity;
+		private System.Boolean tiltSteering;
+		private System.Boolean initialAutoAccel;
+		private System.Boolean initialCamTilt;
+		private System.Boolean initialTiltSteering;
+		private XmlDictionary controls = State.GetState<global::Client.Screens.ProfileController>().Config().Controls;
+
+		public ControlOptionsState() : base()
+		{
+		}
+
+		public override void OnDisable2()
+		{
+			this.controls["AutoThrottle"] = this.autoAccel.ToString();
+			this.controls["TiltSteering"] = this.tiltSteering.ToString();
+			this.controls["TiltCamera"] = this.camTilt.ToString();
+			this.controls["TiltSensitivity"] = this.sensitivity.ToString();
+			State.GetState<global::SkiRacing.RaceOptionsState>().ControlsChanged |= (this.initialAutoAccel != this.autoAccel || this.initialTiltSteering != this.tiltSteering || this.initialCamTilt != this.camTilt || this.initialSensitivity != this.sensitivity);
+			if (State.GetState<RaceGameState>().a() != null)
+			{
+				State.GetState<RaceGameState>().a().C();
+			}
+			base.OnDisable2();
+		}
+
+		public override void OnEnable2()
+		{
+			base.OnEnable2();
+			this.a((global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptionsControls"));
+			RaceGameState race = State.GetState<RaceGameState>();
+			this.autoAccel = race.a().a();
+			this.tiltSteering = race.a().b();
+			this.camTilt = race.a().B();
+			this.sensitivity = race.a().A();
+			this.initialAutoAccel = this.autoAccel;
+			this.initialTiltSteering = this.tiltSteering;
+			this.initialCamTilt = this.camTilt;
+			this.initialSensitivity = this.sensitivity;
+			this.ButtonTilt.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnTiltPressed);
+			this.ButtonAutoAccel.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnAutoAccelPressed);
+			this.ButtonCamTilt.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCamTiltPressed);
+			this.SliderSensitivity.ValueChanged = new System.Action<Magic.Gui.Unity.Controls.Slider>(this.OnSensitivityChanged);
+			this.SliderSensitivity.Value = this.sensitivity;
+			this.RefreshControls();
+		}
+
+		public override void A(ref System.Boolean handled)
+		{
+			handled = true;
+			this.J();
+			State.GetState<global::SkiRacing.RaceOptionsState>().J();
+		}
+
+		private void ToggleAutoAccel()
+		{
+			this.autoAccel = !this.autoAccel;
+			this.RefreshControls();
+		}
+
+		private void ToggleCamTilt()
+		{
+			this.camTilt = !this.camTilt;
+			this.RefreshControls();
+		}
+
+		private void ReadSensitivity()
+		{
+			this.sensitivity = this.SliderSensitivity.Value;
+		}
+
+		private void ToggleTilt()
+		{
+			this.tiltSteering = !this.tiltSteering;
+			this.RefreshControls();
+		}
+
+		private void RefreshControls()
+		{
+			this.LabelTiltValue.SetText(global::b.Localization.a((!this.tiltSteering) ? "Off" : "On"));
+			this.LabelAutoAccelValue.SetText(global::b.Localization.a((!this.autoAccel) ? "Off" : "On"));
+			this.LabelCamTiltValue.SetText(global::b.Localization.a((!this.camTilt) ? "Off" : "On"));
+			this.ImageControls.Texture((!this.tiltSteering || !this.autoAccel) ? ((!this.tiltSteering || this.autoAccel) ? ((this.tiltSteering || !this.autoAccel) ? (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Padmanual.png") as UnityEngine.Texture2D) : (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Padauto.png") as UnityEngine.Texture2D)) : (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Tiltmanual.png") as UnityEngine.Texture2D)) : (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Tiltauto.png") as UnityEngine.Texture2D));
+			this.CanvasTiltSettings.st = this.tiltSteering;
+		}
+
+		private void OnTiltPressed(Magic.Gui.Unity.Controls.Button button)
+		{
+			this.ToggleTilt();
+		}
+
+		private void OnAutoAccelPressed(Magic.Gui.Unity.Controls.Button button)
+		{
+			this.ToggleAutoAccel();
+		}
+
+		private void OnCamTiltPressed(Magic.Gui.Unity.Controls.Button button)
+		{
+			this.ToggleCamTilt();
+		}
+
+		private void OnSensitivityChanged(Magic.Gui.Unity.Controls.Slider slider)
+		{
+			this.ReadSensitivity();
+		}
+	}
+}

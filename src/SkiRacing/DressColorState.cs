@@ -1,0 +1,198 @@
+using System;
+using Magic;
+using Magic.Gui.Unity;
+using Magic.Gui.Unity.Controls;
+using Magic.Game.Common.Data;
+using Magic.Game.Common.Profile;
+using Magic.Game.States.Major;
+using Magic.Game.States.Minor;
+using Magic.Game.States.Minor.Components;
+using Magic.Game.States.Minor.Rest;
+using Magic.Game.States.Minor.Rest.Minor;
+using Magic.Unity;
+using UnityEngine;
+using Client.Screens;
+using GameServer;
+using Canvas = Magic.Gui.Unity.Controls.Canvas;
+
+namespace SkiRacing
+{
+	public class DressColorState : MainMenu
+	{
+		public Button ButtonToggleCustomize;
+
+		public Canvas CanvasToggleCustomize;
+
+		public Canvas CanvasToggleCustomizeLeft;
+
+		public Slider SliderDressColor;
+
+		private const float ToggleDuration = 0.25f;
+
+		private bool? toggleDirection;
+
+		private float toggleProgress;
+
+		private Action pendingDone;
+
+		private float dressColor;
+
+		protected override void InvokeGuarded(Action done)
+		{
+			XmlProfile xmlProfile = State.GetState<ProfileController>().Config();
+			if (!xmlProfile.IsDefaultProfile)
+			{
+				bool? onlineSaved = xmlProfile.Settings.OnlineSaved;
+				if (!(onlineSaved.GetValueOrDefault() ? true : false) && onlineSaved.HasValue)
+				{
+					pendingDone = done;
+					StateNetworkTransfer obj = State.GetState<StateNetworkTransfer>();
+					obj.AddCommand(new SetPropertyRequest(Property.APPEARANCE, xmlProfile.Settings.ToString()));
+					obj.IsWaitingForReconnect = true;
+					AddChild(obj);
+					return;
+				}
+			}
+			base.InvokeGuarded(done);
+		}
+
+		public override void OnChildClosed(ControlNode node)
+		{
+			StateNetworkTransfer transfer = node as StateNetworkTransfer;
+			if (transfer != null && transfer.GetCommand<SetPropertyRequest>() != null && pendingDone != null)
+			{
+				State.GetState<ProfileController>().Config().Settings.OnlineSaved = !transfer.GetIsDone();
+				pendingDone();
+				pendingDone = null;
+			}
+			else if (node is GameEditionChooserState)
+			{
+				XmlGameUserConfig xmlGameUserConfig = (XmlGameUserConfig)State.GetState<UserConfigState>().Config();
+				if (!xmlGameUserConfig.AcceptedLicense)
+				{
+					AddChild<LicenseState>();
+				}
+			}
+			base.OnChildClosed(node);
+		}
+
+		public override void OnDisable2()
+		{
+			base.OnDisable2();
+			State.GetState<ModeGameMenu>().SetContentEnabled(false);
+		}
+
+		public override void OnEvent(object evt_r, ref bool stop_b)
+		{
+			PropertyReference reference = evt_r as PropertyReference;
+			if (reference != null && reference.Kind == EventType.MouseDown)
+			{
+				State.GetState<ModeGameMenu>().LoadDressColor();
+			}
+			base.OnEvent(evt_r, ref stop_b);
+		}
+
+		protected override void OnLateEnable()
+		{
+			base.OnLateEnable();
+			XmlGameEdition xmlGameEdition = (XmlGameEdition)State.GetState<EditionSettings>().Edition;
+			if (!xmlGameEdition.DressCustomization)
+			{
+				CanvasToggleCustomize.Visible = false;
+			}
+			State.GetState<ModeGameMenu>().SetContentEnabled(true);
+			ButtonToggleCustomize.OnClick = OnToggleClicked;
+			ContentCanvas().Refresh();
+			ContentCanvas().OnLayoutChanged = OnCanvasChanged;
+			State.GetState<ModeGameMenu>().LoadDressColor();
+			toggleProgress = 0f;
+			UpdateToggle(true);
+			XmlGameUserConfig xmlGameUserConfig = (XmlGameUserConfig)State.GetState<UserConfigState>().Config();
+			if (!xmlGameUserConfig.AcceptedLicense)
+			{
+				AddChild<LicenseState>();
+			}
+		}
+
+		public override void OnUpdate2()
+		{
+			bool flag = true;
+			if (ContentCanvas() != null)
+			{
+				if (dressColor != SliderDressColor.Value)
+				{
+					dressColor = SliderDressColor.Value;
+					State.GetState<ModeGameMenu>().ApplyDressColor(dressColor);
+				}
+				bool? nullable = toggleDirection;
+				if ((nullable.GetValueOrDefault() == flag && nullable.HasValue) || toggleProgress == 1f)
+				{
+					if (Input.anyKey && !CanvasToggleCustomize.IsMouseOver())
+					{
+						ToggleCustomize();
+					}
+				}
+				UpdateToggle(false);
+			}
+			base.OnUpdate2();
+		}
+
+		public void SetDressColor(float i)
+		{
+			dressColor = i;
+			if (SliderDressColor != null)
+			{
+				SliderDressColor.Value = i;
+			}
+		}
+
+		private void ToggleCustomize()
+		{
+			bool? nullable;
+			if (!toggleDirection.HasValue)
+			{
+				nullable = toggleProgress == 0f;
+			}
+			else
+			{
+				bool? nullable2 = toggleDirection;
+				nullable = ((!nullable2.HasValue) ? default(bool?) : new bool?(!nullable2.Value));
+			}
+			toggleDirection = nullable;
+			CanvasToggleCustomizeLeft.Visible = true;
+		}
+
+		private void UpdateToggle(bool initial)
+		{
+			if (!toggleDirection.HasValue && !initial)
+			{
+				return;
+			}
+			if (!initial)
+			{
+				toggleProgress = Mathf.Clamp01(toggleProgress + Time.deltaTime / ToggleDuration * (float)((!toggleDirection.Value) ? (-1) : 1));
+			}
+			if (toggleDirection.HasValue && (toggleProgress == 0f || toggleProgress == 1f))
+			{
+				toggleDirection = null;
+			}
+			float num = (0f - CanvasToggleCustomize.GetRect().width) + ButtonToggleCustomize.GetRect().width;
+			float num2 = 0f;
+			if (CanvasToggleCustomize.GetOffsetX().HasValue)
+			{
+				CanvasToggleCustomize.SetOffsetX(num * (1f - toggleProgress) + num2 * toggleProgress);
+			}
+			CanvasToggleCustomizeLeft.Visible = !(toggleProgress == 0f);
+		}
+
+		private void OnToggleClicked(Button sender)
+		{
+			ToggleCustomize();
+		}
+
+		private void OnCanvasChanged()
+		{
+			UpdateToggle(true);
+		}
+	}
+}

@@ -1,0 +1,77 @@
+using Locale;
+using Magic;
+using Magic.Gui.Unity;
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+using Magic.Game;
+using Magic.Game.Common.Serialization;
+using Magic.Game.Common.Serialization.Xml;
+using Magic.Game.States.Major;
+using Magic.Game.States.Minor;
+using Magic.Game.States.Minor.Boot;
+using Magic.Game.States.Minor.Web.Minor;
+using Magic.Unity;
+using Magic.Unity.Input;
+using UnityEngine;
+using b;
+using Client.Screens;
+
+namespace SkiRacing
+{
+	public class HelpPagesState : HelpMenu
+	{
+		public Button ButtonNextPage;
+
+		public Button ButtonPrevPage;
+
+		public Label LabelTopic;
+
+		public Text TextHelp;
+
+		private int currentPage;
+
+		private int pageCount;
+
+		public override void OnEnable2()
+		{
+			base.OnEnable2();
+			ButtonNextPage.OnClick = OnPageButtonClicked;
+			ButtonPrevPage.OnClick = OnPageButtonClicked;
+			if (pageCount == 0)
+			{
+				bool flag = false;
+				int num = 0;
+				while (!flag)
+				{
+					string text = Localization.Get(LabelTopic.GetLocalizationKey() + ".Page" + num++, string.Empty);
+					if (string.IsNullOrEmpty(text))
+					{
+						break;
+					}
+					pageCount++;
+				}
+			}
+			if (pageCount > 0)
+			{
+				currentPage = 0;
+				ShowPage();
+			}
+		}
+
+		private void OnPageButtonClicked(Button sender)
+		{
+			currentPage += ((!(sender == ButtonNextPage)) ? (-1) : 1);
+			currentPage = ((currentPage < pageCount) ? currentPage : (pageCount - 1));
+			currentPage = ((currentPage >= 0) ? currentPage : 0);
+			ShowPage();
+		}
+
+		private void ShowPage()
+		{
+			LabelTopic.SetText(Localization.Get(LabelTopic.GetLocalizationKey() + ".Page" + currentPage));
+			TextHelp.SetText(Localization.Get(TextHelp.GetLocalizationKey() + ".Page" + currentPage));
+			ButtonPrevPage.SetEnabled(currentPage - 1 >= 0);
+			ButtonNextPage.SetEnabled(currentPage + 1 < pageCount);
+		}
+	}
+}

@@ -1,0 +1,136 @@
+using ProtoBuf;
+using ProtoBuf.Meta;
+using System.Collections.Generic;
+using Client.Screens;
+using b;
+
+namespace SkiRacing
+{
+    /// <summary>
+    /// the raw physical data for the complete game, so it can be sent to the client
+    /// </summary>
+    [ProtoContract]
+    public class IRaceResult : RaceData
+    {
+        private const int SubTypeTag = 10;
+
+        [ProtoMember(1)]
+        public List<int> CheckpointTimes = new List<int>();
+
+        [ProtoMember(4)]
+        public int Penalties;
+
+        [ProtoMember(5)]
+        protected int Difficulty;
+
+        public int GetTopSpeed()
+        {
+            return Difficulty;
+        }
+
+        public void SetTopSpeed(int value)
+        {
+            if (Kind > 0)
+            {
+                Difficulty = value;
+            }
+        }
+
+        [ProtoMember(6)]
+        private SkierSettings m_skierSettings;
+
+        public SkierSettings GetSettings()
+        {
+            return m_skierSettings;
+        }
+
+        public void SetSettings(SkierSettings value)
+        {
+            m_skierSettings = new SkierSettings(value);
+        }
+
+        [ProtoMember(3)]
+        public int DeviceType;
+
+        public enum DeviceTypes
+        {
+            DEFAULT,
+            IPHONE,
+            ANDROID
+        }
+
+        [ProtoMember(7)]
+        public int Lap;
+
+
+        public IRaceResult()
+        {
+        }
+
+        public IRaceResult(RaceData.DataType type, int version, TrackInfo parentCommand, SpeedInfo resultCommand, SkierSettings skierSettings)
+            : base(type, version, parentCommand, resultCommand)
+        {
+            SetSettings(skierSettings);
+            
+            switch (AppLog.B())
+            {
+                case MagicBuildTarget.iPhone:
+                    DeviceType = (int)DeviceTypes.IPHONE;
+                    break;
+                case MagicBuildTarget.Android:
+                    DeviceType = (int)DeviceTypes.ANDROID;
+                    break;
+                default:
+                    DeviceType = (int)DeviceTypes.DEFAULT;
+                    break;
+            }
+        }
+
+        override public void ResetFields()
+        {
+            base.ResetFields();
+
+            CheckpointTimes.Clear();
+            Penalties = 0;
+            SetTopSpeed(0);
+        }
+
+        /// <summary>
+        /// serialize this race data to a string
+        /// </summary>
+        /// <returns></returns>
+        override public string Serialize()
+        {
+            string result = SerializeToBase64(this, GetModel());
+            AppLog.a(LogCat.PHYSICS, "RaceGameData size=" + result.Length / 1024.0f + "kB");
+			return result;
+        }
+
+        override public string ToString()
+        {
+            string result = base.ToString();
+            result += " CheckPointTimes.Count=" + CheckpointTimes.Count;
+            return result;
+        }
+
+        /// <summary>
+        /// deserialize a race data from a string
+        /// </summary>
+        /// <param name="str"></param>
+        /// <param name="result"></param>
+        /// <returns></returns>
+        static public bool TryLoad(string str, out IRaceResult result)
+        {
+            result = RaceData.CreateFromModel<IRaceResult>(str, GetModel());
+            
+            return (result != null);
+        }
+
+        static private RuntimeTypeModel GetModel()
+        {
+            RuntimeTypeModel model = TypeModel.Create();
+			model[typeof(RaceData)].AddSubType(SubTypeTag, typeof(IRaceResult));
+            return model;
+        }
+    }
+}

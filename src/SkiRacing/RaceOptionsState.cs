@@ -1,0 +1,78 @@
+using System;
+using Magic.Gui.Unity.Controls;
+using U = global::StartMenu;
+
+namespace SkiRacing
+{
+	public class RaceOptionsState : State
+	{
+		public Magic.Gui.Unity.Controls.Button ButtonCatControls;
+		public Magic.Gui.Unity.Controls.Button ButtonCatGhost;
+		public Magic.Gui.Unity.Controls.Button ButtonCatSki;
+		public System.Boolean ControlsChanged;
+		public Magic.Gui.Unity.Controls.Image ImageControlsSelected;
+		public Magic.Gui.Unity.Controls.Image ImageGhostSelected;
+		public Magic.Gui.Unity.Controls.Image ImageSkiSelected;
+		public System.Boolean GhostChanged;
+		private Magic.Gui.Unity.Controls.Button selectedButton;
+
+		public RaceOptionsState() : base()
+		{
+		}
+
+		public override void OnDisable2()
+		{
+			((ControlNode)this).I();
+			base.OnDisable2();
+		}
+
+		public override void OnEnable2()
+		{
+			base.OnEnable2();
+			this.ControlsChanged = (this.GhostChanged = false);
+			this.a((global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptions"));
+			this.ButtonCatControls.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
+			this.ButtonCatGhost.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
+			this.ButtonCatSki.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
+			this.AddChild<SkiOptions>();
+			this.ImageSkiSelected.st = true;
+			this.selectedButton = this.ButtonCatSki;
+		}
+
+		private void OnCategoryPressed(Magic.Gui.Unity.Controls.Button button)
+		{
+			if (this.selectedButton == button)
+			{
+				return;
+			}
+			this.selectedButton = button;
+			this.ImageSkiSelected.st = (this.ImageControlsSelected.st = (this.ImageGhostSelected.st = false));
+			if (this.selectedButton == this.ButtonCatControls)
+			{
+				this.ChangeChildState<global::SkiRacing.ControlOptionsState>();
+				this.ImageControlsSelected.st = true;
+				return;
+			}
+			if (this.selectedButton == this.ButtonCatGhost)
+			{
+				this.ChangeChildState<RaceGhostOptions>();
+				this.ImageGhostSelected.st = true;
+				return;
+			}
+			if (this.selectedButton == this.ButtonCatSki)
+			{
+				this.ChangeChildState<SkiOptions>();
+				this.ImageSkiSelected.st = true;
+			}
+		}
+
+		private void ChangeChildState<TType>() where TType : State
+		{
+			State state = ((ControlNode)this).B(0) as State;
+			if (state != null && !(state is TType))
+			{
+				state.ChangeState(State.GetState<TType>());
+			}
+		}
+	}
+}

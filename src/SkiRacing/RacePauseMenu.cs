@@ -1,0 +1,154 @@
+using System;
+using UnityEngine;
+using Magic.Gui.Unity.Controls;
+using Magic.Gui.Unity.Reader;
+using StartMenu;
+using Canvas = Magic.Gui.Unity.Controls.Canvas;
+
+namespace SkiRacing
+{
+    public class RacePauseMenu : State
+    {
+        const int ResumeSeconds = 3;
+
+        public Button ButtonReplay;
+        public Button ButtonRestart;
+        public Button ButtonStartMenu;
+        public Canvas CanvasMenu;
+        public Canvas CanvasResume;
+        public Label LabelResumeCountdown;
+
+        bool isResuming;
+        bool mouseReleased;
+
+        Rect resumeArea = new Rect(Screen.width * 0.5f, Screen.height * 0.8f, Screen.width * 0.5f, Screen.height * 0.2f);
+
+        public override void OnDisable2()
+        {
+            base.OnDisable2();
+            RaceGameState raceState = State.GetState<RaceGameState>();
+            raceState.Hud.Resume();
+            raceState.Hud.Show();
+            raceState.SetPaused(false);
+        }
+
+        public override void OnEnable2()
+        {
+            isResuming = (mouseReleased = (false));
+            base.OnEnable2();
+            RaceGameState raceState = State.GetState<RaceGameState>();
+            raceState.SetPaused(true);
+            raceState.Hud.Pause();
+            raceState.Hud.Hide();
+            raceState.Hud.PauseOverlay.SetActiveRecursively(((bool)(true)));
+            ApplyGui(GuiReader.LoadGui("StateGameRacePaused"));
+            CanvasResume.Visible = ((bool)(false));
+            ButtonRestart.Clicked = OnRestartPressed;
+            ButtonStartMenu.Clicked = OnStartMenuPressed;
+            ButtonReplay.Clicked = OnReplayPressed;
+            ButtonReplay.SetEnabled(raceState.GetReplay().HasData());
+        }
+
+        public override void CanNavigateBack(ref bool aDisallowExit)
+        {
+            aDisallowExit = true;
+            SetResuming((isResuming == false));
+            State.GetState<RaceGameState>().Hud.PauseOverlay.SetActiveRecursively(((bool)(isResuming == false)));
+        }
+
+        public override void OnUpdate2()
+        {
+            base.OnUpdate2();
+            if (Input.GetMouseButtonUp(0))
+            {
+                mouseReleased = ((bool)(true));
+            }
+        
+            if ((mouseReleased && (isResuming == false) && Input.GetMouseButtonDown(0) && resumeArea.Contains(Input.mousePosition)))
+            {
+                StartResume();
+            }
+        }
+
+        void StartResume()
+        {
+            SetResuming(true);
+            State.GetState<RaceGameState>().Hud.PauseOverlay.SetActiveRecursively(false);
+        }
+
+        void GoToStartMenu()
+        {
+            if ((GetParent() is State))
+            {
+                State parentState = (GetParent() as State);
+                parentState.ChangeState<StartMenuState>();
+            }
+        }
+
+        void StartReplay()
+        {
+            if ((GetParent() is State))
+            {
+                RaceGameState raceState = State.GetState<RaceGameState>();
+                raceState.GetReplay().Stop();
+                {
+                    RaceEntryState raceEntry = (State.GetState<RaceEntryState>());
+                    raceEntry.RaceOptions = raceState.GetReplay().GetSession().Result;
+                    State parentState = (GetParent() as State);
+                    parentState.ChangeState<RaceEntryState>();
+                }
+            }
+        }
+
+        void Restart()
+        {
+            if ((GetParent() is State))
+            {
+                State parentState = (GetParent() as State);
+                parentState.ChangeState<RaceLoadState>();
+            }
+        }
+
+        void FinishResume()
+        {
+            Close();
+        }
+
+        void SetResuming(bool aResuming)
+        {
+            if ((aResuming == true))
+            {
+                CoroutineRunner.SetTimeout(FinishResume, ResumeSeconds);
+                CoroutineRunner.StartRepeat(ShowCountdown, 0, 1.0, ResumeSeconds);
+                CanvasMenu.Visible = (false);
+            }
+            else
+            {
+                CoroutineRunner.CancelRepeat();
+                CanvasResume.Visible = (false);
+                CanvasMenu.Visible = (true);
+            }
+            isResuming = aResuming;
+        }
+
+        void ShowCountdown(int tick)
+        {
+            LabelResumeCountdown.SetText(((ResumeSeconds - tick).ToString()));
+            CanvasResume.Visible = ((bool)(true));
+        }
+
+
+        void OnRestartPressed(Button pressedButton)
+        {
+            Restart();
+        }
+        void OnStartMenuPressed(Button pressedButton)
+        {
+            GoToStartMenu();
+        }
+        void OnReplayPressed(Button pressedButton)
+        {
+            StartReplay();
+        }
+    }
+}

@@ -1,0 +1,594 @@
+using System;
+using b;
+using UnityEngine;
+using Magic.Gui.Unity.Controls;
+using Persistence;
+using Client.Screens;
+using System.Linq;
+using Network;
+using GameServer;
+
+namespace SkiRacing
+{
+    public class RacePlayState : State
+    {
+        protected const float CountdownSeconds = 3f;
+        protected const float FlagDisplaySeconds = 2.5f;
+        protected const float LabelFadeSeconds = 0.5f;
+        protected const float ReadyMessageSeconds = 3f;
+        public bool ReplayMode;
+        protected GameObject CarObject;
+        protected float CheckpointMessageTimer;
+        private float frameDelta;
+        protected PhysicsSkier PlayerRaceData;
+        protected IRaceResult GhostRaceData;
+        protected float FlagMessageTimer;
+        protected RaceGameState RaceSession;
+        protected float FinishDelayTimer = 1f;
+        private string timePadding = "     ";
+        private int lastDistance = -1;
+        private string wideTimePadding = "          ";
+        protected float CountdownTimer;
+        private float timeoutUTC;
+        private Rect pauseTapArea = new Rect(Screen.width * 0.5f, Screen.height * 0.8f, Screen.width * 0.5f, Screen.height * 0.2f);
+        private Rect restartTapArea = new Rect(0f, Screen.height * 0.8f, Screen.width * 0.2f, Screen.height * 0.2f);
+
+        public float RemainingTime
+        {
+            get { return timeoutUTC; }
+        }
+
+        public override void OnChildClosed(ControlNode child)
+        {
+            base.OnChildClosed(child);
+            if ((object)child is RacePauseMenu || (object)child is TrainingHintState)
+            { // resume the race
+                SetRunning(true);
+                State.GetState<AppState>().MenuActive = false;
+            }
+
+        }
+
+        public override void OnDisable2()
+        {
+            base.OnDisable2();
+            OutputStats();
+
+            if (RaceSession.CurrentTrack() != null && RaceSession.CurrentTrack().WorldRoot != null)
+            {
+                MobileTiltCam mobileTiltCam = RaceSession.CurrentTrack().WorldRoot.GetComponentInChildren<MobileTiltCam>();
+                if (mobileTiltCam != null)
+                { // cam might already be deleted...
+                    mobileTiltCam.Enabled = false;
+                }
+            }
+
+            ReplayMode = false;
+            FinishDelayTimer = 1f;
+            PlayerRaceData = null;
+            GhostRaceData = null;
+            if (RaceSession.StartMenuQuick != null)
+            {
+                RaceSession.StartMenuQuick.quickDisable();
+            }
+            RaceSession.Controls.SetPadVisible(false);
+            RaceSession = null;
+            State.GetState<AppState>().MenuActive = true;
+        }
+
+        public override void OnEnable2()
+        {
+            base.OnEnable2();
+
+            SetRunning(true);
+            ConsoleState gui = (ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceRacing");
+            base.SetGui(gui);
+
+            RaceSession = State.GetState<RaceGameState>();
+            if (RaceSession.GetTouchPad() != null && RaceSession.GetTouchPad().IsVisible() && RaceSession.GetTouchPad().UsesTilt())
+            { // enable the tilt camera
+                MobileTiltCam mobileTiltCam = RaceSession.CurrentTrack().WorldRoot.GetComponentInChildren<MobileTiltCam>();
+                if (mobileTiltCam != null && RaceSession.IsLocalGame() == false)
+                {
+                    mobileTiltCam.Enabled = true;
+                }
+            }
+            CheckpointMessageTimer = 0f;
+            FlagMessageTimer = 0f;
+            lastDistance = -1;
+            CountdownTimer = 3.0f;
+
+            timeoutUTC = ((IRaceContext)RaceSession).EndOfLifeTimestamp();
+            float now = AppLog.GetTime();
+            if (timeoutUTC > now + RaceSession.RemainingTimeout())
+            { // in the case the timeout is bigger than our remaining time of play (ok case, but better have it here)
+                timeoutUTC = now + RaceSession.RemainingTimeout();
+            }
+
+            /* set ghost for training if needed */
+            XmlGameUserConfig user = (XmlGameUserConfig)(object)State.GetState<UserConfigState>().Config();
+            if ((int)((IRaceContext)RaceSession).GetRaceType() == 0 && RaceSession.IsLocalGame() == false)
+            { // cleanup old data
+                RaceSession.AddGhost((string)null);
+                var q = from tmpX in user.TrainingGhosts where (tmpX.Track == ((IRaceContext)RaceSession).GetTrack() && tmpX.Weather == ((IRaceContext)RaceSession).GetWeather()) select tmpX.Data;
+                string ghost = q.FirstOrDefault();
+                if (!String.IsNullOrEmpty(ghost))
+                {
+                    RaceSession.AddGhost(ghost);
+                }
+                /* start the race with the ghost */
+                RaceSession.StartRace();
+            }
+            /* Show simulation ghost if needed */
+            if (ReplayMode == false && RaceSession.IsGhostReplay)
+            {
+                RaceSession.InitGhostSimulation();
+            }
+            RaceSession.InitGhostRecording();
+            PlayerRaceData = RaceSession.CurrentTrack().getPlayerSkier();
+            GhostRaceData = !ReplayMode ? RaceSession.GhostGroup : null;
+            RefreshRaceInfo();
+            RaceSession.Controls.SetPadVisible(false);
+            if (RaceSession.StartMenuQuick != null)
+            {
+                RaceSession.StartMenuQuick.quickEnable();
+            }
+
+            if (user.ShowControlHint && RaceSession.IsLocalGame() == false)
+                AddChild<TrainingHintState>();
+        }
+
+        public override void OnBackPressed(ref bool handled)
+        {
+            handled = true;
+            if (RaceSession.IsPaused())
+            {
+                return;
+            }
+            OpenPauseMenu();
+        }
+
+        public override void UpdateRace()
+        {
+            base.UpdateRace();
+            frameDelta = RaceSession.IsPaused() ? 0f : Time.deltaTime;
+            if (Input.GetMouseButtonDown(0) && !RaceSession.IsPaused() && pauseTapArea.Contains(Input.mousePosition))
+            { // did we tap in the pause area?
+                OpenPauseMenu();
+            }
+            else if (RaceSession.IsLocalGame() == false && RaceSession.IsPaused() == false && RaceSession.Controls.RestartPanel.active && Input.GetMouseButtonDown(0) && restartTapArea.Contains(Input.mousePosition))
+            { // did we tap in the restart button
+                Reload();
+            }
+            if (!RaceSession.CurrentTrack().IsStarted())
+            {
+                if (RaceSession.IsPaused() || (!Input.anyKey && !RaceSession.IsLocalGame()))
+                {
+                    return;
+                }
+                HandleStartTap();
+            }
+            if (Application.isEditor)
+            {
+                RaceSession.Controls.UpdateScale();
+                if (RaceSession.IsLocalGame() == false && Input.GetKeyDown(KeyCode.R))
+                {
+                    Reload();
+                }
+            }
+            UpdateTouchPad();
+            ProcessEvents();
+            if (RaceSession == null)
+            {
+                return;
+            }
+            UpdateHud();
+            if (PlayerRaceData != null)
+            {
+                Skier.SkierStatus skierStatus = PlayerRaceData.Status;
+                if (skierStatus == Skier.SkierStatus.FINISHED)
+                {
+                    RaceSession.Controls.SetState(HudController.HudState.FINISHED, GhostRaceData != null, true);
+                    FinishDelayTimer -= frameDelta;
+                    if (FinishDelayTimer <= 0f)
+                    {
+                        Restart();
+                    }
+                }
+            }
+        }
+
+        public void RefreshRaceInfo()
+        {
+            int num = 0;
+            int num2 = 0;
+            if ((int)((IRaceContext)RaceSession).GetRaceType() == 0)
+            {
+                num = PlayerRaceData.raceInfo.FinalTime;
+                if (GhostRaceData != null)
+                {
+                    num2 = GhostRaceData.FinalTime;
+                }
+                if ( num2 > 0)
+                {
+                    num = num2;
+                }
+            }
+            else if (RaceSession.IsLocalGame())
+            {
+                num = PlayerRaceData.raceInfo.FinalTime;
+            }
+            else if (RaceSession.RankingEntries != null && RaceSession.RankingEntries.Count >= 2)
+            {
+                GetRankingCommand.RankingEntry rankingEntry = RaceSession.RankingEntries[0];
+                num2 = rankingEntry.Level;
+                num = RaceSession.RankingEntries[1].Level;
+            }
+            RaceSession.Controls.SetState(HudController.HudState.BEFORE_STARTING, GhostRaceData != null, true);
+            RaceSession.Controls.PlayerText.text = PlayerRaceData.raceInfo.Track.Label + ":" + timePadding + RaceGameState.FormatTime(num);
+            if (GhostRaceData != null)
+            {
+                RaceSession.Controls.GhostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(num2);
+            }
+        }
+
+        protected void Disqualify(RaceDisqualifiedState.DisqualifiedReason reason)
+        {
+            State.GetState<RaceDisqualifiedState>().Reason = reason;
+            ChangeState<RaceDisqualifiedState>();
+        }
+
+        protected virtual void GoToResults()
+        {
+            State.GetState<RaceFinishedState>().PreviousResult = GhostRaceData;
+            if ((int)((IRaceContext)RaceSession).GetRaceType() != 0 && RaceSession.IsLocalGame() == false)
+            {
+                ChangeState<RaceSetupState>();
+                return;
+            }
+            ChangeState<RaceFinishedState>();
+        }
+
+        protected virtual void OpenPauseMenu()
+        {
+            SetRunning(false);
+            if (FindChild((ControlNode node) => (object)node is TrainingHintState) != null)
+            { // hide control hint
+                CloseChild(State.GetState<TrainingHintState>());
+            }
+            State.GetState<AppState>().MenuActive = true;
+            AddChild<RacePauseMenu>();
+        }
+
+
+        /** Measure and output runtime statistics */
+        private void OutputStats()
+        {
+            if (PlayerRaceData == null
+                || RaceSession == null
+                || RaceSession.CurrentTrack() == null
+                || PlayerRaceData.Status == Skier.SkierStatus.BEFORE_START)
+            {
+                return;
+            }
+            IRaceResult status = PlayerRaceData.raceInfo;
+            int trackID = RaceSession.TrackId;
+            int tournamentID = ((IRaceContext)RaceSession).GetTournamentId();
+            int weatherID = (int)((IRaceContext)RaceSession).GetWeather();
+            Magic.Game.Common.User.RaceType type = ((IRaceContext)RaceSession).GetRaceType();
+            float runTime = RaceSession.CurrentTrack().GetRaceClock().GetTime();
+            int result = status.FinalTime <= 0 ? (int)(runTime * 1000.0f) : status.FinalTime; // time in miliseconds 
+            int resultU = status.Distance;
+            int isFinish = 1;
+            int hasGhost = status.FinalTime <= 0 ? 0 : 1;
+            int isDsqualy = 0;
+            int penalties = status.Penalties;
+            int topSpeed = ((RaceData)status).GetTopSpeed();
+            int resultTopSpeed = status.GetTopSpeed();
+            State.GetState<AdTextureCache>().GetServices().Analytics().TrackRace(trackID,
+                                            tournamentID,
+                                            weatherID,
+                                            type,
+                                            result,
+                                            resultU,
+                                            isFinish,
+                                            hasGhost,
+                                            isDsqualy,
+                                            topSpeed,
+                                            resultTopSpeed,
+                                            penalties);
+        }
+
+        public void OnApplicationPause()
+        { // if player pressed the home button, open the pause menu
+            if (RaceSession.IsPaused())
+            {
+                return;
+            }
+            OpenPauseMenu();
+        }
+
+        /* Handle a checkpoint trigger event */
+        protected void ShowCheckpointSplit(CheckpointEvent ev)
+        {
+            if (!RaceSession.Controls.IsVisible)
+            {
+                return;
+            }
+            if (ev.Success)
+            {
+                RaceSession.Controls.SetState(HudController.HudState.PRE_CHECKPOINT, GhostRaceData != null, true);
+                if (GhostRaceData != null && ev.Flag < GhostRaceData.CheckpointTimes.Count)
+                {
+                    int num = GhostRaceData.CheckpointTimes[ev.Flag];
+                    RaceSession.Controls.GhostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(num);
+                }
+            }
+            else
+            {
+                string text = RaceGameState.FormatTime(ev.Time);
+                
+                RaceSession.Controls.PlayerText.text = PlayerRaceData.raceInfo.Track.Label + ":" + timePadding + text;
+                CheckpointMessageTimer = 3f;
+                if (GhostRaceData != null && ev.Flag < GhostRaceData.CheckpointTimes.Count)
+                {
+                    GUIText guitext = RaceSession.Controls.GhostText;
+                    if ((bool)guitext)
+                    {
+                        guitext.text = string.Empty;
+                        int num2 = GhostRaceData.CheckpointTimes[ev.Flag];
+                        int num3 = ev.Time - num2;
+                        guitext.text += RaceGameState.FormatTimeDifference(num3);
+                        RaceSession.Controls.SetState(HudController.HudState.CHECKPOINT, true, num3 >= 0);
+                    }
+                }
+            }
+        }
+
+        /* Handle a collision event */
+        protected void HandleCrash()
+        { // received collision event
+            XmlGameUserConfig user = (XmlGameUserConfig)(object)State.GetState<UserConfigState>().Config();
+            if (user.Vibration)
+            {
+                EditorAssets.Vibrate();
+            }
+            bool rt = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING;
+            bool rt2 = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
+            if ((rt || rt2) && (GetParent() as State) != null)
+            { // in online games we disqualifiy on crash
+                Disqualify(RaceDisqualifiedState.DisqualifiedReason.REASON_CRASH);
+            }
+        }
+
+        /* Finish the race and then go to the results */
+        protected void Restart()
+        {
+            RaceSession.CurrentTrack().FinishRace();
+            GoToResults();
+        }
+
+        /* Handle a flag missed event */
+        protected void HandleFlagMissed(FlagMissedEvent ev)
+        { // received flag missed event
+            bool rt = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING;
+            bool rt2 = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
+            if ((rt || rt2) && (GetParent() as State) != null)
+            { // in online games we disqualifiy on a missed flag
+                Disqualify(RaceDisqualifiedState.DisqualifiedReason.REASON_FLAGMISSED);
+            }
+        }
+
+        protected void HandleFlagPassed(FlagPassedEvent ev)
+        {
+            if (!RaceSession.Controls.IsVisible)
+            {
+                return;
+            }
+            if (ev.Reverse)
+            {
+                lastDistance = (int)ev.Distance;
+                FlagMessageTimer = 0f;
+            }
+            else
+            {
+                FlagMessageTimer = FlagDisplaySeconds;
+            }
+        }
+
+        /* Check and transfer events from racer */
+        protected void ProcessEvents()
+        {
+            PhysicsSkier skier = RaceSession.CurrentTrack().getPlayerSkier();
+            while (skier.collisionEventQueue.Count > 0)
+            {
+                TrackCurveDefaults ev = skier.collisionEventQueue[0];
+                skier.collisionEventQueue.RemoveAt(0);
+                if (ev is CheckpointEvent)
+                { // received checkpoint trigger event then add text
+                    ShowCheckpointSplit(ev as CheckpointEvent);
+                }
+                else if (ev is FlagMissedEvent)
+                { // received flag missed event
+                    HandleFlagMissed(ev as FlagMissedEvent);
+                }
+                else if (ev is FlagPassedEvent)
+                { // received new flag distance
+                    HandleFlagPassed(ev as FlagPassedEvent);
+                }
+                else if (ev is CrashEvent)
+                { // received collision event
+                    HandleCrash();
+                }
+            }
+        }
+
+        protected void HandleStartTap()
+        { // user touched, start the race
+            if (RaceSession.IsLocalGame() == false)
+            {
+                XmlGameUserConfig user = (XmlGameUserConfig)(object)State.GetState<UserConfigState>().Config();
+                user.ShowControlHint = false;
+            }
+            if (FindChild((ControlNode node) => (object)node is TrainingHintState) != null)
+            { // hide control hint
+                CloseChild(State.GetState<TrainingHintState>());
+            }
+            RaceSession.Controls.SetState(HudController.HudState.STARTTAP, GhostRaceData != null, true);
+            RaceSession.CurrentTrack().StartRace();
+        }
+
+        /* Update the hud of the current frame */
+        protected void UpdateHud()
+        {
+            if (!RaceSession.Controls.IsVisible)
+            {
+                return;
+            }
+            UpdateTimerLabel();
+            UpdateCountdown();
+            UpdateSpeedometer();
+            UpdateFlagDistance();
+            UpdateFinishCountDown();
+        }
+
+        protected void UpdateCountdown()
+        {
+            if (GhostRaceData != null && CountdownTimer > 0f)
+            {
+                RaceSession.Controls.SetState(HudController.HudState.STARTING, true, true);
+                int rq = GhostRaceData.FinalTime;
+                GUIText timeCurrent = RaceSession.Controls.GhostText;
+                if (timeCurrent != null)
+                {
+                    timeCurrent.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(rq);
+                }
+            }
+            if (CountdownTimer > 0f)
+            {
+                CountdownTimer -= frameDelta;
+                if (CountdownTimer <= 0f)
+                {
+                    RaceSession.Controls.SetState(HudController.HudState.RACING, true, true);
+                }
+            }
+        }
+
+        private void UpdateFinishCountDown()
+        { // check if we reached our timeout
+            if ((int)((IRaceContext)RaceSession).GetRaceType() == 0 || RaceSession.IsLocalGame())
+            {
+                return;
+            }
+            float num = timeoutUTC - AppLog.GetTime();
+            if (num < 0f)
+            { // the time limit is over
+                State state = GetParent() as State;
+                if ((UnityEngine.Object)state != null)
+                {
+                    State.GetState<RaceDisqualifiedState>().Reason = RaceDisqualifiedState.DisqualifiedReason.REASON_TIMEOUT;
+                    ChangeState<RaceDisqualifiedState>();
+                }
+            }
+            else if (num <= 180f)
+            { // otherwise display counter
+                RaceSession.Controls.OnlineTimePanel.SetActiveRecursively(true);
+                int num2 = (int)num / 60;
+                int num3 = (int)(num - num2 * 60);
+                GUIText timeLeft = RaceSession.Controls.OnlineTimeText;
+                if ((bool)timeLeft)
+                {
+                    timeLeft.text = num2 + ":" + num3.ToString("00");
+                }
+            }
+        }
+
+        protected void UpdateFlagDistance()
+        {
+            if (!RaceSession.Controls.SpeedPanel.active || lastDistance < 0)
+            {
+                return;
+            }
+            if (FlagMessageTimer > 0.0f)
+            {
+                FlagMessageTimer -= frameDelta;
+                if (FlagMessageTimer <= 0f)
+                {
+                    lastDistance = -1;
+                }
+                else
+                {
+                    GUIText text = RaceSession.Controls.SpeedText;
+                    string str = text.text;
+                    text.text = str + "\n" + lastDistance + " m";
+                }
+            }
+            else if (RaceSession.Controls.SpeedPanel.active)
+            {
+                lastDistance = (int)PlayerRaceData.GetDistance();
+                GUIText text = RaceSession.Controls.SpeedText;
+                string str0 = text.text;
+                text.text = str0 + "\n" + lastDistance + " m";
+            }
+        }
+
+        protected void UpdateSpeedometer()
+        {
+            if (RaceSession.Controls.SpeedPanel.active)
+            {
+                int speedometer = (int)(PlayerRaceData.GetSpeed() * 3.6f);
+                RaceSession.Controls.SpeedText.text = speedometer + " km/h";
+            }
+        }
+
+        protected void UpdateTimerLabel()
+        {
+            if (CheckpointMessageTimer > 0f)
+            {
+                CheckpointMessageTimer -= frameDelta;
+                if (CheckpointMessageTimer <= 0f)
+                {
+                    RaceSession.Controls.SetState(HudController.HudState.RACING, GhostRaceData != null, true);
+                }
+            }
+            else
+            {
+                GUIText timeCurrentGhost = RaceSession.Controls.PlayerText;
+                if (timeCurrentGhost != null)
+                {
+                    float b = RaceSession.CurrentTrack().GetRaceClock().GetTime();
+                    b = Mathf.Max(b, 0f);
+                    string str = RaceGameState.FormatSeconds(b);
+                    timeCurrentGhost.text = string.Empty;
+                    if (RaceSession.Controls.CurrentState != HudController.HudState.RACING)
+                    {
+                        timeCurrentGhost.text = timeCurrentGhost.text + PlayerRaceData.raceInfo.Track.Label + ":" + wideTimePadding;
+                    }
+                    timeCurrentGhost.text = timeCurrentGhost.text + str;
+                }
+            }
+        }
+
+        private void Reload()
+        {
+            ChangeState<RaceLoadState>();
+        }
+
+        private void UpdateTouchPad()
+        { // update the steering pad if it is used
+
+            if (RaceSession.GetTouchPad() == null)
+            { // nothing specified
+                return;
+            }
+            if (!RaceSession.GetTouchPad().UsesTilt())
+            {
+                bool pressed = RaceSession.GetTouchPad().Pressed;
+                Vector2 touchStart = RaceSession.GetTouchPad().TouchStart;
+                Vector2 touchPosition = RaceSession.GetTouchPad().TouchPosition;
+                RaceSession.Controls.UpdatePad(pressed, touchStart, touchPosition);
+            }
+        }
+        
+    }
+}

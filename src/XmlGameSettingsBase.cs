@@ -1,0 +1,8 @@
+using System.Xml.Serialization;
+using UnityEngine;
+
+public class XmlGameSettingsBase
+{
+    [XmlAttribute]
+    public string PackageId;
+}

@@ -1,0 +1,10 @@
+using System.Xml;
+using System.Xml.Serialization;
+
+
+[XmlType("ProjectOptionsGame")]
+public class XmlProjectOptionsGame : XmlSection
+{
+  [XmlAttribute]
+  public string Edition;
+}
