@@ -13,7 +13,7 @@ public class ConfigApp
     /// </summary>
     public static void ForceLoad(bool logErrors = true)
     {
-        ConfigManager.get_This().ForceLoad<ConfigApp>("Assets/AppConfig", "AppConfig", null, logErrors);
+        ConfigManager.This.ForceLoad<ConfigApp>("Assets/AppConfig", "AppConfig", null, logErrors);
     }
 
     /// <summary>
@@ -23,12 +23,12 @@ public class ConfigApp
     /// <returns>The setting.</returns>
     public static TType Get<TType>() where TType : XmlSection
     {
-        return ConfigManager.get_This().Get<TType>(typeof(ConfigApp));
+        return ConfigManager.This.Get<TType>(typeof(ConfigApp));
     }
 
     public static bool HasSection<TType>() where TType : XmlSection
     {
-        return ConfigManager.get_This().HasSection<TType>(typeof(ConfigApp));
+        return ConfigManager.This.HasSection<TType>(typeof(ConfigApp));
     }
 
     /// <summary>
@@ -37,7 +37,7 @@ public class ConfigApp
     /// <param name="logErrors">If set to <c>true</c> it logs errors.</param>
     public static void Load(bool logErrors = true)
     {
-        ConfigManager.get_This().Load<ConfigApp>("Assets/AppConfig", "AppConfig", null, logErrors, false);
+        ConfigManager.This.Load<ConfigApp>("Assets/AppConfig", "AppConfig", null, logErrors, false);
     }
 
     /// <summary>
@@ -47,7 +47,7 @@ public class ConfigApp
     /// <param name="logErrors">If set to <c>true</c> it logs errors.</param>
     public static void LoadFromFileSystem(string path, bool logErrors)
     {
-        ConfigManager.get_This().ForceLoad<ConfigApp>(path, null, null, logErrors);
+        ConfigManager.This.ForceLoad<ConfigApp>(path, null, null, logErrors);
     }
 
     #endregion API methods

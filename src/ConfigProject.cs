@@ -22,7 +22,7 @@ public class ConfigProject
     /// </summary>
     public static void ForceLoad(bool logErrors = true)
     {
-        ConfigManager.get_This().ForceLoad<ConfigProject>(ProjectSectionName, null, ProjectFilePath, logErrors);
+        ConfigManager.This.ForceLoad<ConfigProject>(ProjectSectionName, null, ProjectFilePath, logErrors);
     }
 
     /// <summary>
@@ -31,11 +31,11 @@ public class ConfigProject
     /// <returns>The setting.</returns>
     public static TType Get<TType>() where TType : XmlSection
     {
-        ConfigManager.get_This().Load<ConfigProject>(ProjectSectionName, null, ProjectFilePath, false, false);
+        ConfigManager.This.Load<ConfigProject>(ProjectSectionName, null, ProjectFilePath, false, false);
         TType section;
-        if (ConfigManager.get_This().HasSection<TType>(typeof(ConfigProject)))
+        if (ConfigManager.This.HasSection<TType>(typeof(ConfigProject)))
         {
-            section = ConfigManager.get_This().Get<TType>(typeof(ConfigProject));
+            section = ConfigManager.This.Get<TType>(typeof(ConfigProject));
         }
         else
         {
@@ -51,7 +51,7 @@ public class ConfigProject
     /// <param name="section">instance of the section</param>
     public static void Save(XmlSection section)
     {
-        ConfigManager.get_This().Save<ConfigProject>(section);
+        ConfigManager.This.Save<ConfigProject>(section);
     }
 
     #endregion API methods

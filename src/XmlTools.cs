@@ -112,7 +112,7 @@ public class XmlTools
         if (type == null && child.ParentNode != null)
         {
           if (verbatim)
-            b.AppLog.B("LoadXml: skipping xsi:type '" + rootTypeName + "'");
+            b.AppLog.Warning("LoadXml: skipping xsi:type '" + rootTypeName + "'");
           notFoundNodes.Add(child);
         }
       }

@@ -46,7 +46,7 @@ namespace Persistence
 		private static void EncodeAndWrite(byte[] f, FileInfo g)
 		{
 			var h = Encode(f);
-			b.AppLog.A(g.FullName, h);
+			b.AppLog.SaveBytes(g.FullName, h);
 		}
 
 		private static byte[] Encode(byte[] f) { return cipher.A(f, 0); }

@@ -135,7 +135,7 @@ namespace SkiRacing
 
     public class DistancePlane
     {
-        public cc Normal;
+        public Line2d Normal;
 
         public float Offset;
 
@@ -145,25 +145,25 @@ namespace SkiRacing
             this.Offset = other.Offset;
         }
 
-        public DistancePlane(cc normal, float offset)
+        public DistancePlane(Line2d normal, float offset)
         {
             this.Normal = normal;
             this.Offset = offset;
         }
 
-        public DistancePlane(cc normal, cc point)
+        public DistancePlane(Line2d normal, Line2d point)
         {
             this.Normal = normal;
-            this.Offset = cc.B(normal, point);
+            this.Offset = Line2d.B(normal, point);
         }
 
-        public float Distance(cc point)
+        public float Distance(Line2d point)
         {
-            float distance = cc.B(this.Normal, point) - this.Offset;
+            float distance = Line2d.B(this.Normal, point) - this.Offset;
             return distance;
         }
 
-        public int Side(cc point)
+        public int Side(Line2d point)
         {
             float distance = this.Distance(point);
             if (distance < 0f)

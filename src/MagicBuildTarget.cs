@@ -1,0 +1,10 @@
+/// <summary>
+/// Platforms a build is made for.
+/// </summary>
+public enum MagicBuildTarget
+{
+  WebPlayer,
+  WebPlayerStreamed,
+  iPhone,
+  Android
+}

@@ -1,0 +1,8 @@
+namespace Persistence
+{
+	public enum TimeBase
+	{
+		REALTIME,
+		GAMETIME
+	}
+}

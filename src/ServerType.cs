@@ -1,0 +1,7 @@
+/// <summary>
+/// Kinds of server the application talks to.
+/// </summary>
+public enum ServerType
+{
+  GAME
+}

@@ -1,0 +1,79 @@
+using System;
+using GameServer;
+using Network;
+using Xunit;
+
+public class CurveTests
+{
+	const int Frames = 300;
+
+	static float Ramp(int frame)
+	{
+		return frame < 100 ? frame * 0.01f : frame < 200 ? 1f : 1f - (frame - 200) * 0.005f;
+	}
+
+	[Fact]
+	public void FloatCurveIsReducedWrittenAndReadBack()
+	{
+		var curve = new FloatCurve();
+		for (int frame = Frames - 1; frame >= 0; frame--)
+			curve.AddKey(frame, Ramp(frame));
+		new CurveGroup(curve).Simplify(0.001f);
+		Assert.InRange(curve.Diagnostics(), 3, 10);
+
+		foreach (CurveBase.StreamType type in new[] { CurveBase.StreamType.ST_FLOAT, CurveBase.StreamType.ST_HALF })
+		{
+			var buffer = new byte[curve.GetSize(type, true)];
+			int offset = 0;
+			curve.WriteDeltas(ref buffer, ref offset);
+			curve.Write(ref buffer, ref offset, type);
+			Assert.Equal(buffer.Length, offset);
+
+			var read = new FloatCurve();
+			read.ReadStream(buffer, 0, curve.Diagnostics(), curve.Diagnostics(), type);
+			Assert.Equal(curve.Diagnostics(), read.Diagnostics());
+			Assert.Equal(Frames - 1, read.LastFrame());
+			for (int frame = 0; frame < Frames; frame++)
+			{
+				Assert.Equal(curve.IsFlagged(frame), read.IsFlagged(frame), 0.001f);
+				Assert.Equal(Ramp(frame), read.IsFlagged(frame), 0.02f);
+			}
+		}
+	}
+
+	[Fact]
+	public void VectorAndByteCurvesKeepTheirFramesAligned()
+	{
+		var rotation = new VectorCurve();
+		var state = new ByteCurve();
+		for (int frame = 0; frame < Frames; frame++)
+		{
+			float angle = Ramp(frame);
+			rotation.AddKey(frame, new Float4(0f, (float)Math.Sin(angle / 2), 0f, (float)Math.Cos(angle / 2)));
+			state.AddKey(frame, (byte)(frame < 150 ? 1 : 2));
+		}
+		new CurveGroup(new CurveBase[] { rotation, state }).Simplify(0.001f);
+		Assert.Equal(rotation.Diagnostics(), state.Diagnostics());
+		Assert.True(rotation.Diagnostics() < Frames / 10);
+
+		var buffer = new byte[rotation.GetSize(CurveBase.StreamType.ST_HALF, true) + state.GetSize(CurveBase.StreamType.ST_BYTE, false)];
+		int offset = 0;
+		rotation.WriteDeltas(ref buffer, ref offset);
+		rotation.Write(ref buffer, ref offset, CurveBase.StreamType.ST_HALF);
+		state.Write(ref buffer, ref offset, CurveBase.StreamType.ST_BYTE);
+		Assert.Equal(buffer.Length, offset);
+
+		int count = rotation.Diagnostics();
+		var readRotation = new VectorCurve();
+		var readState = new ByteCurve();
+		readRotation.ReadStream(buffer, 0, count, count, CurveBase.StreamType.ST_HALF);
+		readState.ReadStream(buffer, 0, count * 9, count, CurveBase.StreamType.ST_BYTE);
+		for (int frame = 1; frame < Frames; frame++)
+		{
+			float angle = Ramp(frame);
+			Assert.Equal(rotation.IsFlagged(frame).OY, readRotation.IsFlagged(frame).OY, 0.001f);
+			Assert.Equal((float)Math.Sin(angle / 2), readRotation.IsFlagged(frame).OY, 0.02f);
+			Assert.Equal(frame < 150 ? 1 : 2, readState.IsFlagged(frame));
+		}
+	}
+}
