@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
+using b;
 
 [RequireComponent (typeof(MaterialSwitcher))]
 public class DressCustomizer : MonoBehaviour

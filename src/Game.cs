@@ -3,24 +3,48 @@ using Magic;
 using Magic.Gui;
 using Magic.Gui.Unity;
 using Magic.Gui.Unity.Controls;
-using Magic.Gui.Unity.Graphics;
 using Magic.Gui.Unity.Reader;
-using Magic.Http;
-using Magic.Http.Unity;
 using Magic.Game;
 using Magic.Game.Common;
-using Magic.Game.Common.Data;
 using Magic.Game.Common.Profile;
-using Magic.Game.Common.Serialization.Xml;
-using Magic.Game.States;
-using Magic.Game.States.Major;
-using Magic.Game.States.Minor;
-using Magic.Unity;
-using Magic.Unity.Css;
-using Magic.Unity.Input;
-using Magic.Unity.Serialization.Xml;
 using Network;
 
+using App.AssetBundles;
+using Client.Screens;
+using GameServer;
+using SkiRacing;
+
+/// <summary>
+/// The root state: loads the app config, registers the game's screens, keeps the settings,
+/// sets the edition and its language, runs the start steps and then opens the menu.
+/// </summary>
 public class Game : PersistenceState
 {
+  public override void OnEnable2()
+  {
+    base.OnEnable2();
+    ConfigApp.Load();
+    Register<ModeMenu, ModeGameMenu>();
+    Register<MainMenu, DressColorState>();
+
+    AddChild<EditionSettings>();
+    AddChild<UserConfigState>();
+    AddChild<ProfileController>();
+    var editions = ((XmlGameSettings)GetState<EditionSettings>().GameSettings).Editions;
+    GetState<EditionSettings>().SetEdition(editions[0]);
+    AddChild<GameEditionChooserState>();
+  }
+
+  public override void OnChildClosed(ControlNode node)
+  {
+    base.OnChildClosed(node);
+    if (node is BootStepState)
+    {
+      var user = GetState<UserConfigState>().Config();
+      if (user.Language == null)
+        user.Language = GetState<EditionSettings>().Edition.Languages[0];
+      Save();
+      AddChild<ModeMenu>();
+    }
+  }
 }

@@ -6,5 +6,6 @@ public enum MagicBuildTarget
   WebPlayer,
   WebPlayerStreamed,
   iPhone,
-  Android
+  Android,
+  StandaloneLinux
 }

@@ -8,7 +8,6 @@ using b;
 using Client.Screens;
 using GameServer;
 using Magic;
-using Magic.Core;
 using Magic.Gui.Unity;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
@@ -90,7 +89,7 @@ public class ModeMenu : State
     SendEvent("SetAdTextures", new AdTextureBinding(State.GetState< AdTextureCache >().AdTexture));
 	}
 
-	public override void OnEvent(Object obj, ref Boolean consumed)
+	public override void OnEvent(object obj, ref Boolean consumed)
   {
 		if (obj is ProfileController.ProfileChangedSignal)
     {

@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 [XmlType("AppSectionBundles")]
 public class XmlAppSectionBundles : XmlSection
 {
-  [XmlArray, XmlArrayItem(typeof(XmlAppAssetBundle))]
+  [XmlArray, XmlArrayItem(typeof(XmlAppAssetBundle)), XmlArrayItem(typeof(XmlAppSceneBundle))]
   public XmlAppBundle[] Bundles;
 
   public XmlAppBundle GetBundle(MagicBuildTarget buildTarget, string bundleId)

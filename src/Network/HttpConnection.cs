@@ -86,7 +86,7 @@ namespace Network
         {
             if (request != null)
             {
-                if (request.GetError() != null)
+                if (request.Error() != null)
                 {
                     if (retryCount < 5)
                     {
@@ -119,18 +119,18 @@ namespace Network
         {
             if (request != null)
             {
-                if (request.GetError() != null)
+                if (request.Error() != null)
                 {
                     if (!receiveErrorLogged)
                     {
                         receiveErrorLogged = true;
-                        AppLog.Warning(LogCat.NETWORK, "ConnectionHTTP.Receive: " + request.GetError(), (UnityEngine.Object)null);
+                        AppLog.Warning(LogCat.NETWORK, "ConnectionHTTP.Receive: " + request.Error(), (UnityEngine.Object)null);
                     }
                 }
                 else if (request.IsDone())
                 {
                     receiveErrorLogged = false;
-                    byte[] result = request.GetBytes();
+                    byte[] result = request.Bytes();
                     request = null;
                     pendingQuery = string.Empty;
                     pendingData = null;

@@ -40,7 +40,7 @@ namespace Network
                 }
                 if (command.Connection.IsActive())
                 {
-                    command.Connection.OnMessage(command);
+                    command.Connection.OnCommandCompleted(command);
                 }
                 else
                 {

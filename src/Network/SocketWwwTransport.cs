@@ -39,7 +39,7 @@ namespace Network
 		private UriBuilder uriBuilder;
 		
 		[global::System.Runtime.CompilerServices.SpecialName]
-		public byte[] Body()
+		public byte[] Bytes()
 		{
 			return body;
 		}

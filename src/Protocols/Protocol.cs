@@ -1,6 +1,5 @@
 using System;
 
-using State = global::State;
 
 namespace Protocols
 {

@@ -2,14 +2,7 @@ using System;
 using Magic;
 using Magic.Gui.Unity;
 using Magic.Gui.Unity.Controls;
-using Magic.Game.Common.Data;
 using Magic.Game.Common.Profile;
-using Magic.Game.States.Major;
-using Magic.Game.States.Minor;
-using Magic.Game.States.Minor.Components;
-using Magic.Game.States.Minor.Rest;
-using Magic.Game.States.Minor.Rest.Minor;
-using Magic.Unity;
 using UnityEngine;
 using Client.Screens;
 using GameServer;
@@ -85,7 +78,7 @@ namespace SkiRacing
 		public override void OnEvent(object evt_r, ref bool stop_b)
 		{
 			PropertyReference reference = evt_r as PropertyReference;
-			if (reference != null && reference.Kind == EventType.MouseDown)
+			if (reference != null && reference.Kind == Property.APPEARANCE)
 			{
 				State.GetState<ModeGameMenu>().LoadDressColor();
 			}

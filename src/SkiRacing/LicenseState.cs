@@ -2,10 +2,6 @@ using Magic;
 using Magic.Gui.Unity;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
-using Magic.Game.States.Major;
-using Magic.Game.States.Minor;
-using Magic.Unity;
-using Magic.Unity.Input;
 using b;
 using Client.Screens;
 

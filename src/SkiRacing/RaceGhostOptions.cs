@@ -54,9 +54,9 @@ namespace SkiRacing
                 if (CanvasOnline.Visible)
                 {
                     userConfig.GhostMode = ghostMode.ToString();
-                    userConfig.GhostParam = ((TextInput.Visible == false) ? (string.Empty) : (((TextControl)TextInput).Caption()));
+                    userConfig.GhostParam = ((TextInput.Visible == false) ? (string.Empty) : (((TextControl)TextInput).Caption));
                     raceState.GhostMode = ghostMode;
-                    raceState.GhostParam = ((TextInput.Visible == false) ? (string.Empty) : (((TextControl)TextInput).Caption()));
+                    raceState.GhostParam = ((TextInput.Visible == false) ? (string.Empty) : (((TextControl)TextInput).Caption));
                 }
                 raceState.ShowGhost = showGhost;
                 State.GetState<UserConfigState>().Save();
@@ -124,9 +124,9 @@ namespace SkiRacing
         public override void OnUpdate2()
         {
             base.OnUpdate2();
-            if ((lastInput != ((TextControl)TextInput).Caption()))
+            if ((lastInput != ((TextControl)TextInput).Caption))
             {
-                lastInput = ((TextControl)TextInput).Caption();
+                lastInput = ((TextControl)TextInput).Caption;
                 ButtonReplay.SetEnabled(((TextInput.Visible == false) || (IsInputValid() == true)));
             }
         }
@@ -170,7 +170,7 @@ namespace SkiRacing
         {
             if ((aPressedButton == ButtonReplay))
             {
-                State.GetState<StateNetworkTransfer>().AddCommand(new GetGhostCommand((State)null, ghostMode, ((TextControl)TextInput).Caption(), raceState.Track, (int)((IRaceContext)raceState).GetWeather()));
+                State.GetState<StateNetworkTransfer>().AddCommand(new GetGhostCommand((State)null, ghostMode, ((TextControl)TextInput).Caption, raceState.Track, (int)((IRaceContext)raceState).GetWeather()));
                 AddChild<StateNetworkTransfer>();
 
                 return;
@@ -210,7 +210,7 @@ namespace SkiRacing
 
         bool IsInputValid()
         {
-            return TextInput.Caption() && ((ghostMode != GetGhostCommand.GhostModes.TIME) || (Regex.IsMatch(((TextControl)TextInput).Caption(), "^\\d{0,2}:\\d{0,2}\\.\\d{0,1}$")));
+            return TextInput.IsValid() && ((ghostMode != GetGhostCommand.GhostModes.TIME) || (Regex.IsMatch(((TextControl)TextInput).Caption, "^\\d{0,2}:\\d{0,2}\\.\\d{0,1}$")));
         }
 
         void UpdateShowGhostLabel()

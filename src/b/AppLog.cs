@@ -1,51 +1,76 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using UnityEngine;
 
 namespace b
 {
   /// <summary>
-  /// Logging, the real time clock and file access of the application.
+  /// Logging, the real time clock, files and facts of the running application.
   /// </summary>
   public static class AppLog
   {
     static readonly Stopwatch clock = Stopwatch.StartNew();
+    static readonly Dictionary<string, GameObject> switchedObjects = new Dictionary<string, GameObject>();
 
     /// <summary>Developer mode of a developer's build: off in this one.</summary>
     public static bool UseDev { get { return false; } }
+    public static bool kc { get { return false; } }
+    public static bool AllowAllTracksAndNoLockOut { get { return false; } }
+    public static bool ForceDressFeature { get { return false; } }
+    public static bool HaveHtmlDebug { get { return false; } }
+    /// <summary>Bundles a developer's build makes fail on purpose: none.</summary>
+    public static readonly string[] ke = new string[0];
 
-    public static void Log(LogCat cat, string message, UnityEngine.Object context = null)
-    {
-      Write("INFO", cat + ": " + message);
-    }
+    // logging
 
-    public static void Error(string message, UnityEngine.Object context = null)
-    {
-      Write("ERROR", message);
-    }
-
-    public static void Error(string message, Exception ex, UnityEngine.Object context = null)
-    {
-      Write("ERROR", message + ": " + ex);
-    }
-
-    public static void Warning(string message)
-    {
-      Write("WARNING", message);
-    }
-
-    public static void A(string message, UnityEngine.Object context = null) { Error(message, context); }
-
-    public static void A(string message, Exception ex, UnityEngine.Object context = null) { Error(message, ex, context); }
-
+    public static void Log(LogCat cat, string message, UnityEngine.Object context = null) { Write("INFO", cat + ": " + message); }
+    public static void Log(string message, UnityEngine.Object context = null) { Write("INFO", message); }
+    public static void Info(LogCat cat, string message, UnityEngine.Object context = null) { Log(cat, message, context); }
     public static void a(LogCat cat, string message, UnityEngine.Object context = null) { Log(cat, message, context); }
+    public static void a(string message, UnityEngine.Object context = null) { Log(message, context); }
 
-    /// <summary>Asserts the condition.</summary>
+    public static void Warning(string message) { Write("WARNING", message); }
+    public static void Warning(LogCat cat, string message, UnityEngine.Object context = null) { Write("WARNING", cat + ": " + message); }
+    public static void warning(LogCat cat, string message) { Warning(cat, message); }
+    public static void Warn(string message, UnityEngine.Object context) { Warning(message); }
+    public static void notice(string message) { Warning(message); }
+    public static void notice(LogCat cat, string message) { Warning(cat, message); }
+    public static void B(string message, UnityEngine.Object context) { Warning(message); }
+    public static void B(LogCat cat, string message, UnityEngine.Object context) { Warning(cat, message); }
+    public static void e(string message) { Warning(message); }
+
+    public static void Error(string message, UnityEngine.Object context = null) { Write("ERROR", message); }
+    public static void Error(string message, Exception ex, UnityEngine.Object context = null) { Write("ERROR", message + ": " + ex); }
+    public static void LogError(string message, UnityEngine.Object context) { Error(message, context); }
+    public static void Print(LogCat cat, string message, UnityEngine.Object context) { Error(cat + ": " + message, context); }
+    public static void A(string message, UnityEngine.Object context = null) { Error(message, context); }
+    public static void A(string message, Exception ex, UnityEngine.Object context = null) { Error(message, ex, context); }
+    public static void A(LogCat cat, string message, UnityEngine.Object context = null) { Error(cat + ": " + message, context); }
+    public static void A(LogCat cat, string message, Exception ex, UnityEngine.Object context) { Error(cat + ": " + message, ex, context); }
+
+    /// <summary>Logs that the application can't go on.</summary>
+    public static void F() { Error("fatal error"); }
+
+    public static void Assert(bool condition, string message = null) { A(condition, message); }
+
     public static void A(bool condition, string message = null)
     {
       if (!condition)
         Error("Assertion failed" + (message == null ? "" : ": " + message));
     }
+
+    static void Write(string level, string message)
+    {
+      Console.Error.WriteLine(level + " " + message);
+    }
+
+    // values
 
     /// <summary>Parses an integer in the given radix; returns the default when the text is no number.</summary>
     public static int A(string text, int defaultValue, int radix)
@@ -60,11 +85,91 @@ namespace b
       }
     }
 
-    /// <summary>Real time in seconds since the start.</summary>
-    public static double E()
+    public static bool ParseEnum<T>(string text, ref T value, bool ignoreCase = true) where T : struct
     {
-      return clock.Elapsed.TotalSeconds;
+      T parsed;
+      if (!Enum.TryParse(text, ignoreCase, out parsed))
+        return false;
+      value = parsed;
+      return true;
     }
+
+    /// <summary>Hash a password is sent and kept as.</summary>
+    public static string GetStringIdentifierChecksum(string text)
+    {
+      return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text ?? string.Empty))).ToLowerInvariant();
+    }
+
+    public static string B(string text) { return GetStringIdentifierChecksum(text); }
+
+    /// <summary>Colour of the hue (degrees), saturation and value.</summary>
+    public static Color HsvToColor(float hue, float saturation, float value)
+    {
+      float h = (hue % 360f + 360f) % 360f / 60f;
+      float c = value * saturation, x = c * (1f - Math.Abs(h % 2f - 1f)), m = value - c;
+      int sector = (int)h;
+      float r = sector == 0 || sector == 5 ? c : sector == 1 || sector == 4 ? x : 0f;
+      float g = sector == 1 || sector == 2 ? c : sector == 0 || sector == 3 ? x : 0f;
+      float b = sector == 3 || sector == 4 ? c : sector == 2 || sector == 5 ? x : 0f;
+      return new Color(r + m, g + m, b + m);
+    }
+
+    // time
+
+    /// <summary>Real time in seconds since the start.</summary>
+    public static float E()
+    {
+      return (float)clock.Elapsed.TotalSeconds;
+    }
+
+    public static float GetTime()
+    {
+      return E();
+    }
+
+    // platform
+
+    public static MagicPlatform GetPlatform() { return MagicPlatform.DESKTOP; }
+    public static MagicPlatform d() { return GetPlatform(); }
+    public static MagicBuildTarget GetBuildTarget() { return MagicBuildTarget.StandaloneLinux; }
+    public static MagicBuildTarget B() { return GetBuildTarget(); }
+    public static string GetCountry() { return RegionInfo.CurrentRegion.TwoLetterISORegionName; }
+    public static string GetDataPath() { return Application.dataPath; }
+
+    /// <summary>Whether the player is an OS X application bundle (its data lies one folder deeper).</summary>
+    public static bool a() { return Application.platform == RuntimePlatform.OSXPlayer; }
+
+    /// <summary>Whether scenes are loaded blocking rather than asynchronously.</summary>
+    public static bool D() { return false; }
+
+    /// <summary>Whether missing font files are expected (the editor has no font bundle).</summary>
+    public static bool c() { return Application.isEditor; }
+
+    /// <summary>The installation's id, made once and kept in the PlayerPrefs.</summary>
+    public static string C()
+    {
+      string id = PlayerPrefs.GetString("InstallationId", null);
+      if (id == null)
+        PlayerPrefs.SetString("InstallationId", id = Guid.NewGuid().ToString("N"));
+      return id;
+    }
+
+    public static void Exit()
+    {
+      Application.Quit();
+    }
+
+    /// <summary>Shows or hides the scene object of that name.</summary>
+    public static void SetObjectActive(string name, bool active)
+    {
+      GameObject go;
+      if (!switchedObjects.TryGetValue(name, out go) || !go)
+        switchedObjects[name] = go = GameObject.Find(name);
+      if (go)
+        go.SetActiveRecursively(active);
+    }
+
+    // files
 
     /// <summary>Reads a text file; null when it can't be read.</summary>
     public static string F(string path)
@@ -72,14 +177,15 @@ namespace b
       return File.Exists(path) ? File.ReadAllText(path) : null;
     }
 
+    /// <summary>The files below the folder.</summary>
+    public static IEnumerable<string> d(string folder)
+    {
+      return Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Replace('\\', '/'));
+    }
+
     public static void SaveBytes(string path, byte[] data)
     {
       File.WriteAllBytes(path, data);
-    }
-
-    static void Write(string level, string message)
-    {
-      Console.Error.WriteLine(level + " " + message);
     }
   }
 }

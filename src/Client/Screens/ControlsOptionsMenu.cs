@@ -1,5 +1,4 @@
 using Magic;
-using Magic.Core;
 using Magic.Gui.Unity;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;

@@ -63,7 +63,7 @@ namespace Client.Screens
             }
         }
 
-        public override void ConsumeBackPress(ref bool k)
+        public override void OnBackPressed(ref bool k)
         {
             k = true;
             if (CanvasCancelLoading.st && ButtonCancelLoading != null && ButtonCancelLoading.st && ButtonCancelLoading.d())

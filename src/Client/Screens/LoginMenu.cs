@@ -5,7 +5,6 @@ using System;
 using b;
 using GameServer;
 using Magic;
-using Magic.Core;
 using Magic.Gui.Unity;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
@@ -176,7 +175,7 @@ namespace Client.Screens
       base.OnUpdate2();
       if (this.ButtonNext != null)
       {
-        this.ButtonNext.IsActive = this.TextInputPassword.Caption() && this.TextInputNickname.Caption();
+        this.ButtonNext.IsActive = this.TextInputPassword.IsValid() && this.TextInputNickname.IsValid();
       }
     }
 
@@ -197,7 +196,7 @@ namespace Client.Screens
 
     private void ShowProfileSelection(Button obj)
     {
-      if (((TextControl)this.TextInputNickname).Caption().Equals("blubb01") && String.IsNullOrEmpty(((TextControl)this.TextInputPassword).Caption()))
+      if (((TextControl)this.TextInputNickname).Caption.Equals("blubb01") && String.IsNullOrEmpty(((TextControl)this.TextInputPassword).Caption))
       {
         AppLog.SaveBytes(AppLog.GetDataPath() + "/TestUpdateServer", new byte[1]);
         Application.Quit();
@@ -216,9 +215,9 @@ namespace Client.Screens
 
     private void ShowToSelectionBeforeChoosingDevice(Button obj)
     {
-      String password = AppLog.GetStringIdentifierChecksum(((TextControl)this.TextInputPassword).Caption());
+      String password = AppLog.GetStringIdentifierChecksum(((TextControl)this.TextInputPassword).Caption);
       
-      State.GetState< StateNetworkTransfer >().AddCredentialsLogin(((TextControl)this.TextInputNickname).Caption(), password);
+      State.GetState< StateNetworkTransfer >().AddCredentialsLogin(((TextControl)this.TextInputNickname).Caption, password);
       this.AddChild< StateNetworkTransfer >();
     }
 

@@ -21,7 +21,7 @@ namespace Client.Screens
             base.OnEnable2();
         }
 
-        public override void ConsumeBackPress(ref bool k)
+        public override void OnBackPressed(ref bool k)
         {
             k = true;
         }

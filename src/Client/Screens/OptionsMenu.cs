@@ -2,7 +2,6 @@ using System;
 
 using b;
 using Magic;
-using Magic.Core;
 using Magic.Gui.Unity;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;

@@ -29,7 +29,7 @@ namespace Client.Screens
         {
             this.lq = true;
             this.a(GuiReader.LoadGui("StateMenuProfileDelete"));
-            this.Text.SetText(string.Format(this.Text.Caption(), State.GetState<ProfileController>().Config().Player.Nickname));
+            this.Text.SetText(string.Format(this.Text.Caption, State.GetState<ProfileController>().Config().Player.Nickname));
             this.ButtonCancel.sh = new System.Action<Button>(this.OnCancelClicked);
             this.ButtonDelete.sh = new System.Action<Button>(this.OnDeleteClicked);
         }

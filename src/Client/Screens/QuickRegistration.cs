@@ -11,9 +11,9 @@ namespace Client.Screens {
             base.OnSubmit();
             Magic.Game.Common.User.XmlUserConfig userConfig = State.GetState<UserConfigState>().Config();
             RegisterData registerData = new RegisterData() {
-                Nick = ((TextControl)this.TextInputNickname).Caption(),
-                Password = AppLog.B(((TextControl)this.TextInputPassword).Caption()),
-                Email = ((TextControl)this.TextInputEmail).Caption(),
+                Nick = ((TextControl)this.TextInputNickname).Caption,
+                Password = AppLog.B(((TextControl)this.TextInputPassword).Caption),
+                Email = ((TextControl)this.TextInputEmail).Caption,
                 Location = new int?(1),
                 ClientEdition = State.GetState<EditionSettings>().Edition.Id,
                 Language = userConfig.Language,

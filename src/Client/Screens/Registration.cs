@@ -50,7 +50,7 @@ namespace Client.Screens
             {
                 if (transfer.HasRegisterCommand() || transfer.GetCommand<SetRegisterDataRequest>() != null)
                 {
-                    State.GetState<StateNetworkTransfer>().AddCredentialsLogin(((TextControl)this.TextInputNickname).Caption(), AppLog.B(((TextControl)this.TextInputPassword).Caption()));
+                    State.GetState<StateNetworkTransfer>().AddCredentialsLogin(((TextControl)this.TextInputNickname).Caption, AppLog.B(((TextControl)this.TextInputPassword).Caption));
                     this.AddChild<StateNetworkTransfer>();
                     return;
                 }
@@ -122,13 +122,13 @@ namespace Client.Screens
         {
             bool passwordValid;
             base.ValidateInputs();
-            bool flag = this.TextInputNickname.Caption();
+            bool flag = this.TextInputNickname.IsValid();
             this.LabelNicknameD.SetTextColor(!flag ? errorColor : validColor);
-            bool flag2 = this.TextInputPassword.Caption();
+            bool flag2 = this.TextInputPassword.IsValid();
             this.LabelPasswordD.SetTextColor(!flag2 ? errorColor : validColor);
-            bool flag3 = this.TextInputConfirm.Caption() && (((TextControl)this.TextInputPassword).Caption() == ((TextControl)this.TextInputConfirm).Caption());
+            bool flag3 = this.TextInputConfirm.IsValid() && (((TextControl)this.TextInputPassword).Caption == ((TextControl)this.TextInputConfirm).Caption);
             this.LabelConfirmD.SetTextColor(!flag3 ? errorColor : validColor);
-            bool flag4 = this.TextInputEmail.Caption();
+            bool flag4 = this.TextInputEmail.IsValid();
             this.LabelEmailD.SetTextColor(!flag4 ? errorColor : validColor);
             if ((this.CanvasInputVisible != null) && this.CanvasInputVisible.st)
             {

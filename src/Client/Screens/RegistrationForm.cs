@@ -54,20 +54,20 @@ namespace Client.Screens {
             base.OnSubmit();
             Magic.Game.Common.User.XmlUserConfig userConfig = State.GetState<UserConfigState>().Config();
             RegisterData registerData = new RegisterData() {
-                Nick = ((TextControl)this.TextInputNickname).Caption(),
-                Password = AppLog.B(((TextControl)this.TextInputPassword).Caption()),
-                Email = ((TextControl)this.TextInputEmail).Caption(),
-                FirstName = ((TextControl)this.TextInputName).Caption(),
-                LastName = ((TextControl)this.TextInputLastName).Caption(),
-                Day = ((TextControl)this.TextInputBirthDay).Caption(),
-                Month = ((TextControl)this.TextInputBirthMonth).Caption(),
-                Year = ((TextControl)this.TextInputBirthYear).Caption(),
+                Nick = ((TextControl)this.TextInputNickname).Caption,
+                Password = AppLog.B(((TextControl)this.TextInputPassword).Caption),
+                Email = ((TextControl)this.TextInputEmail).Caption,
+                FirstName = ((TextControl)this.TextInputName).Caption,
+                LastName = ((TextControl)this.TextInputLastName).Caption,
+                Day = ((TextControl)this.TextInputBirthDay).Caption,
+                Month = ((TextControl)this.TextInputBirthMonth).Caption,
+                Year = ((TextControl)this.TextInputBirthYear).Caption,
                 CountryId = new int?(Convert.ToInt32(this.countryList[this.selectedCountryIndex].Key.Replace("Country", string.Empty))),
-                Street = ((TextControl)this.TextInputStreet).Caption(),
-                StreetNumber = ((TextControl)this.TextInputNr).Caption(),
-                Place = ((TextControl)this.TextInputPlace).Caption(),
-                ZipCode = ((TextControl)this.TextInputPostcode).Caption(),
-                Male = new bool?(this.RadioButtonGenderM.Caption()),
+                Street = ((TextControl)this.TextInputStreet).Caption,
+                StreetNumber = ((TextControl)this.TextInputNr).Caption,
+                Place = ((TextControl)this.TextInputPlace).Caption,
+                ZipCode = ((TextControl)this.TextInputPostcode).Caption,
+                Male = new bool?(this.RadioButtonGenderM.Selected),
                 Location = new int?(1),
                 ClientEdition = State.GetState<EditionSettings>().Edition.Id,
                 Language = userConfig.Language,
@@ -92,8 +92,8 @@ namespace Client.Screens {
                     ((TextControl)this.TextInputName).SetText(command.Email);
                     ((TextControl)this.TextInputLastName).SetText(command.Country);
                     ((TextControl)this.TextInputEmail).SetText(command.Code);
-                    this.RadioButtonGenderM.Selected(command.IsReturning);
-                    this.RadioButtonGenderF.Selected(!command.IsReturning);
+                    this.RadioButtonGenderM.Selected = command.IsReturning;
+                    this.RadioButtonGenderF.Selected = !command.IsReturning;
                     ((TextControl)this.TextInputBirthDay).SetText(command.RegisterDate.Day.ToString());
                     ((TextControl)this.TextInputBirthMonth).SetText(command.RegisterDate.Month.ToString());
                     ((TextControl)this.TextInputBirthYear).SetText(command.RegisterDate.Year.ToString());
@@ -101,7 +101,7 @@ namespace Client.Screens {
                     ((TextControl)this.TextInputNr).SetText(command.Newsletter);
                     ((TextControl)this.TextInputPlace).SetText(command.Consent);
                     ((TextControl)this.TextInputPostcode).SetText(command.Gender);
-                    ((TextControl)this.TextInputPassword).SetText(((TextControl)State.GetState<LoginMenu>().TextInputPassword).Caption());
+                    ((TextControl)this.TextInputPassword).SetText(((TextControl)State.GetState<LoginMenu>().TextInputPassword).Caption);
                     for (int i = 0; i < this.countryList.Count; i++) {
                         KeyValuePair<string, string> entry = this.countryList[i];
                         if (entry.Key == "Country" + command.Name) {
@@ -155,26 +155,26 @@ namespace Client.Screens {
             if (AppLog.kc && Input.anyKey && Input.inputString == "#") {
                 this.FillDevDefaults();
             }
-            bool nameValid = this.TextInputName.Caption();
+            bool nameValid = this.TextInputName.IsValid();
             ((TextControl)this.LabelNameD).SetTextColor(!nameValid ? Registration.errorColor : Registration.validColor);
-            bool lastNameValid = this.TextInputLastName.Caption();
+            bool lastNameValid = this.TextInputLastName.IsValid();
             ((TextControl)this.LabelLastNameD).SetTextColor(!lastNameValid ? Registration.errorColor : Registration.validColor);
             DateTime birthDate;
-            bool birthDateValid = this.TextInputBirthDay.Caption() && this.TextInputBirthMonth.Caption() && this.TextInputBirthYear.Caption() &&
+            bool birthDateValid = this.TextInputBirthDay.IsValid() && this.TextInputBirthMonth.IsValid() && this.TextInputBirthYear.IsValid() &&
                          DateTime.TryParseExact(
-                             ((TextControl)this.TextInputBirthDay).Caption() + "." + ((TextControl)this.TextInputBirthMonth).Caption() + "." +
-                             ((TextControl)this.TextInputBirthYear).Caption(), "d.M.yyyy", RegistrationForm.birthDateCulture, DateTimeStyles.None
+                             ((TextControl)this.TextInputBirthDay).Caption + "." + ((TextControl)this.TextInputBirthMonth).Caption + "." +
+                             ((TextControl)this.TextInputBirthYear).Caption, "d.M.yyyy", RegistrationForm.birthDateCulture, DateTimeStyles.None
                              , out birthDate) && birthDate < DateTime.Now && birthDate > RegistrationForm.minBirthDate;
             ((TextControl)this.LabelBirthDate).SetTextColor(!birthDateValid ? Registration.errorColor : Registration.validColor);
-            bool genderValid = this.RadioButtonGenderF.Caption() || this.RadioButtonGenderM.Caption();
+            bool genderValid = this.RadioButtonGenderF.Selected || this.RadioButtonGenderM.Selected;
             ((TextControl)this.LabelGender).SetTextColor(!genderValid ? Registration.errorColor : Registration.validColor);
-            bool streetValid = this.TextInputStreet.Caption();
+            bool streetValid = this.TextInputStreet.IsValid();
             ((TextControl)this.LabelStreetD).SetTextColor(!streetValid ? Registration.errorColor : Registration.validColor);
-            bool numberValid = this.TextInputNr.Caption();
+            bool numberValid = this.TextInputNr.IsValid();
             ((TextControl)this.LabelNrD).SetTextColor(!numberValid ? Registration.errorColor : Registration.validColor);
-            bool placeValid = this.TextInputPlace.Caption();
+            bool placeValid = this.TextInputPlace.IsValid();
             ((TextControl)this.LabelPlaceD).SetTextColor(!placeValid ? Registration.errorColor : Registration.validColor);
-            bool postcodeValid = this.TextInputPostcode.Caption();
+            bool postcodeValid = this.TextInputPostcode.IsValid();
             ((TextControl)this.LabelPostcodeD).SetTextColor(!postcodeValid ? Registration.errorColor : Registration.validColor);
             this.ButtonNext.a(this.ButtonNext.d() && nameValid && lastNameValid && birthDateValid && genderValid && streetValid && numberValid && placeValid && postcodeValid);
         }
@@ -192,8 +192,8 @@ namespace Client.Screens {
             this.FillIfEmpty(this.TextInputName, "123456");
             this.FillIfEmpty(this.TextInputLastName, "123456");
             this.FillIfEmpty(this.TextInputEmail, "123456@mail.example");
-            if (!this.RadioButtonGenderM.Caption() && !this.RadioButtonGenderF.Caption()) {
-                this.RadioButtonGenderM.Selected(true);
+            if (!this.RadioButtonGenderM.Selected && !this.RadioButtonGenderF.Selected) {
+                this.RadioButtonGenderM.Selected = true;
             }
             this.FillIfEmpty(this.TextInputBirthDay, "1");
             this.FillIfEmpty(this.TextInputBirthMonth, "1");
@@ -205,7 +205,7 @@ namespace Client.Screens {
         }
 
         private void FillIfEmpty(TextControl textControl, string value) {
-            if (string.IsNullOrEmpty(textControl.Caption())) {
+            if (string.IsNullOrEmpty(textControl.Caption)) {
                 textControl.SetText(value);
             }
         }

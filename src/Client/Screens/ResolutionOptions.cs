@@ -22,7 +22,7 @@ namespace Client.Screens
         public override void OnEnable2()
         {
             this.a(GuiReader.LoadGui("StateMenuOptionsGraphics"));
-            this.RadioButtonFullscreen.Selected(Screen.fullScreen);
+            this.RadioButtonFullscreen.Selected = Screen.fullScreen;
             this.resolutionWidth = Screen.width;
             this.resolutionHeight = Screen.height;
             this.LabelRes.SetText(this.resolutionWidth + "x" + this.resolutionHeight);
@@ -31,13 +31,13 @@ namespace Client.Screens
             this.ButtonResDec.sh = new System.Action<Button>(this.OnDecreaseClicked);
         }
 
-        public override void OnUpdate()
+        public override void OnUpdate2()
         {
             if (this.ButtonResApply != null)
             {
                 this.ButtonResApply.a(this.resolutionWidth != Screen.width && this.resolutionHeight != Screen.height);
             }
-            base.OnUpdate();
+            base.OnUpdate2();
         }
 
         private void OnApplyClicked(Button button)
@@ -45,8 +45,8 @@ namespace Client.Screens
             XmlUserConfig config = State.GetState<UserConfigState>().Config();
             config.ResX = this.resolutionWidth;
             config.ResY = this.resolutionHeight;
-            config.Fullscreen = this.RadioButtonFullscreen.Caption();
-            Screen.SetResolution(this.resolutionWidth, this.resolutionHeight, this.RadioButtonFullscreen.Caption());
+            config.Fullscreen = this.RadioButtonFullscreen.Selected;
+            Screen.SetResolution(this.resolutionWidth, this.resolutionHeight, this.RadioButtonFullscreen.Selected);
         }
 
         private void StepResolution(bool increase)

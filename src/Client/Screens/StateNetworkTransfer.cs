@@ -157,7 +157,7 @@ namespace Client.Screens
       }
     }
 
-    public override void HandleBackPressed(ref bool consumed)
+    public override void OnBackPressed(ref bool consumed)
     {
       consumed = true;
       if (((ButtonCancel != null && ButtonCancel.IsEnabledAndDown() && ButtonCancel.Visible)) ||
@@ -528,7 +528,7 @@ namespace Client.Screens
       ButtonRetry.pressedEvent = OnRetryPressed;
       ButtonCancel.Visible = ButtonRetry.Visible = false;
 
-      ((TextControl)ButtonCancelM).SetText(ButtonCancel.Caption());
+      ((TextControl)ButtonCancelM).SetText(ButtonCancel.Caption);
 
       if (!string.IsNullOrEmpty(CustomErrorText))
         Text.SetText(CustomErrorText);

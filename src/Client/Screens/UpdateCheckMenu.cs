@@ -106,7 +106,7 @@ namespace Client.Screens
       
       AppLog.Assert(this.GetControl() != null);
 
-      this.ButtonCancelM.SetText(this.ButtonCancel.Caption());
+      this.ButtonCancelM.SetText(this.ButtonCancel.Caption);
       this.ButtonRetry = this.GetControl().GetControlById<Button>("ButtonRetry");
       this.ButtonRetry.SetText(Localization.Text("ButtonOk"));
       this.ButtonCancel.OnClick = this.ButtonCancelM.OnClick = delegate

@@ -3,10 +3,11 @@ using System.Collections.Generic;
 using Magic.Gui.Unity.Reader;
 using UnityEngine;
 using System.Xml;
+using b;
 
 namespace Magic.Gui.Unity.Controls
 {
-    public class Canvas : Control
+    public class Canvas : global::b.ConsoleState
     {
         #region Data
 

@@ -1,6 +1,7 @@
 using System.Xml;
 using Magic.Gui.Unity.Reader;
 using UnityEngine;
+using b;
 
 namespace Magic.Gui.Unity.Controls
 {

@@ -31,7 +31,7 @@ namespace Magic.Gui.Unity.Controls
 			return node == null || node.Name != "mx:Label" ? null : new Label(node);
 		}
 
-	    public new Vector2 Caption()
+	    public Vector2 CaptionSize()
 	    {
 	        return GuiStyle.CalcSize(new GUIContent(base.Caption));
 	    }

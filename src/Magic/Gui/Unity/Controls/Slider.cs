@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using Magic.Gui.Unity.Reader;
 using UnityEngine;
+using b;
 
 namespace Magic.Gui.Unity.Controls
 {

@@ -153,7 +153,7 @@ namespace Magic.Gui.Unity.Controls
                 Event.current.type == EventType.KeyUp &&
                 (Input.GetKeyUp(KeyCode.KeypadEnter) || Input.GetKeyUp(KeyCode.Return)))
             {
-                if (enterButton != null && enterButton.IsActive() && enterButton.canInteract && enterButton.onClick != null)
+                if (enterButton != null && enterButton.IsActive && enterButton.canInteract && enterButton.onClick != null)
                 {
                     RootNode.delegateOnLateUpdate = SimulateButtonPress;
                 }

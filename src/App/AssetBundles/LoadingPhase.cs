@@ -1,0 +1,9 @@
+namespace App.AssetBundles
+{
+	public enum LoadingPhase
+	{
+		BUNDLES,
+		POSTACTIONS,
+		FINISHED
+	}
+}

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using App.AssetBundles;
+using UnityEngine;
+
+/// <summary>
+/// A node of the application's state tree: opened under a parent, closed with its children.
+/// The first node that starts with no parent is the root (jv).
+/// </summary>
+public class ControlNode : MonoBehaviour
+{
+  public static ControlNode jv;
+
+  private readonly List<ControlNode> mChildren = new List<ControlNode>();
+  private ControlNode mParent;
+  private bool mOpen;
+  private bool mPersistent;
+
+  public static ControlNode f()
+  {
+    return jv;
+  }
+
+  /// <summary>Sends the event to every open node, depth first, until one consumes it.</summary>
+  public static void BroadcastEvent(object evt, bool toAllStates)
+  {
+    bool consumed = false;
+    if (jv != null)
+      jv.Deliver(evt, ref consumed);
+  }
+
+  public static void a(object evt, bool toAllStates)
+  {
+    BroadcastEvent(evt, toAllStates);
+  }
+
+  private void Deliver(object evt, ref bool consumed)
+  {
+    var state = this as State;
+    if (state != null)
+      state.OnEvent(evt, ref consumed);
+    foreach (var child in mChildren.ToList())
+      if (!consumed)
+        child.Deliver(evt, ref consumed);
+  }
+
+  private void Start()
+  {
+    if (jv == null && mParent == null)
+    {
+      jv = this;
+      Open(null);
+    }
+  }
+
+  public bool IsOpen() { return mOpen; }
+  public bool IsActive() { return mOpen; }
+  public bool h() { return mOpen; }
+
+  /// <summary>A persistent node stays open when loading is cancelled.</summary>
+  public bool e() { return mPersistent; }
+  public void B(bool persistent) { mPersistent = persistent; }
+
+  public ControlNode GetParent() { return mParent; }
+  public ControlNode c() { return mParent; }
+
+  public IEnumerable<ControlNode> GetState() { return mChildren.ToList(); }
+  public ControlNode GetChild(int index) { return index < mChildren.Count ? mChildren[index] : null; }
+  public ControlNode B(int index) { return GetChild(index); }
+  public bool A(Predicate<ControlNode> match) { return mChildren.Any(n => match(n)); }
+
+  public void C(Action<ControlNode> action)
+  {
+    foreach (var child in mChildren.ToList())
+      action(child);
+  }
+
+  /// <summary>Opens the node as the last child of this one; an open node is moved here.</summary>
+  public virtual void AddChild(ControlNode child)
+  {
+    if (child.mOpen)
+      child.Close();
+    child.Open(this);
+  }
+
+  public T AddChild<T>() where T : State
+  {
+    T child = State.GetState<T>();
+    AddChild(child);
+    return child;
+  }
+
+  private void Open(ControlNode parent)
+  {
+    mParent = parent;
+    if (parent != null)
+      parent.mChildren.Add(this);
+    mOpen = true;
+    enabled = true;
+    OnOpen();
+  }
+
+  protected virtual void OnOpen()
+  {
+  }
+
+  protected virtual void OnClose()
+  {
+  }
+
+  /// <summary>Closes the children, then this node, and tells the parent.</summary>
+  public void Close()
+  {
+    if (!mOpen)
+      return;
+    CloseChildren();
+    mOpen = false;
+    OnClose();
+    enabled = false;
+    ControlNode parent = mParent;
+    if (parent != null)
+      parent.mChildren.Remove(this);
+    mParent = null;
+    if (parent is State)
+      ((State)parent).OnChildClosed(this);
+  }
+
+  public void J() { Close(); }
+
+  public void CloseChildren()
+  {
+    foreach (var child in mChildren.ToList())
+      child.Close();
+  }
+
+  public void I() { CloseChildren(); }
+
+  /// <summary>Where the loading of bundles and post-load actions stands.</summary>
+  public LoadingPhase A()
+  {
+    int totalDownloaded, totalToBeDownloaded, downloaded, downloading;
+    State.GetState<AssetBundleManager>().GetLoadingStatistics(out totalDownloaded, out totalToBeDownloaded, out downloaded, out downloading);
+    if (totalDownloaded < totalToBeDownloaded)
+      return LoadingPhase.BUNDLES;
+    return downloaded < downloading ? LoadingPhase.POSTACTIONS : LoadingPhase.FINISHED;
+  }
+
+  /// <summary>Cancels the loading: tells every state.</summary>
+  public void H()
+  {
+    BroadcastEvent(new b.bS(), true);
+  }
+}

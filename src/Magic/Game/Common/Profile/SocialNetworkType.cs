@@ -1,0 +1,7 @@
+namespace Magic.Game.Common.Profile
+{
+    public enum SocialNetworkType
+    {
+        FACEBOOK
+    }
+}

@@ -1,0 +1,18 @@
+namespace Magic.Game.Common.User
+{
+  public enum Weather
+  {
+    SUN,
+    SNOW,
+    ICE
+  }
+
+  public enum RaceType
+  {
+    TRAINING,
+    QUALIFYING,
+    TOURNAMENT,
+    PRIVATETOURNAMENT,
+    TOURNAMENT_CLOSED
+  }
+}

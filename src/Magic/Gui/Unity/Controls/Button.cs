@@ -1,0 +1,43 @@
+using System;
+using System.Xml;
+using UnityEngine;
+
+namespace Magic.Gui.Unity.Controls
+{
+	public class Button : TextControl
+	{
+		public new Action<Button> OnClick;
+
+		private Button(XmlNode node) : base(node, "button")
+		{
+			setBounds(80, 22);
+		}
+
+		public Button(Button orig) : base(orig)
+		{
+		}
+
+		public Action<Button> sh { get { return OnClick; } set { OnClick = value; } }
+		public Action<Button> Clicked { get { return OnClick; } set { OnClick = value; } }
+		public Action<Button> ClickCallback { get { return OnClick; } set { OnClick = value; } }
+		public Action<Button> pressedEvent { get { return OnClick; } set { OnClick = value; } }
+		public Action<Button> onClick { get { return OnClick; } set { OnClick = value; } }
+		public Action<Button> buttonfunction { get { return OnClick; } set { OnClick = value; } }
+		public Action<Button> OnPressed { get { return OnClick; } set { OnClick = value; } }
+
+		public bool canInteract { get { return IsActive; } }
+		public bool IsEnabledAndDown() { return IsActive; }
+
+		public override void Draw()
+		{
+			base.Draw();
+			if (GUI.Button(rect, new GUIContent(Caption, tooltip), GuiStyle) && OnClick != null)
+				RootNode.actions += () => OnClick(this);
+		}
+
+		public static Control Create(XmlNode node)
+		{
+			return node == null || node.Name != "mx:Button" ? null : new Button(node);
+		}
+	}
+}

@@ -1,0 +1,327 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Xml;
+using Magic.Gui.Unity.Reader;
+using UnityEngine;
+
+namespace Magic.Gui.Unity.Controls
+{
+	/// <summary>
+	/// Base of the GUI controls read from a layout: its place (left, top, right, bottom, horizontalCenter,
+	/// verticalCenter, width and height in pixels or percent of the parent), visibility, state and children.
+	/// </summary>
+	public abstract class Control
+	{
+		public List<Control> controls = new List<Control>();
+		public Control parent;
+		public string id;
+		public Rect rect;
+		public float? widthPercent, heightPercent;
+		public bool fixedWidth, fixedHeight;
+		public bool pixelBased = true, isDesktopActive = true, forcedBoundsActive;
+		public string tooltip;
+		public bool Visible = true;
+		public bool IsActive = true;
+		public Action OnClick;
+
+		float? left, top, right, bottom, horizontalCenter, verticalCenter;
+		string i18nId;
+		Rect nativeDim;
+
+		protected Control(XmlNode node)
+		{
+			if (node == null)
+				return;
+			GuiReader.TryGetString(node, "id", out id, null);
+			GuiReader.TryGetString(node, "key", out i18nId, null);
+			GuiReader.TryGetString(node, "toolTip", out tooltip, null);
+			GuiReader.TryGetBool(node, "visible", out Visible, true);
+			GuiReader.TryGetBool(node, "enabled", out IsActive, true);
+			if (!GuiReader.TryGetNullableFloat(node, "left", out left, null))
+				GuiReader.TryGetNullableFloat(node, "x", out left, null);
+			if (!GuiReader.TryGetNullableFloat(node, "top", out top, null))
+				GuiReader.TryGetNullableFloat(node, "y", out top, null);
+			GuiReader.TryGetNullableFloat(node, "right", out right, null);
+			GuiReader.TryGetNullableFloat(node, "bottom", out bottom, null);
+			GuiReader.TryGetNullableFloat(node, "horizontalCenter", out horizontalCenter, null);
+			GuiReader.TryGetNullableFloat(node, "verticalCenter", out verticalCenter, null);
+			GuiReader.TryGetPercentFloat(node, "width", out widthPercent, out fixedWidth, null);
+			GuiReader.TryGetPercentFloat(node, "height", out heightPercent, out fixedHeight, null);
+		}
+
+		/// <summary>Copy of the other control, without its parent and children.</summary>
+		protected Control(Control other)
+		{
+			for (Type t = other.GetType(); t != typeof(object); t = t.BaseType)
+				foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					var value = field.GetValue(other);
+					field.SetValue(this, value is GUIStyle ? new GUIStyle((GUIStyle)value) : value);
+				}
+			controls = new List<Control>();
+			parent = null;
+		}
+
+		// ids, keys and tree
+
+		public string GetId() { return id; }
+		public string getId() { return id; }
+		public string f() { return id; }
+		public void A(string value) { id = value; }
+
+		/// <summary>Localisation key: the layout's key attribute, else the id.</summary>
+		public string GetI18NId() { return i18nId ?? id; }
+		public string GetKey() { return GetI18NId(); }
+		public string GetTextKey() { return GetI18NId(); }
+		public string GetLocalizationKey() { return GetI18NId(); }
+		public string E() { return GetI18NId(); }
+
+		public Control GetParent() { return parent; }
+		public Control getParent() { return parent; }
+		public Control g() { return parent; }
+		public IEnumerable<Control> getChildren() { return controls; }
+
+		/// <summary>The root of the layout this control belongs to.</summary>
+		public Control GetRoot() { return parent == null ? this : parent.GetRoot(); }
+		public Control getGui() { return GetRoot(); }
+		public Control control { get { return GetRoot(); } }
+		public global::b.ConsoleState getScreen() { return GetRoot() as global::b.ConsoleState; }
+
+		public virtual void AddChild(Control c)
+		{
+			c.parent = this;
+			controls.Add(c);
+		}
+
+		public void A(Control c) { AddChild(c); }
+
+		/// <summary>Takes the control out of its parent.</summary>
+		public void M()
+		{
+			if (parent != null)
+				parent.controls.Remove(this);
+			parent = null;
+		}
+
+		/// <summary>Copy of the control, with copies of its children when deep.</summary>
+		public Control B(bool deep)
+		{
+			var copy = (Control)Activator.CreateInstance(GetType(), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { this }, null);
+			if (deep)
+				foreach (var child in controls)
+					copy.AddChild(child.B(true));
+			return copy;
+		}
+
+		public T GetControlById<T>(string controlId) where T : Control
+		{
+			if (id == controlId && this is T)
+				return (T)this;
+			foreach (var child in controls)
+			{
+				var found = child.GetControlById<T>(controlId);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		public LinkedList<T> GetAllControlsByType<T>() where T : Control
+		{
+			var found = new LinkedList<T>();
+			if (this is T)
+				found.AddLast((T)this);
+			foreach (var child in controls)
+				foreach (var c in child.GetAllControlsByType<T>())
+					found.AddLast(c);
+			return found;
+		}
+
+		// visibility and state
+
+		public bool IsVisible { get { return Visible; } set { Visible = value; } }
+		public bool st { get { return Visible; } set { Visible = value; } }
+		public bool doesDraw { get { return Visible; } }
+		public void setVisible(bool value) { Visible = value; }
+
+		public bool d() { return IsActive; }
+		public void a(bool value) { IsActive = value; }
+		public bool isEnabled() { return IsActive; }
+		public void SetEnabled(bool value) { IsActive = value; }
+
+		public bool IsMouseOver()
+		{
+			return rect.Contains(new Vector2(Input.mousePosition.x, UnityEngine.Screen.height - Input.mousePosition.y));
+		}
+
+		// place
+
+		public ref Rect bounds { get { return ref rect; } }
+		public ref Rect size { get { return ref rect; } }
+		public Rect getBounds() { return rect; }
+		public Rect GetBounds() { return rect; }
+		public Rect GetRect() { return rect; }
+		public Rect H() { return rect; }
+		public Rect LayoutRegion { get { return rect; } }
+		public Rect GetSize() { return rect; }
+		public Rect GetParentSize() { return parent != null ? parent.rect : new Rect(0f, 0f, UnityEngine.Screen.width, UnityEngine.Screen.height); }
+		public Rect getNativeDim() { return nativeDim; }
+
+		public float? getHorizontalCenter() { return horizontalCenter; }
+		public float? getVerticalCenter() { return verticalCenter; }
+		public float? getRight() { return right; }
+		public float? getBottom() { return bottom; }
+		public float? Left { get { return left; } set { left = value; Invalidate(); } }
+		public float? Top { get { return top; } set { top = value; Invalidate(); } }
+		public float? Right { get { return right; } set { right = value; Invalidate(); } }
+		public float? Bottom { get { return bottom; } set { bottom = value; Invalidate(); } }
+		public float? Width { get { return widthPercent; } set { setWidth(value); Invalidate(); } }
+		public float? Height { get { return heightPercent; } set { setHeight(value); Invalidate(); } }
+		public float? G() { return left; }
+		public float? j() { return top; }
+		public float? k() { return widthPercent; }
+		public float? e() { return heightPercent; }
+		public void b(float? value) { Left = value; }
+		public void c(float? value) { Top = value; }
+		public float? GetOffsetX() { return left; }
+		public void SetOffsetX(float value) { Left = value; }
+		public float Y { set { Top = value; } }
+
+		public void setWidth(float? value) { widthPercent = value; }
+		public void setHeight(float? value) { heightPercent = value; }
+
+		/// <summary>Size used when the layout gives none.</summary>
+		public void setBounds(int width, int height)
+		{
+			nativeDim = new Rect(0f, 0f, widthPercent ?? width, heightPercent ?? height);
+		}
+
+		public void SetDefaultSize(int width, int height) { setBounds(width, height); }
+
+		/// <summary>Lays the control out again inside its parent.</summary>
+		public void Invalidate()
+		{
+			if (parent != null)
+				LayoutContent((int)parent.rect.width, (int)parent.rect.height);
+		}
+
+		/// <summary>Places the control inside its parent's rect.</summary>
+		protected virtual void Layout(float width, float height)
+		{
+			float w = widthPercent.HasValue ? (fixedWidth ? width * widthPercent.Value / 100f : widthPercent.Value) : left.HasValue && right.HasValue ? width - left.Value - right.Value : nativeDim.width;
+			float h = heightPercent.HasValue ? (fixedHeight ? height * heightPercent.Value / 100f : heightPercent.Value) : top.HasValue && bottom.HasValue ? height - top.Value - bottom.Value : nativeDim.height;
+			float x = left ?? (right.HasValue ? width - right.Value - w : horizontalCenter.HasValue ? (width - w) / 2f + horizontalCenter.Value : 0f);
+			float y = top ?? (bottom.HasValue ? height - bottom.Value - h : verticalCenter.HasValue ? (height - h) / 2f + verticalCenter.Value : 0f);
+			Rect origin = parent != null ? parent.rect : new Rect();
+			rect = new Rect(origin.x + x, origin.y + y, w, h);
+		}
+
+		protected virtual void ApplyAspectRatio(float parentWidth, float parentHeight)
+		{
+		}
+
+		/// <summary>Lays out the control, then its children inside it.</summary>
+		protected virtual void LayoutContent(int parentWidth, int parentHeight)
+		{
+			if (nativeDim.width == 0f && nativeDim.height == 0f)
+				setBounds(parentWidth, parentHeight);
+			Layout(parentWidth, parentHeight);
+			ApplyAspectRatio(parentWidth, parentHeight);
+			foreach (var child in controls.ToList())
+				child.LayoutContent((int)rect.width, (int)rect.height);
+		}
+
+		/// <summary>Called on every control after the layout, with the screen size.</summary>
+		protected virtual void Resize(int width, int height)
+		{
+			foreach (var child in controls.ToList())
+				child.Resize(width, height);
+		}
+
+		public virtual void ShiftX(float offsetX)
+		{
+			rect.x += offsetX;
+			foreach (var child in controls)
+				child.ShiftX(offsetX);
+		}
+
+		public virtual void ShiftY(float offsetY)
+		{
+			rect.y += offsetY;
+			foreach (var child in controls)
+				child.ShiftY(offsetY);
+		}
+
+		protected virtual bool IsFlexible { get { return true; } }
+		protected virtual bool IsFocusable { get { return true; } }
+
+		protected virtual void HandleShortcut(object evt, ref bool dirty)
+		{
+		}
+
+		// localisation
+
+		public virtual void ApplyLocalization(bool force)
+		{
+			foreach (var child in controls)
+				child.ApplyLocalization(force);
+		}
+
+		public void UpdateLocalisation() { ApplyLocalization(true); }
+
+		// drawing
+
+		public virtual void BeginContent()
+		{
+		}
+
+		protected virtual void EndContent()
+		{
+		}
+
+		public virtual void Draw()
+		{
+		}
+
+		/// <summary>Draws the control and its children while visible; a disabled control disables its children.</summary>
+		public void DrawTree()
+		{
+			if (!Visible)
+				return;
+			bool enabled = GUI.enabled;
+			GUI.enabled = enabled && IsActive;
+			BeginContent();
+			Draw();
+			foreach (var child in controls.ToList())
+				child.DrawTree();
+			EndContent();
+			if (OnClick != null && GUI.enabled && Event.current.type == EventType.MouseDown && rect.Contains(Event.current.mousePosition))
+				RootNode.actions += OnClick;
+			GUI.enabled = enabled;
+		}
+
+		public override string ToString()
+		{
+			return GetType().Name + " " + id + " " + rect;
+		}
+	}
+
+	public class MouseEvent
+	{
+	}
+
+	public class KeyEvent
+	{
+	}
+
+	/// <summary>
+	/// Callbacks that controls defer out of the GUI pass; the state tree runs them after it.
+	/// </summary>
+	public static class RootNode
+	{
+		public static Action actions;
+		public static Action delegateOnLateUpdate;
+	}
+}

@@ -1,0 +1,14 @@
+namespace Persistence
+{
+	/// <summary>
+	/// The splash screen shown while the game's bundles load.
+	/// </summary>
+	public class Cp : State
+	{
+		/// <summary>Progress of a download as text: "loaded / total MB".</summary>
+		public static string A(int loaded, int total)
+		{
+			return (loaded / 1048576f).ToString("0.0") + " / " + (total / 1048576f).ToString("0.0") + " MB";
+		}
+	}
+}

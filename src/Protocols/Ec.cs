@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Protocols
+{
+	/// <summary>
+	/// Keeps the open protocols and updates them every frame.
+	/// </summary>
+	public class Ec : State
+	{
+		private readonly List<Protocol> protocols = new List<Protocol>();
+
+		public void A(Protocol protocol)
+		{
+			protocols.Add(protocol);
+		}
+
+		public void Remove(Protocol protocol)
+		{
+			protocols.Remove(protocol);
+		}
+
+		public override void C()
+		{
+			base.C();
+			foreach (Protocol protocol in protocols.ToList())
+				protocol.Update();
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace Protocols
+{
+	public enum ProtocolState
+	{
+		IDLE,
+		CONNECTING,
+		CONNECTED,
+		RETRYABLE
+	}
+}

@@ -1,0 +1,11 @@
+// Stands in for the editor's asset database and the device's vibration: a desktop player has neither.
+namespace Tuning
+{
+	public static class EditorAssets
+	{
+		public static UnityEngine.Object A(string assetPath)
+		{
+			return null;
+		}
+	}
+}

@@ -1,0 +1,17 @@
+namespace Tuning
+{
+	public class Pair<T1, T2>
+	{
+		private readonly T1 first;
+		private readonly T2 second;
+
+		public Pair(T1 first, T2 second)
+		{
+			this.first = first;
+			this.second = second;
+		}
+
+		public T1 A() { return first; }
+		public T2 a() { return second; }
+	}
+}

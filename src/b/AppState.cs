@@ -1,0 +1,24 @@
+using UnityEngine;
+
+namespace b
+{
+  /// <summary>
+  /// The application's state: its GUI skin.
+  /// </summary>
+  public class AppState : State
+  {
+    public GUISkin LF = GUI.skin;
+    public GUISkin CanvasScene = GUI.skin;
+
+    public static AppState Get()
+    {
+      return State.GetState<AppState>();
+    }
+
+    /// <summary>Logs an error of the application's setup.</summary>
+    public static void a(string message)
+    {
+      AppLog.Error(message);
+    }
+  }
+}

@@ -1,0 +1,9 @@
+namespace b
+{
+  /// <summary>
+  /// Signal to every state that loading was cancelled.
+  /// </summary>
+  public class bS
+  {
+  }
+}
