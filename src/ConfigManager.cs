@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Xml;
 
 /// <summary>
@@ -61,16 +62,15 @@ public class ConfigManager
     Load<TConfig>(path, resource, filePath, logErrors, true);
   }
 
+  /// <summary>The config's section of that type (or of a type derived from it).</summary>
   public TType Get<TType>(Type config) where TType : XmlSection
   {
-    XmlSection section;
-    mConfigs[config].Sections.TryGetValue(typeof(TType), out section);
-    return (TType)section;
+    return mConfigs[config].Sections.Values.OfType<TType>().FirstOrDefault();
   }
 
   public bool HasSection<TType>(Type config) where TType : XmlSection
   {
-    return mConfigs[config].Sections.ContainsKey(typeof(TType));
+    return Get<TType>(config) != null;
   }
 
   /// <summary>

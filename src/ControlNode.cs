@@ -54,6 +54,13 @@ public class ControlNode : MonoBehaviour
     }
   }
 
+  /// <summary>The root closes every node when the application ends.</summary>
+  private void OnApplicationQuit()
+  {
+    if (this == jv)
+      Close();
+  }
+
   public bool IsOpen() { return mOpen; }
   public bool IsActive() { return mOpen; }
   public bool h() { return mOpen; }

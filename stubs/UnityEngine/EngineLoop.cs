@@ -76,6 +76,13 @@ namespace UnityEngine
 				Screen.Add(new Drawn { Kind = "guitexture", Rect = texture.pixelInset, Text = texture.texture == null ? string.Empty : texture.texture.name ?? string.Empty, Enabled = true });
 		}
 
+		/// <summary>Ends the player: every live behaviour gets OnApplicationQuit.</summary>
+		public static void Quit()
+		{
+			foreach (var mb in Live())
+				Run(mb, "OnApplicationQuit");
+		}
+
 		static void ApplyInput()
 		{
 			Input.down.Clear();
