@@ -48,7 +48,7 @@ namespace Protocols
             bool bound = base.A(vehicle);
             if (bound)
             {
-                gearModel = vehicle.Parameters.XW;
+                gearModel = vehicle.Parameters.Steer;
                 return gearModel != null;
             }
             return false;

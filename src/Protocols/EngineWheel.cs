@@ -75,7 +75,7 @@ namespace Protocols
             {
                 return false;
             }
-            engineData = vehicle.Parameters.Xj;//获得当前引擎数据
+            engineData = vehicle.Parameters.Diff;//获得当前引擎数据
             if (engineData == null)
             {
                 global::b.AppLog.A("Wheeled vehicle data has no engine part");

@@ -363,7 +363,7 @@ namespace Protocols
 			{
 				global::b.AppLog.a("vertices: " + vertices.Length +" triangles: " + triangles.Length, null);
 				BH 			grid = new BH(vertices , triangles,GridBoxSize);
-				VD = new StartMenu.aq(grid);
+				VD = new StartMenu.GridData(grid);
 			}
 
 			vertices = null;

@@ -197,7 +197,7 @@ namespace Protocols
 			}
 			Reset();
 			offset += new PositionSample(0f, 1f, 0f) + Parameters.CenterOfGravity;
-			GetBody().stateBuffer.a(hit.position + offset, Float4.A(rotation));
+			GetBody().stateBuffer.SetPositionAndRotation(hit.position + offset, Float4.A(rotation));
 			IsPlaced = true;
 		}
 
@@ -232,7 +232,7 @@ namespace Protocols
 		public float ComputeSpeed()
 		{
 			Transform3D current = GetTransform();
-			float speed = PositionSample.B(GetBody().C(), current.A(2));
+			float speed = PositionSample.B(GetBody().GetVelocity(), current.A(2));
 			if (DebugLogging)
 			{
 				AppLog.a($"speed={BitConverter.DoubleToInt64Bits(speed):X}", null);
@@ -242,7 +242,7 @@ namespace Protocols
 
 		public PositionSample GetVelocity()
 		{
-			return GetBody().C();
+			return GetBody().GetVelocity();
 		}
 
 		public PositionSample GetNormalizedForward()
@@ -263,7 +263,7 @@ namespace Protocols
 			float loadSum = 0f;
 			for (int l = 0; l < points.Count; l++)
 			{
-				PositionSample pointVelocity = GetBody().a(points[l]);
+				PositionSample pointVelocity = GetBody().GetPointVelocity(points[l]);
 				speedSum += pointVelocity.d();
 				loadSum += loads[l];
 			}
@@ -319,8 +319,8 @@ namespace Protocols
 			{
 				Engine.Reset();
 			}
-			GetBody().c(PositionSample.oM);
-			GetBody().B(PositionSample.oM);
+			GetBody().SetVelocity(PositionSample.oM);
+			GetBody().SetAngularVelocity(PositionSample.oM);
 			pendingForce = 0f;
 			stepIndex = 0;
 			IsSliding = false;
@@ -341,8 +341,8 @@ namespace Protocols
 
 		public virtual void Update(float timeStep)
 		{
-			SetPosition(GetBody().stateBuffer.b());
-			SetTransform(Transform3D.a(GetBody().stateBuffer.C()));
+			SetPosition(GetBody().stateBuffer.GetCurrentPosition());
+			SetTransform(Transform3D.a(GetBody().stateBuffer.GetCurrentRotation()));
 			UpdateState(timeStep);
 			accumulatedMomentum = 0f;
 			AccumulatedLoad = 0f;
@@ -376,7 +376,7 @@ namespace Protocols
 				Snapshot.WheelGrounded[i] = wheel.IsGrounded;
 				if (wheel.IsGrounded && wheel.Contact.contactInfo != null)
 				{
-					Snapshot.WheelIndices[i] = wheel.Contact.contactInfo.VL;
+					Snapshot.WheelIndices[i] = wheel.Contact.contactInfo.contactCount;
 				}
 				if (wheel.IsActive())
 				{
@@ -891,7 +891,7 @@ namespace Protocols
 				return;
 			}
 			PositionSample anchor = WorldAnchor;
-			patchVelocity = c().GetBody().a(anchor);
+			patchVelocity = c().GetBody().GetPointVelocity(anchor);
 			ComputePatchAxes(out patchLongitudinal, out patchLateral, Contact.normal);
 		}
 	}
@@ -990,7 +990,7 @@ namespace Protocols
 
 		public virtual bool AddSlipWork(PositionSample point, PositionSample force)
 		{
-			base.c().GetBody().A(point, force);
+			base.c().GetBody().AddForceAtPosition(force, point);
 			Transform3D steered = transform;
 			PositionSample axis = steered.A(0);
 			PositionSample lastPosition = LastPosition;

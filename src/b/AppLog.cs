@@ -40,6 +40,8 @@ namespace b
 
     public static void a(LogCat cat, string message, UnityEngine.Object context = null) { Log(cat, message, context); }
 
+    public static void a(string message, UnityEngine.Object context = null) { Write("INFO", message); }
+
     /// <summary>Asserts the condition.</summary>
     public static void A(bool condition, string message = null)
     {

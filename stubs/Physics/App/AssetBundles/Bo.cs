@@ -1,0 +1,62 @@
+// Stands in for the outside physics library: its world, which a Jitter2 world steps.
+using Jitter2;
+using StartMenu;
+
+namespace App.AssetBundles
+{
+	/// <summary>
+	/// A world of bodies.
+	/// </summary>
+	public class Bo
+	{
+		readonly World world = new World();
+
+		public Bo(ad collisionSystem)
+		{
+			collisionSystem.world = world;
+		}
+
+		/// <summary>Jitter2's world holds unmanaged memory.</summary>
+		~Bo()
+		{
+			world.Dispose();
+		}
+
+		/// <summary>Adds the body.</summary>
+		public void a(Bd body)
+		{
+			body.AddTo(world);
+		}
+
+		/// <summary>Removes the body.</summary>
+		public void A(Bd body)
+		{
+			body.RemoveFrom(world);
+		}
+
+		/// <summary>Steps the world by timeStep seconds.</summary>
+		public void A(float timeStep, bool multithread)
+		{
+			world.Step(timeStep, multithread);
+		}
+
+		/// <summary>The contact settings.</summary>
+		public ContactSettings B()
+		{
+			return contactSettings;
+		}
+
+		readonly ContactSettings contactSettings = new ContactSettings();
+
+		/// <summary>
+		/// Contact settings. Jitter2 keeps its contact tolerances to itself, so a value set here changes nothing.
+		/// </summary>
+		public class ContactSettings
+		{
+			/// <summary>Sets a contact tolerance (the game sets 0.1).</summary>
+			public void b(float value)
+			{
+			}
+		}
+	}
+}

@@ -1,0 +1,52 @@
+// Stands in for the outside physics library: its vector and matrix, handed to Jitter2 as JVector, JMatrix and JQuaternion.
+using Jitter2.LinearMath;
+
+namespace App.AssetBundles
+{
+	/// <summary>
+	/// A vector (x, y, z).
+	/// </summary>
+	public struct BM
+	{
+		public float X, Y, Z;
+
+		public BM(float x, float y, float z)
+		{
+			X = x;
+			Y = y;
+			Z = z;
+		}
+
+		public static BM operator +(BM a, BM b) { return new BM(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
+		public static BM operator *(BM a, float s) { return new BM(a.X * s, a.Y * s, a.Z * s); }
+
+		internal JVector J { get { return new JVector(X, Y, Z); } }
+		internal static BM From(JVector v) { return new BM(v.X, v.Y, v.Z); }
+	}
+
+	/// <summary>
+	/// A 3x3 matrix (a rotation or an inertia tensor); M12 is row 1, column 2.
+	/// </summary>
+	public struct Bi
+	{
+		public float M11, M12, M13, M21, M22, M23, M31, M32, M33;
+
+		public static readonly Bi Identity = new Bi(1f, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 1f);
+
+		public Bi(float m11, float m12, float m13, float m21, float m22, float m23, float m31, float m32, float m33)
+		{
+			M11 = m11; M12 = m12; M13 = m13;
+			M21 = m21; M22 = m22; M23 = m23;
+			M31 = m31; M32 = m32; M33 = m33;
+		}
+
+		internal JMatrix M { get { return new JMatrix(M11, M12, M13, M21, M22, M23, M31, M32, M33); } }
+		internal JQuaternion Q { get { return JQuaternion.CreateFromMatrix(M); } }
+
+		internal static Bi From(JQuaternion q)
+		{
+			JMatrix m = JMatrix.CreateFromQuaternion(q);
+			return new Bi(m.M11, m.M12, m.M13, m.M21, m.M22, m.M23, m.M31, m.M32, m.M33);
+		}
+	}
+}

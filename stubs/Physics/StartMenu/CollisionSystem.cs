@@ -1,0 +1,44 @@
+// Stands in for the outside physics library: its collision system, whose ray cast Jitter2's dynamic tree does.
+using App.AssetBundles;
+using Jitter2;
+using Jitter2.Collision;
+using Jitter2.Collision.Shapes;
+using Jitter2.LinearMath;
+using Tuning;
+
+namespace StartMenu
+{
+	/// <summary>
+	/// The collision system of a world.
+	/// </summary>
+	public abstract class ad
+	{
+		internal World world;
+
+		/// <summary>
+		/// Casts the ray origin + fraction * direction (fraction from 0 on) and gives the nearest body hit
+		/// that the callback accepts, with the surface normal there.
+		/// </summary>
+		public bool A(BM origin, BM direction, eC callback, out Bd body, out BM normal, out float fraction)
+		{
+			bool hit = world.DynamicTree.RayCast(origin.J, direction.J, null,
+				result => callback(BodyOf(result.Entity), BM.From(result.Normal), result.Lambda),
+				out IDynamicTreeProxy proxy, out JVector hitNormal, out fraction);
+			body = hit ? BodyOf(proxy) : null;
+			normal = BM.From(hitNormal);
+			return hit;
+		}
+
+		static Bd BodyOf(IDynamicTreeProxy proxy)
+		{
+			return (Bd)((RigidBodyShape)proxy).RigidBody.Tag;
+		}
+	}
+
+	/// <summary>
+	/// The collision system that the game uses.
+	/// </summary>
+	public class aF : ad
+	{
+	}
+}

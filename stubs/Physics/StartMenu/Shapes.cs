@@ -1,0 +1,154 @@
+// Stands in for the outside physics library: its collision shapes. A body made of a shape gets the Jitter2 shapes that it creates.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.InteropServices;
+using App.AssetBundles;
+using Jitter2.Collision.Shapes;
+using Jitter2.LinearMath;
+
+namespace StartMenu
+{
+	/// <summary>
+	/// The common base of the shapes.
+	/// </summary>
+	public abstract class Shape
+	{
+		internal abstract IEnumerable<RigidBodyShape> Create();
+
+		/// <summary>Jitter2 triangles of a mesh: the library's triangles are clockwise, Jitter2's counter-clockwise.</summary>
+		internal static IEnumerable<RigidBodyShape> Triangles(ReadOnlySpan<BM> vertices, ReadOnlySpan<BJ.Bj> triangles)
+		{
+			int[] indices = new int[triangles.Length * 3];
+			for (int i = 0; i < triangles.Length; i++)
+			{
+				indices[3 * i] = triangles[i].I0;
+				indices[3 * i + 1] = triangles[i].I2;
+				indices[3 * i + 2] = triangles[i].I1;
+			}
+			return TriangleShape.CreateAllShapes(TriangleMesh.Create(vertices, indices, true));
+		}
+	}
+
+	/// <summary>
+	/// A point.
+	/// </summary>
+	public class aK : Shape
+	{
+		readonly BM point;
+
+		public aK(BM point)
+		{
+			this.point = point;
+		}
+
+		internal override IEnumerable<RigidBodyShape> Create()
+		{
+			return new RigidBodyShape[] { new PointShape(point.J) };
+		}
+
+		class PointShape : RigidBodyShape
+		{
+			readonly JVector point;
+
+			public PointShape(JVector point)
+			{
+				this.point = point;
+			}
+
+			public override void SupportMap(in JVector direction, out JVector result) { result = point; }
+			public override void GetCenter(out JVector center) { center = point; }
+		}
+	}
+
+	/// <summary>
+	/// A compound of shapes, each moved and turned.
+	/// </summary>
+	public class aL : Shape
+	{
+		readonly al[] children;
+
+		public aL(List<al> children)
+		{
+			this.children = children.ToArray();
+		}
+
+		internal override IEnumerable<RigidBodyShape> Create()
+		{
+			return children.SelectMany(child => child.A().Create().Select(s => (RigidBodyShape)new TransformedShape(s, child.position.J, child.orientation.M)));
+		}
+
+		/// <summary>
+		/// A child shape turned by orientation and moved by position.
+		/// </summary>
+		public class al
+		{
+			readonly Shape shape;
+			internal readonly Bi orientation;
+			internal readonly BM position;
+
+			public al(Shape shape, Bi orientation, BM position)
+			{
+				this.shape = shape;
+				this.orientation = orientation;
+				this.position = position;
+			}
+
+			public Shape A() { return shape; }
+		}
+	}
+
+	/// <summary>
+	/// The convex hull of points.
+	/// </summary>
+	public class am : Shape
+	{
+		readonly List<BM> points;
+
+		public am(List<BM> points)
+		{
+			this.points = points;
+		}
+
+		internal override IEnumerable<RigidBodyShape> Create()
+		{
+			return new RigidBodyShape[] { new PointCloudShape(points.Select(p => p.J)) };
+		}
+	}
+
+	/// <summary>
+	/// A sphere about the origin.
+	/// </summary>
+	public class aP : Shape
+	{
+		readonly float radius;
+
+		public aP(float radius)
+		{
+			this.radius = radius;
+		}
+
+		internal override IEnumerable<RigidBodyShape> Create()
+		{
+			return new RigidBodyShape[] { new SphereShape(radius) };
+		}
+	}
+
+	/// <summary>
+	/// A triangle mesh.
+	/// </summary>
+	public class aQ : Shape
+	{
+		readonly BJ mesh;
+
+		public aQ(BJ mesh)
+		{
+			this.mesh = mesh;
+		}
+
+		internal override IEnumerable<RigidBodyShape> Create()
+		{
+			return Triangles(CollectionsMarshal.AsSpan(mesh.vertices), CollectionsMarshal.AsSpan(mesh.triangles));
+		}
+	}
+}

@@ -1,0 +1,10 @@
+// Stands in for the outside physics library: the callback of its ray cast.
+using App.AssetBundles;
+
+namespace Tuning
+{
+	/// <summary>
+	/// Tells whether a ray hit on body (with the surface normal and the fraction of the ray) counts.
+	/// </summary>
+	public delegate bool eC(Bd body, BM normal, float fraction);
+}

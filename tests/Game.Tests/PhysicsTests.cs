@@ -1,0 +1,217 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using GameServer;
+using ProtoBuf;
+using Protocols;
+using StartMenu;
+using UnityEngine;
+using Xunit;
+
+public class PhysicsTests
+{
+	/// <summary>A world whose ground is a 40 m square at y = 1, built from a Unity mesh (Unity winding).</summary>
+	static UnityPhysicsWorld WorldWithGround(bool useGrid, out PhysicsObject ground)
+	{
+		var world = new UnityPhysicsWorld();
+		world.Initialize();
+		var mesh = new Mesh
+		{
+			vertices = new[] { new Vector3(-20, 0, -20), new Vector3(-20, 0, 20), new Vector3(20, 0, 20), new Vector3(20, 0, -20) },
+			triangles = new[] { 0, 1, 2, 0, 2, 3 }
+		};
+		var transform = new GameObject("ground").transform;
+		transform.position = new Vector3(0, 1, 0);
+		var builder = (MeshBodyBuilder)world.shapeFactory.CreateBodyMeshShape(mesh, transform);
+		typeof(MeshBodyBuilder).GetField("useGrid", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(builder, useGrid);
+		builder.Build();
+		ground = world.CreateBody(builder, true);
+		world.AddBody(ground);
+		return world;
+	}
+
+	static PhysicsObject Ball(PhysicsWorld world, PositionSample position)
+	{
+		var ball = world.CreateBody(world.shapeFactory.CreateSphereShape(0.5f), false);
+		ball.stateBuffer.SetPosition(position);
+		world.AddBody(ball);
+		return ball;
+	}
+
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void BallDroppedOnGroundMeshComesToRestOnIt(bool useGrid)
+	{
+		var world = WorldWithGround(useGrid, out _);
+		var ball = Ball(world, new PositionSample(1, 5, 2));
+
+		for (int i = 0; i < 100; i++)
+			world.Advance();
+
+		var position = ball.stateBuffer.GetCurrentPosition();
+		Assert.Equal(100, world.stepCount);
+		Assert.Equal(1.5f, position.og, 1);
+		Assert.Equal(1f, position.oG, 2);
+		Assert.Equal(2f, position.oH, 2);
+	}
+
+	[Fact]
+	public void BodiesAddedAgainAfterAResetKeepTheirState()
+	{
+		var world = WorldWithGround(true, out var ground);
+		var ball = Ball(world, new PositionSample(1, 5, 2));
+		for (int i = 0; i < 100; i++)
+			world.Advance();
+
+		world.Reset();
+		world.AddBody(ground);
+		world.AddBody(ball);
+		for (int i = 0; i < 10; i++)
+			world.Advance();
+		Assert.Equal(1.5f, ball.stateBuffer.GetCurrentPosition().og, 1);
+		Assert.True(world.Raycast(out RayHit hit, new PositionSample(3, 11, 4), new PositionSample(3, -9, 4)));
+		Assert.Same(ground, hit.body);
+	}
+
+	[Fact]
+	public void RaycastHitsTheGroundWithItsNormal()
+	{
+		var world = WorldWithGround(true, out var ground);
+
+		Assert.True(world.Raycast(out RayHit hit, new PositionSample(3, 11, 4), new PositionSample(3, -9, 4)));
+		Assert.Same(ground, hit.body);
+		Assert.Equal(0.5f, hit.fraction, 3);
+		Assert.Equal(new PositionSample(3, 1, 4).ToString(), hit.position.ToString());
+		Assert.Equal(1f, hit.normal.og, 3);
+		Assert.False(world.Raycast(out hit, new PositionSample(3, 11, 4), new PositionSample(3, 2, 4)));
+		Assert.False(world.Raycast(out hit, new PositionSample(30, 11, 4), new PositionSample(30, -9, 4)));
+	}
+
+	[Fact]
+	public void RaycastSkipsBodiesThatTheFilterOrTheMaskRejects()
+	{
+		var world = WorldWithGround(true, out var ground);
+		var ball = Ball(world, new PositionSample(2, 3, -1));
+		world.Advance();
+		var start = new PositionSample(2, 11, -1);
+		var end = new PositionSample(2, -9, -1);
+
+		Assert.True(world.Raycast(out RayHit hit, start, end));
+		Assert.Same(ball, hit.body);
+		Assert.True(world.Raycast(out hit, start, end, uint.MaxValue, (body, normal, fraction) => body != ball));
+		Assert.Same(ground, hit.body);
+
+		ball.collisionMask = 2;
+		Assert.True(world.Raycast(out hit, start, end, 1));
+		Assert.Same(ground, hit.body);
+		ground.collisionMask = 1;
+		Assert.True(world.Raycast(out hit, start, end, 2));
+		Assert.Same(ball, hit.body);
+		Assert.False(world.Raycast(out hit, start, end, 4));
+	}
+
+	[Fact]
+	public void GridDataReadBackFromProtobufIsTheGroundAgain()
+	{
+		var world = WorldWithGround(true, out var ground);
+		var grid = (GridData)((MeshBodyBuilder)ground.shape).VD;
+		var stream = new MemoryStream();
+		Serializer.Serialize(stream, new Dictionary<string, List<GridData>> { { "trackColl", new List<GridData> { grid } } });
+		stream.Position = 0;
+		var read = Serializer.Deserialize<Dictionary<string, List<GridData>>>(stream);
+
+		world.Reset();
+		var body = world.CreateBody(new MeshBodyBuilder { VD = read["trackColl"][0] }, true);
+		world.AddBody(body);
+		Assert.True(world.Raycast(out RayHit hit, new PositionSample(-5, 11, 7), new PositionSample(-5, -9, 7)));
+		Assert.Same(body, hit.body);
+		Assert.Equal(1f, hit.position.og, 3);
+	}
+
+	/// <summary>
+	/// A car as its controller would make it: engine, gearbox, two differentials and four wheels, each wheel held up
+	/// by its share of the weight where a ray down from it meets the ground.
+	/// </summary>
+	class Car : VehicleController
+	{
+		public Car(PhysicsWorld world, PhysicsObject body) : base(world)
+		{
+			SetBody(body);
+			Parameters = new VehicleParameters();
+			Parameters.Diff.gearRatios.AddRange(new[] { 0f, 2000f, 4000f, 6000f });
+			Parameters.Diff.torqueCurve.AddRange(new[] { 150f, 300f, 350f, 250f });
+			Parameters.Steer.ratios.AddRange(new[] { 0f, 0.3f, 0.5f, 0.7f, 0.9f });
+			Chassis = new EngineWheel();
+			Engine = new AutomaticTransmission();
+			Chassis.A(this);
+			Engine.A(this);
+			Chassis.A(0, Engine);
+			Engine.vQ = Chassis;
+			for (int axle = 0; axle < 2; axle++)
+			{
+				var differential = Suspensions[axle] = new DifferentialDrive { vQ = Engine };
+				differential.A(this);
+				Engine.A(axle, differential);
+				for (int side = 0; side < 2; side++)
+				{
+					Wheels[2 * axle + side] = new TireForceModel();
+					Wheels[2 * axle + side].Attach(differential, Parameters.WheelDefaults);
+				}
+				differential.SetWheels(Wheels[2 * axle], Wheels[2 * axle + 1]);
+			}
+		}
+
+		public override void OnFixedStep(float deltaTime)
+		{
+			Chassis.throttleInput = Throttle;
+			Chassis.Update(deltaTime);
+			float load = Parameters.Mass * 9.81f / 4f;
+			for (int i = 0; i < 4; i++)
+			{
+				Wheel wheel = Wheels[i];
+				PositionSample mount = GetPosition() + Parameters.WheelOffsets[i];
+				wheel.IsGrounded = GetProbe().Raycast(out wheel.Contact, mount, mount - new PositionSample(0, 2, 0), uint.MaxValue, IsDifferentBody);
+				wheel.RideHeight = load;
+				wheel.WorldAnchor = wheel.Contact.position;
+				wheel.LastPosition = wheel.Contact.position + new PositionSample(0, wheel.GetRadius(), 0);
+				GetBody().AddForceAtPosition(new PositionSample(0, load, 0), wheel.Contact.position);
+				if (wheel.CalculateForces(deltaTime, out PositionSample point, out PositionSample force))
+					wheel.AddSlipWork(point, force);
+				wheel.UpdateRotation(deltaTime);
+				wheel.vR = 0f;
+			}
+			Chassis.ComputeOutputSpeed(deltaTime);
+		}
+	}
+
+	static float DriveFor(float throttle, out Car car)
+	{
+		var world = WorldWithGround(true, out _);
+		var body = world.CreateBody(world.shapeFactory.CreateSphereShape(0.5f), false);
+		body.SetMassProperties(1600f, PhysicsConvert.ComputeInertia(new PositionSample(1.9f, 1.32f, 4.8f), 1600f));
+		world.AddBody(body);
+		car = new Car(world, body);
+		car.PlaceOnGround(new PositionSample(0.3f, 0, 0.7f), Transform3D.a(new Float4(0, 0, 0, 1)), PositionSample.oM);
+		world.Advance();
+		car.Update(world.timeStep);
+		car.Throttle = throttle;
+		for (int i = 0; i < 50; i++)
+		{
+			car.OnFixedStep(world.timeStep);
+			world.Advance();
+			car.Update(world.timeStep);
+		}
+		return car.SpeedKmh();
+	}
+
+	[Fact]
+	public void CarAcceleratesUnderThrottleAndStandsWithout()
+	{
+		Assert.True(DriveFor(1f, out Car car) > 5f);
+		Assert.Equal(1, car.CurrentGear());
+		Assert.True(car.GetBodySpeed() > car.Parameters.Diff.idleRpm);
+		Assert.Equal(0f, DriveFor(0f, out car), 1);
+		Assert.Equal(0, car.CurrentGear());
+	}
+}
