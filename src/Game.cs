@@ -8,8 +8,6 @@ using Magic.Game;
 using Magic.Game.Common;
 using Magic.Game.Common.Profile;
 using Network;
-
-using App.AssetBundles;
 using Client.Screens;
 using GameServer;
 using SkiRacing;

@@ -1,6 +1,7 @@
 using System.IO;
 using Xunit;
 
+[Collection("working folder")]
 public class ConfigTests
 {
   [Fact]
