@@ -24,6 +24,9 @@ public class Game : PersistenceState
     ConfigApp.Load();
     Register<ModeMenu, ModeGameMenu>();
     Register<MainMenu, DressColorState>();
+    Register<GameOptionsMenu, SettingsMenu>();
+    Register<HelpMenu, HelpPagesState>();
+    Register<CreditsMenu, HelpTextState>();
 
     AddChild<EditionSettings>();
     AddChild<UserConfigState>();
@@ -31,6 +34,20 @@ public class Game : PersistenceState
     var editions = ((XmlGameSettings)GetState<EditionSettings>().GameSettings).Editions;
     GetState<EditionSettings>().SetEdition(editions[0]);
     AddChild<GameEditionChooserState>();
+  }
+
+  /// <summary>The back quote key opens and closes the debug console.</summary>
+  public override void OnUpdate2()
+  {
+    base.OnUpdate2();
+    if (UnityEngine.Input.GetKeyDown(UnityEngine.KeyCode.BackQuote))
+    {
+      var console = GetState<ConsolePanel>();
+      if (console.IsOpen())
+        console.Close();
+      else
+        AddChild(console);
+    }
   }
 
   public override void OnChildClosed(ControlNode node)

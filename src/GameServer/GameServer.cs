@@ -308,7 +308,7 @@ namespace GameServer
 
 		protected void LoadDefault()
 		{
-			this.CurrentConfig = ConfigApp.Get<TConfig>();
+			this.CurrentConfig = XmlTools.LoadXmlFromString(XmlTools.This.SaveXml(ConfigApp.Get<TConfig>()), null, false) as TConfig;
 			if (this.CurrentConfig == null)
 			{
 				global::b.AppLog.A("Failed to load default config", null);

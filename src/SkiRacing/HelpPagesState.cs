@@ -1,17 +1,8 @@
-using Locale;
 using Magic;
 using Magic.Gui.Unity;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
 using Magic.Game;
-using Magic.Game.Common.Serialization;
-using Magic.Game.Common.Serialization.Xml;
-using Magic.Game.States.Major;
-using Magic.Game.States.Minor;
-using Magic.Game.States.Minor.Boot;
-using Magic.Game.States.Minor.Web.Minor;
-using Magic.Unity;
-using Magic.Unity.Input;
 using UnityEngine;
 using b;
 using Client.Screens;

@@ -1,7 +1,6 @@
 using b;
 using Client.Screens;
 using Persistence;
-using Game = Magic.Game.Common;
 using Gui = Magic.Gui.Unity.Controls;
 
 namespace SkiRacing {
@@ -94,7 +93,7 @@ namespace SkiRacing {
 		/// <param name='hide'>
 		/// If set to <c>true</c> hide.
 		/// </param>
-		public override void ProcessInput(ref bool hide) {
+		public override void OnBackPressed(ref bool hide) {
 			//Parse
 			State.GetState<OptionsMenu>().OnBackPressed(ref hide);
 		}
@@ -217,7 +216,7 @@ namespace SkiRacing {
 			if (saved != null) {
 				saved.Value = sVolume;
 			} else {
-				user.SoundVolumes.Add(new Game.User.SoundGroupPair() {
+				user.SoundVolumes.Add(new Magic.Game.Common.User.SoundGroupPair() {
 					Id = soundGroupId,
 					Value = sVolume
 				});

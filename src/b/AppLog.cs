@@ -68,6 +68,7 @@ namespace b
     static void Write(string level, string message)
     {
       Console.Error.WriteLine(level + " " + message);
+      Network.ConsoleLog.Add(level + " " + message);
     }
 
     // values

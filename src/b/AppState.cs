@@ -15,6 +15,11 @@ namespace b
       return State.GetState<AppState>();
     }
 
+    public static bool IsDesktopPlatform()
+    {
+      return AppLog.GetPlatform() == MagicPlatform.DESKTOP;
+    }
+
     /// <summary>Logs an error of the application's setup.</summary>
     public static void a(string message)
     {

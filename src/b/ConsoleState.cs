@@ -41,6 +41,7 @@ namespace b
 
     public void A() { Refresh(); }
     public void Init() { Refresh(); }
+    public void UpdateControlStates() { Refresh(); }
 
     /// <summary>Draws the layout, laid out again when the screen size changed.</summary>
     public void Paint()

@@ -251,7 +251,7 @@ namespace UnityEngine
 		public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, GUIStyle horizontal, GUIStyle vertical)
 		{
 			Rect placed = Place(position);
-			scrollOffsets.Push(new Vector2(placed.x - scrollPosition.x, placed.y - scrollPosition.y));
+			scrollOffsets.Push(new Vector2(placed.x - scrollPosition.x - viewRect.x, placed.y - scrollPosition.y - viewRect.y));
 			return scrollPosition;
 		}
 

@@ -37,7 +37,8 @@ namespace UnityEngine
 		RightArrow,
 		KeypadEnter,
 		R,
-		F5
+		F5,
+		BackQuote
 	}
 
 	public struct Touch

@@ -7,6 +7,9 @@ using System.IO;
 /// </summary>
 public class PlayerRun
 {
+  /// <summary>The first start's steps: the edition, then the licence.</summary>
+  public static readonly string[] FirstStart = { "click Austria", "click OK" };
+
   public readonly string Folder = Directory.CreateTempSubdirectory().FullName;
 
   public PlayerRun()
@@ -15,6 +18,13 @@ public class PlayerRun
     while (!File.Exists(Path.Combine(root, "Game.sln")))
       root = Path.GetDirectoryName(root);
     Directory.CreateSymbolicLink(Path.Combine(Folder, "Assets"), Path.Combine(root, "Assets"));
+  }
+
+  /// <summary>The screens after the first start and each command.</summary>
+  public string[] FromMainMenu(params string[] commands)
+  {
+    string[] screens = Screens(Run(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(FirstStart, commands))));
+    return screens[FirstStart.Length..];
   }
 
   /// <summary>The screens the player printed.</summary>

@@ -170,7 +170,7 @@ namespace Client.Screens
             int num6 = Mathf.FloorToInt(Time.time) % 4;
             string text = (ControlNode.f().A() != LoadingPhase.POSTACTIONS) ? loadingTitle : preparingTitle;
             LabelTitel.SetText(text.PadRight(num6 + text.Length, '.'));
-            ImageLoading.c(ImageBackground.H().width * num5);
+            ImageLoading.Width = ImageBackground.H().width * num5;
             ImageLoading.st = ((!flag || AppLog.d() != MagicPlatform.MOBILE) && ImageLoading.H().width > 0f);
         }
 

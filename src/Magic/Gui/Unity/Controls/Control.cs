@@ -29,6 +29,7 @@ namespace Magic.Gui.Unity.Controls
 		float? left, top, right, bottom, horizontalCenter, verticalCenter;
 		string i18nId;
 		Rect nativeDim;
+		bool hasDefaultSize;
 
 		protected Control(XmlNode node)
 		{
@@ -192,10 +193,11 @@ namespace Magic.Gui.Unity.Controls
 		public void setWidth(float? value) { widthPercent = value; }
 		public void setHeight(float? value) { heightPercent = value; }
 
-		/// <summary>Size used when the layout gives none.</summary>
+		/// <summary>Size used when the layout gives none; a control without one fills its parent.</summary>
 		public void setBounds(int width, int height)
 		{
 			nativeDim = new Rect(0f, 0f, widthPercent ?? width, heightPercent ?? height);
+			hasDefaultSize = true;
 		}
 
 		public void SetDefaultSize(int width, int height) { setBounds(width, height); }
@@ -203,15 +205,17 @@ namespace Magic.Gui.Unity.Controls
 		/// <summary>Lays the control out again inside its parent.</summary>
 		public void Invalidate()
 		{
-			if (parent != null)
-				LayoutContent((int)parent.rect.width, (int)parent.rect.height);
+			if (parent == null)
+				return;
+			LayoutContent((int)parent.rect.width, (int)parent.rect.height);
+			Resize(UnityEngine.Screen.width, UnityEngine.Screen.height);
 		}
 
 		/// <summary>Places the control inside its parent's rect.</summary>
 		protected virtual void Layout(float width, float height)
 		{
-			float w = widthPercent.HasValue ? (fixedWidth ? width * widthPercent.Value / 100f : widthPercent.Value) : left.HasValue && right.HasValue ? width - left.Value - right.Value : nativeDim.width;
-			float h = heightPercent.HasValue ? (fixedHeight ? height * heightPercent.Value / 100f : heightPercent.Value) : top.HasValue && bottom.HasValue ? height - top.Value - bottom.Value : nativeDim.height;
+			float w = widthPercent.HasValue ? (fixedWidth ? width * widthPercent.Value / 100f : widthPercent.Value) : left.HasValue && right.HasValue ? width - left.Value - right.Value : hasDefaultSize ? nativeDim.width : width;
+			float h = heightPercent.HasValue ? (fixedHeight ? height * heightPercent.Value / 100f : heightPercent.Value) : top.HasValue && bottom.HasValue ? height - top.Value - bottom.Value : hasDefaultSize ? nativeDim.height : height;
 			float x = left ?? (right.HasValue ? width - right.Value - w : horizontalCenter.HasValue ? (width - w) / 2f + horizontalCenter.Value : 0f);
 			float y = top ?? (bottom.HasValue ? height - bottom.Value - h : verticalCenter.HasValue ? (height - h) / 2f + verticalCenter.Value : 0f);
 			Rect origin = parent != null ? parent.rect : new Rect();
@@ -225,8 +229,6 @@ namespace Magic.Gui.Unity.Controls
 		/// <summary>Lays out the control, then its children inside it.</summary>
 		protected virtual void LayoutContent(int parentWidth, int parentHeight)
 		{
-			if (nativeDim.width == 0f && nativeDim.height == 0f)
-				setBounds(parentWidth, parentHeight);
 			Layout(parentWidth, parentHeight);
 			ApplyAspectRatio(parentWidth, parentHeight);
 			foreach (var child in controls.ToList())

@@ -1,0 +1,29 @@
+namespace Network
+{
+    /// <summary>
+    /// A panel shown over the screens, with its own layout; it handles its input every frame.
+    /// </summary>
+    public class PanelBase : State
+    {
+        public void SetConsoleState(b.ConsoleState gui)
+        {
+            LoadXml(gui);
+        }
+
+        /// <summary>The panel's layout.</summary>
+        public b.ConsoleState GetRuntimeState()
+        {
+            return GetGui();
+        }
+
+        public virtual void HandleInput()
+        {
+        }
+
+        public override void OnUpdate2()
+        {
+            base.OnUpdate2();
+            HandleInput();
+        }
+    }
+}
