@@ -116,7 +116,7 @@ public class ControlNode : MonoBehaviour
   {
   }
 
-  /// <summary>Closes the children, then this node, and tells the parent.</summary>
+  /// <summary>Closes the children, then this node, and tells the parent and each state above it.</summary>
   public void Close()
   {
     if (!mOpen)
@@ -129,8 +129,9 @@ public class ControlNode : MonoBehaviour
     if (parent != null)
       parent.mChildren.Remove(this);
     mParent = null;
-    if (parent is State)
-      ((State)parent).OnChildClosed(this);
+    for (ControlNode node = parent; node != null; node = node.mParent)
+      if (node is State)
+        ((State)node).OnChildClosed(this);
   }
 
   public void J() { Close(); }

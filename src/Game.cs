@@ -27,7 +27,10 @@ public class Game : PersistenceState
     Register<GameOptionsMenu, SettingsMenu>();
     Register<HelpMenu, HelpPagesState>();
     Register<CreditsMenu, HelpTextState>();
+    Register<ConsentMenu, TermsToggleState>();
+    Register<LoginMenu, CompetitionRanksState>();
 
+    AddChild<Protocols.Ec>();
     AddChild<EditionSettings>();
     AddChild<UserConfigState>();
     AddChild<ProfileController>();

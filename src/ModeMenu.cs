@@ -223,12 +223,12 @@ public class ModeMenu : State
 
   private void SwitchProfileLeft(Button obj)
   {
-    this.LoginWithProfile(State.GetState< ProfileController >().LoadDefault());
+    this.LoginWithProfile(State.GetState< ProfileController >().SelectPreviousProfile());
   }
 
   private void SwitchProfileRight(Button obj)
   {
-    this.LoginWithProfile(State.GetState< ProfileController >().Load());
+    this.LoginWithProfile(State.GetState< ProfileController >().SelectNextProfile());
   }
 
   private void DeleteProfil(Button obj)

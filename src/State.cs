@@ -126,8 +126,6 @@ public class State : ControlNode
   /// <summary>Told of every state closed below this one.</summary>
   public virtual void OnChildClosed(ControlNode node)
   {
-    if (GetParent() is State)
-      ((State)GetParent()).OnChildClosed(node);
   }
 
   public virtual void OnBackPressed(ref bool consumed)
@@ -138,15 +136,19 @@ public class State : ControlNode
   {
   }
 
+  /// <summary>Per-frame hook of a form: checks its inputs.</summary>
   public virtual void ValidateInputs()
   {
   }
 
   private void Update()
   {
+    if (this == jv)
+      CoroutineRunner.Update();
     C();
     OnUpdate2();
     UpdateLoadingPhase();
+    ValidateInputs();
   }
 
   private void LateUpdate()
@@ -182,13 +184,10 @@ public class State : ControlNode
     return next;
   }
 
-  /// <summary>Returns to the state this one replaced, else closes it.</summary>
+  /// <summary>Goes back from this state: closes it.</summary>
   public void BackState()
   {
-    if (LastState != null && !LastState.IsOpen())
-      ChangeState(LastState);
-    else
-      Close();
+    Close();
   }
 
   // GUI
@@ -226,7 +225,12 @@ public class State : ControlNode
   public void b(bool busy) { SetBusy(busy); }
   public void TriggerButtonVisibility(bool busy) { SetBusy(busy); }
   public bool IsEnabled() { return !mBusy; }
-  public void ReleaseModal() { IsModal = false; }
+  /// <summary>Ends the modal state: closes it.</summary>
+  public void ReleaseModal()
+  {
+    IsModal = false;
+    Close();
+  }
 
   public void SendEvent(string name, object data)
   {

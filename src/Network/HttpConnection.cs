@@ -127,7 +127,7 @@ namespace Network
                         AppLog.Warning(LogCat.NETWORK, "ConnectionHTTP.Receive: " + request.Error(), (UnityEngine.Object)null);
                     }
                 }
-                else if (request.IsDone())
+                else if (request.IsDone() && request.Error() == null)
                 {
                     receiveErrorLogged = false;
                     byte[] result = request.Bytes();

@@ -1,14 +1,6 @@
 using Magic;
 using Magic.Gui.Unity;
-using Magic.Http;
-using Magic.Http.Unity;
-using Magic.Http.Xml;
 using Magic.Game.Common.Profile;
-using Magic.Game.States.Major;
-using Magic.Game.States.Minor.Components;
-using Magic.Game.States.Minor.Rest;
-using Magic.Game.States.Minor.Rest.Minor;
-using Magic.Unity.Serialization.Xml;
 using UnityEngine;
 using Client.Screens;
 using GameServer;

@@ -1,20 +1,10 @@
 using System.Xml.Serialization;
-using Locale;
 using Magic;
 using Magic.Gui.Unity;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;
 using Magic.Game;
-using Magic.Game.Common.Data;
 using Magic.Game.Common.Profile;
-using Magic.Game.Common.Serialization;
-using Magic.Game.Common.Serialization.Xml;
-using Magic.Game.States.Major;
-using Magic.Game.States.Minor;
-using Magic.Game.States.Minor.Boot;
-using Magic.Game.States.Minor.Web.Minor;
-using Magic.Unity;
-using Magic.Unity.Input;
 using UnityEngine;
 using Client.Screens;
 

@@ -1,7 +1,7 @@
 // The Unity player's part: creates the game object with the game's start component (Game, the root
 // state), runs the engine's frame loop at 30 frames a second and reads commands from standard input,
 // one a line, printing the screen after each:
-//   screen | click <text shown on a button> | click <x> <y> | type <text> | key <KeyCode>
+//   screen | click <text shown on a button> | click <x> <y> | type <text> (\b erases) | key <KeyCode>
 //   hold <KeyCode> <frames> | wait <frames> | quit
 using System;
 using System.Diagnostics;
@@ -32,7 +32,7 @@ public static class Player
           Click(argument);
           break;
         case "type":
-          EngineLoop.Type(argument);
+          EngineLoop.Type(argument.Replace("\\b", "\b"));
           break;
         case "key":
           EngineLoop.Press(Key(argument));

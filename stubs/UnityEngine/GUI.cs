@@ -225,9 +225,9 @@ namespace UnityEngine
 				return text;
 			drawn.Value = "focused";
 			text = text ?? string.Empty;
-			if (Input.GetKeyDown(KeyCode.Backspace) && text.Length > 0)
-				text = text.Substring(0, text.Length - 1);
-			return text + Input.inputString;
+			foreach (char c in (Input.GetKeyDown(KeyCode.Backspace) ? "\b" : string.Empty) + Input.inputString)
+				text = c != '\b' ? text + c : text.Length > 0 ? text.Substring(0, text.Length - 1) : text;
+			return text;
 		}
 
 		public static float HorizontalSlider(Rect rect, float value, float min, float max, GUIStyle slider, GUIStyle thumb)

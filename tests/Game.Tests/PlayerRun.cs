@@ -12,23 +12,28 @@ public class PlayerRun
 
   public readonly string Folder = Directory.CreateTempSubdirectory().FullName;
 
-  public PlayerRun()
+  /// <summary>The game's config is copied, pointing at the game server's port.</summary>
+  public PlayerRun(int serverPort = 8080)
   {
     string root = Path.GetDirectoryName(typeof(PlayerRun).Assembly.Location);
     while (!File.Exists(Path.Combine(root, "Game.sln")))
       root = Path.GetDirectoryName(root);
-    Directory.CreateSymbolicLink(Path.Combine(Folder, "Assets"), Path.Combine(root, "Assets"));
+    Directory.CreateDirectory(Path.Combine(Folder, "Assets", "AppConfig"));
+    Directory.CreateSymbolicLink(Path.Combine(Folder, "Assets", "Resources"), Path.Combine(root, "Assets", "Resources"));
+    foreach (string file in Directory.GetFiles(Path.Combine(root, "Assets", "AppConfig")))
+      File.WriteAllText(Path.Combine(Folder, "Assets", "AppConfig", Path.GetFileName(file)), File.ReadAllText(file).Replace("127.0.0.1:8080", "127.0.0.1:" + serverPort));
   }
 
   /// <summary>The screens after the first start and each command.</summary>
-  public string[] FromMainMenu(params string[] commands)
+  public string[] FromMainMenu(params object[] steps)
   {
-    string[] screens = Screens(Run(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(FirstStart, commands))));
+    string[] screens = Screens(Run(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(FirstStart, steps))));
     return screens[FirstStart.Length..];
   }
 
-  /// <summary>The screens the player printed.</summary>
-  public string Run(params string[] commands)
+  /// <summary>The screens the player printed. A step is a command, or an action run once the screens
+  /// before it were printed.</summary>
+  public string Run(params object[] steps)
   {
     var start = new ProcessStartInfo("dotnet", Path.Combine(Path.GetDirectoryName(typeof(PlayerRun).Assembly.Location), "Player.dll"))
     {
@@ -37,15 +42,41 @@ public class PlayerRun
       RedirectStandardOutput = true,
       RedirectStandardError = true
     };
+    var output = new System.Text.StringBuilder();
+    int printed = 0, expected = 1;
     using (var player = Process.Start(start))
     {
       player.ErrorDataReceived += (sender, e) => { };
+      player.OutputDataReceived += (sender, e) =>
+      {
+        lock (output)
+        {
+          output.AppendLine(e.Data);
+          if (e.Data == null || e.Data.StartsWith("--- frame"))
+            printed += e.Data == null ? 1000 : 1;
+          System.Threading.Monitor.PulseAll(output);
+        }
+      };
       player.BeginErrorReadLine();
-      player.StandardInput.Write(string.Join("\n", commands) + "\n");
+      player.BeginOutputReadLine();
+      foreach (object step in steps)
+      {
+        lock (output)
+          while (printed < expected)
+            System.Threading.Monitor.Wait(output);
+        if (step is System.Action)
+          ((System.Action)step)();
+        else
+        {
+          player.StandardInput.WriteLine(step);
+          player.StandardInput.Flush();
+          expected++;
+        }
+      }
       player.StandardInput.Close();
-      string output = player.StandardOutput.ReadToEnd();
       player.WaitForExit();
-      return output;
+      lock (output)
+        return output.ToString().Replace("\r\n", "\n");
     }
   }
 

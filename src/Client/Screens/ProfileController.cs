@@ -58,7 +58,7 @@ namespace Client.Screens
             return base.Config().ProfilList[base.Config().CurrentProfile];
         }
 
-        public new XmlProfile Load()
+        public XmlProfile SelectNextProfile()
         {
             XmlProfiles xmlProfiles = base.Config();
             XmlProfiles xmlProfiles2 = base.Config();
@@ -67,7 +67,7 @@ namespace Client.Screens
             return Config();
         }
 
-        public new XmlProfile LoadDefault()
+        public XmlProfile SelectPreviousProfile()
         {
             XmlProfiles xmlProfiles = base.Config();
             XmlProfiles xmlProfiles2 = base.Config();
@@ -77,12 +77,12 @@ namespace Client.Screens
             return Config();
         }
 
-        public new bool Save()
+        public bool HasOwnProfiles()
         {
             return CurrentConfig != null && CurrentConfig.ProfilList != null && CurrentConfig.ProfilList.Count > 0 && !CurrentConfig.ProfilList[0].IsDefaultProfile;
         }
 
-        public new void UsesPlayerPrefs()
+        public void DeleteCurrentProfile()
         {
             base.Config().ProfilList.Remove(Config());
             base.Config().CurrentProfile %= base.Config().ProfilList.Count;

@@ -36,7 +36,7 @@ namespace Client.Screens
 
         private void OnDeleteClicked(Button button)
         {
-            State.GetState<ProfileController>().UsesPlayerPrefs();
+            State.GetState<ProfileController>().DeleteCurrentProfile();
             XmlPlayer player = State.GetState<ProfileController>().Config().Player;
             State.GetState<StateNetworkTransfer>().AddCredentialsLogin(player.Nickname, player.Password);
             this.AddChild<StateNetworkTransfer>();

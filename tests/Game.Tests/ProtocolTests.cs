@@ -1,0 +1,27 @@
+using GameServer;
+using Xunit;
+
+public class ProtocolTests
+{
+  [Fact]
+  public void ReplyListsAreReadItemByItemWithTheirOptionalFields()
+  {
+    var ranking = new GetRankingCommand(null, 3, 1, 10);
+    ranking.AddField("command", "getranking");
+    ranking.AddField("result", "0");
+    ranking.AddField("0", "(1,alice,3,12.5,AT,40,2,hat),(2,bob,1,13.25,DE)");
+    ranking.AddField("1", "(7,carol,2,20,AT)");
+    Assert.True(ranking.ReadResponse());
+    Assert.Equal(new[] { "alice", "bob" }, ranking.TopEntries.ConvertAll(e => e.Name));
+    Assert.Equal(40, ranking.TopEntries[0].Points);
+    Assert.Equal("hat", ranking.TopEntries[0].Avatar);
+    Assert.Equal(13.25f, ranking.TopEntries[1].Score);
+    Assert.Equal(7, ranking.ExtraEntries[0].Id);
+
+    var shortEntry = new GetRankingCommand(null, 3, 1, 10);
+    shortEntry.AddField("command", "getranking");
+    shortEntry.AddField("result", "0");
+    shortEntry.AddField("0", "(1,alice)");
+    Assert.False(shortEntry.ReadResponse());
+  }
+}
