@@ -1,4 +1,5 @@
 using UnityEngine;
+using b;
 using GameServer;
 using Persistence;
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using b;
 
 [RequireComponent (typeof(MaterialSwitcher))]
 public class GhostAlphaBlender : MonoBehaviour {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using b;
 
 public class ShaderDatabase : MonoBehaviour {
 	public Shader[] Shaders;

@@ -1,4 +1,5 @@
 using UnityEngine;
+using b;
 using System.Collections.Generic;
 using Magic.Game.Common.User;
 

@@ -65,6 +65,13 @@ namespace GameServer
 			return B(this, this);
 		}
 
+		/// <summary>This vector rotated by angle (radians) about the unit axis.</summary>
+		public PositionSample A(PositionSample axis, float angle)
+		{
+			Transform3D m = Transform3D.A(axis, angle);
+			return new PositionSample(B(m.a(0), this), B(m.a(1), this), B(m.a(2), this));
+		}
+
 		public Vector3 ToVector3()
 		{
 			return new Vector3(oG, og, oH);

@@ -141,14 +141,14 @@ namespace SkiRacing
             }
             string name = (ghost) ? "SkierGhost_" : "SkierLive_";
             name += this.Skiers.Count;
-            XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().Config;
+            XmlGameUserConfig config = (XmlGameUserConfig)State.GetState<UserConfigState>().Config();
             List<SoundGroupPair> soundVolumes = config.SoundVolumes;
             SoundGroupPair soundPair = soundVolumes.Find(pair => pair.Id == SoundManager.SoundGroup.AMBIENCE.ToString());
             bool playAmbience = soundPair == null || soundPair.Value == 1f;
             playAmbience = playAmbience && !ghost;   // do not play ambience sound for ghosts
             XmlAppTrack appTrack = State.GetState<EditionSettings>().Edition.GetTrack(trackName);
             XmlAppTrackAirfriction[] airfrictions = appTrack.Airfrictions;
-            PhysicsSkier skier = new PhysicsSkier("SkierModel", name, this.PhysicsWorld, result, weather, this, playAmbience, airfrictions);
+            PhysicsSkier skier = new PhysicsSkier(name, "SkierModel", this.PhysicsWorld, result, weather, this, playAmbience, airfrictions);
             if (ghost)
             {
                 skier.UseLightWeightModel = true;

@@ -103,7 +103,7 @@ namespace SkiRacing
             Settings = physicManager;
             mPlaySound = playSound;
 
-            if (BF.KeyEvents.D().Count > 0)
+            if (BF.KeyEvents.GetStates().Count > 0)
             {
                 mHasRecordedPositions = true;
             }
@@ -220,12 +220,12 @@ namespace SkiRacing
             {
                 if (BP.stepCount % 300 == 0)
                 {
-                    BF.KeyEvents.A(BP.stepCount, GetPosition());
+                    BF.KeyEvents.AddState(BP.stepCount, GetPosition());
                 }
             }
             else
             {
-		        if (BF.KeyEvents.A(BP.stepCount, out recordedPosition))
+		        if (BF.KeyEvents.ReadState(BP.stepCount, out recordedPosition))
                 {
                     if (recordedPosition != GetPosition())
                     {
@@ -262,7 +262,7 @@ namespace SkiRacing
             {
                 PositionSample vector = SurfacePoint;
                 vector.og = vector.og + 0.15f;
-                Bq.A(vector, SurfaceNormal, CameraHeightOffset + CarveWidth);
+                Bq.SetSamples(vector, SurfaceNormal, CameraHeightOffset + CarveWidth);
             }
 
 			base.StepPhysics();
@@ -270,26 +270,26 @@ namespace SkiRacing
 
 	    public override void UpdateTransform(float deltaTime, float interpolation)
         {
-            IsPhysicsReady = BK.A();
+            IsPhysicsReady = BK.IsPositionDirty();
             if (IsPhysicsReady)
             {
-                BK.B();
+                BK.ClearDirty();
                 Bg.Reset();
                 if (Bq != null)
                 {
-                    Bq.A(SurfacePoint, SurfaceNormal, 0.0f);
-                    Bq.A(SurfacePoint, SurfaceNormal, 0.0f);
+                    Bq.SetSamples(SurfacePoint, SurfaceNormal, 0.0f);
+                    Bq.SetSamples(SurfacePoint, SurfaceNormal, 0.0f);
                 }
             }
 
-            BS.position = BK.A(interpolation).A();
-            BS.rotation = BK.a(interpolation).A();
+            BS.position = BK.GetInterpolatedPosition(interpolation).ToVector3();
+            BS.rotation = BK.GetInterpolatedRotation(interpolation).A();
 
             base.UpdateTransform(deltaTime, interpolation);
 
             if (Bq != null)
             {
-                Bq.A(interpolation);
+                Bq.UpdateManualBlob(interpolation);
             }
         }
 
@@ -323,8 +323,8 @@ namespace SkiRacing
         public void ResetPose(PositionSample position, Float4 rotation)
         {
             PositionSkierAt(position);
-            BK.A(Position);
-            BK.A(rotation);
+            BK.SetPosition(Position);
+            BK.SetRotation(rotation);
         }
 
 	    public void RestartRun()
@@ -402,7 +402,7 @@ namespace SkiRacing
 
         private bool CheckCollisions()
         {
-            if (mRayHit.contactInfo.VL == 1)
+            if (mRayHit.contactInfo.contactCount == 1)
             {
                 FinishTime = Velocity.d();
                 JustCrash();
@@ -419,7 +419,7 @@ namespace SkiRacing
             if (TrackColorMap != null)
             {
                 Color trackColor;
-                bool hasColor = TrackColorMap.A(Position, out trackColor, false);
+                bool hasColor = TrackColorMap.GetFeature(Position, out trackColor, false);
                 if (!hasColor || trackColor != Color.white)
                 {
                     JustCrash();
@@ -442,11 +442,11 @@ namespace SkiRacing
             PositionSample rayEnd = Position + direction * lookAhead;
             rayEnd += lift;
 
-            Settings.TrackPhysics().aT["trackColl"][0].a(true);
+            Settings.TrackPhysics.Collections["trackColl"][0].SetIsActive(true);
             bool hasHit = BP.Raycast(out raycastHit, rayStart, rayEnd);
-            Settings.TrackPhysics().aT["trackColl"][0].a(false);
+            Settings.TrackPhysics.Collections["trackColl"][0].SetIsActive(false);
 
-            if (hasHit && raycastHit.contactInfo.VL == 1)
+            if (hasHit && raycastHit.contactInfo.contactCount == 1)
             {
                 FinishTime = Velocity.d();
                 JustCrash();
@@ -550,7 +550,7 @@ namespace SkiRacing
                 return false;
             }
 
-            if (mRayHit.contactInfo.VL != 0)
+            if (mRayHit.contactInfo.contactCount != 0)
             {
                 return true;
             }
@@ -952,15 +952,15 @@ namespace SkiRacing
 
             if (snap)
             {
-                BK.A(Position);
-                BK.A(rotation);
+                BK.SetPosition(Position);
+                BK.SetRotation(rotation);
                 InterpolationState.SetPosition(renderPosition);
                 InterpolationState.SetRotation(rotation);
                 SmoothedDriftDirection = Heading;
             }
             else
             {
-                BK.A(Position, rotation);
+                BK.SetState(Position, rotation);
                 InterpolationState.SetState(renderPosition, rotation);
             }
         }

@@ -3,6 +3,7 @@ using Client.Screens;
 using GameServer;
 using Tuning;
 using b;
+using PlayerController = SkiRacing.Skier;
 
 namespace SkiRacing
 {

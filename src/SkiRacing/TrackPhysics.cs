@@ -76,11 +76,11 @@ namespace SkiRacing
 
                         if (entry.Key == TRACK_COLL_NAME)
                         {
-                            p.A(LowPhysicMaterial);
+                            p.SetContactInfo(LowPhysicMaterial);
                         }
                         else if (entry.Key == OBSTACLE_COLL_NAME)
                         {
-                            p.A(TrackPhysicMaterial);
+                            p.SetContactInfo(TrackPhysicMaterial);
                         }
 
                         physics.Add(p);
@@ -97,7 +97,7 @@ namespace SkiRacing
 
         private GridData CreateSphericalGrid( MeshFilter mshfl )
         {
-            MeshBodyBuilder mesh = m_PhysicsWorld.shapeFactory.a(mshfl.sharedMesh, mshfl.gameObject.transform) as MeshBodyBuilder;
+            MeshBodyBuilder mesh = m_PhysicsWorld.shapeFactory.CreateBodyMeshShape(mshfl.sharedMesh, mshfl.gameObject.transform) as MeshBodyBuilder;
 
             if (mesh != null)
             {

@@ -129,7 +129,7 @@ namespace SkiRacing {
 			if( keyEvents == null )
 				return;
 			
-			if( ( (Skier) raceState.B().A() ).C() ) {
+			if( ( (Skier) raceState.CurrentTrack().PlayerSkier ).C() ) {
 				for( int i = 0; i < (int) Controls.QUANTITY; ++i )
 					currentValues[ i ] = 0;
 			} else {

@@ -185,7 +185,7 @@ namespace UnityEngine
 			foreach (var t in transform.children.ToArray())
 				t.gameObject.DestroyObject();
 			transform.parent = null;
-			foreach (var c in components.ToArray())
+			foreach (var c in components.ToArray().Reverse())
 				c.DestroyComponent();
 			destroyed = true;
 			scene.Remove(this);

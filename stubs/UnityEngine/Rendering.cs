@@ -85,7 +85,10 @@ namespace UnityEngine
 		public float farClipPlane = 1000f;
 
 		public float far { get { return farClipPlane; } set { farClipPlane = value; } }
-		public float aspect { get { return (float)Screen.width / Screen.height; } }
+		float? mAspect;
+
+		/// <summary>Width over height: the screen's until it is set.</summary>
+		public float aspect { get { return mAspect ?? (float)Screen.width / Screen.height; } set { mAspect = value; } }
 
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{

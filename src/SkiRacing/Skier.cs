@@ -1,0 +1,253 @@
+using GameServer;
+using Magic.Game.Common.User;
+using Protocols;
+using UnityEngine;
+
+namespace SkiRacing
+{
+    /// <summary>
+    /// A skier of a race (RaceGame_client calls it PlayerController): its model, a copy of the scene's skier model,
+    /// and its race result, whose input events it replays one fixed physics step at a time; PhysicsSkier adds the
+    /// physics. The pose it keeps per step (BK) is what the model, the camera rig and the shadow follow.
+    /// </summary>
+    public abstract class Skier
+    {
+        /// <summary>The order matters: the code compares the states.</summary>
+        public enum SkierStatus
+        {
+            BEFORE_START,
+            STARTANIMATION,
+            STARTING,
+            RACING,
+            CRASHING,
+            FINISHED,
+            FINISHANIMATION
+        }
+
+        public enum SkierQuality
+        {
+            LOW,
+            MEDIUM,
+            HIGH
+        }
+
+        /// <summary>A ghost nearer than this to the player is hidden (m), as near as GhostAlphaBlender fades it out.</summary>
+        public float ProximityRange = 3f;
+
+        public IRaceResult RaceResult;
+        public SkierStatus Status;
+        public GameObject SkierObject;
+        public Transform CameraRig;
+        public SkierBody Body;
+        public StateBuffer Tracker = new StateBuffer(true);
+        public bool Enabled = true;
+        public bool SlowMotionRequested;
+        public bool UseLightWeightModel;
+        public SkierQuality Quality = SkierQuality.HIGH;
+        public SkierBaseSetup Bi;
+
+        protected PhysicsWorld BP;
+        protected Weather BT;
+        protected Transform BS;
+        /// <summary>The skier stands (it is not lying after a crash).</summary>
+        protected bool Bd = true;
+        /// <summary>The skier passed the finish.</summary>
+        protected bool Bk;
+        protected SkierAudio Bj;
+        protected ShadowBlobCaster Bq;
+        protected StateBuffer BK = new StateBuffer(true);
+        protected SkierPose Bg = new SkierPose();
+
+        private float[] inputs = new float[(int)VehicleInput.Controls.QUANTITY];
+        private bool recording;
+
+        protected Skier(string name, string resourcePath, PhysicsWorld physicsWorld, IRaceResult raceResult, Weather weather)
+        {
+            RaceResult = raceResult;
+            BP = physicsWorld;
+            BT = weather;
+            SkierObject = (GameObject)Object.Instantiate(GameObject.Find(resourcePath));
+            SkierObject.name = name;
+            BS = SkierObject.transform;
+            Bi = SkierObject.GetComponentInChildren<SkierBaseSetup>();
+            Bq = SkierObject.GetComponentInChildren<ShadowBlobCaster>();
+            CameraRig = Bi.CamTarget;
+            Body = new SkierBody(this);
+        }
+
+        public IRaceResult BF { get { return RaceResult; } }
+
+        public SkierStatus BD { get { return Status; } set { Status = value; } }
+
+        public abstract void PrepareStart();
+
+        /// <summary>The run is over for this skier: it passed the finish.</summary>
+        public bool C()
+        {
+            return Bk;
+        }
+
+        protected float D()
+        {
+            return inputs[(int)VehicleInput.Controls.THROTTLE];
+        }
+
+        protected float d()
+        {
+            return inputs[(int)VehicleInput.Controls.STEERING];
+        }
+
+        /// <summary>The quick-checkpoint key (back to the next checkpoint).</summary>
+        protected float E()
+        {
+            return inputs[(int)VehicleInput.Controls.QUICKCP];
+        }
+
+        /// <summary>A crash (true) asks for the engine's physics to let the model fall; its end (false) does not.</summary>
+        protected void A(bool crash, PositionSample velocity)
+        {
+            SlowMotionRequested = crash;
+        }
+
+        public bool IsAirborne()
+        {
+            return Bg.BZ;
+        }
+
+        /// <summary>One fixed step: takes the input events of this step from the race result, then steps the physics.</summary>
+        public void UpdateReplay()
+        {
+            int key;
+            float value;
+            while (RaceResult.KeyEvents.ReadEvent(BP.stepCount, out key, out value))
+            {
+                inputs[key] = value;
+            }
+            StepPhysics();
+        }
+
+        public virtual void StepPhysics()
+        {
+            HandleCrashing();
+        }
+
+        public virtual void HandleCrashing()
+        {
+            Bd = true;
+        }
+
+        /// <summary>Once a frame, after the model was placed.</summary>
+        public virtual void UpdateTransform(float deltaTime, float interpolation)
+        {
+            if (Bj != null)
+            {
+                Bj.Update();
+            }
+        }
+
+        /// <summary>The base skier has no sound; PhysicsSkier adds it.</summary>
+        public virtual void InitializeAudio()
+        {
+        }
+
+        public virtual void Start()
+        {
+            recording = true;
+        }
+
+        public void Reset()
+        {
+            Status = SkierStatus.BEFORE_START;
+            Bk = false;
+            System.Array.Clear(inputs, 0, inputs.Length);
+        }
+
+        /// <summary>After each step of the race, the camera rig takes the skier's pose.</summary>
+        public void RecordCameraRig()
+        {
+            if (recording)
+            {
+                Tracker.SetState(BK.GetCurrentPosition(), BK.GetCurrentRotation());
+            }
+        }
+
+        public void StopRecording()
+        {
+            recording = false;
+        }
+
+        public void ApplySlowMotion()
+        {
+            SlowMotionRequested = false;
+        }
+
+        public void Enable()
+        {
+            Enabled = true;
+            SkierObject.SetActiveRecursively(true);
+        }
+
+        public void Disable()
+        {
+            Enabled = false;
+            SkierObject.SetActiveRecursively(false);
+        }
+
+        public void DestroySkier()
+        {
+            Object.Destroy(SkierObject);
+        }
+
+        public void Release()
+        {
+            if (Bj != null)
+            {
+                Bj.StopSkiSound();
+            }
+            DestroySkier();
+        }
+
+        /// <summary>The skier's body as the physics placed it last.</summary>
+        public class SkierBody
+        {
+            private readonly Skier skier;
+
+            public SkierBody(Skier skier)
+            {
+                this.skier = skier;
+            }
+
+            public PositionSample GetPosition()
+            {
+                return skier.BK.GetCurrentPosition();
+            }
+
+            /// <summary>Puts the camera rig at the body at once (after the physics placed the skier anew).</summary>
+            public void UpdateCameraRig()
+            {
+                skier.Tracker.SetPositionAndRotation(skier.BK.GetCurrentPosition(), skier.BK.GetCurrentRotation());
+            }
+        }
+
+        /// <summary>The pose the model's animation blends to: lean (Bz), in the air (BZ), throttle (ba, -1 to 1).</summary>
+        public class SkierPose
+        {
+            public float Bz;
+            public bool BZ;
+            public float ba;
+
+            public void Reset()
+            {
+                Bz = 0f;
+                BZ = false;
+                ba = 0f;
+            }
+
+            /// <summary>How far the skier crouches: 0 upright (braking) to 1 tucked (full throttle).</summary>
+            public float A()
+            {
+                return Mathf.Clamp01((ba + 1f) * 0.5f);
+            }
+        }
+    }
+}
