@@ -979,7 +979,7 @@ namespace GameServer
 						if (separatorIndex >= 0)
 						{
 							parameter = parameter.Substring(separatorIndex + 1);
-							milliseconds += System.Convert.ToInt32(parameter);
+							milliseconds += System.Convert.ToInt32(parameter.PadRight(3, '0'));
 						}
 					}
 				}

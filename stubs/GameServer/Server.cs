@@ -17,7 +17,7 @@ public partial class Server
 {
   class Account
   {
-    public string Nick, Password, FacebookId, Email, FirstName, LastName, Birthday, Country, Street, StreetNumber, Place, ZipCode, Language;
+    public string Nick, Password, FacebookId, Email, FirstName, LastName, Birthday, Country, Street, StreetNumber, Place, ZipCode, Language, Edition;
     public bool Male;
     public readonly Dictionary<string, string> Properties = new Dictionary<string, string>();
   }
@@ -164,6 +164,8 @@ public partial class Server
       return Authorize(p, ref player);
     if (command == "register")
       return Register(p);
+    if (command == "getcompetitioncalendar")
+      return Answer2(command, p, player);
     if (player == null)
       return Reply.Error(Code.ERROR_NOTLOGGEDIN, "Not logged in");
     switch (command)
@@ -212,6 +214,7 @@ public partial class Server
       session = sessions.Count + 1;
       sessions[session] = player;
     }
+    player.Edition = Get(p, "clientedition");
     return new Reply().Add("1").Add(session.ToString()).Add(string.Empty);
   }
 
