@@ -76,6 +76,14 @@ public class ControlNode : MonoBehaviour
   public ControlNode GetChild(int index) { return index < mChildren.Count ? mChildren[index] : null; }
   public ControlNode B(int index) { return GetChild(index); }
   public bool A(Predicate<ControlNode> match) { return mChildren.Any(n => match(n)); }
+  public ControlNode FindChild(Predicate<ControlNode> match) { return mChildren.FirstOrDefault(n => match(n)); }
+
+  /// <summary>Closes the node if it is a child of this one.</summary>
+  public void CloseChild(ControlNode child)
+  {
+    if (mChildren.Contains(child))
+      child.Close();
+  }
 
   public void C(Action<ControlNode> action)
   {

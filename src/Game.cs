@@ -14,7 +14,8 @@ using SkiRacing;
 
 /// <summary>
 /// The root state: loads the app config, registers the game's screens, keeps the settings,
-/// sets the edition and its language, runs the start steps and then opens the menu.
+/// sets the edition and its language, runs the start steps and then opens the menu. The menu
+/// mode and the race mode hand over to each other through the loading screen.
 /// </summary>
 public class Game : PersistenceState
 {
@@ -29,8 +30,14 @@ public class Game : PersistenceState
     Register<CreditsMenu, HelpTextState>();
     Register<ConsentMenu, TermsToggleState>();
     Register<LoginMenu, CompetitionRanksState>();
+    Register<TrackSelectionState, TrackSelectionMenu>();
+    Register<ChildHostState, RaceGameState>();
+    GetState<ModeMenu>().GotoModePlayAction = () => AddChild<RaceGameState>();
+    GetState<RaceGameState>().ChildAddedCallback = () => AddChild<ModeMenu>();
 
     AddChild<Protocols.Ec>();
+    AddChild<App.AssetBundles.AssetBundleManager>();
+    AddChild<Persistence.OnlineUpdateManager>();
     AddChild<EditionSettings>();
     AddChild<UserConfigState>();
     AddChild<ProfileController>();

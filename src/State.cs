@@ -21,6 +21,7 @@ public class State : ControlNode
   private global::b.ConsoleState mGui;
   private bool mLateEnablePending;
   private bool mBusy;
+  private bool mRunning = true;
 
   public bool IsModal;
   public bool UpdateCommadQueueState;
@@ -104,6 +105,18 @@ public class State : ControlNode
   {
   }
 
+  /// <summary>A state that does not run skips its per-frame hooks.</summary>
+  public void SetRunning(bool running)
+  {
+    mRunning = running;
+  }
+
+  /// <summary>The animation that brings the state's screen in.</summary>
+  public Animation GetTransition()
+  {
+    return GetComponent<Animation>() ?? gameObject.AddComponent<Animation>();
+  }
+
   public virtual void UpdateLoadingPhase()
   {
   }
@@ -145,6 +158,8 @@ public class State : ControlNode
   {
     if (this == jv)
       CoroutineRunner.Update();
+    if (!mRunning)
+      return;
     C();
     OnUpdate2();
     UpdateLoadingPhase();
@@ -177,11 +192,9 @@ public class State : ControlNode
     parent.AddChild(next);
   }
 
-  public T ChangeState<T>() where T : State
+  public void ChangeState<T>() where T : State
   {
-    T next = GetState<T>();
-    ChangeState(next);
-    return next;
+    ChangeState(GetState<T>());
   }
 
   /// <summary>Goes back from this state: closes it.</summary>

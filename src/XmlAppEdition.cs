@@ -11,6 +11,12 @@ using b;
 [XmlType("Edition")]
 public class XmlAppEdition
 {
+  public enum CountryCode
+  {
+    INTERNATIONAL
+  }
+
+
   [XmlAttribute]
   public int Country;
   [XmlAttribute]

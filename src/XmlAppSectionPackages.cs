@@ -19,6 +19,9 @@ public class XmlAppPackage
   [XmlAttribute]
   public string TemplateId;
 
+  [XmlAttribute]
+  public string ProductIdentifier;
+
   [XmlArray, XmlArrayItem("Scene")]
   public XmlAppSceneImport[] Scenes = new XmlAppSceneImport[0];
 

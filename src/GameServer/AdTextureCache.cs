@@ -17,5 +17,25 @@ namespace GameServer
 		public void Reload()
 		{
 		}
+
+		/// <summary>The analytics service: it keeps nothing.</summary>
+		public AdTextureCache GetServices()
+		{
+			return this;
+		}
+
+		public AdTextureCache Analytics()
+		{
+			return this;
+		}
+
+		public void TrackRace(int track, int tournament, int weather, Magic.Game.Common.User.RaceType type, int result, int distance, int isFinish, int hasGhost, int isDisqualified, int topSpeed, int topJump, int penalties)
+		{
+		}
+
+		/// <summary>Shows an ad between screens: there is none.</summary>
+		public new void f()
+		{
+		}
 	}
 }

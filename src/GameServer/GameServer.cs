@@ -887,6 +887,7 @@ namespace GameServer
 	{
 		public enum GhostModes : int
 		{
+			_invalid = -1,
 			NOGHOST = 0,
 			NEXT = 1,
 			BEST = 2,

@@ -160,6 +160,11 @@ namespace SkiRacing
             IsVisible = false;
         }
 
+        public void a()
+        {
+            HideHud();
+        }
+
         public void FindHudObjects()
         {
             SpeedPanel = GameObject.Find("HudSpeed");

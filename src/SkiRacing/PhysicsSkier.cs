@@ -89,6 +89,7 @@ namespace SkiRacing
         private float mSpeed;
         private float mTrackPosition;
         public List<TrackCurveDefaults> Events = new List<TrackCurveDefaults>();
+        public List<TrackCurveDefaults> collisionEventQueue { get { return Events; } }
         public StateBuffer InterpolationState = new StateBuffer(true);
         protected PositionSample DriftDirection = PositionSample.oM;
         protected PositionSample GravityVector = new PositionSample(0f, -9.81f, 0f);
@@ -319,6 +320,8 @@ namespace SkiRacing
             base.Start();
             BD = SkierStatus.STARTANIMATION;
         }
+
+        public void A(PositionSample position, Float4 rotation) { ResetPose(position, rotation); }
 
         public void ResetPose(PositionSample position, Float4 rotation)
         {

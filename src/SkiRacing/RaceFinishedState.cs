@@ -255,7 +255,7 @@ namespace SkiRacing
 			if (image3 != null)
 			{
 				XmlAppEdition edition = ConfigApp.Get<XmlAppSectionEditions>().GetEdition(entry.Tag);
-				image3.Texture(this.GetFlagTexture(edition));
+				image3.Texture = this.GetFlagTexture(edition);
 			}
 			label = row.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelName");
 			if (label != null)
@@ -277,7 +277,7 @@ namespace SkiRacing
 		private UnityEngine.Texture2D GetFlagTexture(XmlAppEdition edition)
 		{
 			System.String text = "International";
-			if (edition != null && edition.Country != XmlAppEdition.CountryCode.INTERNATIONAL)
+			if (edition != null && edition.Country != (int)XmlAppEdition.CountryCode.INTERNATIONAL)
 			{
 				text = edition.Country.ToString();
 			}
@@ -345,11 +345,11 @@ namespace SkiRacing
 			this.showInternational = !this.showInternational;
 			if (this.showInternational)
 			{
-				this.ImageRanking.Texture(global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/FlagInternational.png") as UnityEngine.Texture2D);
+				this.ImageRanking.Texture = global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/FlagInternational.png") as UnityEngine.Texture2D;
 			}
 			else
 			{
-				this.ImageRanking.Texture(this.GetFlagTexture(State.GetState<global::GameServer.EditionSettings>().Edition));
+				this.ImageRanking.Texture = this.GetFlagTexture(State.GetState<global::GameServer.EditionSettings>().Edition);
 			}
 			this.ShowRanking((!this.showInternational) ? this.NationalRankings : this.InternationalRankings);
 			if (!this.F().n())

@@ -112,7 +112,7 @@ namespace SkiRacing
 
         }
 
-        public override void CanNavigateBack(ref bool aDisallowExit)
+        public override void OnBackPressed(ref bool aDisallowExit)
         {
             aDisallowExit = true;
             Close();

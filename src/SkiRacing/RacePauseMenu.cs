@@ -27,8 +27,8 @@ namespace SkiRacing
         {
             base.OnDisable2();
             RaceGameState raceState = State.GetState<RaceGameState>();
-            raceState.Hud.Resume();
-            raceState.Hud.Show();
+            raceState.Hud.RestoreVisibility();
+            raceState.Hud.ShowHud();
             raceState.SetPaused(false);
         }
 
@@ -38,9 +38,9 @@ namespace SkiRacing
             base.OnEnable2();
             RaceGameState raceState = State.GetState<RaceGameState>();
             raceState.SetPaused(true);
-            raceState.Hud.Pause();
-            raceState.Hud.Hide();
-            raceState.Hud.PauseOverlay.SetActiveRecursively(((bool)(true)));
+            raceState.Hud.SaveVisibility();
+            raceState.Hud.HideHud();
+            raceState.Hud.ResumePanel.SetActiveRecursively(((bool)(true)));
             ApplyGui(GuiReader.LoadGui("StateGameRacePaused"));
             CanvasResume.Visible = ((bool)(false));
             ButtonRestart.Clicked = OnRestartPressed;
@@ -49,11 +49,11 @@ namespace SkiRacing
             ButtonReplay.SetEnabled(raceState.GetReplay().HasData());
         }
 
-        public override void CanNavigateBack(ref bool aDisallowExit)
+        public override void OnBackPressed(ref bool aDisallowExit)
         {
             aDisallowExit = true;
             SetResuming((isResuming == false));
-            State.GetState<RaceGameState>().Hud.PauseOverlay.SetActiveRecursively(((bool)(isResuming == false)));
+            State.GetState<RaceGameState>().Hud.ResumePanel.SetActiveRecursively(((bool)(isResuming == false)));
         }
 
         public override void OnUpdate2()
@@ -73,7 +73,7 @@ namespace SkiRacing
         void StartResume()
         {
             SetResuming(true);
-            State.GetState<RaceGameState>().Hud.PauseOverlay.SetActiveRecursively(false);
+            State.GetState<RaceGameState>().Hud.ResumePanel.SetActiveRecursively(false);
         }
 
         void GoToStartMenu()

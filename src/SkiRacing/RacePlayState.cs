@@ -148,9 +148,9 @@ namespace SkiRacing
             OpenPauseMenu();
         }
 
-        public override void UpdateRace()
+        public override void OnUpdate2()
         {
-            base.UpdateRace();
+            base.OnUpdate2();
             frameDelta = RaceSession.IsPaused() ? 0f : Time.deltaTime;
             if (Input.GetMouseButtonDown(0) && !RaceSession.IsPaused() && pauseTapArea.Contains(Input.mousePosition))
             { // did we tap in the pause area?
@@ -160,7 +160,7 @@ namespace SkiRacing
             { // did we tap in the restart button
                 Reload();
             }
-            if (!RaceSession.CurrentTrack().IsStarted())
+            if (!RaceSession.CurrentTrack().IsStarted)
             {
                 if (RaceSession.IsPaused() || (!Input.anyKey && !RaceSession.IsLocalGame()))
                 {

@@ -76,14 +76,14 @@ namespace SkiRacing
             {
                 State.GetState<StateNetworkTransfer>().AddCommand(new GetRankingCommand((State)null, raceState.TrackId, (int)((IRaceContext)raceState).GetWeather(), 9));
                 State.GetState<StateNetworkTransfer>().AddCommand(new NewGameRequest((State)null, raceState.TrackId, (int)((IRaceContext)raceState).GetWeather()));
-                State.GetState<StateNetworkTransfer>().AddCommand(new GetGhostCommand((State)null, raceState.ProfileId, raceState.ProfileName, raceState.TrackId, (int)((IRaceContext)raceState).GetWeather()));
+                State.GetState<StateNetworkTransfer>().AddCommand(new GetGhostCommand((State)null, raceState.GhostMode, raceState.GhostParam, raceState.TrackId, (int)((IRaceContext)raceState).GetWeather()));
             }
             else if (((IRaceContext)raceState).GetRaceType() == RaceType.TOURNAMENT || ((IRaceContext)raceState).GetRaceType() == RaceType.PRIVATETOURNAMENT)
             {
                 bool isPrivateTournament = (((IRaceContext)raceState).GetRaceType() == RaceType.PRIVATETOURNAMENT);
                 State.GetState<StateNetworkTransfer>().AddCommand(new GetRankingCommand((State)null, ((IRaceContext)raceState).GetTournamentId(), 9));
                 State.GetState<StateNetworkTransfer>().AddCommand(new NewGameRequest((State)null, ((IRaceContext)raceState).GetTournamentId(), isPrivateTournament));
-                State.GetState<StateNetworkTransfer>().AddCommand(new GetGhostCommand((State)null, raceState.ProfileId, raceState.ProfileName, ((IRaceContext)raceState).GetTournamentId(), isPrivateTournament));
+                State.GetState<StateNetworkTransfer>().AddCommand(new GetGhostCommand((State)null, raceState.GhostMode, raceState.GhostParam, ((IRaceContext)raceState).GetTournamentId(), isPrivateTournament));
             }
             AddChild<StateNetworkTransfer>();
             raceState.SetGame(0, 0f);

@@ -43,7 +43,7 @@ namespace SkiRacing
             UpdateLabels();
         }
 
-        public override void CanNavigateBack(ref bool aDisallowExit)
+        public override void OnBackPressed(ref bool aDisallowExit)
         {
             aDisallowExit = true;
             Close();

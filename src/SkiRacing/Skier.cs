@@ -56,7 +56,7 @@ namespace SkiRacing
         protected SkierAudio Bj;
         protected ShadowBlobCaster Bq;
         protected StateBuffer BK = new StateBuffer(true);
-        protected SkierPose Bg = new SkierPose();
+        public SkierPose Bg = new SkierPose();
 
         private float[] inputs = new float[(int)VehicleInput.Controls.QUANTITY];
         private bool recording;
@@ -76,6 +76,8 @@ namespace SkiRacing
         }
 
         public IRaceResult BF { get { return RaceResult; } }
+        public IRaceResult raceInfo { get { return RaceResult; } }
+        public IRaceResult Result { get { return RaceResult; } }
 
         public SkierStatus BD { get { return Status; } set { Status = value; } }
 
@@ -235,6 +237,8 @@ namespace SkiRacing
             public float Bz;
             public bool BZ;
             public float ba;
+            /// <summary>The run ended as a win: the finish pose cheers.</summary>
+            public bool By;
 
             public void Reset()
             {

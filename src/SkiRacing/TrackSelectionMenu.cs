@@ -3,10 +3,10 @@ using System.Linq;
 using b;
 using Client.Screens;
 using GameServer;
-using Game = Magic.Game.Common;
 using Gui = Magic.Gui.Unity.Controls;
 
 namespace SkiRacing {
+	using Game = Magic.Game.Common;
 	/// <summary>
 	/// Track selection dialog.
 	/// </summary>
@@ -271,13 +271,13 @@ namespace SkiRacing {
 			//2.2 Online activations without errors
 			var dactivate = subWindow as TrackActivationState;
 			if (dactivate != null) {
-				if (dactivate.result == TrackActivationState.ActivationResult.RESULT_OK || dactivate.result == TrackActivationState.ActivationResult.RESULT_TRACK_INACTIVE) {
+				if (dactivate.result == TrackActivationState.ActivationResult.RESULT_TRACK_ACTIVE || dactivate.result == TrackActivationState.ActivationResult.RESULT_TRACK_INACTIVE) {
 					//Update activation with local/memory data
 					this.activations = State.GetState<UserConfigState>().Config().TrackActivation.GetDecoded().Tracks;
 					this.updateTracks(this.currentTrackName);
 
 					//Send the race request
-					if (dactivate.result == TrackActivationState.ActivationResult.RESULT_OK)
+					if (dactivate.result == TrackActivationState.ActivationResult.RESULT_TRACK_ACTIVE)
 						this.activationListener();
 					return;
 				}
@@ -402,9 +402,9 @@ namespace SkiRacing {
 		/// <summary>
 		/// Updates the running tournament timer.
 		/// </summary>
-		public override void UpdateTournamentTimer() {
+		public override void OnUpdate2() {
 			//Super
-			base.UpdateTournamentTimer();
+			base.OnUpdate2();
 			
 			if (this.isTournamentRunning) {
 
@@ -641,7 +641,7 @@ namespace SkiRacing {
 			if (this.clickedButton == this.ButtonTraining) {
 				settings.RaceType = (int) Game.User.RaceType.TRAINING;
 			} else if (this.clickedButton == this.ButtonQualification) {
-				settings.RaceType = (int) Game.User.RaceType.QUALIFICATION;
+				settings.RaceType = (int) Game.User.RaceType.QUALIFYING;
 			} else if (this.clickedButton == this.ButtonTournament) {
 				// Update values
 				settings.RaceType = (int) Game.User.RaceType.TOURNAMENT;
@@ -782,7 +782,7 @@ namespace SkiRacing {
 			this.LabelActivation.SetText(string.Empty);
 			this.LabelQualificationTimeValue.SetText("--:--.---");
 			//Update image
-			this.ImageTrack.Texture(global::App.AssetBundles.AssetBundleManager.FindAsset(@"Gui/Textures/Map" + trackname + @".jpg") as UnityEngine.Texture2D);
+			this.ImageTrack.Texture = global::App.AssetBundles.AssetBundleManager.FindAsset(@"Gui/Textures/Map" + trackname + @".jpg") as UnityEngine.Texture2D;
 			
 			//No activation for any track
 			if (AppLog.AllowAllTracksAndNoLockOut || (this.qualificationActivation != null && this.qualificationActivation.IsEnabled) || (this.tournamentActivation != null && this.tournamentActivation.IsEnabled)) {

@@ -58,6 +58,19 @@ namespace SkiRacing {
         	LoadSettings();
         }
         
+        public bool a() { return GetAutoThrottle(); }
+        public bool b() { return GetTiltSteering(); }
+        public bool B() { return GetTiltCamera(); }
+        public float A() { return GetSensitivity(); }
+        public void C() { LoadSettings(); }
+
+        // as the touch pad of a mobile player
+        public bool IsVisible() { return IsEnabled; }
+        public bool UsesTilt() { return GetTiltSteering(); }
+        public bool Pressed { get { return IsSteering; } }
+        public Vector2 TouchStart { get { return steerStartPosition; } }
+        public Vector2 TouchPosition { get { return steerPosition; } }
+
         public float GetSensitivity() {
 			return sensitivity;
 		}

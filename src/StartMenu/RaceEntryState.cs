@@ -24,7 +24,7 @@ namespace StartMenu
 
 		public override void OnEnable2()
 		{
-			base.Start();
+			base.OnEnable2();
 			RaceGameState raceState = State.GetState<RaceGameState>();
 			raceState.Prepare(this.RaceOptions);
 			raceState.SetReplayMode(true);

@@ -10,6 +10,9 @@ namespace b
     public GUISkin LF = GUI.skin;
     public GUISkin CanvasScene = GUI.skin;
 
+    /// <summary>Whether a menu is over the race.</summary>
+    public bool MenuActive;
+
     public static AppState Get()
     {
       return State.GetState<AppState>();
@@ -18,6 +21,12 @@ namespace b
     public static bool IsDesktopPlatform()
     {
       return AppLog.GetPlatform() == MagicPlatform.DESKTOP;
+    }
+
+    /// <summary>Starts the application again from its first scene.</summary>
+    public void StartApp()
+    {
+      Application.LoadLevel(0);
     }
 
     /// <summary>Logs an error of the application's setup.</summary>

@@ -39,6 +39,12 @@ namespace b
         OnLayoutChanged();
     }
 
+    /// <summary>Whether the layout waits for the next paint to be laid out.</summary>
+    public bool n()
+    {
+      return mLayoutWidth != UnityEngine.Screen.width || mLayoutHeight != UnityEngine.Screen.height;
+    }
+
     public void A() { Refresh(); }
     public void Init() { Refresh(); }
     public void UpdateControlStates() { Refresh(); }

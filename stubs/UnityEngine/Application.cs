@@ -1,5 +1,5 @@
 // Stands in for the Unity engine: the player's application facts. The platform is a desktop player;
-// levels (scenes) are not loaded.
+// levels (scenes) are not loaded, but loading one in place of the scene drops the old scene's placeholders.
 namespace UnityEngine
 {
 	public static class Application
@@ -18,9 +18,10 @@ namespace UnityEngine
 
 		public static void OpenURL(string url) { System.Console.Error.WriteLine("OpenURL " + url); }
 
-		public static void LoadLevel(string name) { }
+		public static void LoadLevel(string name) { GameObject.UnloadPlaceholders(); }
+		public static void LoadLevel(int index) { GameObject.UnloadPlaceholders(); }
 		public static void LoadLevelAdditive(string name) { }
-		public static AsyncOperation LoadLevelAsync(string name) { return new AsyncOperation(); }
+		public static AsyncOperation LoadLevelAsync(string name) { GameObject.UnloadPlaceholders(); return new AsyncOperation(); }
 		public static AsyncOperation LoadLevelAdditiveAsync(string name) { return new AsyncOperation(); }
 	}
 

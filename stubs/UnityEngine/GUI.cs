@@ -195,7 +195,8 @@ namespace UnityEngine
 		public static void Label(Rect rect, string text) { Record("label", rect, text); }
 		public static void Label(Rect rect, string text, GUIStyle style) { Record("label", rect, text); }
 		public static void Label(Rect rect, GUIContent content, GUIStyle style) { Record("label", rect, content.text); }
-		public static void Box(Rect rect, string text, GUIStyle style) { Record("box", rect, text); }
+		/// <summary>A box without text shows its background image, named.</summary>
+		public static void Box(Rect rect, string text, GUIStyle style) { Record("box", rect, text == string.Empty && style.normal.background != null ? style.normal.background.name : text); }
 
 		public static bool Button(Rect rect, string text) { return Clicked(Record("button", rect, text)); }
 		public static bool Button(Rect rect, string text, GUIStyle style) { return Button(rect, text); }
@@ -277,7 +278,7 @@ namespace UnityEngine
 
 	public class GUITexture : Behaviour
 	{
-		public Texture texture;
+		public Texture texture = new Texture2D(0, 0);
 		public Rect pixelInset;
 		public Color color = Color.gray;
 	}

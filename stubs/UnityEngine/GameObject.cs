@@ -146,6 +146,13 @@ namespace UnityEngine
 			return placeholder.activeInHierarchy ? placeholder : null;
 		}
 
+		/// <summary>A new scene: the placeholders of the old one's content go, unless kept on load.</summary>
+		internal static void UnloadPlaceholders()
+		{
+			foreach (var placeholder in placeholders.Values.Where(p => !p.keptOnLoad).ToList())
+				Destroy(placeholder);
+		}
+
 		public static GameObject CreatePrimitive(PrimitiveType type)
 		{
 			var go = new GameObject(type.ToString());

@@ -51,8 +51,12 @@ namespace UnityEngine
 				obj.destroyed = true;
 		}
 
+		internal bool keptOnLoad;
+
 		public static void DontDestroyOnLoad(Object obj)
 		{
+			if (obj)
+				obj.keptOnLoad = true;
 		}
 
 		/// <summary>Clones a game object with its children and components (fields copied shallowly).</summary>

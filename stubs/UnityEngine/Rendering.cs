@@ -169,6 +169,11 @@ namespace UnityEngine
 			}
 		}
 
+		public bool Play()
+		{
+			return Play(string.Empty);
+		}
+
 		public bool Play(string name)
 		{
 			this[name].enabled = true;

@@ -86,12 +86,24 @@ public class MenuTests
   }
 
   [Fact]
-  public void PlayShowsTheNextScreenOnceLoadingIsDone()
+  public void PlayBrowsesTheTracksAndWeathersEachLockedWithoutASignedSeason()
   {
-    string[] screens = new PlayerRun().FromMainMenu("click Play", "click Back");
-    Assert.DoesNotContain("Play", screens[1]);
-    Assert.Contains("Back", screens[1]);
-    Assert.Contains("Play", screens[2]);
+    var server = new Server(0);
+    server.Start();
+    string[] screens = new PlayerRun(server.Port).FromMainMenu("click Play", "wait 10", "click >", "click Weather", "click Weather", "click <", "click Back");
+    server.Stop();
+    Assert.DoesNotContain("Play", screens[2]);
+    Assert.Contains("MapSlope", screens[2]);
+    Assert.Contains("Locked", screens[2]);
+    Assert.Contains("label      (110,330 400x24)             Slope", screens[2]);
+    Assert.Contains("label      (290,406 200x20)             Sun", screens[2]);
+    Assert.DoesNotContain("Training", screens[2]);
+    Assert.Contains("label      (110,330 400x24)             Ridge", screens[3]);
+    Assert.Contains("Locked", screens[3]);
+    Assert.Contains("Snow", screens[4]);
+    Assert.Contains("Ice", screens[5]);
+    Assert.Contains("label      (110,330 400x24)             Slope", screens[6]);
+    Assert.Contains("Play", screens[7]);
   }
 
   [Fact]

@@ -89,8 +89,10 @@ public class SkierTests : IDisposable
     ConfigApp.Load();
     State.GetState<EditionSettings>().SetEdition("AT");
     scene = new[] { new GameObject("Track"), CrashMap(), SkierModel() };
-    race.TrackName = Slope.Name;
-    race.Weather = Weather.SUN;
+    var user = State.GetState<UserConfigState>().Config();
+    user.TrackName = Slope.Name;
+    user.Weather = (int)Weather.SUN;
+    user.RaceType = (int)RaceType.TRAINING;
     root.AddChild(race);
     EngineLoop.Frame();
   }
@@ -104,7 +106,7 @@ public class SkierTests : IDisposable
   }
 
   /// <summary>The crash map: the slope is white (piste) all over.</summary>
-  static GameObject CrashMap()
+  internal static GameObject CrashMap()
   {
     var map = new GameObject("posMap0") { active = false };
     map.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(-15, 0, -20), new Vector3(15, 0, 260) } };
@@ -116,7 +118,7 @@ public class SkierTests : IDisposable
   }
 
   /// <summary>The skier model: the camera target and the sound sources of its base setup.</summary>
-  static GameObject SkierModel()
+  internal static GameObject SkierModel()
   {
     var model = new GameObject("SkierModel");
     var setup = model.AddComponent<SkierBaseSetup>();
@@ -124,6 +126,7 @@ public class SkierTests : IDisposable
     setup.SoundSki = Part(model, "SoundSki");
     setup.SoundLanding = Part(model, "SoundLanding");
     setup.SoundCrashing = Part(model, "SoundCrashing");
+    Part(model, "Skier").gameObject.AddComponent<Animation>();
     return model;
   }
 
@@ -143,24 +146,21 @@ public class SkierTests : IDisposable
   }
 
   /// <summary>
-  /// Runs the race's skier from the start for the given frames; a live run records the keys held all along.
-  /// The race ends as the race screen ends it: at the finish, a crash or a missed gate.
+  /// Runs the race's skier from the start for the given frames, live (recording the keys held all along)
+  /// or replaying the result. The race ends as the race screen ends it: at the finish, a crash or a missed gate.
   /// </summary>
   PhysicsSkier Race(IRaceResult result, bool live, int frames, params KeyCode[] keys)
   {
     PhysicManager track = race.CurrentTrack();
-    track.Reset();
-    track.CreateSkier(result, false);
+    race.SetReplayMode(!live);
+    race.Prepare(result);
+    race.InitGhostRecording();
     track.StartRace();
-    var input = new VehicleInput();
     foreach (KeyCode key in keys)
       EngineLoop.Hold(key, frames);
     for (int i = 0; i < frames; i++)
     {
       EngineLoop.Frame();
-      if (live)
-        input.Update(ref result.KeyEvents, track.PhysicsWorld.stepCount);
-      track.Update();
       PhysicsSkier skier = track.PlayerSkier;
       if (track.IsStarted && (skier.C() || skier.Status == Skier.SkierStatus.CRASHING || skier.IsStopped()))
         track.FinishRace();

@@ -15,6 +15,9 @@ namespace App.AssetBundles
 		public string iW { get { return GameId; } set { GameId = value; } }
 		public XmlGameSettingsBase iw { get { return GameSettings; } }
 		public XmlGameSettingsBase Settings { get { return GameSettings; } }
+		/// <summary>The product as the stores know it.</summary>
+		public XmlAppPackage Info { get { return iX; } }
+		public XmlAppPackage RailsVersionResult { get { return iX; } }
 
 		public override void OnEnable2()
 		{

@@ -7,8 +7,27 @@ namespace Client.Screens
     /// </summary>
     public interface IRaceContext
     {
-        string GetTrackName();
+        RaceType GetRaceType();
 
         Weather GetWeather();
+
+        /// <summary>The track's name, also its text key.</summary>
+        string GetTrack();
+
+        string GetTrackName();
+
+        int GetTournamentId();
+
+        bool HasRetries();
+
+        float EndOfLifeTimestamp();
+
+        RaceType f() { return GetRaceType(); }
+
+        Weather H() { return GetWeather(); }
+
+        string g() { return GetTrack(); }
+
+        int G() { return GetTournamentId(); }
     }
 }

@@ -25,6 +25,12 @@ namespace Client.Screens {
 
         public TrackInfo() {
         }
+
+        /// <summary>The player's name, as the HUD labels a time.</summary>
+        public string Label { get { return Name; } }
+        public string ro { get { return Name; } }
+        /// <summary>The player's edition.</summary>
+        public string rO { get { return Description; } }
     }
 
     [ProtoContract]

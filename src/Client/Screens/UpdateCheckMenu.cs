@@ -5,7 +5,6 @@ using System;
 using App.AssetBundles;
 using b;
 using Magic;
-using Magic.Core;
 using Magic.Gui.Unity;
 using Magic.Gui.Unity.Controls;
 using Magic.Gui.Unity.Reader;

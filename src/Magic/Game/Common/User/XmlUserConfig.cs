@@ -83,6 +83,11 @@ namespace Magic.Game.Common.User
       {
         return XmlTools.This.LoadXml<XmlTrackActivator>("Assets/Resources/activetracks.xml", true);
       }
+      if (Encoded == null)
+      {
+        // no signed list yet: no track is active
+        return new XmlTrackActivator { Tracks = new XmlTrackActivatorEntry[0] };
+      }
 
       RsaCipher public_key = new RsaCipher(mExp, mMod, false);
 

@@ -78,6 +78,7 @@ namespace Magic.Gui.Unity.Controls
 		public string GetTextKey() { return GetI18NId(); }
 		public string GetLocalizationKey() { return GetI18NId(); }
 		public string E() { return GetI18NId(); }
+		public string getText() { return GetI18NId(); }
 
 		public Control GetParent() { return parent; }
 		public Control getParent() { return parent; }

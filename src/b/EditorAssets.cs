@@ -1,11 +1,15 @@
 // Stands in for the editor's asset database and the device's vibration: a desktop player has neither.
-namespace Tuning
+namespace b
 {
 	public static class EditorAssets
 	{
 		public static UnityEngine.Object A(string assetPath)
 		{
 			return null;
+		}
+
+		public static void Vibrate()
+		{
 		}
 	}
 }
