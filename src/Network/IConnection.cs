@@ -9,8 +9,6 @@ namespace Network
 
         void Open(string addr, int port, int mode, object certificateHash, object certificateOwner);
 
-        void SendText(string data);
-
         void SendBinary(byte[] data);
 
         /// <summary>False once the connection gave up.</summary>
@@ -19,11 +17,7 @@ namespace Network
         /// <summary>The reply, once it is there.</summary>
         byte[] Receive();
 
-        void Abort();
-
         void Cancel();
-
-        bool IsIdle();
 
         void Reset();
     }

@@ -4,12 +4,12 @@ using System.Collections.Generic;
 using System.Linq;
 
 
-using State = global::State;
-
 using b;
 
 namespace Network
 {
+	using State = global::State;
+
 	public class ScriptConnectionWww : IConnection
 	{
 		private const int RequestTimeout = 120;
@@ -176,6 +176,14 @@ namespace Network
 		{
 			this.sendRequest = null;
 		}
+
+		public State ActiveState { get { return this.Owner(); } }
+
+		public void SendBinary(byte[] data) { this.SendBytes(data); }
+
+		public void Cancel() { this.Close(); }
+
+		public void Reset() { this.RequestClose(); }
 
 		public static void LogHexDump(string firstPrefix, string nextPrefix, byte[] data)
 		{

@@ -20,6 +20,12 @@ namespace Protocols
 			protocols.Remove(protocol);
 		}
 
+		/// <summary>The connection closed: the protocols over it are no longer updated.</summary>
+		public void A(Network.ScriptConnectionWww connection)
+		{
+			protocols.RemoveAll(protocol => protocol.Transport() == connection);
+		}
+
 		public override void C()
 		{
 			base.C();

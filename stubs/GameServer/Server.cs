@@ -107,9 +107,10 @@ public partial class Server
       {
       }
       string body = Encoding.UTF8.GetString(request.ToArray(), headerEnd + 4, length);
-      byte[] answer;
-      lock (sync)
-        answer = Encoding.UTF8.GetBytes(Handle(body));
+      byte[] answer = Mux(header);
+      if (answer == null)
+        lock (sync)
+          answer = Encoding.UTF8.GetBytes(Handle(body));
       byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\nContent-Length: " + answer.Length + "\r\n\r\n");
       stream.Write(head, 0, head.Length);
       stream.Write(answer, 0, answer.Length);

@@ -1,0 +1,9 @@
+namespace Network
+{
+	public enum ConnectionState
+	{
+		DISCONNECTED,
+		CONNECTING,
+		CONNECTED
+	}
+}

@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Network;
+using Xunit;
+
+/// <summary>The mux connection and the WWW transport, which the game creates neither of, against the game
+/// server stand-in on a free loopback port.</summary>
+public class MuxTests : IDisposable
+{
+  class Owner : State
+  {
+    public readonly List<object> Events = new List<object>();
+
+    public override void OnEvent(object evt, ref bool consumed)
+    {
+      Events.Add(evt);
+    }
+  }
+
+  readonly Server server = new Server(0);
+
+  public MuxTests()
+  {
+    server.Start();
+  }
+
+  public void Dispose()
+  {
+    server.Stop();
+  }
+
+  static void Until(Func<bool> condition, ScriptConnectionWww connection = null)
+  {
+    for (int i = 0; i < 1000 && !condition(); i++)
+    {
+      if (connection != null)
+        connection.Update();
+      Thread.Sleep(10);
+    }
+  }
+
+  [Fact]
+  public void MuxCarriesRequestsOfEveryLengthToTheServerAndTheAnswersBack()
+  {
+    var owner = State.GetState<Owner>();
+    var connection = new ScriptConnectionWww(owner);
+    connection.Open("127.0.0.1:" + server.Port, 0, 0, null, null);
+    Until(() => connection.Status() == ConnectionState.CONNECTED, connection);
+    Assert.IsType<ConnectionOpenedEvent>(Assert.Single(owner.Events));
+
+    // 34, 35 and 36 bytes: the last group of the payload has one, two or three bytes
+    string[] nicks = { "Jörg", "Jörgl", "Jörgli" };
+    foreach (string nick in nicks.Concat(nicks))
+      connection.Send("command=register&nick=" + nick + "&pass=x");
+    var answers = new List<string>();
+    Until(() => { byte[] packet = connection.Receive(); if (packet != null) answers.Add(Encoding.UTF8.GetString(packet)); return answers.Count == 6; }, connection);
+    Assert.Equal(Enumerable.Repeat("command=register&result=0", 3), answers.Take(3));
+    Assert.Equal(nicks.Select(nick => "command=register&result=" + (int)Command.ErrorCodes.ERROR_REG_NICKNAMEEXISTS + "&0=Nickname " + nick + " is already taken"), answers.Skip(3));
+
+    connection.Close();
+    Until(() => connection.Status() == ConnectionState.DISCONNECTED, connection);
+    Assert.True(Assert.IsType<DisconnectedEvent>(owner.Events.Last()).CleanClose);
+
+    server.Stop();
+    connection.Open("127.0.0.1:" + server.Port, 0, 0, null, null);
+    Until(() => connection.Status() == ConnectionState.DISCONNECTED, connection);
+    Assert.IsType<ConnectionFailedEvent>(owner.Events.Last());
+  }
+
+  [Fact]
+  public void MuxCipherDecodesWhatItEncodedForThatSequenceOnly()
+  {
+    var cipher = new b.bi("key1", Encoding.ASCII.GetBytes("secret"));
+    byte[] packet = Encoding.ASCII.GetBytes(new string('x', 70));
+    byte[] sent = cipher.A(packet, 3);
+    Assert.Equal(packet.Length, sent.Length);
+    Assert.NotEqual(packet, sent);
+    Assert.NotEqual(sent, cipher.A(packet, 4));
+    Assert.Equal(packet, cipher.a(sent, 3));
+    Assert.NotEqual(packet, new b.bi("key1", Encoding.ASCII.GetBytes("other")).a(sent, 3));
+  }
+
+  [Fact]
+  public void WwwTransportPostsARequestAndReportsAnUnreachableServer()
+  {
+    var transport = new WwwTransport();
+    transport.Start("http://127.0.0.1:" + server.Port + "/game", Encoding.UTF8.GetBytes("command=register&nick=alice&pass=x"));
+    Until(transport.IsDone);
+    Assert.Null(transport.Error());
+    Assert.Equal("command=register&result=0", Encoding.UTF8.GetString(transport.Bytes()));
+
+    server.Stop();
+    transport.Start("http://127.0.0.1:" + server.Port + "/game");
+    Until(transport.IsDone);
+    Assert.NotNull(transport.Error());
+  }
+}
