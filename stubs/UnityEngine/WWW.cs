@@ -1,5 +1,6 @@
 // Stands in for the Unity engine: downloads. WWW does real HTTP and file:// reads; an asset
-// bundle is a folder of files, its address the folder's file:// URL.
+// bundle is a folder of files, its address the folder's file:// URL. The cache holds, for this
+// run, the versions that LoadFromCacheOrDownload loaded.
 using System;
 using System.IO;
 using System.Linq;
@@ -57,13 +58,27 @@ namespace UnityEngine
 
 		public static WWW LoadFromCacheOrDownload(string url, int version)
 		{
-			return new WWW(url);
+			var www = new WWW(url);
+			www.task.ContinueWith(t => Caching.Add(url, version), TaskContinuationOptions.OnlyOnRanToCompletion);
+			return www;
 		}
 	}
 
 	public static class Caching
 	{
-		public static bool IsVersionCached(string url, int version) { return false; }
+		static readonly System.Collections.Generic.HashSet<string> versions = new System.Collections.Generic.HashSet<string>();
+
+		public static bool IsVersionCached(string url, int version)
+		{
+			lock (versions)
+				return versions.Contains(version + " " + url);
+		}
+
+		internal static void Add(string url, int version)
+		{
+			lock (versions)
+				versions.Add(version + " " + url);
+		}
 	}
 
 	public class AssetBundle : Object
