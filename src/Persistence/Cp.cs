@@ -1,3 +1,6 @@
+using App.AssetBundles;
+using UnityEngine;
+
 namespace Persistence
 {
 	/// <summary>
@@ -9,6 +12,12 @@ namespace Persistence
 		public static string A(int loaded, int total)
 		{
 			return (loaded / 1048576f).ToString("0.0") + " / " + (total / 1048576f).ToString("0.0") + " MB";
+		}
+
+		/// <summary>A splash texture by its file name; null when there is none.</summary>
+		public static Texture2D a(string fileName)
+		{
+			return AssetBundleManager.FindAsset(fileName) as Texture2D;
 		}
 	}
 }

@@ -22,9 +22,9 @@ namespace Persistence
 		    mSplashTexture = Cp.a("SplashLoading.png");
 		    mSplashLoadFailed = (null == ((UnityEngine.Object) mSplashTexture));
 		  }
-		  if ((null != ((UnityEngine.Object) b.AppState.Get().LF)) && (mLabelStyle == null))
+		  if ((null != ((UnityEngine.Object) global::b.AppState.Get().LF)) && (mLabelStyle == null))
 		  {
-		    mLabelStyle = new GUIStyle(b.AppState.Get().LF.FindStyle("Label"));
+		    mLabelStyle = new GUIStyle(global::b.AppState.Get().LF.FindStyle("Label"));
 		    mLabelStyle.alignment = TextAnchor.MiddleCenter;
 		    mLabelStyle.normal.textColor = UnityEngine.Color.black;
 		    float scale = (UnityEngine.Screen.height / 320f);

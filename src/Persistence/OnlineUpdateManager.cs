@@ -33,5 +33,11 @@ namespace Persistence
 			size = known ? info.Size : 0;
 			return known;
 		}
+
+		/// <summary>Gives up the update: forgets the bundles the update server offered.</summary>
+		public void i()
+		{
+			bundles.Clear();
+		}
 	}
 }

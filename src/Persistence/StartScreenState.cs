@@ -12,7 +12,7 @@ namespace Persistence
 		  if (UnityEngine.GUI.Button(new Rect(0f, 0f, (float) UnityEngine.Screen.width, (float) UnityEngine.Screen.height), "Start"))
 		  {
 		    Cp splashState = State.GetState<Cp>();
-		    if (!((ControlNode) b.AppState.Get()).h() && !((ControlNode) splashState).h())
+		    if (!((ControlNode) global::b.AppState.Get()).h() && !((ControlNode) splashState).h())
 		    {
 		      ControlNode.jv.AddChild(splashState);
 		    }

@@ -20,6 +20,12 @@ namespace b
       return AppLog.GetPlatform() == MagicPlatform.DESKTOP;
     }
 
+    /// <summary>Ends the application.</summary>
+    public new void F()
+    {
+      AppLog.Exit();
+    }
+
     /// <summary>Logs an error of the application's setup.</summary>
     public static void a(string message)
     {
