@@ -29,6 +29,12 @@ namespace b
       Application.LoadLevel(0);
     }
 
+    /// <summary>Ends the application.</summary>
+    public new void F()
+    {
+      AppLog.Exit();
+    }
+
     /// <summary>Logs an error of the application's setup.</summary>
     public static void a(string message)
     {
