@@ -237,7 +237,7 @@ public class State : ControlNode
   public void SetBusy(bool busy) { mBusy = busy; }
   public void b(bool busy) { SetBusy(busy); }
   public void TriggerButtonVisibility(bool busy) { SetBusy(busy); }
-  public bool IsEnabled() { return !mBusy; }
+  public bool IsEnabled() { return IsOpen(); }
   /// <summary>Ends the modal state: closes it.</summary>
   public void ReleaseModal()
   {

@@ -60,7 +60,7 @@ namespace SkiRacing
             RaceType = (RaceType)user.RaceType;
             TournamentId = user.TournamentId;
             ShowGhost = user.ShowGhost;
-            GhostMode = GetGhostCommand.GhostModes._invalid;
+            GhostMode = GetGhostCommand.GhostModes.NEXT;
             global::b.AppLog.ParseEnum(user.GhostMode, ref GhostMode);
             GhostParam = user.GhostParam;
             m_skierSettings = null;

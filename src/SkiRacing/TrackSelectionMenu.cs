@@ -646,7 +646,7 @@ namespace SkiRacing {
 				// Update values
 				settings.RaceType = (int) Game.User.RaceType.TOURNAMENT;
 				settings.Weather = this.tournament.Level;
-				settings.TrackName = State.GetState<EditionSettings>().GetTrackName(this.tournament.Players);
+				settings.TrackName = State.GetState<EditionSettings>().GetTrackName(this.tournament.Track);
 
 				// Clear
 				this.tournament = null;

@@ -39,6 +39,9 @@ public partial class Server
     public static Reply Error(Code code, string text) { return new Reply { Result = code }.Add(text); }
   }
 
+  /// <summary>The game's current main bundle version: an older client is told to update.</summary>
+  public int MainBundleVersion = 1;
+
   TcpListener listener;
   int port;
   readonly object sync = new object();
@@ -167,6 +170,8 @@ public partial class Server
       return Register(p);
     if (command == "getcompetitioncalendar")
       return Answer2(command, p, player);
+    if (command == "getversion")
+      return new Reply().Add("mainbundleversion", MainBundleVersion.ToString());
     if (player == null)
       return Reply.Error(Code.ERROR_NOTLOGGEDIN, "Not logged in");
     switch (command)

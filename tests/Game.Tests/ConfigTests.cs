@@ -12,6 +12,7 @@ public class ConfigTests
     Directory.CreateDirectory("Assets/Resources");
     File.WriteAllText(ConfigProject.ProjectFilePath,
       "<ProjectOptions><ProjectSectionGame BsStartupEdition=\"AT\" BsToggleOverrideEdition=\"true\" /></ProjectOptions>");
+    ConfigProject.ForceLoad();
 
     var game = ConfigProject.Get<XmlProjectSectionGame>();
     Assert.Equal("AT", game.BsStartupEdition);

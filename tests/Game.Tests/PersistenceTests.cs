@@ -15,14 +15,14 @@ public class PersistenceTests
 		scheduler.Schedule(() => ran.Add("later"), 0.2);
 		scheduler.Schedule(() => ran.Add("now"), 0.0);
 		scheduler.Schedule(() => ran.Add("overdue"), -1.0);
-		scheduler.Schedule(() => ran.Add("next frame"), 1);
+		scheduler.Schedule(() => ran.Add("much later"), 3);
 		scheduler.ScheduleRepeated(index => ran.Add("repeat " + index), -1.0, 1.5, 2);
 
 		scheduler.Update();
 		Assert.Equal(new[] { "overdue", "repeat 0", "now" }, ran);
 		Assert.False(scheduler.IsEmpty());
 
-		Thread.Sleep(550);
+		Thread.Sleep(750);
 		scheduler.Update();
 		Assert.Equal(new[] { "overdue", "repeat 0", "now", "later", "repeat 1" }, ran);
 

@@ -26,7 +26,9 @@ public class RaceTests : IDisposable
     System.IO.Directory.SetCurrentDirectory(new PlayerRun(server.Port).Folder);
     Object.Destroy(State.GetState<UserConfigState>().gameObject);
     Object.Destroy(State.GetState<ProfileController>().gameObject);
+    Object.Destroy(State.GetState<StateNetworkTransfer>().gameObject);
     ConfigApp.ForceLoad();
+    ConfigProject.ForceLoad();
     root.AddChild<EditionSettings>();
     State.GetState<EditionSettings>().SetEdition("AT");
     b.Localization.BeginUpdate();
@@ -34,11 +36,17 @@ public class RaceTests : IDisposable
     b.Localization.EndUpdate();
     scene = new[] { new GameObject("Track"), SkierTests.CrashMap(), SkierTests.SkierModel() };
     root.AddChild<Protocols.Ec>();
+    root.AddChild<App.AssetBundles.AssetBundleManager>();
+    root.AddChild<Persistence.OnlineUpdateManager>();
+    State.Register<ModeMenu, ModeGameMenu>();
+    State.GetState<ModeMenu>().CompetitionRanks = null;
   }
 
   public void Dispose()
   {
     server.Stop();
+    root.CloseChildren();
+    State.GetState<LoadingState>().Close();
     Object.Destroy(root.gameObject);
     foreach (GameObject o in scene)
       Object.Destroy(o);
@@ -116,6 +124,7 @@ public class RaceTests : IDisposable
     Assert.Contains("Play", menu);
     Assert.DoesNotContain("Start", menu);
     Assert.False(race.IsOpen());
+    game.CloseChildren();
     Object.Destroy(game.gameObject);
   }
 
@@ -242,13 +251,15 @@ public class RaceTests : IDisposable
   }
 
   /// <summary>The track selection on the track, with the activation list as if the maker's signed list had been
-  /// fetched before and decoded to it.</summary>
+  /// fetched before and decoded to it, and the player's tournament ranks as fetched at the login.</summary>
   string OpenTrackSelection(string track, params XmlTrackActivatorEntry[] activations)
   {
     User.TrackName = track;
     var hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
     typeof(XmlTrackActivatorContainer).GetField("mXml", hidden).SetValue(User.TrackActivation, new XmlTrackActivator { Tracks = activations });
     typeof(TrackSelectionMenu).GetField("activations", hidden).SetValue(State.GetState<TrackSelectionMenu>(), activations);
+    if (State.GetState<ModeMenu>().CompetitionRanks == null)
+      State.GetState<ModeMenu>().CompetitionRanks = new System.Collections.Generic.Dictionary<int, RankInfo>();
     root.AddChild<TrackSelectionMenu>();
     return Frames(3);
   }
@@ -295,6 +306,171 @@ public class RaceTests : IDisposable
     Assert.DoesNotContain("full version.", Click("Cancel"));
     Assert.Contains("Training", Click("<"));
     Assert.Null(State.GetState<FullVersionState>().GetGui());
+  }
+
+  // online competition
+
+  void LogIn(string nick)
+  {
+    server.Handle("command=register&nick=" + nick + "&pass=" + b.AppLog.B("secret1") + "&email=" + nick + "@mail.example&firstname=A&lastname=B&fk_country=1&male=0");
+    State.GetState<ProfileController>().SelectOrAddProfile(nick, b.AppLog.B("secret1"));
+  }
+
+  string ServerAnswer(string nick, string commands)
+  {
+    return server.Handle("command=authorize&nickname=" + nick + "&password=" + b.AppLog.B("secret1") + "&sessionid=0\n" + commands);
+  }
+
+  /// <summary>Runs frames at the player's pace until the condition holds (the network answers in real time).</summary>
+  static string WaitFor(Func<bool> done)
+  {
+    for (int i = 0; i < 300 && !done(); i++)
+      Wait(0.02);
+    return Frames(3);
+  }
+
+  static string Finished()
+  {
+    return WaitFor(() => State.GetState<RaceFinishedState>().IsOpen() && State.GetState<RaceFinishedState>().CanvasRankingRoot.Visible);
+  }
+
+  [Fact]
+  public void AQualifyingRunRacesAServerGameThatIsSentAndRankedAndItsGhostRacesBesideTheNext()
+  {
+    LogIn("alice");
+    Open(RaceType.QUALIFYING);
+    Click("Start");
+    WaitFor(() => State.GetState<RacePlayState>().IsOpen());
+    Assert.Single(race.CurrentTrack().Skiers);
+    RunToTheFinish(KeyCode.UpArrow);
+    string finished = Finished();
+    string time = RaceGameState.FormatTime(race.CurrentTrack().PlayerSkier.RaceResult.FinalTime);
+    Assert.Contains("Qualifying", finished);
+    Assert.Contains("label      (320,164 240x20)             alice", finished);
+    Assert.Contains("label      (660,164 140x20)             " + time, finished);
+    Assert.Contains("(1,alice," + race.CurrentTrack().PlayerSkier.RaceResult.FinalTime + ",", ServerAnswer("alice", "command=getranking&track=1&weather=0&maxquantity=9"));
+
+    Click("Restart");
+    WaitFor(() => State.GetState<RacePlayState>().IsOpen());
+    Assert.Equal(2, race.CurrentTrack().Skiers.Count);
+  }
+
+  [Fact]
+  public void AnOnlineGhostIsPickedByItsModeAndReplayedAndAnUnknownOneIsRefused()
+  {
+    LogIn("alice");
+    Open(RaceType.QUALIFYING);
+    Click("Start");
+    WaitFor(() => State.GetState<RacePlayState>().IsOpen());
+    RunToTheFinish(KeyCode.UpArrow);
+    Finished();
+    Click("Start menu");
+
+    Click("Settings");
+    Assert.Contains("The next better", Click("Ghost"));
+    Assert.Contains("The best", Click("Ghost type"));
+    Assert.Contains("By rank", Click("Ghost type"));
+    Assert.Contains("By name", Click("Ghost type"));
+    EngineLoop.Click(160, 251);
+    EngineLoop.Type("nobody");
+    Frames(3);
+    Click("Replay");
+    Assert.Contains("There is no such ghost.", WaitFor(() => State.GetState<MessageState>().IsOpen()));
+    Click("OK");
+
+    EngineLoop.Type("\b\b\b\b\b\balice");
+    Frames(3);
+    Click("Replay");
+    WaitFor(() => State.GetState<RacePlayState>().IsOpen());
+    Assert.True(race.IsLocalGame());
+    Assert.Equal("alice", race.CurrentTrack().PlayerSkier.RaceResult.Track.Name);
+  }
+
+  [Fact]
+  public void TheCalendarHasNoSeasonSoTheTracksStayLockedAndAnOnlineRaceIsToldThereIsNoCompetition()
+  {
+    LogIn("alice");
+    User.TrackName = Slope.Name;
+    root.AddChild<TrackSelectionMenu>();
+    Frames(3);
+    string locked = WaitFor(() => !State.GetState<StateNetworkTransfer>().IsOpen());
+    Assert.Contains("Locked", locked);
+    Assert.DoesNotContain("Qualifying", locked);
+
+    var menu = State.GetState<TrackSelectionMenu>();
+    menu.ButtonQualification.OnClick(menu.ButtonQualification);
+    Assert.Contains("There is no competition on Slope.", WaitFor(() => State.GetState<MessageState>().IsOpen()));
+    Assert.Contains("Locked", Click("OK"));
+  }
+
+  [Fact]
+  public void ATournamentShowsItsDatesAndStandingAndItsRaceIsSentUnderItsId()
+  {
+    LogIn("alice");
+    string game = System.Text.RegularExpressions.Regex.Match(ServerAnswer("alice", "command=newgame&track=1&weather=1"), "newgame&result=0&0=(\\d+)").Groups[1].Value;
+    ServerAnswer("alice", "command=sendgame&credit=" + game + "&data=none&time=20000");
+    DateTime start = DateTime.Now.AddHours(-1), end = DateTime.Now.AddHours(1);
+    server.Tournaments.Add(new Server.Tournament { Id = 5, Title = "Cup", Track = 1, Weather = (int)Weather.SNOW, Threshold = 30000, Start = start, End = end });
+    var tournament = Qualifier(1, true, start);
+    tournament.Id = 5;
+    tournament.IsQualifier = false;
+    tournament.WeatherId = (int)Weather.SNOW;
+    tournament.EndTime = tournament.StartTime + 7200000;
+    tournament.QualificationThreshold = 30000;
+    State.GetState<ModeMenu>().GotoModePlayAction = () => root.AddChild(race);
+
+    var ranks = new GetRankInfoCommand(null);
+    State.GetState<StateNetworkTransfer>().AddCommand(ranks);
+    root.AddChild<StateNetworkTransfer>();
+    WaitFor(() => !State.GetState<StateNetworkTransfer>().IsOpen());
+    State.GetState<ModeMenu>().CompetitionRanks = ranks.RankInfos;
+    string selection = OpenTrackSelection("Slope", Qualifier(1, true, start), tournament);
+    IFormatProvider culture = b.CultureResolver.GetCultureInfo("de-AT", "en");
+    Assert.Contains("label      (600,190 360x20)             " + end.ToString("g", culture), selection);
+    Assert.Contains("label      (290,490 160x20)             0:30.000", selection);
+    Assert.Contains("The tournament ends in 0:59:", selection);
+    Click("Tournament");
+    WaitFor(() => race.IsOpen());
+    Assert.Equal(RaceType.TOURNAMENT, race.RaceType);
+    Assert.Equal(5, race.TournamentId);
+    Assert.Equal(Weather.SNOW, race.Weather);
+    State.GetState<TrackSelectionMenu>().Close();
+    WaitFor(() => !State.GetState<LoadingState>().IsOpen());
+    Click("Start");
+    WaitFor(() => State.GetState<RacePlayState>().IsOpen());
+    RunToTheFinish(KeyCode.UpArrow);
+    Assert.Contains("Tournament", Finished());
+    Assert.Contains("(1,alice," + race.CurrentTrack().PlayerSkier.RaceResult.FinalTime + ",", ServerAnswer("alice", "command=getranking&tournamentid=5&maxquantity=9"));
+  }
+
+  [Fact]
+  public void WithTheUpdateCheckOnACurrentVersionGoesOnToTheRaceAndAnOutdatedOneIsToldToUpdate()
+  {
+    LogIn("alice");
+    var application = ConfigProject.Get<XmlProjectSectionApplication>();
+    application.GsEnableUpdateManager = true;
+    try
+    {
+      bool play = false;
+      State.GetState<ModeMenu>().GotoModePlayAction = () => play = true;
+      OpenTrackSelection("Slope", Qualifier(1, true, DateTime.Now.AddDays(-1)));
+      Click("Qualifying");
+      WaitFor(() => play);
+      Assert.Equal((int)RaceType.QUALIFYING, User.RaceType);
+
+      play = false;
+      server.MainBundleVersion = 2;
+      Object.Destroy(State.GetState<Persistence.OnlineUpdateManager>().gameObject);
+      Click("Qualifying");
+      Assert.Contains("A new version of Ski Challenge is out", WaitFor(() => State.GetState<UpdateCheckMenu>().GetGui() != null && State.GetState<UpdateCheckMenu>().Text.Caption.Length > 40));
+      Click("Cancel");
+      Assert.False(State.GetState<UpdateCheckMenu>().IsOpen());
+      Assert.False(play);
+    }
+    finally
+    {
+      application.GsEnableUpdateManager = false;
+    }
   }
 
   [Fact]
