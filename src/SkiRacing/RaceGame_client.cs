@@ -25,7 +25,7 @@ namespace SkiRacing
 
             bool validResult = true;
             
-            if (validateThisResult.GameId != Skier.PlayerSkier().BF.FinalTime)
+            if (validateThisResult.GameId != Skier.PlayerSkier.BF.FinalTime)
             {
                 AppLog.a("validation failed, final time does not match");
                 validResult = false;
@@ -37,13 +37,13 @@ namespace SkiRacing
                 validResult = false;
             }
 
-            if (Skier.PlayerSkier().BD == PlayerController.SkierStatus.CRASHING)
+            if (Skier.PlayerSkier.BD == PlayerController.SkierStatus.CRASHING)
             {
                 AppLog.a("validation failed, skier crashed");
                 validResult = false;
             }
 
-            if (Skier.PlayerSkier().IsStopped())
+            if (Skier.PlayerSkier.IsStopped())
             {
                 AppLog.a("skier missed flag, validation done");
                 validResult = false;
@@ -164,16 +164,16 @@ namespace SkiRacing
             {
                 Time.timeScale = 99;
 				Skier.Update();
-				if(((PlayerController)Skier.PlayerSkier()).C())
+				if(((PlayerController)Skier.PlayerSkier).C())
 				{
 					SI = Dy.SL;
 				} 
-				if (Skier.PlayerSkier().BD == PlayerController.SkierStatus.CRASHING)
+				if (Skier.PlayerSkier.BD == PlayerController.SkierStatus.CRASHING)
 				{
 	                SI = Dy.SL;
 				}
 				
-				if (Skier.PlayerSkier().IsStopped())
+				if (Skier.PlayerSkier.IsStopped())
 				{
 				   SI = Dy.SL; 
 				}

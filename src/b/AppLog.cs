@@ -170,6 +170,16 @@ namespace b
         go.SetActiveRecursively(active);
     }
 
+    /// <summary>The audio listener of the scene object of that name or below it, switched on or off; null when there is none.</summary>
+    public static AudioListener A(string name, bool enable)
+    {
+      GameObject go = GameObject.Find(name);
+      AudioListener listener = go ? go.GetComponentInChildren<AudioListener>() : null;
+      if (listener)
+        listener.enabled = enable;
+      return listener;
+    }
+
     // files
 
     /// <summary>Reads a text file; null when it can't be read.</summary>
