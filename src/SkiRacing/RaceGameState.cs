@@ -116,7 +116,8 @@ namespace SkiRacing
         /// <summary>Runs the action once loading is done.</summary>
         public void QueueTask(string name, AdTextureBinding task)
         {
-            State.GetState<App.AssetBundles.AssetBundleManager>().QueuePostLoadingAction(this, name, task, null, null);
+            State.GetState<App.AssetBundles.AssetBundleManager>().QueuePostLoadingAction(this, name, task, delegate { },
+                delegate { global::b.AppLog.A(LogCat.STREAMING, "race: " + name + " failed"); });
         }
 
         public VehicleInput a()

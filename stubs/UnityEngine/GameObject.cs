@@ -161,9 +161,31 @@ namespace UnityEngine
 			return go;
 		}
 
+		/// <summary>Copies the object with its children; as in Unity, the scripts of the copy refer to the copy's own
+		/// objects and components where the original's referred to the original's.</summary>
 		internal GameObject Clone(Transform parent)
 		{
+			var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
+			var copy = Clone(parent, map);
+			foreach (var script in map.Values.OfType<MonoBehaviour>())
+				for (var type = script.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
+					foreach (var field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+					{
+						var value = field.GetValue(script) as Object;
+						Object mapped;
+						if (value != null && map.TryGetValue(value, out mapped))
+							field.SetValue(script, mapped);
+					}
+			if (parent == null && copy.activeInHierarchy)
+				copy.ActivationChanged(true);
+			return copy;
+		}
+
+		GameObject Clone(Transform parent, Dictionary<Object, Object> map)
+		{
 			var copy = new GameObject(name) { isPlaceholder = isPlaceholder, layer = layer, mActive = mActive };
+			map[this] = copy;
+			map[transform] = copy.transform;
 			copy.transform.parent = parent;
 			copy.transform.localPosition = transform.localPosition;
 			copy.transform.localRotation = transform.localRotation;
@@ -173,6 +195,7 @@ namespace UnityEngine
 				var cc = (Component)c.GetType().GetMethod("MemberwiseClone", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(c, null);
 				cc.gameObject = copy;
 				copy.components.Add(cc);
+				map[c] = cc;
 				var mb = cc as MonoBehaviour;
 				if (mb != null)
 				{
@@ -181,9 +204,7 @@ namespace UnityEngine
 				}
 			}
 			foreach (var t in transform.children.ToArray())
-				t.gameObject.Clone(copy.transform);
-			if (parent == null && copy.activeInHierarchy)
-				copy.ActivationChanged(true);
+				t.gameObject.Clone(copy.transform, map);
 			return copy;
 		}
 
