@@ -16,39 +16,19 @@ using Object = UnityEngine.Object;
 /// the root's loading states and the scene of the track and the skier, as the race has them.
 /// </summary>
 [Collection("working folder")]
-public class CheckerTests : IDisposable
+public class CheckerTests : RaceScene
 {
-  readonly Server server = new Server(0);
-  readonly State root = new GameObject("Root").AddComponent<State>();
-  readonly RaceGameState race = State.GetState<RaceGameState>();
-  readonly GameObject[] scene;
-
   public CheckerTests()
   {
-    server.Start();
-    System.IO.Directory.SetCurrentDirectory(new PlayerRun(server.Port).Folder);
-    Object.Destroy(State.GetState<UserConfigState>().gameObject);
-    Object.Destroy(State.GetState<ProfileController>().gameObject);
-    ConfigProject.ForceLoad();
-    ConfigApp.ForceLoad();
-    root.AddChild<Protocols.Ec>();
-    root.AddChild<AssetBundleManager>();
-    root.AddChild<Persistence.OnlineUpdateManager>();
-    root.AddChild<EditionSettings>();
-    State.GetState<EditionSettings>().SetEdition("AT");
-    scene = new[] { new GameObject("Track"), SkierTests.CrashMap(), SkierTests.SkierModel() };
     foreach (string nick in new[] { "alice", "bob", "checker" })
       server.Handle("command=register&nick=" + nick + "&pass=" + b.AppLog.B(nick + "1"));
   }
 
-  public void Dispose()
+  public override void Dispose()
   {
     Time.timeScale = 1f;
     Object.Destroy(State.GetState<RaceGame_client>().gameObject);
-    server.Stop();
-    Object.Destroy(root.gameObject);
-    foreach (GameObject o in scene)
-      Object.Destroy(o);
+    base.Dispose();
   }
 
   /// <summary>Sends the game's command as the player, in the lines that LoginCredentials writes; the command's reply line.</summary>

@@ -9,47 +9,18 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// The race screens, beginning behind the track lock: the race state is opened for the track directly,
-/// in a scene that holds the track, its crash map and the skier model.
+/// The race screens, beginning behind the track lock: the race state is opened for the track directly.
 /// </summary>
 [Collection("working folder")]
-public class RaceTests : IDisposable
+public class RaceTests : RaceScene
 {
-  readonly Server server = new Server(0);
-  readonly State root = new GameObject("Root").AddComponent<State>();
-  readonly RaceGameState race = State.GetState<RaceGameState>();
-  readonly GameObject[] scene;
-
   public RaceTests()
   {
-    server.Start();
-    System.IO.Directory.SetCurrentDirectory(new PlayerRun(server.Port).Folder);
-    Object.Destroy(State.GetState<UserConfigState>().gameObject);
-    Object.Destroy(State.GetState<ProfileController>().gameObject);
-    Object.Destroy(State.GetState<StateNetworkTransfer>().gameObject);
-    ConfigApp.ForceLoad();
-    ConfigProject.ForceLoad();
-    root.AddChild<EditionSettings>();
-    State.GetState<EditionSettings>().SetEdition("AT");
     b.Localization.BeginUpdate();
     b.Localization.SetVariable("language", User.Language = "en");
     b.Localization.EndUpdate();
-    scene = new[] { new GameObject("Track"), SkierTests.CrashMap(), SkierTests.SkierModel() };
-    root.AddChild<Protocols.Ec>();
-    root.AddChild<App.AssetBundles.AssetBundleManager>();
-    root.AddChild<Persistence.OnlineUpdateManager>();
     State.Register<ModeMenu, ModeGameMenu>();
     State.GetState<ModeMenu>().CompetitionRanks = null;
-  }
-
-  public void Dispose()
-  {
-    server.Stop();
-    root.CloseChildren();
-    State.GetState<LoadingState>().Close();
-    Object.Destroy(root.gameObject);
-    foreach (GameObject o in scene)
-      Object.Destroy(o);
   }
 
   XmlGameUserConfig User { get { return (XmlGameUserConfig)State.GetState<UserConfigState>().Config(); } }
