@@ -15,7 +15,7 @@ public class PersistenceTests
 		scheduler.Schedule(() => ran.Add("later"), 0.2);
 		scheduler.Schedule(() => ran.Add("now"), 0.0);
 		scheduler.Schedule(() => ran.Add("overdue"), -1.0);
-		scheduler.Schedule(() => ran.Add("much later"), 30);
+		scheduler.Schedule(() => ran.Add("much later"), 30.0);
 		scheduler.ScheduleRepeated(index => ran.Add("repeat " + index), -1.0, 1.5, 2);
 
 		scheduler.Update();
