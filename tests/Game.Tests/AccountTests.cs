@@ -59,6 +59,19 @@ public class AccountTests : IDisposable
   }
 
   [Fact]
+  public void TheCountriesAreAddedInTwoColumnsAndTheChosenOneIsRegistered()
+  {
+    string[] screens = player.FromMainMenu(new[] { "click New", "click Register", "click I accept the terms of use", "click Next" }
+      .Concat(RegisterForm).Concat(new[] { "click 300 160", "type \\b1", "click Choose", "click Italy", "click Register", "wait 20" }).ToArray());
+    string list = screens[RegisterForm.Length + 7];
+    Assert.Contains("button     (502,254 200x30)             Germany", list);
+    Assert.Contains("button     (302,284 200x30)             Italy", list);
+    Assert.Contains("button     (302,314 200x30)             Other", list);
+    Assert.Contains("label      (90,452 160x22)              Italy", screens[RegisterForm.Length + 8]);
+    Assert.Contains("&5=4&", ServerData("alice", "getregisterdata"));
+  }
+
+  [Fact]
   public void ATakenNicknameShowsTheServersError()
   {
     Register("alice");

@@ -109,11 +109,13 @@ public class MenuTests
   [Fact]
   public void TheConsoleDocksAndShowsTheLogTail()
   {
-    string[] screens = new PlayerRun().FromMainMenu("key BackQuote", "key UpArrow", "click Collapse-", "key BackQuote");
+    string[] screens = new PlayerRun().FromMainMenu("key BackQuote", "key UpArrow", "key RightArrow", "key DownArrow", "click Collapse-", "key BackQuote");
     Assert.Contains("button     (5,520 100x24)               Clear", screens[1]);
     Assert.Contains("GUI: Create Canvas StateConsole", screens[1]);
     Assert.Contains("button     (5,2 100x24)                 Clear", screens[2]);
-    Assert.Contains("Collapse+", screens[3]);
-    Assert.DoesNotContain("Clear", screens[4]);
+    Assert.Contains("button     (779,2 100x24)               Clear", screens[3]);
+    Assert.Contains("button     (5,520 100x24)               Clear", screens[4]);
+    Assert.Contains("Collapse+", screens[5]);
+    Assert.DoesNotContain("Clear", screens[6]);
   }
 }

@@ -126,6 +126,7 @@ public class RaceTests : RaceScene
     finished = RunToTheFinish(KeyCode.None);
     Assert.True(race.CurrentTrack().PlayerSkier.RaceResult.FinalTime > best);
     Assert.Contains("label      (230,164 40x20)              1\n", finished);
+    Assert.Contains("label      (230,194 40x20)              2\n", finished);
     Assert.Contains("label      (660,164 140x20)             " + time, finished);
     Assert.Equal(ghost, User.TrainingGhosts.Single().Data);
 

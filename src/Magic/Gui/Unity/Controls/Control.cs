@@ -29,7 +29,7 @@ namespace Magic.Gui.Unity.Controls
 		float? left, top, right, bottom, horizontalCenter, verticalCenter;
 		string i18nId;
 		Rect nativeDim;
-		bool hasDefaultSize;
+		bool hasDefaultSize, rightSetLast, bottomSetLast;
 
 		protected Control(XmlNode node)
 		{
@@ -95,6 +95,8 @@ namespace Magic.Gui.Unity.Controls
 		{
 			c.parent = this;
 			controls.Add(c);
+			if (getScreen() != null && !getScreen().n())
+				c.Invalidate();
 		}
 
 		public void A(Control c) { AddChild(c); }
@@ -175,10 +177,10 @@ namespace Magic.Gui.Unity.Controls
 		public float? getVerticalCenter() { return verticalCenter; }
 		public float? getRight() { return right; }
 		public float? getBottom() { return bottom; }
-		public float? Left { get { return left; } set { left = value; Invalidate(); } }
-		public float? Top { get { return top; } set { top = value; Invalidate(); } }
-		public float? Right { get { return right; } set { right = value; Invalidate(); } }
-		public float? Bottom { get { return bottom; } set { bottom = value; Invalidate(); } }
+		public float? Left { get { return left; } set { left = value; rightSetLast = false; Invalidate(); } }
+		public float? Top { get { return top; } set { top = value; bottomSetLast = false; Invalidate(); } }
+		public float? Right { get { return right; } set { right = value; rightSetLast = true; Invalidate(); } }
+		public float? Bottom { get { return bottom; } set { bottom = value; bottomSetLast = true; Invalidate(); } }
 		public float? Width { get { return widthPercent; } set { setWidth(value); Invalidate(); } }
 		public float? Height { get { return heightPercent; } set { setHeight(value); Invalidate(); } }
 		public float? G() { return left; }
@@ -217,8 +219,8 @@ namespace Magic.Gui.Unity.Controls
 		{
 			float w = widthPercent.HasValue ? (fixedWidth ? width * widthPercent.Value / 100f : widthPercent.Value) : left.HasValue && right.HasValue ? width - left.Value - right.Value : hasDefaultSize ? nativeDim.width : width;
 			float h = heightPercent.HasValue ? (fixedHeight ? height * heightPercent.Value / 100f : heightPercent.Value) : top.HasValue && bottom.HasValue ? height - top.Value - bottom.Value : hasDefaultSize ? nativeDim.height : height;
-			float x = left ?? (right.HasValue ? width - right.Value - w : horizontalCenter.HasValue ? (width - w) / 2f + horizontalCenter.Value : 0f);
-			float y = top ?? (bottom.HasValue ? height - bottom.Value - h : verticalCenter.HasValue ? (height - h) / 2f + verticalCenter.Value : 0f);
+			float x = left.HasValue && !(rightSetLast && right.HasValue) ? left.Value : (right.HasValue ? width - right.Value - w : horizontalCenter.HasValue ? (width - w) / 2f + horizontalCenter.Value : 0f);
+			float y = top.HasValue && !(bottomSetLast && bottom.HasValue) ? top.Value : (bottom.HasValue ? height - bottom.Value - h : verticalCenter.HasValue ? (height - h) / 2f + verticalCenter.Value : 0f);
 			Rect origin = parent != null ? parent.rect : new Rect();
 			rect = new Rect(origin.x + x, origin.y + y, w, h);
 		}
