@@ -111,6 +111,20 @@ public class AccountTests : IDisposable
   }
 
   [Fact]
+  public void WithoutTheServerTheBarShowsEachSelectedProfileAndTheOneLeftAfterADelete()
+  {
+    server.Stop();
+    File.WriteAllText(Path.Combine(player.Folder, "Profiles.xml"), "<Profiles CurrentProfile=\"1\"><ProfilList><Profile><Player Nickname=\"alice\" Password=\"p\" /></Profile>"
+      + "<Profile><Player Nickname=\"bob\" Password=\"p\" /></Profile></ProfilList></Profiles>");
+    string[] screens = player.FromMainMenu("click >>", "wait 40", "click OK", "click <<", "wait 40", "click OK", "click Delete", "click Delete", "wait 40", "click OK");
+    Assert.Contains("label      (50,12 180x20)               alice", screens[1]);
+    Assert.Contains("label      (50,12 180x20)               bob", screens[4]);
+    Assert.Contains("label      (50,12 180x20)               alice", screens.Last());
+    Assert.Contains("Delete (disabled)", screens.Last());
+    Assert.Contains("Play\n", PlayerRun.Screens(player.Run()).Last());
+  }
+
+  [Fact]
   public void RegistrationDataIsFetchedIntoTheFormAndSaved()
   {
     Register("alice");
