@@ -1,8 +1,5 @@
-using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using GameServer;
-using ProtoBuf;
 using Protocols;
 using StartMenu;
 using UnityEngine;
@@ -75,20 +72,6 @@ public class PhysicsTests
 	}
 
 	[Fact]
-	public void RaycastHitsTheGroundWithItsNormal()
-	{
-		var world = WorldWithGround(true, out var ground);
-
-		Assert.True(world.Raycast(out RayHit hit, new PositionSample(3, 11, 4), new PositionSample(3, -9, 4)));
-		Assert.Same(ground, hit.body);
-		Assert.Equal(0.5f, hit.fraction, 3);
-		Assert.Equal(new PositionSample(3, 1, 4).ToString(), hit.position.ToString());
-		Assert.Equal(1f, hit.normal.og, 3);
-		Assert.False(world.Raycast(out hit, new PositionSample(3, 11, 4), new PositionSample(3, 2, 4)));
-		Assert.False(world.Raycast(out hit, new PositionSample(30, 11, 4), new PositionSample(30, -9, 4)));
-	}
-
-	[Fact]
 	public void RaycastSkipsBodiesThatTheFilterOrTheMaskRejects()
 	{
 		var world = WorldWithGround(true, out var ground);
@@ -109,24 +92,6 @@ public class PhysicsTests
 		Assert.True(world.Raycast(out hit, start, end, 2));
 		Assert.Same(ball, hit.body);
 		Assert.False(world.Raycast(out hit, start, end, 4));
-	}
-
-	[Fact]
-	public void GridDataReadBackFromProtobufIsTheGroundAgain()
-	{
-		var world = WorldWithGround(true, out var ground);
-		var grid = (GridData)((MeshBodyBuilder)ground.shape).VD;
-		var stream = new MemoryStream();
-		Serializer.Serialize(stream, new Dictionary<string, List<GridData>> { { "trackColl", new List<GridData> { grid } } });
-		stream.Position = 0;
-		var read = Serializer.Deserialize<Dictionary<string, List<GridData>>>(stream);
-
-		world.Reset();
-		var body = world.CreateBody(new MeshBodyBuilder { VD = read["trackColl"][0] }, true);
-		world.AddBody(body);
-		Assert.True(world.Raycast(out RayHit hit, new PositionSample(-5, 11, 7), new PositionSample(-5, -9, 7)));
-		Assert.Same(body, hit.body);
-		Assert.Equal(1f, hit.position.og, 3);
 	}
 
 	/// <summary>

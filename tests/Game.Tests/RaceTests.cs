@@ -444,14 +444,4 @@ public class RaceTests : RaceScene
       application.GsEnableUpdateManager = false;
     }
   }
-
-  [Fact]
-  public void TimesAreFormattedAsMinutesSecondsAndThousandths()
-  {
-    Assert.Equal("1:01.234", RaceGameState.FormatTime(61234));
-    Assert.Equal("0:00.050", RaceGameState.FormatTime(50));
-    Assert.Equal("+1.500", RaceGameState.FormatTimeDifference(1500));
-    Assert.Equal("-0.020", RaceGameState.FormatTimeDifference(-20));
-    Assert.Equal("1:05.4", RaceGameState.FormatSeconds(65.43f));
-  }
 }

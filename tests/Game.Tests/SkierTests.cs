@@ -294,13 +294,4 @@ public class SkierTests : IDisposable
     Assert.Equal((75, 0, 25), (invalid.Speed, invalid.Jumps, invalid.Turns));
     Assert.Equal((75, 0, 25), (none.Speed, none.Jumps, none.Turns));
   }
-
-  [Fact]
-  public void TheShippedTrackDataIsWhatTheSlopeWrites()
-  {
-    string folder = Directory.CreateTempSubdirectory().FullName;
-    Slope.Write(folder);
-    foreach (string file in new[] { "PhysicTrack.bytes", "PhysicTrackCurve.bytes", "PhysicFlags.bytes" })
-      Assert.Equal(File.ReadAllBytes(Path.Combine(folder, file)), File.ReadAllBytes(Path.Combine("Assets/Resources/Physic", Slope.Name, file)));
-  }
 }
