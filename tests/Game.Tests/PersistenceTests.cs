@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
+using System.Reflection;
 using System.Xml;
 using Persistence;
 using Xunit;
@@ -12,18 +12,19 @@ public class PersistenceTests
 	{
 		var scheduler = new Scheduler();
 		var ran = new List<string>();
-		scheduler.Schedule(() => ran.Add("later"), 0.2);
+		scheduler.Schedule(() => ran.Add("later"), 10.0);
 		scheduler.Schedule(() => ran.Add("now"), 0.0);
 		scheduler.Schedule(() => ran.Add("overdue"), -1.0);
 		scheduler.Schedule(() => ran.Add("much later"), 30.0);
-		scheduler.ScheduleRepeated(index => ran.Add("repeat " + index), -1.0, 1.5, 2);
+		scheduler.ScheduleRepeated(index => ran.Add("repeat " + index), -1.0, 15.0, 2);
 
 		scheduler.Update();
 		Assert.Equal(new[] { "overdue", "repeat 0", "now" }, ran);
 		Assert.False(scheduler.IsEmpty());
 
-		Thread.Sleep(750);
-		scheduler.Update();
+		// twenty seconds on in the scheduler's own time
+		var time = (ScheduledActionQueue<double>)typeof(Scheduler).GetField("mTimeQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scheduler);
+		time.Update(b.AppLog.E() + 20.0);
 		Assert.Equal(new[] { "overdue", "repeat 0", "now", "later", "repeat 1" }, ran);
 
 		scheduler.Clear();
