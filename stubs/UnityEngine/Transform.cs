@@ -29,8 +29,6 @@ namespace UnityEngine
 
 		public Transform root { get { return mParent == null ? this : mParent.root; } }
 
-		public int childCount { get { return children.Count; } }
-
 		public int GetChildCount() { return children.Count; }
 
 		public Transform GetChild(int index) { return children[index]; }
