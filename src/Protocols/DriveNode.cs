@@ -66,12 +66,12 @@ namespace Protocols
 			return vehicle;
 		}
 
-		/// <summary>Stiffness.</summary>
-		public float a() { return stiffness; }
+		/// <summary>Inverse stiffness: a factor of the spin gain, as an inverse inertia is.</summary>
+		public float a() { return 1f / stiffness; }
 		public void C(float value) { stiffness = value; }
 
-		/// <summary>Damping.</summary>
-		public float B() { return damping; }
+		/// <summary>Inverse damping: the other factor of the spin gain.</summary>
+		public float B() { return 1f / damping; }
 		public void b(float value) { damping = value; }
 	}
 }

@@ -173,7 +173,9 @@ public class PhysicsTests
 	[Fact]
 	public void CarAcceleratesUnderThrottleAndStandsWithout()
 	{
-		Assert.True(DriveFor(1f, out Car car) > 5f);
+		float speed = DriveFor(1f, out Car car);
+		Assert.True(speed > 5f);
+		Assert.InRange(car.Wheels[0].AngularVelocity * car.Wheels[0].GetRadius() * 3.6f, speed / 2, speed * 2);
 		Assert.Equal(1, car.CurrentGear());
 		Assert.True(car.GetBodySpeed() > car.Parameters.Diff.idleRpm);
 		Assert.Equal(0f, DriveFor(0f, out car), 1);
