@@ -151,10 +151,12 @@ namespace SkiRacing
             m_track.Reset();
         }
 
-        /// <summary>Sets up the replay of a recorded run.</summary>
+        /// <summary>Sets up the replay of a recorded run: its input and positions are read again from the start.</summary>
         public void Prepare(IRaceResult result)
         {
             m_replay = result;
+            result.KeyEvents.RewindEvent(0);
+            result.KeyEvents.RewindState(0);
             m_track.Reset();
             m_track.CreateSkier(result, false);
         }

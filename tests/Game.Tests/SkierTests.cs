@@ -201,18 +201,19 @@ public class SkierTests : IDisposable
   }
 
   [Fact]
-  public void TheRecordedRunReplayedGivesTheSameTimes()
+  public void ARunSteeredPastAGateIsReplayedFromItsResultMissingTheSameGateAtTheSameTimeAndPlace()
   {
     IRaceResult result = NewResult(5);
-    Race(result, true, 600, KeyCode.UpArrow);
-    Assert.True(result.FinalTime > 0);
+    EngineLoop.Hold(KeyCode.RightArrow, 150);
+    FlagMissedEvent missed = Race(result, true, 600, KeyCode.UpArrow).Events.OfType<FlagMissedEvent>().Single();
+    float time = race.CurrentTrack().GetRaceClock().GetTime();
+    PositionSample position = race.CurrentTrack().PlayerSkier.GetPosition();
 
-    Assert.True(IRaceResult.TryLoad(result.Serialize(), out IRaceResult replay));
-    PhysicsSkier skier = Race(replay, false, 600);
+    PhysicsSkier replay = Race(result, false, 600);
 
-    Assert.Equal(Skier.SkierStatus.FINISHED, skier.Status);
-    Assert.Equal(result.FinalTime, replay.FinalTime);
-    Assert.Equal(result.CheckpointTimes, replay.CheckpointTimes);
+    Assert.Equal((missed.Checkpoint, missed.Passed), replay.Events.OfType<FlagMissedEvent>().Select(e => (e.Checkpoint, e.Passed)).Single());
+    Assert.Equal(time, race.CurrentTrack().GetRaceClock().GetTime());
+    Assert.Equal(position, replay.GetPosition());
   }
 
   [Fact]
