@@ -25,9 +25,9 @@ public class RaceTests : RaceScene
 
   XmlGameUserConfig User { get { return (XmlGameUserConfig)State.GetState<UserConfigState>().Config(); } }
 
-  string Open(RaceType type)
+  string Open(RaceType type, string track = Slope.Name)
   {
-    User.TrackName = Slope.Name;
+    User.TrackName = track;
     User.Weather = (int)Weather.SUN;
     User.RaceType = (int)type;
     root.AddChild(race);
@@ -143,6 +143,18 @@ public class RaceTests : RaceScene
     Click("Delete");
     Assert.Empty(User.TrainingGhosts);
     Assert.False(User.ShowGhost);
+  }
+
+  [Fact]
+  public void ATrainingRunOnRidgeFinishesWithATimeOfItsOwn()
+  {
+    Open(RaceType.TRAINING, "Ridge");
+    Click("Start");
+    string finished = RunToTheFinish(KeyCode.UpArrow);
+    IRaceResult result = race.CurrentTrack().PlayerSkier.RaceResult;
+    Assert.Equal(3, result.CheckpointTimes.Count);
+    Assert.Contains("label      (660,164 140x20)             " + RaceGameState.FormatTime(result.FinalTime), finished);
+    Assert.Equal("Ridge", User.TrainingGhosts.Single().Track);
   }
 
   [Fact]

@@ -15,19 +15,20 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// The track "Slope" (Assets/Resources/Physic/Slope): a straight 15° slope, 30 m wide, from z = -20 to 260 m, its
-/// curve down the middle from z = 0 to 200 m and four gates 8 m wide at z = 40, 80, 120 and 160 m.
+/// curve down the middle from z = 0 to 200 m and four gates 8 m wide at z = 40, 80, 120 and 160 m. The track "Ridge"
+/// (Assets/Resources/Physic/Ridge) is written the same way, 20° steep, its gates 1 m to the right and left in turn.
 /// </summary>
 public static class Slope
 {
   public const string Name = "Slope";
 
-  public static float Height(float z) { return -z * (float)Math.Tan(15 * Math.PI / 180); }
+  public static float Height(float z, float degrees = 15) { return -z * (float)Math.Tan(degrees * Math.PI / 180); }
 
-  static Vector3 Ground(float x, float z) { return new Vector3(x, Height(z), z); }
-
-  /// <summary>Writes the track's data files, as the editor does, with the project's types and protobuf.</summary>
-  public static void Write(string folder)
+  /// <summary>Writes the track's data files, as the editor does, with the project's types and protobuf: the slope
+  /// so steep, its gates shifted by the offset to the right and left in turn.</summary>
+  public static void Write(string folder, float degrees = 15, float offset = 0)
   {
+    Vector3 Ground(float x, float z) { return new Vector3(x, Height(z, degrees), z); }
     var mesh = new Mesh { vertices = new[] { Ground(-15, -20), Ground(-15, 260), Ground(15, 260), Ground(15, -20) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
     var grid = (MeshBodyBuilder)new UnityPhysicsWorld().shapeFactory.CreateBodyMeshShape(mesh, null);
     grid.Build();
@@ -48,8 +49,8 @@ public static class Slope
     var gates = new List<FlagGate>();
     for (int i = 0; i < 4; i++)
     {
-      float z = 40 + 40 * i;
-      gates.Add(new FlagGate(i, new PositionSample(Ground(4, z)), new PositionSample(Ground(-4, z))) { SplinePosition = curve.LengthFromPosition(new PositionSample(Ground(0, z))) });
+      float z = 40 + 40 * i, x = i % 2 == 0 ? offset : -offset;
+      gates.Add(new FlagGate(i, new PositionSample(Ground(x + 4, z)), new PositionSample(Ground(x - 4, z))) { SplinePosition = curve.LengthFromPosition(new PositionSample(Ground(0, z))) });
     }
     Save(folder, "PhysicFlags.bytes", gates);
   }
