@@ -1,6 +1,6 @@
 // Stands in for the Unity engine: game objects of the running scene. Scenes are not loaded:
 // an object that the code looks up by name and no object holds is a blank placeholder of
-// that name, made once while it lives; on a placeholder, GetComponent adds a blank component.
+// that name, made once while it lives; on a placeholder, GetComponent adds a blank component, as a scene's.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,7 +83,11 @@ namespace UnityEngine
 
 		public Component AddComponent(Type type)
 		{
-			var c = (Component)Activator.CreateInstance(type);
+			return Add((Component)Activator.CreateInstance(type));
+		}
+
+		Component Add(Component c)
+		{
 			c.gameObject = this;
 			components.Add(c);
 			var mb = c as MonoBehaviour;
@@ -100,7 +104,24 @@ namespace UnityEngine
 		{
 			var c = components.FirstOrDefault(type.IsInstanceOfType);
 			if (c == null && isPlaceholder && !type.IsAbstract)
-				c = AddComponent(type);
+				c = AddBlank(type);
+			return c;
+		}
+
+		/// <summary>A placeholder's component, as a loaded scene's: its serialized lists and arrays are empty, not
+		/// null, and it has run Awake and Start.</summary>
+		Component AddBlank(Type type)
+		{
+			var c = (Component)Activator.CreateInstance(type);
+			foreach (var field in type.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public))
+				if (field.GetValue(c) == null && (field.FieldType.IsArray || typeof(System.Collections.IList).IsAssignableFrom(field.FieldType)))
+					field.SetValue(c, field.FieldType.IsArray ? Array.CreateInstance(field.FieldType.GetElementType(), 0) : Activator.CreateInstance(field.FieldType));
+			var mb = Add(c) as MonoBehaviour;
+			if (mb != null && mb.IsLive)
+			{
+				mb.started = true;
+				mb.Send("Start");
+			}
 			return c;
 		}
 
@@ -131,7 +152,7 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>() where T : Component
 		{
 			var found = GetComponentsInChildren<T>().FirstOrDefault();
-			return found != null || !isPlaceholder || typeof(T).IsAbstract ? found : AddComponent<T>();
+			return found != null || !isPlaceholder || typeof(T).IsAbstract ? found : (T)AddBlank(typeof(T));
 		}
 
 		/// <summary>Finds an active object by name; a name that no object holds gives its placeholder.</summary>
