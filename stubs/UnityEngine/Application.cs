@@ -7,7 +7,11 @@ namespace UnityEngine
 		public static bool isEditor { get { return false; } }
 		public static bool isWebPlayer { get { return false; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
+		/// <summary>The machine's language, from its culture.</summary>
+		public static SystemLanguage systemLanguage
+		{
+			get { return System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "de" ? SystemLanguage.German : SystemLanguage.English; }
+		}
 		public static string dataPath { get { return System.IO.Path.GetFullPath("Assets"); } }
 		public static string absoluteURL { get { return "file://" + dataPath; } }
 
@@ -55,11 +59,12 @@ namespace UnityEngine
 		public int width, height;
 	}
 
+	/// <summary>The resolution set is kept in PlayerPrefs for the player's next start.</summary>
 	public static class Screen
 	{
-		public static int width { get; private set; } = 1024;
-		public static int height { get; private set; } = 768;
-		public static bool fullScreen;
+		public static int width { get; private set; } = int.Parse(PlayerPrefs.GetString("Screen.width", "1024"));
+		public static int height { get; private set; } = int.Parse(PlayerPrefs.GetString("Screen.height", "768"));
+		public static bool fullScreen = bool.Parse(PlayerPrefs.GetString("Screen.fullScreen", "False"));
 
 		public static Resolution[] resolutions
 		{
@@ -71,6 +76,9 @@ namespace UnityEngine
 			width = w;
 			height = h;
 			fullScreen = full;
+			PlayerPrefs.SetString("Screen.width", w.ToString());
+			PlayerPrefs.SetString("Screen.height", h.ToString());
+			PlayerPrefs.SetString("Screen.fullScreen", full.ToString());
 		}
 	}
 

@@ -35,9 +35,10 @@ public class MenuTests
   }
 
   [Fact]
-  public void GraphicsApplyIsOnlyEnabledForAnotherResolution()
+  public void GraphicsApplyIsOnlyEnabledForAnotherResolutionWhichTheNextStartKeeps()
   {
-    string[] screens = new PlayerRun().FromMainMenu("click Options", "click Graphics", "click <", "click >", "click >", "click Fullscreen", "click Apply");
+    var player = new PlayerRun();
+    string[] screens = player.FromMainMenu("click Options", "click Graphics", "click <", "click >", "click >", "click Fullscreen", "click Apply");
     Assert.Contains("Apply (disabled)", screens[2]);
     Assert.Contains("800x600", screens[3]);
     Assert.DoesNotContain("Apply (disabled)", screens[3]);
@@ -47,6 +48,10 @@ public class MenuTests
     Assert.Contains("Fullscreen [on]", screens[6]);
     Assert.Contains("Apply (disabled)", screens[7]);
     Assert.Contains("button     (60,1004 160x36)", screens[7]);
+
+    screens = PlayerRun.Screens(player.Run("click Options", "click Graphics"));
+    Assert.Contains("1920x1080", screens[2]);
+    Assert.Contains("Fullscreen [on]", screens[2]);
   }
 
   [Fact]
