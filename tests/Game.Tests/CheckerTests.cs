@@ -12,12 +12,14 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// The result checker (RaceGame_client), which nothing in the game opens: against the game server stand-in, with
-/// the root's loading states and the scene of the track and the skier, as the race has them.
+/// The result checker (RaceGame_client), started as the player starts it (Player.Checker): against the game server
+/// stand-in, with the scene of the track and the skier, as the race has them.
 /// </summary>
 [Collection("working folder")]
 public class CheckerTests : RaceScene
 {
+  State checkerRoot;
+
   public CheckerTests()
   {
     foreach (string nick in new[] { "alice", "bob", "checker" })
@@ -28,6 +30,11 @@ public class CheckerTests : RaceScene
   {
     Time.timeScale = 1f;
     Object.Destroy(State.GetState<RaceGame_client>().gameObject);
+    if (checkerRoot)
+    {
+      checkerRoot.CloseChildren();
+      Object.Destroy(checkerRoot.gameObject);
+    }
     base.Dispose();
   }
 
@@ -60,7 +67,7 @@ public class CheckerTests : RaceScene
   }
 
   /// <summary>Alice's run and Bob's, sent 1.5 s faster than he skied it, which ranks him first; then the checker of
-  /// the qualifying, logged in, in the mode given, until it closes.</summary>
+  /// the qualifying, started as the player starts it, in the mode given, until it closes.</summary>
   RaceGame_client CheckTwoRuns(bool onlyLookForThePlace)
   {
     var user = (XmlGameUserConfig)State.GetState<UserConfigState>().Config();
@@ -74,13 +81,9 @@ public class CheckerTests : RaceScene
     race.Close();
     Assert.Matches("\\(1,bob,.*\\(2,alice,", Ranking());
 
-    RaceGame_client checker = State.GetState<RaceGame_client>();
-    checker.Sc = "checker";
-    checker.SC = "checker1";
-    checker.Sd = Slope.Name;
-    checker.SE = Weather.SUN;
+    RaceGame_client checker = Player.Checker(new[] { "checker", Slope.Name, "Sun", "checker", "checker1" });
+    checkerRoot = (State)checker.GetParent();
     checker.SF = onlyLookForThePlace;
-    root.AddChild(checker);
     for (var watch = Stopwatch.StartNew(); checker.IsOpen() && watch.Elapsed.TotalSeconds < 60; System.Threading.Thread.Sleep(1))
       EngineLoop.Frame();
     Assert.False(checker.IsOpen());
