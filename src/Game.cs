@@ -14,8 +14,9 @@ using SkiRacing;
 
 /// <summary>
 /// The root state: loads the app config, registers the game's screens, keeps the settings,
-/// sets the edition and its language, runs the start steps and then opens the menu. The menu
-/// mode and the race mode hand over to each other through the loading screen.
+/// sets the edition and its language, shows the start screen and the splash that loads the bundles,
+/// runs the start steps and then opens the menu. The menu mode and the race mode hand over to each
+/// other through the loading screen.
 /// </summary>
 public class Game : PersistenceState
 {
@@ -43,7 +44,7 @@ public class Game : PersistenceState
     AddChild<ProfileController>();
     var editions = ((XmlGameSettings)GetState<EditionSettings>().GameSettings).Editions;
     GetState<EditionSettings>().SetEdition(editions[0]);
-    AddChild<GameEditionChooserState>();
+    AddChild<Persistence.StartScreenState>();
   }
 
   /// <summary>The back quote key opens and closes the debug console.</summary>
@@ -63,7 +64,9 @@ public class Game : PersistenceState
   public override void OnChildClosed(ControlNode node)
   {
     base.OnChildClosed(node);
-    if (node is BootStepState)
+    if (node is Persistence.Cp)
+      AddChild<GameEditionChooserState>();
+    else if (node is BootStepState)
     {
       var user = GetState<UserConfigState>().Config();
       if (user.Language == null)

@@ -197,6 +197,8 @@ namespace UnityEngine
 		public static void Label(Rect rect, GUIContent content, GUIStyle style) { Record("label", rect, content.text); }
 		/// <summary>A box without text shows its background image, named.</summary>
 		public static void Box(Rect rect, string text, GUIStyle style) { Record("box", rect, text == string.Empty && style.normal.background != null ? style.normal.background.name : text); }
+		/// <summary>A texture shows its name.</summary>
+		public static void DrawTexture(Rect rect, Texture image) { Record("texture", rect, image == null ? string.Empty : image.name); }
 
 		public static bool Button(Rect rect, string text) { return Clicked(Record("button", rect, text)); }
 		public static bool Button(Rect rect, string text, GUIStyle style) { return Button(rect, text); }

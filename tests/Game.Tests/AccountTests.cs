@@ -106,8 +106,7 @@ public class AccountTests : IDisposable
     Assert.Contains("label      (50,12 180x20)               alice", screens.Last());
     Assert.Contains("Delete (disabled)", screens.Last());
 
-    screens = PlayerRun.Screens(player.Run());
-    Assert.Contains("label      (50,12 180x20)               alice", screens[0]);
+    Assert.Contains("label      (50,12 180x20)               alice", player.Restart()[0]);
   }
 
   [Fact]
@@ -121,7 +120,7 @@ public class AccountTests : IDisposable
     Assert.Contains("label      (50,12 180x20)               bob", screens[4]);
     Assert.Contains("label      (50,12 180x20)               alice", screens.Last());
     Assert.Contains("Delete (disabled)", screens.Last());
-    Assert.Contains("Play\n", PlayerRun.Screens(player.Run()).Last());
+    Assert.Contains("Play\n", player.Restart()[0]);
   }
 
   [Fact]
@@ -147,7 +146,7 @@ public class AccountTests : IDisposable
     Assert.Contains("DressColor:180", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(appearance)));
 
     File.Delete(Path.Combine(player.Folder, "Profiles.xml"));
-    player.Run(LogIn("alice", "secret1"));
+    player.Restart(LogIn("alice", "secret1"));
     Assert.Contains("DressColor:180", player.Saved("Profiles.xml"));
   }
 

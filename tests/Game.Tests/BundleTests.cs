@@ -19,7 +19,7 @@ public class BundleTests : IDisposable
   }
 
   readonly Root root = new GameObject("Root").AddComponent<Root>();
-  readonly AssetBundleManager bundles = State.GetState<AssetBundleManager>();
+  readonly AssetBundleManager bundles;
   readonly List<string> reported = new List<string>();
 
   public BundleTests()
@@ -34,7 +34,7 @@ public class BundleTests : IDisposable
     Write("Assets/AppConfig/Packages.xml", File.ReadAllText("Assets/AppConfig/Packages.xml")
       .Replace("<GameSettings ", "<Scenes><Scene Id=\"Finish\">Scenes/Finish</Scene></Scenes><GameSettings "));
     Write("Assets/AppConfig/Dependencies.xml", "<AppSectionDependencies><Dependencies><Dependency>Common</Dependency></Dependencies></AppSectionDependencies>");
-    Write(ConfigProject.ProjectFilePath, File.ReadAllText(Path.Combine(project, ConfigProject.ProjectFilePath)));
+    Write(ConfigProject.ProjectFilePath, "<ProjectOptions><ProjectSectionApplication GsEnableUpdateManager=\"false\" /></ProjectOptions>");
     Write(AssetBundleManager.PrecachedBundlesPath, "<PrecachedBundles><AssetBundles><Bundle>Textures</Bundle></AssetBundles>"
       + "<Scenes><Scene Id=\"Finish\">Scenes/Finish</Scene></Scenes></PrecachedBundles>");
     Write("Assets/Resources/Gui/Common/Hint.txt", "from the common folder");
@@ -42,6 +42,8 @@ public class BundleTests : IDisposable
     Bundle("../skichallenge.Bundles/Snow.unity3d", "Physic/Snow/Flakes.txt", "from the bundles folder");
     ConfigProject.ForceLoad();
     ConfigApp.ForceLoad();
+    UnityEngine.Object.Destroy(State.GetState<AssetBundleManager>().gameObject);
+    bundles = State.GetState<AssetBundleManager>();
     EngineLoop.Frame();
     root.AddChild<GameInfoState>();
     root.AddChild<OnlineUpdateManager>();

@@ -29,7 +29,7 @@ public class MenuTests
     Assert.Contains("label      (280,146 200x20)             Deutsch", screens[3]);
     Assert.Contains("Vibration=\"false\"", player.Saved("UserConfig.xml"));
 
-    screens = PlayerRun.Screens(player.Run("click Optionen"));
+    screens = player.Restart("click Optionen");
     Assert.Contains("Spielen", screens[0]);
     Assert.Contains("label      (280,196 200x20)             Aus", screens[1]);
   }
@@ -49,7 +49,7 @@ public class MenuTests
     Assert.Contains("Apply (disabled)", screens[7]);
     Assert.Contains("button     (60,1004 160x36)", screens[7]);
 
-    screens = PlayerRun.Screens(player.Run("click Options", "click Graphics"));
+    screens = player.Restart("click Options", "click Graphics");
     Assert.Contains("1920x1080", screens[2]);
     Assert.Contains("Fullscreen [on]", screens[2]);
   }
@@ -62,7 +62,7 @@ public class MenuTests
     Assert.Contains("slider     (220,192 300x16)              [0.5]", screens[3]);
     Assert.Contains("<SgPair Id=\"AMBIENCE\" Value=\"0.5\" />", player.Saved("UserConfig.xml"));
 
-    screens = PlayerRun.Screens(player.Run("click Options", "click Sound", "click Default"));
+    screens = player.Restart("click Options", "click Sound", "click Default");
     Assert.Contains("slider     (220,192 300x16)              [0.5]", screens[2]);
     Assert.Contains("slider     (220,192 300x16)              [1]", screens[3]);
   }

@@ -2,13 +2,17 @@ using System.Diagnostics;
 using System.IO;
 
 /// <summary>
-/// Runs the game in the player (stubs/Player) in a folder of its own that sees the project's Assets,
-/// feeding it commands; the folder keeps what the game saved for the next run.
+/// Runs the game in the player (stubs/Player) in a folder of its own that sees the project's Assets
+/// (each bundle of Assets/Raw linked on its own, so that a test can take one away), feeding it
+/// commands; the folder keeps what the game saved for the next run.
 /// </summary>
 public class PlayerRun
 {
-  /// <summary>The first start's steps: the edition, then the licence.</summary>
-  public static readonly string[] FirstStart = { "click Austria", "click OK" };
+  /// <summary>A start's steps: the start screen, then the frames in which the splash loads the bundles.</summary>
+  public static readonly string[] Start = { "click Start", "wait 10" };
+
+  /// <summary>The first start's steps: the start, the edition, then the licence.</summary>
+  public static readonly string[] FirstStart = { "click Start", "wait 10", "click Austria", "click OK" };
 
   public readonly string Folder = Directory.CreateTempSubdirectory().FullName;
 
@@ -20,6 +24,9 @@ public class PlayerRun
       root = Path.GetDirectoryName(root);
     Directory.CreateDirectory(Path.Combine(Folder, "Assets", "AppConfig"));
     Directory.CreateSymbolicLink(Path.Combine(Folder, "Assets", "Resources"), Path.Combine(root, "Assets", "Resources"));
+    Directory.CreateDirectory(Path.Combine(Folder, "Assets", "Raw"));
+    foreach (string bundle in Directory.GetDirectories(Path.Combine(root, "Assets", "Raw")))
+      Directory.CreateSymbolicLink(Path.Combine(Folder, "Assets", "Raw", Path.GetFileName(bundle)), bundle);
     foreach (string file in Directory.GetFiles(Path.Combine(root, "Assets", "AppConfig")))
       File.WriteAllText(Path.Combine(Folder, "Assets", "AppConfig", Path.GetFileName(file)), File.ReadAllText(file).Replace("127.0.0.1:8080", "127.0.0.1:" + serverPort));
   }
@@ -29,6 +36,12 @@ public class PlayerRun
   {
     string[] screens = Screens(Run(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(FirstStart, steps))));
     return screens[FirstStart.Length..];
+  }
+
+  /// <summary>The screens of a later start after the splash and each command.</summary>
+  public string[] Restart(params object[] steps)
+  {
+    return Screens(Run(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(Start, steps))))[Start.Length..];
   }
 
   /// <summary>The screens the player printed. A step is a command, or an action run once the screens

@@ -7,8 +7,8 @@ using Object = UnityEngine.Object;
 
 /// <summary>
 /// A race in-process: the game server stand-in on a free port, a fresh working folder with the game's config
-/// pointing at it, a root with the game's services, and a scene that holds the track, its crash map and the
-/// skier model.
+/// pointing at it, a root with the game's services and the bundles they loaded, and a scene that holds the track,
+/// its crash map and the skier model.
 /// </summary>
 public abstract class RaceScene : IDisposable
 {
@@ -24,6 +24,7 @@ public abstract class RaceScene : IDisposable
     Object.Destroy(State.GetState<UserConfigState>().gameObject);
     Object.Destroy(State.GetState<ProfileController>().gameObject);
     Object.Destroy(State.GetState<StateNetworkTransfer>().gameObject);
+    Object.Destroy(State.GetState<Persistence.OnlineUpdateManager>().gameObject);
     ConfigApp.ForceLoad();
     ConfigProject.ForceLoad();
     root.AddChild<EditionSettings>();
@@ -32,6 +33,15 @@ public abstract class RaceScene : IDisposable
     root.AddChild<Protocols.Ec>();
     root.AddChild<App.AssetBundles.AssetBundleManager>();
     root.AddChild<Persistence.OnlineUpdateManager>();
+    LoadBundles(root);
+  }
+
+  /// <summary>The splash loads the bundles the build ships with, the track's data among them, as at the game's start.</summary>
+  internal static void LoadBundles(ControlNode root)
+  {
+    root.AddChild<Persistence.Cp>();
+    for (int i = 0; i < 100 && State.GetState<Persistence.Cp>().IsOpen(); i++)
+      EngineLoop.Frame();
   }
 
   public virtual void Dispose()

@@ -79,12 +79,14 @@ public class RaceTests : RaceScene
     Object.Destroy(root.gameObject);
     var game = new GameObject("Game").AddComponent<Game>();
     Frames(3);
+    Click("Start");
+    Frames(10);
     Click("Austria");
     Assert.Contains("Play", Click("OK"));
     User.TrackName = Slope.Name;
     User.RaceType = (int)RaceType.TRAINING;
     State.GetState<ModeMenu>().StartModePlay();
-    Assert.Contains("Loading", Frames(1));
+    Assert.True(State.GetState<LoadingState>().IsOpen());
     string start = Frames(10);
     Assert.Contains("Start", start);
     Assert.DoesNotContain("Play", start);
@@ -431,29 +433,20 @@ public class RaceTests : RaceScene
   public void WithTheUpdateCheckOnACurrentVersionGoesOnToTheRaceAndAnOutdatedOneIsToldToUpdate()
   {
     LogIn("alice");
-    var application = ConfigProject.Get<XmlProjectSectionApplication>();
-    application.GsEnableUpdateManager = true;
-    try
-    {
-      bool play = false;
-      State.GetState<ModeMenu>().GotoModePlayAction = () => play = true;
-      OpenTrackSelection("Slope", Qualifier(1, true, DateTime.Now.AddDays(-1)));
-      Click("Qualifying");
-      WaitFor(() => play);
-      Assert.Equal((int)RaceType.QUALIFYING, User.RaceType);
+    bool play = false;
+    State.GetState<ModeMenu>().GotoModePlayAction = () => play = true;
+    OpenTrackSelection("Slope", Qualifier(1, true, DateTime.Now.AddDays(-1)));
+    Click("Qualifying");
+    WaitFor(() => play);
+    Assert.Equal((int)RaceType.QUALIFYING, User.RaceType);
 
-      play = false;
-      server.MainBundleVersion = 2;
-      Object.Destroy(State.GetState<Persistence.OnlineUpdateManager>().gameObject);
-      Click("Qualifying");
-      Assert.Contains("A new version of Ski Challenge is out", WaitFor(() => State.GetState<UpdateCheckMenu>().GetGui() != null && State.GetState<UpdateCheckMenu>().Text.Caption.Length > 40));
-      Click("Cancel");
-      Assert.False(State.GetState<UpdateCheckMenu>().IsOpen());
-      Assert.False(play);
-    }
-    finally
-    {
-      application.GsEnableUpdateManager = false;
-    }
+    play = false;
+    server.MainBundleVersion = 2;
+    Object.Destroy(State.GetState<Persistence.OnlineUpdateManager>().gameObject);
+    Click("Qualifying");
+    Assert.Contains("A new version of Ski Challenge is out", WaitFor(() => State.GetState<UpdateCheckMenu>().GetGui() != null && State.GetState<UpdateCheckMenu>().Text.Caption.Length > 40));
+    Click("Cancel");
+    Assert.False(State.GetState<UpdateCheckMenu>().IsOpen());
+    Assert.False(play);
   }
 }

@@ -14,9 +14,10 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// The track "Slope" (Assets/Resources/Physic/Slope): a straight 15° slope, 30 m wide, from z = -20 to 260 m, its
-/// curve down the middle from z = 0 to 200 m and four gates 8 m wide at z = 40, 80, 120 and 160 m. The track "Ridge"
-/// (Assets/Resources/Physic/Ridge) is written the same way, 20° steep, its gates 1 m to the right and left in turn.
+/// The track "Slope" (Physic/Slope in the bundle Assets/Raw/PhysicSlope.unity3d): a straight 15° slope, 30 m wide,
+/// from z = -20 to 260 m, its curve down the middle from z = 0 to 200 m and four gates 8 m wide at z = 40, 80, 120
+/// and 160 m. The track "Ridge" (in PhysicRidge.unity3d) is written the same way, 20° steep, its gates 1 m to the
+/// right and left in turn.
 /// </summary>
 public static class Slope
 {
@@ -88,7 +89,11 @@ public class SkierTests : IDisposable
   {
     Directory.SetCurrentDirectory(new PlayerRun().Folder);
     ConfigApp.Load();
+    root.AddChild<EditionSettings>();
     State.GetState<EditionSettings>().SetEdition("AT");
+    root.AddChild<App.AssetBundles.AssetBundleManager>();
+    root.AddChild<Persistence.OnlineUpdateManager>();
+    RaceScene.LoadBundles(root);
     scene = new[] { new GameObject("Track"), CrashMap(), SkierModel() };
     var user = State.GetState<UserConfigState>().Config();
     user.TrackName = Slope.Name;
@@ -100,7 +105,7 @@ public class SkierTests : IDisposable
 
   public void Dispose()
   {
-    race.Close();
+    root.CloseChildren();
     foreach (GameObject o in scene)
       Object.Destroy(o);
     Object.Destroy(root.gameObject);

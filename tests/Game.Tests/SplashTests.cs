@@ -1,34 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
+using App.AssetBundles;
 using Persistence;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The start screen and the download failed dialog, which nothing in the game opens: the test opens
-/// them under a root state.</summary>
+/// <summary>The game's start: the start screen, then the splash that loads the bundles the build ships with
+/// (Assets/Raw) before the edition chooser, and the download failed dialog when one of them is missing.</summary>
 [Collection("working folder")]
-public class SplashTests : IDisposable
+public class SplashTests
 {
-  class Root : State
-  {
-  }
-
-  readonly Root root = new GameObject("Root").AddComponent<Root>();
-
-  public SplashTests()
-  {
-    Directory.SetCurrentDirectory(new PlayerRun().Folder);
-    ConfigApp.Load();
-    EngineLoop.Frame();
-  }
-
-  public void Dispose()
-  {
-    root.Close();
-    UnityEngine.Object.Destroy(root.gameObject);
-  }
-
   static string Shown()
   {
     return string.Join("\n", EngineLoop.Screen);
@@ -42,31 +24,50 @@ public class SplashTests : IDisposable
   }
 
   [Fact]
-  public void TheStartButtonOpensTheSplashAndCloses()
+  public void StartShowsTheSplashWhileTheShippedBundlesLoadThenTheBootGoesOn()
   {
-    var start = root.AddChild<StartScreenState>();
+    Directory.SetCurrentDirectory(new PlayerRun().Folder);
+    ConfigApp.ForceLoad();
+    ConfigProject.ForceLoad();
+    var game = new GameObject("Game").AddComponent<Game>();
     EngineLoop.Frame();
     Assert.Contains("button     (0,0 1024x768)               Start", Shown());
 
     Click("Start");
-    Assert.False(start.IsOpen());
-    Assert.Same(root, State.GetState<Cp>().GetParent());
+    EngineLoop.Frame();
+    Assert.DoesNotContain("Start", Shown());
+    Assert.Contains("texture    (0,0 1024x768)               SplashLoading", Shown());
+    Assert.Contains("0.0 / 0.0 MB", Shown());
+    for (int i = 0; i < 100 && State.GetState<Cp>().IsOpen(); i++)
+      EngineLoop.Frame();
+    EngineLoop.Frame();
+    Assert.Contains("Choose your edition", Shown());
+    Assert.Contains("Fonts/Ubuntu21Bold.ttf", State.GetState<AssetBundleManager>().GetBundleContent("Fonts"));
+    Assert.NotNull(AssetBundleManager.FindAsset("Physic/Slope/PhysicTrack.bytes"));
+
+    Click("Austria");
+    EngineLoop.Frame();
+    Click("OK");
+    EngineLoop.Frame();
+    Assert.Contains("Play", Shown());
+    game.CloseChildren();
+    UnityEngine.Object.Destroy(game.gameObject);
   }
 
   [Fact]
-  public void DownloadFailedRetriesByClosingAndCancelEndsTheGame()
+  public void AMissingBundleOpensDownloadFailedWhereRetryLoadsAgainAndCancelEndsTheGame()
   {
-    var failed = root.AddChild<DownloadFailedState>();
-    EngineLoop.Frame();
-    Assert.Contains(EngineLoop.Screen, d => d.Kind == "label" && d.Text == "Download failed" && d.Rect.y == 648);
+    var player = new PlayerRun();
+    string fonts = Path.Combine(player.Folder, "Assets", "Raw", "Fonts.unity3d");
+    Directory.Move(fonts, fonts + ".away");
+    string[] screens = PlayerRun.Screens(player.Run("click Start", "wait 10", (Action)(() => Directory.Move(fonts + ".away", fonts)), "click Retry", "wait 10"));
+    Assert.Contains("SplashLoading", screens[2]);
+    Assert.Contains("Download failed", screens[2]);
+    Assert.Contains("Choose your edition", screens[4]);
 
-    Click("Retry");
-    Assert.False(failed.IsOpen());
-    Assert.False(Application.HasQuit);
-
-    root.AddChild(failed);
-    EngineLoop.Frame();
-    Click("Cancel");
-    Assert.True(Application.HasQuit);
+    Directory.Move(fonts, fonts + ".away");
+    screens = PlayerRun.Screens(player.Run("click Start", "wait 10", "click Cancel"));
+    Assert.Contains("Download failed", screens[2]);
+    Assert.Contains("(quit)", screens[3]);
   }
 }
