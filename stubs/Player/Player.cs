@@ -113,6 +113,8 @@ public static class Player
     root.AddChild<Persistence.OnlineUpdateManager>();
     root.AddChild<EditionSettings>();
     State.GetState<EditionSettings>().SetEdition(((XmlGameSettings)State.GetState<EditionSettings>().GameSettings).Editions[0]);
+    b.Localization.SetVariable("language", State.GetState<EditionSettings>().Edition.Languages[0]);
+    b.Localization.EndUpdate();
     var checker = State.GetState<RaceGame_client>();
     checker.Sd = args[1];
     checker.SE = (Weather)Enum.Parse(typeof(Weather), args[2], true);
