@@ -17,7 +17,7 @@ namespace UnityEngine
 
 			public override string ToString()
 			{
-				return string.Format("{0,-10} {1,-28} {2}{3}{4}", Kind, "(" + Rect.x + "," + Rect.y + " " + Rect.width + "x" + Rect.height + ")",
+				return string.Format("{0,-10} {1,-28} {2}{3}{4}", Kind, System.FormattableString.Invariant($"({Rect.x},{Rect.y} {Rect.width}x{Rect.height})"),
 					Text.Replace("\n", "\\n"), Value == null ? string.Empty : " [" + Value + "]", Enabled ? string.Empty : " (disabled)");
 			}
 		}
