@@ -33,17 +33,12 @@ public static class Player
     Print();
     string line;
     while (!Application.HasQuit && (line = Console.ReadLine()) != null)
-      if (Command(line))
-      {
-        if (!Application.HasQuit)
-          Run(SettleFrames);
-        Print();
-      }
+      Command(line);
     EngineLoop.Quit();
   }
 
-  /// <summary>Carries out a command; false for an empty or unknown one.</summary>
-  static bool Command(string line)
+  /// <summary>Carries out a command and prints the screen after it; an empty or unknown one prints nothing.</summary>
+  static void Command(string line)
   {
     string[] words = line.Trim().Split(' ', 2);
     string argument = words.Length > 1 ? words[1].Trim() : string.Empty;
@@ -72,12 +67,13 @@ public static class Player
         Application.Quit();
         break;
       case "":
-        return false;
+        return;
       default:
         Console.WriteLine("unknown command: " + words[0]);
-        return false;
+        return;
     }
-    return true;
+    Run(SettleFrames);
+    Print();
   }
 
   /// <summary>Runs the frames until the checker is done; a command typed meanwhile (such as the click that closes
@@ -89,11 +85,7 @@ public static class Player
     {
       if (line.IsCompleted && line.Result != null)
       {
-        if (Command(line.Result))
-        {
-          Run(SettleFrames);
-          Print();
-        }
+        Command(line.Result);
         line = Task.Run(Console.ReadLine);
       }
       Run(1);

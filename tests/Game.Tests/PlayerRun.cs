@@ -34,14 +34,19 @@ public class PlayerRun
   /// <summary>The screens after the first start and each command.</summary>
   public string[] FromMainMenu(params object[] steps)
   {
-    string[] screens = Screens(Run(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(FirstStart, steps))));
-    return screens[FirstStart.Length..];
+    return After(FirstStart, steps);
   }
 
   /// <summary>The screens of a later start after the splash and each command.</summary>
   public string[] Restart(params object[] steps)
   {
-    return Screens(Run(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(Start, steps))))[Start.Length..];
+    return After(Start, steps);
+  }
+
+  /// <summary>The screens after the first steps and each command.</summary>
+  string[] After(string[] first, object[] steps)
+  {
+    return Screens(Run(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(first, steps))))[first.Length..];
   }
 
   /// <summary>The screens the player printed. A step is a command, or an action run once the screens
