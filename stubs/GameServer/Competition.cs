@@ -38,6 +38,9 @@ public partial class Server
   const int Invalid = 1;
 
   public readonly List<Tournament> Tournaments = new List<Tournament>();
+
+  /// <summary>The operator's message of the day, and the bonus code handed out with an accepted qualifying run; empty unless set.</summary>
+  public string MessageOfTheDay = string.Empty, BonusCode = string.Empty;
   readonly List<Run> runs = new List<Run>();
 
   Reply Answer2(string command, Dictionary<string, string> p, Account player)
@@ -50,7 +53,7 @@ public partial class Server
       case "getcompetitioncalendar":
         return new Reply().Add(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString());
       case "startqualifyingmode":
-        return new Reply();
+        return new Reply().Add(MessageOfTheDay);
       case "starttournamentmode":
         return StartTournament(player);
       case "newgame":
@@ -214,7 +217,7 @@ public partial class Server
     return new Reply().Add(run.Id.ToString()).Add(((int)(end - now).TotalMilliseconds).ToString());
   }
 
-  /// <summary>Stores the result of the player's open run named by its credit; answers the bonus code (none), the
+  /// <summary>Stores the result of the player's open run named by its credit; answers the bonus code (for a qualifying run in time), the
   /// warnings, a note, "(place,players)" and the ids of the tournaments the player is qualified for by a qualifying run.</summary>
   Reply SendGame(Dictionary<string, string> p, Account player)
   {
@@ -227,7 +230,7 @@ public partial class Server
     run.Late = DateTime.Now > run.End;
     List<Tournament> qualified = Tournaments.Where(t => Qualifying(t.Track, t.Weather) == run.Competition && DateTime.Now < t.End && Qualified(t, player)).ToList();
     List<Run> ranking = Ranking(run.Competition);
-    var reply = new Reply().Add(string.Empty).Add(run.Late ? "1" : "0");
+    var reply = new Reply().Add(run.Late || !run.Competition.StartsWith("track ") ? string.Empty : BonusCode).Add(run.Late ? "1" : "0");
     if (run.Late)
       reply.Add("The game had run out when its result came: the result is not ranked.");
     reply.Add(string.Concat(qualified.Except(before).Select(t => "You have qualified for " + t.Title + ". ")).TrimEnd());

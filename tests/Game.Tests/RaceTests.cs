@@ -342,6 +342,21 @@ public class RaceTests : RaceScene
   }
 
   [Fact]
+  public void AFinishedQualifyingRunShowsTheBonusCodeBeforeTheRanking()
+  {
+    LogIn("alice");
+    server.BonusCode = "SKI-7731";
+    Open(RaceType.QUALIFYING);
+    Click("Start");
+    WaitFor(() => State.GetState<RacePlayState>().IsOpen());
+    RunToTheFinish(KeyCode.UpArrow);
+    Assert.Contains("Your bonus code: SKI-7731", WaitFor(() => State.GetState<MessageState>().IsOpen()));
+    Assert.False(State.GetState<RaceFinishedState>().CanvasRankingRoot.Visible);
+    Click("OK");
+    Assert.Contains("label      (320,164 240x20)             alice", Finished());
+  }
+
+  [Fact]
   public void AnOnlineGhostIsPickedByItsModeAndReplayedAndAnUnknownOneIsRefused()
   {
     LogIn("alice");
@@ -427,6 +442,25 @@ public class RaceTests : RaceScene
     RunToTheFinish(KeyCode.UpArrow);
     Assert.Contains("Tournament", Finished());
     Assert.Contains("(1,alice," + race.CurrentTrack().PlayerSkier.RaceResult.FinalTime + ",", ServerAnswer("alice", "command=getranking&tournamentid=5&maxquantity=9"));
+  }
+
+  [Fact]
+  public void TheMessageOfTheDayShowsAtTheFirstQualifyingOnlyAndItsOkGoesOnToTheRace()
+  {
+    LogIn("alice");
+    server.MessageOfTheDay = "The season opens on Friday.";
+    int plays = 0;
+    State.GetState<ModeMenu>().GotoModePlayAction = () => plays++;
+    OpenTrackSelection("Slope", Qualifier(1, true, DateTime.Now.AddDays(-1)));
+    Click("Qualifying");
+    Assert.Contains("The season opens on Friday.", WaitFor(() => State.GetState<MessageState>().IsOpen()));
+    Assert.Equal(0, plays);
+    Click("OK");
+    Assert.Equal(1, plays);
+    Assert.Equal((int)RaceType.QUALIFYING, User.RaceType);
+
+    Click("Qualifying");
+    Assert.DoesNotContain("The season opens on Friday.", WaitFor(() => plays == 2));
   }
 
   [Fact]
