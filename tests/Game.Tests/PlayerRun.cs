@@ -12,7 +12,7 @@ public class PlayerRun
   public static readonly string[] Start = { "click Start", "wait 10" };
 
   /// <summary>The first start's steps: the start, the edition, then the licence.</summary>
-  public static readonly string[] FirstStart = { "click Start", "wait 10", "click Austria", "click OK" };
+  public static readonly string[] FirstStart = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(Start, new[] { "click Austria", "click OK" }));
 
   public readonly string Folder = Directory.CreateTempSubdirectory().FullName;
 
