@@ -95,7 +95,7 @@ namespace SkiRacing
 
             CheckpointTimes.Clear();
             Penalties = 0;
-            SetTopSpeed(0);
+            Difficulty = 0;
         }
 
         /// <summary>

@@ -30,7 +30,7 @@ namespace SkiRacing
                 {
                     // リソースファイルがないときだけ編集中のデータからリソースファイルを作成する
                     result = BuildFromScene();
-                    if (Application.isEditor)
+                    if (result)
                         SaveToAsset();
                 }
                 else
@@ -437,13 +437,17 @@ namespace SkiRacing
             {
                 index = high;
             }
+            float segmentLength;
             if (index == this.samples.Count - 1)
             {
                 float lastWeight = (fraction - this.samples[index].ArcLength) / (1f - this.samples[index].ArcLength);
-                return (1f - lastWeight) * (float)(index - 1) * this.sampleSpacing + lastWeight * this.length;
+                segmentLength = (1f - lastWeight) * (float)index * this.sampleSpacing + lastWeight * this.length;
             }
-            float weight = (fraction - this.samples[index].ArcLength) / (this.samples[index + 1].ArcLength - this.samples[index].ArcLength);
-            float segmentLength = ((1f - weight) * (float)index + weight * (float)(index + 1)) * this.sampleSpacing;
+            else
+            {
+                float weight = (fraction - this.samples[index].ArcLength) / (this.samples[index + 1].ArcLength - this.samples[index].ArcLength);
+                segmentLength = ((1f - weight) * (float)index + weight * (float)(index + 1)) * this.sampleSpacing;
+            }
             if (reversed)
             {
                 segmentLength = this.length - segmentLength;
@@ -694,6 +698,10 @@ namespace SkiRacing
             if (reversed)
             {
                 result = -((float)laps + 1f - result);
+            }
+            else
+            {
+                result += (float)laps;
             }
             return result;
         }

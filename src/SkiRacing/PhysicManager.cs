@@ -176,6 +176,7 @@ namespace SkiRacing
 
             if (m_trackCurve == null || m_flagLoader == null || this.PositionMap == null)
             {
+                skier.Release();
                 return;
             }
 

@@ -97,7 +97,7 @@ namespace SkiRacing
 					transform.parent = gameObject2.transform;
 					transform.localPosition = UnityEngine.Vector3.zero;
 					transform.localRotation = UnityEngine.Quaternion.identity;
-					transform.localScale = UnityEngine.Vector3.zero;
+					transform.localScale = UnityEngine.Vector3.one;
 				}
 			}
 			this.CanvasRankingRoot.st = false;

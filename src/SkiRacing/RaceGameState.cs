@@ -38,7 +38,6 @@ namespace SkiRacing
         private bool m_replayMode;
         private bool m_paused;
         private int m_gameId;
-        private float m_gameDuration;
         private float m_gameEnd;
 
         public HudController Hud { get { return Controls; } }
@@ -254,7 +253,6 @@ namespace SkiRacing
         public void SetGame(int gameId, float duration)
         {
             m_gameId = gameId;
-            m_gameDuration = duration;
             m_gameEnd = global::b.AppLog.GetTime() + duration;
             if (m_track != null)
                 m_track.SetPlayerProgress(gameId);
@@ -267,7 +265,7 @@ namespace SkiRacing
 
         public float RemainingTimeout()
         {
-            return m_gameDuration;
+            return m_gameEnd - global::b.AppLog.GetTime();
         }
 
         // IRaceContext

@@ -31,7 +31,7 @@ namespace SkiRacing
                 validResult = false;
             }
 
-            if (Skier.AccumulatedTime > Race.FinalTime)
+            if (Skier.AccumulatedTime > TimeLimit)
             {
                 AppLog.a("validation failed, final time is wrong");
                 validResult = false;

@@ -159,6 +159,7 @@ namespace SkiRacing
             else if (RaceSession.IsLocalGame() == false && RaceSession.IsPaused() == false && RaceSession.Controls.RestartPanel.active && Input.GetMouseButtonDown(0) && restartTapArea.Contains(Input.mousePosition))
             { // did we tap in the restart button
                 Reload();
+                return;
             }
             if (!RaceSession.CurrentTrack().IsStarted)
             {
@@ -174,6 +175,7 @@ namespace SkiRacing
                 if (RaceSession.IsLocalGame() == false && Input.GetKeyDown(KeyCode.R))
                 {
                     Reload();
+                    return;
                 }
             }
             UpdateTouchPad();
@@ -280,7 +282,7 @@ namespace SkiRacing
             int result = status.FinalTime <= 0 ? (int)(runTime * 1000.0f) : status.FinalTime; // time in miliseconds 
             int resultU = status.Distance;
             int isFinish = 1;
-            int hasGhost = status.FinalTime <= 0 ? 0 : 1;
+            int hasGhost = GhostRaceData == null ? 0 : 1;
             int isDsqualy = 0;
             int penalties = status.Penalties;
             int topSpeed = ((RaceData)status).GetTopSpeed();
@@ -400,7 +402,7 @@ namespace SkiRacing
         protected void ProcessEvents()
         {
             PhysicsSkier skier = RaceSession.CurrentTrack().getPlayerSkier();
-            while (skier.collisionEventQueue.Count > 0)
+            while (RaceSession != null && skier.collisionEventQueue.Count > 0)
             {
                 TrackCurveDefaults ev = skier.collisionEventQueue[0];
                 skier.collisionEventQueue.RemoveAt(0);

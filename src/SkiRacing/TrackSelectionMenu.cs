@@ -442,7 +442,7 @@ namespace SkiRacing {
 				var activatedTrack = this.searchCurrentTrackName();
 				
 				//Is this a different track than the last one?
-				if (activatedTrack.Equals(user.LastActivatedTrack) == false && activatedTrack.Equals(user.TrackName) == false) {
+				if (string.IsNullOrEmpty(activatedTrack) == false && activatedTrack.Equals(user.LastActivatedTrack) == false && activatedTrack.Equals(user.TrackName) == false) {
 
 					//Save track preference
 					user.LastActivatedTrack = activatedTrack;

@@ -285,8 +285,8 @@ namespace SkiRacing {
 				if( Math.Abs( steeringAxis ) < steeringDeadZone ) {
 					steeringAxis = 0;
 				}
-				steeringAxis = Math.Min( ( steeringAxis - steeringDeadZone ), 1 );
-				steeringAxis = Math.Max( ( steeringAxis + steeringDeadZone ), -1 );
+				steeringAxis = Math.Min( steeringAxis, 1 );
+				steeringAxis = Math.Max( steeringAxis, -1 );
 			}
 			
 			if( !useMedianFilter ) {

@@ -113,6 +113,7 @@ public class RaceTests : RaceScene
     Assert.Contains("HudRacing", Frames(70, KeyCode.UpArrow));
 
     string finished = RunToTheFinish(KeyCode.UpArrow);
+    Assert.Equal(Vector3.one, race.CurrentTrack().cW.transform.localScale);
     int best = race.CurrentTrack().PlayerSkier.RaceResult.FinalTime;
     string time = RaceGameState.FormatTime(best);
     Assert.Contains("Training", finished);
@@ -192,6 +193,27 @@ public class RaceTests : RaceScene
     Assert.Contains("Settings", Click("Start menu"));
   }
 
+  /// <summary>What the engine reported as exceptions while the action ran.</summary>
+  static string Errors(Action action)
+  {
+    var errors = new System.IO.StringWriter();
+    Console.SetError(errors);
+    action();
+    Console.SetError(new System.IO.StreamWriter(Console.OpenStandardError()) { AutoFlush = true });
+    return errors.ToString();
+  }
+
+  [Fact]
+  public void TappingTheRestartCornerDuringARunStartsItAgain()
+  {
+    Open(RaceType.TRAINING);
+    Click("Start");
+    Frames(100, KeyCode.UpArrow);
+    Assert.DoesNotContain("EXCEPTION", Errors(() => { EngineLoop.Click(50, 30); Frames(3); }));
+    Assert.Equal(0f, race.CurrentTrack().GetRaceClock().GetTime());
+    Assert.Contains("DefaultUser:     0:00.000", Frames(3));
+  }
+
   [Fact]
   public void RaceOptionsAreKeptPerTrackAndWeatherAndUploadedAsTheStartMenuClosesWhenLoggedIn()
   {
@@ -236,6 +258,18 @@ public class RaceTests : RaceScene
     Assert.Contains("Settings", Click("OK"));
   }
 
+  [Fact]
+  public void AMissedGateDisqualifiesACompetitionRunThoughAGatePassedInTheSameFrame()
+  {
+    Open(RaceType.QUALIFYING);
+    race.SetGame(7, 900f);
+    Click("Start");
+    Frames(30, KeyCode.UpArrow);
+    race.CurrentTrack().PlayerSkier.collisionEventQueue.AddRange(new TrackCurveDefaults[] { new FlagMissedEvent(0, false), new FlagPassedEvent(false, 80f) });
+    Assert.DoesNotContain("EXCEPTION", Errors(() => Frames(1)));
+    Assert.Contains("You missed a gate: the run is disqualified.", Frames(3));
+  }
+
   /// <summary>The track selection on the track, with the activation list as if the maker's signed list had been
   /// fetched before and decoded to it, and the player's tournament ranks as fetched at the login.</summary>
   string OpenTrackSelection(string track, params XmlTrackActivatorEntry[] activations)
@@ -270,6 +304,15 @@ public class RaceTests : RaceScene
     root.CloseChildren();
 
     Assert.Contains("Training", OpenTrackSelection("Ridge", Qualifier(2, false, DateTime.Now.AddMinutes(-1))));
+  }
+
+  [Fact]
+  public void BeforeAnyQualifierStartsTheTrackLastActivatedStaysChosenAndNoNewTrackIsAnnounced()
+  {
+    User.LastActivatedTrack = Slope.Name;
+    string selection = OpenTrackSelection(Slope.Name, Qualifier(2, false, DateTime.Now.AddDays(2)));
+    Assert.DoesNotContain("A new track is open", selection);
+    Assert.Equal(Slope.Name, User.TrackName);
   }
 
   [Fact]

@@ -282,6 +282,20 @@ public class SkierTests : IDisposable
     Assert.True(read.KeyEvents.ReadState(300, out PositionSample state));
     Assert.Equal(new PositionSample(1, 2, 3), state);
     Assert.False(IRaceResult.TryLoad("not a race", out read));
+
+    var qualifying = new IRaceResult(RaceData.DataType.DATATYPE_QUALIFYING, 1, new TrackInfo(), new SpeedInfo(), result.GetSettings());
+    qualifying.SetTopSpeed(80);
+    qualifying.ResetFields();
+    Assert.Equal(0, qualifying.GetTopSpeed());
+  }
+
+  [Fact]
+  public void ALengthOnTheTrackCurvesLastMetreIsFoundAgainFromItsFraction()
+  {
+    var loader = new TrackCurveLoader(Slope.Name);
+    Assert.True(loader.Load());
+    float length = loader.Curve.TotalLength() - 0.1f;
+    Assert.Equal(length, loader.Curve.ArcLengthAt(loader.Curve.FractionAtLength(length)), 0);
   }
 
   [Fact]
