@@ -794,7 +794,7 @@ namespace GameServer
 
 		public override bool ReadResponse()
 		{
-			return this.HasError();
+			return !this.HasError();
 		}
 	}
 }
@@ -828,7 +828,7 @@ namespace GameServer
 
 		public override bool ReadResponse()
 		{
-			return this.HasError();
+			return !this.HasError();
 		}
 	}
 }
@@ -1089,7 +1089,7 @@ namespace GameServer
 
 			public bool Parse(string text)
 			{
-				if (text[0] == '(' && text.Length >= 2)
+				if (text.Length >= 2 && text[0] == '(')
 				{
 					text = text.Substring(1, text.Length - 2);
 				}
@@ -1101,7 +1101,7 @@ namespace GameServer
 				this.Id = System.Convert.ToInt32(parts[0]);
 				this.Name = parts[1];
 				this.Level = System.Convert.ToInt32(parts[2]);
-				this.Score = (float) (System.Convert.ToDouble(parts[3]));
+				this.Score = (float) (System.Convert.ToDouble(parts[3], System.Globalization.CultureInfo.InvariantCulture));
 				this.Tag = parts[4];
 				if (parts.Length >= 7)
 				{

@@ -31,7 +31,7 @@ namespace GameServer
         }
         public override bool ReadResponse()
         {
-            return HasError();
+            return !HasError();
         }
     }
 }

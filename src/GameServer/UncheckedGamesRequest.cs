@@ -52,7 +52,7 @@ namespace GameServer
                 }
             }
 
-            return false;
+            return !HasError();
         }
         public class UncheckedGame{
             public string Name;

@@ -125,7 +125,7 @@ namespace Network
 
         public void RemoveAuthorizeCommands()
         {
-            for (int num = this.commands.Count - 1; num > 0; num--)
+            for (int num = this.commands.Count - 1; num >= 0; num--)
             {
                 if (this.commands[num] is AuthorizeCommand)
                 {

@@ -509,6 +509,10 @@ namespace Network
 					}
 				}
 			}
+			if (this.Status() != ConnectionState.CONNECTED)
+			{
+				return;
+			}
 			if (this.receiveRequest == null)
 			{
 				this.StartReceive();

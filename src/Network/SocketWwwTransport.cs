@@ -75,7 +75,7 @@ namespace Network
 			this.addresses = new List<IPAddress>();
 			try
 			{
-				this.addresses.Add(IPAddress.Parse(this.uriBuilder.Host));
+				this.addresses.Add(Dns.GetHostAddresses(this.uriBuilder.Host).First((IPAddress address) => address.AddressFamily == AddressFamily.InterNetwork));
 			}
 			catch (Exception ex)
 			{
@@ -190,6 +190,7 @@ namespace Network
 		
 		private static void LogRaw(byte[] data)
 		{
+			data = Encoding.ASCII.GetBytes(b.AppLog.HideSecrets(Encoding.ASCII.GetString(data)));
 			int offset = 0;
 			int blockSize = 512;
 			do
@@ -324,7 +325,7 @@ namespace Network
 				{
 					return null;
 				}
-				dictionary.Add(parts[0], parts[1]);
+				dictionary[parts[0]] = parts[1];
 			}
 			return dictionary;
 		}

@@ -204,7 +204,7 @@ namespace Protocols
 					line.Append("&" + Escape(command.GetParameterNames()[j]) + "=" + Escape(command.GetParameterValues()[j]));
 				lines.Add(line.ToString());
 			}
-			AppLog.a(LogCat.NETWORK_RAW, string.Join(" | ", lines));
+			AppLog.a(LogCat.NETWORK_RAW, AppLog.HideSecrets(string.Join(" | ", lines)));
 			transport.SendBinary(Encoding.UTF8.GetBytes(string.Join("\n", lines)));
 		}
 

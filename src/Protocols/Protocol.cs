@@ -74,7 +74,7 @@ namespace Protocols
 
 		public string Unescape(string text)
 		{
-			return text.Replace("\\92", "\\").Replace("\\61", "=").Replace("\\38", "&").Replace("\\10", "\n").Replace("\\59", ";");
+			return text.Replace("\\61", "=").Replace("\\38", "&").Replace("\\10", "\n").Replace("\\59", ";").Replace("\\92", "\\");
 		}
 
 		public string Escape(string text)

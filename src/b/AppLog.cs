@@ -65,6 +65,12 @@ namespace b
         Error("Assertion failed" + (message == null ? "" : ": " + message));
     }
 
+    /// <summary>The text with the values of the password and login token parameters in it hidden, for a log.</summary>
+    public static string HideSecrets(string text)
+    {
+      return System.Text.RegularExpressions.Regex.Replace(text, "\\b(password|pass|fbid)=[^&|\\s]*", "$1=***");
+    }
+
     static void Write(string level, string message)
     {
       Console.Error.WriteLine(level + " " + message);

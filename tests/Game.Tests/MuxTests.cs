@@ -21,6 +21,7 @@ public class MuxTests : IDisposable
   }
 
   readonly Server server = new Server(0);
+  readonly Owner owner = State.GetState<Owner>();
 
   public MuxTests()
   {
@@ -42,13 +43,20 @@ public class MuxTests : IDisposable
     }
   }
 
-  [Fact]
-  public void MuxCarriesRequestsOfEveryLengthToTheServerAndTheAnswersBack()
+  /// <summary>A mux connection to the server, opened; the owner's events begin with its opening.</summary>
+  ScriptConnectionWww Connect()
   {
-    var owner = State.GetState<Owner>();
+    owner.Events.Clear();
     var connection = new ScriptConnectionWww(owner);
     connection.Open("127.0.0.1:" + server.Port, 0, 0, null, null);
     Until(() => connection.Status() == ConnectionState.CONNECTED, connection);
+    return connection;
+  }
+
+  [Fact]
+  public void MuxCarriesRequestsOfEveryLengthToTheServerAndTheAnswersBack()
+  {
+    ScriptConnectionWww connection = Connect();
     Assert.IsType<ConnectionOpenedEvent>(Assert.Single(owner.Events));
 
     // 34, 35 and 36 bytes: the last group of the payload has one, two or three bytes
@@ -68,6 +76,21 @@ public class MuxTests : IDisposable
     connection.Open("127.0.0.1:" + server.Port, 0, 0, null, null);
     Until(() => connection.Status() == ConnectionState.DISCONNECTED, connection);
     Assert.IsType<ConnectionFailedEvent>(owner.Events.Last());
+  }
+
+  [Fact]
+  public void ASessionTheServerClosedEndsTheConnectionOnceThoughTheSendAndTheReceiveBothAnswerClose()
+  {
+    ScriptConnectionWww connection = Connect();
+    var close = new UnityEngine.WWW("http://127.0.0.1:" + server.Port + "/mux?close&1");
+    Until(() => close.isDone);
+
+    connection.Send("command=register&nick=alice&pass=x");
+    connection.Update();
+    Thread.Sleep(500);
+    connection.Update();
+    Assert.Equal(ConnectionState.DISCONNECTED, connection.Status());
+    Assert.Single(owner.Events.OfType<DisconnectedEvent>());
   }
 
   [Fact]
@@ -96,5 +119,32 @@ public class MuxTests : IDisposable
     transport.Start("http://127.0.0.1:" + server.Port + "/game");
     Until(transport.IsDone);
     Assert.NotNull(transport.Error());
+  }
+
+  [Fact]
+  public void TheGamesSocketTransportPostsToAHostByNameAndReadsAHeaderSentTwice()
+  {
+    var transport = new SocketWwwTransport();
+    transport.Start("http://localhost:" + server.Port + "/game", Encoding.UTF8.GetBytes("command=register&nick=alice&pass=x"));
+    Until(transport.IsDone);
+    Assert.Null(transport.Error());
+    Assert.Equal("command=register&result=0", Encoding.UTF8.GetString(transport.Bytes()));
+
+    var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+    listener.Start();
+    System.Threading.Tasks.Task.Run(() =>
+    {
+      using (var client = listener.AcceptTcpClient())
+      {
+        client.GetStream().Read(new byte[4096], 0, 4096);
+        client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nSet-Cookie: a=1\r\nSet-Cookie: b=2\r\nContent-Length: 2\r\n\r\nok"));
+      }
+    });
+    transport = new SocketWwwTransport();
+    transport.Start("http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port + "/");
+    Until(transport.IsDone);
+    listener.Stop();
+    Assert.Null(transport.Error());
+    Assert.Equal("ok", Encoding.UTF8.GetString(transport.Bytes()));
   }
 }

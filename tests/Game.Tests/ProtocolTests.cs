@@ -1,4 +1,6 @@
+using System.Globalization;
 using GameServer;
+using Network;
 using Xunit;
 
 public class ProtocolTests
@@ -6,6 +8,8 @@ public class ProtocolTests
   [Fact]
   public void ReplyListsAreReadItemByItemWithTheirOptionalFields()
   {
+    CultureInfo culture = CultureInfo.CurrentCulture;
+    CultureInfo.CurrentCulture = new CultureInfo("de-AT");
     var ranking = new GetRankingCommand(null, 3, 1, 10);
     ranking.AddField("command", "getranking");
     ranking.AddField("result", "0");
@@ -23,5 +27,18 @@ public class ProtocolTests
     shortEntry.AddField("result", "0");
     shortEntry.AddField("0", "(1,alice)");
     Assert.False(shortEntry.ReadResponse());
+    CultureInfo.CurrentCulture = culture;
+  }
+
+  [Fact]
+  public void TheAuthorizeCommandsLeaveABatchWhereverTheyStand()
+  {
+    var batch = new RequestBatch();
+    batch.Add(new AuthorizeCommand("AT", "en", "alice", "p", "v", 0, 0, "", "", "", ""));
+    batch.Add(new GetRankingCommand(null, 3, 1, 10));
+    batch.Add(new AuthorizeCommand("AT", "en", "alice", "p", "v", 1, 0, "", "", "", ""));
+    batch.RemoveAuthorizeCommands();
+    Assert.Equal(1, batch.CountCommands());
+    Assert.IsType<GetRankingCommand>(batch.GetAt(0));
   }
 }

@@ -366,10 +366,15 @@ public class RaceTests : RaceScene
   [Fact]
   public void AQualifyingRunRacesAServerGameThatIsSentAndRankedAndItsGhostRacesBesideTheNext()
   {
-    LogIn("alice");
-    Open(RaceType.QUALIFYING);
-    Click("Start");
-    WaitFor(() => State.GetState<RacePlayState>().IsOpen());
+    string log = Errors(() =>
+    {
+      LogIn("alice");
+      Open(RaceType.QUALIFYING);
+      Click("Start");
+      WaitFor(() => State.GetState<RacePlayState>().IsOpen());
+    });
+    Assert.Contains("command=login&nick=alice&password=***", log);
+    Assert.DoesNotContain(b.AppLog.B("secret1"), log);
     Assert.Single(race.CurrentTrack().Skiers);
     RunToTheFinish(KeyCode.UpArrow);
     string finished = Finished();

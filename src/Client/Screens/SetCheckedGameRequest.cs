@@ -23,7 +23,7 @@ namespace Client.Screens
         }
         public override bool ReadResponse()
         {
-            return HasError();
+            return !HasError();
         }
     }
 }

@@ -15,7 +15,7 @@ namespace Client.Screens
         }
         public override bool ReadResponse()
         {
-            return HasError();
+            return !HasError();
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Client.Screens
         }
         public override bool ReadResponse()
         {
-            return HasError();
+            return !HasError();
         }
     }
 }
