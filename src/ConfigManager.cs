@@ -15,6 +15,7 @@ public class ConfigManager
     public string Name;
     public string FilePath;
     public Dictionary<Type, XmlSection> Sections = new Dictionary<Type, XmlSection>();
+    public Dictionary<Type, string> SectionFiles = new Dictionary<Type, string>();
   }
 
   readonly Dictionary<Type, Config> mConfigs = new Dictionary<Type, Config>();
@@ -51,7 +52,7 @@ public class ConfigManager
     else if (Directory.Exists(path))
     {
       foreach (var file in Directory.GetFiles(path, "*.xml"))
-        Add(config, XmlTools.LoadXml(file, null, logErrors));
+        Add(config, XmlTools.LoadXml(file, null, logErrors), file);
     }
     else if (logErrors)
       b.AppLog.A("ConfigManager: no config at " + path);
@@ -74,12 +75,21 @@ public class ConfigManager
   }
 
   /// <summary>
-  /// Puts the section into the config and writes the config's file.
+  /// Puts the section into the config and writes the config's file; in a config read from a folder,
+  /// the section's own file there.
   /// </summary>
   public void Save<TConfig>(XmlSection section)
   {
     var config = mConfigs[typeof(TConfig)];
     Add(config, section);
+    if (config.FilePath == null)
+    {
+      string file;
+      if (!config.SectionFiles.TryGetValue(section.GetType(), out file))
+        file = Path.Combine(config.Name, section.GetType().Name + ".xml");
+      XmlTools.This.SaveXml(file, section);
+      return;
+    }
 
     var doc = new XmlDocument();
     doc.AppendChild(doc.CreateElement(config.Name));
@@ -92,9 +102,11 @@ public class ConfigManager
     doc.Save(config.FilePath);
   }
 
-  static void Add(Config config, object section)
+  static void Add(Config config, object section, string file = null)
   {
     if (section is XmlSection)
       config.Sections[section.GetType()] = (XmlSection)section;
+    if (section is XmlSection && file != null)
+      config.SectionFiles[section.GetType()] = file;
   }
 }

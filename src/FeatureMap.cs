@@ -121,6 +121,10 @@ public class FeatureMap : MonoBehaviour {
 				sample[0,1] = Bitmap.GetPixel(u, v+1);
 			else
 				sample[0,1] = sample[0,0];
+			// blend by the position within the texel, mirrored where the bitmap is flipped
+			float fu = FlipHorizontal ? 1f - (posInU - (int)posInU) : posInU - (int)posInU;
+			float fv = FlipVertical ? 1f - (posInV - (int)posInV) : posInV - (int)posInV;
+			result = (sample[0,0] * (1f - fu) + sample[1,0] * fu) * (1f - fv) + (sample[0,1] * (1f - fu) + sample[1,1] * fu) * fv;
 		}
 		else
 		{

@@ -45,7 +45,7 @@ public class GhostAlphaBlender : MonoBehaviour {
 			// setup material for guy
 			MaterialSwitcher.EMaterial idx = materialIndex;
 			// select correct transparent material
-			if(SystemInfo.graphicsShaderLevel < 20 && materialSwitcher.Materials.Length > 2)
+			if(idx == MaterialSwitcher.EMaterial.TRANSPARENT && SystemInfo.graphicsShaderLevel < 20 && materialSwitcher.Materials.Length > 2)
 				idx = MaterialSwitcher.EMaterial.TRANSPARENT_LEGACY;
 			
 			bool turnOffRenderer = 

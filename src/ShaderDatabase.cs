@@ -11,6 +11,8 @@ public class ShaderDatabase : MonoBehaviour {
 		{
 			foreach(GameObject go in gos)
 			{
+				if(go)
+					Destroy(go.renderer.sharedMaterial);
 				Destroy(go);
 			}
 		}

@@ -79,7 +79,7 @@ public class ShadowBlobCaster : MonoBehaviour {
 		thisTrans.position = hitPos;
 		
 		// scale shadow according to distance
-		float a = Mathf.Lerp (+1, 0, (hitDistance-DistanceMin) / DistanceMax);
+		float a = Mathf.Lerp (+1, 0, (hitDistance-DistanceMin) / (DistanceMax-DistanceMin));
 		thisTrans.localScale = scale * a;
 	}
 }

@@ -55,8 +55,7 @@ public class WeatherSwitcher : MonoBehaviour {
 		// if no skybox is used, we can turn off the target skybox, to allow for the camera to
 		// determine clipping dependent on the fogend and fogstart settings
 		if(TargetSkybox){
-			if(!useSkybox)
-				TargetSkybox.enabled = false;
+			TargetSkybox.enabled = useSkybox;
 			TargetSkybox.material = Skybox[index];
 			// still, it is important to have this renderer around to activate skybox
 			// creation in the editor window

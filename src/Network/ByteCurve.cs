@@ -117,7 +117,7 @@ namespace Network
 					return ((ByteKey)this.Keys[i - 1]).Value;
 				}
 			}
-			return 0;
+			return this.Keys.Count > 0 ? ((ByteKey)this.Keys[this.Keys.Count - 1]).Value : (byte)0;
 		}
 	}
 }

@@ -76,6 +76,10 @@ namespace Network
 			int low = 0;
 			int high = 1;
 			float prediction = 0;
+			if (Keys.Count < 2)
+			{
+				return;
+			}
 			
 			// delta between high and low:
 			delta = (((FloatKey)Keys[high]).Value - ((FloatKey)Keys[low]).Value) / (float)(high-low);
@@ -211,7 +215,7 @@ namespace Network
 
 		public new void PruneFlagged()
 		{
-			for (int i = 1; i < this.Keys.Count; i++)
+			for (int i = this.Keys.Count - 1; i > 0; i--)
 			{
 				((FloatKey)Keys[i]).Value -= ((FloatKey)Keys[i - 1]).Value;
 			}
@@ -227,7 +231,7 @@ namespace Network
 		public new float IsFlagged(int frame)
 		{
 			int before = 0;
-			int after = 0;
+			int after = this.Keys.Count - 1;
 			int exact = -1;
 			int i;
 			for (i = 0; i < this.Keys.Count; i++)

@@ -80,6 +80,10 @@ namespace Network
 			int high = 1;
 			GameServer.Float4 prediction;
 			float maxerror = tolerance*tolerance;
+			if (Keys.Count < 2)
+			{
+				return;
+			}
 			
 			delta = GameServer.Float4.A(((Vector4Key)Keys[high]).Value - ((Vector4Key)Keys[low]).Value, 1 / (float)(high-low));			
 			while (high < this.Keys.Count)
@@ -249,7 +253,7 @@ namespace Network
 		public new GameServer.Float4 IsFlagged(int frame)
 		{
 			int before = 0;
-			int after = 0;
+			int after = this.Keys.Count - 1;
 			int exact = -1;
 			int i;
 			for (i = 0; i < this.Keys.Count; i++)

@@ -60,6 +60,10 @@ namespace Persistence
 				.Select(bundle => bundle.Id).ToArray();
 			mLoading = precached.Length;
 			mFailed = false;
+			if (mLoading == 0)
+			{
+				this.J();
+			}
 			foreach (string bundleId in precached)
 			{
 				State.GetState<AssetBundleManager>().LoadBundle(this, bundleId, () => OnBundleLoaded(false), () => OnBundleLoaded(true));

@@ -185,7 +185,7 @@ namespace Protocols
         /// <returns>车轮的角度速度</returns>
         private float ToAngularSpeed(float speed)
         {
-            float result = speed / 376.99112f;
+            float result = speed * 6.2831855f / 60f;
             return result;
         }
     }

@@ -202,7 +202,6 @@ namespace Protocols
 
 					if(transform != null)
 					{
-						point += transform.localPosition;
 						point.Scale(transform.root.localScale);
 						point += transform.position;
 					}

@@ -732,7 +732,7 @@ namespace Protocols
 			ForceFactor = 0f;
 			if (maxForce2 <= forceLen2 && maxForce2 > 1E-05f)
 			{
-				float ratio = maxForce2 / forceLen2;
+				float ratio = MathUtil.f(maxForce2 / forceLen2);
 				latForce *= ratio;
 				longForce *= ratio;
 			}

@@ -32,7 +32,7 @@ public class BundleTests : IDisposable
     foreach (string file in Directory.GetFiles(Path.Combine(project, "Assets", "AppConfig")))
       File.Copy(file, Path.Combine("Assets/AppConfig", Path.GetFileName(file)));
     Write("Assets/AppConfig/Packages.xml", File.ReadAllText("Assets/AppConfig/Packages.xml")
-      .Replace("<GameSettings ", "<Scenes><Scene Id=\"Finish\">Scenes/Finish</Scene></Scenes><GameSettings "));
+      .Replace("<GameSettings ", "<Scenes><Scene Id=\"Finish\">Scenes/Finish</Scene><Scene Id=\"Start\">Scenes/Start</Scene></Scenes><GameSettings "));
     Write("Assets/AppConfig/Dependencies.xml", "<AppSectionDependencies><Dependencies><Dependency>Common</Dependency></Dependencies></AppSectionDependencies>");
     Write(ConfigProject.ProjectFilePath, "<ProjectOptions><ProjectSectionApplication GsEnableUpdateManager=\"false\" /></ProjectOptions>");
     Write(AssetBundleManager.PrecachedBundlesPath, "<PrecachedBundles><AssetBundles><Bundle>Textures</Bundle></AssetBundles>"
@@ -132,5 +132,17 @@ public class BundleTests : IDisposable
     Assert.Equal(new[] { "dropped cancelled", "Later cancelled", "Snow loaded", "Finish loaded", "post-load action", "post-load done" }, reported);
     Assert.Equal("from the bundles folder", Text("Physic/Snow/Flakes.txt"));
     Assert.Equal(1f, bundles.GetLoadingProgress(new[] { "Snow" }));
+  }
+
+  [Fact]
+  public void ASceneThatNoSourceHoldsIsCancelledAndTheNextSceneStillLoads()
+  {
+    Write(ConfigProject.ProjectFilePath, "<ProjectOptions><ProjectSectionApplication GsEnableUpdateManager=\"true\" /></ProjectOptions>");
+    ConfigProject.ForceLoad();
+    bundles.LoadScene(root, "Start", Report("Start loaded"), Report("Start failed"), false);
+    bundles.LoadScene(root, "Finish", Report("Finish loaded"), Report("Finish failed"), false);
+    Frames(() => reported.Count == 2);
+
+    Assert.Equal(new[] { "Start failed", "Finish loaded" }, reported);
   }
 }

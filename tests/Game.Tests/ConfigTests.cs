@@ -30,6 +30,21 @@ public class ConfigTests
   }
 
   [Fact]
+  public void SectionOfAConfigFolderIsSavedBackIntoItsFile()
+  {
+    var dir = Directory.CreateTempSubdirectory().FullName;
+    File.WriteAllText(Path.Combine(dir, "Dependencies.xml"), "<AppSectionDependencies><Dependencies><Dependency>Common</Dependency></Dependencies></AppSectionDependencies>");
+    ConfigManager.This.ForceLoad<ConfigTests>(dir, null, null, true);
+
+    var dependencies = ConfigManager.This.Get<XmlAppSectionDependencies>(typeof(ConfigTests));
+    dependencies.Dependencies = new[] { "Common", "Winter" };
+    ConfigManager.This.Save<ConfigTests>(dependencies);
+    ConfigManager.This.ForceLoad<ConfigTests>(dir, null, null, true);
+    Assert.Equal(new[] { "Common", "Winter" }, ConfigManager.This.Get<XmlAppSectionDependencies>(typeof(ConfigTests)).Dependencies);
+    Assert.Single(Directory.GetFiles(dir));
+  }
+
+  [Fact]
   public void SectionFileIsReadAndWrittenThroughXmlTools()
   {
     var file = Path.GetTempFileName();

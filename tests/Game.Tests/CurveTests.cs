@@ -38,7 +38,23 @@ public class CurveTests
 				Assert.Equal(curve.IsFlagged(frame), read.IsFlagged(frame), 0.001f);
 				Assert.Equal(Ramp(frame), read.IsFlagged(frame), 0.02f);
 			}
+			Assert.Equal(read.IsFlagged(Frames - 1), read.IsFlagged(Frames + 10));
 		}
+
+		var single = new FloatCurve();
+		single.AddKey(5, 0.5f);
+		new CurveGroup(single).Simplify(0.001f);
+		Assert.Equal(1, single.Diagnostics());
+	}
+
+	[Fact]
+	public void FloatCurveTurnsIntoTheStepsFromKeyToKey()
+	{
+		var curve = new FloatCurve();
+		foreach (float value in new[] { 1f, 3f, 6f, 10f })
+			curve.AddKey(curve.Diagnostics(), value);
+		curve.PruneFlagged();
+		Assert.Equal(new[] { 0f, 2f, 3f, 4f }, new[] { curve.Get(0), curve.Get(1), curve.Get(2), curve.Get(3) });
 	}
 
 	[Fact]
@@ -75,5 +91,13 @@ public class CurveTests
 			Assert.Equal((float)Math.Sin(angle / 2), readRotation.IsFlagged(frame).OY, 0.02f);
 			Assert.Equal(frame < 150 ? 1 : 2, readState.IsFlagged(frame));
 		}
+		Assert.Equal(readRotation.IsFlagged(Frames - 1).OY, readRotation.IsFlagged(Frames + 10).OY);
+
+		var singleRotation = new VectorCurve();
+		var singleState = new ByteCurve();
+		singleRotation.AddKey(5, new Float4(0f, 0f, 0f, 1f));
+		singleState.AddKey(5, 1);
+		new CurveGroup(new CurveBase[] { singleRotation, singleState }).Simplify(0.001f);
+		Assert.Equal(1, singleRotation.Diagnostics());
 	}
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Reflection;
 using GameServer;
 using Protocols;
@@ -100,6 +101,8 @@ public class PhysicsTests
 	/// </summary>
 	class Car : VehicleController
 	{
+		public float EngineSpeed, StrongestTyreForce;
+
 		public Car(PhysicsWorld world, PhysicsObject body) : base(world)
 		{
 			SetBody(body);
@@ -143,10 +146,11 @@ public class PhysicsTests
 				GetBody().AddForceAtPosition(new PositionSample(0, load, 0), wheel.Contact.position);
 				if (wheel.CalculateForces(deltaTime, out PositionSample point, out PositionSample force))
 					wheel.AddSlipWork(point, force);
+				StrongestTyreForce = Math.Max(StrongestTyreForce, force.d());
 				wheel.UpdateRotation(deltaTime);
 				wheel.vR = 0f;
 			}
-			Chassis.ComputeOutputSpeed(deltaTime);
+			EngineSpeed = Chassis.ComputeOutputSpeed(deltaTime);
 		}
 	}
 
@@ -173,12 +177,53 @@ public class PhysicsTests
 	[Fact]
 	public void CarAcceleratesUnderThrottleAndStandsWithout()
 	{
+		// held at their grip, the tyres let the wheels spin up ahead of the car in first gear
 		float speed = DriveFor(1f, out Car car);
-		Assert.True(speed > 5f);
-		Assert.InRange(car.Wheels[0].AngularVelocity * car.Wheels[0].GetRadius() * 3.6f, speed / 2, speed * 2);
+		Assert.Equal(3.6f, speed, 1);
+		Assert.InRange(car.Wheels[0].AngularVelocity * car.Wheels[0].GetRadius() * 3.6f, speed * 2, speed * 3);
 		Assert.Equal(1, car.CurrentGear());
 		Assert.True(car.GetBodySpeed() > car.Parameters.Diff.idleRpm);
+		// the strongest tyre force is the grip of a quarter of the car's weight
+		float load = car.Parameters.Mass * 9.81f / 4f;
+		TireProfile tyre = car.Parameters.WheelDefaults.Profile;
+		Assert.Equal(load * tyre.Wf * (float)Math.Exp(-tyre.Wb * load) * tyre.WD * 0.85f * (float)Math.Sqrt(2.5), car.StrongestTyreForce, 0);
 		Assert.Equal(0f, DriveFor(0f, out car), 1);
 		Assert.Equal(0, car.CurrentGear());
+		Assert.Equal(car.Parameters.Diff.idleRpm * 2 * (float)Math.PI / 60, car.EngineSpeed, 2);
+	}
+
+	[Fact]
+	public void AMeshShapeStandsWhereItsTransformPutsIt()
+	{
+		var world = new UnityPhysicsWorld();
+		world.Initialize();
+		var mesh = new Mesh { vertices = new[] { new Vector3(-1, -1, -1), new Vector3(1, -1, -1), new Vector3(-1, 1, -1), new Vector3(1, 1, -1), new Vector3(-1, -1, 1), new Vector3(1, -1, 1), new Vector3(-1, 1, 1), new Vector3(1, 1, 1) } };
+		var transform = new GameObject("box").transform;
+		transform.position = new Vector3(5, 0, 0);
+		world.AddBody(world.CreateBody(world.shapeFactory.CreateMeshShape(mesh, transform), true));
+		world.Advance();
+
+		Assert.True(world.Raycast(out RayHit hit, new PositionSample(5, 10, 0), new PositionSample(5, -10, 0)));
+		Assert.Equal(1f, hit.position.og, 2);
+		Assert.False(world.Raycast(out hit, new PositionSample(9, 10, 0), new PositionSample(9, -10, 0)));
+	}
+
+	[Fact]
+	public void TheFeatureMapBlendsNeighbouringTexelsWhenAskedTo()
+	{
+		var map = new GameObject("map") { active = false };
+		map.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(0, 0, 0), new Vector3(4, 0, 1) } };
+		var bitmap = new Texture2D(4, 1);
+		for (int x = 0; x < 4; x++)
+			bitmap.SetPixel(x, 0, new Color(x / 3f, 0, 0));
+		map.AddComponent<FeatureMap>().Bitmap = bitmap;
+		map.active = true;
+
+		// 1.25 m lies in the second texel from the left, which the flipped bitmap keeps in its third column
+		Assert.True(map.GetComponent<FeatureMap>().GetFeature(new Vector2(1.25f, 0.5f), out Color color));
+		Assert.Equal(2 / 3f, color.r, 3);
+		Assert.True(map.GetComponent<FeatureMap>().GetFeature(new Vector2(1.25f, 0.5f), out color, true));
+		Assert.Equal(2 / 3f * 0.25f + 0.75f, color.r, 3);
+		Assert.Equal(1f, color.a, 3);
 	}
 }

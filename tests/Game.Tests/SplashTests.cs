@@ -70,4 +70,14 @@ public class SplashTests
     Assert.Contains("Download failed", screens[2]);
     Assert.Contains("(quit)", screens[3]);
   }
+
+  [Fact]
+  public void APackageThatShipsNoBundlesClosesTheSplashAtOnce()
+  {
+    var player = new PlayerRun();
+    string packages = Path.Combine(player.Folder, "Assets", "AppConfig", "Packages.xml");
+    File.WriteAllText(packages, File.ReadAllText(packages).Replace("PRECACHED", "ONDEMAND"));
+    string[] screens = PlayerRun.Screens(player.Run(PlayerRun.Start));
+    Assert.Contains("Choose your edition", screens[2]);
+  }
 }

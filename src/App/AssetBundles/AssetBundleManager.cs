@@ -525,7 +525,8 @@ namespace App.AssetBundles
 				}
 				else
 				{
-					// download error: just clear PostLoadingActions
+					// download error: release the bundle and clear PostLoadingActions
+					if (entry.Bundle != null) entry.Bundle.Unload(true);
 					foreach (PendingLoad postLoadingAction in entry.Requests)
 					{
 						var action = postLoadingAction as SceneLoad;
@@ -813,6 +814,7 @@ namespace App.AssetBundles
 				}
 				else
 				{
+					if (!request.IsAdditive) m_PendingAsyncScene = false;
 					request.CancelCallback.Invoke();
 					return;
 				}
@@ -989,6 +991,7 @@ namespace App.AssetBundles
 		private void __AssetLoadingPostprocess(SceneLoad scene)
 		{
 			scene.IsAsyncStarted = true;
+			m_ConcurrentDownloadCount--;
 			double startTime = AppLog.E();
 			if (scene.IsAdditive) Application.LoadLevelAdditive(scene.SceneName);
 			else Application.LoadLevel(scene.SceneName);
