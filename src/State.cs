@@ -22,6 +22,7 @@ public class State : ControlNode
   private bool mLateEnablePending;
   private bool mBusy;
   private bool mRunning = true;
+  private int mBackFrame = -1;
 
   public bool IsModal;
   public bool UpdateCommadQueueState;
@@ -279,8 +280,9 @@ public class State : ControlNode
     RootNode.actions = null;
     if (actions != null)
       actions();
-    if (Input.GetKeyDown(KeyCode.Escape))
+    if (Input.GetKeyDown(KeyCode.Escape) && mBackFrame != Time.frameCount)
     {
+      mBackFrame = Time.frameCount;
       bool consumed = false;
       for (ControlNode node = open.Last(s => s.IsOpen()); node != null && !consumed; node = node.GetParent())
         if (node is State)

@@ -49,9 +49,11 @@ public class MenuTests
     Assert.Contains("Apply (disabled)", screens[7]);
     Assert.Contains("button     (60,1004 160x36)", screens[7]);
 
-    screens = player.Restart("click Options", "click Graphics");
+    screens = player.Restart("click Options", "click Graphics", "click Fullscreen");
     Assert.Contains("1920x1080", screens[2]);
     Assert.Contains("Fullscreen [on]", screens[2]);
+    Assert.Contains("Fullscreen [off]", screens[3]);
+    Assert.DoesNotContain("Apply (disabled)", screens[3]);
   }
 
   [Fact]

@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using GameServer;
 using Xunit;
 
@@ -23,5 +25,27 @@ public class ProtocolTests
     shortEntry.AddField("result", "0");
     shortEntry.AddField("0", "(1,alice)");
     Assert.False(shortEntry.ReadResponse());
+  }
+
+  [Fact]
+  public void ATournamentsDatesAreReadOnTheGregorianCalendarOfAnyMachine()
+  {
+    CultureInfo culture = CultureInfo.CurrentCulture;
+    CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+    try
+    {
+      var tournament = new Client.Screens.StartTournamentModeRequest(null);
+      tournament.AddField("command", "starttournamentmode");
+      tournament.AddField("result", "0");
+      tournament.AddField("9", "20250301120000");
+      tournament.AddField("10", "20250302183000");
+      Assert.True(tournament.ReadResponse());
+      Assert.Equal(new DateTime(2025, 3, 1, 12, 0, 0), tournament.Result.StartDate);
+      Assert.Equal(new DateTime(2025, 3, 2, 18, 30, 0), tournament.Result.EndDate);
+    }
+    finally
+    {
+      CultureInfo.CurrentCulture = culture;
+    }
   }
 }

@@ -34,11 +34,11 @@ public class RaceTests : RaceScene
     return Frames(1);
   }
 
-  static string Click(string text)
+  static string Click(string text, int frames = 3)
   {
     var shown = EngineLoop.Screen.Last(d => d.Enabled && d.Text == text && d.Kind != "label");
     EngineLoop.Click(shown.Rect.x + shown.Rect.width / 2f, shown.Rect.y + shown.Rect.height / 2f);
-    return Frames(3);
+    return Frames(frames);
   }
 
   static string Key(KeyCode key)
@@ -525,5 +525,22 @@ public class RaceTests : RaceScene
     Click("Cancel");
     Assert.False(State.GetState<UpdateCheckMenu>().IsOpen());
     Assert.False(play);
+
+    // answered after the waiting dialog showed
+    Object.Destroy(State.GetState<Persistence.OnlineUpdateManager>().gameObject);
+    Click("Qualifying", 1);
+    System.Threading.Thread.Sleep(700);
+    Assert.Contains("A new version of Ski Challenge is out", WaitFor(() => State.GetState<UpdateCheckMenu>().GetGui() != null && State.GetState<UpdateCheckMenu>().Text.Caption.Length > 40));
+    Assert.Contains(EngineLoop.Screen, d => d.Kind == "button" && d.Text == "Retry");
+  }
+
+  [Fact]
+  public void TheNetworkDialogOfCommandsQueuedWithoutALoginClosesOnCancel()
+  {
+    State.GetState<StateNetworkTransfer>().AddCommand(new GetRankInfoCommand(null));
+    root.AddChild<StateNetworkTransfer>();
+    WaitFor(() => State.GetState<StateNetworkTransfer>().GetGui() != null);
+    Click("Cancel");
+    Assert.False(State.GetState<StateNetworkTransfer>().IsOpen());
   }
 }

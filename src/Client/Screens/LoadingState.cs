@@ -66,7 +66,7 @@ namespace Client.Screens
         public override void OnBackPressed(ref bool k)
         {
             k = true;
-            if (CanvasCancelLoading.st && ButtonCancelLoading != null && ButtonCancelLoading.st && ButtonCancelLoading.d())
+            if (CanvasCancelLoading != null && CanvasCancelLoading.st && ButtonCancelLoading != null && ButtonCancelLoading.st && ButtonCancelLoading.d())
             {
                 CancelLoading();
             }

@@ -153,7 +153,7 @@ namespace Client.Screens
             {
                 if (this.acceptedInfos[i])
                 {
-                    str = str + i + ((i < (this.acceptedInfos.Count - 1)) ? "," : string.Empty);
+                    str = str + ((str.Length > 0) ? "," : string.Empty) + i;
                 }
             }
             return str;

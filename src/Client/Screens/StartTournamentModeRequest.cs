@@ -34,8 +34,8 @@ namespace Client.Screens
                 TryGetField("10", out tournamentsEndTime);
 
                 info.IsNotStarted = num == 1;
-                DateTime.TryParseExact(tournamentsStartTime, "yyyyMMddHHmmss", CultureInfo.CurrentCulture, DateTimeStyles.None, out info.StartDate);
-                DateTime.TryParseExact(tournamentsEndTime, "yyyyMMddHHmmss", CultureInfo.CurrentCulture, DateTimeStyles.None, out info.EndDate);
+                DateTime.TryParseExact(tournamentsStartTime, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out info.StartDate);
+                DateTime.TryParseExact(tournamentsEndTime, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out info.EndDate);
                 Result = info;
                 return true;
             }

@@ -433,8 +433,11 @@ namespace Client.Screens
 
     void OnCancel()
     {
-      GetTransfer().Destroy();
-      SetTransfer(null);
+      if (GetTransfer() != null)
+      {
+        GetTransfer().Destroy();
+        SetTransfer(null);
+      }
       SetIsDone(true);
       SetIsFinished(true);
       Cleanup();

@@ -96,7 +96,7 @@ namespace Client.Screens
     {
       CoroutineRunner.Stop();
 
-		  if (!this.IsEnabled() || this.GetControl() != null)
+		  if (!this.IsEnabled() || (this.GetControl() != null && callback == null))
       {
         return;
       }

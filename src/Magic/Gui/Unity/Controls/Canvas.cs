@@ -306,13 +306,13 @@ namespace Magic.Gui.Unity.Controls
             //      Handle special case events
             //
             //  ESC
-            if ((evt is MouseEvent) && (this.getScreen().overlays.Count == 0) && (this.exitButton != null) && this.exitButton.isEnabled() && (this.exitButton.doesDraw) && (this.exitButton.buttonfunction != null))
+            if ((evt is KeyEvent) && Input.GetKeyUp(KeyCode.Escape) && (this.getScreen().overlays.Count == 0) && (this.exitButton != null) && this.exitButton.isEnabled() && (this.exitButton.doesDraw) && (this.exitButton.buttonfunction != null))
             {
                 dirty = true;
                 this.exitButton.buttonfunction.Invoke(this.exitButton);
             }
             //  ENTER
-            if ((evt is KeyEvent) && (this.enterButton != null) && this.enterButton.isEnabled() && (this.enterButton.doesDraw) && (this.enterButton.buttonfunction != null))
+            if ((evt is KeyEvent) && (Input.GetKeyUp(KeyCode.KeypadEnter) || Input.GetKeyUp(KeyCode.Return)) && (this.enterButton != null) && this.enterButton.isEnabled() && (this.enterButton.doesDraw) && (this.enterButton.buttonfunction != null))
             {
                 dirty = true;
                 this.enterButton.buttonfunction.Invoke(this.enterButton);

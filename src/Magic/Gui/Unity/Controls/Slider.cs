@@ -71,7 +71,7 @@ namespace Magic.Gui.Unity.Controls
         {
             base.Layout(width, height);
 
-            if (styleThumb.normal.background != null)
+            if (IsHorizontal && styleThumb.normal.background != null)
             {
                 var setValue = styleThumb.normal.background.height*(!pixelBased ? this.rect.height/parent.rect.height : 1);
                 rect.y = rect.y + 0.5f*rect.height - 0.5f*setValue;

@@ -151,7 +151,7 @@ namespace Magic.Gui.Unity.Controls
 		public void SetFontStyle(FontStyle value)
 		{
 			GuiHelper.FontStyleToNames(value, out FontWeight, out FontStyleName);
-			if (ScaleFont)
+			if (ScaleFont && global::b.AppLog.GetPlatform() == MagicPlatform.MOBILE)
 			{
 				ApplyFontSize();
 			}

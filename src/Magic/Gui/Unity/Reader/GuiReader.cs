@@ -354,7 +354,8 @@ namespace Magic.Gui.Unity.Reader
 			{
 				var doc = new XmlDocument();
 				doc.XmlResolver = null;
-				doc.Load(new FileStream(src, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+				using (var stream = new FileStream(src, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+					doc.Load(stream);
 				return doc;
 			}
 			catch
