@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 using GameServer;
 using Network;
@@ -40,5 +41,27 @@ public class ProtocolTests
     batch.RemoveAuthorizeCommands();
     Assert.Equal(1, batch.CountCommands());
     Assert.IsType<GetRankingCommand>(batch.GetAt(0));
+  }
+
+  [Fact]
+  public void ATournamentsDatesAreReadOnTheGregorianCalendarOfAnyMachine()
+  {
+    CultureInfo culture = CultureInfo.CurrentCulture;
+    CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+    try
+    {
+      var tournament = new Client.Screens.StartTournamentModeRequest(null);
+      tournament.AddField("command", "starttournamentmode");
+      tournament.AddField("result", "0");
+      tournament.AddField("9", "20250301120000");
+      tournament.AddField("10", "20250302183000");
+      Assert.True(tournament.ReadResponse());
+      Assert.Equal(new DateTime(2025, 3, 1, 12, 0, 0), tournament.Result.StartDate);
+      Assert.Equal(new DateTime(2025, 3, 2, 18, 30, 0), tournament.Result.EndDate);
+    }
+    finally
+    {
+      CultureInfo.CurrentCulture = culture;
+    }
   }
 }
