@@ -105,8 +105,10 @@ public class ConfigManager
   static void Add(Config config, object section, string file = null)
   {
     if (section is XmlSection)
+    {
       config.Sections[section.GetType()] = (XmlSection)section;
-    if (section is XmlSection && file != null)
-      config.SectionFiles[section.GetType()] = file;
+      if (file != null)
+        config.SectionFiles[section.GetType()] = file;
+    }
   }
 }

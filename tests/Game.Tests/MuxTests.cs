@@ -106,14 +106,20 @@ public class MuxTests : IDisposable
     Assert.NotEqual(packet, new b.bi("key1", Encoding.ASCII.GetBytes("other")).a(sent, 3));
   }
 
+  /// <summary>The answer to the transport's request (a POST of the body, or a GET), which ends without an error.</summary>
+  static string Answer(HttpRequest transport, string url, string body = null)
+  {
+    transport.Start(url, body == null ? null : Encoding.UTF8.GetBytes(body));
+    Until(transport.IsDone);
+    Assert.Null(transport.Error());
+    return Encoding.UTF8.GetString(transport.Bytes());
+  }
+
   [Fact]
   public void WwwTransportPostsARequestAndReportsAnUnreachableServer()
   {
     var transport = new WwwTransport();
-    transport.Start("http://127.0.0.1:" + server.Port + "/game", Encoding.UTF8.GetBytes("command=register&nick=alice&pass=x"));
-    Until(transport.IsDone);
-    Assert.Null(transport.Error());
-    Assert.Equal("command=register&result=0", Encoding.UTF8.GetString(transport.Bytes()));
+    Assert.Equal("command=register&result=0", Answer(transport, "http://127.0.0.1:" + server.Port + "/game", "command=register&nick=alice&pass=x"));
 
     server.Stop();
     transport.Start("http://127.0.0.1:" + server.Port + "/game");
@@ -124,11 +130,7 @@ public class MuxTests : IDisposable
   [Fact]
   public void TheGamesSocketTransportPostsToAHostByNameAndReadsAHeaderSentTwice()
   {
-    var transport = new SocketWwwTransport();
-    transport.Start("http://localhost:" + server.Port + "/game", Encoding.UTF8.GetBytes("command=register&nick=alice&pass=x"));
-    Until(transport.IsDone);
-    Assert.Null(transport.Error());
-    Assert.Equal("command=register&result=0", Encoding.UTF8.GetString(transport.Bytes()));
+    Assert.Equal("command=register&result=0", Answer(new SocketWwwTransport(), "http://localhost:" + server.Port + "/game", "command=register&nick=alice&pass=x"));
 
     var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
     listener.Start();
@@ -140,11 +142,7 @@ public class MuxTests : IDisposable
         client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nSet-Cookie: a=1\r\nSet-Cookie: b=2\r\nContent-Length: 2\r\n\r\nok"));
       }
     });
-    transport = new SocketWwwTransport();
-    transport.Start("http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port + "/");
-    Until(transport.IsDone);
+    Assert.Equal("ok", Answer(new SocketWwwTransport(), "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port + "/"));
     listener.Stop();
-    Assert.Null(transport.Error());
-    Assert.Equal("ok", Encoding.UTF8.GetString(transport.Bytes()));
   }
 }
