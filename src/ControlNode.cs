@@ -165,6 +165,6 @@ public class ControlNode : MonoBehaviour
   /// <summary>Cancels the loading: tells every state.</summary>
   public void H()
   {
-    BroadcastEvent(new b.bS(), true);
+    BroadcastEvent(new b.LoadingCancelledEvent(), true);
   }
 }

@@ -932,10 +932,10 @@ namespace GameServer
 			this.GetPositional(1, out this.Owner);
 			string entriesText;
 			this.GetPositional(2, out entriesText);
-			global::b.bL reader = new global::b.bL(ref entriesText);
-			for (; reader.A(); )
+			global::b.ListReader reader = new global::b.ListReader(ref entriesText);
+			for (; reader.HasNext(); )
 			{
-				string entryText = reader.a();
+				string entryText = reader.Next();
 				GetRankingCommand.RankingEntry entry = default(GetRankingCommand.RankingEntry);
 				bool parsed = entry.Parse(entryText);
 				if (!parsed)
@@ -1035,10 +1035,10 @@ namespace GameServer
 			this.ExtraEntries.Clear();
 			string entriesText;
 			this.GetPositional(0, out entriesText);
-			global::b.bL reader = new global::b.bL(ref entriesText);
-			for (; reader.A(); )
+			global::b.ListReader reader = new global::b.ListReader(ref entriesText);
+			for (; reader.HasNext(); )
 			{
-				string entryText = reader.a();
+				string entryText = reader.Next();
 				GetRankingCommand.RankingEntry entry = default(GetRankingCommand.RankingEntry);
 				bool parsed = entry.Parse(entryText);
 				if (!parsed)
@@ -1052,10 +1052,10 @@ namespace GameServer
 				return true;
 			}
 			this.GetPositional(1, out entriesText);
-			reader = new global::b.bL(ref entriesText);
-			for (; reader.A(); )
+			reader = new global::b.ListReader(ref entriesText);
+			for (; reader.HasNext(); )
 			{
-				string extraText = reader.a();
+				string extraText = reader.Next();
 				GetRankingCommand.RankingEntry extraEntry = default(GetRankingCommand.RankingEntry);
 				bool extraParsed = extraEntry.Parse(extraText);
 				if (!extraParsed)
@@ -1171,15 +1171,15 @@ namespace GameServer
 			this.Entry = entry;
 			string ghostsText;
 			this.GetPositional(1, out ghostsText);
-			global::b.bL ghostReader = new global::b.bL(ref ghostsText);
-			for (; ghostReader.A(); )
+			global::b.ListReader ghostReader = new global::b.ListReader(ref ghostsText);
+			for (; ghostReader.HasNext(); )
 			{
-				string ghostText = ghostReader.a();
+				string ghostText = ghostReader.Next();
 				GetMultiGhostsCommand.GhostSlot slot = default(GetMultiGhostsCommand.GhostSlot);
-				global::b.bL slotReader = new global::b.bL(ref ghostText);
-				slot.Label = slotReader.a();
-				slot.Code = slotReader.a();
-				string slotEntryText = slotReader.a();
+				global::b.ListReader slotReader = new global::b.ListReader(ref ghostText);
+				slot.Label = slotReader.Next();
+				slot.Code = slotReader.Next();
+				string slotEntryText = slotReader.Next();
 				GetRankingCommand.RankingEntry slotEntry = default(GetRankingCommand.RankingEntry);
 				parsed = slotEntry.Parse(slotEntryText);
 				if (!parsed)

@@ -36,7 +36,7 @@ namespace Network
 
 		private int connectAttempts;
 
-		private bi crypto;
+		private MuxCipher crypto;
 
 		private string host;
 
@@ -106,7 +106,7 @@ namespace Network
 			this.index = index;
 			this.logLevel = logLevel;
 			this.cryptoParameter = cryptoParameter;
-			this.crypto = (crypto as bi);
+			this.crypto = (crypto as MuxCipher);
 			this.SetStatus(ConnectionState.CONNECTING);
 			this.sessionId = 0L;
 			this.sendSequence = 0;
@@ -288,7 +288,7 @@ namespace Network
 			this.LogOutgoing(packet);
 			if (this.crypto != null)
 			{
-				packet = this.crypto.A(packet, this.sendSequence);
+				packet = this.crypto.Encode(packet, this.sendSequence);
 			}
 			stringBuilder.Append("send&");
 			stringBuilder.Append(this.sessionId);
@@ -443,7 +443,7 @@ namespace Network
 			}
 			else
 			{
-				string text = this.crypto.A();
+				string text = this.crypto.GetKeyName();
 				stringBuilder.Append("cryptoopen&");
 				stringBuilder.Append(this.index);
 				stringBuilder.Append("&");
@@ -454,7 +454,7 @@ namespace Network
 					stringBuilder.Append(text);
 				}
 				stringBuilder.Append("&$");
-				this.crypto.A(stringBuilder, this.cryptoParameter);
+				this.crypto.AppendHandshake(stringBuilder, this.cryptoParameter);
 			}
 			AppLog.a(LogCat.NETWORK, "ConnectionMux: opening connection: " + stringBuilder, null);
 			this.openRequest = new global::UnityEngine.WWW(stringBuilder.ToString());
@@ -617,7 +617,7 @@ namespace Network
 					}
 					if (this.crypto != null)
 					{
-						packet = this.crypto.a(packet, this.receiveSequence);
+						packet = this.crypto.Decode(packet, this.receiveSequence);
 					}
 					this.LogIncoming(packet);
 					this.incoming.Enqueue(packet);

@@ -10,7 +10,7 @@ namespace Persistence
 	/// </summary>
 	internal class FileCipher
 	{
-		static b.bk cipher = new b.bk(new byte[]{0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00});
+		static b.TripleDesCipher cipher = new b.TripleDesCipher(new byte[]{0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00});
 
 		public static Stream OpenStream(string f)
 		{
@@ -18,7 +18,7 @@ namespace Persistence
 			return new MemoryStream(g1);
 		}
 		
-		public static byte[] Decode(byte[] f) { return cipher.a(f, 0); }
+		public static byte[] Decode(byte[] f) { return cipher.Decode(f, 0); }
 		public static void SaveXmlFile(XmlDocument f, string g)
 		{
 			var h2 = new StringBuilder();
@@ -49,7 +49,7 @@ namespace Persistence
 			b.AppLog.SaveBytes(g.FullName, h);
 		}
 
-		private static byte[] Encode(byte[] f) { return cipher.A(f, 0); }
+		private static byte[] Encode(byte[] f) { return cipher.Encode(f, 0); }
 
 		private static byte[] ReadFileBytes(FileInfo f)
 		{

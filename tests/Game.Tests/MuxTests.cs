@@ -96,14 +96,14 @@ public class MuxTests : IDisposable
   [Fact]
   public void MuxCipherDecodesWhatItEncodedForThatSequenceOnly()
   {
-    var cipher = new b.bi("key1", Encoding.ASCII.GetBytes("secret"));
+    var cipher = new b.MuxCipher("key1", Encoding.ASCII.GetBytes("secret"));
     byte[] packet = Encoding.ASCII.GetBytes(new string('x', 70));
-    byte[] sent = cipher.A(packet, 3);
+    byte[] sent = cipher.Encode(packet, 3);
     Assert.Equal(packet.Length, sent.Length);
     Assert.NotEqual(packet, sent);
-    Assert.NotEqual(sent, cipher.A(packet, 4));
-    Assert.Equal(packet, cipher.a(sent, 3));
-    Assert.NotEqual(packet, new b.bi("key1", Encoding.ASCII.GetBytes("other")).a(sent, 3));
+    Assert.NotEqual(sent, cipher.Encode(packet, 4));
+    Assert.Equal(packet, cipher.Decode(sent, 3));
+    Assert.NotEqual(packet, new b.MuxCipher("key1", Encoding.ASCII.GetBytes("other")).Decode(sent, 3));
   }
 
   /// <summary>The answer to the transport's request (a POST of the body, or a GET), which ends without an error.</summary>

@@ -56,7 +56,7 @@ namespace Client.Screens
         public override void OnEvent(object k, ref bool l)
         {
             base.OnEvent(k, ref l);
-            if (k is bS)
+            if (k is LoadingCancelledEvent)
             {
                 ControlNode.f().C(CloseStates);
                 stopped = true;

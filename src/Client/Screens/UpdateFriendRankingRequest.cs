@@ -32,18 +32,18 @@ namespace Client.Screens
             GetPositional(0, out playersStr);
             var groupsStr = "";
             GetPositional(1, out groupsStr);
-            var p = new b.bL(ref playersStr);
-            while (p.A())
+            var p = new b.ListReader(ref playersStr);
+            while (p.HasNext())
             {
                 var item = default(GetRankingCommand.RankingEntry);
-                if (!item.Parse(p.a())) return false;
+                if (!item.Parse(p.Next())) return false;
                 Friends.Add(item);
             }
-            p = new b.bL(ref groupsStr);
-            while (p.A())
+            p = new b.ListReader(ref groupsStr);
+            while (p.HasNext())
             {
                 var item = default(GetRankingCommand.RankingEntry);
-                if (!item.Parse(p.a())) return false;
+                if (!item.Parse(p.Next())) return false;
                 FriendRankings.Add(item);
             }
             return true;

@@ -9,19 +9,19 @@ namespace b
   /// its name. A packet is XORed with a key stream made from the key and the packet's sequence number,
   /// so decoding is the same step as encoding.
   /// </summary>
-  public class bi
+  public class MuxCipher
   {
     private readonly string keyName;
     private readonly byte[] key;
 
-    public bi(string keyName, byte[] key)
+    public MuxCipher(string keyName, byte[] key)
     {
       this.keyName = keyName;
       this.key = key;
     }
 
     /// <summary>Encodes the packet sent as number sequence.</summary>
-    public byte[] A(byte[] packet, int sequence)
+    public byte[] Encode(byte[] packet, int sequence)
     {
       byte[] result = new byte[packet.Length];
       using (var hmac = new HMACSHA256(key))
@@ -35,21 +35,21 @@ namespace b
     }
 
     /// <summary>Decodes the packet received as number sequence.</summary>
-    public byte[] a(byte[] packet, int sequence)
+    public byte[] Decode(byte[] packet, int sequence)
     {
-      return A(packet, sequence);
+      return Encode(packet, sequence);
     }
 
     /// <summary>The open request's argument: the key's name.</summary>
-    public string A()
+    public string GetKeyName()
     {
       return keyName;
     }
 
     /// <summary>Appends the handshake: the connection's parameter encoded with the key (as sequence -1), in hex.</summary>
-    public void A(StringBuilder builder, object parameter)
+    public void AppendHandshake(StringBuilder builder, object parameter)
     {
-      builder.Append(Convert.ToHexString(A(Encoding.UTF8.GetBytes(parameter == null ? string.Empty : parameter.ToString()), -1)));
+      builder.Append(Convert.ToHexString(Encode(Encoding.UTF8.GetBytes(parameter == null ? string.Empty : parameter.ToString()), -1)));
     }
   }
 }

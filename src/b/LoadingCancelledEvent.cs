@@ -3,7 +3,7 @@ namespace b
   /// <summary>
   /// Signal to every state that loading was cancelled.
   /// </summary>
-  public class bS
+  public class LoadingCancelledEvent
   {
   }
 }

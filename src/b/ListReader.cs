@@ -4,24 +4,24 @@ namespace b
   /// Reads a list "item,item,..." whose items may be lists in parentheses: each item comes without
   /// its enclosing parentheses.
   /// </summary>
-  public class bL
+  public class ListReader
   {
     private readonly string text;
     private int position;
 
-    public bL(ref string text)
+    public ListReader(ref string text)
     {
       this.text = text ?? string.Empty;
     }
 
     /// <summary>Whether an item is left.</summary>
-    public bool A()
+    public bool HasNext()
     {
       return position < text.Length;
     }
 
     /// <summary>The next item.</summary>
-    public string a()
+    public string Next()
     {
       int depth = 0, start = position;
       for (; position < text.Length && (depth > 0 || text[position] != ','); position++)
