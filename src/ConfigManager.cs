@@ -40,7 +40,7 @@ public class ConfigManager
     mConfigs[typeof(TConfig)] = config;
     if (filePath != null)
     {
-      var text = b.AppLog.F(filePath);
+      var text = b.AppLog.ReadTextFile(filePath);
       if (text == null)
         return;
       var doc = new XmlDocument();

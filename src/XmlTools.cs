@@ -66,7 +66,7 @@ public class XmlTools
   /// </summary>
   public static object LoadXml(string fileName, Type rootType = null, bool verbatim = true)
   {
-    var xmlFile = b.AppLog.F(fileName); // IO
+    var xmlFile = b.AppLog.ReadTextFile(fileName); // IO
     if (xmlFile == null)
     {
       return null;

@@ -1314,11 +1314,11 @@ namespace GameServer
 			}))
 			{
 				GameServer.RankInfo rankInfo = new GameServer.RankInfo();
-				rankInfo.Id = global::b.AppLog.A(groups[1].Value, -1, 10);
-				rankInfo.Rank = global::b.AppLog.A(groups[2].Value, -1, 10) + 1;
-				rankInfo.Tier = global::b.AppLog.A(groups[3].Value, -1, 10);
-				rankInfo.IsOpen = global::b.AppLog.A(groups[4].Value, -1, 10) == 1;
-				rankInfo.IsFeatured = global::b.AppLog.A(groups[5].Value, -1, 10) == 1;
+				rankInfo.Id = global::b.AppLog.ParseInt(groups[1].Value, -1, 10);
+				rankInfo.Rank = global::b.AppLog.ParseInt(groups[2].Value, -1, 10) + 1;
+				rankInfo.Tier = global::b.AppLog.ParseInt(groups[3].Value, -1, 10);
+				rankInfo.IsOpen = global::b.AppLog.ParseInt(groups[4].Value, -1, 10) == 1;
+				rankInfo.IsFeatured = global::b.AppLog.ParseInt(groups[5].Value, -1, 10) == 1;
 				this.RankInfos.Add(rankInfo.Id, rankInfo);
 			}
 			return true;

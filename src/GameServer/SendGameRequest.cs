@@ -71,7 +71,7 @@ namespace GameServer
                             var leftover = data.Split(new[] { ',' });
                             foreach (var leftoverSplit in leftover)
                             {
-                                ScoreValues.Add(AppLog.A(leftoverSplit, -1, 10));
+                                ScoreValues.Add(AppLog.ParseInt(leftoverSplit, -1, 10));
                             }
                         }
                     }
@@ -85,7 +85,7 @@ namespace GameServer
                             var stringArray = data.Split(new[] { ',' });
                             foreach (var ar in stringArray)
                             {
-                                ResultValues.Add(AppLog.A(ar, -1, 10));
+                                ResultValues.Add(AppLog.ParseInt(ar, -1, 10));
                             }
                         }
                     }

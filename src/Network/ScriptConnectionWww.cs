@@ -418,7 +418,7 @@ namespace Network
 			{
 				this.Owner().A(new ConnectionFailedEvent(), true);
 				this.SetStatus(ConnectionState.DISCONNECTED);
-				AppLog.A(LogCat.NETWORK, string.Concat(new object[]
+				AppLog.Error(LogCat.NETWORK, string.Concat(new object[]
 				{
 					"ConnectionWww: connecting to ",
 					this.host,
@@ -554,7 +554,7 @@ namespace Network
 				this.openRequest = null;
 				this.SetStatus(ConnectionState.DISCONNECTED);
 				this.Owner().A(new ConnectionFailedEvent(), true);
-				AppLog.A(LogCat.NETWORK, string.Concat(new object[]
+				AppLog.Error(LogCat.NETWORK, string.Concat(new object[]
 				{
 					"ConnectionWww: connecting to ",
 					this.host,
@@ -570,7 +570,7 @@ namespace Network
 			if (this.receiveDeadline < AppLog.E())
 			{
 				this.receiveRequest = null;
-				AppLog.A(LogCat.NETWORK, "receive request timed out", null);
+				AppLog.Error(LogCat.NETWORK, "receive request timed out", null);
 				this.OnDisconnected(false);
 				this.SetStatus(ConnectionState.DISCONNECTED);
 				return;
@@ -595,7 +595,7 @@ namespace Network
 			byte[] bytes = this.receiveRequest.bytes;
 			if (bytes != null && ScriptConnectionWww.StartsWith(bytes, ScriptConnectionWww.CloseResponse))
 			{
-				AppLog.A(LogCat.NETWORK, "closed by server", null);
+				AppLog.Error(LogCat.NETWORK, "closed by server", null);
 				this.SetStatus(ConnectionState.DISCONNECTED);
 				this.OnDisconnected(true);
 				return;
@@ -627,7 +627,7 @@ namespace Network
 				this.receiveRequest = null;
 				return;
 			}
-			AppLog.A(LogCat.NETWORK, "unknown server response", null);
+			AppLog.Error(LogCat.NETWORK, "unknown server response", null);
 			this.SetStatus(ConnectionState.DISCONNECTED);
 			this.OnDisconnected(false);
 		}
@@ -637,7 +637,7 @@ namespace Network
 			if (this.sendDeadline < AppLog.E())
 			{
 				this.sendRequest = null;
-				AppLog.A(LogCat.NETWORK, "send request timed out", null);
+				AppLog.Error(LogCat.NETWORK, "send request timed out", null);
 				this.OnDisconnected(false);
 				this.SetStatus(ConnectionState.DISCONNECTED);
 				return;
@@ -662,11 +662,11 @@ namespace Network
 			}
 			if (bytes != null && ScriptConnectionWww.StartsWith(bytes, ScriptConnectionWww.CloseResponse))
 			{
-				AppLog.A(LogCat.NETWORK, "connection closed by server", null);
+				AppLog.Error(LogCat.NETWORK, "connection closed by server", null);
 			}
 			else
 			{
-				AppLog.A(LogCat.NETWORK, "unknown server response", null);
+				AppLog.Error(LogCat.NETWORK, "unknown server response", null);
 			}
 			this.SetStatus(ConnectionState.DISCONNECTED);
 			this.OnDisconnected(false);

@@ -197,7 +197,7 @@ namespace Network
 			{
 				byte[] block = new byte[(blockSize < data.Length - offset) ? blockSize : (data.Length - offset)];
 				Array.Copy(data, offset, block, 0, block.Length);
-				b.AppLog.A(LogCat.NETWORK_RAW, Encoding.ASCII.GetString(block));
+				b.AppLog.Error(LogCat.NETWORK_RAW, Encoding.ASCII.GetString(block));
 				offset += blockSize;
 			}
 			while (offset < data.Length);
@@ -348,7 +348,7 @@ namespace Network
 			{
 				return false;
 			}
-			statusCode = b.AppLog.A(header.Substring(firstSpace + 1, secondSpace - firstSpace - 1), -1, 10);
+			statusCode = b.AppLog.ParseInt(header.Substring(firstSpace + 1, secondSpace - firstSpace - 1), -1, 10);
 			if (statusCode < 0)
 			{
 				return false;
@@ -394,7 +394,7 @@ namespace Network
 				this.Fail("missing http header Content-Length");
 				return;
 			}
-			int contentLength = b.AppLog.A(contentLengthText, -1, 10);
+			int contentLength = b.AppLog.ParseInt(contentLengthText, -1, 10);
 			if (contentLength < 0)
 			{
 				this.Fail("invalid Content-Length");
@@ -424,7 +424,7 @@ namespace Network
 					return;
 				}
 				string sizeText = this.GetAscii(this.response, this.chunkOffset, lineEnd - this.chunkOffset);
-				int size = b.AppLog.A(sizeText, -1, 16);
+				int size = b.AppLog.ParseInt(sizeText, -1, 16);
 				if (size == 0)
 				{
 					break;

@@ -61,7 +61,7 @@ namespace Persistence
 			string text = request.text;
 			int start = text.IndexOf(field) + field.Length;
 			int end = text.IndexOf('&', start);
-			int version = global::b.AppLog.A(end < 0 ? text.Substring(start) : text.Substring(start, end - start), 0, 10);
+			int version = global::b.AppLog.ParseInt(end < 0 ? text.Substring(start) : text.Substring(start, end - start), 0, 10);
 			return version > State.GetState<GameInfoState>().iV.MainBundleVersion ? SetOnlineModeResult.MAINBUNDLEUPDATE_REQUIRED : SetOnlineModeResult.SUCCESS;
 		}
 

@@ -70,7 +70,7 @@ namespace Protocols
 			phase = ProtocolState.CONNECTING;
 			var batch = new RequestBatch();
 			batch.Add(CreateAuthorize());
-			batch.Add(new LoginCommand(EditionId, Language, LoginPlayer, LoginPassword, SettingsKey, AppLog.C(), HardwareIdentifier, AppLog.kc, PhysicsVersion));
+			batch.Add(new LoginCommand(EditionId, Language, LoginPlayer, LoginPassword, SettingsKey, AppLog.GetInstallationId(), HardwareIdentifier, AppLog.kc, PhysicsVersion));
 			Send(batch, null);
 		}
 
@@ -187,8 +187,8 @@ namespace Protocols
 		{
 			int timestamp = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 			if (!string.IsNullOrEmpty(LoginToken))
-				return new AuthorizeCommand(EditionId, Language, LoginToken, SettingsKey, sessionId, timestamp, AppLog.C(), HardwareIdentifier, ContentIdentifier ?? string.Empty, Username ?? string.Empty);
-			return new AuthorizeCommand(EditionId, Language, LoginPlayer, LoginPassword, SettingsKey, sessionId, timestamp, AppLog.C(), HardwareIdentifier, ContentIdentifier ?? string.Empty, Username ?? string.Empty);
+				return new AuthorizeCommand(EditionId, Language, LoginToken, SettingsKey, sessionId, timestamp, AppLog.GetInstallationId(), HardwareIdentifier, ContentIdentifier ?? string.Empty, Username ?? string.Empty);
+			return new AuthorizeCommand(EditionId, Language, LoginPlayer, LoginPassword, SettingsKey, sessionId, timestamp, AppLog.GetInstallationId(), HardwareIdentifier, ContentIdentifier ?? string.Empty, Username ?? string.Empty);
 		}
 
 		private void Send(RequestBatch request, RequestBatch commands)
@@ -224,7 +224,7 @@ namespace Protocols
 				}
 				string result, text;
 				command.TryGetField("result", out result);
-				command.SetErrorCode((Command.ErrorCodes)AppLog.A(result, 0, 10));
+				command.SetErrorCode((Command.ErrorCodes)AppLog.ParseInt(result, 0, 10));
 				if (command.HasError() && command.TryGetField("0", out text))
 					command.SetErrorText(text);
 				command.ReadResponse();

@@ -166,7 +166,7 @@ namespace SkiRacing
 
                     bSuccess = true;
 
-                    AppLog.A(LogCat.PHYSICS, "flag loading done: " + Flags.Count);
+                    AppLog.Error(LogCat.PHYSICS, "flag loading done: " + Flags.Count);
 
                     AppLog.a(LogCat.PHYSICS, "Load Times: ");
 
@@ -176,12 +176,12 @@ namespace SkiRacing
                 }
                 else
                 {
-                    AppLog.A(LogCat.PHYSICS, "flag loading failed.");
+                    AppLog.Error(LogCat.PHYSICS, "flag loading failed.");
                 }
             }
             else
             {
-                AppLog.A(LogCat.PHYSICS, "flag asset not found.");
+                AppLog.Error(LogCat.PHYSICS, "flag asset not found.");
             }
 
             return bSuccess;
@@ -189,7 +189,7 @@ namespace SkiRacing
 
         private void SaveFlags()
         {
-            AppLog.A(LogCat.PHYSICS, "serializing flags ...");
+            AppLog.Error(LogCat.PHYSICS, "serializing flags ...");
 
             using (FileStream fs = new FileStream("Assets/Physic/" + m_map + "/" + flagAssetName, FileMode.Create, FileAccess.Write, FileShare.None))
             {
@@ -198,7 +198,7 @@ namespace SkiRacing
                     try
                     {
                         Serializer.Serialize(fs, Flags);
-                        AppLog.A(LogCat.PHYSICS, "serialized " + Flags.Count);
+                        AppLog.Error(LogCat.PHYSICS, "serialized " + Flags.Count);
                     }
                     catch (Exception exc)
                     {

@@ -169,7 +169,7 @@ namespace SkiRacing
         {
             State.GetState<AssetBundleManager>().LoadBundle(this, bundle,
                 delegate { global::b.AppLog.a(LogCat.STREAMING, "checker: bundle " + bundle + " loaded"); },
-                delegate { global::b.AppLog.A(LogCat.STREAMING, "checker: bundle " + bundle + " could not be loaded"); });
+                delegate { global::b.AppLog.Error(LogCat.STREAMING, "checker: bundle " + bundle + " could not be loaded"); });
         }
 
         /// <summary>Runs the task once the loading is done.</summary>
@@ -177,7 +177,7 @@ namespace SkiRacing
         {
             State.GetState<AssetBundleManager>().QueuePostLoadingAction(this, name, task,
                 delegate { global::b.AppLog.a(LogCat.STREAMING, "checker: " + name + " done"); },
-                delegate { global::b.AppLog.A(LogCat.STREAMING, "checker: " + name + " failed"); });
+                delegate { global::b.AppLog.Error(LogCat.STREAMING, "checker: " + name + " failed"); });
         }
     }
 }

@@ -93,26 +93,26 @@ namespace SkiRacing
                 {
                     double deserialized = AppLog.E();
                     result = true;
-                    AppLog.A(LogCat.PHYSICS, "track curve loading done.");
+                    AppLog.Error(LogCat.PHYSICS, "track curve loading done.");
                     AppLog.a(LogCat.PHYSICS, "Load Times: ", null);
                     AppLog.a(LogCat.PHYSICS, "GetAsset = " + (loaded-startTime), null);
                     AppLog.a(LogCat.PHYSICS, "Deserialize = " + (deserialized-loaded), null);
                 }
                 else
                 {
-                    AppLog.A(LogCat.PHYSICS, "track curve loading failed.");
+                    AppLog.Error(LogCat.PHYSICS, "track curve loading failed.");
                 }
             }
             else
             {
-                AppLog.A(LogCat.PHYSICS, "track curve asset not found.");
+                AppLog.Error(LogCat.PHYSICS, "track curve asset not found.");
             }
             return result;
         }
 
         private void SaveToAsset()
         {
-            AppLog.A(LogCat.PHYSICS, "serializing track curve ...");
+            AppLog.Error(LogCat.PHYSICS, "serializing track curve ...");
 
             using (FileStream fileStream = new FileStream("Assets/Physic/" + mapName + "/" + TrackCurveLoader.TrackCurveFileName, FileMode.Create, FileAccess.Write, FileShare.None))
             {
@@ -121,7 +121,7 @@ namespace SkiRacing
                     try
                     {
                         ProtoBuf.Serializer.Serialize<TrackCurve>(fileStream, this.Curve);
-                        AppLog.A(LogCat.PHYSICS, "serialized track curve");
+                        AppLog.Error(LogCat.PHYSICS, "serialized track curve");
                     }
                     catch (Exception ex)
                     {

@@ -600,7 +600,7 @@ namespace SkiRacing
         {
             if (BD != SkierStatus.CRASHING)
             {
-                global::b.AppLog.A(LogCat.PHYSICS, "crashing");
+                global::b.AppLog.Error(LogCat.PHYSICS, "crashing");
                 BD = SkierStatus.CRASHING;
             }
 
@@ -660,7 +660,7 @@ namespace SkiRacing
 
                 if (NextCheckpointIndex >= CheckpointTimes.Count)
                 {
-                    global::b.AppLog.A(LogCat.PHYSICS, "Finish, finaltime = " + racetimeInMilliSeconds);
+                    global::b.AppLog.Error(LogCat.PHYSICS, "Finish, finaltime = " + racetimeInMilliSeconds);
                     BF.FinalTime = racetimeInMilliSeconds;
                     SetRaceFinished();
                 }
@@ -979,10 +979,10 @@ namespace SkiRacing
 
             if (skierSettings.IsValid())
             {
-                global::b.AppLog.A(LogCat.PHYSICS, "Beginner Ski!");
+                global::b.AppLog.Error(LogCat.PHYSICS, "Beginner Ski!");
                 float beginnerRatio = (speed - 50f) / 50f;
                 mAirfrictionFactor += BeginnerAirfrictionBonus * beginnerRatio;
-                global::b.AppLog.A(LogCat.PHYSICS, "ski airfriction factor: " + mAirfrictionFactor);
+                global::b.AppLog.Error(LogCat.PHYSICS, "ski airfriction factor: " + mAirfrictionFactor);
             }
 
             speed = speed > 50f ? 50f : speed;

@@ -116,7 +116,7 @@ namespace SkiRacing
         public void QueueTask(string name, AdTextureBinding task)
         {
             State.GetState<App.AssetBundles.AssetBundleManager>().QueuePostLoadingAction(this, name, task, delegate { },
-                delegate { global::b.AppLog.A(LogCat.STREAMING, "race: " + name + " failed"); });
+                delegate { global::b.AppLog.Error(LogCat.STREAMING, "race: " + name + " failed"); });
         }
 
         public VehicleInput a()

@@ -203,7 +203,7 @@ namespace SkiRacing
 
         bool EnableAudioListener()
         {
-            AudioListener track = AppLog.A("Track", true);
+            AudioListener track = AppLog.SwitchAudioListener("Track", true);
             if (track == null)
             {
                 AppLog.A("EnableAudioListener: listener not found in Track.");

@@ -83,14 +83,14 @@ namespace SkiRacing
 
                 if (splittedResult.Length == 3)
                 {
-                    Speed = AppLog.A(splittedResult[0], -1, 10);
+                    Speed = AppLog.ParseInt(splittedResult[0], -1, 10);
                     Jumps = 0;
-                    Turns = AppLog.A(splittedResult[2], -1, 10);
+                    Turns = AppLog.ParseInt(splittedResult[2], -1, 10);
                 }
 
                 if (!MatchesKey(TrackName, Weather)) //if server settings are out of bound, reset to default
                 {
-                    AppLog.A(LogCat.PHYSICS, "ski settings not valid, resetting to default");
+                    AppLog.Error(LogCat.PHYSICS, "ski settings not valid, resetting to default");
                     ApplyBeginner();
                 }
             }

@@ -91,7 +91,7 @@ namespace SkiRacing
             }
             else
             {
-                AppLog.A(LogCat.PHYSICS, "physic creation failed.");
+                AppLog.Error(LogCat.PHYSICS, "physic creation failed.");
             }
         }
 
@@ -131,7 +131,7 @@ namespace SkiRacing
 
             MeshFilter meshFilter = trackPhysicsGameObject.GetComponent<MeshFilter>();
 
-            AppLog.A(LogCat.PHYSICS, meshFilter.name);
+            AppLog.Error(LogCat.PHYSICS, meshFilter.name);
 
             GridData rawGridTrack = CreateSphericalGrid(meshFilter);
 
@@ -156,7 +156,7 @@ namespace SkiRacing
             {
                 meshFilter = obstaclePhysicsGameObject.GetComponent<MeshFilter>();
 
-                AppLog.A(LogCat.PHYSICS, meshFilter.name);
+                AppLog.Error(LogCat.PHYSICS, meshFilter.name);
 
                 GridData rawGridObstacle = CreateSphericalGrid(meshFilter);
 
@@ -221,7 +221,7 @@ namespace SkiRacing
 
                     bSuccess = true;
 
-                    AppLog.A(LogCat.PHYSICS, "physic loading done: " + rawGridData.Count);
+                    AppLog.Error(LogCat.PHYSICS, "physic loading done: " + rawGridData.Count);
 
                     CreateFinalTrackPhysic(rawGridData);
 
@@ -237,12 +237,12 @@ namespace SkiRacing
                 }
                 else
                 {
-                    AppLog.A(LogCat.PHYSICS, "physic loading failed.");
+                    AppLog.Error(LogCat.PHYSICS, "physic loading failed.");
                 }
             }
             else
             {
-                AppLog.A(LogCat.PHYSICS, "physic asset not found.");
+                AppLog.Error(LogCat.PHYSICS, "physic asset not found.");
             }
 
             return bSuccess;
@@ -251,7 +251,7 @@ namespace SkiRacing
 
         private void SaveTrackPhysic(Dictionary<string, List<GridData>> rawGridData)
         {
-            AppLog.A(LogCat.PHYSICS, "serializing physic ...");
+            AppLog.Error(LogCat.PHYSICS, "serializing physic ...");
 
             if( !Directory.Exists( "Assets/Physic/" + m_map ))
             {
@@ -265,7 +265,7 @@ namespace SkiRacing
                     try
                     {
                         Serializer.Serialize(fs, rawGridData);
-                        AppLog.A(LogCat.PHYSICS, "serialized " + rawGridData.Count);
+                        AppLog.Error(LogCat.PHYSICS, "serialized " + rawGridData.Count);
                     }
                     catch (Exception exc)
                     {

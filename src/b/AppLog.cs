@@ -25,7 +25,7 @@ namespace b
     public static bool ForceDressFeature { get { return false; } }
     public static bool HaveHtmlDebug { get { return false; } }
     /// <summary>Bundles a developer's build makes fail on purpose: none.</summary>
-    public static readonly string[] ke = new string[0];
+    public static readonly string[] FailingBundles = new string[0];
 
     // logging
 
@@ -51,11 +51,11 @@ namespace b
     public static void Print(LogCat cat, string message, UnityEngine.Object context) { Error(cat + ": " + message, context); }
     public static void A(string message, UnityEngine.Object context = null) { Error(message, context); }
     public static void A(string message, Exception ex, UnityEngine.Object context = null) { Error(message, ex, context); }
-    public static void A(LogCat cat, string message, UnityEngine.Object context = null) { Error(cat + ": " + message, context); }
-    public static void A(LogCat cat, string message, Exception ex, UnityEngine.Object context) { Error(cat + ": " + message, ex, context); }
+    public static void Error(LogCat cat, string message, UnityEngine.Object context = null) { Error(cat + ": " + message, context); }
+    public static void Error(LogCat cat, string message, Exception ex, UnityEngine.Object context) { Error(cat + ": " + message, ex, context); }
 
     /// <summary>Logs that the application can't go on.</summary>
-    public static void F() { Error("fatal error"); }
+    public static void Fatal() { Error("fatal error"); }
 
     public static void Assert(bool condition, string message = null) { A(condition, message); }
 
@@ -80,7 +80,7 @@ namespace b
     // values
 
     /// <summary>Parses an integer in the given radix; returns the default when the text is no number.</summary>
-    public static int A(string text, int defaultValue, int radix)
+    public static int ParseInt(string text, int defaultValue, int radix)
     {
       try
       {
@@ -144,16 +144,16 @@ namespace b
     public static string GetDataPath() { return Application.dataPath; }
 
     /// <summary>Whether the player is an OS X application bundle (its data lies one folder deeper).</summary>
-    public static bool a() { return Application.platform == RuntimePlatform.OSXPlayer; }
+    public static bool IsOsxAppBundle() { return Application.platform == RuntimePlatform.OSXPlayer; }
 
     /// <summary>Whether scenes are loaded blocking rather than asynchronously.</summary>
-    public static bool D() { return false; }
+    public static bool IsSceneLoadingBlocking() { return false; }
 
     /// <summary>Whether missing font files are expected (the editor has no font bundle).</summary>
-    public static bool c() { return Application.isEditor; }
+    public static bool FontsMayBeMissing() { return Application.isEditor; }
 
     /// <summary>The installation's id, made once and kept in the PlayerPrefs.</summary>
-    public static string C()
+    public static string GetInstallationId()
     {
       string id = PlayerPrefs.GetString("InstallationId", null);
       if (id == null)
@@ -177,7 +177,7 @@ namespace b
     }
 
     /// <summary>The audio listener of the scene object of that name or below it, switched on or off; null when there is none.</summary>
-    public static AudioListener A(string name, bool enable)
+    public static AudioListener SwitchAudioListener(string name, bool enable)
     {
       GameObject go = GameObject.Find(name);
       AudioListener listener = go ? go.GetComponentInChildren<AudioListener>() : null;
@@ -189,13 +189,13 @@ namespace b
     // files
 
     /// <summary>Reads a text file; null when it can't be read.</summary>
-    public static string F(string path)
+    public static string ReadTextFile(string path)
     {
       return File.Exists(path) ? File.ReadAllText(path) : null;
     }
 
     /// <summary>The files below the folder.</summary>
-    public static IEnumerable<string> d(string folder)
+    public static IEnumerable<string> GetFiles(string folder)
     {
       return Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Replace('\\', '/'));
     }

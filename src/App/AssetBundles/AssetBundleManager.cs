@@ -160,7 +160,7 @@ namespace App.AssetBundles
 			BundleEntry entry;
 			if (!mEntries.TryGetValue(bundleId, out entry))
 			{
-				if (logWarnings) AppLog.A(LogCat.STREAMING, "GetBundleContent: bundle '" + bundleId + "' not known", null);
+				if (logWarnings) AppLog.Error(LogCat.STREAMING, "GetBundleContent: bundle '" + bundleId + "' not known", null);
 				return null;
 			}
 
@@ -168,7 +168,7 @@ namespace App.AssetBundles
 
 			if (entry.Bundle == null)
 			{
-				if (logWarnings) AppLog.A(LogCat.STREAMING, "GetBundleContent: bundle '" + bundleId + "' not loaded", null);
+				if (logWarnings) AppLog.Error(LogCat.STREAMING, "GetBundleContent: bundle '" + bundleId + "' not loaded", null);
 				return null;
 			}
 
@@ -176,14 +176,14 @@ namespace App.AssetBundles
 			var indexAsset = entry.Bundle.Load("__INDEX__.xml") as TextAsset;
 			if (indexAsset == null)
 			{
-				if (logWarnings) AppLog.A(LogCat.STREAMING, "GetBundleContent: bundle '" + bundleId + "' does not contain an index", null);
+				if (logWarnings) AppLog.Error(LogCat.STREAMING, "GetBundleContent: bundle '" + bundleId + "' does not contain an index", null);
 				return null;
 			}
 
 			XmlAssetBundleContent index = XmlTools.LoadXmlFromString(indexAsset.text, null, true) as XmlAssetBundleContent;
 			if (index == null)
 			{
-				if (logWarnings) AppLog.A(LogCat.STREAMING, "GetBundleContent: bundle '" + bundleId + "' could not deserialize index", null);
+				if (logWarnings) AppLog.Error(LogCat.STREAMING, "GetBundleContent: bundle '" + bundleId + "' could not deserialize index", null);
 				return null;
 			}
 
@@ -333,7 +333,7 @@ namespace App.AssetBundles
 			{
 				if (m_PendingAsyncScene)
 				{
-					AppLog.A(LogCat.STREAMING, "LoadScene additive=false was called while another non-additive scene was still not done loading.", null);
+					AppLog.Error(LogCat.STREAMING, "LoadScene additive=false was called while another non-additive scene was still not done loading.", null);
 					return;
 				}
 				m_PendingAsyncScene = true;
@@ -431,7 +431,7 @@ namespace App.AssetBundles
 			PostLoadAction pla = mPostLoadingActions.FirstOrDefault(e => e.Condition == action);
 			if (pla == null)
 			{
-				AppLog.A(LogCat.STREAMING, "StopPostLoadingAction: action not found", null);
+				AppLog.Error(LogCat.STREAMING, "StopPostLoadingAction: action not found", null);
 				return;
 			}
 
@@ -457,7 +457,7 @@ namespace App.AssetBundles
 
 			if (entry.Requests.Count > 0 && !entry.Requests.All(request => request.IsDone))
 			{
-				AppLog.A(LogCat.STREAMING, "UnloadBundle(" + bundleId + "): asset bundle still loading", null);
+				AppLog.Error(LogCat.STREAMING, "UnloadBundle(" + bundleId + "): asset bundle still loading", null);
 				return;
 			}
 
@@ -596,7 +596,7 @@ namespace App.AssetBundles
 
 				if (Application.isEditor || AppLog.kc)
 				{
-					if (AppLog.ke != null && AppLog.ke.Contains(entry.Name))
+					if (AppLog.FailingBundles != null && AppLog.FailingBundles.Contains(entry.Name))
 					{
 						done.Add(request.CancelCallback);
 						request.IsDone = true;
@@ -619,7 +619,7 @@ namespace App.AssetBundles
 					if (entry.IsSimulated && !Application.isEditor) sceneLoad.SceneName = entry.Name + PrecachedSceneSuffix;
 					else sceneLoad.SceneName = sceneLoad.SceneImport.GetResourceId();
 
-					if (AppLog.D()) __AssetLoadingPostprocess(sceneLoad);
+					if (AppLog.IsSceneLoadingBlocking()) __AssetLoadingPostprocess(sceneLoad);
 					else __StartAsyncSceneLoad(sceneLoad, done);
 				}
 				else if (sceneLoad.Operation != null && sceneLoad.Operation.isDone)
@@ -657,13 +657,13 @@ namespace App.AssetBundles
 			XmlAppPackage package = State.GetState<GameInfoState>().iX;
 			if (package == null)
 			{
-				AppLog.A(LogCat.STREAMING, "AssetBundleManager.GetBundleContent('" + bundleId + "'): package is null", null);
+				AppLog.Error(LogCat.STREAMING, "AssetBundleManager.GetBundleContent('" + bundleId + "'): package is null", null);
 				return null;
 			}
 
 			if (package.Bundles == null)
 			{
-				AppLog.A(LogCat.STREAMING, "AssetBundleManager.GetBundleContent('" + bundleId + "'): no bundles defined for package " + package.TemplateId, null);
+				AppLog.Error(LogCat.STREAMING, "AssetBundleManager.GetBundleContent('" + bundleId + "'): no bundles defined for package " + package.TemplateId, null);
 				return null;
 			}
 
@@ -675,7 +675,7 @@ namespace App.AssetBundles
 
 			if (!found)
 			{
-				if (logWarnings) AppLog.A(LogCat.STREAMING, "AssetBundleManager.GetBundleContent('" + bundleId + "'): bundle not defined for package " + package.TemplateId, null);
+				if (logWarnings) AppLog.Error(LogCat.STREAMING, "AssetBundleManager.GetBundleContent('" + bundleId + "'): bundle not defined for package " + package.TemplateId, null);
 				return null;
 			}
 
@@ -683,7 +683,7 @@ namespace App.AssetBundles
 			var assetBundle = bundle as XmlAppAssetBundle;
 			if (assetBundle == null)
 			{
-				if (logWarnings) AppLog.A(LogCat.STREAMING, "bundle " + bundleId + " is not an asset bundle", null);
+				if (logWarnings) AppLog.Error(LogCat.STREAMING, "bundle " + bundleId + " is not an asset bundle", null);
 				return null;
 			}
 
@@ -691,7 +691,7 @@ namespace App.AssetBundles
 			foreach (string directory in assetBundle.Directories)
 			{
 				string prefix = "Assets/";
-				names.AddRange(AppLog.d(prefix + directory).Where(file => !file.EndsWith(".meta")).Select(file => file.Substring(prefix.Length)));
+				names.AddRange(AppLog.GetFiles(prefix + directory).Where(file => !file.EndsWith(".meta")).Select(file => file.Substring(prefix.Length)));
 			}
 			return names.ToArray();
 		}
@@ -722,7 +722,7 @@ namespace App.AssetBundles
 			string bundlesFolder = State.GetState<GameInfoState>().B() + ".Bundles";
 			string relativePath;
 			if (Application.isWebPlayer) relativePath = "../" + bundlesFolder;
-			else relativePath = AppLog.a() ? "../../../" + bundlesFolder : "../../" + bundlesFolder;
+			else relativePath = AppLog.IsOsxAppBundle() ? "../../../" + bundlesFolder : "../../" + bundlesFolder;
 
 			size = 10485760;
 			baseUrl = baseUrl + "/" + relativePath;
@@ -863,7 +863,7 @@ namespace App.AssetBundles
 						}
 						else
 						{
-							AppLog.A(LogCat.STREAMING, "ondemand scene bundle " + entry.Name + " could not be loaded, UpdateManager.GetBundleInfo failed", null);
+							AppLog.Error(LogCat.STREAMING, "ondemand scene bundle " + entry.Name + " could not be loaded, UpdateManager.GetBundleInfo failed", null);
 							return false;
 						}
 					}
@@ -889,7 +889,7 @@ namespace App.AssetBundles
 					}
 					else if (!known)
 					{
-						AppLog.A(LogCat.STREAMING, "ondemand asset bundle " + entry.Name + " could not be loaded, UpdateManager.GetBundleInfo failed", null);
+						AppLog.Error(LogCat.STREAMING, "ondemand asset bundle " + entry.Name + " could not be loaded, UpdateManager.GetBundleInfo failed", null);
 						return false;
 					}
 

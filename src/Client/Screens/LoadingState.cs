@@ -101,7 +101,7 @@ namespace Client.Screens
                     }
                     break;
                 default:
-                    AppLog.F();
+                    AppLog.Fatal();
                     break;
             }
             if (F() != null)

@@ -18,7 +18,7 @@ namespace Client.Screens {
                 ClientEdition = State.GetState<EditionSettings>().Edition.Id,
                 Language = userConfig.Language,
                 HardwareInfo = PlatformInfo.b(),
-                InstallationId = AppLog.C(),
+                InstallationId = AppLog.GetInstallationId(),
                 InfoMode = this.GetAcceptedIndices()
             };
             State.GetState<StateNetworkTransfer>().AddRegisterCommand(registerData);

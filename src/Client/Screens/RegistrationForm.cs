@@ -72,7 +72,7 @@ namespace Client.Screens {
                 ClientEdition = State.GetState<EditionSettings>().Edition.Id,
                 Language = userConfig.Language,
                 HardwareInfo = PlatformInfo.b(),
-                InstallationId = AppLog.C(),
+                InstallationId = AppLog.GetInstallationId(),
                 InfoMode = base.GetAcceptedIndices()
             };
             if (this.isSaveMode) {

@@ -55,7 +55,7 @@ namespace Magic.Gui.Unity.Reader
 		{
 			var s = AppState.Get().LF.FindStyle(name);
 			if (s == null)
-				AppLog.A(LogCat.GUI, "GuiHelper: failed to get style '" + name + "'", null);
+				AppLog.Error(LogCat.GUI, "GuiHelper: failed to get style '" + name + "'", null);
 			return new GUIStyle(s);
 		}
 
@@ -136,7 +136,7 @@ namespace Magic.Gui.Unity.Reader
 				return AssetBundleManager.FindAsset("Fonts/" + fontFamily + availSize + styleString + ".ttf") as Font;
 			}
 
-			if (!AppLog.c())
+			if (!AppLog.FontsMayBeMissing())
 				AppLog.A("GuiHelper.LoadFont: failed to load font (" + fontFamily + fontSize + ParseFontStyle(fontWeight, fontStyle) + ".ttf)", null);
 			return null;
 		}
@@ -218,7 +218,7 @@ namespace Magic.Gui.Unity.Reader
 				}
 			}
 			if (result == null)
-				AppLog.A(LogCat.GUI, string.Format("Failed to load texture '{0}'", sourceString), null);
+				AppLog.Error(LogCat.GUI, string.Format("Failed to load texture '{0}'", sourceString), null);
 			return result;
 		}
 
@@ -236,7 +236,7 @@ namespace Magic.Gui.Unity.Reader
 			else
 			{
 				if (!ColorNames.TryGetValue(colorString, out result))
-					AppLog.A(LogCat.GUI, "invalid color format detected: " + colorString, null);
+					AppLog.Error(LogCat.GUI, "invalid color format detected: " + colorString, null);
 			}
 			return result;
 		}

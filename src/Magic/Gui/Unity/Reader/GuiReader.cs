@@ -85,11 +85,11 @@ namespace Magic.Gui.Unity.Reader
 				}
 				catch (GuiReaderException ex)
 				{
-					AppLog.A(LogCat.GUI, "GuiReader.LoadGuiSource: loading of '" + moduleName + "' failed: ", ex, null);
+					AppLog.Error(LogCat.GUI, "GuiReader.LoadGuiSource: loading of '" + moduleName + "' failed: ", ex, null);
 					return null;
 				}
 			}
-			AppLog.A(LogCat.GUI, "GuiReader.LoadGuiSource: failed to load document '" + moduleName + "'", null);
+			AppLog.Error(LogCat.GUI, "GuiReader.LoadGuiSource: failed to load document '" + moduleName + "'", null);
 			return null;
 		}
 
