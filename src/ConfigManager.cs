@@ -55,7 +55,7 @@ public class ConfigManager
         Add(config, XmlTools.LoadXml(file, null, logErrors), file);
     }
     else if (logErrors)
-      b.AppLog.A("ConfigManager: no config at " + path);
+      b.AppLog.Error("ConfigManager: no config at " + path);
   }
 
   public void ForceLoad<TConfig>(string path, string resource, string filePath, bool logErrors)

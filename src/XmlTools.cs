@@ -56,7 +56,7 @@ public class XmlTools
     if (tt == null)
     {
       if (logErrors)
-        b.AppLog.A("LoadXml(" + fileName + "): could not cast to " + typeof(TType).Name);
+        b.AppLog.Error("LoadXml(" + fileName + "): could not cast to " + typeof(TType).Name);
     }
     return tt;
   }
@@ -76,7 +76,7 @@ public class XmlTools
     if (obj == null)
     {
       if (verbatim)
-        b.AppLog.A("LoadXml(" + fileName + "): loading failed");
+        b.AppLog.Error("LoadXml(" + fileName + "): loading failed");
     }
     return obj;
   }
@@ -92,7 +92,7 @@ public class XmlTools
   /// <returns>Deserialized object or null</returns>
   public static object LoadXml(XmlNode rootNode, Type rootType = null, bool verbatim = true)
   {
-    var handle = b.AppLog.E();
+    var handle = b.AppLog.GetTime();
     string rootTypeName = null;
     try
     {
@@ -131,7 +131,7 @@ public class XmlTools
           if (rootType == null)
           {
             if (verbatim)
-              b.AppLog.A("LoadXmlFromString: deserialization not possible, type '" + rootTypeName + "' is unknown");
+              b.AppLog.Error("LoadXmlFromString: deserialization not possible, type '" + rootTypeName + "' is unknown");
             return null;
           }
         }
@@ -144,12 +144,12 @@ public class XmlTools
     }
     catch (Exception ex)
     {
-      b.AppLog.A("LoadXmlFromString failed", ex.InnerException ?? ex);
+      b.AppLog.Error("LoadXmlFromString failed", ex.InnerException ?? ex);
     }
     finally
     {
-      var parseTime = b.AppLog.E() - handle;
-      b.AppLog.a(LogCat.PERFORMANCE, parseTime.ToString("0.00") + "s " + "LoadXmlFromString(" + rootTypeName + ")");
+      var parseTime = b.AppLog.GetTime() - handle;
+      b.AppLog.Log(LogCat.PERFORMANCE, parseTime.ToString("0.00") + "s " + "LoadXmlFromString(" + rootTypeName + ")");
     }
     return null;
   }
@@ -162,11 +162,11 @@ public class XmlTools
     {
       xmlSerializer.UnknownElement += delegate(object src, XmlElementEventArgs e)
                                       {
-                                        b.AppLog.A(string.Format("LoadXml<{0}>: unknown element:{1}", rootType.Name, e.Element.Name));
+                                        b.AppLog.Error(string.Format("LoadXml<{0}>: unknown element:{1}", rootType.Name, e.Element.Name));
                                       };
       xmlSerializer.UnknownNode += delegate(object src, XmlNodeEventArgs e)
       {
-        b.AppLog.A(string.Format("LoadXml<{0}>: unknown node:{1}\t{2}", rootType.Name, e.Name, e.Text));
+        b.AppLog.Error(string.Format("LoadXml<{0}>: unknown node:{1}\t{2}", rootType.Name, e.Name, e.Text));
       };
       xmlSerializer.UnknownAttribute += delegate(object src, XmlAttributeEventArgs e)
                                         {
@@ -174,7 +174,7 @@ public class XmlTools
                                           if (e.Attr.Name.Equals("xsi:type"))
                                             return;
 
-                                          b.AppLog.A(string.Format("LoadXml: unknown attribute {0}='{1}'", e.Attr.Name, e.Attr.Value));
+                                          b.AppLog.Error(string.Format("LoadXml: unknown attribute {0}='{1}'", e.Attr.Name, e.Attr.Value));
                                         };
 
     }
@@ -196,7 +196,7 @@ public class XmlTools
     catch (XmlException ex)
     {
       if (verbatim)
-        b.AppLog.A("LoadXmlFromString: loading XmlDocument failed", ex);
+        b.AppLog.Error("LoadXmlFromString: loading XmlDocument failed", ex);
     }
 
     return LoadXml(root, rootType, verbatim);
@@ -209,7 +209,7 @@ public class XmlTools
   /// <param name="obj">Object with xmlserialisation properties.</param>
   public void SaveXml(string fileName, object obj)
   {
-    var handle = b.AppLog.E();
+    var handle = b.AppLog.GetTime();
 
     try
     {
@@ -221,12 +221,12 @@ public class XmlTools
     }
     catch (Exception ex)
     {
-      b.AppLog.A("Failed to save " + fileName, ex.InnerException ?? ex);
+      b.AppLog.Error("Failed to save " + fileName, ex.InnerException ?? ex);
     }
     finally
     {
-      var saveTime = b.AppLog.E() - handle;
-      b.AppLog.a(LogCat.PERFORMANCE, saveTime.ToString("0.00") + "s " + "SaveXml(" + fileName + ")");
+      var saveTime = b.AppLog.GetTime() - handle;
+      b.AppLog.Log(LogCat.PERFORMANCE, saveTime.ToString("0.00") + "s " + "SaveXml(" + fileName + ")");
     }
   }
 
@@ -235,7 +235,7 @@ public class XmlTools
   /// </summary>
   public string SaveXml(object obj)
   {
-    var handle = b.AppLog.E();
+    var handle = b.AppLog.GetTime();
     try
     {
       using (StringWriter sw = new StringWriter())
@@ -247,12 +247,12 @@ public class XmlTools
     }
     catch (Exception ex)
     {
-      b.AppLog.A("Failed to save " + obj.GetType().Name, ex.InnerException ?? ex);
+      b.AppLog.Error("Failed to save " + obj.GetType().Name, ex.InnerException ?? ex);
     }
     finally
     {
-      var saveTime = b.AppLog.E() - handle;
-      b.AppLog.a(LogCat.PERFORMANCE, saveTime.ToString("0.00") + "s " + "SaveXml(" + obj.GetType().Name + ")");
+      var saveTime = b.AppLog.GetTime() - handle;
+      b.AppLog.Log(LogCat.PERFORMANCE, saveTime.ToString("0.00") + "s " + "SaveXml(" + obj.GetType().Name + ")");
     }
     return string.Empty;
   }

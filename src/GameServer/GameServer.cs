@@ -16,7 +16,7 @@ namespace GameServer
 
 		public List<Vector3> ProjectToWorld(Vector2[] corners)
 		{
-			global::b.AppLog.A(corners.Length == 4, "VTPoly.CalcWorldRect(): AdRect does not have 4 corners.");
+			global::b.AppLog.Assert(corners.Length == 4, "VTPoly.CalcWorldRect(): AdRect does not have 4 corners.");
 			cI design = new cI(0, 0);
 			ci values = new ci(0);
 			values.a(this.Points3D.Count);
@@ -270,7 +270,7 @@ namespace GameServer
 					this.LoadDefault();
 					if (this.CurrentConfig == null)
 					{
-						global::b.AppLog.a(typeof(TConfig).Name + ": fallback to empty config", null);
+						global::b.AppLog.Log(typeof(TConfig).Name + ": fallback to empty config", null);
 						this.CurrentConfig = Activator.CreateInstance<TConfig>();
 					}
 				}
@@ -311,7 +311,7 @@ namespace GameServer
 			this.CurrentConfig = XmlTools.LoadXmlFromString(XmlTools.This.SaveXml(ConfigApp.Get<TConfig>()), null, false) as TConfig;
 			if (this.CurrentConfig == null)
 			{
-				global::b.AppLog.A("Failed to load default config", null);
+				global::b.AppLog.Error("Failed to load default config", null);
 			}
 		}
 
@@ -389,7 +389,7 @@ namespace GameServer
 			}
 			catch (System.Exception exception)
 			{
-				global::b.AppLog.A("Failed to save " + typeof(TConfig).Name + " to PlayerPrefs", exception, null);
+				global::b.AppLog.Error("Failed to save " + typeof(TConfig).Name + " to PlayerPrefs", exception, null);
 			}
 		}
 	}
@@ -653,7 +653,7 @@ namespace GameServer
 			{
 				if (frame > inputEvent.Frame)
 				{
-					global::b.AppLog.A("KeyEventStream::ReadEvent: missed events, frame=" + frame + ", event=" + inputEvent.Frame, null);
+					global::b.AppLog.Error("KeyEventStream::ReadEvent: missed events, frame=" + frame + ", event=" + inputEvent.Frame, null);
 				}
 				return false;
 			}
@@ -675,7 +675,7 @@ namespace GameServer
 			{
 				if (frame > change.Frame)
 				{
-					global::b.AppLog.A("KeyEventStream::ReadState: missed events, frame=" + frame + ", event=" + change.Frame, null);
+					global::b.AppLog.Error("KeyEventStream::ReadState: missed events, frame=" + frame + ", event=" + change.Frame, null);
 				}
 				return false;
 			}
@@ -869,7 +869,7 @@ namespace GameServer
 			long milliseconds = long.Parse(timestampText);
 			DateTime epoch = new System.DateTime(1970, 1, 1, 0, 0, 0, 0);
 			this.Timestamp = epoch.AddMilliseconds(milliseconds).ToLocalTime();
-			this.Offset = global::b.AppLog.E();
+			this.Offset = global::b.AppLog.GetTime();
 			this.GetPositional(1, out this.Season);
 			return true;
 		}
@@ -962,7 +962,7 @@ namespace GameServer
 			int milliseconds = 0;
 			if (string.IsNullOrEmpty(parameter))
 			{
-				global::b.AppLog.A("CommandGetGhost: empty time string", null);
+				global::b.AppLog.Error("CommandGetGhost: empty time string", null);
 			}
 			else
 			{
@@ -986,7 +986,7 @@ namespace GameServer
 				}
 				catch (System.FormatException)
 				{
-					global::b.AppLog.A("CommandGetGhost: invalid time string: " + parameter, null);
+					global::b.AppLog.Error("CommandGetGhost: invalid time string: " + parameter, null);
 				}
 			}
 			this.AddParameter("parameter", milliseconds);
@@ -1274,7 +1274,7 @@ namespace GameServer
 				}
 				catch (Exception)
 				{
-					global::b.AppLog.A(property + ": got invalid property from the server", null);
+					global::b.AppLog.Error(property + ": got invalid property from the server", null);
 				}
 			}
 			return true;

@@ -59,7 +59,7 @@ namespace Network
 		{
 			if (type != StreamType.ST_BYTE)
 			{
-                b.AppLog.A("error: byte signal can only be encoded as byte", null);
+                b.AppLog.Error("error: byte signal can only be encoded as byte", null);
 			}
 			for (int i = 0; i < this.Keys.Count; i++)
 			{
@@ -76,7 +76,7 @@ namespace Network
                 int delta = Keys[i].Frame - Keys[i - 1].Frame;
                 if (delta > 255)
                 {
-                    b.AppLog.A("delta["+i+"] > 255 : "+delta, null);
+                    b.AppLog.Error("delta["+i+"] > 255 : "+delta, null);
                 }
                 buffer[offset + i] = (byte)delta;
             }

@@ -163,12 +163,12 @@ namespace Network
 		{
             if (start < 0)
             {
-                b.AppLog.A("start < 0");
+                b.AppLog.Error("start < 0");
                 return;
             }
             if (end > this.Diagnostics())
             {
-                b.AppLog.A("end > maximum framecount");
+                b.AppLog.Error("end > maximum framecount");
                 return;
             }
             if (end - start < 10)

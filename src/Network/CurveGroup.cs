@@ -61,7 +61,7 @@ namespace Network
 				{
 					if (frameCount != Curves[i].Diagnostics())
 					{
-                        b.AppLog.A("frame counts are not equal");
+                        b.AppLog.Error("frame counts are not equal");
 					}
 				}
 				SimplifyCurves(Curves, tolerance);

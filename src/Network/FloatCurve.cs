@@ -25,12 +25,12 @@ namespace Network
 		{
 			if (position < start || position > end)
 			{
-                b.AppLog.A("position out of range");
+                b.AppLog.Error("position out of range");
 				return 0f;
 			}
 			if (end >= Keys.Count)
 			{
-                b.AppLog.A("end " + end + "> framecount " + Keys.Count);
+                b.AppLog.Error("end " + end + "> framecount " + Keys.Count);
 				return 0f;
 			}
 			float interpolated = ((FloatKey)Keys[start]).Value + (((FloatKey)Keys[end]).Value - ((FloatKey)Keys[start]).Value) * ((float)(position - start) / (float)(end - start));
@@ -186,7 +186,7 @@ namespace Network
                 int delta = Keys[i].Frame - Keys[i - 1].Frame;
                 if (delta > 255)
                 {
-                    b.AppLog.A("delta["+i+"] > 255 : "+delta, null);
+                    b.AppLog.Error("delta["+i+"] > 255 : "+delta, null);
                 }
                 buffer[offset + i] = (byte)delta;
             }

@@ -233,7 +233,7 @@ namespace Network
 						stringBuilder.Append(" ");
 					}
 				}
-				AppLog.a(LogCat.NETWORK, stringBuilder.ToString(), null);
+				AppLog.Log(LogCat.NETWORK, stringBuilder.ToString(), null);
 			}
 		}
 
@@ -250,10 +250,10 @@ namespace Network
 		{
 			if (this.Status() != ConnectionState.CONNECTED)
 			{
-				AppLog.A("ScriptConnectionWww.Close: invalid state " + this.Status());
+				AppLog.Error("ScriptConnectionWww.Close: invalid state " + this.Status());
 				return;
 			}
-			this.sendDeadline = AppLog.E() + 120.0;
+			this.sendDeadline = AppLog.GetTime() + 120.0;
 			this.sendRequest = new global::UnityEngine.WWW(this.baseUrl + "close&" + this.sessionId);
 			this.LogClosed();
 		}
@@ -262,12 +262,12 @@ namespace Network
 		{
 			if (this.receiveRequest != null)
 			{
-				AppLog.A("ScriptConnectionWww.Receive: already receiving");
+				AppLog.Error("ScriptConnectionWww.Receive: already receiving");
 				this.SendClose();
 				return;
 			}
 			this.receiveRetry = 0;
-			this.receiveDeadline = AppLog.E() + 120.0;
+			this.receiveDeadline = AppLog.GetTime() + 120.0;
 			this.SendReceiveRequest();
 		}
 
@@ -275,12 +275,12 @@ namespace Network
 		{
 			if (this.Status() != ConnectionState.CONNECTED)
 			{
-				AppLog.A("ScriptConnectionWww.SendPacket: invalid state " + this.Status());
+				AppLog.Error("ScriptConnectionWww.SendPacket: invalid state " + this.Status());
 				return;
 			}
 			if (packet.Length > 1024)
 			{
-				AppLog.A("ScriptConnectionWww.SendPacket: packet size > " + 1024);
+				AppLog.Error("ScriptConnectionWww.SendPacket: packet size > " + 1024);
 				this.SendClose();
 				return;
 			}
@@ -296,7 +296,7 @@ namespace Network
 			stringBuilder.Append(this.sendSequence);
 			stringBuilder.Append("&*");
 			ScriptConnectionWww.AppendEncodedBytes(stringBuilder, packet, 0, packet.Length);
-			this.sendDeadline = AppLog.E() + 120.0;
+			this.sendDeadline = AppLog.GetTime() + 120.0;
 			this.sendRequest = new global::UnityEngine.WWW(stringBuilder.ToString());
 		}
 
@@ -370,7 +370,7 @@ namespace Network
 			{
 				return;
 			}
-			AppLog.a(LogCat.NETWORK, "CLOSED", null);
+			AppLog.Log(LogCat.NETWORK, "CLOSED", null);
 		}
 
 		private void LogIncoming(byte[] packet)
@@ -429,7 +429,7 @@ namespace Network
 				return;
 			}
 			this.connectAttempts++;
-			this.lastSendTime = AppLog.E();
+			this.lastSendTime = AppLog.GetTime();
 			byte[] nonceBytes = new byte[8];
 			new global::System.Security.Cryptography.RNGCryptoServiceProvider().GetBytes(nonceBytes);
 			long nonce = BitConverter.ToInt64(nonceBytes, 0) & long.MaxValue;
@@ -456,7 +456,7 @@ namespace Network
 				stringBuilder.Append("&$");
 				this.crypto.AppendHandshake(stringBuilder, this.cryptoParameter);
 			}
-			AppLog.a(LogCat.NETWORK, "ConnectionMux: opening connection: " + stringBuilder, null);
+			AppLog.Log(LogCat.NETWORK, "ConnectionMux: opening connection: " + stringBuilder, null);
 			this.openRequest = new global::UnityEngine.WWW(stringBuilder.ToString());
 		}
 
@@ -473,7 +473,7 @@ namespace Network
 			stringBuilder.Append("&" + this.receiveRetry++);
 			if (this.logLevel >= 2)
 			{
-				AppLog.a(LogCat.NETWORK, "REQUEST " + stringBuilder, null);
+				AppLog.Log(LogCat.NETWORK, "REQUEST " + stringBuilder, null);
 			}
 			this.receiveRequest = new global::UnityEngine.WWW(stringBuilder.ToString());
 		}
@@ -481,12 +481,12 @@ namespace Network
 		private void UpdateConnected()
 		{
 			byte[] ping = new byte[0];
-			double idle = AppLog.E() - this.lastSendTime;
+			double idle = AppLog.GetTime() - this.lastSendTime;
 			if (idle > 30.0 && this.sendRequest == null)
 			{
 				if (this.logLevel >= 2)
 				{
-					AppLog.a(LogCat.NETWORK, "sending ping", null);
+					AppLog.Log(LogCat.NETWORK, "sending ping", null);
 				}
 				this.SendBytes(ping);
 			}
@@ -524,7 +524,7 @@ namespace Network
 		{
 			if (this.openRequest.error != null)
 			{
-				AppLog.B(string.Concat(new object[]
+				AppLog.Warn(string.Concat(new object[]
 				{
 					"connecting attempt ",
 					this.connectAttempts,
@@ -544,7 +544,7 @@ namespace Network
 					this.sessionId = ScriptConnectionWww.ParseNumber(bytes, ScriptConnectionWww.OpenResponse.Length);
 					if (this.sessionId != 0L)
 					{
-						AppLog.a(LogCat.NETWORK, "ConnectionMux: open succeeded", null);
+						AppLog.Log(LogCat.NETWORK, "ConnectionMux: open succeeded", null);
 						this.Owner().A(new ConnectionOpenedEvent(), true);
 						this.SetStatus(ConnectionState.CONNECTED);
 						this.openRequest = null;
@@ -567,7 +567,7 @@ namespace Network
 
 		private void UpdateReceive()
 		{
-			if (this.receiveDeadline < AppLog.E())
+			if (this.receiveDeadline < AppLog.GetTime())
 			{
 				this.receiveRequest = null;
 				AppLog.Error(LogCat.NETWORK, "receive request timed out", null);
@@ -577,7 +577,7 @@ namespace Network
 			}
 			if (this.receiveRequest.error != null)
 			{
-				AppLog.a(LogCat.NETWORK, string.Concat(new string[]
+				AppLog.Log(LogCat.NETWORK, string.Concat(new string[]
 				{
 					"request '",
 					this.receiveRequest.url,
@@ -634,7 +634,7 @@ namespace Network
 
 		private void UpdateSend()
 		{
-			if (this.sendDeadline < AppLog.E())
+			if (this.sendDeadline < AppLog.GetTime())
 			{
 				this.sendRequest = null;
 				AppLog.Error(LogCat.NETWORK, "send request timed out", null);
@@ -644,7 +644,7 @@ namespace Network
 			}
 			if (this.sendRequest.error != null)
 			{
-				AppLog.a(LogCat.NETWORK, "request failed '" + this.sendRequest.error + "', trying again", null);
+				AppLog.Log(LogCat.NETWORK, "request failed '" + this.sendRequest.error + "', trying again", null);
 				this.sendRequest = new global::UnityEngine.WWW(this.sendRequest.url);
 				return;
 			}
@@ -657,7 +657,7 @@ namespace Network
 			{
 				this.sendSequence++;
 				this.sendRequest = null;
-				this.lastSendTime = AppLog.E();
+				this.lastSendTime = AppLog.GetTime();
 				return;
 			}
 			if (bytes != null && ScriptConnectionWww.StartsWith(bytes, ScriptConnectionWww.CloseResponse))

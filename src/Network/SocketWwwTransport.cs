@@ -69,7 +69,7 @@ namespace Network
 			this.BuildRequest(data);
 			if (this.socket != null)
 			{
-				b.AppLog.A("request already started", null);
+				b.AppLog.Error("request already started", null);
 				return;
 			}
 			this.addresses = new List<IPAddress>();
@@ -185,7 +185,7 @@ namespace Network
 			{
 				SocketWwwTransport.LogRaw(this.response);
 			}
-			b.AppLog.a(LogCat.NETWORK, "MagicWww request failed, error = " + this.error, null);
+			b.AppLog.Log(LogCat.NETWORK, "MagicWww request failed, error = " + this.error, null);
 		}
 		
 		private static void LogRaw(byte[] data)

@@ -168,7 +168,7 @@ namespace Network
             {
                 Vector4Key fr = (Vector4Key)Keys[i];
 
-                b.AppLog.A(fr != null, "frame is null");
+                b.AppLog.Assert(fr != null, "frame is null");
                 // compress quaternion signals, for now without quaternion flipping!
                 
                 switch (type)
@@ -188,7 +188,7 @@ namespace Network
                         break;
                         
                     default:
-                        b.AppLog.A("no streamtype set", null);
+                        b.AppLog.Error("no streamtype set", null);
                         break;
                 }
                 
@@ -197,7 +197,7 @@ namespace Network
                     int newpos = offset + i * asize * 4 + j + asize*3;
                     if (newpos >= buffer.Length)
                     {
-                        b.AppLog.A("stream out of bounds, idx="+newpos+" length="+buffer.Length, null);
+                        b.AppLog.Error("stream out of bounds, idx="+newpos+" length="+buffer.Length, null);
                     }
                     buffer[offset + i * asize * 4 + j + asize*0] = xb[j];
                     buffer[offset + i * asize * 4 + j + asize*1] = yb[j];
@@ -216,7 +216,7 @@ namespace Network
                 int delta = Keys[i].Frame - Keys[i - 1].Frame;
                 if (delta > 255)
                 {
-                    b.AppLog.A("delta > 255 : " + delta, null);
+                    b.AppLog.Error("delta > 255 : " + delta, null);
                 }
                 buffer[offset + i] = (byte)delta;
             }

@@ -56,7 +56,7 @@ namespace Persistence
 		private void LoadBundles()
 		{
 			string[] precached = State.GetState<GameInfoState>().iX.Bundles
-				.Where(bundle => bundle.GetDeployType(global::b.AppLog.B()) == XmlAppBundleImport.DeployType.PRECACHED)
+				.Where(bundle => bundle.GetDeployType(global::b.AppLog.GetBuildTarget()) == XmlAppBundleImport.DeployType.PRECACHED)
 				.Select(bundle => bundle.Id).ToArray();
 			mLoading = precached.Length;
 			mFailed = false;

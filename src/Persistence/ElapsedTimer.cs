@@ -12,7 +12,7 @@ namespace Persistence {
         public double GetElapsed() {
             double? timestamp = this.mTimestamp;
             if (!timestamp.HasValue) {
-                b.AppLog.A("no timestamp set");
+                b.AppLog.Error("no timestamp set");
                 return 0.0;
             }
             return this.GetCurrentTime() - this.mTimestamp.Value;
@@ -25,11 +25,11 @@ namespace Persistence {
         private double GetCurrentTime() {
             switch (this.mTimeBase) {
                 case TimeBase.REALTIME:
-                    return b.AppLog.E();
+                    return b.AppLog.GetTime();
                 case TimeBase.GAMETIME:
                     return (double) Time.time;
             }
-            b.AppLog.A("invalid value in mTimeBase");
+            b.AppLog.Error("invalid value in mTimeBase");
             return 0.0;
         }
     }

@@ -36,7 +36,7 @@ namespace Persistence
 		private static byte[] ReadDecoded(FileInfo f)
 		{
 			var g = ReadFileBytes(f);
-			b.AppLog.A(g !=  null);
+			b.AppLog.Assert(g !=  null);
 			return Decode(g);
 		}
 

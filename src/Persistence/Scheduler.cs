@@ -23,7 +23,7 @@ namespace Persistence
 
 		public void Schedule(System.Action action, double delay)
 		{
-		  mTimeQueue.Add(b.AppLog.E() + delay, action);
+		  mTimeQueue.Add(b.AppLog.GetTime() + delay, action);
 		}
 
 		public void ScheduleRepeated(Scheduler.IndexedAction callback, double delay, double interval, int count)
@@ -33,7 +33,7 @@ namespace Persistence
 		  for (j = 0; j < count; j = (j + 1))
 		  {
 		    int index = j;
-		    mTimeQueue.Add((b.AppLog.E() + delay) + (interval * ((double) index)), () => callback(index));
+		    mTimeQueue.Add((b.AppLog.GetTime() + delay) + (interval * ((double) index)), () => callback(index));
 		  }
 		}
 
@@ -50,7 +50,7 @@ namespace Persistence
 
 		public void Update()
 		{
-		  mTimeQueue.Update(b.AppLog.E());
+		  mTimeQueue.Update(b.AppLog.GetTime());
 		  mFrameQueue.Update(UnityEngine.Time.frameCount);
 		}
 	}

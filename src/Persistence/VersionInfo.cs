@@ -23,14 +23,14 @@ namespace Persistence
 		{
 			if(Application.isEditor)
 			{
-				b.AppLog.A("VersionInfo.ReadVersion is not available in editor mode");
+				b.AppLog.Error("VersionInfo.ReadVersion is not available in editor mode");
 				return null;
 			}
 
 			var f = XmlTools.This.LoadXml<XmlBuildInfo>(VersionFilePath);
 			if(f == null)
 			{
-				b.AppLog.A("VersionInfo.ReadVersion failed");
+				b.AppLog.Error("VersionInfo.ReadVersion failed");
 				return null;
 			}
 			return f;

@@ -78,7 +78,7 @@ namespace Protocols
             engineData = vehicle.Parameters.Diff;//获得当前引擎数据
             if (engineData == null)
             {
-                global::b.AppLog.A("Wheeled vehicle data has no engine part");
+                global::b.AppLog.Error("Wheeled vehicle data has no engine part");
                 return false;
             }
             return true;

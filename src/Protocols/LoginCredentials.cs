@@ -204,14 +204,14 @@ namespace Protocols
 					line.Append("&" + Escape(command.GetParameterNames()[j]) + "=" + Escape(command.GetParameterValues()[j]));
 				lines.Add(line.ToString());
 			}
-			AppLog.a(LogCat.NETWORK_RAW, AppLog.HideSecrets(string.Join(" | ", lines)));
+			AppLog.Log(LogCat.NETWORK_RAW, AppLog.HideSecrets(string.Join(" | ", lines)));
 			transport.SendBinary(Encoding.UTF8.GetBytes(string.Join("\n", lines)));
 		}
 
 		/// <summary>Gives each command of the request its fields, result and error text from the reply.</summary>
 		private void Read(RequestBatch request, string reply)
 		{
-			AppLog.a(LogCat.NETWORK_RAW, reply.Replace("\n", " | "));
+			AppLog.Log(LogCat.NETWORK_RAW, reply.Replace("\n", " | "));
 			string[] lines = reply.Split('\n');
 			for (int i = 0; i < request.CountCommands() && i < lines.Length; i++)
 			{

@@ -28,7 +28,7 @@ namespace Protocols
             if (body != null)
                 bodies.Add(body);
             else
-                global::b.AppLog.A("AddPhysicsObject: physicsObject = null");
+                global::b.AppLog.Error("AddPhysicsObject: physicsObject = null");
         }
         public virtual bool RemoveAllBodies()
         {
@@ -68,7 +68,7 @@ namespace Protocols
             if (body != null)
             { }
             else
-                global::b.AppLog.A("RemovePhysicsObject: physicsObject = null");
+                global::b.AppLog.Error("RemovePhysicsObject: physicsObject = null");
         }
         public virtual bool Reset()
         {

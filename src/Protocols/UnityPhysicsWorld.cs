@@ -310,7 +310,7 @@ namespace Protocols
 				if(vertices!=null)
 					vertices.CopyTo(newVertices,0);
 				vertices=newVertices;
-				global::b.AppLog.a(LogCat.PHYSICS,"convert vertices(" + mesh.vertices.Length + ")");
+				global::b.AppLog.Log(LogCat.PHYSICS,"convert vertices(" + mesh.vertices.Length + ")");
 				int index=0;
 				foreach(UnityEngine.Vector3 vertex in mesh.vertices)
 				{
@@ -327,7 +327,7 @@ namespace Protocols
 				}
 
 				//添加 面
-				global::b.AppLog.a(LogCat.PHYSICS,"convert triangles(" + mesh.triangles.Length + ")");
+				global::b.AppLog.Log(LogCat.PHYSICS,"convert triangles(" + mesh.triangles.Length + ")");
 				int[] meshTriangles = mesh.triangles;
 				int triangleOffset=triangles==null?0:triangles.Length;
 				BJ.Bj[] newTriangles = new BJ.Bj[ triangleOffset + meshTriangles.Length/3 ];
@@ -352,7 +352,7 @@ namespace Protocols
 
 			if(!useGrid)
 			{
-			global::b.AppLog.a(LogCat.PHYSICS,"Warning: using normal JOctree instead of JGrid -> could lead to problems on big meshes.");
+			global::b.AppLog.Log(LogCat.PHYSICS,"Warning: using normal JOctree instead of JGrid -> could lead to problems on big meshes.");
 				List<BM>	vertexList = new List<BM>(vertices);
 				List<BJ.Bj>	triangleList = new List<BJ.Bj>(triangles);
 				BJ 			octree=new BJ(vertexList,triangleList);
@@ -360,7 +360,7 @@ namespace Protocols
 			}
 			else
 			{
-				global::b.AppLog.a("vertices: " + vertices.Length +" triangles: " + triangles.Length, null);
+				global::b.AppLog.Log("vertices: " + vertices.Length +" triangles: " + triangles.Length, null);
 				BH 			grid = new BH(vertices , triangles,GridBoxSize);
 				VD = new StartMenu.GridData(grid);
 			}

@@ -192,7 +192,7 @@ namespace Protocols
 			bool found = GetProbe().Raycast(out RayHit hit, start, end, uint.MaxValue, filter);
 			if (!found)
 			{
-				AppLog.A("Could not find somewhere to place vehicle on ground", null);
+				AppLog.Error("Could not find somewhere to place vehicle on ground", null);
 				return;
 			}
 			Reset();
@@ -235,7 +235,7 @@ namespace Protocols
 			float speed = PositionSample.B(GetBody().GetVelocity(), current.A(2));
 			if (DebugLogging)
 			{
-				AppLog.a($"speed={BitConverter.DoubleToInt64Bits(speed):X}", null);
+				AppLog.Log($"speed={BitConverter.DoubleToInt64Bits(speed):X}", null);
 			}
 			return speed;
 		}
@@ -673,15 +673,15 @@ namespace Protocols
 			float k = MathUtil.f(k2);
 			if (c().DebugLogging)
 			{
-				AppLog.a($"muY={BitConverter.DoubleToInt64Bits(muY):X}", null);
-				AppLog.a($"muX={BitConverter.DoubleToInt64Bits(muX):X}", null);
-				AppLog.a($"planeReaction={BitConverter.DoubleToInt64Bits(planeReaction):X}", null);
-				AppLog.a($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle):X}", null);
-				AppLog.a($"SlipVelocity={BitConverter.DoubleToInt64Bits(SlipVelocity):X}", null);
-				AppLog.a($"normSlipAngle={BitConverter.DoubleToInt64Bits(normSlipAngle):X}", null);
-				AppLog.a($"normSlipRatio={BitConverter.DoubleToInt64Bits(normSlipRatio):X}", null);
-				AppLog.a($"k2={BitConverter.DoubleToInt64Bits(k2):X}", null);
-				AppLog.a($"k={BitConverter.DoubleToInt64Bits(k):X}", null);
+				AppLog.Log($"muY={BitConverter.DoubleToInt64Bits(muY):X}", null);
+				AppLog.Log($"muX={BitConverter.DoubleToInt64Bits(muX):X}", null);
+				AppLog.Log($"planeReaction={BitConverter.DoubleToInt64Bits(planeReaction):X}", null);
+				AppLog.Log($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle):X}", null);
+				AppLog.Log($"SlipVelocity={BitConverter.DoubleToInt64Bits(SlipVelocity):X}", null);
+				AppLog.Log($"normSlipAngle={BitConverter.DoubleToInt64Bits(normSlipAngle):X}", null);
+				AppLog.Log($"normSlipRatio={BitConverter.DoubleToInt64Bits(normSlipRatio):X}", null);
+				AppLog.Log($"k2={BitConverter.DoubleToInt64Bits(k2):X}", null);
+				AppLog.Log($"k={BitConverter.DoubleToInt64Bits(k):X}", null);
 			}
 			if (k < 0.0001f)
 			{
@@ -689,9 +689,9 @@ namespace Protocols
 				latForce = latStiffness * TanSlipAngle;
 				if (c().DebugLogging)
 				{
-					AppLog.a(string.Concat("longStiff=", longStiffness, " SlipVelocity=", SlipVelocity), null);
-					AppLog.a($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle):X}", null);
-					AppLog.a($"latForce1={BitConverter.DoubleToInt64Bits(latForce):X}", null);
+					AppLog.Log(string.Concat("longStiff=", longStiffness, " SlipVelocity=", SlipVelocity), null);
+					AppLog.Log($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle):X}", null);
+					AppLog.Log($"latForce1={BitConverter.DoubleToInt64Bits(latForce):X}", null);
 				}
 			}
 			else
@@ -699,7 +699,7 @@ namespace Protocols
 				float curve = tireProfile.A(k, curveShapeA, curveShapeB);
 				if (c().DebugLogging)
 				{
-					AppLog.a($"R={BitConverter.DoubleToInt64Bits(curve):X} SlipCurveMulti={BitConverter.DoubleToInt64Bits(SlipCurveMultiplier):X}", null);
+					AppLog.Log($"R={BitConverter.DoubleToInt64Bits(curve):X} SlipCurveMulti={BitConverter.DoubleToInt64Bits(SlipCurveMultiplier):X}", null);
 				}
 				curve *= SlipCurveMultiplier;
 				float quarterK2 = k2 / 4f;
@@ -712,7 +712,7 @@ namespace Protocols
 				longForce = normFx * muX * planeReaction;
 				if (c().DebugLogging)
 				{
-					AppLog.a($"normFx={BitConverter.DoubleToInt64Bits(normFx):X} muX={BitConverter.DoubleToInt64Bits(muX):X}", null);
+					AppLog.Log($"normFx={BitConverter.DoubleToInt64Bits(normFx):X} muX={BitConverter.DoubleToInt64Bits(muX):X}", null);
 				}
 			}
 			float forceLen2 = latForce * latForce + longForce * longForce;
@@ -721,12 +721,12 @@ namespace Protocols
 			maxForce2 *= MaxForceMultiplier;
 			if (c().DebugLogging)
 			{
-				AppLog.a(string.Concat("longForce=", longForce, " k=", k), null);
-				AppLog.a($"longForce={BitConverter.DoubleToInt64Bits(longForce):X}", null);
-				AppLog.a($"forceLen2={BitConverter.DoubleToInt64Bits(forceLen2):X}", null);
-				AppLog.a($"maxForce={BitConverter.DoubleToInt64Bits(maxForce):X}", null);
-				AppLog.a($"MaxForceMulti={BitConverter.DoubleToInt64Bits(MaxForceMultiplier):X}", null);
-				AppLog.a($"maxForce2={BitConverter.DoubleToInt64Bits(maxForce2):X}", null);
+				AppLog.Log(string.Concat("longForce=", longForce, " k=", k), null);
+				AppLog.Log($"longForce={BitConverter.DoubleToInt64Bits(longForce):X}", null);
+				AppLog.Log($"forceLen2={BitConverter.DoubleToInt64Bits(forceLen2):X}", null);
+				AppLog.Log($"maxForce={BitConverter.DoubleToInt64Bits(maxForce):X}", null);
+				AppLog.Log($"MaxForceMulti={BitConverter.DoubleToInt64Bits(MaxForceMultiplier):X}", null);
+				AppLog.Log($"maxForce2={BitConverter.DoubleToInt64Bits(maxForce2):X}", null);
 			}
 			SetActive(false);
 			ForceFactor = 0f;
@@ -754,7 +754,7 @@ namespace Protocols
 			if (c().LogForces)
 			{
 				string text = "x=" + BitConverter.DoubleToInt64Bits(force.oG).ToString("X") + " y=" + BitConverter.DoubleToInt64Bits(force.oH).ToString("X") + " z=" + BitConverter.DoubleToInt64Bits(force.og).ToString("X");
-				AppLog.a("forceOut=" + text, null);
+				AppLog.Log("forceOut=" + text, null);
 			}
 			point = Contact.position;
 			return true;
@@ -774,16 +774,16 @@ namespace Protocols
 			PositionSample longitudinal = patchLongitudinal;
 			if (c().LogForces)
 			{
-				AppLog.a($"mVelWorld X={BitConverter.DoubleToInt64Bits(patchVelocity.oG),16:X} Y={BitConverter.DoubleToInt64Bits(patchVelocity.og),16:X} Z={BitConverter.DoubleToInt64Bits(patchVelocity.oH),16:X}", null);
+				AppLog.Log($"mVelWorld X={BitConverter.DoubleToInt64Bits(patchVelocity.oG),16:X} Y={BitConverter.DoubleToInt64Bits(patchVelocity.og),16:X} Z={BitConverter.DoubleToInt64Bits(patchVelocity.oH),16:X}", null);
 			}
 			float lateralSpeed = PositionSample.B(lateral, patchVelocity);
 			float longitudinalSpeed = PositionSample.B(longitudinal, patchVelocity);
 			float speedSquared = lateralSpeed * lateralSpeed + longitudinalSpeed * longitudinalSpeed;
 			if (c().DebugLogging)
 			{
-				AppLog.a($"lV={BitConverter.DoubleToInt64Bits(lateralSpeed),16:X}", null);
-				AppLog.a($"lU={BitConverter.DoubleToInt64Bits(longitudinalSpeed),16:X}", null);
-				AppLog.a($"lVt2={BitConverter.DoubleToInt64Bits(speedSquared),16:X}", null);
+				AppLog.Log($"lV={BitConverter.DoubleToInt64Bits(lateralSpeed),16:X}", null);
+				AppLog.Log($"lU={BitConverter.DoubleToInt64Bits(longitudinalSpeed),16:X}", null);
+				AppLog.Log($"lVt2={BitConverter.DoubleToInt64Bits(speedSquared),16:X}", null);
 			}
 			float relaxationLength = 0.091f;
 			float damping = 0.000005f;
@@ -795,8 +795,8 @@ namespace Protocols
 				LateralSlipIntegral = 0f;
 				if (c().DebugLogging)
 				{
-					AppLog.a($"SlipAngle={BitConverter.DoubleToInt64Bits(SlipAngle),16:X}", null);
-					AppLog.a($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle),16:X}", null);
+					AppLog.Log($"SlipAngle={BitConverter.DoubleToInt64Bits(SlipAngle),16:X}", null);
+					AppLog.Log($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle),16:X}", null);
 				}
 				return;
 			}
@@ -814,9 +814,9 @@ namespace Protocols
 			SlipAngle = MathUtil.b(TanSlipAngle);
 			if (c().DebugLogging)
 			{
-				AppLog.a($"lDelta={BitConverter.DoubleToInt64Bits(delta):X}", null);
-				AppLog.a($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle),16:X}", null);
-				AppLog.a($"SlipAngle={BitConverter.DoubleToInt64Bits(SlipAngle),16:X}", null);
+				AppLog.Log($"lDelta={BitConverter.DoubleToInt64Bits(delta):X}", null);
+				AppLog.Log($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle),16:X}", null);
+				AppLog.Log($"SlipAngle={BitConverter.DoubleToInt64Bits(SlipAngle),16:X}", null);
 			}
 		}
 
@@ -831,7 +831,7 @@ namespace Protocols
 			PositionSample longitudinal = patchLongitudinal;
 			if (c().DebugLogging)
 			{
-				AppLog.a(string.Concat("mVelWorld=", patchVelocity, " mPatchLong=", patchLongitudinal), null);
+				AppLog.Log(string.Concat("mVelWorld=", patchVelocity, " mPatchLong=", patchLongitudinal), null);
 			}
 			float patchSpeed = PositionSample.B(patchVelocity, longitudinal);
 			float wheelSpeed = AngularVelocity * GetRadius();
@@ -853,13 +853,13 @@ namespace Protocols
 				SlipVelocity = 0f - slipRatio;
 				if (c().DebugLogging)
 				{
-					AppLog.a(string.Concat(new object[] { "SlipVelocity=", SlipVelocity, " lLongWheelSpeed=", wheelSpeed, "lLongPatchSpeed=", patchSpeed }), null);
+					AppLog.Log(string.Concat(new object[] { "SlipVelocity=", SlipVelocity, " lLongWheelSpeed=", wheelSpeed, "lLongPatchSpeed=", patchSpeed }), null);
 				}
 				return;
 			}
 			if (c().DebugLogging)
 			{
-				AppLog.a(string.Concat(new object[] { "LastLongVel=", LastLongitudinalVelocity, " lLongPatchSpeed=", patchSpeed, " DifferentialSlipVelocity=", DifferentialSlipVelocity }), null);
+				AppLog.Log(string.Concat(new object[] { "LastLongVel=", LastLongitudinalVelocity, " lLongPatchSpeed=", patchSpeed, " DifferentialSlipVelocity=", DifferentialSlipVelocity }), null);
 			}
 			if (MathUtil.B(LastLongitudinalVelocity, patchSpeed))
 			{

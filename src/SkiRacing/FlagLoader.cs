@@ -43,7 +43,7 @@ namespace SkiRacing
                 }
                 else
                 {
-                    AppLog.A("flag deserialization failed!");
+                    AppLog.Error("flag deserialization failed!");
 
                     return false;
                 }
@@ -63,7 +63,7 @@ namespace SkiRacing
 
             if (flagContainer == null)
             {
-                AppLog.A("Flags not found.");
+                AppLog.Error("Flags not found.");
 
                 return false;
             }
@@ -80,7 +80,7 @@ namespace SkiRacing
 
             Dictionary<float, PositionSample> splineDictionary = new Dictionary<float, PositionSample>();
 
-            AppLog.a(LogCat.PHYSICS, "Flag count: " + flags.Count);
+            AppLog.Log(LogCat.PHYSICS, "Flag count: " + flags.Count);
 
             foreach (MeshFilter mf in flags)
             {
@@ -90,7 +90,7 @@ namespace SkiRacing
 				
                 PositionSample v = translation;
 				
-				AppLog.a(LogCat.PHYSICS, mf.name + " get spline pos at " + v);
+				AppLog.Log(LogCat.PHYSICS, mf.name + " get spline pos at " + v);
 
                 float splinePos = m_spline.LengthFromPosition(v, false);
 
@@ -137,13 +137,13 @@ namespace SkiRacing
 
         private bool LoadFlags()
         {
-            double timeStartLoading = AppLog.E();
+            double timeStartLoading = AppLog.GetTime();
 
             bool bSuccess = false;
 
             TextAsset asset = AssetBundleManager.FindAsset("Physic/" + m_map + "/" + flagAssetName) as TextAsset;
 
-            double timePathLoaded = AppLog.E();
+            double timePathLoaded = AppLog.GetTime();
 
             if (asset != null)
             {
@@ -155,24 +155,24 @@ namespace SkiRacing
                     }
                     catch (Exception exc)
                     {
-                        AppLog.A(exc.Message);
+                        AppLog.Error(exc.Message);
                     }
                     ms.Close();
                 }
 
                 if (Flags != null && Flags.Count > 0)
                 {
-                    double timeFlagsDeserialized = AppLog.E();
+                    double timeFlagsDeserialized = AppLog.GetTime();
 
                     bSuccess = true;
 
                     AppLog.Error(LogCat.PHYSICS, "flag loading done: " + Flags.Count);
 
-                    AppLog.a(LogCat.PHYSICS, "Load Times: ");
+                    AppLog.Log(LogCat.PHYSICS, "Load Times: ");
 
-                    AppLog.a(LogCat.PHYSICS, "GetAsset = " + (timePathLoaded - timeStartLoading));
+                    AppLog.Log(LogCat.PHYSICS, "GetAsset = " + (timePathLoaded - timeStartLoading));
 
-                    AppLog.a(LogCat.PHYSICS, "Deserialize = " + (timeFlagsDeserialized - timePathLoaded));
+                    AppLog.Log(LogCat.PHYSICS, "Deserialize = " + (timeFlagsDeserialized - timePathLoaded));
                 }
                 else
                 {
@@ -202,7 +202,7 @@ namespace SkiRacing
                     }
                     catch (Exception exc)
                     {
-                        AppLog.A(exc.Message);
+                        AppLog.Error(exc.Message);
                     }
                 }
 

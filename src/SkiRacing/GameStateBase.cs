@@ -103,7 +103,7 @@ namespace SkiRacing
             }
             if (transfer.GetIsDone())
             {
-                global::b.AppLog.A("checker: the server request failed, the checking ends");
+                global::b.AppLog.Error("checker: the server request failed, the checking ends");
                 Close();
                 return;
             }
@@ -111,7 +111,7 @@ namespace SkiRacing
             {
                 if (SG.Games.Count == 0)
                 {
-                    global::b.AppLog.a("checker: no unchecked games left");
+                    global::b.AppLog.Log("checker: no unchecked games left");
                     Close();
                     return;
                 }
@@ -168,7 +168,7 @@ namespace SkiRacing
         public void a(string bundle)
         {
             State.GetState<AssetBundleManager>().LoadBundle(this, bundle,
-                delegate { global::b.AppLog.a(LogCat.STREAMING, "checker: bundle " + bundle + " loaded"); },
+                delegate { global::b.AppLog.Log(LogCat.STREAMING, "checker: bundle " + bundle + " loaded"); },
                 delegate { global::b.AppLog.Error(LogCat.STREAMING, "checker: bundle " + bundle + " could not be loaded"); });
         }
 
@@ -176,7 +176,7 @@ namespace SkiRacing
         public void A(string name, AdTextureBinding task)
         {
             State.GetState<AssetBundleManager>().QueuePostLoadingAction(this, name, task,
-                delegate { global::b.AppLog.a(LogCat.STREAMING, "checker: " + name + " done"); },
+                delegate { global::b.AppLog.Log(LogCat.STREAMING, "checker: " + name + " done"); },
                 delegate { global::b.AppLog.Error(LogCat.STREAMING, "checker: " + name + " failed"); });
         }
     }

@@ -75,7 +75,7 @@ namespace SkiRacing
         {
             SetSettings(skierSettings);
             
-            switch (AppLog.B())
+            switch (AppLog.GetBuildTarget())
             {
                 case MagicBuildTarget.iPhone:
                     DeviceType = (int)DeviceTypes.IPHONE;
@@ -105,7 +105,7 @@ namespace SkiRacing
         override public string Serialize()
         {
             string result = SerializeToBase64(this, GetModel());
-            AppLog.a(LogCat.PHYSICS, "RaceGameData size=" + result.Length / 1024.0f + "kB");
+            AppLog.Log(LogCat.PHYSICS, "RaceGameData size=" + result.Length / 1024.0f + "kB");
 			return result;
         }
 

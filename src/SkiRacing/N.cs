@@ -35,7 +35,7 @@ namespace SkiRacing
                 }
                 else
                 {
-                    AppLog.A("track curve deserialization failed!");
+                    AppLog.Error("track curve deserialization failed!");
                     return false;
                 }
             }
@@ -47,7 +47,7 @@ namespace SkiRacing
             GameObject gameObject = GameObject.Find("TrackCurve");
             if (gameObject == null)
             {
-                AppLog.A("could not find track curve");
+                AppLog.Error("could not find track curve");
                 return false;
             }
             gameObject.name = "TrackSpline";
@@ -55,26 +55,26 @@ namespace SkiRacing
             DSplineController component = gameObject.GetComponent<DSplineController>();
             if (component == null)
             {
-                AppLog.A("could not find spline controller");
+                AppLog.Error("could not find spline controller");
                 return false;
             }
             component.Start();
             Curve = new TrackCurve(component, 1f, false);
             UnityEngine.Object.Destroy(gameObject);
-            AppLog.a(LogCat.PHYSICS, "track curve length= " + Curve.TotalLength());
+            AppLog.Log(LogCat.PHYSICS, "track curve length= " + Curve.TotalLength());
             return true;
         }
 
         private bool LoadFromAsset()
         {
-            double startTime = AppLog.E();
+            double startTime = AppLog.GetTime();
 
             bool result = false;
 
             // リソースファイルの読み込み
             string key = "Physic/" + mapName + "/" + TrackCurveLoader.TrackCurveFileName;
             TextAsset textAsset = AssetBundleManager.FindAsset(key) as TextAsset;
-            double loaded = AppLog.E();
+            double loaded = AppLog.GetTime();
             if (textAsset != null)
             {
                 using (MemoryStream memoryStream = new MemoryStream(textAsset.bytes))
@@ -85,18 +85,18 @@ namespace SkiRacing
                     }
                     catch (Exception ex)
                     {
-                        AppLog.A(ex.Message);
+                        AppLog.Error(ex.Message);
                     }
                     memoryStream.Close();
                 }
                 if (this.Curve != null)
                 {
-                    double deserialized = AppLog.E();
+                    double deserialized = AppLog.GetTime();
                     result = true;
                     AppLog.Error(LogCat.PHYSICS, "track curve loading done.");
-                    AppLog.a(LogCat.PHYSICS, "Load Times: ", null);
-                    AppLog.a(LogCat.PHYSICS, "GetAsset = " + (loaded-startTime), null);
-                    AppLog.a(LogCat.PHYSICS, "Deserialize = " + (deserialized-loaded), null);
+                    AppLog.Log(LogCat.PHYSICS, "Load Times: ", null);
+                    AppLog.Log(LogCat.PHYSICS, "GetAsset = " + (loaded-startTime), null);
+                    AppLog.Log(LogCat.PHYSICS, "Deserialize = " + (deserialized-loaded), null);
                 }
                 else
                 {
@@ -125,7 +125,7 @@ namespace SkiRacing
                     }
                     catch (Exception ex)
                     {
-                        AppLog.A(ex.Message);
+                        AppLog.Error(ex.Message);
                     }
                 }
                 fileStream.Close();
@@ -269,13 +269,13 @@ namespace SkiRacing
                 }
                 else if (i == 0)
                 {
-                    AppLog.A("GetLengthFromPosition i==0");
+                    AppLog.Error("GetLengthFromPosition i==0");
                     return 0f;
                 }
             }
             if (nearestIndex < 0)
             {
-                AppLog.A("GetLengthFromPosition nearestIdx<0");
+                AppLog.Error("GetLengthFromPosition nearestIdx<0");
                 return 0f;
             }
             float endDistance = this.SquaredDistance(this.endPosition, position, ignoreHeight);
@@ -455,7 +455,7 @@ namespace SkiRacing
             float result = (float)laps * this.length + segmentLength;
             if (result > this.length)
             {
-                AppLog.A(this.IsClosed, "result > mCurveLength on open spline");
+                AppLog.Assert(this.IsClosed, "result > mCurveLength on open spline");
             }
             return result;
         }
@@ -795,7 +795,7 @@ namespace SkiRacing
                     float probeTime = time + middle;
                     if (probeTime > 1f)
                     {
-                        AppLog.A("temptime > 1");
+                        AppLog.Error("temptime > 1");
                     }
                     PositionSample probe = this.SampleSpline(probeTime);
                     PositionSample delta = probe - lastPosition;

@@ -230,9 +230,9 @@ namespace SkiRacing
                 {
                     if (recordedPosition != GetPosition())
                     {
-                        global::b.AppLog.A("Physic is asynchron! " + BP.stepCount, null);
-                        global::b.AppLog.A(recordedPosition.ToString(), null);
-                        global::b.AppLog.A(GetPosition().ToString(), null);
+                        global::b.AppLog.Error("Physic is asynchron! " + BP.stepCount, null);
+                        global::b.AppLog.Error(recordedPosition.ToString(), null);
+                        global::b.AppLog.Error(GetPosition().ToString(), null);
                     }
                 }
             }
@@ -490,7 +490,7 @@ namespace SkiRacing
                     {
                         case FlagGate.GateCrossing.Edge:
                         case FlagGate.GateCrossing.Parallel:
-                            global::b.AppLog.a(LogCat.PHYSICS, "flag crashed2: " + NextFlagIndex, null);
+                            global::b.AppLog.Log(LogCat.PHYSICS, "flag crashed2: " + NextFlagIndex, null);
                             JustCrash();
                             return true;
                     }
@@ -512,17 +512,17 @@ namespace SkiRacing
                     switch (crossing)
                     {
                         case FlagGate.GateCrossing.Within:
-                            global::b.AppLog.a(LogCat.PHYSICS, "flag passed: " + NextFlagIndex, null);
+                            global::b.AppLog.Log(LogCat.PHYSICS, "flag passed: " + NextFlagIndex, null);
                             NextFlagIndex++;
                             break;
                         case FlagGate.GateCrossing.Edge:
                         case FlagGate.GateCrossing.Parallel:
-                            global::b.AppLog.a(LogCat.PHYSICS, "flag crashed: " + NextFlagIndex, null);
+                            global::b.AppLog.Log(LogCat.PHYSICS, "flag crashed: " + NextFlagIndex, null);
                             JustCrash();
                             return;
                         case FlagGate.GateCrossing.Behind:
                         case FlagGate.GateCrossing.Ahead:
-                            global::b.AppLog.a(LogCat.PHYSICS, "flag missed: " + NextFlagIndex, null);
+                            global::b.AppLog.Log(LogCat.PHYSICS, "flag missed: " + NextFlagIndex, null);
                             if (!base.C())
                             {
                             	FlagMissedEvent missedRecord = new FlagMissedEvent(NextFlagIndex, crossing == FlagGate.GateCrossing.Behind);
@@ -853,7 +853,7 @@ namespace SkiRacing
 
             if (DebugLogging)
             {
-                global::b.AppLog.a(string.Format("InputThrottle={0,16:X} InputSteer={1,16:X}", BitConverter.DoubleToInt64Bits(base.D()), BitConverter.DoubleToInt64Bits(base.d())), null);
+                global::b.AppLog.Log(string.Format("InputThrottle={0,16:X} InputSteer={1,16:X}", BitConverter.DoubleToInt64Bits(base.D()), BitConverter.DoubleToInt64Bits(base.d())), null);
             }
 
             bool noAccel = BP.GetElapsedTime() <= 0.5f;
@@ -881,9 +881,9 @@ namespace SkiRacing
             if (DebugLogging)
             {
                 LogValue("mPhysicsManager.Time", BP.GetElapsedTime());
-                global::b.AppLog.a("noAccel=" + noAccel + " doAccel=" + doAccel, null);
+                global::b.AppLog.Log("noAccel=" + noAccel + " doAccel=" + doAccel, null);
                 LogValue("mTimeoutMissedFlag", MissedFlagTimer);
-                global::b.AppLog.a(string.Format("mSkierInputThrottle={0,16:X} mSkierInputSteer={1,16:X}", BitConverter.DoubleToInt64Bits(mThrottleInput), BitConverter.DoubleToInt64Bits(mSteerInput)), null);
+                global::b.AppLog.Log(string.Format("mSkierInputThrottle={0,16:X} mSkierInputSteer={1,16:X}", BitConverter.DoubleToInt64Bits(mThrottleInput), BitConverter.DoubleToInt64Bits(mSteerInput)), null);
             }
 
             var modificationSteerValue = CarveSmoothing;
@@ -893,7 +893,7 @@ namespace SkiRacing
 
             if (DebugLogging)
             {
-                global::b.AppLog.a(string.Format("mAccelerateCarveFactor={0,16:X} mSteer={1,16:X}", BitConverter.DoubleToInt64Bits(CarveFactor), BitConverter.DoubleToInt64Bits(SteerAcceleration)), null);
+                global::b.AppLog.Log(string.Format("mAccelerateCarveFactor={0,16:X} mSteer={1,16:X}", BitConverter.DoubleToInt64Bits(CarveFactor), BitConverter.DoubleToInt64Bits(SteerAcceleration)), null);
             }
 
             if (base.E() == 1.0f)
@@ -1229,12 +1229,12 @@ namespace SkiRacing
 
         private static void LogValue(string label, float value)
         {
-            global::b.AppLog.a(string.Format(label + "={0,16:X}", BitConverter.DoubleToInt64Bits(value)), null);
+            global::b.AppLog.Log(string.Format(label + "={0,16:X}", BitConverter.DoubleToInt64Bits(value)), null);
         }
 
         private static void LogVector(string label, PositionSample value)
         {
-            global::b.AppLog.a(string.Format(label + " X={0,16:X} Y={1,16:X} Z={2,16:X}",
+            global::b.AppLog.Log(string.Format(label + " X={0,16:X} Y={1,16:X} Z={2,16:X}",
                                              BitConverter.DoubleToInt64Bits(value.oG),
                                              BitConverter.DoubleToInt64Bits(value.og),
                                              BitConverter.DoubleToInt64Bits(value.oH)), null);

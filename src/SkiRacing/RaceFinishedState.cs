@@ -206,7 +206,7 @@ namespace SkiRacing
 				canvas.M();
 			}
 			this.rankRows.Clear();
-			System.Int32 num = (global::b.AppLog.d() != MagicPlatform.MOBILE) ? entries.Count : System.Math.Min(entries.Count, 9);
+			System.Int32 num = (global::b.AppLog.GetPlatform() != MagicPlatform.MOBILE) ? entries.Count : System.Math.Min(entries.Count, 9);
 			System.Single? num2 = this.CanvasRank.j();
 			for (System.Int32 i = 1; i < num; i++)
 			{

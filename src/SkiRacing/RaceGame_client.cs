@@ -27,25 +27,25 @@ namespace SkiRacing
             
             if (validateThisResult.GameId != Skier.PlayerSkier.BF.FinalTime)
             {
-                AppLog.a("validation failed, final time does not match");
+                AppLog.Log("validation failed, final time does not match");
                 validResult = false;
             }
 
             if (Skier.AccumulatedTime > TimeLimit)
             {
-                AppLog.a("validation failed, final time is wrong");
+                AppLog.Log("validation failed, final time is wrong");
                 validResult = false;
             }
 
             if (Skier.PlayerSkier.BD == PlayerController.SkierStatus.CRASHING)
             {
-                AppLog.a("validation failed, skier crashed");
+                AppLog.Log("validation failed, skier crashed");
                 validResult = false;
             }
 
             if (Skier.PlayerSkier.IsStopped())
             {
-                AppLog.a("skier missed flag, validation done");
+                AppLog.Log("skier missed flag, validation done");
                 validResult = false;
             }
             
@@ -57,7 +57,7 @@ namespace SkiRacing
             }
             else
             {
-                AppLog.a("validation succeeded");
+                AppLog.Log("validation succeeded");
             }
 
             if (SF)
@@ -83,7 +83,7 @@ namespace SkiRacing
 
             Sf++;
 
-            AppLog.a("sending setcheckedgame " + validResult);
+            AppLog.Log("sending setcheckedgame " + validResult);
 
             State.GetState<StateNetworkTransfer>().AddCommand(rgscdc);
             AddChild<StateNetworkTransfer>();
@@ -110,7 +110,7 @@ namespace SkiRacing
             }
             else
             {
-                AppLog.A("could not parse racedata '" + game.Comment + "', disqualifying");
+                AppLog.Error("could not parse racedata '" + game.Comment + "', disqualifying");
                 SI = Dy.SL;
             }
         }
@@ -131,7 +131,7 @@ namespace SkiRacing
 		    base.OnEnable2();
 		    
 		    a(0);
-            AppLog.a(LogCat.PHYSICS, "start loading track " + Sd);
+            AppLog.Log(LogCat.PHYSICS, "start loading track " + Sd);
 		    A(Sd, false);
 		    a("Physic" + Sd);
 		    GameObject skierRoot = GameObject.Find("SkierScene");
@@ -153,8 +153,8 @@ namespace SkiRacing
         {
             base.SendLogin();
 
-            AppLog.a("sending login");
-            State.GetState<StateNetworkTransfer>().AddCredentialsLogin(Sc, AppLog.B(SC));
+            AppLog.Log("sending login");
+            State.GetState<StateNetworkTransfer>().AddCredentialsLogin(Sc, AppLog.GetStringIdentifierChecksum(SC));
             AddChild<StateNetworkTransfer>();
         }
         
@@ -206,14 +206,14 @@ namespace SkiRacing
             AudioListener track = AppLog.SwitchAudioListener("Track", true);
             if (track == null)
             {
-                AppLog.A("EnableAudioListener: listener not found in Track.");
+                AppLog.Error("EnableAudioListener: listener not found in Track.");
             }
 
             GameObject trackGameObject = GameObject.Find("Track");
 
             if (trackGameObject == null)
             {
-                AppLog.A("track root is missing");
+                AppLog.Error("track root is missing");
 
                 return false;
             }

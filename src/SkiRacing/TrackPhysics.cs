@@ -54,7 +54,7 @@ namespace SkiRacing
             {
                 if (!Application.isEditor)
                 {
-                    AppLog.A("physic deserialization failed!");
+                    AppLog.Error("physic deserialization failed!");
                 }
 
                 CreateTrackPhysic();
@@ -114,7 +114,7 @@ namespace SkiRacing
 
         private void CreateTrackPhysic()
         {
-            double timeStartLoading = AppLog.E();
+            double timeStartLoading = AppLog.GetTime();
 
             Dictionary<string, List<GridData>> rawGridData = new Dictionary<string, List<GridData>>();
 
@@ -124,7 +124,7 @@ namespace SkiRacing
 
             if (trackPhysicsGameObject == null)
             {
-                AppLog.A("trackColl not found!");
+                AppLog.Error("trackColl not found!");
 
                 return;
             }
@@ -137,7 +137,7 @@ namespace SkiRacing
 
             if (rawGridTrack == null)
             {
-                AppLog.A("grid is emty!");
+                AppLog.Error("grid is emty!");
 
                 return;
             }
@@ -150,7 +150,7 @@ namespace SkiRacing
 
             if (obstaclePhysicsGameObject == null)
             {
-                AppLog.A("obstacleColl not found!");
+                AppLog.Error("obstacleColl not found!");
             }
             else
             {
@@ -162,41 +162,41 @@ namespace SkiRacing
 
                 if (rawGridObstacle == null)
                 {
-                    AppLog.A("grid is emty!");
+                    AppLog.Error("grid is emty!");
 
                     return;
                 }
 
                 rawGridData.Add(OBSTACLE_COLL_NAME, new List<GridData> { rawGridObstacle });
             }
-            double timePhysicsCreated = AppLog.E();
+            double timePhysicsCreated = AppLog.GetTime();
 
             if (Application.isEditor)
             {
                 SaveTrackPhysic(rawGridData);
             }
-            double timeSaved = AppLog.E();
+            double timeSaved = AppLog.GetTime();
 			
 			CreateFinalTrackPhysic(rawGridData);
 
-            AppLog.a(LogCat.PHYSICS, "Create Times: ");
+            AppLog.Log(LogCat.PHYSICS, "Create Times: ");
 
-            AppLog.a(LogCat.PHYSICS, "Create = " + (timePhysicsCreated - timeStartLoading));
+            AppLog.Log(LogCat.PHYSICS, "Create = " + (timePhysicsCreated - timeStartLoading));
 
             if (Application.isEditor)
             {
-                AppLog.a(LogCat.PHYSICS, "Save = " + (timeSaved - timePhysicsCreated));
+                AppLog.Log(LogCat.PHYSICS, "Save = " + (timeSaved - timePhysicsCreated));
             }
         }
 
         private bool LoadTrackPhysic()
         {
-            double timeStartLoading = AppLog.E();
+            double timeStartLoading = AppLog.GetTime();
             bool bSuccess = false;
 
             TextAsset asset = AssetBundleManager.FindAsset("Physic/" + m_map + "/" + trackPhysicsAssetName) as TextAsset;
 
-            double timePathLoaded = AppLog.E();
+            double timePathLoaded = AppLog.GetTime();
 
             if (asset != null)
             {
@@ -210,14 +210,14 @@ namespace SkiRacing
                     }
                     catch (Exception exc)
                     {
-                        AppLog.A(exc.Message);
+                        AppLog.Error(exc.Message);
                     }
                     ms.Close();
                 }
 
                 if (rawGridData != null && rawGridData.Count > 0)
                 {
-                    double timeTrackDeserialized = AppLog.E();
+                    double timeTrackDeserialized = AppLog.GetTime();
 
                     bSuccess = true;
 
@@ -225,15 +225,15 @@ namespace SkiRacing
 
                     CreateFinalTrackPhysic(rawGridData);
 
-                    double timePhysicsCreated = AppLog.E();
+                    double timePhysicsCreated = AppLog.GetTime();
 
-                    AppLog.a(LogCat.PHYSICS, "Load Times: ");
+                    AppLog.Log(LogCat.PHYSICS, "Load Times: ");
 
-                    AppLog.a(LogCat.PHYSICS, "GetAsset = " + (timePathLoaded - timeStartLoading));
+                    AppLog.Log(LogCat.PHYSICS, "GetAsset = " + (timePathLoaded - timeStartLoading));
 
-                    AppLog.a(LogCat.PHYSICS, "Deserialize = " + (timeTrackDeserialized - timePathLoaded));
+                    AppLog.Log(LogCat.PHYSICS, "Deserialize = " + (timeTrackDeserialized - timePathLoaded));
 
-                    AppLog.a(LogCat.PHYSICS, "CreateObject = " + (timePhysicsCreated - timeTrackDeserialized));
+                    AppLog.Log(LogCat.PHYSICS, "CreateObject = " + (timePhysicsCreated - timeTrackDeserialized));
                 }
                 else
                 {
@@ -269,7 +269,7 @@ namespace SkiRacing
                     }
                     catch (Exception exc)
                     {
-                        AppLog.A(exc.Message);
+                        AppLog.Error(exc.Message);
                     }
                 }
 

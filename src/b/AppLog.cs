@@ -32,34 +32,21 @@ namespace b
     public static void Log(LogCat cat, string message, UnityEngine.Object context = null) { Write("INFO", cat + ": " + message); }
     public static void Log(string message, UnityEngine.Object context = null) { Write("INFO", message); }
     public static void Info(LogCat cat, string message, UnityEngine.Object context = null) { Log(cat, message, context); }
-    public static void a(LogCat cat, string message, UnityEngine.Object context = null) { Log(cat, message, context); }
-    public static void a(string message, UnityEngine.Object context = null) { Log(message, context); }
 
     public static void Warning(string message) { Write("WARNING", message); }
     public static void Warning(LogCat cat, string message, UnityEngine.Object context = null) { Write("WARNING", cat + ": " + message); }
-    public static void warning(LogCat cat, string message) { Warning(cat, message); }
     public static void Warn(string message, UnityEngine.Object context) { Warning(message); }
-    public static void notice(string message) { Warning(message); }
-    public static void notice(LogCat cat, string message) { Warning(cat, message); }
-    public static void B(string message, UnityEngine.Object context) { Warning(message); }
-    public static void B(LogCat cat, string message, UnityEngine.Object context) { Warning(cat, message); }
-    public static void e(string message) { Warning(message); }
 
     public static void Error(string message, UnityEngine.Object context = null) { Write("ERROR", message); }
     public static void Error(string message, Exception ex, UnityEngine.Object context = null) { Write("ERROR", message + ": " + ex); }
     public static void LogError(string message, UnityEngine.Object context) { Error(message, context); }
-    public static void Print(LogCat cat, string message, UnityEngine.Object context) { Error(cat + ": " + message, context); }
-    public static void A(string message, UnityEngine.Object context = null) { Error(message, context); }
-    public static void A(string message, Exception ex, UnityEngine.Object context = null) { Error(message, ex, context); }
     public static void Error(LogCat cat, string message, UnityEngine.Object context = null) { Error(cat + ": " + message, context); }
     public static void Error(LogCat cat, string message, Exception ex, UnityEngine.Object context) { Error(cat + ": " + message, ex, context); }
 
     /// <summary>Logs that the application can't go on.</summary>
     public static void Fatal() { Error("fatal error"); }
 
-    public static void Assert(bool condition, string message = null) { A(condition, message); }
-
-    public static void A(bool condition, string message = null)
+    public static void Assert(bool condition, string message = null)
     {
       if (!condition)
         Error("Assertion failed" + (message == null ? "" : ": " + message));
@@ -107,8 +94,6 @@ namespace b
       return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text ?? string.Empty))).ToLowerInvariant();
     }
 
-    public static string B(string text) { return GetStringIdentifierChecksum(text); }
-
     /// <summary>Colour of the hue (degrees), saturation and value.</summary>
     public static Color HsvToColor(float hue, float saturation, float value)
     {
@@ -124,22 +109,15 @@ namespace b
     // time
 
     /// <summary>Real time in seconds since the start.</summary>
-    public static float E()
-    {
-      return (float)clock.Elapsed.TotalSeconds;
-    }
-
     public static float GetTime()
     {
-      return E();
+      return (float)clock.Elapsed.TotalSeconds;
     }
 
     // platform
 
     public static MagicPlatform GetPlatform() { return MagicPlatform.DESKTOP; }
-    public static MagicPlatform d() { return GetPlatform(); }
     public static MagicBuildTarget GetBuildTarget() { return MagicBuildTarget.StandaloneLinux; }
-    public static MagicBuildTarget B() { return GetBuildTarget(); }
     public static string GetCountry() { return RegionInfo.CurrentRegion.TwoLetterISORegionName; }
     public static string GetDataPath() { return Application.dataPath; }
 

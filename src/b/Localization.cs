@@ -31,7 +31,7 @@ namespace b
       var asset = variables.TryGetValue("language", out language) ? Resources.Load("Localization/" + language) as TextAsset : null;
       if (asset == null)
       {
-        AppLog.A("Localization: no texts for language " + language);
+        AppLog.Error("Localization: no texts for language " + language);
         return;
       }
       foreach (var line in asset.text.Split('\n'))

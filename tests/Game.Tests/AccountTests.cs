@@ -30,13 +30,13 @@ public class AccountTests : IDisposable
 
   void Register(string nick)
   {
-    server.Handle("command=register&nick=" + nick + "&pass=" + b.AppLog.B("secret1") + "&email=" + nick + "@mail.example&firstname=" + nick
+    server.Handle("command=register&nick=" + nick + "&pass=" + b.AppLog.GetStringIdentifierChecksum("secret1") + "&email=" + nick + "@mail.example&firstname=" + nick
       + "&lastname=Smith&birthday=1990-05-12&fk_country=2&street=Ring \\38 Co\\59 1\\61A&streetnumber=7&place=Vienna&zipcode=1010&male=0");
   }
 
   string ServerData(string nick, string command)
   {
-    return server.Handle("command=authorize&nickname=" + nick + "&password=" + b.AppLog.B("secret1") + "&sessionid=0\ncommand=" + command);
+    return server.Handle("command=authorize&nickname=" + nick + "&password=" + b.AppLog.GetStringIdentifierChecksum("secret1") + "&sessionid=0\ncommand=" + command);
   }
 
   static string[] LogIn(string nick, string password)

@@ -23,7 +23,7 @@ public class CheckerTests : RaceScene
   public CheckerTests()
   {
     foreach (string nick in new[] { "alice", "bob", "checker" })
-      server.Handle("command=register&nick=" + nick + "&pass=" + b.AppLog.B(nick + "1"));
+      server.Handle("command=register&nick=" + nick + "&pass=" + b.AppLog.GetStringIdentifierChecksum(nick + "1"));
   }
 
   public override void Dispose()
@@ -42,7 +42,7 @@ public class CheckerTests : RaceScene
   string Send(string nick, Network.Command command)
   {
     string line = "command=" + command.GetCommandName() + string.Concat(command.GetParameterNames().Select((name, i) => "&" + name + "=" + command.GetParameterValues()[i].Replace("=", "\\61")));
-    return server.Handle("command=authorize&nickname=" + nick + "&password=" + b.AppLog.B(nick + "1") + "&sessionid=0\n" + line).Split('\n')[1];
+    return server.Handle("command=authorize&nickname=" + nick + "&password=" + b.AppLog.GetStringIdentifierChecksum(nick + "1") + "&sessionid=0\n" + line).Split('\n')[1];
   }
 
   /// <summary>A qualifying run of the player on the game that newgame opened, tucked down to the finish, sent with

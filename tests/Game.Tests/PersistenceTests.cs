@@ -24,7 +24,7 @@ public class PersistenceTests
 
 		// twenty seconds on in the scheduler's own time
 		var time = (ScheduledActionQueue<double>)typeof(Scheduler).GetField("mTimeQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(scheduler);
-		time.Update(b.AppLog.E() + 20.0);
+		time.Update(b.AppLog.GetTime() + 20.0);
 		Assert.Equal(new[] { "overdue", "repeat 0", "now", "later", "repeat 1" }, ran);
 
 		scheduler.Clear();

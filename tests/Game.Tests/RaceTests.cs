@@ -217,8 +217,8 @@ public class RaceTests : RaceScene
   [Fact]
   public void RaceOptionsAreKeptPerTrackAndWeatherAndUploadedAsTheStartMenuClosesWhenLoggedIn()
   {
-    server.Handle("command=register&nick=alice&pass=" + b.AppLog.B("secret1") + "&email=a@mail.example&firstname=Alice&lastname=Smith&fk_country=1&male=0");
-    State.GetState<ProfileController>().SelectOrAddProfile("alice", b.AppLog.B("secret1"));
+    server.Handle("command=register&nick=alice&pass=" + b.AppLog.GetStringIdentifierChecksum("secret1") + "&email=a@mail.example&firstname=Alice&lastname=Smith&fk_country=1&male=0");
+    State.GetState<ProfileController>().SelectOrAddProfile("alice", b.AppLog.GetStringIdentifierChecksum("secret1"));
     bool backToMenu = false;
     race.ChildAddedCallback = () => backToMenu = true;
     Open(RaceType.TRAINING);
@@ -237,7 +237,7 @@ public class RaceTests : RaceScene
     for (int i = 0; i < 100 && !backToMenu; i++)
       Wait(0.1);
     Assert.True(backToMenu);
-    string properties = server.Handle("command=authorize&nickname=alice&password=" + b.AppLog.B("secret1") + "&sessionid=0\ncommand=getproperty");
+    string properties = server.Handle("command=authorize&nickname=alice&password=" + b.AppLog.GetStringIdentifierChecksum("secret1") + "&sessionid=0\ncommand=getproperty");
     Assert.Contains("(appearance,", properties);
     Assert.Contains("(controls,", properties);
   }
@@ -341,13 +341,13 @@ public class RaceTests : RaceScene
 
   void LogIn(string nick)
   {
-    server.Handle("command=register&nick=" + nick + "&pass=" + b.AppLog.B("secret1") + "&email=" + nick + "@mail.example&firstname=A&lastname=B&fk_country=1&male=0");
-    State.GetState<ProfileController>().SelectOrAddProfile(nick, b.AppLog.B("secret1"));
+    server.Handle("command=register&nick=" + nick + "&pass=" + b.AppLog.GetStringIdentifierChecksum("secret1") + "&email=" + nick + "@mail.example&firstname=A&lastname=B&fk_country=1&male=0");
+    State.GetState<ProfileController>().SelectOrAddProfile(nick, b.AppLog.GetStringIdentifierChecksum("secret1"));
   }
 
   string ServerAnswer(string nick, string commands)
   {
-    return server.Handle("command=authorize&nickname=" + nick + "&password=" + b.AppLog.B("secret1") + "&sessionid=0\n" + commands);
+    return server.Handle("command=authorize&nickname=" + nick + "&password=" + b.AppLog.GetStringIdentifierChecksum("secret1") + "&sessionid=0\n" + commands);
   }
 
   /// <summary>Runs frames at the player's pace until the condition holds (the network answers in real time).</summary>
@@ -374,7 +374,7 @@ public class RaceTests : RaceScene
       WaitFor(() => State.GetState<RacePlayState>().IsOpen());
     });
     Assert.Contains("command=login&nick=alice&password=***", log);
-    Assert.DoesNotContain(b.AppLog.B("secret1"), log);
+    Assert.DoesNotContain(b.AppLog.GetStringIdentifierChecksum("secret1"), log);
     Assert.Single(race.CurrentTrack().Skiers);
     RunToTheFinish(KeyCode.UpArrow);
     string finished = Finished();

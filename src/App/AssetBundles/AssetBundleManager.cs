@@ -128,7 +128,7 @@ namespace App.AssetBundles
 		public void QueuePostLoadingAction(State state, string scene, AdTextureBinding postLoadingAction, Action doneAction, Action errorAction)
 		{
 			m_LoadingDone = false;
-			AppLog.a(
+			AppLog.Log(
 				LogCat.STREAMING,
 				"State '" + state + "' scheduled PostLoadingAction " + scene,
 				null
@@ -247,7 +247,7 @@ namespace App.AssetBundles
 				BundleEntry entry;
 				if (!mEntries.TryGetValue(bundleId, out entry))
 				{
-					AppLog.A(false);
+					AppLog.Assert(false);
 					continue;
 				}
 
@@ -320,7 +320,7 @@ namespace App.AssetBundles
 			else
 			{
 				// scene is not associated to any bundle
-				AppLog.B(LogCat.STREAMING, "LoadScene, sceneId '" + sceneName + "' not configured, check packages.xml / bundles.xml", null);
+				AppLog.Warning(LogCat.STREAMING, "LoadScene, sceneId '" + sceneName + "' not configured, check packages.xml / bundles.xml", null);
 				sceneToLoad = new XmlAppSceneImport
 				{
 					ResourcePath = sceneName,
@@ -395,7 +395,7 @@ namespace App.AssetBundles
 			var sceneEntry = entry as SceneBundleEntry;
 			if (sceneEntry == null)
 			{
-				AppLog.A("StopLoadingScene(" + state.GetType().Name + "," + sceneName + "): SceneBundleEntry expected");
+				AppLog.Error("StopLoadingScene(" + state.GetType().Name + "," + sceneName + "): SceneBundleEntry expected");
 				return;
 			}
 
@@ -451,7 +451,7 @@ namespace App.AssetBundles
 			BundleEntry entry;
 			if (!mEntries.TryGetValue(bundleId, out entry))
 			{
-				AppLog.B(LogCat.STREAMING, "UnloadBundle(" + bundleId + "): asset bundle not loaded", null);
+				AppLog.Warning(LogCat.STREAMING, "UnloadBundle(" + bundleId + "): asset bundle not loaded", null);
 				return;
 			}
 
@@ -475,7 +475,7 @@ namespace App.AssetBundles
 			double millisecondsSinceDownloadStarted = 0;
 			if (AppLog.kc) millisecondsSinceDownloadStarted = ConfigProject.Get<XmlProjectSectionApplication>().GsSimulateLoadDelay;
 
-			double passedTime = AppLog.E() - entry.DownloadStart;
+			double passedTime = AppLog.GetTime() - entry.DownloadStart;
 
 			if (entry.IsSimulated)
 			{
@@ -483,8 +483,8 @@ namespace App.AssetBundles
 				{
 					entry.State = BundleState.Downloaded;
 
-					passedTime = AppLog.E() - entry.DownloadStart;
-					AppLog.a(LogCat.STREAMING, "assetbundle " + entry.Name + " pseudo-downloaded in " + passedTime.ToString("0.000") + "s", null);
+					passedTime = AppLog.GetTime() - entry.DownloadStart;
+					AppLog.Log(LogCat.STREAMING, "assetbundle " + entry.Name + " pseudo-downloaded in " + passedTime.ToString("0.000") + "s", null);
 				}
 				return;
 			}
@@ -493,7 +493,7 @@ namespace App.AssetBundles
 			bool ok = true;
 			if (entry.Download.error != null)
 			{
-				AppLog.a(LogCat.STREAMING, "AssetBundleManager: could not download asset " + entry.Name + ", version=" + entry.Version + ": " + entry.Download.error + " (url=" + path + ")", null);
+				AppLog.Log(LogCat.STREAMING, "AssetBundleManager: could not download asset " + entry.Name + ", version=" + entry.Version + ": " + entry.Download.error + " (url=" + path + ")", null);
 				entry.Download = null;
 				ok = false;
 			}
@@ -513,15 +513,15 @@ namespace App.AssetBundles
 						string[] content = GetBundleContent(entry.Name, false);
 						if (content == null)
 						{
-							AppLog.a(LogCat.STREAMING, "AssetBundleManager: could not download asset " + entry.Name + ", version=" + entry.Version + ": empty bundle (download may failed)", null);
+							AppLog.Log(LogCat.STREAMING, "AssetBundleManager: could not download asset " + entry.Name + ", version=" + entry.Version + ": empty bundle (download may failed)", null);
 							ok = false;
 						}
 					}
 				if (ok)
 				{
 					entry.State = BundleState.Downloaded;
-					double downloadTime = AppLog.E() - entry.DownloadStart;
-					AppLog.a(LogCat.STREAMING, "assetbundle " + entry.Name + " downloaded in " + downloadTime.ToString("0.00") + "s from " + path, null);
+					double downloadTime = AppLog.GetTime() - entry.DownloadStart;
+					AppLog.Log(LogCat.STREAMING, "assetbundle " + entry.Name + " downloaded in " + downloadTime.ToString("0.00") + "s from " + path, null);
 				}
 				else
 				{
@@ -565,15 +565,15 @@ namespace App.AssetBundles
 
 				mPostLoadingActions.Clear();
 
-				m_EnableDownloadsAtFloat = AppLog.E();
+				m_EnableDownloadsAtFloat = AppLog.GetTime();
 				return;
 			}
 
-			double interval = AppLog.E();
-			AppLog.a(LogCat.STREAMING, "starting postloading action for State " + pendingAction.Owner, null);
+			double interval = AppLog.GetTime();
+			AppLog.Log(LogCat.STREAMING, "starting postloading action for State " + pendingAction.Owner, null);
 			pendingAction.IsDone = true;
 			bool ok = pendingAction.Condition();
-			AppLog.a(LogCat.STREAMING, "finished postloading action for State " + pendingAction.Owner + " in " + (AppLog.E() - interval).ToString("0.00") + "s", null);
+			AppLog.Log(LogCat.STREAMING, "finished postloading action for State " + pendingAction.Owner + " in " + (AppLog.GetTime() - interval).ToString("0.00") + "s", null);
 			if (ok)
 			{
 				pendingAction.CompleteCallback.Invoke();
@@ -615,7 +615,7 @@ namespace App.AssetBundles
 					if (m_ConcurrentDownloadCount - m_AssetsDownloaded <= 0) continue;
 					if (sceneLoad.IsAdditive && m_PendingAsyncScene) continue;
 
-					sceneLoad.StartTime = AppLog.E();
+					sceneLoad.StartTime = AppLog.GetTime();
 					if (entry.IsSimulated && !Application.isEditor) sceneLoad.SceneName = entry.Name + PrecachedSceneSuffix;
 					else sceneLoad.SceneName = sceneLoad.SceneImport.GetResourceId();
 
@@ -679,7 +679,7 @@ namespace App.AssetBundles
 				return null;
 			}
 
-			XmlAppBundle bundle = ConfigApp.Get<XmlAppSectionBundles>().GetBundle(AppLog.B(), bundleId);
+			XmlAppBundle bundle = ConfigApp.Get<XmlAppSectionBundles>().GetBundle(AppLog.GetBuildTarget(), bundleId);
 			var assetBundle = bundle as XmlAppAssetBundle;
 			if (assetBundle == null)
 			{
@@ -710,7 +710,7 @@ namespace App.AssetBundles
 				index = baseUrl.LastIndexOf('/');
 				if (index < 0)
 				{
-					AppLog.A("could not parse Application.absoluteURL");
+					AppLog.Error("could not parse Application.absoluteURL");
 					baseUrl = string.Empty;
 				}
 				else
@@ -735,8 +735,8 @@ namespace App.AssetBundles
 			if (Application.isEditor)
 			{
 				XmlAppSectionPackages sectionPackages = ConfigApp.Get<XmlAppSectionPackages>();
-				XmlAppPackage package = sectionPackages.GetPackageTemplate(AppLog.B(), State.GetState<GameInfoState>().B());
-				return package.Bundles.Any(bundle => bundle.Id.Equals(bundleId) && bundle.GetDeployType(AppLog.B()) == XmlAppBundleImport.DeployType.PRECACHED);
+				XmlAppPackage package = sectionPackages.GetPackageTemplate(AppLog.GetBuildTarget(), State.GetState<GameInfoState>().B());
+				return package.Bundles.Any(bundle => bundle.Id.Equals(bundleId) && bundle.GetDeployType(AppLog.GetBuildTarget()) == XmlAppBundleImport.DeployType.PRECACHED);
 			}
 
 			if (LoadPrecachedBundles == null || !LoadPrecachedBundles.AssetBundles.Contains(bundleId)) return false;
@@ -758,14 +758,14 @@ namespace App.AssetBundles
 			XmlAppPackage package = State.GetState<GameInfoState>().iX;
 			if (package == null)
 			{
-				AppLog.B(LogCat.STREAMING, "GetSceneBundle: package " + State.GetState<GameInfoState>().B() + " not configured", null);
+				AppLog.Warning(LogCat.STREAMING, "GetSceneBundle: package " + State.GetState<GameInfoState>().B() + " not configured", null);
 				return false;
 			}
 
 			XmlAppSectionBundles sectionBundles = ConfigApp.Get<XmlAppSectionBundles>();
 			sceneBundle = sectionBundles.Bundles.OfType<XmlAppSceneBundle>()
 				.SelectMany(bundle => package.Bundles, (bundle, bundleImport) => new Pair<XmlAppSceneBundle, XmlAppBundleImport>(bundle, bundleImport))
-				.Where(pair => pair.A().Id.Equals(pair.a().Id) && pair.A().IsPlatformSupported(AppLog.B()) && pair.A().Scenes.Any(sc => sc.GetSceneId().Equals(sceneName)))
+				.Where(pair => pair.A().Id.Equals(pair.a().Id) && pair.A().IsPlatformSupported(AppLog.GetBuildTarget()) && pair.A().Scenes.Any(sc => sc.GetSceneId().Equals(sceneName)))
 				.Select(pair => pair.A())
 				.FirstOrDefault();
 			return sceneBundle != null;
@@ -796,7 +796,7 @@ namespace App.AssetBundles
 					return;
 				}
 			}
-			entry.RequestTime = AppLog.E();
+			entry.RequestTime = AppLog.GetTime();
 			entry.Requests.Add(request);
 		}
 
@@ -819,7 +819,7 @@ namespace App.AssetBundles
 					return;
 				}
 			}
-			entry.RequestTime = AppLog.E();
+			entry.RequestTime = AppLog.GetTime();
 			entry.Requests.Add(request);
 		}
 
@@ -909,8 +909,8 @@ namespace App.AssetBundles
 		{
 			if (!sceneLoad.IsAdditive) m_PendingAsyncScene = false;
 			m_ConcurrentDownloadCount++;
-			double loadTime = AppLog.E() - sceneLoad.StartTime;
-			AppLog.a(LogCat.STREAMING, "scene " + sceneLoad.SceneImport.GetResourceId() + " loaded in " + loadTime.ToString("0.000") + "s", null);
+			double loadTime = AppLog.GetTime() - sceneLoad.StartTime;
+			AppLog.Log(LogCat.STREAMING, "scene " + sceneLoad.SceneImport.GetResourceId() + " loaded in " + loadTime.ToString("0.000") + "s", null);
 			sceneLoad.IsDone = true;
 		}
 
@@ -921,7 +921,7 @@ namespace App.AssetBundles
 			if (sceneLoad.Operation == null)
 			{
 				sceneLoad.IsDone = true;
-				AppLog.a(LogCat.STREAMING, "Application.LoadLevel[Additive]Async failed", null);
+				AppLog.Log(LogCat.STREAMING, "Application.LoadLevel[Additive]Async failed", null);
 				done.Add(sceneLoad.CancelCallback);
 				if (!sceneLoad.IsAdditive) m_PendingAsyncScene = false;
 			}
@@ -929,22 +929,22 @@ namespace App.AssetBundles
 			{
 				sceneLoad.IsAsyncStarted = true;
 				m_ConcurrentDownloadCount--;
-				AppLog.a(LogCat.STREAMING, "starting async loading of scene '" + sceneLoad.SceneName + "'", null);
+				AppLog.Log(LogCat.STREAMING, "starting async loading of scene '" + sceneLoad.SceneName + "'", null);
 			}
 		}
 
 
 		private bool __StartDownloadImp(BundleEntry entry)
 		{
-			entry.DownloadStart = AppLog.E();
+			entry.DownloadStart = AppLog.GetTime();
 			entry.State = BundleState.Downloading;
 			if (entry.IsSimulated)
 			{
-				AppLog.a(LogCat.STREAMING, "starting to pseudo-download " + entry.Name, null);
+				AppLog.Log(LogCat.STREAMING, "starting to pseudo-download " + entry.Name, null);
 			}
 			else
 			{
-				AppLog.a(LogCat.STREAMING, "starting to download " + entry.Url + ", version=" + entry.Version, null);
+				AppLog.Log(LogCat.STREAMING, "starting to download " + entry.Url + ", version=" + entry.Version, null);
 				if (entry.Version < 0)
 				{
 					entry.Download = new WWW(entry.Url);
@@ -992,12 +992,12 @@ namespace App.AssetBundles
 		{
 			scene.IsAsyncStarted = true;
 			m_ConcurrentDownloadCount--;
-			double startTime = AppLog.E();
+			double startTime = AppLog.GetTime();
 			if (scene.IsAdditive) Application.LoadLevelAdditive(scene.SceneName);
 			else Application.LoadLevel(scene.SceneName);
-			double delta = AppLog.E() - startTime;
+			double delta = AppLog.GetTime() - startTime;
 
-			AppLog.a(LogCat.STREAMING, "State '" + scene.Owner + "' requested scene '" + scene.SceneName + "', loaded from AssetDatabase or Assets/Resources (blocking) in " + delta.ToString("0.000") + "s", null);
+			AppLog.Log(LogCat.STREAMING, "State '" + scene.Owner + "' requested scene '" + scene.SceneName + "', loaded from AssetDatabase or Assets/Resources (blocking) in " + delta.ToString("0.000") + "s", null);
 			CoroutineRunner.A(() => __SceneLoadingPostprocess(scene), 1);
 		}
 

@@ -171,7 +171,7 @@ namespace Client.Screens
             string text = (ControlNode.f().A() != LoadingPhase.POSTACTIONS) ? loadingTitle : preparingTitle;
             LabelTitel.SetText(text.PadRight(num6 + text.Length, '.'));
             ImageLoading.Width = ImageBackground.H().width * num5;
-            ImageLoading.st = ((!flag || AppLog.d() != MagicPlatform.MOBILE) && ImageLoading.H().width > 0f);
+            ImageLoading.st = ((!flag || AppLog.GetPlatform() != MagicPlatform.MOBILE) && ImageLoading.H().width > 0f);
         }
 
         private void OnCancelClicked(Button k)

@@ -137,18 +137,18 @@ namespace Client.Screens {
                 }
                 raceData = (RaceData) model.Deserialize(source, raceData, typeof (T));
             } catch (Exception ex) {
-                AppLog.B(ex.Message, null);
+                AppLog.Warn(ex.Message, null);
                 return default(T);
             }
             T t = raceData as T;
             if (t == null) {
-                AppLog.B("CreateFromModel failed.", null);
+                AppLog.Warn("CreateFromModel failed.", null);
                 return default(T);
             }
             if (raceData.Version >= 1) {
                 return t;
             }
-            AppLog.B("CreateFromModel wrong version: " + raceData.Version, null);
+            AppLog.Warn("CreateFromModel wrong version: " + raceData.Version, null);
             return default(T);
         }
 
@@ -170,9 +170,9 @@ namespace Client.Screens {
                     return result;
                 }
             } catch (Exception ex) {
-                AppLog.A("RaceData.CreateSerializedString failed:", ex, null);
+                AppLog.Error("RaceData.CreateSerializedString failed:", ex, null);
                 if (ex.InnerException != null) {
-                    AppLog.A("InnerException:\n" + ex.InnerException.Message, null);
+                    AppLog.Error("InnerException:\n" + ex.InnerException.Message, null);
                 }
             }
             return string.Empty;

@@ -50,14 +50,14 @@ namespace Client.Screens
             {
                 if (transfer.HasRegisterCommand() || transfer.GetCommand<SetRegisterDataRequest>() != null)
                 {
-                    State.GetState<StateNetworkTransfer>().AddCredentialsLogin(((TextControl)this.TextInputNickname).Caption, AppLog.B(((TextControl)this.TextInputPassword).Caption));
+                    State.GetState<StateNetworkTransfer>().AddCredentialsLogin(((TextControl)this.TextInputNickname).Caption, AppLog.GetStringIdentifierChecksum(((TextControl)this.TextInputPassword).Caption));
                     this.AddChild<StateNetworkTransfer>();
                     return;
                 }
                 if (transfer.IsCommandQueueEmpty())
                 {
                     credentials = State.GetState<StateNetworkTransfer>().GetTransfer();
-                    AppLog.A(transfer.GetIsDone() || credentials != null);
+                    AppLog.Assert(transfer.GetIsDone() || credentials != null);
                     if (!transfer.GetIsDone() && credentials != null)
                     {
                         currentProfile = State.GetState<ProfileController>().Config();
@@ -108,7 +108,7 @@ namespace Client.Screens
                     Image image2 = controlById.GetControlById<Image>("ImageDeclined");
                     Button button = controlById.GetControlById<Button>("ButtonInfo");
                     Text text = controlById.GetControlById<Text>("TextInfo");
-                    AppLog.A((image != null) && (image2 != null) && (button != null) && (text != null));
+                    AppLog.Assert((image != null) && (image2 != null) && (button != null) && (text != null));
                     image.st = item;
                     image2.st = !item;
                     button.sh = new Action<Button>(this.OnInfoClicked);
@@ -168,7 +168,7 @@ namespace Client.Screens
             Canvas canvas = button.g() as Canvas;
             Image image = button.g().GetControlById<Image>("ImageAccepted");
             Image image2 = button.g().GetControlById<Image>("ImageDeclined");
-            AppLog.A((canvas != null) && (image != null) && (image2 != null));
+            AppLog.Assert((canvas != null) && (image != null) && (image2 != null));
             image.st = !image.st;
             image2.st = !image2.st;
             int num = Convert.ToInt32(canvas.f().Replace("CanvasInfo", string.Empty));

@@ -55,7 +55,7 @@ namespace Client.Screens {
             Magic.Game.Common.User.XmlUserConfig userConfig = State.GetState<UserConfigState>().Config();
             RegisterData registerData = new RegisterData() {
                 Nick = ((TextControl)this.TextInputNickname).Caption,
-                Password = AppLog.B(((TextControl)this.TextInputPassword).Caption),
+                Password = AppLog.GetStringIdentifierChecksum(((TextControl)this.TextInputPassword).Caption),
                 Email = ((TextControl)this.TextInputEmail).Caption,
                 FirstName = ((TextControl)this.TextInputName).Caption,
                 LastName = ((TextControl)this.TextInputLastName).Caption,

@@ -206,7 +206,7 @@ namespace Magic.Gui.Unity.Controls
                 }
                 if (this.cam == null)
                 {
-                    AppLog.Print(LogCat.GUI, "Failed to get camera '" + targetCamera + "' for canvas '" + this.getId() + "'", null);
+                    AppLog.Error(LogCat.GUI, "Failed to get camera '" + targetCamera + "' for canvas '" + this.getId() + "'", null);
                 }
             }
         }
@@ -405,7 +405,7 @@ namespace Magic.Gui.Unity.Controls
                 this.enterButton = this.getGui().GetControlById<Button>(this.enterState);
                 if (this.enterButton == null)
                 {
-                    AppLog.Print(LogCat.GUI, String.Format("Failed to set '{0}' as button enter for canvas '{1}'", this.enterState, this.getId()), null);
+                    AppLog.Error(LogCat.GUI, String.Format("Failed to set '{0}' as button enter for canvas '{1}'", this.enterState, this.getId()), null);
                 }
                 this.enterState = string.Empty;
 
@@ -416,7 +416,7 @@ namespace Magic.Gui.Unity.Controls
                 this.exitButton = this.getGui().GetControlById<Button>(this.exitState);
                 if (this.exitButton == null)
                 {
-                    AppLog.Print(LogCat.GUI, String.Format("Failed to set '{0}' as button esc for canvas '{1}'", this.exitState, this.getId()), null);
+                    AppLog.Error(LogCat.GUI, String.Format("Failed to set '{0}' as button esc for canvas '{1}'", this.exitState, this.getId()), null);
                 }
                 this.exitState = string.Empty;
             }

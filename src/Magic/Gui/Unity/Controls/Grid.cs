@@ -87,7 +87,7 @@ namespace Magic.Gui.Unity.Controls
                 base.AddChild(gridRow);
             }
             else
-                AppLog.warning(LogCat.GUI, string.Format("'{0}' needs to be a GridRow to be able to be added to a Grid ('{1}')", c.id, id));
+                AppLog.Warning(LogCat.GUI, string.Format("'{0}' needs to be a GridRow to be able to be added to a Grid ('{1}')", c.id, id));
         }
         protected override void Layout(float width, float height)
         {

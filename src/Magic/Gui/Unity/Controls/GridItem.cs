@@ -26,13 +26,13 @@ namespace Magic.Gui.Unity.Controls
             var row = parent as GridRow;
             if (row == null)
             {
-                AppLog.warning(LogCat.GUI, "GridItem needs a GridRow as parent ('" + id + "')");
+                AppLog.Warning(LogCat.GUI, "GridItem needs a GridRow as parent ('" + id + "')");
                 return;
             }
             var grid = row.parent as Grid;
             if (grid == null)
             {
-                AppLog.warning(LogCat.GUI, "GridItem: failed to get according Grid ('" + id + "')");
+                AppLog.Warning(LogCat.GUI, "GridItem: failed to get according Grid ('" + id + "')");
                 return;
             }
             rect.x = PreviousItem != null ? PreviousItem.rect.x + PreviousItem.rect.width + grid.HorizontalGap : row.rect.x;
@@ -57,7 +57,7 @@ namespace Magic.Gui.Unity.Controls
             }
             else
 	    {
-	        AppLog.warning(LogCat.GUI, "GridRow: width and height attributes have to be set for '" + id + "'");
+	        AppLog.Warning(LogCat.GUI, "GridRow: width and height attributes have to be set for '" + id + "'");
 	    }
         }
 

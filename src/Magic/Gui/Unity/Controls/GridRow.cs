@@ -31,20 +31,20 @@ namespace Magic.Gui.Unity.Controls
                     Control control = PreviousRow.controls[controls.Count - 1];
                     if (control != null && (gridItem.fixedWidth != control.fixedWidth || gridItem.widthPercent != control.widthPercent))
                     {
-                        AppLog.notice(string.Format("GridItems in the same column need to have the same width ('{0}' and '{1}')", control.id, gridItem.id));
+                        AppLog.Warning(string.Format("GridItems in the same column need to have the same width ('{0}' and '{1}')", control.id, gridItem.id));
                         gridItem.fixedWidth = control.fixedWidth;
                         gridItem.setWidth(control.widthPercent);
                     }
                 }
                 if (!gridItem.fixedHeight || gridItem.heightPercent != 100)
                 {
-                    AppLog.notice(LogCat.GUI, string.Format("GridItem-height has to be 100% ('{0}')", gridItem.id));
+                    AppLog.Warning(LogCat.GUI, string.Format("GridItem-height has to be 100% ('{0}')", gridItem.id));
                     gridItem.fixedHeight = true;
                     gridItem.setHeight(100);
                 }
             }
             else
-                AppLog.warning(LogCat.GUI, string.Format("'{0}' needs to be a GridItem to be able to be added to a GridRow ('{1}')", c.id, id));
+                AppLog.Warning(LogCat.GUI, string.Format("'{0}' needs to be a GridItem to be able to be added to a GridRow ('{1}')", c.id, id));
         }
 
         protected override void Layout(float width, float height)
@@ -52,7 +52,7 @@ namespace Magic.Gui.Unity.Controls
             var grid = parent as Grid;
             if (grid == null)
             {
-                AppLog.warning(LogCat.GUI, "GridRow needs a Grid as parent ('" + id + "')");
+                AppLog.Warning(LogCat.GUI, "GridRow needs a Grid as parent ('" + id + "')");
                 return;
             }
             rect.x = grid.rect.x;
@@ -76,7 +76,7 @@ namespace Magic.Gui.Unity.Controls
             }
             else
 	    {
-	        AppLog.warning(LogCat.GUI, "GridRow: width and height attributes have to be set for '" + id + "'");
+	        AppLog.Warning(LogCat.GUI, "GridRow: width and height attributes have to be set for '" + id + "'");
 	    }
         }
 

@@ -39,7 +39,7 @@ namespace Magic.Gui.Unity.Controls
             styleThumb = GuiHelper.GetStyle(!IsHorizontal ? "verticalsliderthumb" : "horizontalsliderthumb");
             if (st == null || styleThumb == null)
             {
-                AppLog.warning(LogCat.GUI, "Slider: failed to get styles");
+                AppLog.Warning(LogCat.GUI, "Slider: failed to get styles");
                 return;
             }
             var texThumb = GuiHelper.LoadTextureFromSource(thumbUp, parameters);

@@ -93,7 +93,7 @@ namespace Magic.Gui.Unity.Reader
 				var names = State.GetState<AssetBundleManager>().GetBundleContent(path, true);
 				if (names == null)
 				{
-					AppLog.e("GuiHelper.LoadFont: failed to get bundle content " + path);
+					AppLog.Warning("GuiHelper.LoadFont: failed to get bundle content " + path);
 				}
 				else
 				{
@@ -132,12 +132,12 @@ namespace Magic.Gui.Unity.Reader
 			if (availSize != -1)
 			{
 				if (availSize != fontSize)
-					AppLog.a(LogCat.GUI, string.Format("GuiHelper.LoadFont: failed to get target font size {0}, using {1} instead", fontSize, availSize), null);
+					AppLog.Log(LogCat.GUI, string.Format("GuiHelper.LoadFont: failed to get target font size {0}, using {1} instead", fontSize, availSize), null);
 				return AssetBundleManager.FindAsset("Fonts/" + fontFamily + availSize + styleString + ".ttf") as Font;
 			}
 
 			if (!AppLog.FontsMayBeMissing())
-				AppLog.A("GuiHelper.LoadFont: failed to load font (" + fontFamily + fontSize + ParseFontStyle(fontWeight, fontStyle) + ".ttf)", null);
+				AppLog.Error("GuiHelper.LoadFont: failed to load font (" + fontFamily + fontSize + ParseFontStyle(fontWeight, fontStyle) + ".ttf)", null);
 			return null;
 		}
 		private static List<FontAsset> _fonts;

@@ -75,7 +75,7 @@ namespace Magic.Gui.Unity.Reader
 					var page = Canvas.Create(app);
 					if (page == null)
 						throw new GuiReaderException("failed to create root control");
-					AppLog.a(LogCat.GUI, "Create " + page, null);
+					AppLog.Log(LogCat.GUI, "Create " + page, null);
 					AddChildren(page, app);
 
 					// cleanup
@@ -280,12 +280,12 @@ namespace Magic.Gui.Unity.Reader
 
 				if (created != null)
 				{
-					AppLog.a(LogCat.GUI, "Create " + created, null);
+					AppLog.Log(LogCat.GUI, "Create " + created, null);
 					parent.AddChild(created);
 					AddChildren(created, child);
 				}
 				else if (child.Name != "#comment")
-					AppLog.a(LogCat.GUI, "GuiReader.AddChildren: unsupported element ('" + child.Name + "') detected ", null);
+					AppLog.Log(LogCat.GUI, "GuiReader.AddChildren: unsupported element ('" + child.Name + "') detected ", null);
 			}
 		}
 
@@ -360,7 +360,7 @@ namespace Magic.Gui.Unity.Reader
 			}
 			catch
 			{
-				AppLog.a(LogCat.GUI, "FileStream failed to load '" + src + "' - trying Resources.Load", null);
+				AppLog.Log(LogCat.GUI, "FileStream failed to load '" + src + "' - trying Resources.Load", null);
 			}
 			return null;
 		}
