@@ -225,19 +225,19 @@ namespace GameServer
 		{
 			if (string.IsNullOrEmpty(edition))
 			{
-				global::b.AppState.a("can not set empty edition");
+				global::b.AppState.LogSetupError("can not set empty edition");
 				return;
 			}
 			XmlAppSectionEditions editions = ConfigApp.Get<XmlAppSectionEditions>();
 			if (editions == null)
 			{
-				global::b.AppState.a("could not obtain XmlAppSectionEditions");
+				global::b.AppState.LogSetupError("could not obtain XmlAppSectionEditions");
 				return;
 			}
 			this.Edition = editions.GetEdition(edition);
 			if (this.Edition == null)
 			{
-				global::b.AppState.a("Edition " + edition + " specified in GameSettings for package " + this.iX.TemplateId + " is not defined");
+				global::b.AppState.LogSetupError("Edition " + edition + " specified in GameSettings for package " + this.iX.TemplateId + " is not defined");
 			}
 		}
 	}

@@ -41,7 +41,7 @@ namespace Persistence
 		  if (UnityEngine.GUI.Button(mCancelRect, this.GetCancelText()))
 		  {
 		    State.GetState<OnlineUpdateManager>().i();
-		    State.GetState<b.AppState>().F();
+		    State.GetState<b.AppState>().Quit();
 		  }
 		}
 

@@ -97,9 +97,9 @@ namespace SkiRacing
 
 		private void RefreshControls()
 		{
-			this.LabelTiltValue.SetText(global::b.Localization.a((!this.tiltSteering) ? "Off" : "On"));
-			this.LabelAutoAccelValue.SetText(global::b.Localization.a((!this.autoAccel) ? "Off" : "On"));
-			this.LabelCamTiltValue.SetText(global::b.Localization.a((!this.camTilt) ? "Off" : "On"));
+			this.LabelTiltValue.SetText(global::b.Localization.Get((!this.tiltSteering) ? "Off" : "On"));
+			this.LabelAutoAccelValue.SetText(global::b.Localization.Get((!this.autoAccel) ? "Off" : "On"));
+			this.LabelCamTiltValue.SetText(global::b.Localization.Get((!this.camTilt) ? "Off" : "On"));
 			this.ImageControls.Texture = (!this.tiltSteering || !this.autoAccel) ? ((!this.tiltSteering || this.autoAccel) ? ((this.tiltSteering || !this.autoAccel) ? (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Padmanual.png") as UnityEngine.Texture2D) : (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Padauto.png") as UnityEngine.Texture2D)) : (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Tiltmanual.png") as UnityEngine.Texture2D)) : (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Tiltauto.png") as UnityEngine.Texture2D);
 			this.CanvasTiltSettings.st = this.tiltSteering;
 		}

@@ -1100,7 +1100,7 @@ namespace SkiRacing
 
             if (RandomSource != null)
             {
-                float randomFactor = 1f + ((float)RandomSource.A() - 0.5f) * 2f * 0.01f;
+                float randomFactor = 1f + ((float)RandomSource.NextFloat() - 0.5f) * 2f * 0.01f;
                 airFriction *= randomFactor;
             }
 

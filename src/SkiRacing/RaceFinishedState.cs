@@ -108,7 +108,7 @@ namespace SkiRacing
 			}
 			if (this.isTraining)
 			{
-				this.LabelRankTitle.SetText(global::b.Localization.a("LabelTraining"));
+				this.LabelRankTitle.SetText(global::b.Localization.Get("LabelTraining"));
 				this.CanvasRankingSwitch.st = false;
 				global::Client.Screens.RaceData bF = aT.B().A().BF;
 				this.isNewBest = (this.PreviousResult == null || bF.FinalTime <= this.PreviousResult.rq);
@@ -168,10 +168,10 @@ namespace SkiRacing
 			{
 				this.showInternational = false;
 				this.ToggleRanking();
-				this.LabelRankTitle.SetText((!this.isTournament) ? global::b.Localization.a("LabelQualification") : global::b.Localization.a("LabelTournament"));
+				this.LabelRankTitle.SetText((!this.isTournament) ? global::b.Localization.Get("LabelQualification") : global::b.Localization.Get("LabelTournament"));
 				this.UpdateCompetitionRanks();
 			}
-			this.LabelRankTitleSub.SetText(global::b.Localization.a(((global::Client.Screens.IRaceContext)aT).g()));
+			this.LabelRankTitleSub.SetText(global::b.Localization.Get(((global::Client.Screens.IRaceContext)aT).g()));
 		}
 
 		public override void C()
@@ -308,7 +308,7 @@ namespace SkiRacing
 		{
 			if (!System.String.IsNullOrEmpty(this.BonusCode))
 			{
-				System.String text = global::b.Localization.a("LabelBonuscodeMessage", null);
+				System.String text = global::b.Localization.Get("LabelBonuscodeMessage", null);
 				if (!System.String.IsNullOrEmpty(text))
 				{
 					text = text.Replace("[bonuscode]", this.BonusCode);
@@ -352,7 +352,7 @@ namespace SkiRacing
 				this.ImageRanking.Texture = this.GetFlagTexture(State.GetState<global::GameServer.EditionSettings>().Edition);
 			}
 			this.ShowRanking((!this.showInternational) ? this.NationalRankings : this.InternationalRankings);
-			if (!this.F().n())
+			if (!this.F().NeedsLayout())
 			{
 				this.CanvasRanking.m();
 			}

@@ -30,13 +30,13 @@ namespace b
     }
 
     /// <summary>Ends the application.</summary>
-    public new void F()
+    public void Quit()
     {
       AppLog.Exit();
     }
 
     /// <summary>Logs an error of the application's setup.</summary>
-    public static void a(string message)
+    public static void LogSetupError(string message)
     {
       AppLog.Error(message);
     }

@@ -26,8 +26,6 @@ namespace b
     {
     }
 
-    public Action ss { get { return OnLayoutChanged; } set { OnLayoutChanged = value; } }
-
     /// <summary>Lays the layout out for the screen.</summary>
     public void Refresh()
     {
@@ -40,12 +38,11 @@ namespace b
     }
 
     /// <summary>Whether the layout waits for the next paint to be laid out.</summary>
-    public bool n()
+    public bool NeedsLayout()
     {
       return mLayoutWidth != UnityEngine.Screen.width || mLayoutHeight != UnityEngine.Screen.height;
     }
 
-    public void A() { Refresh(); }
     public void Init() { Refresh(); }
     public void UpdateControlStates() { Refresh(); }
 

@@ -3,7 +3,7 @@ namespace b
 {
 	public static class EditorAssets
 	{
-		public static UnityEngine.Object A(string assetPath)
+		public static UnityEngine.Object LoadAssetAtPath(string assetPath)
 		{
 			return null;
 		}

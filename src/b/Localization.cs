@@ -52,11 +52,9 @@ namespace b
     public static string Get(string key, string defaultText) { return Translate(key, defaultText); }
     public static string Get(string key) { return Translate(key, key); }
     public static string Text(string key) { return Get(key); }
-    public static string a(string key) { return Get(key); }
-    public static string a(string key, string defaultText) { return Get(key, defaultText); }
 
     /// <summary>The keys matching the pattern, with their texts.</summary>
-    public static List<KeyValuePair<string, string>> A(string pattern)
+    public static List<KeyValuePair<string, string>> FindTexts(string pattern)
     {
       return texts.Where(t => Regex.IsMatch(t.Key, pattern)).ToList();
     }

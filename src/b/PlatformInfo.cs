@@ -14,7 +14,7 @@ namespace b
     }
 
     /// <summary>Hardware and system description.</summary>
-    public static string b()
+    public static string GetHardwareInfo()
     {
       return RuntimeInformation.OSDescription + "; " + Environment.ProcessorCount + " cores";
     }

@@ -13,7 +13,7 @@ namespace b
     }
 
     /// <summary>Next number in [0,1).</summary>
-    public float A()
+    public float NextFloat()
     {
       return (float)random.NextDouble();
     }

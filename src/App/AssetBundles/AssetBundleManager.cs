@@ -635,7 +635,7 @@ namespace App.AssetBundles
 
 		private UnityEngine.Object __GetAsset(string path)
 		{
-			if (IsSimulated) return EditorAssets.A("Assets/" + path);
+			if (IsSimulated) return EditorAssets.LoadAssetAtPath("Assets/" + path);
 
 			string resourcePath = path;
 			int extensionIndex = path.LastIndexOf('.');
@@ -646,7 +646,7 @@ namespace App.AssetBundles
 			if (asset != null) return asset;
 
 			BundleEntry owner = mEntries.Values.Where(e => e.Bundle != null && e.Bundle.Contains(bundledPath)).FirstOrDefault();
-			if (owner == null) return Application.isEditor ? EditorAssets.A("Assets/" + path) : null;
+			if (owner == null) return Application.isEditor ? EditorAssets.LoadAssetAtPath("Assets/" + path) : null;
 
 			return owner.Bundle.Load(bundledPath);
 		}

@@ -119,8 +119,8 @@ namespace Client.Screens
             a((ConsoleState)GuiReader.LoadGui("StateLoading"));
             if (F() != null)
             {
-                F().ss = UpdateProgress;
-                F().A();
+                F().OnLayoutChanged = UpdateProgress;
+                F().Refresh();
             }
             ButtonCancelLoading.sh = OnCancelClicked;
             b(false);
@@ -152,11 +152,11 @@ namespace Client.Screens
         {
             if (string.IsNullOrEmpty(loadingTitle))
             {
-                loadingTitle = Localization.a(LabelTitel.E());
+                loadingTitle = Localization.Get(LabelTitel.E());
             }
             if (string.IsNullOrEmpty(preparingTitle))
             {
-                preparingTitle = Localization.a(LabelTitel.E() + ".Preparing");
+                preparingTitle = Localization.Get(LabelTitel.E() + ".Preparing");
             }
 			
 			Int32 num, num2, num3, num4;

@@ -17,7 +17,7 @@ namespace Client.Screens
             this.lq = true;
             this.a(GuiReader.LoadGui("StateMenuQuickHelp"));
             this.ButtonOk.sh = new System.Action<Button>(this.OnOkClicked);
-            this.Text.SetText(global::b.Localization.a(this.Text.E() + "." + base.c().GetType().Name));
+            this.Text.SetText(global::b.Localization.Get(this.Text.E() + "." + base.c().GetType().Name));
         }
 
         private void OnOkClicked(Button button)

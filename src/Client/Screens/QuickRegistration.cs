@@ -17,7 +17,7 @@ namespace Client.Screens {
                 Location = new int?(1),
                 ClientEdition = State.GetState<EditionSettings>().Edition.Id,
                 Language = userConfig.Language,
-                HardwareInfo = PlatformInfo.b(),
+                HardwareInfo = PlatformInfo.GetHardwareInfo(),
                 InstallationId = AppLog.GetInstallationId(),
                 InfoMode = this.GetAcceptedIndices()
             };

@@ -84,7 +84,7 @@ namespace Client.Screens
             this.lq = true;
             this.a(GuiReader.LoadGui("StateMenuRegister"));
             this.ButtonBack.sh = new System.Action<Button>(this.OnBackClicked);
-            this.ButtonNext.SetText(global::b.Localization.a(this.ButtonNext.E() + (this.isSaveMode ? ".Register" : ".Save")));
+            this.ButtonNext.SetText(global::b.Localization.Get(this.ButtonNext.E() + (this.isSaveMode ? ".Register" : ".Save")));
             this.ButtonNext.sh = new System.Action<Button>(this.OnNextClicked);
             this.ButtonNext.a(false);
             this.acceptedInfos = new List<bool>();
@@ -96,7 +96,7 @@ namespace Client.Screens
                 {
                     break;
                 }
-                string infoText = global::b.Localization.a("RegistrationInfoText" + num, string.Empty);
+                string infoText = global::b.Localization.Get("RegistrationInfoText" + num, string.Empty);
                 bool flag = !string.IsNullOrEmpty(infoText);
                 controlById.st = flag;
                 if (flag)

@@ -71,7 +71,7 @@ namespace Client.Screens {
                 Location = new int?(1),
                 ClientEdition = State.GetState<EditionSettings>().Edition.Id,
                 Language = userConfig.Language,
-                HardwareInfo = PlatformInfo.b(),
+                HardwareInfo = PlatformInfo.GetHardwareInfo(),
                 InstallationId = AppLog.GetInstallationId(),
                 InfoMode = base.GetAcceptedIndices()
             };
@@ -116,7 +116,7 @@ namespace Client.Screens {
 
         public override void OnEnable2() {
             base.OnEnable2();
-            this.countryList = Localization.A("^Country\\d+$");
+            this.countryList = Localization.FindTexts("^Country\\d+$");
             this.countryList.Sort(RegistrationForm.CompareCountries);
             for (int i = 0; i < this.countryList.Count; i++) {
                 KeyValuePair<string, string> entry = this.countryList[i];
@@ -139,7 +139,7 @@ namespace Client.Screens {
                 ((TextControl)this.TextInputNickname).SetText(State.GetState<ProfileController>().Config().Player.Nickname);
                 this.TextInputNickname.a(false);
                 this.LabelNicknameD.st = false;
-                ((TextControl)this.LabelTitel).SetText(Localization.a(this.LabelTitel.E() + ".Change"));
+                ((TextControl)this.LabelTitel).SetText(Localization.Get(this.LabelTitel.E() + ".Change"));
                 State.GetState<StateNetworkTransfer>().AddCommand(new GetRegisterDataCommand(null));
                 this.AddChild<StateNetworkTransfer>();
             }

@@ -95,7 +95,7 @@ namespace Magic.Gui.Unity.Controls
 		{
 			c.parent = this;
 			controls.Add(c);
-			if (getScreen() != null && !getScreen().n())
+			if (getScreen() != null && !getScreen().NeedsLayout())
 				c.Invalidate();
 		}
 
