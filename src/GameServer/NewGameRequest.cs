@@ -24,9 +24,9 @@ namespace GameServer
             if (!HasError())
             {
                 TryGetField("0", out GameId);
-                int i;
-                TryGetField("1", out i);
-                this.Duration = i / 1000f;
+                int milliseconds;
+                TryGetField("1", out milliseconds);
+                this.Duration = milliseconds / 1000f;
                 return true;
             }
             return false;

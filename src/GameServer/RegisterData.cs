@@ -34,9 +34,9 @@ namespace GameServer
             if (Month == null || Day == null)
                 return null;
 
-            int tmp;
-            Month = int.TryParse(Month, out tmp) ? tmp.ToString("D2") : "12";	// Wenn int-Monat geparst werden kann, monat als int.toString(2 stellen);
-            Day = int.TryParse(Day, out tmp) ? tmp.ToString("D2") : "31";	// Wenn int-Tag geparst werden kann, tag als int.toString(2 stellen);
+            int number;
+            Month = int.TryParse(Month, out number) ? number.ToString("D2") : "12";	// Wenn int-Monat geparst werden kann, monat als int.toString(2 stellen);
+            Day = int.TryParse(Day, out number) ? number.ToString("D2") : "31";	// Wenn int-Tag geparst werden kann, tag als int.toString(2 stellen);
             return Year + "-" + Month + "-" + Day;
         }
     }

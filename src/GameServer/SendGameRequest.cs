@@ -15,20 +15,20 @@ namespace GameServer
         public List<int> ScoreValues = new List<int>();
         public List<int> ResultValues = new List<int>();
 
-        public SendGameRequest(State state, GameData la)
+        public SendGameRequest(State state, GameData game)
             : base(state, "sendgame")
         {
-            AddParameter("credit", la.Credit);
-            AddParameter("data", la.Data);
-            AddParameter("time", la.Time + ((AppLog.kc) ? 3600000 : 0));
-            AddParameter("fuel", la.Fuel);
-            AddParameter("efficiency", la.Efficiency);
-            AddParameter("fps_sum", la.FpsSum);
-            AddParameter("fps_sum2", la.FpsSum2);
-            AddParameter("fps_count", la.FpsCount);
-            AddParameter("phys_sum", la.PhysSum);
-            AddParameter("phys_sum2", la.PhysSum2);
-            AddParameter("phys_count", la.PhysCount);
+            AddParameter("credit", game.Credit);
+            AddParameter("data", game.Data);
+            AddParameter("time", game.Time + ((AppLog.kc) ? 3600000 : 0));
+            AddParameter("fuel", game.Fuel);
+            AddParameter("efficiency", game.Efficiency);
+            AddParameter("fps_sum", game.FpsSum);
+            AddParameter("fps_sum2", game.FpsSum2);
+            AddParameter("fps_count", game.FpsCount);
+            AddParameter("phys_sum", game.PhysSum);
+            AddParameter("phys_sum2", game.PhysSum2);
+            AddParameter("phys_count", game.PhysCount);
         }
         public override bool ReadResponse()
         {
@@ -39,53 +39,53 @@ namespace GameServer
                 {
                     TryGetField("0", out ResultCode);
 
-                    int num;
+                    int warningCount;
 
-                    TryGetField("1", out num);
-                    var iterator = 2;
-                    for (int i = 0; i < num; i++)
+                    TryGetField("1", out warningCount);
+                    var position = 2;
+                    for (int i = 0; i < warningCount; i++)
                     {
-                        string str;
-                        GetPositional(iterator++, out str);
-                        if (str.Length > 0)
+                        string warning;
+                        GetPositional(position++, out warning);
+                        if (warning.Length > 0)
                         {
-                            Warnings.Add(str);
+                            Warnings.Add(warning);
                         }
                     }
-                    if (iterator < count)
+                    if (position < count)
                     {
-                        string str;
-                        GetPositional(iterator++, out str);
-                        if (str.Length > 0)
+                        string note;
+                        GetPositional(position++, out note);
+                        if (note.Length > 0)
                         {
-                            Note = str;
+                            Note = note;
                         }
                     }
-                    if (iterator < count)
+                    if (position < count)
                     {
                         string data;
-                        GetPositional(iterator++, out data);
+                        GetPositional(position++, out data);
                         if (data.Length > 1)
                         {
                             data = data.Substring(1, data.Length - 2);
-                            var leftover = data.Split(new[] { ',' });
-                            foreach (var leftoverSplit in leftover)
+                            var scores = data.Split(new[] { ',' });
+                            foreach (var score in scores)
                             {
-                                ScoreValues.Add(AppLog.ParseInt(leftoverSplit, -1, 10));
+                                ScoreValues.Add(AppLog.ParseInt(score, -1, 10));
                             }
                         }
                     }
-                    if (iterator < count)
+                    if (position < count)
                     {
                         string data;
-                        GetPositional(iterator, out data);
+                        GetPositional(position, out data);
                         if (data.Length > 1)
                         {
                             data = data.Substring(1, data.Length - 2);
-                            var stringArray = data.Split(new[] { ',' });
-                            foreach (var ar in stringArray)
+                            var results = data.Split(new[] { ',' });
+                            foreach (var result in results)
                             {
-                                ResultValues.Add(AppLog.ParseInt(ar, -1, 10));
+                                ResultValues.Add(AppLog.ParseInt(result, -1, 10));
                             }
                         }
                     }

@@ -33,21 +33,21 @@ namespace GameServer
             {
                 for (var i = 0; i < GetFieldCount(); i++)
                 {
-                    var p = "";
-                    GetPositional(i, out p);
-                    var pa = p.Split(new[] { ',' });
-                    if (pa.Length >= 5)
+                    var field = "";
+                    GetPositional(i, out field);
+                    var parts = field.Split(new[] { ',' });
+                    if (parts.Length >= 5)
                     {
-                        UncheckedGame uc = null;
-                        if (pa.Length >= 7)
+                        UncheckedGame game = null;
+                        if (parts.Length >= 7)
                         {
-                            uc = new UncheckedGame(pa[0], int.Parse(pa[1]), int.Parse(pa[2]), int.Parse(pa[3]), int.Parse(pa[4]), pa[5], int.Parse(pa[6]));
+                            game = new UncheckedGame(parts[0], int.Parse(parts[1]), int.Parse(parts[2]), int.Parse(parts[3]), int.Parse(parts[4]), parts[5], int.Parse(parts[6]));
                         }
                         else
                         {
-                            uc = new UncheckedGame(pa[0], int.Parse(pa[1]), -1, -1, int.Parse(pa[2]), pa[3], int.Parse(pa[4]));
+                            game = new UncheckedGame(parts[0], int.Parse(parts[1]), -1, -1, int.Parse(parts[2]), parts[3], int.Parse(parts[4]));
                         }
-                        Games.Add(uc);
+                        Games.Add(game);
                     }
                 }
             }
@@ -64,15 +64,15 @@ namespace GameServer
             public int Quantity;
             public bool IsChecked;
 
-            public UncheckedGame(string nickname, int playerID, int maxrankpos, int minrankpos, int maxlevel, string lastpecks, int credit)
+            public UncheckedGame(string nickname, int gameId, int maxRanking, int minRanking, int level, string comment, int quantity)
             {
                 this.Name = nickname;
-                this.GameId = playerID;
-                this.MaxRanking = maxrankpos;
-                this.MinRanking = minrankpos;
-                this.Level = maxlevel;
-                this.Comment = lastpecks;
-                this.Quantity = credit;
+                this.GameId = gameId;
+                this.MaxRanking = maxRanking;
+                this.MinRanking = minRanking;
+                this.Level = level;
+                this.Comment = comment;
+                this.Quantity = quantity;
 
                 this.IsChecked = false;
             }
