@@ -34,7 +34,7 @@ namespace GameServer
 		}
 
 		/// <summary>Shows an ad between screens: there is none.</summary>
-		public new void f()
+		public void ShowInterstitial()
 		{
 		}
 	}

@@ -5,26 +5,26 @@ using UnityEngine;
 namespace GameServer
 {
 	/// <summary>
-	/// A quaternion of the simulation (x = Ox, y = OY, z = Oy, w = OX).
+	/// A quaternion of the simulation.
 	/// </summary>
 	[ProtoContract]
 	public struct Float4
 	{
 		[ProtoMember(1)]
-		public float Ox;
+		public float X;
 		[ProtoMember(2)]
-		public float OY;
+		public float Y;
 		[ProtoMember(3)]
-		public float Oy;
+		public float Z;
 		[ProtoMember(4)]
-		public float OX;
+		public float W;
 
 		public Float4(float x, float y, float z, float w)
 		{
-			Ox = x;
-			OY = y;
-			Oy = z;
-			OX = w;
+			X = x;
+			Y = y;
+			Z = z;
+			W = w;
 		}
 
 		public Float4(Quaternion q) : this(q.x, q.y, q.z, q.w)
@@ -33,41 +33,39 @@ namespace GameServer
 
 		public Quaternion ToQuaternion()
 		{
-			return new Quaternion(Ox, OY, Oy, OX);
+			return new Quaternion(X, Y, Z, W);
 		}
-
-		public Quaternion A() { return ToQuaternion(); }
 
 		public static float Dot(Float4 a, Float4 b)
 		{
-			return a.Ox * b.Ox + a.OY * b.OY + a.Oy * b.Oy + a.OX * b.OX;
+			return a.X * b.X + a.Y * b.Y + a.Z * b.Z + a.W * b.W;
 		}
 
 		/// <summary>Length.</summary>
-		public float B()
+		public float Length()
 		{
-			return (float)Math.Sqrt(b());
+			return (float)Math.Sqrt(LengthSquared());
 		}
 
 		/// <summary>Squared length.</summary>
-		public float b()
+		public float LengthSquared()
 		{
 			return Dot(this, this);
 		}
 
 		/// <summary>Scales by s.</summary>
-		public static Float4 A(Float4 v, float s)
+		public static Float4 Scale(Float4 v, float s)
 		{
-			return new Float4(v.Ox * s, v.OY * s, v.Oy * s, v.OX * s);
+			return new Float4(v.X * s, v.Y * s, v.Z * s, v.W * s);
 		}
 
 		/// <summary>Spherical interpolation from a to b.</summary>
-		public static Float4 A(Float4 a, Float4 b, float t)
+		public static Float4 Slerp(Float4 a, Float4 b, float t)
 		{
 			float cos = Dot(a, b);
 			if (cos < 0f)
 			{
-				b = A(b, -1f);
+				b = Scale(b, -1f);
 				cos = -cos;
 			}
 			float wa = 1f - t, wb = t;
@@ -78,11 +76,11 @@ namespace GameServer
 				wa = (float)Math.Sin(wa * angle) / sin;
 				wb = (float)Math.Sin(wb * angle) / sin;
 			}
-			return A(a, wa) + A(b, wb);
+			return Scale(a, wa) + Scale(b, wb);
 		}
 
 		/// <summary>Rotation of the matrix.</summary>
-		public static Float4 A(Transform3D m)
+		public static Float4 FromMatrix(Transform3D m)
 		{
 			float trace = m.M11 + m.M22 + m.M33;
 			if (trace > 0f)
@@ -106,12 +104,12 @@ namespace GameServer
 
 		public static Float4 operator +(Float4 a, Float4 b)
 		{
-			return new Float4(a.Ox + b.Ox, a.OY + b.OY, a.Oy + b.Oy, a.OX + b.OX);
+			return new Float4(a.X + b.X, a.Y + b.Y, a.Z + b.Z, a.W + b.W);
 		}
 
 		public static Float4 operator -(Float4 a, Float4 b)
 		{
-			return new Float4(a.Ox - b.Ox, a.OY - b.OY, a.Oy - b.Oy, a.OX - b.OX);
+			return new Float4(a.X - b.X, a.Y - b.Y, a.Z - b.Z, a.W - b.W);
 		}
 	}
 }

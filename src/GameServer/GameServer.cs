@@ -17,30 +17,30 @@ namespace GameServer
 		public List<Vector3> ProjectToWorld(Vector2[] corners)
 		{
 			global::b.AppLog.Assert(corners.Length == 4, "VTPoly.CalcWorldRect(): AdRect does not have 4 corners.");
-			cI design = new cI(0, 0);
-			ci values = new ci(0);
-			values.a(this.Points3D.Count);
-			design.a(this.Points3D.Count, 3);
-			ci row = new ci(0);
-			row.a(3);
-			ci coefficientsX = new ci(0);
-			ci coefficientsY = new ci(0);
-			ci coefficientsZ = new ci(0);
-			coefficientsX.a(3);
-			coefficientsY.a(3);
-			coefficientsZ.a(3);
+			Matrix design = new Matrix(0, 0);
+			Vector values = new Vector(0);
+			values.Resize(this.Points3D.Count);
+			design.Resize(this.Points3D.Count, 3);
+			Vector row = new Vector(0);
+			row.Resize(3);
+			Vector coefficientsX = new Vector(0);
+			Vector coefficientsY = new Vector(0);
+			Vector coefficientsZ = new Vector(0);
+			coefficientsX.Resize(3);
+			coefficientsY.Resize(3);
+			coefficientsZ.Resize(3);
 			int rowIndex;
 			for (rowIndex = 0; rowIndex < this.Points3D.Count; rowIndex++)
 			{
-				row.A(0, 1d);
-				row.A(1, (double) this.Points2D[rowIndex].x);
-				row.A(2, (double) this.Points2D[rowIndex].y);
-				design.A(rowIndex, row);
+				row.Set(0, 1d);
+				row.Set(1, (double) this.Points2D[rowIndex].x);
+				row.Set(2, (double) this.Points2D[rowIndex].y);
+				design.SetRow(rowIndex, row);
 			}
-			cI transposed = design.B();
-			cI inverse = new cI(0, 0);
-			(transposed * design).A(ref inverse);
-			cI pseudoInverse = inverse * transposed;
+			Matrix transposed = design.Transposed();
+			Matrix inverse = new Matrix(0, 0);
+			(transposed * design).TryInvert(ref inverse);
+			Matrix pseudoInverse = inverse * transposed;
 			double centerX = 0d;
 			double centerY = 0d;
 			int sumIndex;
@@ -64,26 +64,26 @@ namespace GameServer
 			int xIndex;
 			for (xIndex = 0; xIndex < this.Points3D.Count; xIndex++)
 			{
-				values.A(xIndex, (double) this.Points3D[xIndex].x);
+				values.Set(xIndex, (double) this.Points3D[xIndex].x);
 			}
 			coefficientsX = pseudoInverse * values;
 			int yIndex;
 			for (yIndex = 0; yIndex < this.Points3D.Count; yIndex++)
 			{
-				values.A(yIndex, (double) this.Points3D[yIndex].y);
+				values.Set(yIndex, (double) this.Points3D[yIndex].y);
 			}
 			coefficientsY = pseudoInverse * values;
 			int zIndex;
 			for (zIndex = 0; zIndex < this.Points3D.Count; zIndex++)
 			{
-				values.A(zIndex, (double) this.Points3D[zIndex].z);
+				values.Set(zIndex, (double) this.Points3D[zIndex].z);
 			}
 			coefficientsZ = pseudoInverse * values;
 			List<Vector3> result = new List<Vector3>();
 			int cornerIndex;
 			for (cornerIndex = 0; cornerIndex < 4; cornerIndex++)
 			{
-				result.Add(new Vector3((float) (coefficientsX.A(0) + coefficientsX.A(1) * ((double) corners[cornerIndex].x + (double) offsetX) + coefficientsX.A(2) * ((double) corners[cornerIndex].y + (double) offsetY)), (float) (coefficientsY.A(0) + coefficientsY.A(1) * ((double) corners[cornerIndex].x + (double) offsetX) + coefficientsY.A(2) * ((double) corners[cornerIndex].y + (double) offsetY)), (float) (coefficientsZ.A(0) + coefficientsZ.A(1) * ((double) corners[cornerIndex].x + (double) offsetX) + coefficientsZ.A(2) * ((double) corners[cornerIndex].y + (double) offsetY))));
+				result.Add(new Vector3((float) (coefficientsX.Get(0) + coefficientsX.Get(1) * ((double) corners[cornerIndex].x + (double) offsetX) + coefficientsX.Get(2) * ((double) corners[cornerIndex].y + (double) offsetY)), (float) (coefficientsY.Get(0) + coefficientsY.Get(1) * ((double) corners[cornerIndex].x + (double) offsetX) + coefficientsY.Get(2) * ((double) corners[cornerIndex].y + (double) offsetY)), (float) (coefficientsZ.Get(0) + coefficientsZ.Get(1) * ((double) corners[cornerIndex].x + (double) offsetX) + coefficientsZ.Get(2) * ((double) corners[cornerIndex].y + (double) offsetY))));
 			}
 			return result;
 		}
@@ -665,7 +665,7 @@ namespace GameServer
 
 		public bool ReadState(int frame, out PositionSample state)
 		{
-			state = PositionSample.oM;
+			state = PositionSample.Zero;
 			if (StateIndex >= this.States.Count)
 			{
 				return false;
@@ -816,7 +816,7 @@ namespace GameServer
 			this.AddParameter("fbid", facebookId);
 		}
 
-		public string GetErrorCode()
+		public string GetFacebookId()
 		{
 			return this.facebookId;
 		}

@@ -14,7 +14,7 @@ namespace GameServer
 		}
 
 		/// <summary>Dot product.</summary>
-		public static float B(Line2d a, Line2d b)
+		public static float Dot(Line2d a, Line2d b)
 		{
 			return a.X * b.X + a.Y * b.Y;
 		}

@@ -5,91 +5,88 @@ using UnityEngine;
 namespace GameServer
 {
 	/// <summary>
-	/// A 3D vector of the simulation (x = oG, y = og, z = oH).
+	/// A 3D vector of the simulation.
 	/// </summary>
 	[ProtoContract]
 	public struct PositionSample
 	{
 		[ProtoMember(1)]
-		public float oG;
+		public float X;
 		[ProtoMember(2)]
-		public float og;
+		public float Y;
 		[ProtoMember(3)]
-		public float oH;
+		public float Z;
 
-		public static readonly PositionSample oM = new PositionSample(0f, 0f, 0f);
-		public static readonly PositionSample ol = new PositionSample(0f, 1f, 0f);
-		public static readonly PositionSample oJ = new PositionSample(1f, 0f, 0f);
+		public static readonly PositionSample Zero = new PositionSample(0f, 0f, 0f);
+		public static readonly PositionSample Up = new PositionSample(0f, 1f, 0f);
+		public static readonly PositionSample Right = new PositionSample(1f, 0f, 0f);
 
 		public PositionSample(float x, float y, float z)
 		{
-			oG = x;
-			og = y;
-			oH = z;
+			X = x;
+			Y = y;
+			Z = z;
 		}
 
 		public PositionSample(Vector3 v) : this(v.x, v.y, v.z)
 		{
 		}
 
-		public float X { get { return oG; } }
-		public float Z { get { return oH; } }
-
 		/// <summary>Dot product.</summary>
-		public static float B(PositionSample a, PositionSample b)
+		public static float Dot(PositionSample a, PositionSample b)
 		{
-			return a.oG * b.oG + a.og * b.og + a.oH * b.oH;
+			return a.X * b.X + a.Y * b.Y + a.Z * b.Z;
 		}
 
 		/// <summary>Cross product.</summary>
-		public static PositionSample c(PositionSample a, PositionSample b)
+		public static PositionSample Cross(PositionSample a, PositionSample b)
 		{
-			return new PositionSample(a.og * b.oH - a.oH * b.og, a.oH * b.oG - a.oG * b.oH, a.oG * b.og - a.og * b.oG);
+			return new PositionSample(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
 		}
 
 		/// <summary>Normalises in place.</summary>
-		public void c()
+		public void Normalize()
 		{
-			float length = d();
+			float length = Length();
 			if (length > 0f)
 				this = this * (1f / length);
 		}
 
-		public float d()
+		public float Length()
 		{
-			return (float)Math.Sqrt(D());
+			return (float)Math.Sqrt(LengthSquared());
 		}
 
-		public float D()
+		public float LengthSquared()
 		{
-			return B(this, this);
+			return Dot(this, this);
 		}
 
 		/// <summary>This vector rotated by angle (radians) about the unit axis.</summary>
-		public PositionSample A(PositionSample axis, float angle)
+		public PositionSample Rotated(PositionSample axis, float angle)
 		{
-			Transform3D m = Transform3D.A(axis, angle);
-			return new PositionSample(B(m.a(0), this), B(m.a(1), this), B(m.a(2), this));
+			Transform3D m = Transform3D.FromAxisAngle(axis, angle);
+			return new PositionSample(Dot(m.GetRow(0), this), Dot(m.GetRow(1), this), Dot(m.GetRow(2), this));
 		}
 
 		public Vector3 ToVector3()
 		{
-			return new Vector3(oG, og, oH);
+			return new Vector3(X, Y, Z);
 		}
 
 		public static PositionSample operator +(PositionSample a, PositionSample b)
 		{
-			return new PositionSample(a.oG + b.oG, a.og + b.og, a.oH + b.oH);
+			return new PositionSample(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
 		}
 
 		public static PositionSample operator -(PositionSample a, PositionSample b)
 		{
-			return new PositionSample(a.oG - b.oG, a.og - b.og, a.oH - b.oH);
+			return new PositionSample(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
 		}
 
 		public static PositionSample operator *(PositionSample a, float s)
 		{
-			return new PositionSample(a.oG * s, a.og * s, a.oH * s);
+			return new PositionSample(a.X * s, a.Y * s, a.Z * s);
 		}
 
 		public static PositionSample operator *(float s, PositionSample a)
@@ -99,7 +96,7 @@ namespace GameServer
 
 		public static bool operator ==(PositionSample a, PositionSample b)
 		{
-			return a.oG == b.oG && a.og == b.og && a.oH == b.oH;
+			return a.X == b.X && a.Y == b.Y && a.Z == b.Z;
 		}
 
 		public static bool operator !=(PositionSample a, PositionSample b)
@@ -109,7 +106,7 @@ namespace GameServer
 
 		public override string ToString()
 		{
-			return "(" + oG + ", " + og + ", " + oH + ")";
+			return "(" + X + ", " + Y + ", " + Z + ")";
 		}
 	}
 }

@@ -14,27 +14,27 @@ namespace GameServer
 		/// <summary>Matrix whose columns are the given axes.</summary>
 		public Transform3D(ref PositionSample right, ref PositionSample up, ref PositionSample forward, bool unused)
 		{
-			M11 = right.oG; M12 = up.oG; M13 = forward.oG;
-			M21 = right.og; M22 = up.og; M23 = forward.og;
-			M31 = right.oH; M32 = up.oH; M33 = forward.oH;
+			M11 = right.X; M12 = up.X; M13 = forward.X;
+			M21 = right.Y; M22 = up.Y; M23 = forward.Y;
+			M31 = right.Z; M32 = up.Z; M33 = forward.Z;
 		}
 
 		/// <summary>Axis i (column): 0 side, 1 up, 2 forward.</summary>
-		public PositionSample A(int i)
+		public PositionSample GetColumn(int i)
 		{
 			return i == 0 ? new PositionSample(M11, M21, M31) : i == 1 ? new PositionSample(M12, M22, M32) : new PositionSample(M13, M23, M33);
 		}
 
 		/// <summary>Row i.</summary>
-		public PositionSample a(int i)
+		public PositionSample GetRow(int i)
 		{
 			return i == 0 ? new PositionSample(M11, M12, M13) : i == 1 ? new PositionSample(M21, M22, M23) : new PositionSample(M31, M32, M33);
 		}
 
 		/// <summary>Matrix of the rotation q.</summary>
-		public static Transform3D a(Float4 q)
+		public static Transform3D FromRotation(Float4 q)
 		{
-			float x = q.Ox, y = q.OY, z = q.Oy, w = q.OX;
+			float x = q.X, y = q.Y, z = q.Z, w = q.W;
 			return new Transform3D
 			{
 				M11 = 1f - 2f * (y * y + z * z), M12 = 2f * (x * y - z * w), M13 = 2f * (x * z + y * w),
@@ -44,10 +44,10 @@ namespace GameServer
 		}
 
 		/// <summary>Rotation by angle (radians) about axis.</summary>
-		public static Transform3D A(PositionSample axis, float angle)
+		public static Transform3D FromAxisAngle(PositionSample axis, float angle)
 		{
 			float s = (float)Math.Sin(angle / 2f);
-			return a(new Float4(axis.oG * s, axis.og * s, axis.oH * s, (float)Math.Cos(angle / 2f)));
+			return FromRotation(new Float4(axis.X * s, axis.Y * s, axis.Z * s, (float)Math.Cos(angle / 2f)));
 		}
 
 		public static Transform3D operator *(Transform3D l, Transform3D r)

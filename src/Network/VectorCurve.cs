@@ -28,9 +28,9 @@ namespace Network
 		
 		public override float MeasureError(int start, int end, int position)
 		{
-			GameServer.Float4 interpolated = GameServer.Float4.A(((Vector4Key)Keys[start]).Value, ((Vector4Key)Keys[end]).Value, (float)(position-start) / (float)(end-start));
+			GameServer.Float4 interpolated = GameServer.Float4.Slerp(((Vector4Key)Keys[start]).Value, ((Vector4Key)Keys[end]).Value, (float)(position-start) / (float)(end-start));
 			
-			float error = ((((Vector4Key)Keys[position]).Value - interpolated)).B();
+			float error = ((((Vector4Key)Keys[position]).Value - interpolated)).Length();
 			return error;
 		}
 		
@@ -53,17 +53,17 @@ namespace Network
                 switch (type)
                 {
                     case StreamType.ST_HALF:
-                        quat.Ox = ReadHalf(data, valueOffset + k * asize * 4 + 0);
-                        quat.OY = ReadHalf(data, valueOffset + k * asize * 4 + 2);
-                        quat.Oy = ReadHalf(data, valueOffset + k * asize * 4 + 4);
-                        quat.OX = ReadHalf(data, valueOffset + k * asize * 4 + 6);
+                        quat.X = ReadHalf(data, valueOffset + k * asize * 4 + 0);
+                        quat.Y = ReadHalf(data, valueOffset + k * asize * 4 + 2);
+                        quat.Z = ReadHalf(data, valueOffset + k * asize * 4 + 4);
+                        quat.W = ReadHalf(data, valueOffset + k * asize * 4 + 6);
                         break;
                         
                     case StreamType.ST_FLOAT:
-                        quat.Ox = BitConverter.ToSingle(data, valueOffset + k * asize * 4 + 0);
-                        quat.OY = BitConverter.ToSingle(data, valueOffset + k * asize * 4 + 4);
-                        quat.Oy = BitConverter.ToSingle(data, valueOffset + k * asize * 4 + 8);			
-                        quat.OX = BitConverter.ToSingle(data, valueOffset + k * asize * 4 + 12);
+                        quat.X = BitConverter.ToSingle(data, valueOffset + k * asize * 4 + 0);
+                        quat.Y = BitConverter.ToSingle(data, valueOffset + k * asize * 4 + 4);
+                        quat.Z = BitConverter.ToSingle(data, valueOffset + k * asize * 4 + 8);			
+                        quat.W = BitConverter.ToSingle(data, valueOffset + k * asize * 4 + 12);
                         break;
                 }
                 
@@ -85,13 +85,13 @@ namespace Network
 				return;
 			}
 			
-			delta = GameServer.Float4.A(((Vector4Key)Keys[high]).Value - ((Vector4Key)Keys[low]).Value, 1 / (float)(high-low));			
+			delta = GameServer.Float4.Scale(((Vector4Key)Keys[high]).Value - ((Vector4Key)Keys[low]).Value, 1 / (float)(high-low));			
 			while (high < this.Keys.Count)
 			{
                 high++;
                 
-				prediction = ((Vector4Key)Keys[low]).Value + GameServer.Float4.A(delta, (float)(high-low));
-                while (high < this.Keys.Count && (((Vector4Key)Keys[high]).Value - prediction).b() < maxerror)
+				prediction = ((Vector4Key)Keys[low]).Value + GameServer.Float4.Scale(delta, (float)(high-low));
+                while (high < this.Keys.Count && (((Vector4Key)Keys[high]).Value - prediction).LengthSquared() < maxerror)
 				{
 					high++;
 					prediction += delta;
@@ -100,14 +100,14 @@ namespace Network
 				{
 					break;	// end oops
 				}
-				GameServer.Float4 newdelta = GameServer.Float4.A(((Vector4Key)Keys[high]).Value - ((Vector4Key)Keys[low]).Value, 1 / (float)(high-low));
+				GameServer.Float4 newdelta = GameServer.Float4.Scale(((Vector4Key)Keys[high]).Value - ((Vector4Key)Keys[low]).Value, 1 / (float)(high-low));
 				
 				bool allpredictionsclose = true;
 				
 				for (int i=low+1; i<high; i++)
 				{
-					GameServer.Float4 prediction2 = ((Vector4Key)Keys[low]).Value + GameServer.Float4.A(newdelta, (float)(i - low));
-					float magnitude = (((Vector4Key)Keys[i]).Value - prediction2).b();
+					GameServer.Float4 prediction2 = ((Vector4Key)Keys[low]).Value + GameServer.Float4.Scale(newdelta, (float)(i - low));
+					float magnitude = (((Vector4Key)Keys[i]).Value - prediction2).LengthSquared();
 					if (magnitude >= maxerror)
 					{
 						allpredictionsclose = false;
@@ -130,7 +130,7 @@ namespace Network
 					{
 						break;
 					}
-					delta = GameServer.Float4.A(((Vector4Key)Keys[high]).Value - ((Vector4Key)Keys[low]).Value, 1 / (float)(high-low));	
+					delta = GameServer.Float4.Scale(((Vector4Key)Keys[high]).Value - ((Vector4Key)Keys[low]).Value, 1 / (float)(high-low));	
 				}
 			}
 			
@@ -174,17 +174,17 @@ namespace Network
                 switch (type)
                 {
                     case StreamType.ST_HALF:
-                        xb = this.WriteHalf(fr.Value.Ox);
-                        yb = this.WriteHalf(fr.Value.OY);
-                        zb = this.WriteHalf(fr.Value.Oy);
-                        wb = this.WriteHalf(fr.Value.OX);
+                        xb = this.WriteHalf(fr.Value.X);
+                        yb = this.WriteHalf(fr.Value.Y);
+                        zb = this.WriteHalf(fr.Value.Z);
+                        wb = this.WriteHalf(fr.Value.W);
                         break;
 
                     case StreamType.ST_FLOAT:
-                        xb = BitConverter.GetBytes(fr.Value.Ox);
-                        yb = BitConverter.GetBytes(fr.Value.OY);
-                        zb = BitConverter.GetBytes(fr.Value.Oy);
-                        wb = BitConverter.GetBytes(fr.Value.OX);
+                        xb = BitConverter.GetBytes(fr.Value.X);
+                        yb = BitConverter.GetBytes(fr.Value.Y);
+                        zb = BitConverter.GetBytes(fr.Value.Z);
+                        wb = BitConverter.GetBytes(fr.Value.W);
                         break;
                         
                     default:
@@ -286,7 +286,7 @@ namespace Network
 				return ((Vector4Key)Keys[before]).Value;
 			}
 			
-			GameServer.Float4 result = GameServer.Float4.A(((Vector4Key)Keys[before]).Value, ((Vector4Key)Keys[after]).Value, (frame-Keys[before].Frame) /(float)(Keys[after].Frame-Keys[before].Frame));
+			GameServer.Float4 result = GameServer.Float4.Slerp(((Vector4Key)Keys[before]).Value, ((Vector4Key)Keys[after]).Value, (frame-Keys[before].Frame) /(float)(Keys[after].Frame-Keys[before].Frame));
 			return result;
 		}
 
@@ -294,7 +294,7 @@ namespace Network
 		{
             Vector4Key fr = (Vector4Key)Keys[index];
 
-            string result = Keys[index].Frame + " " + fr.Value.Ox.ToString("F5") + " " + fr.Value.OY.ToString("F5") + " " + fr.Value.Oy.ToString("F5") + " " + fr.Value.OX.ToString("F5");
+            string result = Keys[index].Frame + " " + fr.Value.X.ToString("F5") + " " + fr.Value.Y.ToString("F5") + " " + fr.Value.Z.ToString("F5") + " " + fr.Value.W.ToString("F5");
             result = result.Replace('.', ',');
 			return result;
 		}

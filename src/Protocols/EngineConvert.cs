@@ -11,7 +11,7 @@ namespace Protocols
 	{
 		public static BM A(PositionSample v)
 		{
-			return new BM(v.oG, v.og, v.oH);
+			return new BM(v.X, v.Y, v.Z);
 		}
 
 		public static BM A(Vector3 v)
@@ -27,14 +27,14 @@ namespace Protocols
 		/// <summary>Rotation matrix of the quaternion.</summary>
 		public static Bi a(Float4 rotation)
 		{
-			Transform3D m = Transform3D.a(rotation);
+			Transform3D m = Transform3D.FromRotation(rotation);
 			return new Bi(m.M11, m.M12, m.M13, m.M21, m.M22, m.M23, m.M31, m.M32, m.M33);
 		}
 
 		/// <summary>Quaternion of the rotation matrix.</summary>
 		public static Float4 A(Bi m)
 		{
-			return Float4.A(new Transform3D { M11 = m.M11, M12 = m.M12, M13 = m.M13, M21 = m.M21, M22 = m.M22, M23 = m.M23, M31 = m.M31, M32 = m.M32, M33 = m.M33 });
+			return Float4.FromMatrix(new Transform3D { M11 = m.M11, M12 = m.M12, M13 = m.M13, M21 = m.M21, M22 = m.M22, M23 = m.M23, M31 = m.M31, M32 = m.M32, M33 = m.M33 });
 		}
 	}
 }

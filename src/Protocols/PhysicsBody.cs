@@ -25,7 +25,7 @@ namespace Protocols
 
 		public override PositionSample GetPointVelocity(PositionSample point)
 		{
-			return GetVelocity() + PositionSample.c(EE.a(VC.AngularVelocity), point - GetPosition());
+			return GetVelocity() + PositionSample.Cross(EE.a(VC.AngularVelocity), point - GetPosition());
 		}
 
 		protected override PositionSample GetPosition() { return EE.a(VC.Position); }
@@ -48,7 +48,7 @@ namespace Protocols
 
 		public override void SetMassProperties(float mass, PositionSample inertia)
 		{
-			VC.SetMassProperties(new Bi(inertia.oG, 0f, 0f, 0f, inertia.og, 0f, 0f, 0f, inertia.oH), mass);
+			VC.SetMassProperties(new Bi(inertia.X, 0f, 0f, 0f, inertia.Y, 0f, 0f, 0f, inertia.Z), mass);
 		}
 	}
 }

@@ -15,9 +15,9 @@ namespace Protocols
         /// </summary>
         public static GameServer.PositionSample ComputeInertia(GameServer.PositionSample size, float mass)
         {
-            float xx = size.oG * size.oG;
-            float yy = size.og * size.og;
-            float zz = size.oH * size.oH;
+            float xx = size.X * size.X;
+            float yy = size.Y * size.Y;
+            float zz = size.Z * size.Z;
             GameServer.PositionSample inertia = new GameServer.PositionSample((yy + zz) * mass / 12, (xx + zz) * mass / 12, (xx + yy) * mass / 12);
             return inertia;
         }
@@ -33,7 +33,7 @@ namespace Protocols
         /// </summary>
         public static Vector3 ToVector3(GameServer.PositionSample position)
         {
-            return new Vector3(position.oG, position.og, position.oH);
+            return new Vector3(position.X, position.Y, position.Z);
         }
         public static GameServer.Float4 ToFloat4(Quaternion rotation)
         {
@@ -41,17 +41,17 @@ namespace Protocols
         }
         public static Quaternion ToQuaternion(GameServer.Float4 rotation)
         {
-            return new Quaternion(rotation.Ox, rotation.OY, rotation.Oy, rotation.OX);
+            return new Quaternion(rotation.X, rotation.Y, rotation.Z, rotation.W);
         }
         public static Quaternion ToQuaternion(GameServer.Transform3D transform)
         {
-            GameServer.Float4 rotation = GameServer.Float4.A(transform);
-            return new Quaternion(rotation.Ox, rotation.OY, rotation.Oy, rotation.OX);
+            GameServer.Float4 rotation = GameServer.Float4.FromMatrix(transform);
+            return new Quaternion(rotation.X, rotation.Y, rotation.Z, rotation.W);
         }
         public static GameServer.Transform3D ToTransform3D(Quaternion rotation)
         {
             GameServer.Float4 value = new GameServer.Float4(rotation.x, rotation.y, rotation.z, rotation.w);
-            return GameServer.Transform3D.a(value);
+            return GameServer.Transform3D.FromRotation(value);
         }
 
 

@@ -12,7 +12,7 @@ namespace Protocols
         public ContactInfo shapeInfo = null;
         public virtual GameServer.PositionSample GetScaledCenter(float scale)
         {
-            return GameServer.PositionSample.oM;
+            return GameServer.PositionSample.Zero;
         }
     }
 }

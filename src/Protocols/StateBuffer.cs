@@ -34,7 +34,7 @@ namespace Protocols
 
             for (int i = 0; i < size; i++)
             {
-                positions[i] = GameServer.PositionSample.oM;
+                positions[i] = GameServer.PositionSample.Zero;
                 rotations[i] = new GameServer.Float4();
             }
 
@@ -71,7 +71,7 @@ namespace Protocols
             t = Mathf.Max(t, 0);
             t = Mathf.Min(t, 1);
 
-            return GameServer.Float4.A(rotations[previous], rotations[current], t);
+            return GameServer.Float4.Slerp(rotations[previous], rotations[current], t);
         }
         public void GetState(out GameServer.PositionSample position, out GameServer.Float4 rotation)
         {

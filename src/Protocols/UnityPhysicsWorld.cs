@@ -111,7 +111,7 @@ namespace Protocols
 		if(isHit&& hitBody!=null && fraction<=1f)
 		{
 			hit.fraction=fraction;
-			hit.normal=EE.a(hitNormal);hit.normal.c();
+			hit.normal=EE.a(hitNormal);hit.normal.Normalize();
 			hit.position=EE.a(origin+(direction*fraction));
 			hit.body=bodyLookup[hitBody];
 			hit.contactInfo = hit.body.GetContactInfo()??hit.body.shape.shapeInfo;

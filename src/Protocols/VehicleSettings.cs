@@ -12,8 +12,8 @@ namespace Protocols
         public float suspensionStiffness = 0.1f;//强度
         public float suspensionDamping = -0.2f;
 
-        public GameServer.PositionSample centerOfMass = GameServer.PositionSample.oM;
-        public GameServer.PositionSample inertia = GameServer.PositionSample.oM;
+        public GameServer.PositionSample centerOfMass = GameServer.PositionSample.Zero;
+        public GameServer.PositionSample inertia = GameServer.PositionSample.Zero;
 
         public float maxSteer = 1.8f;
 

@@ -185,9 +185,9 @@ namespace Protocols
 		public void PlaceOnGround(PositionSample target, Transform3D rotation, PositionSample offset)
 		{
 			PositionSample start = target;
-			start.og = 5000f;
+			start.Y = 5000f;
 			PositionSample end = start;
-			end.og = 0f - end.og;
+			end.Y = 0f - end.Y;
 			PhysicsWorld.BodyFilter filter = IsDifferentBody;
 			bool found = GetProbe().Raycast(out RayHit hit, start, end, uint.MaxValue, filter);
 			if (!found)
@@ -197,7 +197,7 @@ namespace Protocols
 			}
 			Reset();
 			offset += new PositionSample(0f, 1f, 0f) + Parameters.CenterOfGravity;
-			GetBody().stateBuffer.SetPositionAndRotation(hit.position + offset, Float4.A(rotation));
+			GetBody().stateBuffer.SetPositionAndRotation(hit.position + offset, Float4.FromMatrix(rotation));
 			IsPlaced = true;
 		}
 
@@ -232,7 +232,7 @@ namespace Protocols
 		public float ComputeSpeed()
 		{
 			Transform3D current = GetTransform();
-			float speed = PositionSample.B(GetBody().GetVelocity(), current.A(2));
+			float speed = PositionSample.Dot(GetBody().GetVelocity(), current.GetColumn(2));
 			if (DebugLogging)
 			{
 				AppLog.Log($"speed={BitConverter.DoubleToInt64Bits(speed):X}", null);
@@ -248,7 +248,7 @@ namespace Protocols
 		public PositionSample GetNormalizedForward()
 		{
 			PositionSample result = GetVelocity();
-			result.c();
+			result.Normalize();
 			return result;
 		}
 
@@ -264,7 +264,7 @@ namespace Protocols
 			for (int l = 0; l < points.Count; l++)
 			{
 				PositionSample pointVelocity = GetBody().GetPointVelocity(points[l]);
-				speedSum += pointVelocity.d();
+				speedSum += pointVelocity.Length();
 				loadSum += loads[l];
 			}
 			accumulatedMomentum += speedSum;
@@ -319,8 +319,8 @@ namespace Protocols
 			{
 				Engine.Reset();
 			}
-			GetBody().SetVelocity(PositionSample.oM);
-			GetBody().SetAngularVelocity(PositionSample.oM);
+			GetBody().SetVelocity(PositionSample.Zero);
+			GetBody().SetAngularVelocity(PositionSample.Zero);
 			pendingForce = 0f;
 			stepIndex = 0;
 			IsSliding = false;
@@ -342,7 +342,7 @@ namespace Protocols
 		public virtual void Update(float timeStep)
 		{
 			SetPosition(GetBody().stateBuffer.GetCurrentPosition());
-			SetTransform(Transform3D.a(GetBody().stateBuffer.GetCurrentRotation()));
+			SetTransform(Transform3D.FromRotation(GetBody().stateBuffer.GetCurrentRotation()));
 			UpdateState(timeStep);
 			accumulatedMomentum = 0f;
 			AccumulatedLoad = 0f;
@@ -458,7 +458,7 @@ namespace Protocols
 
 		public float MaxBrakeTorque = 5000f;
 
-		public PositionSample ReferenceAxis = PositionSample.oM;
+		public PositionSample ReferenceAxis = PositionSample.Zero;
 
 		public float DragCoefficient = 0.21780002f;
 
@@ -474,35 +474,35 @@ namespace Protocols
 
 		public float Epsilon = 1E-07f;
 
-		public PositionSample CenterOffset = PositionSample.oM;
+		public PositionSample CenterOffset = PositionSample.Zero;
 
 		public PositionSample EyePosition = new PositionSample(0f, 1.6f, 0f);
 
 		public float SuspensionTravel = 0.3f;
 
-		public PositionSample CenterOfMassShift = PositionSample.oM;
+		public PositionSample CenterOfMassShift = PositionSample.Zero;
 
 		public EngineData Diff = new EngineData();
 
-		public PositionSample LocalOffset = PositionSample.oM;
+		public PositionSample LocalOffset = PositionSample.Zero;
 
 		public PositionSample CameraPivot = new PositionSample(0f, 3.1f, 0f);
 
-		public PositionSample AnchorOffset = PositionSample.oM;
+		public PositionSample AnchorOffset = PositionSample.Zero;
 
 		public PositionSample SeatPosition = new PositionSample(0f, 0.675f, 2.2f);
 
 		public float Mass = 1600f;
 
-		public PositionSample CenterOfGravity = PositionSample.oM;
+		public PositionSample CenterOfGravity = PositionSample.Zero;
 
 		public float MaxSteerAngle = 6f;
 
 		public float MinSteerAngle = 5f;
 
-		public PositionSample RestPosition = PositionSample.oM;
+		public PositionSample RestPosition = PositionSample.Zero;
 
-		public PositionSample PivotPoint = PositionSample.oM;
+		public PositionSample PivotPoint = PositionSample.Zero;
 
 		public PositionSample ViewPoint = new PositionSample(0f, 1.6f, 0f);
 
@@ -596,8 +596,8 @@ namespace Protocols
 			UpdateSlipRatio(deltaTime);
 			if (!IsGrounded)
 			{
-				point = PositionSample.oM;
-				force = PositionSample.oM;
+				point = PositionSample.Zero;
+				force = PositionSample.Zero;
 				SetActive(false);
 				ForceFactor = 0f;
 				return false;
@@ -623,9 +623,9 @@ namespace Protocols
 
 		public override void Reset()
 		{
-			patchLateral = PositionSample.oM;
-			patchLongitudinal = PositionSample.oM;
-			patchVelocity = PositionSample.oM;
+			patchLateral = PositionSample.Zero;
+			patchLongitudinal = PositionSample.Zero;
+			patchVelocity = PositionSample.Zero;
 			DifferentialSlipVelocity = 0f;
 			LastLongitudinalVelocity = 0f;
 			LateralSlipIntegral = 0f;
@@ -640,14 +640,14 @@ namespace Protocols
 		private void ComputePatchAxes(out PositionSample longitudinal, out PositionSample lateral, PositionSample normal)
 		{
 			Transform3D steered = transform;
-			PositionSample side = steered.A(0);
-			float projection = PositionSample.B(side, normal);
+			PositionSample side = steered.GetColumn(0);
+			float projection = PositionSample.Dot(side, normal);
 			side += normal * (0f - projection);
-			side.c();
-			PositionSample forward = steered.A(2);
-			projection = PositionSample.B(forward, normal);
+			side.Normalize();
+			PositionSample forward = steered.GetColumn(2);
+			projection = PositionSample.Dot(forward, normal);
 			forward += normal * (0f - projection);
-			forward.c();
+			forward.Normalize();
 			lateral = side;
 			longitudinal = forward;
 		}
@@ -743,7 +743,7 @@ namespace Protocols
 				ForceFactor = slide;
 			}
 			float sign = 1f;
-			float lateralDot = PositionSample.B(patchVelocity, patchLateral);
+			float lateralDot = PositionSample.Dot(patchVelocity, patchLateral);
 			if (lateralDot > 0f)
 			{
 				sign = -1f;
@@ -753,7 +753,7 @@ namespace Protocols
 			force = lateral + longitudinal;
 			if (c().LogForces)
 			{
-				string text = "x=" + BitConverter.DoubleToInt64Bits(force.oG).ToString("X") + " y=" + BitConverter.DoubleToInt64Bits(force.oH).ToString("X") + " z=" + BitConverter.DoubleToInt64Bits(force.og).ToString("X");
+				string text = "x=" + BitConverter.DoubleToInt64Bits(force.X).ToString("X") + " y=" + BitConverter.DoubleToInt64Bits(force.Z).ToString("X") + " z=" + BitConverter.DoubleToInt64Bits(force.Y).ToString("X");
 				AppLog.Log("forceOut=" + text, null);
 			}
 			point = Contact.position;
@@ -774,10 +774,10 @@ namespace Protocols
 			PositionSample longitudinal = patchLongitudinal;
 			if (c().LogForces)
 			{
-				AppLog.Log($"mVelWorld X={BitConverter.DoubleToInt64Bits(patchVelocity.oG),16:X} Y={BitConverter.DoubleToInt64Bits(patchVelocity.og),16:X} Z={BitConverter.DoubleToInt64Bits(patchVelocity.oH),16:X}", null);
+				AppLog.Log($"mVelWorld X={BitConverter.DoubleToInt64Bits(patchVelocity.X),16:X} Y={BitConverter.DoubleToInt64Bits(patchVelocity.Y),16:X} Z={BitConverter.DoubleToInt64Bits(patchVelocity.Z),16:X}", null);
 			}
-			float lateralSpeed = PositionSample.B(lateral, patchVelocity);
-			float longitudinalSpeed = PositionSample.B(longitudinal, patchVelocity);
+			float lateralSpeed = PositionSample.Dot(lateral, patchVelocity);
+			float longitudinalSpeed = PositionSample.Dot(longitudinal, patchVelocity);
 			float speedSquared = lateralSpeed * lateralSpeed + longitudinalSpeed * longitudinalSpeed;
 			if (c().DebugLogging)
 			{
@@ -833,7 +833,7 @@ namespace Protocols
 			{
 				AppLog.Log(string.Concat("mVelWorld=", patchVelocity, " mPatchLong=", patchLongitudinal), null);
 			}
-			float patchSpeed = PositionSample.B(patchVelocity, longitudinal);
+			float patchSpeed = PositionSample.Dot(patchVelocity, longitudinal);
 			float wheelSpeed = AngularVelocity * GetRadius();
 			if (patchSpeed < 0f)
 			{
@@ -885,9 +885,9 @@ namespace Protocols
 		{
 			if (!IsGrounded)
 			{
-				patchLateral = PositionSample.oM;
-				patchLongitudinal = PositionSample.oM;
-				patchVelocity = PositionSample.oM;
+				patchLateral = PositionSample.Zero;
+				patchLongitudinal = PositionSample.Zero;
+				patchVelocity = PositionSample.Zero;
 				return;
 			}
 			PositionSample anchor = WorldAnchor;
@@ -992,19 +992,19 @@ namespace Protocols
 		{
 			base.c().GetBody().AddForceAtPosition(force, point);
 			Transform3D steered = transform;
-			PositionSample axis = steered.A(0);
+			PositionSample axis = steered.GetColumn(0);
 			PositionSample lastPosition = LastPosition;
 			PositionSample offset = point - lastPosition;
-			PositionSample torque = PositionSample.c(offset, force);
-			float amount = PositionSample.B(torque, axis);
+			PositionSample torque = PositionSample.Cross(offset, force);
+			float amount = PositionSample.Dot(torque, axis);
 			vR += amount;
 			return true;
 		}
 
 		public virtual bool CalculateForces(float deltaTime, out PositionSample point, out PositionSample force)
 		{
-			point = PositionSample.oM;
-			force = PositionSample.oM;
+			point = PositionSample.Zero;
+			force = PositionSample.Zero;
 			return false;
 		}
 
@@ -1021,7 +1021,7 @@ namespace Protocols
 		{
 			Transform3D vehicleTransform = base.c().GetTransform();
 			float angle = GetCompression();
-			Transform3D result = ((!(angle == 0f)) ? (Transform3D.A(PositionSample.ol, GetCompression()) * vehicleTransform) : vehicleTransform);
+			Transform3D result = ((!(angle == 0f)) ? (Transform3D.FromAxisAngle(PositionSample.Up, GetCompression()) * vehicleTransform) : vehicleTransform);
 			return result;
 		}
 
@@ -1070,7 +1070,7 @@ namespace Protocols
 				Torque = from.Torque * (1f - weight) + to.Torque * weight;
 				Force = from.Force * (1f - weight) + to.Force * weight;
 				Direction = from.Direction * (1f - weight) + to.Direction * weight;
-				Direction.c();
+				Direction.Normalize();
 			}
 		}
 	}

@@ -34,19 +34,19 @@ namespace SkiRacing
         public bool Intersect(PhysicsSkier pos, out GateCrossing result)
         {
             PositionSample dir = EndPoint - StartPoint;
-            Line2d normal = new Line2d(dir.oH, -dir.oG);
+            Line2d normal = new Line2d(dir.Z, -dir.X);
             
 			PositionSample newPos = pos.GetPosition();
             PositionSample oldPos = pos.GetPreviousPosition();
             
             PositionSample newOldDir = newPos - oldPos;
             
-            DistancePlane line = new DistancePlane(normal, Line2d.B(normal, new Line2d(StartPoint.oG, StartPoint.oH)));
+            DistancePlane line = new DistancePlane(normal, Line2d.Dot(normal, new Line2d(StartPoint.X, StartPoint.Z)));
             
-            if( MathUtil.e( line.Distance( new Line2d(oldPos.oG, oldPos.oH) ) ) != MathUtil.e( line.Distance( new Line2d(newPos.oG, newPos.oH) ) ) )
+            if( MathUtil.e( line.Distance( new Line2d(oldPos.X, oldPos.Z) ) ) != MathUtil.e( line.Distance( new Line2d(newPos.X, newPos.Z) ) ) )
             {
-                float denominator = newOldDir.oG * dir.oH - dir.oG * newOldDir.oH;
-                float countor = -((oldPos.oG - StartPoint.oG) * newOldDir.oH - (oldPos.oH - StartPoint.oH) * newOldDir.oG);
+                float denominator = newOldDir.X * dir.Z - dir.X * newOldDir.Z;
+                float countor = -((oldPos.X - StartPoint.X) * newOldDir.Z - (oldPos.Z - StartPoint.Z) * newOldDir.X);
 
                 float result_1 = countor / denominator;
                 float denomAbs = MathUtil.A(countor);

@@ -116,11 +116,11 @@ namespace SkiRacing
                 PositionSample tan;
                 
                 m_spline.TangentAt(out tan, splinePos);
-                Line2d normal = new Line2d(tan.oH, -tan.oG);
+                Line2d normal = new Line2d(tan.Z, -tan.X);
                 
-                DistancePlane plane = new DistancePlane(normal, Line2d.B(normal, new Line2d(p0.oG, p0.oH)));
+                DistancePlane plane = new DistancePlane(normal, Line2d.Dot(normal, new Line2d(p0.X, p0.Z)));
 
-                float d = plane.Distance(new Line2d(start.oG, start.oH));
+                float d = plane.Distance(new Line2d(start.X, start.Z));
 
                 FlagGate f = d >= 0 ? new FlagGate(flagIndex, start, end) : new FlagGate(flagIndex, end, start);
 

@@ -154,12 +154,12 @@ namespace SkiRacing
         public DistancePlane(Line2d normal, Line2d point)
         {
             this.Normal = normal;
-            this.Offset = Line2d.B(normal, point);
+            this.Offset = Line2d.Dot(normal, point);
         }
 
         public float Distance(Line2d point)
         {
-            float distance = Line2d.B(this.Normal, point) - this.Offset;
+            float distance = Line2d.Dot(this.Normal, point) - this.Offset;
             return distance;
         }
 
@@ -242,9 +242,9 @@ namespace SkiRacing
             PositionSample delta = nearest - position;
             if (ignoreHeight)
             {
-                delta.og = 0f;
+                delta.Y = 0f;
             }
-            return MathUtil.f(delta.oG * delta.oG + delta.og * delta.og + delta.oH * delta.oH);
+            return MathUtil.f(delta.X * delta.X + delta.Y * delta.Y + delta.Z * delta.Z);
         }
 
         public float TotalLength()
@@ -354,13 +354,13 @@ namespace SkiRacing
             float forwardProjection;
             if (ignoreHeight)
             {
-                backProjection = (previousDirection.oG * offset.oG + previousDirection.oH * offset.oH) / MathUtil.f(previousDirection.oG * previousDirection.oG + previousDirection.oH * previousDirection.oH);
-                forwardProjection = (nextDirection.oG * offset.oG + nextDirection.oH * offset.oH) / MathUtil.f(nextDirection.oG * nextDirection.oG + nextDirection.oH * nextDirection.oH);
+                backProjection = (previousDirection.X * offset.X + previousDirection.Z * offset.Z) / MathUtil.f(previousDirection.X * previousDirection.X + previousDirection.Z * previousDirection.Z);
+                forwardProjection = (nextDirection.X * offset.X + nextDirection.Z * offset.Z) / MathUtil.f(nextDirection.X * nextDirection.X + nextDirection.Z * nextDirection.Z);
             }
             else
             {
-                backProjection = PositionSample.B(previousDirection, offset) / previousDirection.d();
-                forwardProjection = PositionSample.B(nextDirection, offset) / nextDirection.d();
+                backProjection = PositionSample.Dot(previousDirection, offset) / previousDirection.Length();
+                forwardProjection = PositionSample.Dot(nextDirection, offset) / nextDirection.Length();
             }
             float result;
             if (backProjection > 0f)
@@ -527,13 +527,13 @@ namespace SkiRacing
             float forwardProjection;
             if (ignoreHeight)
             {
-                backProjection = (previousDirection.oG * offset.oG + previousDirection.oH * offset.oH) / MathUtil.f(previousDirection.oG * previousDirection.oG + previousDirection.oH * previousDirection.oH);
-                forwardProjection = (nextDirection.oG * offset.oG + nextDirection.oH * offset.oH) / MathUtil.f(nextDirection.oG * nextDirection.oG + nextDirection.oH * nextDirection.oH);
+                backProjection = (previousDirection.X * offset.X + previousDirection.Z * offset.Z) / MathUtil.f(previousDirection.X * previousDirection.X + previousDirection.Z * previousDirection.Z);
+                forwardProjection = (nextDirection.X * offset.X + nextDirection.Z * offset.Z) / MathUtil.f(nextDirection.X * nextDirection.X + nextDirection.Z * nextDirection.Z);
             }
             else
             {
-                backProjection = PositionSample.B(previousDirection, offset) / previousDirection.d();
-                forwardProjection = PositionSample.B(nextDirection, offset) / nextDirection.d();
+                backProjection = PositionSample.Dot(previousDirection, offset) / previousDirection.Length();
+                forwardProjection = PositionSample.Dot(nextDirection, offset) / nextDirection.Length();
             }
             float result;
             if (backProjection > 0f)
@@ -588,7 +588,7 @@ namespace SkiRacing
         {
             if (this.samples.Count < 2)
             {
-                tangent = PositionSample.oM;
+                tangent = PositionSample.Zero;
                 return false;
             }
             int low = 0;
@@ -641,7 +641,7 @@ namespace SkiRacing
             {
                 tangent = this.samples[index + 1].Position - this.samples[index].Position;
             }
-            tangent.c();
+            tangent.Normalize();
             return true;
         }
 
@@ -722,7 +722,7 @@ namespace SkiRacing
 
         private PositionSample SampleSpline(float time)
         {
-            PositionSample result = PositionSample.oM;
+            PositionSample result = PositionSample.Zero;
             Float4 rotation = default(Float4);
             this.spline.SplineInterp.A(time, ref result, ref rotation);
             return result;
@@ -734,11 +734,11 @@ namespace SkiRacing
             float result;
             if (ignoreHeight)
             {
-                result = delta.oG * delta.oG + delta.oH * delta.oH;
+                result = delta.X * delta.X + delta.Z * delta.Z;
             }
             else
             {
-                result = delta.D();
+                result = delta.LengthSquared();
             }
             return result;
         }
@@ -765,7 +765,7 @@ namespace SkiRacing
                 {
                     PositionSample probe = this.SampleSpline(time + upper);
                     PositionSample delta = probe - lastPosition;
-                    float distance = delta.D();
+                    float distance = delta.LengthSquared();
                     if (distance < spacingSquared)
                     {
                         upper += timeStep;
@@ -779,7 +779,7 @@ namespace SkiRacing
                 {
                     upper = 1f - time;
                     PositionSample remaining = this.SampleSpline(1f) - lastPosition;
-                    if (remaining.D() < spacingSquared)
+                    if (remaining.LengthSquared() < spacingSquared)
                     {
                         break;
                     }
@@ -799,7 +799,7 @@ namespace SkiRacing
                     }
                     PositionSample probe = this.SampleSpline(probeTime);
                     PositionSample delta = probe - lastPosition;
-                    float distance = delta.D();
+                    float distance = delta.LengthSquared();
                     if (distance > spacingSquared)
                     {
                         upper = middle;
@@ -817,7 +817,7 @@ namespace SkiRacing
                 this.samples.Add(sample);
             }
             this.endPosition = this.SampleSpline(1f);
-            this.length = (float)(this.samples.Count - 1) * sampleSpacing + (this.endPosition - lastPosition).d();
+            this.length = (float)(this.samples.Count - 1) * sampleSpacing + (this.endPosition - lastPosition).Length();
         }
 
         [ProtoBuf.ProtoContract]

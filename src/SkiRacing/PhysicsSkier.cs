@@ -91,11 +91,11 @@ namespace SkiRacing
         public List<TrackCurveDefaults> Events = new List<TrackCurveDefaults>();
         public List<TrackCurveDefaults> collisionEventQueue { get { return Events; } }
         public StateBuffer InterpolationState = new StateBuffer(true);
-        protected PositionSample DriftDirection = PositionSample.oM;
+        protected PositionSample DriftDirection = PositionSample.Zero;
         protected PositionSample GravityVector = new PositionSample(0f, -9.81f, 0f);
         protected PositionSample SurfaceNormal = new PositionSample(0f, 1f, 0f);
-        protected PositionSample SurfacePoint = PositionSample.oM;
-        protected PositionSample AirbornePoint = PositionSample.oM;
+        protected PositionSample SurfacePoint = PositionSample.Zero;
+        protected PositionSample AirbornePoint = PositionSample.Zero;
 
         public PhysicsSkier(string name, string resourcePath, PhysicsWorld physicsWorld, IRaceResult raceResult, Weather weather,
             PhysicManager physicManager, bool playSound, XmlAppTrackAirfriction[] airfrictionSections)
@@ -262,7 +262,7 @@ namespace SkiRacing
             if (Bq != null)
             {
                 PositionSample vector = SurfacePoint;
-                vector.og = vector.og + 0.15f;
+                vector.Y = vector.Y + 0.15f;
                 Bq.SetSamples(vector, SurfaceNormal, CameraHeightOffset + CarveWidth);
             }
 
@@ -284,7 +284,7 @@ namespace SkiRacing
             }
 
             BS.position = BK.GetInterpolatedPosition(interpolation).ToVector3();
-            BS.rotation = BK.GetInterpolatedRotation(interpolation).A();
+            BS.rotation = BK.GetInterpolatedRotation(interpolation).ToQuaternion();
 
             base.UpdateTransform(deltaTime, interpolation);
 
@@ -366,13 +366,13 @@ namespace SkiRacing
         {
             RayHit raycastHit;
             PositionSample secondRaycastSoure = destination;
-            secondRaycastSoure.og = 5000f;
+            secondRaycastSoure.Y = 5000f;
             PositionSample secondRaycastShifted = secondRaycastSoure;
-            secondRaycastShifted.og = -secondRaycastShifted.og;
+            secondRaycastShifted.Y = -secondRaycastShifted.Y;
 
             bool hasHit = BP.Raycast(out raycastHit, secondRaycastSoure, secondRaycastShifted);
 
-            raycastHit.normal.c();
+            raycastHit.normal.Normalize();
 
             if (hasHit) // copy from raycast
             {
@@ -389,14 +389,14 @@ namespace SkiRacing
         private void FillDetails()
         {
             PositionSample trackPoint = TrackSurface.PositionAtLength(GetTrackPosition());
-            trackPoint.og = 0f;
+            trackPoint.Y = 0f;
             PositionSkierAt(trackPoint);
 
             PositionSample nextTrackPoint = TrackSurface.PositionAtLength(GetTrackPosition() + 1f);
-            nextTrackPoint.og = 0f;
+            nextTrackPoint.Y = 0f;
 
             Heading = nextTrackPoint - trackPoint;
-            Heading.c();
+            Heading.Normalize();
             Velocity = Heading * GetSpeed();
             MissedFlagTimer = 0f;
 
@@ -407,14 +407,14 @@ namespace SkiRacing
         {
             if (mRayHit.contactInfo.contactCount == 1)
             {
-                FinishTime = Velocity.d();
+                FinishTime = Velocity.Length();
                 JustCrash();
                 return true;
             }
 
             if (GetSpeed() < -5f)
             {
-                Velocity = PositionSample.oM;
+                Velocity = PositionSample.Zero;
                 JustCrash();
                 return true;
             }
@@ -433,9 +433,9 @@ namespace SkiRacing
             RayHit raycastHit;
             PositionSample lift = new PositionSample(0f, 0.5f, 0f);
             PositionSample rayStart = PreviousPosition + lift;
-            float velocity = Velocity.d();
+            float velocity = Velocity.Length();
             PositionSample direction = velocity >= 1f ? Velocity : Heading;
-            direction.c();
+            direction.Normalize();
 
             float lookAheadRatio = velocity / 20f;
             lookAheadRatio = MathUtil.C(1f, lookAheadRatio);
@@ -451,7 +451,7 @@ namespace SkiRacing
 
             if (hasHit && raycastHit.contactInfo.contactCount == 1)
             {
-                FinishTime = Velocity.d();
+                FinishTime = Velocity.Length();
                 JustCrash();
                 return true;
             }
@@ -562,12 +562,12 @@ namespace SkiRacing
             SurfaceNormal = mRayHit.normal;
             CameraHeightOffset = mRayHit.fraction * 2000f - 1000f;
 
-            if (Position.og < SurfacePoint.og)
+            if (Position.Y < SurfacePoint.Y)
             {
-                Position.og = SurfacePoint.og;
+                Position.Y = SurfacePoint.Y;
                 Velocity = (Position - PreviousPosition) * (1.0f / BP.timeStep);
 
-                var velocity = Velocity.d();
+                var velocity = Velocity.Length();
                 SetSpeed(GetSpeed() >= 0f ? velocity : -velocity);
 
                 if (velocity > 1.0f)
@@ -577,17 +577,17 @@ namespace SkiRacing
                 else if (mHasMomentum)
                 {
                     var playerDirectionXZ = Heading;
-                    playerDirectionXZ.og = 0.0f;
-                    playerDirectionXZ.c();
-                    var ra1 = MathUtil.a(PositionSample.B(playerDirectionXZ, PositionSample.oJ));
+                    playerDirectionXZ.Y = 0.0f;
+                    playerDirectionXZ.Normalize();
+                    var ra1 = MathUtil.a(PositionSample.Dot(playerDirectionXZ, PositionSample.Right));
 
-                    if (playerDirectionXZ.oH < 0.0f)
+                    if (playerDirectionXZ.Z < 0.0f)
                     {
                         ra1 = 6.2831855f - ra1;
                     }
 
-                    Transform3D resultQuaternion = Transform3D.A(SurfaceNormal, ra1);
-                    Heading = resultQuaternion.a(0);
+                    Transform3D resultQuaternion = Transform3D.FromAxisAngle(SurfaceNormal, ra1);
+                    Heading = resultQuaternion.GetRow(0);
                 }
             }
 
@@ -692,7 +692,7 @@ namespace SkiRacing
         private void SetupResetState()
         {
             BD = SkierStatus.RACING;
-            base.A(false, PositionSample.oM);
+            base.A(false, PositionSample.Zero);
 
             FinishTime = 0f;
 
@@ -764,7 +764,7 @@ namespace SkiRacing
             if (!raycastDirectionHit)
             {        
                 JustCrash();
-                Velocity = PositionSample.oM;
+                Velocity = PositionSample.Zero;
                 SetSpeed(0f);
                 return;
             }
@@ -830,7 +830,7 @@ namespace SkiRacing
 
         private void CalculateNewRaceState()
         {
-            float movedDistance = (Position - PreviousPosition).d();
+            float movedDistance = (Position - PreviousPosition).Length();
             float searchMargin = 2.0f * movedDistance;
             float minTrackPosition = GetTrackPosition() - searchMargin - 1.0f;
             float maxTrackPosition = GetTrackPosition() + searchMargin + 1.0f;
@@ -909,7 +909,7 @@ namespace SkiRacing
 
             if (!IsAirborne())
             {
-                if (Position.og > SurfacePoint.og + 0.1f)
+                if (Position.Y > SurfacePoint.Y + 0.1f)
                 {
                     SetAirborne(true);
 
@@ -920,9 +920,9 @@ namespace SkiRacing
                     SmoothedDriftDirection = Heading;
                 }
             }
-            else if (Position.og > SurfacePoint.og)
+            else if (Position.Y > SurfacePoint.Y)
             {
-                SetDistance((AirbornePoint - Position).d());
+                SetDistance((AirbornePoint - Position).Length());
 
                 PositionSample flightDirection = Velocity * (1.0f / GetSpeed());
                 float resultForRate = BP.timeStep * CarveSmoothing;
@@ -931,21 +931,21 @@ namespace SkiRacing
             else
             {
                 SetAirborne(false);
-                SetDistance((AirbornePoint - Position).d());
+                SetDistance((AirbornePoint - Position).Length());
             }
         }
 
         private void ApplyPose(bool snap = false)
         {
             PositionSample forward = !IsAirborne() || snap ? Heading : SmoothedDriftDirection;
-            forward.c();
+            forward.Normalize();
 
-            PositionSample right = PositionSample.c(PositionSample.ol, forward);
-            right.c();
-            PositionSample up = PositionSample.c(forward, right);
+            PositionSample right = PositionSample.Cross(PositionSample.Up, forward);
+            right.Normalize();
+            PositionSample up = PositionSample.Cross(forward, right);
 
             Transform3D basis = new Transform3D(ref right, ref up, ref forward, false);
-            Float4 rotation = Float4.A(basis);
+            Float4 rotation = Float4.FromMatrix(basis);
 
             float balance = Bg == null ? 0.5f : Bg.A();
             CarveWidth = Mathf.Lerp(WINDQUALITY_TURBOGX, WINDQUALITY_XC, balance);
@@ -1111,8 +1111,8 @@ namespace SkiRacing
 
             if (!IsAirborne())
             {
-                Heading = Heading.A(SurfaceNormal * -1f, SteerAcceleration);
-                Heading.c();
+                Heading = Heading.Rotated(SurfaceNormal * -1f, SteerAcceleration);
+                Heading.Normalize();
             }
 
             if (DebugLogging)
@@ -1121,23 +1121,23 @@ namespace SkiRacing
             }
 
             PositionSample flatNormal = SurfaceNormal;
-            flatNormal.og = 0f;
-            flatNormal.c();
+            flatNormal.Y = 0f;
+            flatNormal.Normalize();
 
-            PositionSample slopeSide = PositionSample.c(flatNormal, SurfaceNormal);
-            slopeSide.c();
+            PositionSample slopeSide = PositionSample.Cross(flatNormal, SurfaceNormal);
+            slopeSide.Normalize();
 
-            PositionSample downhill = PositionSample.c(SurfaceNormal, slopeSide);
+            PositionSample downhill = PositionSample.Cross(SurfaceNormal, slopeSide);
 
-            DriftDirection = Heading.A(SurfaceNormal, 1.5707964f);
+            DriftDirection = Heading.Rotated(SurfaceNormal, 1.5707964f);
 
             if (DebugLogging)
             {
                 LogVector("mDriftDirection", DriftDirection);
             }
 
-            float accelCos = PositionSample.B(downhill, Heading);
-            float steepness = -downhill.og;
+            float accelCos = PositionSample.Dot(downhill, Heading);
+            float steepness = -downhill.Y;
             float forwardSteep = accelCos * steepness;
             float sinCarve = MathUtil.F(SteerAcceleration);
             float cosCarve = MathUtil.c(SteerAcceleration);
@@ -1200,8 +1200,8 @@ namespace SkiRacing
             float lateralAcceleration;
             if (!IsAirborne())
             {
-                VerticalOffset = -DriftDirection.og;
-                lateralAcceleration = -DriftDirection.og * Gravity;
+                VerticalOffset = -DriftDirection.Y;
+                lateralAcceleration = -DriftDirection.Y * Gravity;
                 lateralAcceleration += sinCarve * GetSpeed() * CarveScale;
                 Velocity += DriftDirection * lateralAcceleration * deltaTime;
             }
@@ -1211,7 +1211,7 @@ namespace SkiRacing
                 LogVector("mPlayerVelocity", Velocity);
             }
 
-            float velocity = Velocity.d();
+            float velocity = Velocity.Length();
             SetSpeed(GetSpeed() >= 0f ? velocity : -velocity);
 
             mHasMomentum = velocity > 2f;
@@ -1235,9 +1235,9 @@ namespace SkiRacing
         private static void LogVector(string label, PositionSample value)
         {
             global::b.AppLog.Log(string.Format(label + " X={0,16:X} Y={1,16:X} Z={2,16:X}",
-                                             BitConverter.DoubleToInt64Bits(value.oG),
-                                             BitConverter.DoubleToInt64Bits(value.og),
-                                             BitConverter.DoubleToInt64Bits(value.oH)), null);
+                                             BitConverter.DoubleToInt64Bits(value.X),
+                                             BitConverter.DoubleToInt64Bits(value.Y),
+                                             BitConverter.DoubleToInt64Bits(value.Z)), null);
         }
         #endregion
     }

@@ -101,7 +101,7 @@ namespace SkiRacing
 				}
 			}
 			this.CanvasRankingRoot.st = false;
-			State.GetState<global::GameServer.AdTextureCache>().f();
+			State.GetState<global::GameServer.AdTextureCache>().ShowInterstitial();
 			if (aT.i())
 			{
 				return;

@@ -40,7 +40,7 @@ public class DSplineInterpolator
 	{
 		int segment = Segment(t);
 		PositionSample tangent = nodes[segment + 1] - nodes[segment];
-		tangent.c();
+		tangent.Normalize();
 		return tangent;
 	}
 
@@ -49,7 +49,7 @@ public class DSplineInterpolator
 	{
 		float length = 0f;
 		for (int i = 1; i < nodes.Count; i++)
-			length += (nodes[i] - nodes[i - 1]).d();
+			length += (nodes[i] - nodes[i - 1]).Length();
 		return length;
 	}
 

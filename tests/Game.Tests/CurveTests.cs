@@ -87,11 +87,11 @@ public class CurveTests
 		for (int frame = 1; frame < Frames; frame++)
 		{
 			float angle = Ramp(frame);
-			Assert.Equal(rotation.IsFlagged(frame).OY, readRotation.IsFlagged(frame).OY, 0.001f);
-			Assert.Equal((float)Math.Sin(angle / 2), readRotation.IsFlagged(frame).OY, 0.02f);
+			Assert.Equal(rotation.IsFlagged(frame).Y, readRotation.IsFlagged(frame).Y, 0.001f);
+			Assert.Equal((float)Math.Sin(angle / 2), readRotation.IsFlagged(frame).Y, 0.02f);
 			Assert.Equal(frame < 150 ? 1 : 2, readState.IsFlagged(frame));
 		}
-		Assert.Equal(readRotation.IsFlagged(Frames - 1).OY, readRotation.IsFlagged(Frames + 10).OY);
+		Assert.Equal(readRotation.IsFlagged(Frames - 1).Y, readRotation.IsFlagged(Frames + 10).Y);
 
 		var singleRotation = new VectorCurve();
 		var singleState = new ByteCurve();

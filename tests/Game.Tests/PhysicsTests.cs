@@ -49,9 +49,9 @@ public class PhysicsTests
 
 		var position = ball.stateBuffer.GetCurrentPosition();
 		Assert.Equal(100, world.stepCount);
-		Assert.Equal(1.5f, position.og, 1);
-		Assert.Equal(1f, position.oG, 2);
-		Assert.Equal(2f, position.oH, 2);
+		Assert.Equal(1.5f, position.Y, 1);
+		Assert.Equal(1f, position.X, 2);
+		Assert.Equal(2f, position.Z, 2);
 	}
 
 	[Fact]
@@ -67,7 +67,7 @@ public class PhysicsTests
 		world.AddBody(ball);
 		for (int i = 0; i < 10; i++)
 			world.Advance();
-		Assert.Equal(1.5f, ball.stateBuffer.GetCurrentPosition().og, 1);
+		Assert.Equal(1.5f, ball.stateBuffer.GetCurrentPosition().Y, 1);
 		Assert.True(world.Raycast(out RayHit hit, new PositionSample(3, 11, 4), new PositionSample(3, -9, 4)));
 		Assert.Same(ground, hit.body);
 	}
@@ -146,7 +146,7 @@ public class PhysicsTests
 				GetBody().AddForceAtPosition(new PositionSample(0, load, 0), wheel.Contact.position);
 				if (wheel.CalculateForces(deltaTime, out PositionSample point, out PositionSample force))
 					wheel.AddSlipWork(point, force);
-				StrongestTyreForce = Math.Max(StrongestTyreForce, force.d());
+				StrongestTyreForce = Math.Max(StrongestTyreForce, force.Length());
 				wheel.UpdateRotation(deltaTime);
 				wheel.vR = 0f;
 			}
@@ -161,7 +161,7 @@ public class PhysicsTests
 		body.SetMassProperties(1600f, PhysicsConvert.ComputeInertia(new PositionSample(1.9f, 1.32f, 4.8f), 1600f));
 		world.AddBody(body);
 		car = new Car(world, body);
-		car.PlaceOnGround(new PositionSample(0.3f, 0, 0.7f), Transform3D.a(new Float4(0, 0, 0, 1)), PositionSample.oM);
+		car.PlaceOnGround(new PositionSample(0.3f, 0, 0.7f), Transform3D.FromRotation(new Float4(0, 0, 0, 1)), PositionSample.Zero);
 		world.Advance();
 		car.Update(world.timeStep);
 		car.Throttle = throttle;
@@ -204,7 +204,7 @@ public class PhysicsTests
 		world.Advance();
 
 		Assert.True(world.Raycast(out RayHit hit, new PositionSample(5, 10, 0), new PositionSample(5, -10, 0)));
-		Assert.Equal(1f, hit.position.og, 2);
+		Assert.Equal(1f, hit.position.Y, 2);
 		Assert.False(world.Raycast(out hit, new PositionSample(9, 10, 0), new PositionSample(9, -10, 0)));
 	}
 

@@ -170,20 +170,20 @@ public class RaceTests : RaceScene
     string paused = Key(KeyCode.Escape);
     Assert.Contains("Restart", paused);
     Assert.Contains("Start menu", paused);
-    float position = skier.GetPosition().oH;
+    float position = skier.GetPosition().Z;
     Frames(30);
-    Assert.Equal(position, skier.GetPosition().oH);
+    Assert.Equal(position, skier.GetPosition().Z);
 
     Assert.Contains("label      (462,354 100x60)             3", Key(KeyCode.Escape) + Wait(0.2));
     Assert.DoesNotContain("Restart", Wait(3.2));
     Frames(10, KeyCode.UpArrow);
-    Assert.True(skier.GetPosition().oH > position);
+    Assert.True(skier.GetPosition().Z > position);
 
     Key(KeyCode.Escape);
     Click("Replay");
     Assert.True(race.IsLocalGame());
     Frames(90);
-    Assert.True(race.CurrentTrack().PlayerSkier.GetPosition().oH > 0f);
+    Assert.True(race.CurrentTrack().PlayerSkier.GetPosition().Z > 0f);
 
     Key(KeyCode.Escape);
     Click("Restart");

@@ -188,7 +188,7 @@ public class SkierTests : IDisposable
     Assert.Equal(3, result.CheckpointTimes.Count);
     Assert.True(result.CheckpointTimes[0] > 3000 && result.CheckpointTimes[0] < result.CheckpointTimes[1] && result.CheckpointTimes[1] < result.CheckpointTimes[2]);
     Assert.Equal(result.CheckpointTimes[2], result.FinalTime);
-    Assert.InRange(skier.GetPosition().oG, -1f, 1f);
+    Assert.InRange(skier.GetPosition().X, -1f, 1f);
   }
 
   [Fact]
@@ -201,7 +201,7 @@ public class SkierTests : IDisposable
     Assert.Single(skier.Events.OfType<CrashEvent>());
     Assert.Equal(1, result.Penalties);
     Assert.Equal(0f, skier.GetSpeed());
-    Assert.True(skier.GetPosition().oG < -15f && skier.GetPosition().oH < 40f);
+    Assert.True(skier.GetPosition().X < -15f && skier.GetPosition().Z < 40f);
     Assert.Empty(result.CheckpointTimes);
     Assert.Equal(0, result.FinalTime);
   }
@@ -229,7 +229,7 @@ public class SkierTests : IDisposable
     track.Reset();
 
     Assert.True(track.PhysicsWorld.Raycast(out RayHit hit, new PositionSample(3, 100, 50), new PositionSample(3, -100, 50)));
-    Assert.Equal(Slope.Height(50), hit.position.og, 3);
+    Assert.Equal(Slope.Height(50), hit.position.Y, 3);
     Assert.Equal(0, hit.contactInfo.contactCount);
     Assert.Same(track.TrackPhysics.Collections["trackColl"][0], hit.body);
     Assert.False(track.PhysicsWorld.Raycast(out hit, new PositionSample(20, 100, 50), new PositionSample(20, -100, 50)));

@@ -5,35 +5,35 @@ namespace GameServer
 	/// <summary>
 	/// A matrix of doubles.
 	/// </summary>
-	public class cI
+	public class Matrix
 	{
 		private double[,] values;
 
-		public cI(int rows, int columns)
+		public Matrix(int rows, int columns)
 		{
-			a(rows, columns);
+			Resize(rows, columns);
 		}
 
 		public int Rows { get { return values.GetLength(0); } }
 		public int Columns { get { return values.GetLength(1); } }
 
 		/// <summary>Resizes to rows x columns, all zero.</summary>
-		public void a(int rows, int columns)
+		public void Resize(int rows, int columns)
 		{
 			values = new double[rows, columns];
 		}
 
 		/// <summary>Sets a row.</summary>
-		public void A(int row, ci vector)
+		public void SetRow(int row, Vector vector)
 		{
 			for (int column = 0; column < Columns; column++)
-				values[row, column] = vector.A(column);
+				values[row, column] = vector.Get(column);
 		}
 
 		/// <summary>The transposed matrix.</summary>
-		public cI B()
+		public Matrix Transposed()
 		{
-			var result = new cI(Columns, Rows);
+			var result = new Matrix(Columns, Rows);
 			for (int row = 0; row < Rows; row++)
 				for (int column = 0; column < Columns; column++)
 					result.values[column, row] = values[row, column];
@@ -41,11 +41,11 @@ namespace GameServer
 		}
 
 		/// <summary>Inverts the square matrix into inverse by Gauss-Jordan elimination; false when it is singular.</summary>
-		public bool A(ref cI inverse)
+		public bool TryInvert(ref Matrix inverse)
 		{
 			int n = Rows;
 			var work = (double[,])values.Clone();
-			inverse = new cI(n, n);
+			inverse = new Matrix(n, n);
 			for (int i = 0; i < n; i++)
 				inverse.values[i, i] = 1d;
 			for (int column = 0; column < n; column++)
@@ -82,9 +82,9 @@ namespace GameServer
 			return true;
 		}
 
-		public static cI operator *(cI left, cI right)
+		public static Matrix operator *(Matrix left, Matrix right)
 		{
-			var result = new cI(left.Rows, right.Columns);
+			var result = new Matrix(left.Rows, right.Columns);
 			for (int row = 0; row < left.Rows; row++)
 				for (int column = 0; column < right.Columns; column++)
 					for (int k = 0; k < left.Columns; k++)
@@ -92,15 +92,15 @@ namespace GameServer
 			return result;
 		}
 
-		public static ci operator *(cI left, ci right)
+		public static Vector operator *(Matrix left, Vector right)
 		{
-			var result = new ci(left.Rows);
+			var result = new Vector(left.Rows);
 			for (int row = 0; row < left.Rows; row++)
 			{
 				double sum = 0d;
 				for (int k = 0; k < left.Columns; k++)
-					sum += left.values[row, k] * right.A(k);
-				result.A(row, sum);
+					sum += left.values[row, k] * right.Get(k);
+				result.Set(row, sum);
 			}
 			return result;
 		}
@@ -109,27 +109,27 @@ namespace GameServer
 	/// <summary>
 	/// A vector of doubles.
 	/// </summary>
-	public class ci
+	public class Vector
 	{
 		private double[] values;
 
-		public ci(int size)
+		public Vector(int size)
 		{
-			a(size);
+			Resize(size);
 		}
 
 		/// <summary>Resizes, all zero.</summary>
-		public void a(int size)
+		public void Resize(int size)
 		{
 			values = new double[size];
 		}
 
-		public void A(int index, double value)
+		public void Set(int index, double value)
 		{
 			values[index] = value;
 		}
 
-		public double A(int index)
+		public double Get(int index)
 		{
 			return values[index];
 		}
