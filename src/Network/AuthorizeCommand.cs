@@ -59,9 +59,9 @@ namespace Network
         {
             if (!HasError() && GetFieldCount() > 2)
             {
-                int num;
-                GetPositional(0, out num);
-                Accepted = (num != 0);
+                int accepted;
+                GetPositional(0, out accepted);
+                Accepted = (accepted != 0);
                 GetPositional(1, out SessionKey);
                 GetPositional(2, out ServerHost);
                 return true;

@@ -217,10 +217,10 @@ namespace Network
 
         public bool TryGetField(string argumentName, out string argument)
         {
-            int num = fieldNames.IndexOf(argumentName);
-            if (num > -1)
+            int index = fieldNames.IndexOf(argumentName);
+            if (index > -1)
             {
-                argument = fieldValues[num];
+                argument = fieldValues[index];
                 return true;
             }
             argument = string.Empty;
@@ -229,12 +229,12 @@ namespace Network
 
         public bool TryGetField(string argumentName, out int argument)
         {
-            string argument2;
+            string text;
             bool argumentValue;
-            argumentValue = TryGetField(argumentName, out argument2);
+            argumentValue = TryGetField(argumentName, out text);
             if (argumentValue)
             {
-                argumentValue = int.TryParse(argument2, out argument);
+                argumentValue = int.TryParse(text, out argument);
                 return argumentValue;
             }
             argument = 0;
@@ -243,12 +243,12 @@ namespace Network
 
         public bool TryGetField(string argumentName, out long argument)
         {
-            string argument2;
+            string text;
             bool argumentValue;
-            argumentValue = TryGetField(argumentName, out argument2);
+            argumentValue = TryGetField(argumentName, out text);
             if (argumentValue)
             {
-                argumentValue = long.TryParse(argument2, out argument);
+                argumentValue = long.TryParse(text, out argument);
                 return argumentValue;
             }
             argument = 0L;

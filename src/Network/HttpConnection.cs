@@ -76,10 +76,10 @@ namespace Network
             }
             retryCount = 0;
             pendingQuery = data;
-            string text = address + "?" + data;
+            string url = address + "?" + data;
             AppLog.Info(LogCat.NETWORK, "network request: " + address, (UnityEngine.Object)null);
             request = TransportFactory.Create();
-            request.Start(text);
+            request.Start(url);
         }
 
         public bool Update()

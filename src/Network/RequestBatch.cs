@@ -125,11 +125,11 @@ namespace Network
 
         public void RemoveAuthorizeCommands()
         {
-            for (int num = this.commands.Count - 1; num >= 0; num--)
+            for (int i = this.commands.Count - 1; i >= 0; i--)
             {
-                if (this.commands[num] is AuthorizeCommand)
+                if (this.commands[i] is AuthorizeCommand)
                 {
-                    this.commands.RemoveAt(num);
+                    this.commands.RemoveAt(i);
                 }
             }
         }

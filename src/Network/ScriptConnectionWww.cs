@@ -443,15 +443,15 @@ namespace Network
 			}
 			else
 			{
-				string text = this.crypto.GetKeyName();
+				string keyName = this.crypto.GetKeyName();
 				stringBuilder.Append("cryptoopen&");
 				stringBuilder.Append(this.index);
 				stringBuilder.Append("&");
 				stringBuilder.Append(nonce);
-				if (text != null)
+				if (keyName != null)
 				{
 					stringBuilder.Append("&");
-					stringBuilder.Append(text);
+					stringBuilder.Append(keyName);
 				}
 				stringBuilder.Append("&$");
 				this.crypto.AppendHandshake(stringBuilder, this.cryptoParameter);
@@ -688,12 +688,12 @@ namespace Network
 			{
 				if (this.count >= this.items.Length)
 				{
-					byte[][] array = new byte[this.items.Length * 2][];
+					byte[][] larger = new byte[this.items.Length * 2][];
 					for (int i = 0; i < this.items.Length; i++)
 					{
-						array[i] = this.items[i];
+						larger[i] = this.items[i];
 					}
-					this.items = array;
+					this.items = larger;
 				}
 				this.items[this.count++] = packet;
 			}

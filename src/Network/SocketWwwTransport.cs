@@ -370,9 +370,9 @@ namespace Network
 		
 		private string GetAscii(byte[] data, int offset, int length)
 		{
-			byte[] array = new byte[length];
-			Array.Copy(data, offset, array, 0, length);
-			return Encoding.ASCII.GetString(array);
+			byte[] bytes = new byte[length];
+			Array.Copy(data, offset, bytes, 0, length);
+			return Encoding.ASCII.GetString(bytes);
 		}
 		
 		private void ProcessBody()

@@ -39,10 +39,6 @@ namespace Protocols
 			transport.Open(host, port, 0, null, null);
 		}
 
-		public string un { get { return Label; } }
-		public string uO { get { return Tag; } }
-		public string uS { get { return SocialId; } }
-
 		/// <summary>The commands to send once connected.</summary>
 		public RequestBatch Commands
 		{
@@ -176,8 +172,8 @@ namespace Protocols
 			}
 			var authorize = (AuthorizeCommand)request.GetAt(0);
 			int.TryParse(authorize.SessionKey, out sessionId);
-			Label = ((LoginCommand)request.GetAt(1)).Nickname;
-			Tag = LoginPassword;
+			Nickname = ((LoginCommand)request.GetAt(1)).Nickname;
+			Password = LoginPassword;
 			SocialId = LoginToken;
 			phase = ProtocolState.CONNECTED;
 			Post(new ConnectionOpenedEvent());

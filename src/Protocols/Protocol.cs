@@ -5,9 +5,9 @@ namespace Protocols
 {
 	public abstract class Protocol
 	{
-		public string Label;
+		public string Nickname;
 
-		public string Tag;
+		public string Password;
 
 		protected Network.IConnection transport;
 
@@ -107,7 +107,7 @@ namespace Protocols
 			return this.CurrentPhase() == ProtocolState.RETRYABLE;
 		}
 
-		public void SendError(Network.Command command)
+		public void SendCommand(Network.Command command)
 		{
 			Network.RequestBatch batch = new Network.RequestBatch();
 			batch.Add(command);

@@ -43,7 +43,7 @@ public partial class Server
   public string MessageOfTheDay = string.Empty, BonusCode = string.Empty;
   readonly List<Run> runs = new List<Run>();
 
-  Reply Answer2(string command, Dictionary<string, string> p, Account player)
+  Reply AnswerCompetition(string command, Dictionary<string, string> p, Account player)
   {
     string competition = Competition(p);
     List<Run> ranking = Ranking(competition);

@@ -169,7 +169,7 @@ public partial class Server
     if (command == "register")
       return Register(p);
     if (command == "getcompetitioncalendar")
-      return Answer2(command, p, player);
+      return AnswerCompetition(command, p, player);
     if (command == "getversion")
       return new Reply().Add("mainbundleversion", MainBundleVersion.ToString());
     if (player == null)
@@ -193,7 +193,7 @@ public partial class Server
         player.Properties[Get(p, "name")] = Get(p, "value");
         return new Reply();
       default:
-        return Answer2(command, p, player);
+        return AnswerCompetition(command, p, player);
     }
   }
 

@@ -40,7 +40,7 @@ namespace Client.Screens
         if (!childState.GetIsDone())
         {
           LoginCredentials onlineController = State.GetState< StateNetworkTransfer >().GetTransfer();
-          XmlProfile profile = !String.IsNullOrEmpty(onlineController.SocialId) ? State.GetState< ProfileController >().SelectOrAddSocialProfile(onlineController.Label, onlineController.SocialId, SocialNetworkType.FACEBOOK) : State.GetState< ProfileController >().SelectOrAddProfile(onlineController.Label, onlineController.Tag);
+          XmlProfile profile = !String.IsNullOrEmpty(onlineController.SocialId) ? State.GetState< ProfileController >().SelectOrAddSocialProfile(onlineController.Nickname, onlineController.SocialId, SocialNetworkType.FACEBOOK) : State.GetState< ProfileController >().SelectOrAddProfile(onlineController.Nickname, onlineController.Password);
 
           // upload profile settings that are not saved online yet
           if (!profile.IsDefaultProfile)

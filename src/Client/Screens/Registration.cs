@@ -63,12 +63,12 @@ namespace Client.Screens
                         currentProfile = State.GetState<ProfileController>().Config();
                         if (currentProfile.IsDefaultProfile)
                         {
-                            profile = ((credentials.uS != null) && (credentials.uS.Length > 0)) ? State.GetState<ProfileController>().UpdateCurrentSocialProfile(credentials.un, credentials.uS, SocialNetworkType.FACEBOOK) : State.GetState<ProfileController>().UpdateCurrentProfile(credentials.un, credentials.uO);
+                            profile = ((credentials.SocialId != null) && (credentials.SocialId.Length > 0)) ? State.GetState<ProfileController>().UpdateCurrentSocialProfile(credentials.Nickname, credentials.SocialId, SocialNetworkType.FACEBOOK) : State.GetState<ProfileController>().UpdateCurrentProfile(credentials.Nickname, credentials.Password);
                             profile.Settings.OnlineSaved = false;
                         }
                         else
                         {
-                            profile = ((credentials.uS != null) && (credentials.uS.Length > 0)) ? State.GetState<ProfileController>().SelectOrAddSocialProfile(credentials.un, credentials.uS, SocialNetworkType.FACEBOOK) : State.GetState<ProfileController>().SelectOrAddProfile(credentials.un, credentials.uO);
+                            profile = ((credentials.SocialId != null) && (credentials.SocialId.Length > 0)) ? State.GetState<ProfileController>().SelectOrAddSocialProfile(credentials.Nickname, credentials.SocialId, SocialNetworkType.FACEBOOK) : State.GetState<ProfileController>().SelectOrAddProfile(credentials.Nickname, credentials.Password);
                         }
                         profile.IsOnline = true;
                         State.GetState<ProfileController>().Save();
