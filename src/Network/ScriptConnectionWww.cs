@@ -76,19 +76,16 @@ namespace Network
 
 		private ConnectionState status;
 
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public State Owner()
 		{
 			return this.owner;
 		}
 
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public ConnectionState Status()
 		{
 			return this.status;
 		}
 
-		[global::System.Runtime.CompilerServices.SpecialName]
 		private void SetStatus(ConnectionState value)
 		{
 			this.status = value;

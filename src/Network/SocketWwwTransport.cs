@@ -38,20 +38,17 @@ namespace Network
 
 		private UriBuilder uriBuilder;
 		
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public byte[] Bytes()
 		{
 			return body;
 		}
 		
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public string Error()
 		{
 			this.LogError();
 			return error;
 		}
 		
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public bool IsDone()
 		{
 			this.LogError();

@@ -20,19 +20,16 @@ namespace Network
 			www = new WWW(host);
 		}
 		
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public string Error()
 		{
 			return www.error;
 		}
 		
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public bool IsDone()
 		{
 			return www.isDone;
 		}
 		
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public byte[] Bytes()
 		{
 			return www.bytes;

@@ -19,25 +19,21 @@ namespace Protocols
 
 		private int port;
 
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public string Host()
 		{
 			return this.host;
 		}
 
-		[global::System.Runtime.CompilerServices.SpecialName]
 		private void SetHost(string value)
 		{
 			this.host = value;
 		}
 
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public int Port()
 		{
 			return this.port;
 		}
 
-		[global::System.Runtime.CompilerServices.SpecialName]
 		private void SetPort(int value)
 		{
 			this.port = value;
