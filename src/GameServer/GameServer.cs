@@ -33,8 +33,8 @@ namespace GameServer
 			for (rowIndex = 0; rowIndex < this.Points3D.Count; rowIndex++)
 			{
 				row.Set(0, 1d);
-				row.Set(1, (double) this.Points2D[rowIndex].x);
-				row.Set(2, (double) this.Points2D[rowIndex].y);
+				row.Set(1, this.Points2D[rowIndex].x);
+				row.Set(2, this.Points2D[rowIndex].y);
 				design.SetRow(rowIndex, row);
 			}
 			Matrix transposed = design.Transposed();
@@ -46,11 +46,11 @@ namespace GameServer
 			int sumIndex;
 			for (sumIndex = 0; sumIndex < this.Points3D.Count; sumIndex++)
 			{
-				centerX += (double) this.Points2D[sumIndex].x;
-				centerY += (double) this.Points2D[sumIndex].y;
+				centerX += this.Points2D[sumIndex].x;
+				centerY += this.Points2D[sumIndex].y;
 			}
-			centerX /= (double) this.Points3D.Count;
-			centerY /= (double) this.Points3D.Count;
+			centerX /= this.Points3D.Count;
+			centerY /= this.Points3D.Count;
 			int offsetX = (int) centerX;
 			if (centerX < 0d)
 			{
@@ -64,19 +64,19 @@ namespace GameServer
 			int xIndex;
 			for (xIndex = 0; xIndex < this.Points3D.Count; xIndex++)
 			{
-				values.Set(xIndex, (double) this.Points3D[xIndex].x);
+				values.Set(xIndex, this.Points3D[xIndex].x);
 			}
 			coefficientsX = pseudoInverse * values;
 			int yIndex;
 			for (yIndex = 0; yIndex < this.Points3D.Count; yIndex++)
 			{
-				values.Set(yIndex, (double) this.Points3D[yIndex].y);
+				values.Set(yIndex, this.Points3D[yIndex].y);
 			}
 			coefficientsY = pseudoInverse * values;
 			int zIndex;
 			for (zIndex = 0; zIndex < this.Points3D.Count; zIndex++)
 			{
-				values.Set(zIndex, (double) this.Points3D[zIndex].z);
+				values.Set(zIndex, this.Points3D[zIndex].z);
 			}
 			coefficientsZ = pseudoInverse * values;
 			List<Vector3> result = new List<Vector3>();
@@ -160,7 +160,7 @@ namespace GameServer
 			{
 				sum += this.Points2D[index];
 			}
-			return sum / (float) this.Points2D.Count;
+			return sum / this.Points2D.Count;
 		}
 	}
 }

@@ -36,8 +36,8 @@ namespace Network
             base.OnEnable2();
             base.SetConsoleState((ConsoleState)global::Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateConsole"));
             this.GetRuntimeState().UpdateControlStates();
-            this.panelSize = ((Control)Canvas).Height ?? 250f;
-            ((TextControl)ButtonClear).SetText("Clear");
+            this.panelSize = Canvas.Height ?? 250f;
+            ButtonClear.SetText("Clear");
             this.ButtonClear.OnPressed = delegate (Button button)
             {
                 ConsoleLog.Clear();
@@ -130,14 +130,14 @@ namespace Network
         {
             collapse = value;
             logCounter = -1;
-            ((TextControl)ButtonCollapse).SetText((!value) ? "Collapse-" : "Collapse+");
+            ButtonCollapse.SetText((!value) ? "Collapse-" : "Collapse+");
         }
 
         private void ApplyWordWrap(bool value)
         {
             Text.SetWordWrap(wordWrap = value);
             logCounter = -1;
-            ((TextControl)ButtonWordWrap).SetText((!value) ? "Wordwrap-" : "Wordwrap+");
+            ButtonWordWrap.SetText((!value) ? "Wordwrap-" : "Wordwrap+");
         }
 
         private void OnCollapsePressed(Button button)

@@ -55,14 +55,14 @@ namespace Network
                 if (!busyLogged)
                 {
                     busyLogged = true;
-                    AppLog.Warning(LogCat.NETWORK, "ConnectionHTTP.Send: last request has not finished", (UnityEngine.Object)null);
+                    AppLog.Warning(LogCat.NETWORK, "ConnectionHTTP.Send: last request has not finished", null);
                 }
                 return;
             }
             busyLogged = false;
             retryCount = 0;
             pendingData = data;
-            AppLog.Info(LogCat.NETWORK, "sending (http binary) to " + address, (UnityEngine.Object)null);
+            AppLog.Info(LogCat.NETWORK, "sending (http binary) to " + address, null);
             request = TransportFactory.Create();
             request.Start(address, data);
         }
@@ -71,13 +71,13 @@ namespace Network
         {
             if (request != null)
             {
-                AppLog.Warning(LogCat.NETWORK, "ConnectionHTTP.Send: last request has not finished", (UnityEngine.Object)null);
+                AppLog.Warning(LogCat.NETWORK, "ConnectionHTTP.Send: last request has not finished", null);
                 return;
             }
             retryCount = 0;
             pendingQuery = data;
             string url = address + "?" + data;
-            AppLog.Info(LogCat.NETWORK, "network request: " + address, (UnityEngine.Object)null);
+            AppLog.Info(LogCat.NETWORK, "network request: " + address, null);
             request = TransportFactory.Create();
             request.Start(url);
         }
@@ -92,7 +92,7 @@ namespace Network
                     {
                         if (retryCount == 0 && !gaveUp)
                         {
-                            AppLog.Info(LogCat.NETWORK, "ConnectionHttp: a transmission error occured, starting with retry", (UnityEngine.Object)null);
+                            AppLog.Info(LogCat.NETWORK, "ConnectionHttp: a transmission error occured, starting with retry", null);
                         }
                         retryCount++;
                         Retry();
@@ -101,7 +101,7 @@ namespace Network
                     {
                         if (!gaveUp)
                         {
-                            AppLog.Warning(LogCat.NETWORK, "ConnectionHttp: a transmission error occured, giving up", (UnityEngine.Object)null);
+                            AppLog.Warning(LogCat.NETWORK, "ConnectionHttp: a transmission error occured, giving up", null);
                             gaveUp = true;
                         }
                         return false;
@@ -124,7 +124,7 @@ namespace Network
                     if (!receiveErrorLogged)
                     {
                         receiveErrorLogged = true;
-                        AppLog.Warning(LogCat.NETWORK, "ConnectionHTTP.Receive: " + request.Error(), (UnityEngine.Object)null);
+                        AppLog.Warning(LogCat.NETWORK, "ConnectionHTTP.Receive: " + request.Error(), null);
                     }
                 }
                 else if (request.IsDone() && request.Error() == null)
@@ -148,7 +148,7 @@ namespace Network
 
         public void Cancel()
         {
-            AppLog.Info(LogCat.NETWORK, "ConnectionHttp.Cancel()", (UnityEngine.Object)null);
+            AppLog.Info(LogCat.NETWORK, "ConnectionHttp.Cancel()", null);
             request = null;
             pendingQuery = string.Empty;
             pendingData = null;

@@ -44,14 +44,14 @@ namespace Network
                 }
                 else
                 {
-                    AppLog.Info(LogCat.NETWORK, "BatchRequest.DispatchEventsAndCallbacks: skipping " + command.Connection + ".OnMessage, state is not active", (UnityEngine.Object)null);
+                    AppLog.Info(LogCat.NETWORK, "BatchRequest.DispatchEventsAndCallbacks: skipping " + command.Connection + ".OnMessage, state is not active", null);
                 }
             }
         }
 
         public Command FindByName(string commandId)
         {
-            return Enumerable.FirstOrDefault<Command>((IEnumerable<Command>)this.commands, (Func<Command, bool>)((Command command) => command.GetCommandName() == commandId));
+            return Enumerable.FirstOrDefault<Command>(this.commands, (Command command) => command.GetCommandName() == commandId);
         }
 
         public Command GetAt(int index)
@@ -71,7 +71,7 @@ namespace Network
 
         public Command FirstWithResult()
         {
-            return Enumerable.FirstOrDefault<Command>((IEnumerable<Command>)this.commands, (Func<Command, bool>)((Command command) => command.GetErrorCode() > Command.ErrorCodes.ERROR_OK));
+            return Enumerable.FirstOrDefault<Command>(this.commands, (Command command) => command.GetErrorCode() > Command.ErrorCodes.ERROR_OK);
         }
 
         public Command.ErrorCodes GetErrorCode()

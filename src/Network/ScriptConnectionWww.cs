@@ -221,7 +221,7 @@ namespace Network
 					}
 					else
 					{
-						int value = (int)(data[j] & 255);
+						int value = data[j] & 255;
 						stringBuilder.Append("0123456789ABCDEF"[value / 16]);
 						stringBuilder.Append("0123456789ABCDEF"[value % 16]);
 					}
@@ -335,9 +335,9 @@ namespace Network
 		{
 			while (count >= 3)
 			{
-				int first = (int)(data[offset++] & 255);
-				int second = (int)(data[offset++] & 255);
-				int third = (int)(data[offset++] & 255);
+				int first = data[offset++] & 255;
+				int second = data[offset++] & 255;
+				int third = data[offset++] & 255;
 				ScriptConnectionWww.AppendEncoded(builder, first >> 2);
 				ScriptConnectionWww.AppendEncoded(builder, (first << 4 | second >> 4));
 				ScriptConnectionWww.AppendEncoded(builder, (second << 2 | third >> 6));
@@ -346,8 +346,8 @@ namespace Network
 			}
 			if (count == 2)
 			{
-				int first = (int)(data[offset++] & 255);
-				int second = (int)(data[offset] & 255);
+				int first = data[offset++] & 255;
+				int second = data[offset] & 255;
 				ScriptConnectionWww.AppendEncoded(builder, first >> 2);
 				ScriptConnectionWww.AppendEncoded(builder, (first << 4 | second >> 4));
 				ScriptConnectionWww.AppendEncoded(builder, second << 2);
@@ -355,7 +355,7 @@ namespace Network
 			}
 			if (count == 1)
 			{
-				int first = (int)(data[offset] & 255);
+				int first = data[offset] & 255;
 				ScriptConnectionWww.AppendEncoded(builder, first >> 2);
 				ScriptConnectionWww.AppendEncoded(builder, first << 4);
 			}
@@ -399,7 +399,7 @@ namespace Network
 			long number = 0L;
 			while (position < data.Length && (data[position] >= 48 && data[position] <= 57))
 			{
-				number = number * 10L + (long)(data[position] - 48);
+				number = number * 10L + (data[position] - 48);
 				position++;
 			}
 			if (number <= 0L)
@@ -602,7 +602,7 @@ namespace Network
 				int position = ScriptConnectionWww.DataResponse.Length;
 				while (position + 2 <= bytes.Length)
 				{
-					int length = (int)(bytes[position] & 255) + (int)(bytes[position + 1] & 255) * 256;
+					int length = (bytes[position] & 255) + (bytes[position + 1] & 255) * 256;
 					if (position + 2 + length > bytes.Length)
 					{
 						break;
