@@ -913,8 +913,7 @@ namespace GameServer
 		public GetGhostCommand(State state, GameServer.GetGhostCommand.GhostModes mode, string parameter, int tournamentId, bool isPrivate) : base(state, "getghost")
 		{
 			this.AddModeParameters(mode, parameter);
-			string idName = !isPrivate ? "tournamentid" : "privatetournamentid";
-			this.AddParameter(idName, tournamentId);
+			this.AddParameter(!isPrivate ? "tournamentid" : "privatetournamentid", tournamentId);
 		}
 
 		public override bool ReadResponse()
@@ -1142,8 +1141,7 @@ namespace GameServer
 
 		public GetMultiGhostsCommand(State state, int tournamentId, bool isPrivate, int highRange, int lowRange, int ghostCount) : base(state, "getmultighosts")
 		{
-			string idName = !isPrivate ? "tournamentid" : "privatetournamentid";
-			this.AddParameter(idName, tournamentId);
+			this.AddParameter(!isPrivate ? "tournamentid" : "privatetournamentid", tournamentId);
 			this.AddParameter("highrange", highRange);
 			this.AddParameter("lowrange", lowRange);
 			this.AddParameter("numghosts", ghostCount);

@@ -230,12 +230,9 @@ namespace Network
         public bool TryGetField(string argumentName, out int argument)
         {
             string text;
-            bool argumentValue;
-            argumentValue = TryGetField(argumentName, out text);
-            if (argumentValue)
+            if (TryGetField(argumentName, out text))
             {
-                argumentValue = int.TryParse(text, out argument);
-                return argumentValue;
+                return int.TryParse(text, out argument);
             }
             argument = 0;
             return false;
@@ -244,12 +241,9 @@ namespace Network
         public bool TryGetField(string argumentName, out long argument)
         {
             string text;
-            bool argumentValue;
-            argumentValue = TryGetField(argumentName, out text);
-            if (argumentValue)
+            if (TryGetField(argumentName, out text))
             {
-                argumentValue = long.TryParse(text, out argument);
-                return argumentValue;
+                return long.TryParse(text, out argument);
             }
             argument = 0L;
             return false;
@@ -257,8 +251,7 @@ namespace Network
 
         public List<string> CreateEmptyList()
         {
-            List<string> list = new List<string>();
-            return list;
+            return new List<string>();
         }
 
         /* 检查当前请求是否有错误 */

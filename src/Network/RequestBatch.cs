@@ -76,9 +76,7 @@ namespace Network
 
         public Command.ErrorCodes GetErrorCode()
         {
-            Command command = this.FirstWithResult();
-
-            return command.GetErrorCode();
+            return this.FirstWithResult().GetErrorCode();
         }
 
         public int FirstErrorIndex()
@@ -95,9 +93,7 @@ namespace Network
 
         public string GetErrorMessage()
         {
-            Command command = this.FirstWithResult();
-
-            return command.GetErrorText();
+            return this.FirstWithResult().GetErrorText();
         }
 
         public int IndexOf(Command command)

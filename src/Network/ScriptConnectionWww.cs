@@ -132,8 +132,7 @@ namespace Network
 
 		public void Send(string text)
 		{
-			byte[] data = Encoding.UTF8.GetBytes(text);
-			this.SendBytes(data);
+			this.SendBytes(Encoding.UTF8.GetBytes(text));
 		}
 
 		public void SendBytes(byte[] data)
