@@ -88,7 +88,7 @@ namespace Network
             {
                 if (request.Error() != null)
                 {
-                    if (retryCount < 5)
+                    if (retryCount < MaxRetries)
                     {
                         if (retryCount == 0 && !gaveUp)
                         {

@@ -188,11 +188,11 @@ namespace Network
 
 		public static void LogHexDumpRange(string firstPrefix, string nextPrefix, byte[] data, int length)
 		{
-			for (int offset = 0; offset < length; offset += 16)
+			for (int offset = 0; offset < length; offset += BytesPerLine)
 			{
 				StringBuilder stringBuilder = new StringBuilder();
 				stringBuilder.Append((offset != 0) ? nextPrefix : firstPrefix);
-				for (int i = offset; i < offset + 16; i++)
+				for (int i = offset; i < offset + BytesPerLine; i++)
 				{
 					if (i >= length)
 					{
@@ -212,7 +212,7 @@ namespace Network
 					}
 				}
 				stringBuilder.Append(" ");
-				for (int j = offset; j < offset + 16; j++)
+				for (int j = offset; j < offset + BytesPerLine; j++)
 				{
 					if (j >= length)
 					{
@@ -221,8 +221,8 @@ namespace Network
 					else
 					{
 						int value = data[j] & 255;
-						stringBuilder.Append("0123456789ABCDEF"[value / 16]);
-						stringBuilder.Append("0123456789ABCDEF"[value % 16]);
+						stringBuilder.Append(HexDigits[value / 16]);
+						stringBuilder.Append(HexDigits[value % 16]);
 					}
 					if (j % 4 == 3)
 					{
@@ -249,7 +249,7 @@ namespace Network
 				AppLog.Error("ScriptConnectionWww.Close: invalid state " + this.Status());
 				return;
 			}
-			this.sendDeadline = AppLog.GetTime() + 120.0;
+			this.sendDeadline = AppLog.GetTime() + RequestTimeout;
 			this.sendRequest = new global::UnityEngine.WWW(this.baseUrl + "close&" + this.sessionId);
 			this.LogClosed();
 		}
@@ -263,7 +263,7 @@ namespace Network
 				return;
 			}
 			this.receiveRetry = 0;
-			this.receiveDeadline = AppLog.GetTime() + 120.0;
+			this.receiveDeadline = AppLog.GetTime() + RequestTimeout;
 			this.SendReceiveRequest();
 		}
 
@@ -274,9 +274,9 @@ namespace Network
 				AppLog.Error("ScriptConnectionWww.SendPacket: invalid state " + this.Status());
 				return;
 			}
-			if (packet.Length > 1024)
+			if (packet.Length > MaxPacketSize)
 			{
-				AppLog.Error("ScriptConnectionWww.SendPacket: packet size > " + 1024);
+				AppLog.Error("ScriptConnectionWww.SendPacket: packet size > " + MaxPacketSize);
 				this.SendClose();
 				return;
 			}
@@ -292,7 +292,7 @@ namespace Network
 			stringBuilder.Append(this.sendSequence);
 			stringBuilder.Append("&*");
 			ScriptConnectionWww.AppendEncodedBytes(stringBuilder, packet, 0, packet.Length);
-			this.sendDeadline = AppLog.GetTime() + 120.0;
+			this.sendDeadline = AppLog.GetTime() + RequestTimeout;
 			this.sendRequest = new global::UnityEngine.WWW(stringBuilder.ToString());
 		}
 
@@ -410,7 +410,7 @@ namespace Network
 
 		private void TryOpen()
 		{
-			if (this.connectAttempts >= 5)
+			if (this.connectAttempts >= MaxConnectAttempts)
 			{
 				this.Owner().A(new ConnectionFailedEvent(), true);
 				this.SetStatus(ConnectionState.DISCONNECTED);
@@ -478,7 +478,7 @@ namespace Network
 		{
 			byte[] ping = new byte[0];
 			double idle = AppLog.GetTime() - this.lastSendTime;
-			if (idle > 30.0 && this.sendRequest == null)
+			if (idle > PingInterval && this.sendRequest == null)
 			{
 				if (this.logLevel >= 2)
 				{
@@ -525,7 +525,7 @@ namespace Network
 					"connecting attempt ",
 					this.connectAttempts,
 					" of ",
-					5,
+					MaxConnectAttempts,
 					" failed, error ",
 					this.openRequest.error
 				}), null);
