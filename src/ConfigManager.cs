@@ -40,7 +40,7 @@ public class ConfigManager
     mConfigs[typeof(TConfig)] = config;
     if (filePath != null)
     {
-      var text = b.AppLog.F(filePath);
+      var text = b.AppLog.ReadTextFile(filePath);
       if (text == null)
         return;
       var doc = new XmlDocument();
@@ -55,7 +55,7 @@ public class ConfigManager
         Add(config, XmlTools.LoadXml(file, null, logErrors), file);
     }
     else if (logErrors)
-      b.AppLog.A("ConfigManager: no config at " + path);
+      b.AppLog.Error("ConfigManager: no config at " + path);
   }
 
   public void ForceLoad<TConfig>(string path, string resource, string filePath, bool logErrors)

@@ -16,41 +16,41 @@ namespace GameServer
 
 		public List<Vector3> ProjectToWorld(Vector2[] corners)
 		{
-			global::b.AppLog.A(corners.Length == 4, "VTPoly.CalcWorldRect(): AdRect does not have 4 corners.");
-			cI design = new cI(0, 0);
-			ci values = new ci(0);
-			values.a(this.Points3D.Count);
-			design.a(this.Points3D.Count, 3);
-			ci row = new ci(0);
-			row.a(3);
-			ci coefficientsX = new ci(0);
-			ci coefficientsY = new ci(0);
-			ci coefficientsZ = new ci(0);
-			coefficientsX.a(3);
-			coefficientsY.a(3);
-			coefficientsZ.a(3);
+			global::b.AppLog.Assert(corners.Length == 4, "VTPoly.CalcWorldRect(): AdRect does not have 4 corners.");
+			Matrix design = new Matrix(0, 0);
+			Vector values = new Vector(0);
+			values.Resize(this.Points3D.Count);
+			design.Resize(this.Points3D.Count, 3);
+			Vector row = new Vector(0);
+			row.Resize(3);
+			Vector coefficientsX = new Vector(0);
+			Vector coefficientsY = new Vector(0);
+			Vector coefficientsZ = new Vector(0);
+			coefficientsX.Resize(3);
+			coefficientsY.Resize(3);
+			coefficientsZ.Resize(3);
 			int rowIndex;
 			for (rowIndex = 0; rowIndex < this.Points3D.Count; rowIndex++)
 			{
-				row.A(0, 1d);
-				row.A(1, (double) this.Points2D[rowIndex].x);
-				row.A(2, (double) this.Points2D[rowIndex].y);
-				design.A(rowIndex, row);
+				row.Set(0, 1d);
+				row.Set(1, this.Points2D[rowIndex].x);
+				row.Set(2, this.Points2D[rowIndex].y);
+				design.SetRow(rowIndex, row);
 			}
-			cI transposed = design.B();
-			cI inverse = new cI(0, 0);
-			(transposed * design).A(ref inverse);
-			cI pseudoInverse = inverse * transposed;
+			Matrix transposed = design.Transposed();
+			Matrix inverse = new Matrix(0, 0);
+			(transposed * design).TryInvert(ref inverse);
+			Matrix pseudoInverse = inverse * transposed;
 			double centerX = 0d;
 			double centerY = 0d;
 			int sumIndex;
 			for (sumIndex = 0; sumIndex < this.Points3D.Count; sumIndex++)
 			{
-				centerX += (double) this.Points2D[sumIndex].x;
-				centerY += (double) this.Points2D[sumIndex].y;
+				centerX += this.Points2D[sumIndex].x;
+				centerY += this.Points2D[sumIndex].y;
 			}
-			centerX /= (double) this.Points3D.Count;
-			centerY /= (double) this.Points3D.Count;
+			centerX /= this.Points3D.Count;
+			centerY /= this.Points3D.Count;
 			int offsetX = (int) centerX;
 			if (centerX < 0d)
 			{
@@ -64,26 +64,26 @@ namespace GameServer
 			int xIndex;
 			for (xIndex = 0; xIndex < this.Points3D.Count; xIndex++)
 			{
-				values.A(xIndex, (double) this.Points3D[xIndex].x);
+				values.Set(xIndex, this.Points3D[xIndex].x);
 			}
 			coefficientsX = pseudoInverse * values;
 			int yIndex;
 			for (yIndex = 0; yIndex < this.Points3D.Count; yIndex++)
 			{
-				values.A(yIndex, (double) this.Points3D[yIndex].y);
+				values.Set(yIndex, this.Points3D[yIndex].y);
 			}
 			coefficientsY = pseudoInverse * values;
 			int zIndex;
 			for (zIndex = 0; zIndex < this.Points3D.Count; zIndex++)
 			{
-				values.A(zIndex, (double) this.Points3D[zIndex].z);
+				values.Set(zIndex, this.Points3D[zIndex].z);
 			}
 			coefficientsZ = pseudoInverse * values;
 			List<Vector3> result = new List<Vector3>();
 			int cornerIndex;
 			for (cornerIndex = 0; cornerIndex < 4; cornerIndex++)
 			{
-				result.Add(new Vector3((float) (coefficientsX.A(0) + coefficientsX.A(1) * ((double) corners[cornerIndex].x + (double) offsetX) + coefficientsX.A(2) * ((double) corners[cornerIndex].y + (double) offsetY)), (float) (coefficientsY.A(0) + coefficientsY.A(1) * ((double) corners[cornerIndex].x + (double) offsetX) + coefficientsY.A(2) * ((double) corners[cornerIndex].y + (double) offsetY)), (float) (coefficientsZ.A(0) + coefficientsZ.A(1) * ((double) corners[cornerIndex].x + (double) offsetX) + coefficientsZ.A(2) * ((double) corners[cornerIndex].y + (double) offsetY))));
+				result.Add(new Vector3((float) (coefficientsX.Get(0) + coefficientsX.Get(1) * ((double) corners[cornerIndex].x + (double) offsetX) + coefficientsX.Get(2) * ((double) corners[cornerIndex].y + (double) offsetY)), (float) (coefficientsY.Get(0) + coefficientsY.Get(1) * ((double) corners[cornerIndex].x + (double) offsetX) + coefficientsY.Get(2) * ((double) corners[cornerIndex].y + (double) offsetY)), (float) (coefficientsZ.Get(0) + coefficientsZ.Get(1) * ((double) corners[cornerIndex].x + (double) offsetX) + coefficientsZ.Get(2) * ((double) corners[cornerIndex].y + (double) offsetY))));
 			}
 			return result;
 		}
@@ -160,7 +160,7 @@ namespace GameServer
 			{
 				sum += this.Points2D[index];
 			}
-			return sum / (float) this.Points2D.Count;
+			return sum / this.Points2D.Count;
 		}
 	}
 }
@@ -225,19 +225,19 @@ namespace GameServer
 		{
 			if (string.IsNullOrEmpty(edition))
 			{
-				global::b.AppState.a("can not set empty edition");
+				global::b.AppState.LogSetupError("can not set empty edition");
 				return;
 			}
 			XmlAppSectionEditions editions = ConfigApp.Get<XmlAppSectionEditions>();
 			if (editions == null)
 			{
-				global::b.AppState.a("could not obtain XmlAppSectionEditions");
+				global::b.AppState.LogSetupError("could not obtain XmlAppSectionEditions");
 				return;
 			}
 			this.Edition = editions.GetEdition(edition);
 			if (this.Edition == null)
 			{
-				global::b.AppState.a("Edition " + edition + " specified in GameSettings for package " + this.iX.TemplateId + " is not defined");
+				global::b.AppState.LogSetupError("Edition " + edition + " specified in GameSettings for package " + this.iX.TemplateId + " is not defined");
 			}
 		}
 	}
@@ -270,7 +270,7 @@ namespace GameServer
 					this.LoadDefault();
 					if (this.CurrentConfig == null)
 					{
-						global::b.AppLog.a(typeof(TConfig).Name + ": fallback to empty config", null);
+						global::b.AppLog.Log(typeof(TConfig).Name + ": fallback to empty config", null);
 						this.CurrentConfig = Activator.CreateInstance<TConfig>();
 					}
 				}
@@ -311,7 +311,7 @@ namespace GameServer
 			this.CurrentConfig = XmlTools.LoadXmlFromString(XmlTools.This.SaveXml(ConfigApp.Get<TConfig>()), null, false) as TConfig;
 			if (this.CurrentConfig == null)
 			{
-				global::b.AppLog.A("Failed to load default config", null);
+				global::b.AppLog.Error("Failed to load default config", null);
 			}
 		}
 
@@ -389,7 +389,7 @@ namespace GameServer
 			}
 			catch (System.Exception exception)
 			{
-				global::b.AppLog.A("Failed to save " + typeof(TConfig).Name + " to PlayerPrefs", exception, null);
+				global::b.AppLog.Error("Failed to save " + typeof(TConfig).Name + " to PlayerPrefs", exception, null);
 			}
 		}
 	}
@@ -653,7 +653,7 @@ namespace GameServer
 			{
 				if (frame > inputEvent.Frame)
 				{
-					global::b.AppLog.A("KeyEventStream::ReadEvent: missed events, frame=" + frame + ", event=" + inputEvent.Frame, null);
+					global::b.AppLog.Error("KeyEventStream::ReadEvent: missed events, frame=" + frame + ", event=" + inputEvent.Frame, null);
 				}
 				return false;
 			}
@@ -665,7 +665,7 @@ namespace GameServer
 
 		public bool ReadState(int frame, out PositionSample state)
 		{
-			state = PositionSample.oM;
+			state = PositionSample.Zero;
 			if (StateIndex >= this.States.Count)
 			{
 				return false;
@@ -675,7 +675,7 @@ namespace GameServer
 			{
 				if (frame > change.Frame)
 				{
-					global::b.AppLog.A("KeyEventStream::ReadState: missed events, frame=" + frame + ", event=" + change.Frame, null);
+					global::b.AppLog.Error("KeyEventStream::ReadState: missed events, frame=" + frame + ", event=" + change.Frame, null);
 				}
 				return false;
 			}
@@ -816,7 +816,7 @@ namespace GameServer
 			this.AddParameter("fbid", facebookId);
 		}
 
-		public string GetErrorCode()
+		public string GetFacebookId()
 		{
 			return this.facebookId;
 		}
@@ -869,7 +869,7 @@ namespace GameServer
 			long milliseconds = long.Parse(timestampText);
 			DateTime epoch = new System.DateTime(1970, 1, 1, 0, 0, 0, 0);
 			this.Timestamp = epoch.AddMilliseconds(milliseconds).ToLocalTime();
-			this.Offset = global::b.AppLog.E();
+			this.Offset = global::b.AppLog.GetTime();
 			this.GetPositional(1, out this.Season);
 			return true;
 		}
@@ -913,8 +913,7 @@ namespace GameServer
 		public GetGhostCommand(State state, GameServer.GetGhostCommand.GhostModes mode, string parameter, int tournamentId, bool isPrivate) : base(state, "getghost")
 		{
 			this.AddModeParameters(mode, parameter);
-			string idName = !isPrivate ? "tournamentid" : "privatetournamentid";
-			this.AddParameter(idName, tournamentId);
+			this.AddParameter(!isPrivate ? "tournamentid" : "privatetournamentid", tournamentId);
 		}
 
 		public override bool ReadResponse()
@@ -932,10 +931,10 @@ namespace GameServer
 			this.GetPositional(1, out this.Owner);
 			string entriesText;
 			this.GetPositional(2, out entriesText);
-			global::b.bL reader = new global::b.bL(ref entriesText);
-			for (; reader.A(); )
+			global::b.ListReader reader = new global::b.ListReader(ref entriesText);
+			for (; reader.HasNext(); )
 			{
-				string entryText = reader.a();
+				string entryText = reader.Next();
 				GetRankingCommand.RankingEntry entry = default(GetRankingCommand.RankingEntry);
 				bool parsed = entry.Parse(entryText);
 				if (!parsed)
@@ -962,7 +961,7 @@ namespace GameServer
 			int milliseconds = 0;
 			if (string.IsNullOrEmpty(parameter))
 			{
-				global::b.AppLog.A("CommandGetGhost: empty time string", null);
+				global::b.AppLog.Error("CommandGetGhost: empty time string", null);
 			}
 			else
 			{
@@ -986,7 +985,7 @@ namespace GameServer
 				}
 				catch (System.FormatException)
 				{
-					global::b.AppLog.A("CommandGetGhost: invalid time string: " + parameter, null);
+					global::b.AppLog.Error("CommandGetGhost: invalid time string: " + parameter, null);
 				}
 			}
 			this.AddParameter("parameter", milliseconds);
@@ -1035,10 +1034,10 @@ namespace GameServer
 			this.ExtraEntries.Clear();
 			string entriesText;
 			this.GetPositional(0, out entriesText);
-			global::b.bL reader = new global::b.bL(ref entriesText);
-			for (; reader.A(); )
+			global::b.ListReader reader = new global::b.ListReader(ref entriesText);
+			for (; reader.HasNext(); )
 			{
-				string entryText = reader.a();
+				string entryText = reader.Next();
 				GetRankingCommand.RankingEntry entry = default(GetRankingCommand.RankingEntry);
 				bool parsed = entry.Parse(entryText);
 				if (!parsed)
@@ -1052,10 +1051,10 @@ namespace GameServer
 				return true;
 			}
 			this.GetPositional(1, out entriesText);
-			reader = new global::b.bL(ref entriesText);
-			for (; reader.A(); )
+			reader = new global::b.ListReader(ref entriesText);
+			for (; reader.HasNext(); )
 			{
-				string extraText = reader.a();
+				string extraText = reader.Next();
 				GetRankingCommand.RankingEntry extraEntry = default(GetRankingCommand.RankingEntry);
 				bool extraParsed = extraEntry.Parse(extraText);
 				if (!extraParsed)
@@ -1142,8 +1141,7 @@ namespace GameServer
 
 		public GetMultiGhostsCommand(State state, int tournamentId, bool isPrivate, int highRange, int lowRange, int ghostCount) : base(state, "getmultighosts")
 		{
-			string idName = !isPrivate ? "tournamentid" : "privatetournamentid";
-			this.AddParameter(idName, tournamentId);
+			this.AddParameter(!isPrivate ? "tournamentid" : "privatetournamentid", tournamentId);
 			this.AddParameter("highrange", highRange);
 			this.AddParameter("lowrange", lowRange);
 			this.AddParameter("numghosts", ghostCount);
@@ -1171,15 +1169,15 @@ namespace GameServer
 			this.Entry = entry;
 			string ghostsText;
 			this.GetPositional(1, out ghostsText);
-			global::b.bL ghostReader = new global::b.bL(ref ghostsText);
-			for (; ghostReader.A(); )
+			global::b.ListReader ghostReader = new global::b.ListReader(ref ghostsText);
+			for (; ghostReader.HasNext(); )
 			{
-				string ghostText = ghostReader.a();
+				string ghostText = ghostReader.Next();
 				GetMultiGhostsCommand.GhostSlot slot = default(GetMultiGhostsCommand.GhostSlot);
-				global::b.bL slotReader = new global::b.bL(ref ghostText);
-				slot.Label = slotReader.a();
-				slot.Code = slotReader.a();
-				string slotEntryText = slotReader.a();
+				global::b.ListReader slotReader = new global::b.ListReader(ref ghostText);
+				slot.Label = slotReader.Next();
+				slot.Code = slotReader.Next();
+				string slotEntryText = slotReader.Next();
 				GetRankingCommand.RankingEntry slotEntry = default(GetRankingCommand.RankingEntry);
 				parsed = slotEntry.Parse(slotEntryText);
 				if (!parsed)
@@ -1274,7 +1272,7 @@ namespace GameServer
 				}
 				catch (Exception)
 				{
-					global::b.AppLog.A(property + ": got invalid property from the server", null);
+					global::b.AppLog.Error(property + ": got invalid property from the server", null);
 				}
 			}
 			return true;
@@ -1314,11 +1312,11 @@ namespace GameServer
 			}))
 			{
 				GameServer.RankInfo rankInfo = new GameServer.RankInfo();
-				rankInfo.Id = global::b.AppLog.A(groups[1].Value, -1, 10);
-				rankInfo.Rank = global::b.AppLog.A(groups[2].Value, -1, 10) + 1;
-				rankInfo.Tier = global::b.AppLog.A(groups[3].Value, -1, 10);
-				rankInfo.IsOpen = global::b.AppLog.A(groups[4].Value, -1, 10) == 1;
-				rankInfo.IsFeatured = global::b.AppLog.A(groups[5].Value, -1, 10) == 1;
+				rankInfo.Id = global::b.AppLog.ParseInt(groups[1].Value, -1, 10);
+				rankInfo.Rank = global::b.AppLog.ParseInt(groups[2].Value, -1, 10) + 1;
+				rankInfo.Tier = global::b.AppLog.ParseInt(groups[3].Value, -1, 10);
+				rankInfo.IsOpen = global::b.AppLog.ParseInt(groups[4].Value, -1, 10) == 1;
+				rankInfo.IsFeatured = global::b.AppLog.ParseInt(groups[5].Value, -1, 10) == 1;
 				this.RankInfos.Add(rankInfo.Id, rankInfo);
 			}
 			return true;

@@ -217,10 +217,10 @@ namespace Network
 
         public bool TryGetField(string argumentName, out string argument)
         {
-            int num = fieldNames.IndexOf(argumentName);
-            if (num > -1)
+            int index = fieldNames.IndexOf(argumentName);
+            if (index > -1)
             {
-                argument = fieldValues[num];
+                argument = fieldValues[index];
                 return true;
             }
             argument = string.Empty;
@@ -229,13 +229,10 @@ namespace Network
 
         public bool TryGetField(string argumentName, out int argument)
         {
-            string argument2;
-            bool argumentValue;
-            argumentValue = TryGetField(argumentName, out argument2);
-            if (argumentValue)
+            string text;
+            if (TryGetField(argumentName, out text))
             {
-                argumentValue = int.TryParse(argument2, out argument);
-                return argumentValue;
+                return int.TryParse(text, out argument);
             }
             argument = 0;
             return false;
@@ -243,13 +240,10 @@ namespace Network
 
         public bool TryGetField(string argumentName, out long argument)
         {
-            string argument2;
-            bool argumentValue;
-            argumentValue = TryGetField(argumentName, out argument2);
-            if (argumentValue)
+            string text;
+            if (TryGetField(argumentName, out text))
             {
-                argumentValue = long.TryParse(argument2, out argument);
-                return argumentValue;
+                return long.TryParse(text, out argument);
             }
             argument = 0L;
             return false;
@@ -257,8 +251,7 @@ namespace Network
 
         public List<string> CreateEmptyList()
         {
-            List<string> list = new List<string>();
-            return list;
+            return new List<string>();
         }
 
         /* 检查当前请求是否有错误 */

@@ -44,14 +44,14 @@ namespace Network
                 }
                 else
                 {
-                    AppLog.Info(LogCat.NETWORK, "BatchRequest.DispatchEventsAndCallbacks: skipping " + command.Connection + ".OnMessage, state is not active", (UnityEngine.Object)null);
+                    AppLog.Info(LogCat.NETWORK, "BatchRequest.DispatchEventsAndCallbacks: skipping " + command.Connection + ".OnMessage, state is not active", null);
                 }
             }
         }
 
         public Command FindByName(string commandId)
         {
-            return Enumerable.FirstOrDefault<Command>((IEnumerable<Command>)this.commands, (Func<Command, bool>)((Command command) => command.GetCommandName() == commandId));
+            return Enumerable.FirstOrDefault<Command>(this.commands, (Command command) => command.GetCommandName() == commandId);
         }
 
         public Command GetAt(int index)
@@ -71,14 +71,12 @@ namespace Network
 
         public Command FirstWithResult()
         {
-            return Enumerable.FirstOrDefault<Command>((IEnumerable<Command>)this.commands, (Func<Command, bool>)((Command command) => command.GetErrorCode() > Command.ErrorCodes.ERROR_OK));
+            return Enumerable.FirstOrDefault<Command>(this.commands, (Command command) => command.GetErrorCode() > Command.ErrorCodes.ERROR_OK);
         }
 
         public Command.ErrorCodes GetErrorCode()
         {
-            Command command = this.FirstWithResult();
-
-            return command.GetErrorCode();
+            return this.FirstWithResult().GetErrorCode();
         }
 
         public int FirstErrorIndex()
@@ -95,9 +93,7 @@ namespace Network
 
         public string GetErrorMessage()
         {
-            Command command = this.FirstWithResult();
-
-            return command.GetErrorText();
+            return this.FirstWithResult().GetErrorText();
         }
 
         public int IndexOf(Command command)
@@ -125,11 +121,11 @@ namespace Network
 
         public void RemoveAuthorizeCommands()
         {
-            for (int num = this.commands.Count - 1; num >= 0; num--)
+            for (int i = this.commands.Count - 1; i >= 0; i--)
             {
-                if (this.commands[num] is AuthorizeCommand)
+                if (this.commands[i] is AuthorizeCommand)
                 {
-                    this.commands.RemoveAt(num);
+                    this.commands.RemoveAt(i);
                 }
             }
         }

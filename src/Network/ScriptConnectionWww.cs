@@ -36,7 +36,7 @@ namespace Network
 
 		private int connectAttempts;
 
-		private bi crypto;
+		private MuxCipher crypto;
 
 		private string host;
 
@@ -76,19 +76,16 @@ namespace Network
 
 		private ConnectionState status;
 
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public State Owner()
 		{
 			return this.owner;
 		}
 
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public ConnectionState Status()
 		{
 			return this.status;
 		}
 
-		[global::System.Runtime.CompilerServices.SpecialName]
 		private void SetStatus(ConnectionState value)
 		{
 			this.status = value;
@@ -106,7 +103,7 @@ namespace Network
 			this.index = index;
 			this.logLevel = logLevel;
 			this.cryptoParameter = cryptoParameter;
-			this.crypto = (crypto as bi);
+			this.crypto = (crypto as MuxCipher);
 			this.SetStatus(ConnectionState.CONNECTING);
 			this.sessionId = 0L;
 			this.sendSequence = 0;
@@ -135,8 +132,7 @@ namespace Network
 
 		public void Send(string text)
 		{
-			byte[] data = Encoding.UTF8.GetBytes(text);
-			this.SendBytes(data);
+			this.SendBytes(Encoding.UTF8.GetBytes(text));
 		}
 
 		public void SendBytes(byte[] data)
@@ -192,11 +188,11 @@ namespace Network
 
 		public static void LogHexDumpRange(string firstPrefix, string nextPrefix, byte[] data, int length)
 		{
-			for (int offset = 0; offset < length; offset += 16)
+			for (int offset = 0; offset < length; offset += BytesPerLine)
 			{
 				StringBuilder stringBuilder = new StringBuilder();
 				stringBuilder.Append((offset != 0) ? nextPrefix : firstPrefix);
-				for (int i = offset; i < offset + 16; i++)
+				for (int i = offset; i < offset + BytesPerLine; i++)
 				{
 					if (i >= length)
 					{
@@ -216,7 +212,7 @@ namespace Network
 					}
 				}
 				stringBuilder.Append(" ");
-				for (int j = offset; j < offset + 16; j++)
+				for (int j = offset; j < offset + BytesPerLine; j++)
 				{
 					if (j >= length)
 					{
@@ -224,16 +220,16 @@ namespace Network
 					}
 					else
 					{
-						int value = (int)(data[j] & 255);
-						stringBuilder.Append("0123456789ABCDEF"[value / 16]);
-						stringBuilder.Append("0123456789ABCDEF"[value % 16]);
+						int value = data[j] & 255;
+						stringBuilder.Append(HexDigits[value / 16]);
+						stringBuilder.Append(HexDigits[value % 16]);
 					}
 					if (j % 4 == 3)
 					{
 						stringBuilder.Append(" ");
 					}
 				}
-				AppLog.a(LogCat.NETWORK, stringBuilder.ToString(), null);
+				AppLog.Log(LogCat.NETWORK, stringBuilder.ToString(), null);
 			}
 		}
 
@@ -250,10 +246,10 @@ namespace Network
 		{
 			if (this.Status() != ConnectionState.CONNECTED)
 			{
-				AppLog.A("ScriptConnectionWww.Close: invalid state " + this.Status());
+				AppLog.Error("ScriptConnectionWww.Close: invalid state " + this.Status());
 				return;
 			}
-			this.sendDeadline = AppLog.E() + 120.0;
+			this.sendDeadline = AppLog.GetTime() + RequestTimeout;
 			this.sendRequest = new global::UnityEngine.WWW(this.baseUrl + "close&" + this.sessionId);
 			this.LogClosed();
 		}
@@ -262,12 +258,12 @@ namespace Network
 		{
 			if (this.receiveRequest != null)
 			{
-				AppLog.A("ScriptConnectionWww.Receive: already receiving");
+				AppLog.Error("ScriptConnectionWww.Receive: already receiving");
 				this.SendClose();
 				return;
 			}
 			this.receiveRetry = 0;
-			this.receiveDeadline = AppLog.E() + 120.0;
+			this.receiveDeadline = AppLog.GetTime() + RequestTimeout;
 			this.SendReceiveRequest();
 		}
 
@@ -275,12 +271,12 @@ namespace Network
 		{
 			if (this.Status() != ConnectionState.CONNECTED)
 			{
-				AppLog.A("ScriptConnectionWww.SendPacket: invalid state " + this.Status());
+				AppLog.Error("ScriptConnectionWww.SendPacket: invalid state " + this.Status());
 				return;
 			}
-			if (packet.Length > 1024)
+			if (packet.Length > MaxPacketSize)
 			{
-				AppLog.A("ScriptConnectionWww.SendPacket: packet size > " + 1024);
+				AppLog.Error("ScriptConnectionWww.SendPacket: packet size > " + MaxPacketSize);
 				this.SendClose();
 				return;
 			}
@@ -288,7 +284,7 @@ namespace Network
 			this.LogOutgoing(packet);
 			if (this.crypto != null)
 			{
-				packet = this.crypto.A(packet, this.sendSequence);
+				packet = this.crypto.Encode(packet, this.sendSequence);
 			}
 			stringBuilder.Append("send&");
 			stringBuilder.Append(this.sessionId);
@@ -296,7 +292,7 @@ namespace Network
 			stringBuilder.Append(this.sendSequence);
 			stringBuilder.Append("&*");
 			ScriptConnectionWww.AppendEncodedBytes(stringBuilder, packet, 0, packet.Length);
-			this.sendDeadline = AppLog.E() + 120.0;
+			this.sendDeadline = AppLog.GetTime() + RequestTimeout;
 			this.sendRequest = new global::UnityEngine.WWW(stringBuilder.ToString());
 		}
 
@@ -338,9 +334,9 @@ namespace Network
 		{
 			while (count >= 3)
 			{
-				int first = (int)(data[offset++] & 255);
-				int second = (int)(data[offset++] & 255);
-				int third = (int)(data[offset++] & 255);
+				int first = data[offset++] & 255;
+				int second = data[offset++] & 255;
+				int third = data[offset++] & 255;
 				ScriptConnectionWww.AppendEncoded(builder, first >> 2);
 				ScriptConnectionWww.AppendEncoded(builder, (first << 4 | second >> 4));
 				ScriptConnectionWww.AppendEncoded(builder, (second << 2 | third >> 6));
@@ -349,8 +345,8 @@ namespace Network
 			}
 			if (count == 2)
 			{
-				int first = (int)(data[offset++] & 255);
-				int second = (int)(data[offset] & 255);
+				int first = data[offset++] & 255;
+				int second = data[offset] & 255;
 				ScriptConnectionWww.AppendEncoded(builder, first >> 2);
 				ScriptConnectionWww.AppendEncoded(builder, (first << 4 | second >> 4));
 				ScriptConnectionWww.AppendEncoded(builder, second << 2);
@@ -358,7 +354,7 @@ namespace Network
 			}
 			if (count == 1)
 			{
-				int first = (int)(data[offset] & 255);
+				int first = data[offset] & 255;
 				ScriptConnectionWww.AppendEncoded(builder, first >> 2);
 				ScriptConnectionWww.AppendEncoded(builder, first << 4);
 			}
@@ -370,7 +366,7 @@ namespace Network
 			{
 				return;
 			}
-			AppLog.a(LogCat.NETWORK, "CLOSED", null);
+			AppLog.Log(LogCat.NETWORK, "CLOSED", null);
 		}
 
 		private void LogIncoming(byte[] packet)
@@ -402,7 +398,7 @@ namespace Network
 			long number = 0L;
 			while (position < data.Length && (data[position] >= 48 && data[position] <= 57))
 			{
-				number = number * 10L + (long)(data[position] - 48);
+				number = number * 10L + (data[position] - 48);
 				position++;
 			}
 			if (number <= 0L)
@@ -414,11 +410,11 @@ namespace Network
 
 		private void TryOpen()
 		{
-			if (this.connectAttempts >= 5)
+			if (this.connectAttempts >= MaxConnectAttempts)
 			{
 				this.Owner().A(new ConnectionFailedEvent(), true);
 				this.SetStatus(ConnectionState.DISCONNECTED);
-				AppLog.A(LogCat.NETWORK, string.Concat(new object[]
+				AppLog.Error(LogCat.NETWORK, string.Concat(new object[]
 				{
 					"ConnectionWww: connecting to ",
 					this.host,
@@ -429,7 +425,7 @@ namespace Network
 				return;
 			}
 			this.connectAttempts++;
-			this.lastSendTime = AppLog.E();
+			this.lastSendTime = AppLog.GetTime();
 			byte[] nonceBytes = new byte[8];
 			new global::System.Security.Cryptography.RNGCryptoServiceProvider().GetBytes(nonceBytes);
 			long nonce = BitConverter.ToInt64(nonceBytes, 0) & long.MaxValue;
@@ -443,20 +439,20 @@ namespace Network
 			}
 			else
 			{
-				string text = this.crypto.A();
+				string keyName = this.crypto.GetKeyName();
 				stringBuilder.Append("cryptoopen&");
 				stringBuilder.Append(this.index);
 				stringBuilder.Append("&");
 				stringBuilder.Append(nonce);
-				if (text != null)
+				if (keyName != null)
 				{
 					stringBuilder.Append("&");
-					stringBuilder.Append(text);
+					stringBuilder.Append(keyName);
 				}
 				stringBuilder.Append("&$");
-				this.crypto.A(stringBuilder, this.cryptoParameter);
+				this.crypto.AppendHandshake(stringBuilder, this.cryptoParameter);
 			}
-			AppLog.a(LogCat.NETWORK, "ConnectionMux: opening connection: " + stringBuilder, null);
+			AppLog.Log(LogCat.NETWORK, "ConnectionMux: opening connection: " + stringBuilder, null);
 			this.openRequest = new global::UnityEngine.WWW(stringBuilder.ToString());
 		}
 
@@ -473,7 +469,7 @@ namespace Network
 			stringBuilder.Append("&" + this.receiveRetry++);
 			if (this.logLevel >= 2)
 			{
-				AppLog.a(LogCat.NETWORK, "REQUEST " + stringBuilder, null);
+				AppLog.Log(LogCat.NETWORK, "REQUEST " + stringBuilder, null);
 			}
 			this.receiveRequest = new global::UnityEngine.WWW(stringBuilder.ToString());
 		}
@@ -481,12 +477,12 @@ namespace Network
 		private void UpdateConnected()
 		{
 			byte[] ping = new byte[0];
-			double idle = AppLog.E() - this.lastSendTime;
-			if (idle > 30.0 && this.sendRequest == null)
+			double idle = AppLog.GetTime() - this.lastSendTime;
+			if (idle > PingInterval && this.sendRequest == null)
 			{
 				if (this.logLevel >= 2)
 				{
-					AppLog.a(LogCat.NETWORK, "sending ping", null);
+					AppLog.Log(LogCat.NETWORK, "sending ping", null);
 				}
 				this.SendBytes(ping);
 			}
@@ -524,12 +520,12 @@ namespace Network
 		{
 			if (this.openRequest.error != null)
 			{
-				AppLog.B(string.Concat(new object[]
+				AppLog.Warn(string.Concat(new object[]
 				{
 					"connecting attempt ",
 					this.connectAttempts,
 					" of ",
-					5,
+					MaxConnectAttempts,
 					" failed, error ",
 					this.openRequest.error
 				}), null);
@@ -544,7 +540,7 @@ namespace Network
 					this.sessionId = ScriptConnectionWww.ParseNumber(bytes, ScriptConnectionWww.OpenResponse.Length);
 					if (this.sessionId != 0L)
 					{
-						AppLog.a(LogCat.NETWORK, "ConnectionMux: open succeeded", null);
+						AppLog.Log(LogCat.NETWORK, "ConnectionMux: open succeeded", null);
 						this.Owner().A(new ConnectionOpenedEvent(), true);
 						this.SetStatus(ConnectionState.CONNECTED);
 						this.openRequest = null;
@@ -554,7 +550,7 @@ namespace Network
 				this.openRequest = null;
 				this.SetStatus(ConnectionState.DISCONNECTED);
 				this.Owner().A(new ConnectionFailedEvent(), true);
-				AppLog.A(LogCat.NETWORK, string.Concat(new object[]
+				AppLog.Error(LogCat.NETWORK, string.Concat(new object[]
 				{
 					"ConnectionWww: connecting to ",
 					this.host,
@@ -567,17 +563,17 @@ namespace Network
 
 		private void UpdateReceive()
 		{
-			if (this.receiveDeadline < AppLog.E())
+			if (this.receiveDeadline < AppLog.GetTime())
 			{
 				this.receiveRequest = null;
-				AppLog.A(LogCat.NETWORK, "receive request timed out", null);
+				AppLog.Error(LogCat.NETWORK, "receive request timed out", null);
 				this.OnDisconnected(false);
 				this.SetStatus(ConnectionState.DISCONNECTED);
 				return;
 			}
 			if (this.receiveRequest.error != null)
 			{
-				AppLog.a(LogCat.NETWORK, string.Concat(new string[]
+				AppLog.Log(LogCat.NETWORK, string.Concat(new string[]
 				{
 					"request '",
 					this.receiveRequest.url,
@@ -595,7 +591,7 @@ namespace Network
 			byte[] bytes = this.receiveRequest.bytes;
 			if (bytes != null && ScriptConnectionWww.StartsWith(bytes, ScriptConnectionWww.CloseResponse))
 			{
-				AppLog.A(LogCat.NETWORK, "closed by server", null);
+				AppLog.Error(LogCat.NETWORK, "closed by server", null);
 				this.SetStatus(ConnectionState.DISCONNECTED);
 				this.OnDisconnected(true);
 				return;
@@ -605,7 +601,7 @@ namespace Network
 				int position = ScriptConnectionWww.DataResponse.Length;
 				while (position + 2 <= bytes.Length)
 				{
-					int length = (int)(bytes[position] & 255) + (int)(bytes[position + 1] & 255) * 256;
+					int length = (bytes[position] & 255) + (bytes[position + 1] & 255) * 256;
 					if (position + 2 + length > bytes.Length)
 					{
 						break;
@@ -617,7 +613,7 @@ namespace Network
 					}
 					if (this.crypto != null)
 					{
-						packet = this.crypto.a(packet, this.receiveSequence);
+						packet = this.crypto.Decode(packet, this.receiveSequence);
 					}
 					this.LogIncoming(packet);
 					this.incoming.Enqueue(packet);
@@ -627,24 +623,24 @@ namespace Network
 				this.receiveRequest = null;
 				return;
 			}
-			AppLog.A(LogCat.NETWORK, "unknown server response", null);
+			AppLog.Error(LogCat.NETWORK, "unknown server response", null);
 			this.SetStatus(ConnectionState.DISCONNECTED);
 			this.OnDisconnected(false);
 		}
 
 		private void UpdateSend()
 		{
-			if (this.sendDeadline < AppLog.E())
+			if (this.sendDeadline < AppLog.GetTime())
 			{
 				this.sendRequest = null;
-				AppLog.A(LogCat.NETWORK, "send request timed out", null);
+				AppLog.Error(LogCat.NETWORK, "send request timed out", null);
 				this.OnDisconnected(false);
 				this.SetStatus(ConnectionState.DISCONNECTED);
 				return;
 			}
 			if (this.sendRequest.error != null)
 			{
-				AppLog.a(LogCat.NETWORK, "request failed '" + this.sendRequest.error + "', trying again", null);
+				AppLog.Log(LogCat.NETWORK, "request failed '" + this.sendRequest.error + "', trying again", null);
 				this.sendRequest = new global::UnityEngine.WWW(this.sendRequest.url);
 				return;
 			}
@@ -657,16 +653,16 @@ namespace Network
 			{
 				this.sendSequence++;
 				this.sendRequest = null;
-				this.lastSendTime = AppLog.E();
+				this.lastSendTime = AppLog.GetTime();
 				return;
 			}
 			if (bytes != null && ScriptConnectionWww.StartsWith(bytes, ScriptConnectionWww.CloseResponse))
 			{
-				AppLog.A(LogCat.NETWORK, "connection closed by server", null);
+				AppLog.Error(LogCat.NETWORK, "connection closed by server", null);
 			}
 			else
 			{
-				AppLog.A(LogCat.NETWORK, "unknown server response", null);
+				AppLog.Error(LogCat.NETWORK, "unknown server response", null);
 			}
 			this.SetStatus(ConnectionState.DISCONNECTED);
 			this.OnDisconnected(false);
@@ -688,12 +684,12 @@ namespace Network
 			{
 				if (this.count >= this.items.Length)
 				{
-					byte[][] array = new byte[this.items.Length * 2][];
+					byte[][] larger = new byte[this.items.Length * 2][];
 					for (int i = 0; i < this.items.Length; i++)
 					{
-						array[i] = this.items[i];
+						larger[i] = this.items[i];
 					}
-					this.items = array;
+					this.items = larger;
 				}
 				this.items[this.count++] = packet;
 			}

@@ -38,20 +38,17 @@ namespace Network
 
 		private UriBuilder uriBuilder;
 		
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public byte[] Bytes()
 		{
 			return body;
 		}
 		
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public string Error()
 		{
 			this.LogError();
 			return error;
 		}
 		
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public bool IsDone()
 		{
 			this.LogError();
@@ -69,7 +66,7 @@ namespace Network
 			this.BuildRequest(data);
 			if (this.socket != null)
 			{
-				b.AppLog.A("request already started", null);
+				b.AppLog.Error("request already started", null);
 				return;
 			}
 			this.addresses = new List<IPAddress>();
@@ -185,7 +182,7 @@ namespace Network
 			{
 				SocketWwwTransport.LogRaw(this.response);
 			}
-			b.AppLog.a(LogCat.NETWORK, "MagicWww request failed, error = " + this.error, null);
+			b.AppLog.Log(LogCat.NETWORK, "MagicWww request failed, error = " + this.error, null);
 		}
 		
 		private static void LogRaw(byte[] data)
@@ -197,7 +194,7 @@ namespace Network
 			{
 				byte[] block = new byte[(blockSize < data.Length - offset) ? blockSize : (data.Length - offset)];
 				Array.Copy(data, offset, block, 0, block.Length);
-				b.AppLog.A(LogCat.NETWORK_RAW, Encoding.ASCII.GetString(block));
+				b.AppLog.Error(LogCat.NETWORK_RAW, Encoding.ASCII.GetString(block));
 				offset += blockSize;
 			}
 			while (offset < data.Length);
@@ -348,7 +345,7 @@ namespace Network
 			{
 				return false;
 			}
-			statusCode = b.AppLog.A(header.Substring(firstSpace + 1, secondSpace - firstSpace - 1), -1, 10);
+			statusCode = b.AppLog.ParseInt(header.Substring(firstSpace + 1, secondSpace - firstSpace - 1), -1, 10);
 			if (statusCode < 0)
 			{
 				return false;
@@ -370,9 +367,9 @@ namespace Network
 		
 		private string GetAscii(byte[] data, int offset, int length)
 		{
-			byte[] array = new byte[length];
-			Array.Copy(data, offset, array, 0, length);
-			return Encoding.ASCII.GetString(array);
+			byte[] bytes = new byte[length];
+			Array.Copy(data, offset, bytes, 0, length);
+			return Encoding.ASCII.GetString(bytes);
 		}
 		
 		private void ProcessBody()
@@ -394,7 +391,7 @@ namespace Network
 				this.Fail("missing http header Content-Length");
 				return;
 			}
-			int contentLength = b.AppLog.A(contentLengthText, -1, 10);
+			int contentLength = b.AppLog.ParseInt(contentLengthText, -1, 10);
 			if (contentLength < 0)
 			{
 				this.Fail("invalid Content-Length");
@@ -424,7 +421,7 @@ namespace Network
 					return;
 				}
 				string sizeText = this.GetAscii(this.response, this.chunkOffset, lineEnd - this.chunkOffset);
-				int size = b.AppLog.A(sizeText, -1, 16);
+				int size = b.AppLog.ParseInt(sizeText, -1, 16);
 				if (size == 0)
 				{
 					break;

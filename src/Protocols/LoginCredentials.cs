@@ -39,10 +39,6 @@ namespace Protocols
 			transport.Open(host, port, 0, null, null);
 		}
 
-		public string un { get { return Label; } }
-		public string uO { get { return Tag; } }
-		public string uS { get { return SocialId; } }
-
 		/// <summary>The commands to send once connected.</summary>
 		public RequestBatch Commands
 		{
@@ -70,7 +66,7 @@ namespace Protocols
 			phase = ProtocolState.CONNECTING;
 			var batch = new RequestBatch();
 			batch.Add(CreateAuthorize());
-			batch.Add(new LoginCommand(EditionId, Language, LoginPlayer, LoginPassword, SettingsKey, AppLog.C(), HardwareIdentifier, AppLog.kc, PhysicsVersion));
+			batch.Add(new LoginCommand(EditionId, Language, LoginPlayer, LoginPassword, SettingsKey, AppLog.GetInstallationId(), HardwareIdentifier, AppLog.kc, PhysicsVersion));
 			Send(batch, null);
 		}
 
@@ -176,8 +172,8 @@ namespace Protocols
 			}
 			var authorize = (AuthorizeCommand)request.GetAt(0);
 			int.TryParse(authorize.SessionKey, out sessionId);
-			Label = ((LoginCommand)request.GetAt(1)).Nickname;
-			Tag = LoginPassword;
+			Nickname = ((LoginCommand)request.GetAt(1)).Nickname;
+			Password = LoginPassword;
 			SocialId = LoginToken;
 			phase = ProtocolState.CONNECTED;
 			Post(new ConnectionOpenedEvent());
@@ -187,8 +183,8 @@ namespace Protocols
 		{
 			int timestamp = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 			if (!string.IsNullOrEmpty(LoginToken))
-				return new AuthorizeCommand(EditionId, Language, LoginToken, SettingsKey, sessionId, timestamp, AppLog.C(), HardwareIdentifier, ContentIdentifier ?? string.Empty, Username ?? string.Empty);
-			return new AuthorizeCommand(EditionId, Language, LoginPlayer, LoginPassword, SettingsKey, sessionId, timestamp, AppLog.C(), HardwareIdentifier, ContentIdentifier ?? string.Empty, Username ?? string.Empty);
+				return new AuthorizeCommand(EditionId, Language, LoginToken, SettingsKey, sessionId, timestamp, AppLog.GetInstallationId(), HardwareIdentifier, ContentIdentifier ?? string.Empty, Username ?? string.Empty);
+			return new AuthorizeCommand(EditionId, Language, LoginPlayer, LoginPassword, SettingsKey, sessionId, timestamp, AppLog.GetInstallationId(), HardwareIdentifier, ContentIdentifier ?? string.Empty, Username ?? string.Empty);
 		}
 
 		private void Send(RequestBatch request, RequestBatch commands)
@@ -204,14 +200,14 @@ namespace Protocols
 					line.Append("&" + Escape(command.GetParameterNames()[j]) + "=" + Escape(command.GetParameterValues()[j]));
 				lines.Add(line.ToString());
 			}
-			AppLog.a(LogCat.NETWORK_RAW, AppLog.HideSecrets(string.Join(" | ", lines)));
+			AppLog.Log(LogCat.NETWORK_RAW, AppLog.HideSecrets(string.Join(" | ", lines)));
 			transport.SendBinary(Encoding.UTF8.GetBytes(string.Join("\n", lines)));
 		}
 
 		/// <summary>Gives each command of the request its fields, result and error text from the reply.</summary>
 		private void Read(RequestBatch request, string reply)
 		{
-			AppLog.a(LogCat.NETWORK_RAW, reply.Replace("\n", " | "));
+			AppLog.Log(LogCat.NETWORK_RAW, reply.Replace("\n", " | "));
 			string[] lines = reply.Split('\n');
 			for (int i = 0; i < request.CountCommands() && i < lines.Length; i++)
 			{
@@ -224,7 +220,7 @@ namespace Protocols
 				}
 				string result, text;
 				command.TryGetField("result", out result);
-				command.SetErrorCode((Command.ErrorCodes)AppLog.A(result, 0, 10));
+				command.SetErrorCode((Command.ErrorCodes)AppLog.ParseInt(result, 0, 10));
 				if (command.HasError() && command.TryGetField("0", out text))
 					command.SetErrorText(text);
 				command.ReadResponse();

@@ -5,9 +5,9 @@ namespace Protocols
 {
 	public abstract class Protocol
 	{
-		public string Label;
+		public string Nickname;
 
-		public string Tag;
+		public string Password;
 
 		protected Network.IConnection transport;
 
@@ -19,25 +19,21 @@ namespace Protocols
 
 		private int port;
 
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public string Host()
 		{
 			return this.host;
 		}
 
-		[global::System.Runtime.CompilerServices.SpecialName]
 		private void SetHost(string value)
 		{
 			this.host = value;
 		}
 
-		[global::System.Runtime.CompilerServices.SpecialName]
 		public int Port()
 		{
 			return this.port;
 		}
 
-		[global::System.Runtime.CompilerServices.SpecialName]
 		private void SetPort(int value)
 		{
 			this.port = value;
@@ -107,7 +103,7 @@ namespace Protocols
 			return this.CurrentPhase() == ProtocolState.RETRYABLE;
 		}
 
-		public void SendError(Network.Command command)
+		public void SendCommand(Network.Command command)
 		{
 			Network.RequestBatch batch = new Network.RequestBatch();
 			batch.Add(command);

@@ -185,19 +185,19 @@ namespace Protocols
 		public void PlaceOnGround(PositionSample target, Transform3D rotation, PositionSample offset)
 		{
 			PositionSample start = target;
-			start.og = 5000f;
+			start.Y = 5000f;
 			PositionSample end = start;
-			end.og = 0f - end.og;
+			end.Y = 0f - end.Y;
 			PhysicsWorld.BodyFilter filter = IsDifferentBody;
 			bool found = GetProbe().Raycast(out RayHit hit, start, end, uint.MaxValue, filter);
 			if (!found)
 			{
-				AppLog.A("Could not find somewhere to place vehicle on ground", null);
+				AppLog.Error("Could not find somewhere to place vehicle on ground", null);
 				return;
 			}
 			Reset();
 			offset += new PositionSample(0f, 1f, 0f) + Parameters.CenterOfGravity;
-			GetBody().stateBuffer.SetPositionAndRotation(hit.position + offset, Float4.A(rotation));
+			GetBody().stateBuffer.SetPositionAndRotation(hit.position + offset, Float4.FromMatrix(rotation));
 			IsPlaced = true;
 		}
 
@@ -232,10 +232,10 @@ namespace Protocols
 		public float ComputeSpeed()
 		{
 			Transform3D current = GetTransform();
-			float speed = PositionSample.B(GetBody().GetVelocity(), current.A(2));
+			float speed = PositionSample.Dot(GetBody().GetVelocity(), current.GetColumn(2));
 			if (DebugLogging)
 			{
-				AppLog.a($"speed={BitConverter.DoubleToInt64Bits(speed):X}", null);
+				AppLog.Log($"speed={BitConverter.DoubleToInt64Bits(speed):X}", null);
 			}
 			return speed;
 		}
@@ -248,7 +248,7 @@ namespace Protocols
 		public PositionSample GetNormalizedForward()
 		{
 			PositionSample result = GetVelocity();
-			result.c();
+			result.Normalize();
 			return result;
 		}
 
@@ -264,7 +264,7 @@ namespace Protocols
 			for (int l = 0; l < points.Count; l++)
 			{
 				PositionSample pointVelocity = GetBody().GetPointVelocity(points[l]);
-				speedSum += pointVelocity.d();
+				speedSum += pointVelocity.Length();
 				loadSum += loads[l];
 			}
 			accumulatedMomentum += speedSum;
@@ -319,8 +319,8 @@ namespace Protocols
 			{
 				Engine.Reset();
 			}
-			GetBody().SetVelocity(PositionSample.oM);
-			GetBody().SetAngularVelocity(PositionSample.oM);
+			GetBody().SetVelocity(PositionSample.Zero);
+			GetBody().SetAngularVelocity(PositionSample.Zero);
 			pendingForce = 0f;
 			stepIndex = 0;
 			IsSliding = false;
@@ -342,7 +342,7 @@ namespace Protocols
 		public virtual void Update(float timeStep)
 		{
 			SetPosition(GetBody().stateBuffer.GetCurrentPosition());
-			SetTransform(Transform3D.a(GetBody().stateBuffer.GetCurrentRotation()));
+			SetTransform(Transform3D.FromRotation(GetBody().stateBuffer.GetCurrentRotation()));
 			UpdateState(timeStep);
 			accumulatedMomentum = 0f;
 			AccumulatedLoad = 0f;
@@ -458,7 +458,7 @@ namespace Protocols
 
 		public float MaxBrakeTorque = 5000f;
 
-		public PositionSample ReferenceAxis = PositionSample.oM;
+		public PositionSample ReferenceAxis = PositionSample.Zero;
 
 		public float DragCoefficient = 0.21780002f;
 
@@ -474,35 +474,35 @@ namespace Protocols
 
 		public float Epsilon = 1E-07f;
 
-		public PositionSample CenterOffset = PositionSample.oM;
+		public PositionSample CenterOffset = PositionSample.Zero;
 
 		public PositionSample EyePosition = new PositionSample(0f, 1.6f, 0f);
 
 		public float SuspensionTravel = 0.3f;
 
-		public PositionSample CenterOfMassShift = PositionSample.oM;
+		public PositionSample CenterOfMassShift = PositionSample.Zero;
 
 		public EngineData Diff = new EngineData();
 
-		public PositionSample LocalOffset = PositionSample.oM;
+		public PositionSample LocalOffset = PositionSample.Zero;
 
 		public PositionSample CameraPivot = new PositionSample(0f, 3.1f, 0f);
 
-		public PositionSample AnchorOffset = PositionSample.oM;
+		public PositionSample AnchorOffset = PositionSample.Zero;
 
 		public PositionSample SeatPosition = new PositionSample(0f, 0.675f, 2.2f);
 
 		public float Mass = 1600f;
 
-		public PositionSample CenterOfGravity = PositionSample.oM;
+		public PositionSample CenterOfGravity = PositionSample.Zero;
 
 		public float MaxSteerAngle = 6f;
 
 		public float MinSteerAngle = 5f;
 
-		public PositionSample RestPosition = PositionSample.oM;
+		public PositionSample RestPosition = PositionSample.Zero;
 
-		public PositionSample PivotPoint = PositionSample.oM;
+		public PositionSample PivotPoint = PositionSample.Zero;
 
 		public PositionSample ViewPoint = new PositionSample(0f, 1.6f, 0f);
 
@@ -596,8 +596,8 @@ namespace Protocols
 			UpdateSlipRatio(deltaTime);
 			if (!IsGrounded)
 			{
-				point = PositionSample.oM;
-				force = PositionSample.oM;
+				point = PositionSample.Zero;
+				force = PositionSample.Zero;
 				SetActive(false);
 				ForceFactor = 0f;
 				return false;
@@ -623,9 +623,9 @@ namespace Protocols
 
 		public override void Reset()
 		{
-			patchLateral = PositionSample.oM;
-			patchLongitudinal = PositionSample.oM;
-			patchVelocity = PositionSample.oM;
+			patchLateral = PositionSample.Zero;
+			patchLongitudinal = PositionSample.Zero;
+			patchVelocity = PositionSample.Zero;
 			DifferentialSlipVelocity = 0f;
 			LastLongitudinalVelocity = 0f;
 			LateralSlipIntegral = 0f;
@@ -640,14 +640,14 @@ namespace Protocols
 		private void ComputePatchAxes(out PositionSample longitudinal, out PositionSample lateral, PositionSample normal)
 		{
 			Transform3D steered = transform;
-			PositionSample side = steered.A(0);
-			float projection = PositionSample.B(side, normal);
+			PositionSample side = steered.GetColumn(0);
+			float projection = PositionSample.Dot(side, normal);
 			side += normal * (0f - projection);
-			side.c();
-			PositionSample forward = steered.A(2);
-			projection = PositionSample.B(forward, normal);
+			side.Normalize();
+			PositionSample forward = steered.GetColumn(2);
+			projection = PositionSample.Dot(forward, normal);
 			forward += normal * (0f - projection);
-			forward.c();
+			forward.Normalize();
 			lateral = side;
 			longitudinal = forward;
 		}
@@ -673,15 +673,15 @@ namespace Protocols
 			float k = MathUtil.f(k2);
 			if (c().DebugLogging)
 			{
-				AppLog.a($"muY={BitConverter.DoubleToInt64Bits(muY):X}", null);
-				AppLog.a($"muX={BitConverter.DoubleToInt64Bits(muX):X}", null);
-				AppLog.a($"planeReaction={BitConverter.DoubleToInt64Bits(planeReaction):X}", null);
-				AppLog.a($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle):X}", null);
-				AppLog.a($"SlipVelocity={BitConverter.DoubleToInt64Bits(SlipVelocity):X}", null);
-				AppLog.a($"normSlipAngle={BitConverter.DoubleToInt64Bits(normSlipAngle):X}", null);
-				AppLog.a($"normSlipRatio={BitConverter.DoubleToInt64Bits(normSlipRatio):X}", null);
-				AppLog.a($"k2={BitConverter.DoubleToInt64Bits(k2):X}", null);
-				AppLog.a($"k={BitConverter.DoubleToInt64Bits(k):X}", null);
+				AppLog.Log($"muY={BitConverter.DoubleToInt64Bits(muY):X}", null);
+				AppLog.Log($"muX={BitConverter.DoubleToInt64Bits(muX):X}", null);
+				AppLog.Log($"planeReaction={BitConverter.DoubleToInt64Bits(planeReaction):X}", null);
+				AppLog.Log($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle):X}", null);
+				AppLog.Log($"SlipVelocity={BitConverter.DoubleToInt64Bits(SlipVelocity):X}", null);
+				AppLog.Log($"normSlipAngle={BitConverter.DoubleToInt64Bits(normSlipAngle):X}", null);
+				AppLog.Log($"normSlipRatio={BitConverter.DoubleToInt64Bits(normSlipRatio):X}", null);
+				AppLog.Log($"k2={BitConverter.DoubleToInt64Bits(k2):X}", null);
+				AppLog.Log($"k={BitConverter.DoubleToInt64Bits(k):X}", null);
 			}
 			if (k < 0.0001f)
 			{
@@ -689,9 +689,9 @@ namespace Protocols
 				latForce = latStiffness * TanSlipAngle;
 				if (c().DebugLogging)
 				{
-					AppLog.a(string.Concat("longStiff=", longStiffness, " SlipVelocity=", SlipVelocity), null);
-					AppLog.a($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle):X}", null);
-					AppLog.a($"latForce1={BitConverter.DoubleToInt64Bits(latForce):X}", null);
+					AppLog.Log(string.Concat("longStiff=", longStiffness, " SlipVelocity=", SlipVelocity), null);
+					AppLog.Log($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle):X}", null);
+					AppLog.Log($"latForce1={BitConverter.DoubleToInt64Bits(latForce):X}", null);
 				}
 			}
 			else
@@ -699,7 +699,7 @@ namespace Protocols
 				float curve = tireProfile.A(k, curveShapeA, curveShapeB);
 				if (c().DebugLogging)
 				{
-					AppLog.a($"R={BitConverter.DoubleToInt64Bits(curve):X} SlipCurveMulti={BitConverter.DoubleToInt64Bits(SlipCurveMultiplier):X}", null);
+					AppLog.Log($"R={BitConverter.DoubleToInt64Bits(curve):X} SlipCurveMulti={BitConverter.DoubleToInt64Bits(SlipCurveMultiplier):X}", null);
 				}
 				curve *= SlipCurveMultiplier;
 				float quarterK2 = k2 / 4f;
@@ -712,7 +712,7 @@ namespace Protocols
 				longForce = normFx * muX * planeReaction;
 				if (c().DebugLogging)
 				{
-					AppLog.a($"normFx={BitConverter.DoubleToInt64Bits(normFx):X} muX={BitConverter.DoubleToInt64Bits(muX):X}", null);
+					AppLog.Log($"normFx={BitConverter.DoubleToInt64Bits(normFx):X} muX={BitConverter.DoubleToInt64Bits(muX):X}", null);
 				}
 			}
 			float forceLen2 = latForce * latForce + longForce * longForce;
@@ -721,12 +721,12 @@ namespace Protocols
 			maxForce2 *= MaxForceMultiplier;
 			if (c().DebugLogging)
 			{
-				AppLog.a(string.Concat("longForce=", longForce, " k=", k), null);
-				AppLog.a($"longForce={BitConverter.DoubleToInt64Bits(longForce):X}", null);
-				AppLog.a($"forceLen2={BitConverter.DoubleToInt64Bits(forceLen2):X}", null);
-				AppLog.a($"maxForce={BitConverter.DoubleToInt64Bits(maxForce):X}", null);
-				AppLog.a($"MaxForceMulti={BitConverter.DoubleToInt64Bits(MaxForceMultiplier):X}", null);
-				AppLog.a($"maxForce2={BitConverter.DoubleToInt64Bits(maxForce2):X}", null);
+				AppLog.Log(string.Concat("longForce=", longForce, " k=", k), null);
+				AppLog.Log($"longForce={BitConverter.DoubleToInt64Bits(longForce):X}", null);
+				AppLog.Log($"forceLen2={BitConverter.DoubleToInt64Bits(forceLen2):X}", null);
+				AppLog.Log($"maxForce={BitConverter.DoubleToInt64Bits(maxForce):X}", null);
+				AppLog.Log($"MaxForceMulti={BitConverter.DoubleToInt64Bits(MaxForceMultiplier):X}", null);
+				AppLog.Log($"maxForce2={BitConverter.DoubleToInt64Bits(maxForce2):X}", null);
 			}
 			SetActive(false);
 			ForceFactor = 0f;
@@ -743,7 +743,7 @@ namespace Protocols
 				ForceFactor = slide;
 			}
 			float sign = 1f;
-			float lateralDot = PositionSample.B(patchVelocity, patchLateral);
+			float lateralDot = PositionSample.Dot(patchVelocity, patchLateral);
 			if (lateralDot > 0f)
 			{
 				sign = -1f;
@@ -753,8 +753,8 @@ namespace Protocols
 			force = lateral + longitudinal;
 			if (c().LogForces)
 			{
-				string text = "x=" + BitConverter.DoubleToInt64Bits(force.oG).ToString("X") + " y=" + BitConverter.DoubleToInt64Bits(force.oH).ToString("X") + " z=" + BitConverter.DoubleToInt64Bits(force.og).ToString("X");
-				AppLog.a("forceOut=" + text, null);
+				string text = "x=" + BitConverter.DoubleToInt64Bits(force.X).ToString("X") + " y=" + BitConverter.DoubleToInt64Bits(force.Z).ToString("X") + " z=" + BitConverter.DoubleToInt64Bits(force.Y).ToString("X");
+				AppLog.Log("forceOut=" + text, null);
 			}
 			point = Contact.position;
 			return true;
@@ -774,16 +774,16 @@ namespace Protocols
 			PositionSample longitudinal = patchLongitudinal;
 			if (c().LogForces)
 			{
-				AppLog.a($"mVelWorld X={BitConverter.DoubleToInt64Bits(patchVelocity.oG),16:X} Y={BitConverter.DoubleToInt64Bits(patchVelocity.og),16:X} Z={BitConverter.DoubleToInt64Bits(patchVelocity.oH),16:X}", null);
+				AppLog.Log($"mVelWorld X={BitConverter.DoubleToInt64Bits(patchVelocity.X),16:X} Y={BitConverter.DoubleToInt64Bits(patchVelocity.Y),16:X} Z={BitConverter.DoubleToInt64Bits(patchVelocity.Z),16:X}", null);
 			}
-			float lateralSpeed = PositionSample.B(lateral, patchVelocity);
-			float longitudinalSpeed = PositionSample.B(longitudinal, patchVelocity);
+			float lateralSpeed = PositionSample.Dot(lateral, patchVelocity);
+			float longitudinalSpeed = PositionSample.Dot(longitudinal, patchVelocity);
 			float speedSquared = lateralSpeed * lateralSpeed + longitudinalSpeed * longitudinalSpeed;
 			if (c().DebugLogging)
 			{
-				AppLog.a($"lV={BitConverter.DoubleToInt64Bits(lateralSpeed),16:X}", null);
-				AppLog.a($"lU={BitConverter.DoubleToInt64Bits(longitudinalSpeed),16:X}", null);
-				AppLog.a($"lVt2={BitConverter.DoubleToInt64Bits(speedSquared),16:X}", null);
+				AppLog.Log($"lV={BitConverter.DoubleToInt64Bits(lateralSpeed),16:X}", null);
+				AppLog.Log($"lU={BitConverter.DoubleToInt64Bits(longitudinalSpeed),16:X}", null);
+				AppLog.Log($"lVt2={BitConverter.DoubleToInt64Bits(speedSquared),16:X}", null);
 			}
 			float relaxationLength = 0.091f;
 			float damping = 0.000005f;
@@ -795,8 +795,8 @@ namespace Protocols
 				LateralSlipIntegral = 0f;
 				if (c().DebugLogging)
 				{
-					AppLog.a($"SlipAngle={BitConverter.DoubleToInt64Bits(SlipAngle),16:X}", null);
-					AppLog.a($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle),16:X}", null);
+					AppLog.Log($"SlipAngle={BitConverter.DoubleToInt64Bits(SlipAngle),16:X}", null);
+					AppLog.Log($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle),16:X}", null);
 				}
 				return;
 			}
@@ -814,9 +814,9 @@ namespace Protocols
 			SlipAngle = MathUtil.b(TanSlipAngle);
 			if (c().DebugLogging)
 			{
-				AppLog.a($"lDelta={BitConverter.DoubleToInt64Bits(delta):X}", null);
-				AppLog.a($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle),16:X}", null);
-				AppLog.a($"SlipAngle={BitConverter.DoubleToInt64Bits(SlipAngle),16:X}", null);
+				AppLog.Log($"lDelta={BitConverter.DoubleToInt64Bits(delta):X}", null);
+				AppLog.Log($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle),16:X}", null);
+				AppLog.Log($"SlipAngle={BitConverter.DoubleToInt64Bits(SlipAngle),16:X}", null);
 			}
 		}
 
@@ -831,9 +831,9 @@ namespace Protocols
 			PositionSample longitudinal = patchLongitudinal;
 			if (c().DebugLogging)
 			{
-				AppLog.a(string.Concat("mVelWorld=", patchVelocity, " mPatchLong=", patchLongitudinal), null);
+				AppLog.Log(string.Concat("mVelWorld=", patchVelocity, " mPatchLong=", patchLongitudinal), null);
 			}
-			float patchSpeed = PositionSample.B(patchVelocity, longitudinal);
+			float patchSpeed = PositionSample.Dot(patchVelocity, longitudinal);
 			float wheelSpeed = AngularVelocity * GetRadius();
 			if (patchSpeed < 0f)
 			{
@@ -853,13 +853,13 @@ namespace Protocols
 				SlipVelocity = 0f - slipRatio;
 				if (c().DebugLogging)
 				{
-					AppLog.a(string.Concat(new object[] { "SlipVelocity=", SlipVelocity, " lLongWheelSpeed=", wheelSpeed, "lLongPatchSpeed=", patchSpeed }), null);
+					AppLog.Log(string.Concat(new object[] { "SlipVelocity=", SlipVelocity, " lLongWheelSpeed=", wheelSpeed, "lLongPatchSpeed=", patchSpeed }), null);
 				}
 				return;
 			}
 			if (c().DebugLogging)
 			{
-				AppLog.a(string.Concat(new object[] { "LastLongVel=", LastLongitudinalVelocity, " lLongPatchSpeed=", patchSpeed, " DifferentialSlipVelocity=", DifferentialSlipVelocity }), null);
+				AppLog.Log(string.Concat(new object[] { "LastLongVel=", LastLongitudinalVelocity, " lLongPatchSpeed=", patchSpeed, " DifferentialSlipVelocity=", DifferentialSlipVelocity }), null);
 			}
 			if (MathUtil.B(LastLongitudinalVelocity, patchSpeed))
 			{
@@ -885,9 +885,9 @@ namespace Protocols
 		{
 			if (!IsGrounded)
 			{
-				patchLateral = PositionSample.oM;
-				patchLongitudinal = PositionSample.oM;
-				patchVelocity = PositionSample.oM;
+				patchLateral = PositionSample.Zero;
+				patchLongitudinal = PositionSample.Zero;
+				patchVelocity = PositionSample.Zero;
 				return;
 			}
 			PositionSample anchor = WorldAnchor;
@@ -992,19 +992,19 @@ namespace Protocols
 		{
 			base.c().GetBody().AddForceAtPosition(force, point);
 			Transform3D steered = transform;
-			PositionSample axis = steered.A(0);
+			PositionSample axis = steered.GetColumn(0);
 			PositionSample lastPosition = LastPosition;
 			PositionSample offset = point - lastPosition;
-			PositionSample torque = PositionSample.c(offset, force);
-			float amount = PositionSample.B(torque, axis);
+			PositionSample torque = PositionSample.Cross(offset, force);
+			float amount = PositionSample.Dot(torque, axis);
 			vR += amount;
 			return true;
 		}
 
 		public virtual bool CalculateForces(float deltaTime, out PositionSample point, out PositionSample force)
 		{
-			point = PositionSample.oM;
-			force = PositionSample.oM;
+			point = PositionSample.Zero;
+			force = PositionSample.Zero;
 			return false;
 		}
 
@@ -1021,7 +1021,7 @@ namespace Protocols
 		{
 			Transform3D vehicleTransform = base.c().GetTransform();
 			float angle = GetCompression();
-			Transform3D result = ((!(angle == 0f)) ? (Transform3D.A(PositionSample.ol, GetCompression()) * vehicleTransform) : vehicleTransform);
+			Transform3D result = ((!(angle == 0f)) ? (Transform3D.FromAxisAngle(PositionSample.Up, GetCompression()) * vehicleTransform) : vehicleTransform);
 			return result;
 		}
 
@@ -1070,7 +1070,7 @@ namespace Protocols
 				Torque = from.Torque * (1f - weight) + to.Torque * weight;
 				Force = from.Force * (1f - weight) + to.Force * weight;
 				Direction = from.Direction * (1f - weight) + to.Direction * weight;
-				Direction.c();
+				Direction.Normalize();
 			}
 		}
 	}

@@ -43,7 +43,7 @@ namespace SkiRacing
                 }
                 else
                 {
-                    AppLog.A("flag deserialization failed!");
+                    AppLog.Error("flag deserialization failed!");
 
                     return false;
                 }
@@ -63,7 +63,7 @@ namespace SkiRacing
 
             if (flagContainer == null)
             {
-                AppLog.A("Flags not found.");
+                AppLog.Error("Flags not found.");
 
                 return false;
             }
@@ -80,7 +80,7 @@ namespace SkiRacing
 
             Dictionary<float, PositionSample> splineDictionary = new Dictionary<float, PositionSample>();
 
-            AppLog.a(LogCat.PHYSICS, "Flag count: " + flags.Count);
+            AppLog.Log(LogCat.PHYSICS, "Flag count: " + flags.Count);
 
             foreach (MeshFilter mf in flags)
             {
@@ -90,7 +90,7 @@ namespace SkiRacing
 				
                 PositionSample v = translation;
 				
-				AppLog.a(LogCat.PHYSICS, mf.name + " get spline pos at " + v);
+				AppLog.Log(LogCat.PHYSICS, mf.name + " get spline pos at " + v);
 
                 float splinePos = m_spline.LengthFromPosition(v, false);
 
@@ -116,11 +116,11 @@ namespace SkiRacing
                 PositionSample tan;
                 
                 m_spline.TangentAt(out tan, splinePos);
-                Line2d normal = new Line2d(tan.oH, -tan.oG);
+                Line2d normal = new Line2d(tan.Z, -tan.X);
                 
-                DistancePlane plane = new DistancePlane(normal, Line2d.B(normal, new Line2d(p0.oG, p0.oH)));
+                DistancePlane plane = new DistancePlane(normal, Line2d.Dot(normal, new Line2d(p0.X, p0.Z)));
 
-                float d = plane.Distance(new Line2d(start.oG, start.oH));
+                float d = plane.Distance(new Line2d(start.X, start.Z));
 
                 FlagGate f = d >= 0 ? new FlagGate(flagIndex, start, end) : new FlagGate(flagIndex, end, start);
 
@@ -137,13 +137,13 @@ namespace SkiRacing
 
         private bool LoadFlags()
         {
-            double timeStartLoading = AppLog.E();
+            double timeStartLoading = AppLog.GetTime();
 
             bool bSuccess = false;
 
             TextAsset asset = AssetBundleManager.FindAsset("Physic/" + m_map + "/" + flagAssetName) as TextAsset;
 
-            double timePathLoaded = AppLog.E();
+            double timePathLoaded = AppLog.GetTime();
 
             if (asset != null)
             {
@@ -155,33 +155,33 @@ namespace SkiRacing
                     }
                     catch (Exception exc)
                     {
-                        AppLog.A(exc.Message);
+                        AppLog.Error(exc.Message);
                     }
                     ms.Close();
                 }
 
                 if (Flags != null && Flags.Count > 0)
                 {
-                    double timeFlagsDeserialized = AppLog.E();
+                    double timeFlagsDeserialized = AppLog.GetTime();
 
                     bSuccess = true;
 
-                    AppLog.A(LogCat.PHYSICS, "flag loading done: " + Flags.Count);
+                    AppLog.Error(LogCat.PHYSICS, "flag loading done: " + Flags.Count);
 
-                    AppLog.a(LogCat.PHYSICS, "Load Times: ");
+                    AppLog.Log(LogCat.PHYSICS, "Load Times: ");
 
-                    AppLog.a(LogCat.PHYSICS, "GetAsset = " + (timePathLoaded - timeStartLoading));
+                    AppLog.Log(LogCat.PHYSICS, "GetAsset = " + (timePathLoaded - timeStartLoading));
 
-                    AppLog.a(LogCat.PHYSICS, "Deserialize = " + (timeFlagsDeserialized - timePathLoaded));
+                    AppLog.Log(LogCat.PHYSICS, "Deserialize = " + (timeFlagsDeserialized - timePathLoaded));
                 }
                 else
                 {
-                    AppLog.A(LogCat.PHYSICS, "flag loading failed.");
+                    AppLog.Error(LogCat.PHYSICS, "flag loading failed.");
                 }
             }
             else
             {
-                AppLog.A(LogCat.PHYSICS, "flag asset not found.");
+                AppLog.Error(LogCat.PHYSICS, "flag asset not found.");
             }
 
             return bSuccess;
@@ -189,7 +189,7 @@ namespace SkiRacing
 
         private void SaveFlags()
         {
-            AppLog.A(LogCat.PHYSICS, "serializing flags ...");
+            AppLog.Error(LogCat.PHYSICS, "serializing flags ...");
 
             using (FileStream fs = new FileStream("Assets/Physic/" + m_map + "/" + flagAssetName, FileMode.Create, FileAccess.Write, FileShare.None))
             {
@@ -198,11 +198,11 @@ namespace SkiRacing
                     try
                     {
                         Serializer.Serialize(fs, Flags);
-                        AppLog.A(LogCat.PHYSICS, "serialized " + Flags.Count);
+                        AppLog.Error(LogCat.PHYSICS, "serialized " + Flags.Count);
                     }
                     catch (Exception exc)
                     {
-                        AppLog.A(exc.Message);
+                        AppLog.Error(exc.Message);
                     }
                 }
 

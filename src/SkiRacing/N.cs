@@ -35,7 +35,7 @@ namespace SkiRacing
                 }
                 else
                 {
-                    AppLog.A("track curve deserialization failed!");
+                    AppLog.Error("track curve deserialization failed!");
                     return false;
                 }
             }
@@ -47,7 +47,7 @@ namespace SkiRacing
             GameObject gameObject = GameObject.Find("TrackCurve");
             if (gameObject == null)
             {
-                AppLog.A("could not find track curve");
+                AppLog.Error("could not find track curve");
                 return false;
             }
             gameObject.name = "TrackSpline";
@@ -55,26 +55,26 @@ namespace SkiRacing
             DSplineController component = gameObject.GetComponent<DSplineController>();
             if (component == null)
             {
-                AppLog.A("could not find spline controller");
+                AppLog.Error("could not find spline controller");
                 return false;
             }
             component.Start();
             Curve = new TrackCurve(component, 1f, false);
             UnityEngine.Object.Destroy(gameObject);
-            AppLog.a(LogCat.PHYSICS, "track curve length= " + Curve.TotalLength());
+            AppLog.Log(LogCat.PHYSICS, "track curve length= " + Curve.TotalLength());
             return true;
         }
 
         private bool LoadFromAsset()
         {
-            double startTime = AppLog.E();
+            double startTime = AppLog.GetTime();
 
             bool result = false;
 
             // リソースファイルの読み込み
             string key = "Physic/" + mapName + "/" + TrackCurveLoader.TrackCurveFileName;
             TextAsset textAsset = AssetBundleManager.FindAsset(key) as TextAsset;
-            double loaded = AppLog.E();
+            double loaded = AppLog.GetTime();
             if (textAsset != null)
             {
                 using (MemoryStream memoryStream = new MemoryStream(textAsset.bytes))
@@ -85,34 +85,34 @@ namespace SkiRacing
                     }
                     catch (Exception ex)
                     {
-                        AppLog.A(ex.Message);
+                        AppLog.Error(ex.Message);
                     }
                     memoryStream.Close();
                 }
                 if (this.Curve != null)
                 {
-                    double deserialized = AppLog.E();
+                    double deserialized = AppLog.GetTime();
                     result = true;
-                    AppLog.A(LogCat.PHYSICS, "track curve loading done.");
-                    AppLog.a(LogCat.PHYSICS, "Load Times: ", null);
-                    AppLog.a(LogCat.PHYSICS, "GetAsset = " + (loaded-startTime), null);
-                    AppLog.a(LogCat.PHYSICS, "Deserialize = " + (deserialized-loaded), null);
+                    AppLog.Error(LogCat.PHYSICS, "track curve loading done.");
+                    AppLog.Log(LogCat.PHYSICS, "Load Times: ", null);
+                    AppLog.Log(LogCat.PHYSICS, "GetAsset = " + (loaded-startTime), null);
+                    AppLog.Log(LogCat.PHYSICS, "Deserialize = " + (deserialized-loaded), null);
                 }
                 else
                 {
-                    AppLog.A(LogCat.PHYSICS, "track curve loading failed.");
+                    AppLog.Error(LogCat.PHYSICS, "track curve loading failed.");
                 }
             }
             else
             {
-                AppLog.A(LogCat.PHYSICS, "track curve asset not found.");
+                AppLog.Error(LogCat.PHYSICS, "track curve asset not found.");
             }
             return result;
         }
 
         private void SaveToAsset()
         {
-            AppLog.A(LogCat.PHYSICS, "serializing track curve ...");
+            AppLog.Error(LogCat.PHYSICS, "serializing track curve ...");
 
             using (FileStream fileStream = new FileStream("Assets/Physic/" + mapName + "/" + TrackCurveLoader.TrackCurveFileName, FileMode.Create, FileAccess.Write, FileShare.None))
             {
@@ -121,11 +121,11 @@ namespace SkiRacing
                     try
                     {
                         ProtoBuf.Serializer.Serialize<TrackCurve>(fileStream, this.Curve);
-                        AppLog.A(LogCat.PHYSICS, "serialized track curve");
+                        AppLog.Error(LogCat.PHYSICS, "serialized track curve");
                     }
                     catch (Exception ex)
                     {
-                        AppLog.A(ex.Message);
+                        AppLog.Error(ex.Message);
                     }
                 }
                 fileStream.Close();
@@ -154,12 +154,12 @@ namespace SkiRacing
         public DistancePlane(Line2d normal, Line2d point)
         {
             this.Normal = normal;
-            this.Offset = Line2d.B(normal, point);
+            this.Offset = Line2d.Dot(normal, point);
         }
 
         public float Distance(Line2d point)
         {
-            float distance = Line2d.B(this.Normal, point) - this.Offset;
+            float distance = Line2d.Dot(this.Normal, point) - this.Offset;
             return distance;
         }
 
@@ -242,9 +242,9 @@ namespace SkiRacing
             PositionSample delta = nearest - position;
             if (ignoreHeight)
             {
-                delta.og = 0f;
+                delta.Y = 0f;
             }
-            return MathUtil.f(delta.oG * delta.oG + delta.og * delta.og + delta.oH * delta.oH);
+            return MathUtil.f(delta.X * delta.X + delta.Y * delta.Y + delta.Z * delta.Z);
         }
 
         public float TotalLength()
@@ -269,13 +269,13 @@ namespace SkiRacing
                 }
                 else if (i == 0)
                 {
-                    AppLog.A("GetLengthFromPosition i==0");
+                    AppLog.Error("GetLengthFromPosition i==0");
                     return 0f;
                 }
             }
             if (nearestIndex < 0)
             {
-                AppLog.A("GetLengthFromPosition nearestIdx<0");
+                AppLog.Error("GetLengthFromPosition nearestIdx<0");
                 return 0f;
             }
             float endDistance = this.SquaredDistance(this.endPosition, position, ignoreHeight);
@@ -354,13 +354,13 @@ namespace SkiRacing
             float forwardProjection;
             if (ignoreHeight)
             {
-                backProjection = (previousDirection.oG * offset.oG + previousDirection.oH * offset.oH) / MathUtil.f(previousDirection.oG * previousDirection.oG + previousDirection.oH * previousDirection.oH);
-                forwardProjection = (nextDirection.oG * offset.oG + nextDirection.oH * offset.oH) / MathUtil.f(nextDirection.oG * nextDirection.oG + nextDirection.oH * nextDirection.oH);
+                backProjection = (previousDirection.X * offset.X + previousDirection.Z * offset.Z) / MathUtil.f(previousDirection.X * previousDirection.X + previousDirection.Z * previousDirection.Z);
+                forwardProjection = (nextDirection.X * offset.X + nextDirection.Z * offset.Z) / MathUtil.f(nextDirection.X * nextDirection.X + nextDirection.Z * nextDirection.Z);
             }
             else
             {
-                backProjection = PositionSample.B(previousDirection, offset) / previousDirection.d();
-                forwardProjection = PositionSample.B(nextDirection, offset) / nextDirection.d();
+                backProjection = PositionSample.Dot(previousDirection, offset) / previousDirection.Length();
+                forwardProjection = PositionSample.Dot(nextDirection, offset) / nextDirection.Length();
             }
             float result;
             if (backProjection > 0f)
@@ -455,7 +455,7 @@ namespace SkiRacing
             float result = (float)laps * this.length + segmentLength;
             if (result > this.length)
             {
-                AppLog.A(this.IsClosed, "result > mCurveLength on open spline");
+                AppLog.Assert(this.IsClosed, "result > mCurveLength on open spline");
             }
             return result;
         }
@@ -527,13 +527,13 @@ namespace SkiRacing
             float forwardProjection;
             if (ignoreHeight)
             {
-                backProjection = (previousDirection.oG * offset.oG + previousDirection.oH * offset.oH) / MathUtil.f(previousDirection.oG * previousDirection.oG + previousDirection.oH * previousDirection.oH);
-                forwardProjection = (nextDirection.oG * offset.oG + nextDirection.oH * offset.oH) / MathUtil.f(nextDirection.oG * nextDirection.oG + nextDirection.oH * nextDirection.oH);
+                backProjection = (previousDirection.X * offset.X + previousDirection.Z * offset.Z) / MathUtil.f(previousDirection.X * previousDirection.X + previousDirection.Z * previousDirection.Z);
+                forwardProjection = (nextDirection.X * offset.X + nextDirection.Z * offset.Z) / MathUtil.f(nextDirection.X * nextDirection.X + nextDirection.Z * nextDirection.Z);
             }
             else
             {
-                backProjection = PositionSample.B(previousDirection, offset) / previousDirection.d();
-                forwardProjection = PositionSample.B(nextDirection, offset) / nextDirection.d();
+                backProjection = PositionSample.Dot(previousDirection, offset) / previousDirection.Length();
+                forwardProjection = PositionSample.Dot(nextDirection, offset) / nextDirection.Length();
             }
             float result;
             if (backProjection > 0f)
@@ -588,7 +588,7 @@ namespace SkiRacing
         {
             if (this.samples.Count < 2)
             {
-                tangent = PositionSample.oM;
+                tangent = PositionSample.Zero;
                 return false;
             }
             int low = 0;
@@ -641,7 +641,7 @@ namespace SkiRacing
             {
                 tangent = this.samples[index + 1].Position - this.samples[index].Position;
             }
-            tangent.c();
+            tangent.Normalize();
             return true;
         }
 
@@ -722,7 +722,7 @@ namespace SkiRacing
 
         private PositionSample SampleSpline(float time)
         {
-            PositionSample result = PositionSample.oM;
+            PositionSample result = PositionSample.Zero;
             Float4 rotation = default(Float4);
             this.spline.SplineInterp.A(time, ref result, ref rotation);
             return result;
@@ -734,11 +734,11 @@ namespace SkiRacing
             float result;
             if (ignoreHeight)
             {
-                result = delta.oG * delta.oG + delta.oH * delta.oH;
+                result = delta.X * delta.X + delta.Z * delta.Z;
             }
             else
             {
-                result = delta.D();
+                result = delta.LengthSquared();
             }
             return result;
         }
@@ -765,7 +765,7 @@ namespace SkiRacing
                 {
                     PositionSample probe = this.SampleSpline(time + upper);
                     PositionSample delta = probe - lastPosition;
-                    float distance = delta.D();
+                    float distance = delta.LengthSquared();
                     if (distance < spacingSquared)
                     {
                         upper += timeStep;
@@ -779,7 +779,7 @@ namespace SkiRacing
                 {
                     upper = 1f - time;
                     PositionSample remaining = this.SampleSpline(1f) - lastPosition;
-                    if (remaining.D() < spacingSquared)
+                    if (remaining.LengthSquared() < spacingSquared)
                     {
                         break;
                     }
@@ -795,11 +795,11 @@ namespace SkiRacing
                     float probeTime = time + middle;
                     if (probeTime > 1f)
                     {
-                        AppLog.A("temptime > 1");
+                        AppLog.Error("temptime > 1");
                     }
                     PositionSample probe = this.SampleSpline(probeTime);
                     PositionSample delta = probe - lastPosition;
-                    float distance = delta.D();
+                    float distance = delta.LengthSquared();
                     if (distance > spacingSquared)
                     {
                         upper = middle;
@@ -817,7 +817,7 @@ namespace SkiRacing
                 this.samples.Add(sample);
             }
             this.endPosition = this.SampleSpline(1f);
-            this.length = (float)(this.samples.Count - 1) * sampleSpacing + (this.endPosition - lastPosition).d();
+            this.length = (float)(this.samples.Count - 1) * sampleSpacing + (this.endPosition - lastPosition).Length();
         }
 
         [ProtoBuf.ProtoContract]

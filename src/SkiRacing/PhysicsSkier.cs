@@ -91,11 +91,11 @@ namespace SkiRacing
         public List<TrackCurveDefaults> Events = new List<TrackCurveDefaults>();
         public List<TrackCurveDefaults> collisionEventQueue { get { return Events; } }
         public StateBuffer InterpolationState = new StateBuffer(true);
-        protected PositionSample DriftDirection = PositionSample.oM;
+        protected PositionSample DriftDirection = PositionSample.Zero;
         protected PositionSample GravityVector = new PositionSample(0f, -9.81f, 0f);
         protected PositionSample SurfaceNormal = new PositionSample(0f, 1f, 0f);
-        protected PositionSample SurfacePoint = PositionSample.oM;
-        protected PositionSample AirbornePoint = PositionSample.oM;
+        protected PositionSample SurfacePoint = PositionSample.Zero;
+        protected PositionSample AirbornePoint = PositionSample.Zero;
 
         public PhysicsSkier(string name, string resourcePath, PhysicsWorld physicsWorld, IRaceResult raceResult, Weather weather,
             PhysicManager physicManager, bool playSound, XmlAppTrackAirfriction[] airfrictionSections)
@@ -230,9 +230,9 @@ namespace SkiRacing
                 {
                     if (recordedPosition != GetPosition())
                     {
-                        global::b.AppLog.A("Physic is asynchron! " + BP.stepCount, null);
-                        global::b.AppLog.A(recordedPosition.ToString(), null);
-                        global::b.AppLog.A(GetPosition().ToString(), null);
+                        global::b.AppLog.Error("Physic is asynchron! " + BP.stepCount, null);
+                        global::b.AppLog.Error(recordedPosition.ToString(), null);
+                        global::b.AppLog.Error(GetPosition().ToString(), null);
                     }
                 }
             }
@@ -262,7 +262,7 @@ namespace SkiRacing
             if (Bq != null)
             {
                 PositionSample vector = SurfacePoint;
-                vector.og = vector.og + 0.15f;
+                vector.Y = vector.Y + 0.15f;
                 Bq.SetSamples(vector, SurfaceNormal, CameraHeightOffset + CarveWidth);
             }
 
@@ -284,7 +284,7 @@ namespace SkiRacing
             }
 
             BS.position = BK.GetInterpolatedPosition(interpolation).ToVector3();
-            BS.rotation = BK.GetInterpolatedRotation(interpolation).A();
+            BS.rotation = BK.GetInterpolatedRotation(interpolation).ToQuaternion();
 
             base.UpdateTransform(deltaTime, interpolation);
 
@@ -366,13 +366,13 @@ namespace SkiRacing
         {
             RayHit raycastHit;
             PositionSample secondRaycastSoure = destination;
-            secondRaycastSoure.og = 5000f;
+            secondRaycastSoure.Y = 5000f;
             PositionSample secondRaycastShifted = secondRaycastSoure;
-            secondRaycastShifted.og = -secondRaycastShifted.og;
+            secondRaycastShifted.Y = -secondRaycastShifted.Y;
 
             bool hasHit = BP.Raycast(out raycastHit, secondRaycastSoure, secondRaycastShifted);
 
-            raycastHit.normal.c();
+            raycastHit.normal.Normalize();
 
             if (hasHit) // copy from raycast
             {
@@ -389,14 +389,14 @@ namespace SkiRacing
         private void FillDetails()
         {
             PositionSample trackPoint = TrackSurface.PositionAtLength(GetTrackPosition());
-            trackPoint.og = 0f;
+            trackPoint.Y = 0f;
             PositionSkierAt(trackPoint);
 
             PositionSample nextTrackPoint = TrackSurface.PositionAtLength(GetTrackPosition() + 1f);
-            nextTrackPoint.og = 0f;
+            nextTrackPoint.Y = 0f;
 
             Heading = nextTrackPoint - trackPoint;
-            Heading.c();
+            Heading.Normalize();
             Velocity = Heading * GetSpeed();
             MissedFlagTimer = 0f;
 
@@ -407,14 +407,14 @@ namespace SkiRacing
         {
             if (mRayHit.contactInfo.contactCount == 1)
             {
-                FinishTime = Velocity.d();
+                FinishTime = Velocity.Length();
                 JustCrash();
                 return true;
             }
 
             if (GetSpeed() < -5f)
             {
-                Velocity = PositionSample.oM;
+                Velocity = PositionSample.Zero;
                 JustCrash();
                 return true;
             }
@@ -433,9 +433,9 @@ namespace SkiRacing
             RayHit raycastHit;
             PositionSample lift = new PositionSample(0f, 0.5f, 0f);
             PositionSample rayStart = PreviousPosition + lift;
-            float velocity = Velocity.d();
+            float velocity = Velocity.Length();
             PositionSample direction = velocity >= 1f ? Velocity : Heading;
-            direction.c();
+            direction.Normalize();
 
             float lookAheadRatio = velocity / 20f;
             lookAheadRatio = MathUtil.C(1f, lookAheadRatio);
@@ -451,7 +451,7 @@ namespace SkiRacing
 
             if (hasHit && raycastHit.contactInfo.contactCount == 1)
             {
-                FinishTime = Velocity.d();
+                FinishTime = Velocity.Length();
                 JustCrash();
                 return true;
             }
@@ -490,7 +490,7 @@ namespace SkiRacing
                     {
                         case FlagGate.GateCrossing.Edge:
                         case FlagGate.GateCrossing.Parallel:
-                            global::b.AppLog.a(LogCat.PHYSICS, "flag crashed2: " + NextFlagIndex, null);
+                            global::b.AppLog.Log(LogCat.PHYSICS, "flag crashed2: " + NextFlagIndex, null);
                             JustCrash();
                             return true;
                     }
@@ -512,17 +512,17 @@ namespace SkiRacing
                     switch (crossing)
                     {
                         case FlagGate.GateCrossing.Within:
-                            global::b.AppLog.a(LogCat.PHYSICS, "flag passed: " + NextFlagIndex, null);
+                            global::b.AppLog.Log(LogCat.PHYSICS, "flag passed: " + NextFlagIndex, null);
                             NextFlagIndex++;
                             break;
                         case FlagGate.GateCrossing.Edge:
                         case FlagGate.GateCrossing.Parallel:
-                            global::b.AppLog.a(LogCat.PHYSICS, "flag crashed: " + NextFlagIndex, null);
+                            global::b.AppLog.Log(LogCat.PHYSICS, "flag crashed: " + NextFlagIndex, null);
                             JustCrash();
                             return;
                         case FlagGate.GateCrossing.Behind:
                         case FlagGate.GateCrossing.Ahead:
-                            global::b.AppLog.a(LogCat.PHYSICS, "flag missed: " + NextFlagIndex, null);
+                            global::b.AppLog.Log(LogCat.PHYSICS, "flag missed: " + NextFlagIndex, null);
                             if (!base.C())
                             {
                             	FlagMissedEvent missedRecord = new FlagMissedEvent(NextFlagIndex, crossing == FlagGate.GateCrossing.Behind);
@@ -562,12 +562,12 @@ namespace SkiRacing
             SurfaceNormal = mRayHit.normal;
             CameraHeightOffset = mRayHit.fraction * 2000f - 1000f;
 
-            if (Position.og < SurfacePoint.og)
+            if (Position.Y < SurfacePoint.Y)
             {
-                Position.og = SurfacePoint.og;
+                Position.Y = SurfacePoint.Y;
                 Velocity = (Position - PreviousPosition) * (1.0f / BP.timeStep);
 
-                var velocity = Velocity.d();
+                var velocity = Velocity.Length();
                 SetSpeed(GetSpeed() >= 0f ? velocity : -velocity);
 
                 if (velocity > 1.0f)
@@ -577,17 +577,17 @@ namespace SkiRacing
                 else if (mHasMomentum)
                 {
                     var playerDirectionXZ = Heading;
-                    playerDirectionXZ.og = 0.0f;
-                    playerDirectionXZ.c();
-                    var ra1 = MathUtil.a(PositionSample.B(playerDirectionXZ, PositionSample.oJ));
+                    playerDirectionXZ.Y = 0.0f;
+                    playerDirectionXZ.Normalize();
+                    var ra1 = MathUtil.a(PositionSample.Dot(playerDirectionXZ, PositionSample.Right));
 
-                    if (playerDirectionXZ.oH < 0.0f)
+                    if (playerDirectionXZ.Z < 0.0f)
                     {
                         ra1 = 6.2831855f - ra1;
                     }
 
-                    Transform3D resultQuaternion = Transform3D.A(SurfaceNormal, ra1);
-                    Heading = resultQuaternion.a(0);
+                    Transform3D resultQuaternion = Transform3D.FromAxisAngle(SurfaceNormal, ra1);
+                    Heading = resultQuaternion.GetRow(0);
                 }
             }
 
@@ -600,7 +600,7 @@ namespace SkiRacing
         {
             if (BD != SkierStatus.CRASHING)
             {
-                global::b.AppLog.A(LogCat.PHYSICS, "crashing");
+                global::b.AppLog.Error(LogCat.PHYSICS, "crashing");
                 BD = SkierStatus.CRASHING;
             }
 
@@ -660,7 +660,7 @@ namespace SkiRacing
 
                 if (NextCheckpointIndex >= CheckpointTimes.Count)
                 {
-                    global::b.AppLog.A(LogCat.PHYSICS, "Finish, finaltime = " + racetimeInMilliSeconds);
+                    global::b.AppLog.Error(LogCat.PHYSICS, "Finish, finaltime = " + racetimeInMilliSeconds);
                     BF.FinalTime = racetimeInMilliSeconds;
                     SetRaceFinished();
                 }
@@ -692,7 +692,7 @@ namespace SkiRacing
         private void SetupResetState()
         {
             BD = SkierStatus.RACING;
-            base.A(false, PositionSample.oM);
+            base.A(false, PositionSample.Zero);
 
             FinishTime = 0f;
 
@@ -764,7 +764,7 @@ namespace SkiRacing
             if (!raycastDirectionHit)
             {        
                 JustCrash();
-                Velocity = PositionSample.oM;
+                Velocity = PositionSample.Zero;
                 SetSpeed(0f);
                 return;
             }
@@ -830,7 +830,7 @@ namespace SkiRacing
 
         private void CalculateNewRaceState()
         {
-            float movedDistance = (Position - PreviousPosition).d();
+            float movedDistance = (Position - PreviousPosition).Length();
             float searchMargin = 2.0f * movedDistance;
             float minTrackPosition = GetTrackPosition() - searchMargin - 1.0f;
             float maxTrackPosition = GetTrackPosition() + searchMargin + 1.0f;
@@ -853,7 +853,7 @@ namespace SkiRacing
 
             if (DebugLogging)
             {
-                global::b.AppLog.a(string.Format("InputThrottle={0,16:X} InputSteer={1,16:X}", BitConverter.DoubleToInt64Bits(base.D()), BitConverter.DoubleToInt64Bits(base.d())), null);
+                global::b.AppLog.Log(string.Format("InputThrottle={0,16:X} InputSteer={1,16:X}", BitConverter.DoubleToInt64Bits(base.D()), BitConverter.DoubleToInt64Bits(base.d())), null);
             }
 
             bool noAccel = BP.GetElapsedTime() <= 0.5f;
@@ -881,9 +881,9 @@ namespace SkiRacing
             if (DebugLogging)
             {
                 LogValue("mPhysicsManager.Time", BP.GetElapsedTime());
-                global::b.AppLog.a("noAccel=" + noAccel + " doAccel=" + doAccel, null);
+                global::b.AppLog.Log("noAccel=" + noAccel + " doAccel=" + doAccel, null);
                 LogValue("mTimeoutMissedFlag", MissedFlagTimer);
-                global::b.AppLog.a(string.Format("mSkierInputThrottle={0,16:X} mSkierInputSteer={1,16:X}", BitConverter.DoubleToInt64Bits(mThrottleInput), BitConverter.DoubleToInt64Bits(mSteerInput)), null);
+                global::b.AppLog.Log(string.Format("mSkierInputThrottle={0,16:X} mSkierInputSteer={1,16:X}", BitConverter.DoubleToInt64Bits(mThrottleInput), BitConverter.DoubleToInt64Bits(mSteerInput)), null);
             }
 
             var modificationSteerValue = CarveSmoothing;
@@ -893,7 +893,7 @@ namespace SkiRacing
 
             if (DebugLogging)
             {
-                global::b.AppLog.a(string.Format("mAccelerateCarveFactor={0,16:X} mSteer={1,16:X}", BitConverter.DoubleToInt64Bits(CarveFactor), BitConverter.DoubleToInt64Bits(SteerAcceleration)), null);
+                global::b.AppLog.Log(string.Format("mAccelerateCarveFactor={0,16:X} mSteer={1,16:X}", BitConverter.DoubleToInt64Bits(CarveFactor), BitConverter.DoubleToInt64Bits(SteerAcceleration)), null);
             }
 
             if (base.E() == 1.0f)
@@ -909,7 +909,7 @@ namespace SkiRacing
 
             if (!IsAirborne())
             {
-                if (Position.og > SurfacePoint.og + 0.1f)
+                if (Position.Y > SurfacePoint.Y + 0.1f)
                 {
                     SetAirborne(true);
 
@@ -920,9 +920,9 @@ namespace SkiRacing
                     SmoothedDriftDirection = Heading;
                 }
             }
-            else if (Position.og > SurfacePoint.og)
+            else if (Position.Y > SurfacePoint.Y)
             {
-                SetDistance((AirbornePoint - Position).d());
+                SetDistance((AirbornePoint - Position).Length());
 
                 PositionSample flightDirection = Velocity * (1.0f / GetSpeed());
                 float resultForRate = BP.timeStep * CarveSmoothing;
@@ -931,21 +931,21 @@ namespace SkiRacing
             else
             {
                 SetAirborne(false);
-                SetDistance((AirbornePoint - Position).d());
+                SetDistance((AirbornePoint - Position).Length());
             }
         }
 
         private void ApplyPose(bool snap = false)
         {
             PositionSample forward = !IsAirborne() || snap ? Heading : SmoothedDriftDirection;
-            forward.c();
+            forward.Normalize();
 
-            PositionSample right = PositionSample.c(PositionSample.ol, forward);
-            right.c();
-            PositionSample up = PositionSample.c(forward, right);
+            PositionSample right = PositionSample.Cross(PositionSample.Up, forward);
+            right.Normalize();
+            PositionSample up = PositionSample.Cross(forward, right);
 
             Transform3D basis = new Transform3D(ref right, ref up, ref forward, false);
-            Float4 rotation = Float4.A(basis);
+            Float4 rotation = Float4.FromMatrix(basis);
 
             float balance = Bg == null ? 0.5f : Bg.A();
             CarveWidth = Mathf.Lerp(WINDQUALITY_TURBOGX, WINDQUALITY_XC, balance);
@@ -979,10 +979,10 @@ namespace SkiRacing
 
             if (skierSettings.IsValid())
             {
-                global::b.AppLog.A(LogCat.PHYSICS, "Beginner Ski!");
+                global::b.AppLog.Error(LogCat.PHYSICS, "Beginner Ski!");
                 float beginnerRatio = (speed - 50f) / 50f;
                 mAirfrictionFactor += BeginnerAirfrictionBonus * beginnerRatio;
-                global::b.AppLog.A(LogCat.PHYSICS, "ski airfriction factor: " + mAirfrictionFactor);
+                global::b.AppLog.Error(LogCat.PHYSICS, "ski airfriction factor: " + mAirfrictionFactor);
             }
 
             speed = speed > 50f ? 50f : speed;
@@ -1100,7 +1100,7 @@ namespace SkiRacing
 
             if (RandomSource != null)
             {
-                float randomFactor = 1f + ((float)RandomSource.A() - 0.5f) * 2f * 0.01f;
+                float randomFactor = 1f + ((float)RandomSource.NextFloat() - 0.5f) * 2f * 0.01f;
                 airFriction *= randomFactor;
             }
 
@@ -1111,8 +1111,8 @@ namespace SkiRacing
 
             if (!IsAirborne())
             {
-                Heading = Heading.A(SurfaceNormal * -1f, SteerAcceleration);
-                Heading.c();
+                Heading = Heading.Rotated(SurfaceNormal * -1f, SteerAcceleration);
+                Heading.Normalize();
             }
 
             if (DebugLogging)
@@ -1121,23 +1121,23 @@ namespace SkiRacing
             }
 
             PositionSample flatNormal = SurfaceNormal;
-            flatNormal.og = 0f;
-            flatNormal.c();
+            flatNormal.Y = 0f;
+            flatNormal.Normalize();
 
-            PositionSample slopeSide = PositionSample.c(flatNormal, SurfaceNormal);
-            slopeSide.c();
+            PositionSample slopeSide = PositionSample.Cross(flatNormal, SurfaceNormal);
+            slopeSide.Normalize();
 
-            PositionSample downhill = PositionSample.c(SurfaceNormal, slopeSide);
+            PositionSample downhill = PositionSample.Cross(SurfaceNormal, slopeSide);
 
-            DriftDirection = Heading.A(SurfaceNormal, 1.5707964f);
+            DriftDirection = Heading.Rotated(SurfaceNormal, 1.5707964f);
 
             if (DebugLogging)
             {
                 LogVector("mDriftDirection", DriftDirection);
             }
 
-            float accelCos = PositionSample.B(downhill, Heading);
-            float steepness = -downhill.og;
+            float accelCos = PositionSample.Dot(downhill, Heading);
+            float steepness = -downhill.Y;
             float forwardSteep = accelCos * steepness;
             float sinCarve = MathUtil.F(SteerAcceleration);
             float cosCarve = MathUtil.c(SteerAcceleration);
@@ -1200,8 +1200,8 @@ namespace SkiRacing
             float lateralAcceleration;
             if (!IsAirborne())
             {
-                VerticalOffset = -DriftDirection.og;
-                lateralAcceleration = -DriftDirection.og * Gravity;
+                VerticalOffset = -DriftDirection.Y;
+                lateralAcceleration = -DriftDirection.Y * Gravity;
                 lateralAcceleration += sinCarve * GetSpeed() * CarveScale;
                 Velocity += DriftDirection * lateralAcceleration * deltaTime;
             }
@@ -1211,7 +1211,7 @@ namespace SkiRacing
                 LogVector("mPlayerVelocity", Velocity);
             }
 
-            float velocity = Velocity.d();
+            float velocity = Velocity.Length();
             SetSpeed(GetSpeed() >= 0f ? velocity : -velocity);
 
             mHasMomentum = velocity > 2f;
@@ -1229,15 +1229,15 @@ namespace SkiRacing
 
         private static void LogValue(string label, float value)
         {
-            global::b.AppLog.a(string.Format(label + "={0,16:X}", BitConverter.DoubleToInt64Bits(value)), null);
+            global::b.AppLog.Log(string.Format(label + "={0,16:X}", BitConverter.DoubleToInt64Bits(value)), null);
         }
 
         private static void LogVector(string label, PositionSample value)
         {
-            global::b.AppLog.a(string.Format(label + " X={0,16:X} Y={1,16:X} Z={2,16:X}",
-                                             BitConverter.DoubleToInt64Bits(value.oG),
-                                             BitConverter.DoubleToInt64Bits(value.og),
-                                             BitConverter.DoubleToInt64Bits(value.oH)), null);
+            global::b.AppLog.Log(string.Format(label + " X={0,16:X} Y={1,16:X} Z={2,16:X}",
+                                             BitConverter.DoubleToInt64Bits(value.X),
+                                             BitConverter.DoubleToInt64Bits(value.Y),
+                                             BitConverter.DoubleToInt64Bits(value.Z)), null);
         }
         #endregion
     }

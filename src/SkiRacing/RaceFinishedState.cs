@@ -101,14 +101,14 @@ namespace SkiRacing
 				}
 			}
 			this.CanvasRankingRoot.st = false;
-			State.GetState<global::GameServer.AdTextureCache>().f();
+			State.GetState<global::GameServer.AdTextureCache>().ShowInterstitial();
 			if (aT.i())
 			{
 				return;
 			}
 			if (this.isTraining)
 			{
-				this.LabelRankTitle.SetText(global::b.Localization.a("LabelTraining"));
+				this.LabelRankTitle.SetText(global::b.Localization.Get("LabelTraining"));
 				this.CanvasRankingSwitch.st = false;
 				global::Client.Screens.RaceData bF = aT.B().A().BF;
 				this.isNewBest = (this.PreviousResult == null || bF.FinalTime <= this.PreviousResult.rq);
@@ -168,10 +168,10 @@ namespace SkiRacing
 			{
 				this.showInternational = false;
 				this.ToggleRanking();
-				this.LabelRankTitle.SetText((!this.isTournament) ? global::b.Localization.a("LabelQualification") : global::b.Localization.a("LabelTournament"));
+				this.LabelRankTitle.SetText((!this.isTournament) ? global::b.Localization.Get("LabelQualification") : global::b.Localization.Get("LabelTournament"));
 				this.UpdateCompetitionRanks();
 			}
-			this.LabelRankTitleSub.SetText(global::b.Localization.a(((global::Client.Screens.IRaceContext)aT).g()));
+			this.LabelRankTitleSub.SetText(global::b.Localization.Get(((global::Client.Screens.IRaceContext)aT).g()));
 		}
 
 		public override void C()
@@ -206,7 +206,7 @@ namespace SkiRacing
 				canvas.M();
 			}
 			this.rankRows.Clear();
-			System.Int32 num = (global::b.AppLog.d() != MagicPlatform.MOBILE) ? entries.Count : System.Math.Min(entries.Count, 9);
+			System.Int32 num = (global::b.AppLog.GetPlatform() != MagicPlatform.MOBILE) ? entries.Count : System.Math.Min(entries.Count, 9);
 			System.Single? num2 = this.CanvasRank.j();
 			for (System.Int32 i = 1; i < num; i++)
 			{
@@ -308,7 +308,7 @@ namespace SkiRacing
 		{
 			if (!System.String.IsNullOrEmpty(this.BonusCode))
 			{
-				System.String text = global::b.Localization.a("LabelBonuscodeMessage", null);
+				System.String text = global::b.Localization.Get("LabelBonuscodeMessage", null);
 				if (!System.String.IsNullOrEmpty(text))
 				{
 					text = text.Replace("[bonuscode]", this.BonusCode);
@@ -352,7 +352,7 @@ namespace SkiRacing
 				this.ImageRanking.Texture = this.GetFlagTexture(State.GetState<global::GameServer.EditionSettings>().Edition);
 			}
 			this.ShowRanking((!this.showInternational) ? this.NationalRankings : this.InternationalRankings);
-			if (!this.F().n())
+			if (!this.F().NeedsLayout())
 			{
 				this.CanvasRanking.m();
 			}

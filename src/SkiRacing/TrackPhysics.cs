@@ -54,7 +54,7 @@ namespace SkiRacing
             {
                 if (!Application.isEditor)
                 {
-                    AppLog.A("physic deserialization failed!");
+                    AppLog.Error("physic deserialization failed!");
                 }
 
                 CreateTrackPhysic();
@@ -91,7 +91,7 @@ namespace SkiRacing
             }
             else
             {
-                AppLog.A(LogCat.PHYSICS, "physic creation failed.");
+                AppLog.Error(LogCat.PHYSICS, "physic creation failed.");
             }
         }
 
@@ -114,7 +114,7 @@ namespace SkiRacing
 
         private void CreateTrackPhysic()
         {
-            double timeStartLoading = AppLog.E();
+            double timeStartLoading = AppLog.GetTime();
 
             Dictionary<string, List<GridData>> rawGridData = new Dictionary<string, List<GridData>>();
 
@@ -124,20 +124,20 @@ namespace SkiRacing
 
             if (trackPhysicsGameObject == null)
             {
-                AppLog.A("trackColl not found!");
+                AppLog.Error("trackColl not found!");
 
                 return;
             }
 
             MeshFilter meshFilter = trackPhysicsGameObject.GetComponent<MeshFilter>();
 
-            AppLog.A(LogCat.PHYSICS, meshFilter.name);
+            AppLog.Error(LogCat.PHYSICS, meshFilter.name);
 
             GridData rawGridTrack = CreateSphericalGrid(meshFilter);
 
             if (rawGridTrack == null)
             {
-                AppLog.A("grid is emty!");
+                AppLog.Error("grid is emty!");
 
                 return;
             }
@@ -150,53 +150,53 @@ namespace SkiRacing
 
             if (obstaclePhysicsGameObject == null)
             {
-                AppLog.A("obstacleColl not found!");
+                AppLog.Error("obstacleColl not found!");
             }
             else
             {
                 meshFilter = obstaclePhysicsGameObject.GetComponent<MeshFilter>();
 
-                AppLog.A(LogCat.PHYSICS, meshFilter.name);
+                AppLog.Error(LogCat.PHYSICS, meshFilter.name);
 
                 GridData rawGridObstacle = CreateSphericalGrid(meshFilter);
 
                 if (rawGridObstacle == null)
                 {
-                    AppLog.A("grid is emty!");
+                    AppLog.Error("grid is emty!");
 
                     return;
                 }
 
                 rawGridData.Add(OBSTACLE_COLL_NAME, new List<GridData> { rawGridObstacle });
             }
-            double timePhysicsCreated = AppLog.E();
+            double timePhysicsCreated = AppLog.GetTime();
 
             if (Application.isEditor)
             {
                 SaveTrackPhysic(rawGridData);
             }
-            double timeSaved = AppLog.E();
+            double timeSaved = AppLog.GetTime();
 			
 			CreateFinalTrackPhysic(rawGridData);
 
-            AppLog.a(LogCat.PHYSICS, "Create Times: ");
+            AppLog.Log(LogCat.PHYSICS, "Create Times: ");
 
-            AppLog.a(LogCat.PHYSICS, "Create = " + (timePhysicsCreated - timeStartLoading));
+            AppLog.Log(LogCat.PHYSICS, "Create = " + (timePhysicsCreated - timeStartLoading));
 
             if (Application.isEditor)
             {
-                AppLog.a(LogCat.PHYSICS, "Save = " + (timeSaved - timePhysicsCreated));
+                AppLog.Log(LogCat.PHYSICS, "Save = " + (timeSaved - timePhysicsCreated));
             }
         }
 
         private bool LoadTrackPhysic()
         {
-            double timeStartLoading = AppLog.E();
+            double timeStartLoading = AppLog.GetTime();
             bool bSuccess = false;
 
             TextAsset asset = AssetBundleManager.FindAsset("Physic/" + m_map + "/" + trackPhysicsAssetName) as TextAsset;
 
-            double timePathLoaded = AppLog.E();
+            double timePathLoaded = AppLog.GetTime();
 
             if (asset != null)
             {
@@ -210,39 +210,39 @@ namespace SkiRacing
                     }
                     catch (Exception exc)
                     {
-                        AppLog.A(exc.Message);
+                        AppLog.Error(exc.Message);
                     }
                     ms.Close();
                 }
 
                 if (rawGridData != null && rawGridData.Count > 0)
                 {
-                    double timeTrackDeserialized = AppLog.E();
+                    double timeTrackDeserialized = AppLog.GetTime();
 
                     bSuccess = true;
 
-                    AppLog.A(LogCat.PHYSICS, "physic loading done: " + rawGridData.Count);
+                    AppLog.Error(LogCat.PHYSICS, "physic loading done: " + rawGridData.Count);
 
                     CreateFinalTrackPhysic(rawGridData);
 
-                    double timePhysicsCreated = AppLog.E();
+                    double timePhysicsCreated = AppLog.GetTime();
 
-                    AppLog.a(LogCat.PHYSICS, "Load Times: ");
+                    AppLog.Log(LogCat.PHYSICS, "Load Times: ");
 
-                    AppLog.a(LogCat.PHYSICS, "GetAsset = " + (timePathLoaded - timeStartLoading));
+                    AppLog.Log(LogCat.PHYSICS, "GetAsset = " + (timePathLoaded - timeStartLoading));
 
-                    AppLog.a(LogCat.PHYSICS, "Deserialize = " + (timeTrackDeserialized - timePathLoaded));
+                    AppLog.Log(LogCat.PHYSICS, "Deserialize = " + (timeTrackDeserialized - timePathLoaded));
 
-                    AppLog.a(LogCat.PHYSICS, "CreateObject = " + (timePhysicsCreated - timeTrackDeserialized));
+                    AppLog.Log(LogCat.PHYSICS, "CreateObject = " + (timePhysicsCreated - timeTrackDeserialized));
                 }
                 else
                 {
-                    AppLog.A(LogCat.PHYSICS, "physic loading failed.");
+                    AppLog.Error(LogCat.PHYSICS, "physic loading failed.");
                 }
             }
             else
             {
-                AppLog.A(LogCat.PHYSICS, "physic asset not found.");
+                AppLog.Error(LogCat.PHYSICS, "physic asset not found.");
             }
 
             return bSuccess;
@@ -251,7 +251,7 @@ namespace SkiRacing
 
         private void SaveTrackPhysic(Dictionary<string, List<GridData>> rawGridData)
         {
-            AppLog.A(LogCat.PHYSICS, "serializing physic ...");
+            AppLog.Error(LogCat.PHYSICS, "serializing physic ...");
 
             if( !Directory.Exists( "Assets/Physic/" + m_map ))
             {
@@ -265,11 +265,11 @@ namespace SkiRacing
                     try
                     {
                         Serializer.Serialize(fs, rawGridData);
-                        AppLog.A(LogCat.PHYSICS, "serialized " + rawGridData.Count);
+                        AppLog.Error(LogCat.PHYSICS, "serialized " + rawGridData.Count);
                     }
                     catch (Exception exc)
                     {
-                        AppLog.A(exc.Message);
+                        AppLog.Error(exc.Message);
                     }
                 }
 

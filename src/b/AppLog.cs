@@ -25,41 +25,28 @@ namespace b
     public static bool ForceDressFeature { get { return false; } }
     public static bool HaveHtmlDebug { get { return false; } }
     /// <summary>Bundles a developer's build makes fail on purpose: none.</summary>
-    public static readonly string[] ke = new string[0];
+    public static readonly string[] FailingBundles = new string[0];
 
     // logging
 
     public static void Log(LogCat cat, string message, UnityEngine.Object context = null) { Write("INFO", cat + ": " + message); }
     public static void Log(string message, UnityEngine.Object context = null) { Write("INFO", message); }
     public static void Info(LogCat cat, string message, UnityEngine.Object context = null) { Log(cat, message, context); }
-    public static void a(LogCat cat, string message, UnityEngine.Object context = null) { Log(cat, message, context); }
-    public static void a(string message, UnityEngine.Object context = null) { Log(message, context); }
 
     public static void Warning(string message) { Write("WARNING", message); }
     public static void Warning(LogCat cat, string message, UnityEngine.Object context = null) { Write("WARNING", cat + ": " + message); }
-    public static void warning(LogCat cat, string message) { Warning(cat, message); }
     public static void Warn(string message, UnityEngine.Object context) { Warning(message); }
-    public static void notice(string message) { Warning(message); }
-    public static void notice(LogCat cat, string message) { Warning(cat, message); }
-    public static void B(string message, UnityEngine.Object context) { Warning(message); }
-    public static void B(LogCat cat, string message, UnityEngine.Object context) { Warning(cat, message); }
-    public static void e(string message) { Warning(message); }
 
     public static void Error(string message, UnityEngine.Object context = null) { Write("ERROR", message); }
     public static void Error(string message, Exception ex, UnityEngine.Object context = null) { Write("ERROR", message + ": " + ex); }
     public static void LogError(string message, UnityEngine.Object context) { Error(message, context); }
-    public static void Print(LogCat cat, string message, UnityEngine.Object context) { Error(cat + ": " + message, context); }
-    public static void A(string message, UnityEngine.Object context = null) { Error(message, context); }
-    public static void A(string message, Exception ex, UnityEngine.Object context = null) { Error(message, ex, context); }
-    public static void A(LogCat cat, string message, UnityEngine.Object context = null) { Error(cat + ": " + message, context); }
-    public static void A(LogCat cat, string message, Exception ex, UnityEngine.Object context) { Error(cat + ": " + message, ex, context); }
+    public static void Error(LogCat cat, string message, UnityEngine.Object context = null) { Error(cat + ": " + message, context); }
+    public static void Error(LogCat cat, string message, Exception ex, UnityEngine.Object context) { Error(cat + ": " + message, ex, context); }
 
     /// <summary>Logs that the application can't go on.</summary>
-    public static void F() { Error("fatal error"); }
+    public static void Fatal() { Error("fatal error"); }
 
-    public static void Assert(bool condition, string message = null) { A(condition, message); }
-
-    public static void A(bool condition, string message = null)
+    public static void Assert(bool condition, string message = null)
     {
       if (!condition)
         Error("Assertion failed" + (message == null ? "" : ": " + message));
@@ -80,7 +67,7 @@ namespace b
     // values
 
     /// <summary>Parses an integer in the given radix; returns the default when the text is no number.</summary>
-    public static int A(string text, int defaultValue, int radix)
+    public static int ParseInt(string text, int defaultValue, int radix)
     {
       try
       {
@@ -107,8 +94,6 @@ namespace b
       return Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(text ?? string.Empty))).ToLowerInvariant();
     }
 
-    public static string B(string text) { return GetStringIdentifierChecksum(text); }
-
     /// <summary>Colour of the hue (degrees), saturation and value.</summary>
     public static Color HsvToColor(float hue, float saturation, float value)
     {
@@ -124,36 +109,29 @@ namespace b
     // time
 
     /// <summary>Real time in seconds since the start.</summary>
-    public static float E()
-    {
-      return (float)clock.Elapsed.TotalSeconds;
-    }
-
     public static float GetTime()
     {
-      return E();
+      return (float)clock.Elapsed.TotalSeconds;
     }
 
     // platform
 
     public static MagicPlatform GetPlatform() { return MagicPlatform.DESKTOP; }
-    public static MagicPlatform d() { return GetPlatform(); }
     public static MagicBuildTarget GetBuildTarget() { return MagicBuildTarget.StandaloneLinux; }
-    public static MagicBuildTarget B() { return GetBuildTarget(); }
     public static string GetCountry() { return RegionInfo.CurrentRegion.TwoLetterISORegionName; }
     public static string GetDataPath() { return Application.dataPath; }
 
     /// <summary>Whether the player is an OS X application bundle (its data lies one folder deeper).</summary>
-    public static bool a() { return Application.platform == RuntimePlatform.OSXPlayer; }
+    public static bool IsOsxAppBundle() { return Application.platform == RuntimePlatform.OSXPlayer; }
 
     /// <summary>Whether scenes are loaded blocking rather than asynchronously.</summary>
-    public static bool D() { return false; }
+    public static bool IsSceneLoadingBlocking() { return false; }
 
     /// <summary>Whether missing font files are expected (the editor has no font bundle).</summary>
-    public static bool c() { return Application.isEditor; }
+    public static bool FontsMayBeMissing() { return Application.isEditor; }
 
     /// <summary>The installation's id, made once and kept in the PlayerPrefs.</summary>
-    public static string C()
+    public static string GetInstallationId()
     {
       string id = PlayerPrefs.GetString("InstallationId", null);
       if (id == null)
@@ -177,7 +155,7 @@ namespace b
     }
 
     /// <summary>The audio listener of the scene object of that name or below it, switched on or off; null when there is none.</summary>
-    public static AudioListener A(string name, bool enable)
+    public static AudioListener SwitchAudioListener(string name, bool enable)
     {
       GameObject go = GameObject.Find(name);
       AudioListener listener = go ? go.GetComponentInChildren<AudioListener>() : null;
@@ -189,13 +167,13 @@ namespace b
     // files
 
     /// <summary>Reads a text file; null when it can't be read.</summary>
-    public static string F(string path)
+    public static string ReadTextFile(string path)
     {
       return File.Exists(path) ? File.ReadAllText(path) : null;
     }
 
     /// <summary>The files below the folder.</summary>
-    public static IEnumerable<string> d(string folder)
+    public static IEnumerable<string> GetFiles(string folder)
     {
       return Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Replace('\\', '/'));
     }

@@ -56,7 +56,7 @@ namespace Client.Screens
         public override void OnEvent(object k, ref bool l)
         {
             base.OnEvent(k, ref l);
-            if (k is bS)
+            if (k is LoadingCancelledEvent)
             {
                 ControlNode.f().C(CloseStates);
                 stopped = true;
@@ -101,7 +101,7 @@ namespace Client.Screens
                     }
                     break;
                 default:
-                    AppLog.F();
+                    AppLog.Fatal();
                     break;
             }
             if (F() != null)
@@ -119,8 +119,8 @@ namespace Client.Screens
             a((ConsoleState)GuiReader.LoadGui("StateLoading"));
             if (F() != null)
             {
-                F().ss = UpdateProgress;
-                F().A();
+                F().OnLayoutChanged = UpdateProgress;
+                F().Refresh();
             }
             ButtonCancelLoading.sh = OnCancelClicked;
             b(false);
@@ -152,11 +152,11 @@ namespace Client.Screens
         {
             if (string.IsNullOrEmpty(loadingTitle))
             {
-                loadingTitle = Localization.a(LabelTitel.E());
+                loadingTitle = Localization.Get(LabelTitel.E());
             }
             if (string.IsNullOrEmpty(preparingTitle))
             {
-                preparingTitle = Localization.a(LabelTitel.E() + ".Preparing");
+                preparingTitle = Localization.Get(LabelTitel.E() + ".Preparing");
             }
 			
 			Int32 num, num2, num3, num4;
@@ -171,7 +171,7 @@ namespace Client.Screens
             string text = (ControlNode.f().A() != LoadingPhase.POSTACTIONS) ? loadingTitle : preparingTitle;
             LabelTitel.SetText(text.PadRight(num6 + text.Length, '.'));
             ImageLoading.Width = ImageBackground.H().width * num5;
-            ImageLoading.st = ((!flag || AppLog.d() != MagicPlatform.MOBILE) && ImageLoading.H().width > 0f);
+            ImageLoading.st = ((!flag || AppLog.GetPlatform() != MagicPlatform.MOBILE) && ImageLoading.H().width > 0f);
         }
 
         private void OnCancelClicked(Button k)

@@ -12,13 +12,13 @@ namespace Client.Screens {
             Magic.Game.Common.User.XmlUserConfig userConfig = State.GetState<UserConfigState>().Config();
             RegisterData registerData = new RegisterData() {
                 Nick = ((TextControl)this.TextInputNickname).Caption,
-                Password = AppLog.B(((TextControl)this.TextInputPassword).Caption),
+                Password = AppLog.GetStringIdentifierChecksum(((TextControl)this.TextInputPassword).Caption),
                 Email = ((TextControl)this.TextInputEmail).Caption,
                 Location = new int?(1),
                 ClientEdition = State.GetState<EditionSettings>().Edition.Id,
                 Language = userConfig.Language,
-                HardwareInfo = PlatformInfo.b(),
-                InstallationId = AppLog.C(),
+                HardwareInfo = PlatformInfo.GetHardwareInfo(),
+                InstallationId = AppLog.GetInstallationId(),
                 InfoMode = this.GetAcceptedIndices()
             };
             State.GetState<StateNetworkTransfer>().AddRegisterCommand(registerData);

@@ -50,25 +50,25 @@ namespace Client.Screens
             {
                 if (transfer.HasRegisterCommand() || transfer.GetCommand<SetRegisterDataRequest>() != null)
                 {
-                    State.GetState<StateNetworkTransfer>().AddCredentialsLogin(((TextControl)this.TextInputNickname).Caption, AppLog.B(((TextControl)this.TextInputPassword).Caption));
+                    State.GetState<StateNetworkTransfer>().AddCredentialsLogin(((TextControl)this.TextInputNickname).Caption, AppLog.GetStringIdentifierChecksum(((TextControl)this.TextInputPassword).Caption));
                     this.AddChild<StateNetworkTransfer>();
                     return;
                 }
                 if (transfer.IsCommandQueueEmpty())
                 {
                     credentials = State.GetState<StateNetworkTransfer>().GetTransfer();
-                    AppLog.A(transfer.GetIsDone() || credentials != null);
+                    AppLog.Assert(transfer.GetIsDone() || credentials != null);
                     if (!transfer.GetIsDone() && credentials != null)
                     {
                         currentProfile = State.GetState<ProfileController>().Config();
                         if (currentProfile.IsDefaultProfile)
                         {
-                            profile = ((credentials.uS != null) && (credentials.uS.Length > 0)) ? State.GetState<ProfileController>().UpdateCurrentSocialProfile(credentials.un, credentials.uS, SocialNetworkType.FACEBOOK) : State.GetState<ProfileController>().UpdateCurrentProfile(credentials.un, credentials.uO);
+                            profile = ((credentials.SocialId != null) && (credentials.SocialId.Length > 0)) ? State.GetState<ProfileController>().UpdateCurrentSocialProfile(credentials.Nickname, credentials.SocialId, SocialNetworkType.FACEBOOK) : State.GetState<ProfileController>().UpdateCurrentProfile(credentials.Nickname, credentials.Password);
                             profile.Settings.OnlineSaved = false;
                         }
                         else
                         {
-                            profile = ((credentials.uS != null) && (credentials.uS.Length > 0)) ? State.GetState<ProfileController>().SelectOrAddSocialProfile(credentials.un, credentials.uS, SocialNetworkType.FACEBOOK) : State.GetState<ProfileController>().SelectOrAddProfile(credentials.un, credentials.uO);
+                            profile = ((credentials.SocialId != null) && (credentials.SocialId.Length > 0)) ? State.GetState<ProfileController>().SelectOrAddSocialProfile(credentials.Nickname, credentials.SocialId, SocialNetworkType.FACEBOOK) : State.GetState<ProfileController>().SelectOrAddProfile(credentials.Nickname, credentials.Password);
                         }
                         profile.IsOnline = true;
                         State.GetState<ProfileController>().Save();
@@ -84,7 +84,7 @@ namespace Client.Screens
             this.lq = true;
             this.a(GuiReader.LoadGui("StateMenuRegister"));
             this.ButtonBack.sh = new System.Action<Button>(this.OnBackClicked);
-            this.ButtonNext.SetText(global::b.Localization.a(this.ButtonNext.E() + (this.isSaveMode ? ".Register" : ".Save")));
+            this.ButtonNext.SetText(global::b.Localization.Get(this.ButtonNext.E() + (this.isSaveMode ? ".Register" : ".Save")));
             this.ButtonNext.sh = new System.Action<Button>(this.OnNextClicked);
             this.ButtonNext.a(false);
             this.acceptedInfos = new List<bool>();
@@ -96,7 +96,7 @@ namespace Client.Screens
                 {
                     break;
                 }
-                string infoText = global::b.Localization.a("RegistrationInfoText" + num, string.Empty);
+                string infoText = global::b.Localization.Get("RegistrationInfoText" + num, string.Empty);
                 bool flag = !string.IsNullOrEmpty(infoText);
                 controlById.st = flag;
                 if (flag)
@@ -108,7 +108,7 @@ namespace Client.Screens
                     Image image2 = controlById.GetControlById<Image>("ImageDeclined");
                     Button button = controlById.GetControlById<Button>("ButtonInfo");
                     Text text = controlById.GetControlById<Text>("TextInfo");
-                    AppLog.A((image != null) && (image2 != null) && (button != null) && (text != null));
+                    AppLog.Assert((image != null) && (image2 != null) && (button != null) && (text != null));
                     image.st = item;
                     image2.st = !item;
                     button.sh = new Action<Button>(this.OnInfoClicked);
@@ -168,7 +168,7 @@ namespace Client.Screens
             Canvas canvas = button.g() as Canvas;
             Image image = button.g().GetControlById<Image>("ImageAccepted");
             Image image2 = button.g().GetControlById<Image>("ImageDeclined");
-            AppLog.A((canvas != null) && (image != null) && (image2 != null));
+            AppLog.Assert((canvas != null) && (image != null) && (image2 != null));
             image.st = !image.st;
             image2.st = !image2.st;
             int num = Convert.ToInt32(canvas.f().Replace("CanvasInfo", string.Empty));

@@ -55,7 +55,7 @@ namespace Magic.Gui.Unity.Reader
 		{
 			var s = AppState.Get().LF.FindStyle(name);
 			if (s == null)
-				AppLog.A(LogCat.GUI, "GuiHelper: failed to get style '" + name + "'", null);
+				AppLog.Error(LogCat.GUI, "GuiHelper: failed to get style '" + name + "'", null);
 			return new GUIStyle(s);
 		}
 
@@ -93,7 +93,7 @@ namespace Magic.Gui.Unity.Reader
 				var names = State.GetState<AssetBundleManager>().GetBundleContent(path, true);
 				if (names == null)
 				{
-					AppLog.e("GuiHelper.LoadFont: failed to get bundle content " + path);
+					AppLog.Warning("GuiHelper.LoadFont: failed to get bundle content " + path);
 				}
 				else
 				{
@@ -132,12 +132,12 @@ namespace Magic.Gui.Unity.Reader
 			if (availSize != -1)
 			{
 				if (availSize != fontSize)
-					AppLog.a(LogCat.GUI, string.Format("GuiHelper.LoadFont: failed to get target font size {0}, using {1} instead", fontSize, availSize), null);
+					AppLog.Log(LogCat.GUI, string.Format("GuiHelper.LoadFont: failed to get target font size {0}, using {1} instead", fontSize, availSize), null);
 				return AssetBundleManager.FindAsset("Fonts/" + fontFamily + availSize + styleString + ".ttf") as Font;
 			}
 
-			if (!AppLog.c())
-				AppLog.A("GuiHelper.LoadFont: failed to load font (" + fontFamily + fontSize + ParseFontStyle(fontWeight, fontStyle) + ".ttf)", null);
+			if (!AppLog.FontsMayBeMissing())
+				AppLog.Error("GuiHelper.LoadFont: failed to load font (" + fontFamily + fontSize + ParseFontStyle(fontWeight, fontStyle) + ".ttf)", null);
 			return null;
 		}
 		private static List<FontAsset> _fonts;
@@ -218,7 +218,7 @@ namespace Magic.Gui.Unity.Reader
 				}
 			}
 			if (result == null)
-				AppLog.A(LogCat.GUI, string.Format("Failed to load texture '{0}'", sourceString), null);
+				AppLog.Error(LogCat.GUI, string.Format("Failed to load texture '{0}'", sourceString), null);
 			return result;
 		}
 
@@ -236,7 +236,7 @@ namespace Magic.Gui.Unity.Reader
 			else
 			{
 				if (!ColorNames.TryGetValue(colorString, out result))
-					AppLog.A(LogCat.GUI, "invalid color format detected: " + colorString, null);
+					AppLog.Error(LogCat.GUI, "invalid color format detected: " + colorString, null);
 			}
 			return result;
 		}
