@@ -219,18 +219,18 @@ namespace SkiRacing
 
 		    if (!mHasRecordedPositions)
             {
-                if (BP.stepCount % 300 == 0)
+                if (PhysicsWorld.stepCount % 300 == 0)
                 {
-                    BF.KeyEvents.AddState(BP.stepCount, GetPosition());
+                    BF.KeyEvents.AddState(PhysicsWorld.stepCount, GetPosition());
                 }
             }
             else
             {
-		        if (BF.KeyEvents.ReadState(BP.stepCount, out recordedPosition))
+		        if (BF.KeyEvents.ReadState(PhysicsWorld.stepCount, out recordedPosition))
                 {
                     if (recordedPosition != GetPosition())
                     {
-                        global::b.AppLog.A("Physic is asynchron! " + BP.stepCount, null);
+                        global::b.AppLog.A("Physic is asynchron! " + PhysicsWorld.stepCount, null);
                         global::b.AppLog.A(recordedPosition.ToString(), null);
                         global::b.AppLog.A(GetPosition().ToString(), null);
                     }
@@ -239,7 +239,7 @@ namespace SkiRacing
 
 		    ApplyPose(false);
 
-			Bg.Bz = VerticalOffset - mSteerInput;
+			Pose.Lean = VerticalOffset - mSteerInput;
 
             float result = VerticalOffset;
 
@@ -248,22 +248,22 @@ namespace SkiRacing
                 result += -mSteerInput;
             }
 
-            Bg.Bz = result;
-			Bg.BZ = IsAirborne();
+            Pose.Lean = result;
+			Pose.Airborne = IsAirborne();
 
-            float simulatedThrottle = BP.GetElapsedTime() > 1.5f ? base.D() : -1.0f;
+            float simulatedThrottle = PhysicsWorld.GetElapsedTime() > 1.5f ? base.GetThrottle() : -1.0f;
             if (MissedFlagTimer > 0.0f)
             {
                 simulatedThrottle = mThrottleInput;
             }
 
-            Bg.ba = simulatedThrottle;
+            Pose.Throttle = simulatedThrottle;
 
-            if (Bq != null)
+            if (Shadow != null)
             {
                 PositionSample vector = SurfacePoint;
                 vector.og = vector.og + 0.15f;
-                Bq.SetSamples(vector, SurfaceNormal, CameraHeightOffset + CarveWidth);
+                Shadow.SetSamples(vector, SurfaceNormal, CameraHeightOffset + CarveWidth);
             }
 
 			base.StepPhysics();
@@ -271,26 +271,26 @@ namespace SkiRacing
 
 	    public override void UpdateTransform(float deltaTime, float interpolation)
         {
-            IsPhysicsReady = BK.IsPositionDirty();
+            IsPhysicsReady = BodyState.IsPositionDirty();
             if (IsPhysicsReady)
             {
-                BK.ClearDirty();
-                Bg.Reset();
-                if (Bq != null)
+                BodyState.ClearDirty();
+                Pose.Reset();
+                if (Shadow != null)
                 {
-                    Bq.SetSamples(SurfacePoint, SurfaceNormal, 0.0f);
-                    Bq.SetSamples(SurfacePoint, SurfaceNormal, 0.0f);
+                    Shadow.SetSamples(SurfacePoint, SurfaceNormal, 0.0f);
+                    Shadow.SetSamples(SurfacePoint, SurfaceNormal, 0.0f);
                 }
             }
 
-            BS.position = BK.GetInterpolatedPosition(interpolation).ToVector3();
-            BS.rotation = BK.GetInterpolatedRotation(interpolation).A();
+            ModelTransform.position = BodyState.GetInterpolatedPosition(interpolation).ToVector3();
+            ModelTransform.rotation = BodyState.GetInterpolatedRotation(interpolation).A();
 
             base.UpdateTransform(deltaTime, interpolation);
 
-            if (Bq != null)
+            if (Shadow != null)
             {
-                Bq.UpdateManualBlob(interpolation);
+                Shadow.UpdateManualBlob(interpolation);
             }
         }
 
@@ -300,7 +300,7 @@ namespace SkiRacing
 
 			if(mPlaySound)
 			{
-				Bj = new SkierAudio(this);
+				Audio = new SkierAudio(this);
 			}
 		}
 
@@ -308,7 +308,7 @@ namespace SkiRacing
         {
             if (IsCrashing())
             {
-                Bd = false;
+                IsStanding = false;
                 return;
             }
 
@@ -326,8 +326,8 @@ namespace SkiRacing
         public void ResetPose(PositionSample position, Float4 rotation)
         {
             PositionSkierAt(position);
-            BK.SetPosition(Position);
-            BK.SetRotation(rotation);
+            BodyState.SetPosition(Position);
+            BodyState.SetRotation(rotation);
         }
 
 	    public void RestartRun()
@@ -370,7 +370,7 @@ namespace SkiRacing
             PositionSample secondRaycastShifted = secondRaycastSoure;
             secondRaycastShifted.og = -secondRaycastShifted.og;
 
-            bool hasHit = BP.Raycast(out raycastHit, secondRaycastSoure, secondRaycastShifted);
+            bool hasHit = PhysicsWorld.Raycast(out raycastHit, secondRaycastSoure, secondRaycastShifted);
 
             raycastHit.normal.c();
 
@@ -446,7 +446,7 @@ namespace SkiRacing
             rayEnd += lift;
 
             Settings.TrackPhysics.Collections["trackColl"][0].SetIsActive(true);
-            bool hasHit = BP.Raycast(out raycastHit, rayStart, rayEnd);
+            bool hasHit = PhysicsWorld.Raycast(out raycastHit, rayStart, rayEnd);
             Settings.TrackPhysics.Collections["trackColl"][0].SetIsActive(false);
 
             if (hasHit && raycastHit.contactInfo.contactCount == 1)
@@ -523,7 +523,7 @@ namespace SkiRacing
                         case FlagGate.GateCrossing.Behind:
                         case FlagGate.GateCrossing.Ahead:
                             global::b.AppLog.a(LogCat.PHYSICS, "flag missed: " + NextFlagIndex, null);
-                            if (!base.C())
+                            if (!base.HasFinished())
                             {
                             	FlagMissedEvent missedRecord = new FlagMissedEvent(NextFlagIndex, crossing == FlagGate.GateCrossing.Behind);
                                 Events.Add(missedRecord);
@@ -546,7 +546,7 @@ namespace SkiRacing
         private bool RaycastDirection()
         {
             var heightToApply = new PositionSample(0f, 1000f, 0f); 
-            var resultBool = BP.Raycast(out mRayHit, Position + heightToApply, Position - heightToApply);
+            var resultBool = PhysicsWorld.Raycast(out mRayHit, Position + heightToApply, Position - heightToApply);
 
             if (!resultBool)
             {
@@ -565,7 +565,7 @@ namespace SkiRacing
             if (Position.og < SurfacePoint.og)
             {
                 Position.og = SurfacePoint.og;
-                Velocity = (Position - PreviousPosition) * (1.0f / BP.timeStep);
+                Velocity = (Position - PreviousPosition) * (1.0f / PhysicsWorld.timeStep);
 
                 var velocity = Velocity.d();
                 SetSpeed(GetSpeed() >= 0f ? velocity : -velocity);
@@ -604,7 +604,7 @@ namespace SkiRacing
                 BD = SkierStatus.CRASHING;
             }
 
-            if (CrashTimer <= 0.0f && !base.C())
+            if (CrashTimer <= 0.0f && !base.HasFinished())
             {
                 CrashEvent collisionRecord = new CrashEvent();
 
@@ -614,7 +614,7 @@ namespace SkiRacing
 
                 CrashTimer = 3f;
 
-                base.A(true, Velocity);
+                base.RequestSlowMotion(true, Velocity);
             }
         }
 
@@ -632,7 +632,7 @@ namespace SkiRacing
 
         private void SetRaceFinished()
         {
-            Bk = true;
+            PassedFinish = true;
 
             if (BD < SkierStatus.CRASHING)
             {
@@ -646,9 +646,9 @@ namespace SkiRacing
 
             if (GetTrackPosition() >= goalPosition)
             {
-                float elapsedTime = BP.GetElapsedTime();
+                float elapsedTime = PhysicsWorld.GetElapsedTime();
                 float deltaPosZ = (goalPosition - PreviousDistance) / (GetTrackPosition() - PreviousDistance);
-                float intermediateTime = elapsedTime + BP.timeStep * deltaPosZ;
+                float intermediateTime = elapsedTime + PhysicsWorld.timeStep * deltaPosZ;
                 int racetimeInMilliSeconds = (int)(intermediateTime * 1000f);
 
                 CheckpointEvent checkpointRecord = new CheckpointEvent(NextCheckpointIndex, racetimeInMilliSeconds, false);
@@ -692,7 +692,7 @@ namespace SkiRacing
         private void SetupResetState()
         {
             BD = SkierStatus.RACING;
-            base.A(false, PositionSample.oM);
+            base.RequestSlowMotion(false, PositionSample.oM);
 
             FinishTime = 0f;
 
@@ -712,7 +712,7 @@ namespace SkiRacing
 
         private void UpdateTrackPreviousDistance()
         {
-            if (BF.Lap > 0 && BP.stepCount > BF.Lap)
+            if (BF.Lap > 0 && PhysicsWorld.stepCount > BF.Lap)
             {
                 return;
             }
@@ -723,13 +723,13 @@ namespace SkiRacing
                 SetSpeed(5f);
                 BD = SkierStatus.STARTING;
             }
-            else if (BD == SkierStatus.STARTING && BP.GetElapsedTime() > 3f)
+            else if (BD == SkierStatus.STARTING && PhysicsWorld.GetElapsedTime() > 3f)
             {
                 // after some seconds the skier is racing
                 BD = SkierStatus.RACING;
             }
 
-            float deltaTime = BP.timeStep;
+            float deltaTime = PhysicsWorld.timeStep;
 
             if (CrashTimer > 0.0f)
             {
@@ -774,7 +774,7 @@ namespace SkiRacing
                 return;
             }
 
-            if (base.C())
+            if (base.HasFinished())
             {
                 return;
             }
@@ -848,18 +848,18 @@ namespace SkiRacing
 
         private void CreateSimualtedInput()
         {
-            mThrottleInput = base.D();
-            mSteerInput = base.d();
+            mThrottleInput = base.GetThrottle();
+            mSteerInput = base.GetSteering();
 
             if (DebugLogging)
             {
-                global::b.AppLog.a(string.Format("InputThrottle={0,16:X} InputSteer={1,16:X}", BitConverter.DoubleToInt64Bits(base.D()), BitConverter.DoubleToInt64Bits(base.d())), null);
+                global::b.AppLog.a(string.Format("InputThrottle={0,16:X} InputSteer={1,16:X}", BitConverter.DoubleToInt64Bits(base.GetThrottle()), BitConverter.DoubleToInt64Bits(base.GetSteering())), null);
             }
 
-            bool noAccel = BP.GetElapsedTime() <= 0.5f;
-            bool doAccel = BP.GetElapsedTime() > 0.5f && BP.GetElapsedTime() <= 3.0f && !IsCrashing();
+            bool noAccel = PhysicsWorld.GetElapsedTime() <= 0.5f;
+            bool doAccel = PhysicsWorld.GetElapsedTime() > 0.5f && PhysicsWorld.GetElapsedTime() <= 3.0f && !IsCrashing();
 
-            if (BP.GetElapsedTime() <= 3.0f)
+            if (PhysicsWorld.GetElapsedTime() <= 3.0f)
             {
                 mSteerInput = 0.0f;
             }
@@ -880,7 +880,7 @@ namespace SkiRacing
 
             if (DebugLogging)
             {
-                LogValue("mPhysicsManager.Time", BP.GetElapsedTime());
+                LogValue("mPhysicsManager.Time", PhysicsWorld.GetElapsedTime());
                 global::b.AppLog.a("noAccel=" + noAccel + " doAccel=" + doAccel, null);
                 LogValue("mTimeoutMissedFlag", MissedFlagTimer);
                 global::b.AppLog.a(string.Format("mSkierInputThrottle={0,16:X} mSkierInputSteer={1,16:X}", BitConverter.DoubleToInt64Bits(mThrottleInput), BitConverter.DoubleToInt64Bits(mSteerInput)), null);
@@ -896,7 +896,7 @@ namespace SkiRacing
                 global::b.AppLog.a(string.Format("mAccelerateCarveFactor={0,16:X} mSteer={1,16:X}", BitConverter.DoubleToInt64Bits(CarveFactor), BitConverter.DoubleToInt64Bits(SteerAcceleration)), null);
             }
 
-            if (base.E() == 1.0f)
+            if (base.GetQuickCheckpoint() == 1.0f)
             {
                 PrepareStart();
             }
@@ -925,7 +925,7 @@ namespace SkiRacing
                 SetDistance((AirbornePoint - Position).d());
 
                 PositionSample flightDirection = Velocity * (1.0f / GetSpeed());
-                float resultForRate = BP.timeStep * CarveSmoothing;
+                float resultForRate = PhysicsWorld.timeStep * CarveSmoothing;
                 SmoothedDriftDirection = flightDirection * resultForRate + SmoothedDriftDirection * (1.0f - resultForRate);
             }
             else
@@ -947,7 +947,7 @@ namespace SkiRacing
             Transform3D basis = new Transform3D(ref right, ref up, ref forward, false);
             Float4 rotation = Float4.A(basis);
 
-            float balance = Bg == null ? 0.5f : Bg.A();
+            float balance = Pose == null ? 0.5f : Pose.Crouch();
             CarveWidth = Mathf.Lerp(WINDQUALITY_TURBOGX, WINDQUALITY_XC, balance);
 
             PositionSample heightOffset = new PositionSample(0f, CarveWidth, 0f);
@@ -955,15 +955,15 @@ namespace SkiRacing
 
             if (snap)
             {
-                BK.SetPosition(Position);
-                BK.SetRotation(rotation);
+                BodyState.SetPosition(Position);
+                BodyState.SetRotation(rotation);
                 InterpolationState.SetPosition(renderPosition);
                 InterpolationState.SetRotation(rotation);
                 SmoothedDriftDirection = Heading;
             }
             else
             {
-                BK.SetState(Position, rotation);
+                BodyState.SetState(Position, rotation);
                 InterpolationState.SetState(renderPosition, rotation);
             }
         }
@@ -1000,11 +1000,11 @@ namespace SkiRacing
             float speedWeatherFactor = 1f;
             float frictionWeatherFactor = 1f;
 
-            if (BT == Weather.ICE)
+            if (Weather == Weather.ICE)
             {
                 carveWeatherFactor = 0.7f;
             }
-            else if (BT == Weather.SNOW)
+            else if (Weather == Weather.SNOW)
             {
                 frictionWeatherFactor = 0.85f;
                 speedWeatherFactor = 1.15f;
@@ -1021,7 +1021,7 @@ namespace SkiRacing
 
         private void IntegrateMotion()
         {
-            float deltaTime = BP.timeStep;
+            float deltaTime = PhysicsWorld.timeStep;
 
             bool accelerating = false;
             bool braking = false;
@@ -1182,7 +1182,7 @@ namespace SkiRacing
             float acceleration = -friction;
             acceleration += forwardSteep * Gravity;
 
-            if (BP.GetElapsedTime() > 3f && GetSpeed() >= 0f && GetSpeed() < 10f && mThrottleInput > 0f)
+            if (PhysicsWorld.GetElapsedTime() > 3f && GetSpeed() >= 0f && GetSpeed() < 10f && mThrottleInput > 0f)
             {
                 acceleration *= mThrottleInput * 5f;
             }

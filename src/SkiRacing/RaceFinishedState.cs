@@ -87,7 +87,7 @@ namespace SkiRacing
 			if (gameObject != null)
 			{
 				aT.B().A().A(new global::GameServer.PositionSample(gameObject.transform.position), new global::GameServer.Float4(gameObject.transform.rotation));
-				aT.B().A().Bg.By = flag;
+				aT.B().A().Pose.Won = flag;
 				aT.B().A().BD = Skier.SkierStatus.FINISHANIMATION;
 				UnityEngine.GameObject gameObject2 = UnityEngine.GameObject.Find("EndCamera");
 				if (gameObject2 != null)

@@ -164,7 +164,7 @@ namespace SkiRacing
             {
                 Time.timeScale = 99;
 				Skier.Update();
-				if(((PlayerController)Skier.PlayerSkier).C())
+				if(((PlayerController)Skier.PlayerSkier).HasFinished())
 				{
 					SI = Dy.SL;
 				} 

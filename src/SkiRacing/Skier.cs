@@ -8,7 +8,7 @@ namespace SkiRacing
     /// <summary>
     /// A skier of a race (RaceGame_client calls it PlayerController): its model, a copy of the scene's skier model,
     /// and its race result, whose input events it replays one fixed physics step at a time; PhysicsSkier adds the
-    /// physics. The pose it keeps per step (BK) is what the model, the camera rig and the shadow follow.
+    /// physics. The pose it keeps per step (BodyState) is what the model, the camera rig and the shadow follow.
     /// </summary>
     public abstract class Skier
     {
@@ -44,19 +44,19 @@ namespace SkiRacing
         public bool SlowMotionRequested;
         public bool UseLightWeightModel;
         public SkierQuality Quality = SkierQuality.HIGH;
-        public SkierBaseSetup Bi;
+        public SkierBaseSetup BaseSetup;
 
-        protected PhysicsWorld BP;
-        protected Weather BT;
-        protected Transform BS;
+        protected PhysicsWorld PhysicsWorld;
+        protected Weather Weather;
+        protected Transform ModelTransform;
         /// <summary>The skier stands (it is not lying after a crash).</summary>
-        protected bool Bd = true;
+        protected bool IsStanding = true;
         /// <summary>The skier passed the finish.</summary>
-        protected bool Bk;
-        protected SkierAudio Bj;
-        protected ShadowBlobCaster Bq;
-        protected StateBuffer BK = new StateBuffer(true);
-        public SkierPose Bg = new SkierPose();
+        protected bool PassedFinish;
+        protected SkierAudio Audio;
+        protected ShadowBlobCaster Shadow;
+        protected StateBuffer BodyState = new StateBuffer(true);
+        public SkierPose Pose = new SkierPose();
 
         private float[] inputs = new float[(int)VehicleInput.Controls.QUANTITY];
         private bool recording;
@@ -64,14 +64,14 @@ namespace SkiRacing
         protected Skier(string name, string resourcePath, PhysicsWorld physicsWorld, IRaceResult raceResult, Weather weather)
         {
             RaceResult = raceResult;
-            BP = physicsWorld;
-            BT = weather;
+            PhysicsWorld = physicsWorld;
+            Weather = weather;
             SkierObject = (GameObject)Object.Instantiate(GameObject.Find(resourcePath));
             SkierObject.name = name;
-            BS = SkierObject.transform;
-            Bi = SkierObject.GetComponentInChildren<SkierBaseSetup>();
-            Bq = SkierObject.GetComponentInChildren<ShadowBlobCaster>();
-            CameraRig = Bi.CamTarget;
+            ModelTransform = SkierObject.transform;
+            BaseSetup = SkierObject.GetComponentInChildren<SkierBaseSetup>();
+            Shadow = SkierObject.GetComponentInChildren<ShadowBlobCaster>();
+            CameraRig = BaseSetup.CamTarget;
             Body = new SkierBody(this);
         }
 
@@ -84,36 +84,36 @@ namespace SkiRacing
         public abstract void PrepareStart();
 
         /// <summary>The run is over for this skier: it passed the finish.</summary>
-        public bool C()
+        public bool HasFinished()
         {
-            return Bk;
+            return PassedFinish;
         }
 
-        protected float D()
+        protected float GetThrottle()
         {
             return inputs[(int)VehicleInput.Controls.THROTTLE];
         }
 
-        protected float d()
+        protected float GetSteering()
         {
             return inputs[(int)VehicleInput.Controls.STEERING];
         }
 
         /// <summary>The quick-checkpoint key (back to the next checkpoint).</summary>
-        protected float E()
+        protected float GetQuickCheckpoint()
         {
             return inputs[(int)VehicleInput.Controls.QUICKCP];
         }
 
         /// <summary>A crash (true) asks for the engine's physics to let the model fall; its end (false) does not.</summary>
-        protected void A(bool crash, PositionSample velocity)
+        protected void RequestSlowMotion(bool crash, PositionSample velocity)
         {
             SlowMotionRequested = crash;
         }
 
         public bool IsAirborne()
         {
-            return Bg.BZ;
+            return Pose.Airborne;
         }
 
         /// <summary>One fixed step: takes the input events of this step from the race result, then steps the physics.</summary>
@@ -121,7 +121,7 @@ namespace SkiRacing
         {
             int key;
             float value;
-            while (RaceResult.KeyEvents.ReadEvent(BP.stepCount, out key, out value))
+            while (RaceResult.KeyEvents.ReadEvent(PhysicsWorld.stepCount, out key, out value))
             {
                 inputs[key] = value;
             }
@@ -135,15 +135,15 @@ namespace SkiRacing
 
         public virtual void HandleCrashing()
         {
-            Bd = true;
+            IsStanding = true;
         }
 
         /// <summary>Once a frame, after the model was placed.</summary>
         public virtual void UpdateTransform(float deltaTime, float interpolation)
         {
-            if (Bj != null)
+            if (Audio != null)
             {
-                Bj.Update();
+                Audio.Update();
             }
         }
 
@@ -160,7 +160,7 @@ namespace SkiRacing
         public void Reset()
         {
             Status = SkierStatus.BEFORE_START;
-            Bk = false;
+            PassedFinish = false;
             System.Array.Clear(inputs, 0, inputs.Length);
         }
 
@@ -169,7 +169,7 @@ namespace SkiRacing
         {
             if (recording)
             {
-                Tracker.SetState(BK.GetCurrentPosition(), BK.GetCurrentRotation());
+                Tracker.SetState(BodyState.GetCurrentPosition(), BodyState.GetCurrentRotation());
             }
         }
 
@@ -202,9 +202,9 @@ namespace SkiRacing
 
         public void Release()
         {
-            if (Bj != null)
+            if (Audio != null)
             {
-                Bj.StopSkiSound();
+                Audio.StopSkiSound();
             }
             DestroySkier();
         }
@@ -221,36 +221,36 @@ namespace SkiRacing
 
             public PositionSample GetPosition()
             {
-                return skier.BK.GetCurrentPosition();
+                return skier.BodyState.GetCurrentPosition();
             }
 
             /// <summary>Puts the camera rig at the body at once (after the physics placed the skier anew).</summary>
             public void UpdateCameraRig()
             {
-                skier.Tracker.SetPositionAndRotation(skier.BK.GetCurrentPosition(), skier.BK.GetCurrentRotation());
+                skier.Tracker.SetPositionAndRotation(skier.BodyState.GetCurrentPosition(), skier.BodyState.GetCurrentRotation());
             }
         }
 
-        /// <summary>The pose the model's animation blends to: lean (Bz), in the air (BZ), throttle (ba, -1 to 1).</summary>
+        /// <summary>The pose the model's animation blends to: lean (Lean), in the air (Airborne), throttle (Throttle, -1 to 1).</summary>
         public class SkierPose
         {
-            public float Bz;
-            public bool BZ;
-            public float ba;
+            public float Lean;
+            public bool Airborne;
+            public float Throttle;
             /// <summary>The run ended as a win: the finish pose cheers.</summary>
-            public bool By;
+            public bool Won;
 
             public void Reset()
             {
-                Bz = 0f;
-                BZ = false;
-                ba = 0f;
+                Lean = 0f;
+                Airborne = false;
+                Throttle = 0f;
             }
 
             /// <summary>How far the skier crouches: 0 upright (braking) to 1 tucked (full throttle).</summary>
-            public float A()
+            public float Crouch()
             {
-                return Mathf.Clamp01((ba + 1f) * 0.5f);
+                return Mathf.Clamp01((Throttle + 1f) * 0.5f);
             }
         }
     }

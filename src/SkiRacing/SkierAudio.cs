@@ -17,9 +17,9 @@ namespace SkiRacing
         {
             m_skier = skier;
 
-            _skiing = m_skier.Bi.SoundSki.GetComponent<AudioSource>();
-            m_soundLanding = m_skier.Bi.SoundLanding.GetComponent<AudioSource>();
-            m_soundCrash = m_skier.Bi.SoundCrashing.GetComponent<AudioSource>();
+            _skiing = m_skier.BaseSetup.SoundSki.GetComponent<AudioSource>();
+            m_soundLanding = m_skier.BaseSetup.SoundLanding.GetComponent<AudioSource>();
+            m_soundCrash = m_skier.BaseSetup.SoundCrashing.GetComponent<AudioSource>();
         }
 
         public void StopSkiSound()

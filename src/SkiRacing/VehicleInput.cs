@@ -142,7 +142,7 @@ namespace SkiRacing {
 			if( keyEvents == null )
 				return;
 			
-			if( ( (Skier) raceState.CurrentTrack().PlayerSkier ).C() ) {
+			if( ( (Skier) raceState.CurrentTrack().PlayerSkier ).HasFinished() ) {
 				for( int i = 0; i < (int) Controls.QUANTITY; ++i )
 					currentValues[ i ] = 0;
 			} else {

@@ -55,7 +55,7 @@ public class CheckerTests : RaceScene
     race.InitGhostRecording();
     PhysicManager track = race.CurrentTrack();
     track.StartRace();
-    for (int i = 0; i < 600 && !track.PlayerSkier.C(); i++)
+    for (int i = 0; i < 600 && !track.PlayerSkier.HasFinished(); i++)
     {
       EngineLoop.Hold(KeyCode.UpArrow, 1);
       EngineLoop.Frame();

@@ -168,7 +168,7 @@ public class SkierTests : IDisposable
     {
       EngineLoop.Frame();
       PhysicsSkier skier = track.PlayerSkier;
-      if (track.IsStarted && (skier.C() || skier.Status == Skier.SkierStatus.CRASHING || skier.IsStopped()))
+      if (track.IsStarted && (skier.HasFinished() || skier.Status == Skier.SkierStatus.CRASHING || skier.IsStopped()))
         track.FinishRace();
     }
     EngineLoop.Frame();
