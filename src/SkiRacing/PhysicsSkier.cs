@@ -104,7 +104,7 @@ namespace SkiRacing
             Settings = physicManager;
             mPlaySound = playSound;
 
-            if (BF.KeyEvents.GetStates().Count > 0)
+            if (RaceResult.KeyEvents.GetStates().Count > 0)
             {
                 mHasRecordedPositions = true;
             }
@@ -112,7 +112,7 @@ namespace SkiRacing
             ResetPhysicsState();
             UpdateSkiParameters();
 
-            RandomSource = new global::b.SpinLimiter(BF.Credit);
+            RandomSource = new global::b.SpinLimiter(RaceResult.Credit);
 
             SetStopped(false);
 
@@ -221,12 +221,12 @@ namespace SkiRacing
             {
                 if (PhysicsWorld.stepCount % 300 == 0)
                 {
-                    BF.KeyEvents.AddState(PhysicsWorld.stepCount, GetPosition());
+                    RaceResult.KeyEvents.AddState(PhysicsWorld.stepCount, GetPosition());
                 }
             }
             else
             {
-		        if (BF.KeyEvents.ReadState(PhysicsWorld.stepCount, out recordedPosition))
+		        if (RaceResult.KeyEvents.ReadState(PhysicsWorld.stepCount, out recordedPosition))
                 {
                     if (recordedPosition != GetPosition())
                     {
@@ -318,7 +318,7 @@ namespace SkiRacing
         public override void Start()
         {
             base.Start();
-            BD = SkierStatus.STARTANIMATION;
+            Status = SkierStatus.STARTANIMATION;
         }
 
         public void A(PositionSample position, Float4 rotation) { ResetPose(position, rotation); }
@@ -347,7 +347,7 @@ namespace SkiRacing
 		/// <param name="seed"></param>
 		public void SetRandomSeed(int seed)
 		{
-			BF.Credit = seed;
+			RaceResult.Credit = seed;
 			RandomSource = new global::b.SpinLimiter(seed);
 		}
 
@@ -357,7 +357,7 @@ namespace SkiRacing
 		/// <param name="skierSettings">The skier settings.</param>
 		public void LoadSkierConfig(SkierSettings skierSettings)
 		{
-			BF.SetSettings(skierSettings);
+			RaceResult.SetSettings(skierSettings);
 			
             UpdateSkiParameters();
 		}
@@ -598,10 +598,10 @@ namespace SkiRacing
 
         private void JustCrash()
         {
-            if (BD != SkierStatus.CRASHING)
+            if (Status != SkierStatus.CRASHING)
             {
                 global::b.AppLog.A(LogCat.PHYSICS, "crashing");
-                BD = SkierStatus.CRASHING;
+                Status = SkierStatus.CRASHING;
             }
 
             if (CrashTimer <= 0.0f && !base.HasFinished())
@@ -610,7 +610,7 @@ namespace SkiRacing
 
                 Events.Add(collisionRecord);
 
-                BF.Penalties = BF.Penalties + 1;
+                RaceResult.Penalties = RaceResult.Penalties + 1;
 
                 CrashTimer = 3f;
 
@@ -620,23 +620,23 @@ namespace SkiRacing
 
         private void ResetPhysicsState()
         {
-            BF.CheckpointTimes.Clear();
+            RaceResult.CheckpointTimes.Clear();
 
-            BF.Penalties = 0;
-            BF.Distance = 0;
-            BF.FinalTime = 0;
+            RaceResult.Penalties = 0;
+            RaceResult.Distance = 0;
+            RaceResult.FinalTime = 0;
 
-            BF.SetTopSpeed(0);
-            ((RaceData)BF).SetTopSpeed(0);
+            RaceResult.SetTopSpeed(0);
+            ((RaceData)RaceResult).SetTopSpeed(0);
         }
 
         private void SetRaceFinished()
         {
             PassedFinish = true;
 
-            if (BD < SkierStatus.CRASHING)
+            if (Status < SkierStatus.CRASHING)
             {
-                BD = SkierStatus.FINISHED;
+                Status = SkierStatus.FINISHED;
             }
         }
 
@@ -654,14 +654,14 @@ namespace SkiRacing
                 CheckpointEvent checkpointRecord = new CheckpointEvent(NextCheckpointIndex, racetimeInMilliSeconds, false);
                 Events.Add(checkpointRecord);
 
-                BF.CheckpointTimes.Add(racetimeInMilliSeconds);
+                RaceResult.CheckpointTimes.Add(racetimeInMilliSeconds);
 
                 NextCheckpointIndex++;
 
                 if (NextCheckpointIndex >= CheckpointTimes.Count)
                 {
                     global::b.AppLog.A(LogCat.PHYSICS, "Finish, finaltime = " + racetimeInMilliSeconds);
-                    BF.FinalTime = racetimeInMilliSeconds;
+                    RaceResult.FinalTime = racetimeInMilliSeconds;
                     SetRaceFinished();
                 }
 
@@ -691,7 +691,7 @@ namespace SkiRacing
 
         private void SetupResetState()
         {
-            BD = SkierStatus.RACING;
+            Status = SkierStatus.RACING;
             base.RequestSlowMotion(false, PositionSample.oM);
 
             FinishTime = 0f;
@@ -712,21 +712,21 @@ namespace SkiRacing
 
         private void UpdateTrackPreviousDistance()
         {
-            if (BF.Lap > 0 && PhysicsWorld.stepCount > BF.Lap)
+            if (RaceResult.Lap > 0 && PhysicsWorld.stepCount > RaceResult.Lap)
             {
                 return;
             }
 
-            if (BD == SkierStatus.STARTANIMATION)
+            if (Status == SkierStatus.STARTANIMATION)
             {
                 // skier controllable - start animation is over
                 SetSpeed(5f);
-                BD = SkierStatus.STARTING;
+                Status = SkierStatus.STARTING;
             }
-            else if (BD == SkierStatus.STARTING && PhysicsWorld.GetElapsedTime() > 3f)
+            else if (Status == SkierStatus.STARTING && PhysicsWorld.GetElapsedTime() > 3f)
             {
                 // after some seconds the skier is racing
-                BD = SkierStatus.RACING;
+                Status = SkierStatus.RACING;
             }
 
             float deltaTime = PhysicsWorld.timeStep;
@@ -801,16 +801,16 @@ namespace SkiRacing
             if (!IsAirborne() && WasCarving)
             {
                 jumpDistance = (int)(GetDistance() * 1000f);
-                if (jumpDistance > BF.GetTopSpeed())
+                if (jumpDistance > RaceResult.GetTopSpeed())
                 {
-                    BF.SetTopSpeed(jumpDistance);
+                    RaceResult.SetTopSpeed(jumpDistance);
                 }
             }
 
             int speed = (int)(GetSpeed() * 1000f);
-            if (speed > ((RaceData)BF).GetTopSpeed())
+            if (speed > ((RaceData)RaceResult).GetTopSpeed())
             {
-                ((RaceData)BF).SetTopSpeed(speed);
+                ((RaceData)RaceResult).SetTopSpeed(speed);
             }
 
             if (IsAirborne())
@@ -843,7 +843,7 @@ namespace SkiRacing
 
             SetTrackPosition(TrackSurface.AdvanceLength(ref Position, minTrackPosition, maxTrackPosition, false));
 
-            BF.Distance = (int)GetTrackPosition();
+            RaceResult.Distance = (int)GetTrackPosition();
         }
 
         private void CreateSimualtedInput()
@@ -970,7 +970,7 @@ namespace SkiRacing
 
         private void UpdateSkiParameters()
         {
-            SkierSettings skierSettings = BF.GetSettings();
+            SkierSettings skierSettings = RaceResult.GetSettings();
             float speed = skierSettings.Speed;
             float carve = 15f;
             float turns = skierSettings.Turns;

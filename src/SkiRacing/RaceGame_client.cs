@@ -25,7 +25,7 @@ namespace SkiRacing
 
             bool validResult = true;
             
-            if (validateThisResult.GameId != Skier.PlayerSkier.BF.FinalTime)
+            if (validateThisResult.GameId != Skier.PlayerSkier.RaceResult.FinalTime)
             {
                 AppLog.a("validation failed, final time does not match");
                 validResult = false;
@@ -37,7 +37,7 @@ namespace SkiRacing
                 validResult = false;
             }
 
-            if (Skier.PlayerSkier.BD == PlayerController.SkierStatus.CRASHING)
+            if (Skier.PlayerSkier.Status == PlayerController.SkierStatus.CRASHING)
             {
                 AppLog.a("validation failed, skier crashed");
                 validResult = false;
@@ -168,7 +168,7 @@ namespace SkiRacing
 				{
 					SI = Dy.SL;
 				} 
-				if (Skier.PlayerSkier.BD == PlayerController.SkierStatus.CRASHING)
+				if (Skier.PlayerSkier.Status == PlayerController.SkierStatus.CRASHING)
 				{
 	                SI = Dy.SL;
 				}

@@ -93,7 +93,7 @@ namespace SkiRacing
                 raceState.GetReplay().Stop();
                 {
                     RaceEntryState raceEntry = (State.GetState<RaceEntryState>());
-                    raceEntry.RaceOptions = raceState.GetReplay().GetSession().Result;
+                    raceEntry.RaceOptions = raceState.GetReplay().GetSession().RaceResult;
                     State parentState = (GetParent() as State);
                     parentState.ChangeState<RaceEntryState>();
                 }

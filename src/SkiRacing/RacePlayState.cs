@@ -206,7 +206,7 @@ namespace SkiRacing
             int num2 = 0;
             if ((int)((IRaceContext)RaceSession).GetRaceType() == 0)
             {
-                num = PlayerRaceData.raceInfo.FinalTime;
+                num = PlayerRaceData.RaceResult.FinalTime;
                 if (GhostRaceData != null)
                 {
                     num2 = GhostRaceData.FinalTime;
@@ -218,7 +218,7 @@ namespace SkiRacing
             }
             else if (RaceSession.IsLocalGame())
             {
-                num = PlayerRaceData.raceInfo.FinalTime;
+                num = PlayerRaceData.RaceResult.FinalTime;
             }
             else if (RaceSession.RankingEntries != null && RaceSession.RankingEntries.Count >= 2)
             {
@@ -227,7 +227,7 @@ namespace SkiRacing
                 num = RaceSession.RankingEntries[1].Level;
             }
             RaceSession.Controls.SetState(HudController.HudState.BEFORE_STARTING, GhostRaceData != null, true);
-            RaceSession.Controls.PlayerText.text = PlayerRaceData.raceInfo.Track.Label + ":" + timePadding + RaceGameState.FormatTime(num);
+            RaceSession.Controls.PlayerText.text = PlayerRaceData.RaceResult.Track.Label + ":" + timePadding + RaceGameState.FormatTime(num);
             if (GhostRaceData != null)
             {
                 RaceSession.Controls.GhostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(num2);
@@ -273,7 +273,7 @@ namespace SkiRacing
             {
                 return;
             }
-            IRaceResult status = PlayerRaceData.raceInfo;
+            IRaceResult status = PlayerRaceData.RaceResult;
             int trackID = RaceSession.TrackId;
             int tournamentID = ((IRaceContext)RaceSession).GetTournamentId();
             int weatherID = (int)((IRaceContext)RaceSession).GetWeather();
@@ -330,7 +330,7 @@ namespace SkiRacing
             {
                 string text = RaceGameState.FormatTime(ev.Time);
                 
-                RaceSession.Controls.PlayerText.text = PlayerRaceData.raceInfo.Track.Label + ":" + timePadding + text;
+                RaceSession.Controls.PlayerText.text = PlayerRaceData.RaceResult.Track.Label + ":" + timePadding + text;
                 CheckpointMessageTimer = 3f;
                 if (GhostRaceData != null && ev.Flag < GhostRaceData.CheckpointTimes.Count)
                 {
@@ -564,7 +564,7 @@ namespace SkiRacing
                     timeCurrentGhost.text = string.Empty;
                     if (RaceSession.Controls.CurrentState != HudController.HudState.RACING)
                     {
-                        timeCurrentGhost.text = timeCurrentGhost.text + PlayerRaceData.raceInfo.Track.Label + ":" + wideTimePadding;
+                        timeCurrentGhost.text = timeCurrentGhost.text + PlayerRaceData.RaceResult.Track.Label + ":" + wideTimePadding;
                     }
                     timeCurrentGhost.text = timeCurrentGhost.text + str;
                 }

@@ -75,12 +75,6 @@ namespace SkiRacing
             Body = new SkierBody(this);
         }
 
-        public IRaceResult BF { get { return RaceResult; } }
-        public IRaceResult raceInfo { get { return RaceResult; } }
-        public IRaceResult Result { get { return RaceResult; } }
-
-        public SkierStatus BD { get { return Status; } set { Status = value; } }
-
         public abstract void PrepareStart();
 
         /// <summary>The run is over for this skier: it passed the finish.</summary>

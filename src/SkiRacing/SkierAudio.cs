@@ -29,7 +29,7 @@ namespace SkiRacing
 
         public void Update()
         {
-            Skier.SkierStatus status = m_skier.BD;
+            Skier.SkierStatus status = m_skier.Status;
 
             if (status >= Skier.SkierStatus.STARTANIMATION &&
                 status <= Skier.SkierStatus.RACING)
