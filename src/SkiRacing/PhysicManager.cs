@@ -47,17 +47,8 @@ namespace SkiRacing
             protected set;
         }
 
-        public PhysicsSkier getPlayerSkier() { return PlayerSkier; }
-        public PhysicsSkier A() { return PlayerSkier; }
-        public GameObject WorldRoot { get { return CameraObject; } }
-        public GameObject cW { get { return CameraObject; } }
-        /// <summary>The race clock: the physics' time.</summary>
-        public PhysicsWorld GetRaceClock() { return PhysicsWorld; }
-
         /// <summary>Whether the player's run has recorded input to replay.</summary>
         public bool HasData() { return PlayerSkier != null && PlayerSkier.RaceResult.KeyEvents.GetEventCount() > 0; }
-        public void Stop() { FinishRace(); }
-        public PhysicsSkier GetSession() { return PlayerSkier; }
 
         public List<Skier> Skiers
         {

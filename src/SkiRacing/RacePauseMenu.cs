@@ -90,10 +90,10 @@ namespace SkiRacing
             if ((GetParent() is State))
             {
                 RaceGameState raceState = State.GetState<RaceGameState>();
-                raceState.GetReplay().Stop();
+                raceState.GetReplay().FinishRace();
                 {
                     RaceEntryState raceEntry = (State.GetState<RaceEntryState>());
-                    raceEntry.RaceOptions = raceState.GetReplay().GetSession().RaceResult;
+                    raceEntry.RaceOptions = raceState.GetReplay().PlayerSkier.RaceResult;
                     State parentState = (GetParent() as State);
                     parentState.ChangeState<RaceEntryState>();
                 }

@@ -54,9 +54,9 @@ namespace SkiRacing
             base.OnDisable2();
             OutputStats();
 
-            if (RaceSession.CurrentTrack() != null && RaceSession.CurrentTrack().WorldRoot != null)
+            if (RaceSession.CurrentTrack() != null && RaceSession.CurrentTrack().CameraObject != null)
             {
-                MobileTiltCam mobileTiltCam = RaceSession.CurrentTrack().WorldRoot.GetComponentInChildren<MobileTiltCam>();
+                MobileTiltCam mobileTiltCam = RaceSession.CurrentTrack().CameraObject.GetComponentInChildren<MobileTiltCam>();
                 if (mobileTiltCam != null)
                 { // cam might already be deleted...
                     mobileTiltCam.Enabled = false;
@@ -87,7 +87,7 @@ namespace SkiRacing
             RaceSession = State.GetState<RaceGameState>();
             if (RaceSession.GetTouchPad() != null && RaceSession.GetTouchPad().IsVisible() && RaceSession.GetTouchPad().UsesTilt())
             { // enable the tilt camera
-                MobileTiltCam mobileTiltCam = RaceSession.CurrentTrack().WorldRoot.GetComponentInChildren<MobileTiltCam>();
+                MobileTiltCam mobileTiltCam = RaceSession.CurrentTrack().CameraObject.GetComponentInChildren<MobileTiltCam>();
                 if (mobileTiltCam != null && RaceSession.IsLocalGame() == false)
                 {
                     mobileTiltCam.Enabled = true;
@@ -125,7 +125,7 @@ namespace SkiRacing
                 RaceSession.InitGhostSimulation();
             }
             RaceSession.InitGhostRecording();
-            PlayerRaceData = RaceSession.CurrentTrack().getPlayerSkier();
+            PlayerRaceData = RaceSession.CurrentTrack().PlayerSkier;
             GhostRaceData = !ReplayMode ? RaceSession.GhostGroup : null;
             RefreshRaceInfo();
             RaceSession.Controls.SetPadVisible(false);
@@ -278,7 +278,7 @@ namespace SkiRacing
             int tournamentID = ((IRaceContext)RaceSession).GetTournamentId();
             int weatherID = (int)((IRaceContext)RaceSession).GetWeather();
             Magic.Game.Common.User.RaceType type = ((IRaceContext)RaceSession).GetRaceType();
-            float runTime = RaceSession.CurrentTrack().GetRaceClock().GetTime();
+            float runTime = RaceSession.CurrentTrack().PhysicsWorld.GetTime();
             int result = status.FinalTime <= 0 ? (int)(runTime * 1000.0f) : status.FinalTime; // time in miliseconds 
             int resultU = status.Distance;
             int isFinish = 1;
@@ -401,7 +401,7 @@ namespace SkiRacing
         /* Check and transfer events from racer */
         protected void ProcessEvents()
         {
-            PhysicsSkier skier = RaceSession.CurrentTrack().getPlayerSkier();
+            PhysicsSkier skier = RaceSession.CurrentTrack().PlayerSkier;
             while (RaceSession != null && skier.collisionEventQueue.Count > 0)
             {
                 TrackCurveDefaults ev = skier.collisionEventQueue[0];
@@ -558,7 +558,7 @@ namespace SkiRacing
                 GUIText timeCurrentGhost = RaceSession.Controls.PlayerText;
                 if (timeCurrentGhost != null)
                 {
-                    float b = RaceSession.CurrentTrack().GetRaceClock().GetTime();
+                    float b = RaceSession.CurrentTrack().PhysicsWorld.GetTime();
                     b = Mathf.Max(b, 0f);
                     string str = RaceGameState.FormatSeconds(b);
                     timeCurrentGhost.text = string.Empty;

@@ -63,7 +63,7 @@ namespace SkiRacing
             SendGameRequest.GameData param;
             param = default(SendGameRequest.GameData);
             
-            RaceData startIntent = raceState.CurrentTrack().getPlayerSkier().RaceResult;
+            RaceData startIntent = raceState.CurrentTrack().PlayerSkier.RaceResult;
             if (startIntent.Credit == 0)
             {
                 AppLog.Error("Credit in race data is 0", null);

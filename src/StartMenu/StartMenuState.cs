@@ -208,7 +208,7 @@ namespace StartMenu
             
 			if (this.startMenuCam != null)
 			{
-				this.cameraRig = raceState.CurrentTrack().WorldRoot;
+				this.cameraRig = raceState.CurrentTrack().CameraObject;
 				this.cameraParent = this.cameraRig.transform.parent;
 				this.cameraRig.transform.parent = this.startMenuCam.transform;
 				this.cameraRig.transform.localPosition = Vector3.zero;

@@ -113,7 +113,7 @@ public class RaceTests : RaceScene
     Assert.Contains("HudRacing", Frames(70, KeyCode.UpArrow));
 
     string finished = RunToTheFinish(KeyCode.UpArrow);
-    Assert.Equal(Vector3.one, race.CurrentTrack().cW.transform.localScale);
+    Assert.Equal(Vector3.one, race.CurrentTrack().CameraObject.transform.localScale);
     int best = race.CurrentTrack().PlayerSkier.RaceResult.FinalTime;
     string time = RaceGameState.FormatTime(best);
     Assert.Contains("Training", finished);
@@ -188,7 +188,7 @@ public class RaceTests : RaceScene
     Key(KeyCode.Escape);
     Click("Restart");
     Assert.False(race.IsLocalGame());
-    Assert.Equal(0f, race.CurrentTrack().GetRaceClock().GetTime());
+    Assert.Equal(0f, race.CurrentTrack().PhysicsWorld.GetTime());
     Key(KeyCode.Escape);
     Assert.Contains("Settings", Click("Start menu"));
   }
@@ -210,7 +210,7 @@ public class RaceTests : RaceScene
     Click("Start");
     Frames(100, KeyCode.UpArrow);
     Assert.DoesNotContain("EXCEPTION", Errors(() => { EngineLoop.Click(50, 30); Frames(3); }));
-    Assert.Equal(0f, race.CurrentTrack().GetRaceClock().GetTime());
+    Assert.Equal(0f, race.CurrentTrack().PhysicsWorld.GetTime());
     Assert.Contains("DefaultUser:     0:00.000", Frames(3));
   }
 

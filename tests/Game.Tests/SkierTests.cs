@@ -212,13 +212,13 @@ public class SkierTests : IDisposable
     IRaceResult result = NewResult(5);
     EngineLoop.Hold(KeyCode.RightArrow, 150);
     FlagMissedEvent missed = Race(result, true, 600, KeyCode.UpArrow).Events.OfType<FlagMissedEvent>().Single();
-    float time = race.CurrentTrack().GetRaceClock().GetTime();
+    float time = race.CurrentTrack().PhysicsWorld.GetTime();
     PositionSample position = race.CurrentTrack().PlayerSkier.GetPosition();
 
     PhysicsSkier replay = Race(result, false, 600);
 
     Assert.Equal((missed.Checkpoint, missed.Passed), replay.Events.OfType<FlagMissedEvent>().Select(e => (e.Checkpoint, e.Passed)).Single());
-    Assert.Equal(time, race.CurrentTrack().GetRaceClock().GetTime());
+    Assert.Equal(time, race.CurrentTrack().PhysicsWorld.GetTime());
     Assert.Equal(position, replay.GetPosition());
   }
 
