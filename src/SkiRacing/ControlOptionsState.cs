@@ -37,9 +37,9 @@ namespace SkiRacing
 			this.controls["TiltCamera"] = this.camTilt.ToString();
 			this.controls["TiltSensitivity"] = this.sensitivity.ToString();
 			State.GetState<global::SkiRacing.RaceOptionsState>().ControlsChanged |= (this.initialAutoAccel != this.autoAccel || this.initialTiltSteering != this.tiltSteering || this.initialCamTilt != this.camTilt || this.initialSensitivity != this.sensitivity);
-			if (State.GetState<RaceGameState>().a() != null)
+			if (State.GetState<RaceGameState>().GetInput() != null)
 			{
-				State.GetState<RaceGameState>().a().C();
+				State.GetState<RaceGameState>().GetInput().C();
 			}
 			base.OnDisable2();
 		}
@@ -49,10 +49,10 @@ namespace SkiRacing
 			base.OnEnable2();
 			this.a((global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptionsControls"));
 			RaceGameState race = State.GetState<RaceGameState>();
-			this.autoAccel = race.a().a();
-			this.tiltSteering = race.a().b();
-			this.camTilt = race.a().B();
-			this.sensitivity = race.a().A();
+			this.autoAccel = race.GetInput().a();
+			this.tiltSteering = race.GetInput().b();
+			this.camTilt = race.GetInput().B();
+			this.sensitivity = race.GetInput().A();
 			this.initialAutoAccel = this.autoAccel;
 			this.initialTiltSteering = this.tiltSteering;
 			this.initialCamTilt = this.camTilt;

@@ -119,7 +119,7 @@ namespace SkiRacing
                 delegate { global::b.AppLog.A(LogCat.STREAMING, "race: " + name + " failed"); });
         }
 
-        public VehicleInput a()
+        public VehicleInput GetInput()
         {
             return m_input;
         }
