@@ -30,14 +30,14 @@ namespace SkiRacing
 				global::GameServer.GetGhostCommand command = transfer.GetCommand<global::GameServer.GetGhostCommand>();
 				if (command != null)
 				{
-					race.a(command.Owner);
-					race.G();
-					race.Dt = command.Ghosts;
+					race.AddGhost(command.Owner);
+					race.StartRace();
+					race.RankingEntries = command.Ghosts;
 				}
 				global::GameServer.NewGameRequest command2 = transfer.GetCommand<global::GameServer.NewGameRequest>();
 				if (command2 != null)
 				{
-					race.A(command2.GameId, command2.Duration);
+					race.SetGame(command2.GameId, command2.Duration);
 					this.GoToResults();
 					return;
 				}
@@ -52,18 +52,18 @@ namespace SkiRacing
 		{
 			base.OnEnable2();
 			RaceGameState race = State.GetState<RaceGameState>();
-			race.a(null);
-			race.G();
+			race.AddGhost(null);
+			race.StartRace();
 			if (((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.QUALIFYING)
 			{
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, race.rW, (int)((global::Client.Screens.IRaceContext)race).H()));
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.DU, race.Du, race.rW, (int)((global::Client.Screens.IRaceContext)race).H()));
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, race.TrackId, (int)((global::Client.Screens.IRaceContext)race).H()));
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.GhostMode, race.GhostParam, race.TrackId, (int)((global::Client.Screens.IRaceContext)race).H()));
 			}
 			else if (((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.TOURNAMENT || ((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT)
 			{
 				bool flag = ((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT;
 				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, ((global::Client.Screens.IRaceContext)race).G(), flag));
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.DU, race.Du, ((global::Client.Screens.IRaceContext)race).G(), flag));
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.GhostMode, race.GhostParam, ((global::Client.Screens.IRaceContext)race).G(), flag));
 			}
 			this.AddChild<global::Client.Screens.StateNetworkTransfer>();
 		}

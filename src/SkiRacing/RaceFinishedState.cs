@@ -81,19 +81,19 @@ namespace SkiRacing
 			System.Boolean flag = true;
 			if (this.PreviousResult != null)
 			{
-				flag = (aT.B().PlayerSkier.RaceResult.FinalTime < this.PreviousResult.rq);
+				flag = (aT.CurrentTrack().PlayerSkier.RaceResult.FinalTime < this.PreviousResult.rq);
 			}
 			UnityEngine.GameObject gameObject = UnityEngine.GameObject.Find("EndPosition");
 			if (gameObject != null)
 			{
-				aT.B().PlayerSkier.A(new global::GameServer.PositionSample(gameObject.transform.position), new global::GameServer.Float4(gameObject.transform.rotation));
-				aT.B().PlayerSkier.Pose.Won = flag;
-				aT.B().PlayerSkier.Status = Skier.SkierStatus.FINISHANIMATION;
+				aT.CurrentTrack().PlayerSkier.A(new global::GameServer.PositionSample(gameObject.transform.position), new global::GameServer.Float4(gameObject.transform.rotation));
+				aT.CurrentTrack().PlayerSkier.Pose.Won = flag;
+				aT.CurrentTrack().PlayerSkier.Status = Skier.SkierStatus.FINISHANIMATION;
 				UnityEngine.GameObject gameObject2 = UnityEngine.GameObject.Find("EndCamera");
 				if (gameObject2 != null)
 				{
-					aT.B().CameraObject.GetComponent<SmoothFollowGame>().Pause = true;
-					UnityEngine.Transform transform = aT.B().CameraObject.transform;
+					aT.CurrentTrack().CameraObject.GetComponent<SmoothFollowGame>().Pause = true;
+					UnityEngine.Transform transform = aT.CurrentTrack().CameraObject.transform;
 					transform.parent = gameObject2.transform;
 					transform.localPosition = UnityEngine.Vector3.zero;
 					transform.localRotation = UnityEngine.Quaternion.identity;
@@ -102,7 +102,7 @@ namespace SkiRacing
 			}
 			this.CanvasRankingRoot.st = false;
 			State.GetState<global::GameServer.AdTextureCache>().f();
-			if (aT.i())
+			if (aT.IsLocalGame())
 			{
 				return;
 			}
@@ -110,7 +110,7 @@ namespace SkiRacing
 			{
 				this.LabelRankTitle.SetText(global::b.Localization.a("LabelTraining"));
 				this.CanvasRankingSwitch.st = false;
-				global::Client.Screens.RaceData bF = aT.B().PlayerSkier.RaceResult;
+				global::Client.Screens.RaceData bF = aT.CurrentTrack().PlayerSkier.RaceResult;
 				this.isNewBest = (this.PreviousResult == null || bF.FinalTime <= this.PreviousResult.rq);
 				C.GetRankingCommand.RankingEntry item = new C.GetRankingCommand.RankingEntry
 				{
@@ -233,7 +233,7 @@ namespace SkiRacing
 		private void FillRankRow(Magic.Gui.Unity.Controls.Control row, global::GameServer.GetRankingCommand.RankingEntry entry, System.Int32 index)
 		{
 			RaceGameState race = State.GetState<RaceGameState>();
-			System.String ro = race.B().PlayerSkier.RaceResult.Track.ro;
+			System.String ro = race.CurrentTrack().PlayerSkier.RaceResult.Track.ro;
 			Magic.Gui.Unity.Controls.Image image = row.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBg");
 			Magic.Gui.Unity.Controls.Image image2 = row.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBgHl");
 			if (image != null && image2 != null)
@@ -290,7 +290,7 @@ namespace SkiRacing
 			{
 				RaceGameState race = State.GetState<RaceGameState>();
 				U.RaceEntryState raceEntry = State.GetState<U.RaceEntryState>();
-				raceEntry.RaceOptions = race.B().PlayerSkier.RaceResult;
+				raceEntry.RaceOptions = race.CurrentTrack().PlayerSkier.RaceResult;
 				this.ChangeState<U.RaceEntryState>();
 			}
 			else
@@ -375,13 +375,13 @@ namespace SkiRacing
 			{
 				return;
 			}
-			if (State.GetState<RaceGameState>().i())
+			if (State.GetState<RaceGameState>().IsLocalGame())
 			{
 				this.CanvasMenu.st = true;
 			}
 			else if (this.isTraining || !this.ShowNextMessage())
 			{
-				State.GetState<RaceGameState>().Ds.a();
+				State.GetState<RaceGameState>().Controls.a();
 				this.CanvasRankingRoot.st = true;
 				this.CanvasMenu.st = true;
 			}
@@ -393,7 +393,7 @@ namespace SkiRacing
 			{
 				State.GetState<ModeGameMenu>().CompetitionRanks = new System.Collections.Generic.Dictionary<System.Int32, C.RankInfo>();
 			}
-			global::SkiRacing.IRaceResult bF = State.GetState<RaceGameState>().B().PlayerSkier.RaceResult;
+			global::SkiRacing.IRaceResult bF = State.GetState<RaceGameState>().CurrentTrack().PlayerSkier.RaceResult;
 			System.String ro = bF.rT.ro;
 			if (this.NationalRankings == null)
 			{

@@ -40,14 +40,7 @@ namespace SkiRacing
         private int m_gameId;
         private float m_gameEnd;
 
-        public HudController Hud { get { return Controls; } }
-        public HudController Ds { get { return Controls; } }
-        public List<GetRankingCommand.RankingEntry> Dt { get { return RankingEntries; } set { RankingEntries = value; } }
         public int TrackId { get { return State.GetState<EditionSettings>().GetTrackId(TrackName); } }
-        public int rW { get { return TrackId; } }
-        public int Track { get { return TrackId; } }
-        public GetGhostCommand.GhostModes DU { get { return GhostMode; } }
-        public string Du { get { return GhostParam; } }
         public bool IsGhostReplay { get { return ShowGhost && GhostGroup != null; } }
 
         public override void OnEnable2()
@@ -101,11 +94,6 @@ namespace SkiRacing
             return m_track;
         }
 
-        public new PhysicManager B()
-        {
-            return m_track;
-        }
-
         /// <summary>The track's data could not be loaded: the race closes.</summary>
         public void OnTrackError()
         {
@@ -139,11 +127,6 @@ namespace SkiRacing
             m_track.CreateSkier(m_replayMode ? m_replay : NewResult(), false);
         }
 
-        public void G()
-        {
-            StartRace();
-        }
-
         public void StopRace()
         {
             m_track.StopReplay();
@@ -168,16 +151,6 @@ namespace SkiRacing
         public bool IsLocalGame()
         {
             return m_replayMode;
-        }
-
-        public bool i()
-        {
-            return IsLocalGame();
-        }
-
-        public PhysicManager GetReplay()
-        {
-            return m_track;
         }
 
         public void SetPaused(bool paused)
@@ -225,11 +198,6 @@ namespace SkiRacing
             GhostGroup = IRaceResult.TryLoad(data, out ghost) ? ghost : null;
         }
 
-        public void a(string data)
-        {
-            AddGhost(data);
-        }
-
         /// <summary>The ghost's skier replays its own copy of the run, so that its recorded times stay.</summary>
         public void InitGhostSimulation()
         {
@@ -256,11 +224,6 @@ namespace SkiRacing
             m_gameEnd = global::b.AppLog.GetTime() + duration;
             if (m_track != null)
                 m_track.SetPlayerProgress(gameId);
-        }
-
-        public void A(int gameId, float duration)
-        {
-            SetGame(gameId, duration);
         }
 
         public float RemainingTimeout()

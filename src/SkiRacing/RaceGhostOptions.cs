@@ -170,7 +170,7 @@ namespace SkiRacing
         {
             if ((aPressedButton == ButtonReplay))
             {
-                State.GetState<StateNetworkTransfer>().AddCommand(new GetGhostCommand((State)null, ghostMode, ((TextControl)TextInput).Caption, raceState.Track, (int)((IRaceContext)raceState).GetWeather()));
+                State.GetState<StateNetworkTransfer>().AddCommand(new GetGhostCommand((State)null, ghostMode, ((TextControl)TextInput).Caption, raceState.TrackId, (int)((IRaceContext)raceState).GetWeather()));
                 AddChild<StateNetworkTransfer>();
 
                 return;

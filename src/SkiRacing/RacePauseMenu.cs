@@ -27,8 +27,8 @@ namespace SkiRacing
         {
             base.OnDisable2();
             RaceGameState raceState = State.GetState<RaceGameState>();
-            raceState.Hud.RestoreVisibility();
-            raceState.Hud.ShowHud();
+            raceState.Controls.RestoreVisibility();
+            raceState.Controls.ShowHud();
             raceState.SetPaused(false);
         }
 
@@ -38,22 +38,22 @@ namespace SkiRacing
             base.OnEnable2();
             RaceGameState raceState = State.GetState<RaceGameState>();
             raceState.SetPaused(true);
-            raceState.Hud.SaveVisibility();
-            raceState.Hud.HideHud();
-            raceState.Hud.ResumePanel.SetActiveRecursively(((bool)(true)));
+            raceState.Controls.SaveVisibility();
+            raceState.Controls.HideHud();
+            raceState.Controls.ResumePanel.SetActiveRecursively(((bool)(true)));
             ApplyGui(GuiReader.LoadGui("StateGameRacePaused"));
             CanvasResume.Visible = ((bool)(false));
             ButtonRestart.Clicked = OnRestartPressed;
             ButtonStartMenu.Clicked = OnStartMenuPressed;
             ButtonReplay.Clicked = OnReplayPressed;
-            ButtonReplay.SetEnabled(raceState.GetReplay().HasData());
+            ButtonReplay.SetEnabled(raceState.CurrentTrack().HasData());
         }
 
         public override void OnBackPressed(ref bool aDisallowExit)
         {
             aDisallowExit = true;
             SetResuming((isResuming == false));
-            State.GetState<RaceGameState>().Hud.ResumePanel.SetActiveRecursively(((bool)(isResuming == false)));
+            State.GetState<RaceGameState>().Controls.ResumePanel.SetActiveRecursively(((bool)(isResuming == false)));
         }
 
         public override void OnUpdate2()
@@ -73,7 +73,7 @@ namespace SkiRacing
         void StartResume()
         {
             SetResuming(true);
-            State.GetState<RaceGameState>().Hud.ResumePanel.SetActiveRecursively(false);
+            State.GetState<RaceGameState>().Controls.ResumePanel.SetActiveRecursively(false);
         }
 
         void GoToStartMenu()
@@ -90,10 +90,10 @@ namespace SkiRacing
             if ((GetParent() is State))
             {
                 RaceGameState raceState = State.GetState<RaceGameState>();
-                raceState.GetReplay().FinishRace();
+                raceState.CurrentTrack().FinishRace();
                 {
                     RaceEntryState raceEntry = (State.GetState<RaceEntryState>());
-                    raceEntry.RaceOptions = raceState.GetReplay().PlayerSkier.RaceResult;
+                    raceEntry.RaceOptions = raceState.CurrentTrack().PlayerSkier.RaceResult;
                     State parentState = (GetParent() as State);
                     parentState.ChangeState<RaceEntryState>();
                 }
