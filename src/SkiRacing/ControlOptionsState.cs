@@ -39,7 +39,7 @@ namespace SkiRacing
 			State.GetState<global::SkiRacing.RaceOptionsState>().ControlsChanged |= (this.initialAutoAccel != this.autoAccel || this.initialTiltSteering != this.tiltSteering || this.initialCamTilt != this.camTilt || this.initialSensitivity != this.sensitivity);
 			if (State.GetState<RaceGameState>().GetInput() != null)
 			{
-				State.GetState<RaceGameState>().GetInput().C();
+				State.GetState<RaceGameState>().GetInput().LoadSettings();
 			}
 			base.OnDisable2();
 		}
@@ -49,10 +49,10 @@ namespace SkiRacing
 			base.OnEnable2();
 			this.a((global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptionsControls"));
 			RaceGameState race = State.GetState<RaceGameState>();
-			this.autoAccel = race.GetInput().a();
-			this.tiltSteering = race.GetInput().b();
-			this.camTilt = race.GetInput().B();
-			this.sensitivity = race.GetInput().A();
+			this.autoAccel = race.GetInput().GetAutoThrottle();
+			this.tiltSteering = race.GetInput().GetTiltSteering();
+			this.camTilt = race.GetInput().GetTiltCamera();
+			this.sensitivity = race.GetInput().GetSensitivity();
 			this.initialAutoAccel = this.autoAccel;
 			this.initialTiltSteering = this.tiltSteering;
 			this.initialCamTilt = this.camTilt;

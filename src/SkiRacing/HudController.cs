@@ -160,11 +160,6 @@ namespace SkiRacing
             IsVisible = false;
         }
 
-        public void a()
-        {
-            HideHud();
-        }
-
         public void FindHudObjects()
         {
             SpeedPanel = GameObject.Find("HudSpeed");

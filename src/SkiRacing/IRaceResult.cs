@@ -62,9 +62,6 @@ namespace SkiRacing
         [ProtoMember(7)]
         public int Lap;
 
-        public int rq { get { return FinalTime; } }
-        public TrackInfo rT { get { return Track; } }
-
 
         public IRaceResult()
         {

@@ -89,7 +89,6 @@ namespace SkiRacing
         private float mSpeed;
         private float mTrackPosition;
         public List<TrackCurveDefaults> Events = new List<TrackCurveDefaults>();
-        public List<TrackCurveDefaults> collisionEventQueue { get { return Events; } }
         public StateBuffer InterpolationState = new StateBuffer(true);
         protected PositionSample DriftDirection = PositionSample.oM;
         protected PositionSample GravityVector = new PositionSample(0f, -9.81f, 0f);
@@ -320,8 +319,6 @@ namespace SkiRacing
             base.Start();
             Status = SkierStatus.STARTANIMATION;
         }
-
-        public void A(PositionSample position, Float4 rotation) { ResetPose(position, rotation); }
 
         public void ResetPose(PositionSample position, Float4 rotation)
         {

@@ -81,12 +81,12 @@ namespace SkiRacing
 			System.Boolean flag = true;
 			if (this.PreviousResult != null)
 			{
-				flag = (aT.CurrentTrack().PlayerSkier.RaceResult.FinalTime < this.PreviousResult.rq);
+				flag = (aT.CurrentTrack().PlayerSkier.RaceResult.FinalTime < this.PreviousResult.FinalTime);
 			}
 			UnityEngine.GameObject gameObject = UnityEngine.GameObject.Find("EndPosition");
 			if (gameObject != null)
 			{
-				aT.CurrentTrack().PlayerSkier.A(new global::GameServer.PositionSample(gameObject.transform.position), new global::GameServer.Float4(gameObject.transform.rotation));
+				aT.CurrentTrack().PlayerSkier.ResetPose(new global::GameServer.PositionSample(gameObject.transform.position), new global::GameServer.Float4(gameObject.transform.rotation));
 				aT.CurrentTrack().PlayerSkier.Pose.Won = flag;
 				aT.CurrentTrack().PlayerSkier.Status = Skier.SkierStatus.FINISHANIMATION;
 				UnityEngine.GameObject gameObject2 = UnityEngine.GameObject.Find("EndCamera");
@@ -111,7 +111,7 @@ namespace SkiRacing
 				this.LabelRankTitle.SetText(global::b.Localization.a("LabelTraining"));
 				this.CanvasRankingSwitch.st = false;
 				global::Client.Screens.RaceData bF = aT.CurrentTrack().PlayerSkier.RaceResult;
-				this.isNewBest = (this.PreviousResult == null || bF.FinalTime <= this.PreviousResult.rq);
+				this.isNewBest = (this.PreviousResult == null || bF.FinalTime <= this.PreviousResult.FinalTime);
 				C.GetRankingCommand.RankingEntry item = new C.GetRankingCommand.RankingEntry
 				{
 					Name = bF.Track.ro,
@@ -128,9 +128,9 @@ namespace SkiRacing
 				{
 					C.GetRankingCommand.RankingEntry previousEntry = new C.GetRankingCommand.RankingEntry
 					{
-						Name = this.PreviousResult.rT.ro,
-						Tag = this.PreviousResult.rT.rO,
-						Level = this.PreviousResult.rq,
+						Name = this.PreviousResult.Track.ro,
+						Tag = this.PreviousResult.Track.rO,
+						Level = this.PreviousResult.FinalTime,
 						Id = ((!this.isNewBest) ? 1 : 2),
 						Score = -1f
 					};
@@ -381,7 +381,7 @@ namespace SkiRacing
 			}
 			else if (this.isTraining || !this.ShowNextMessage())
 			{
-				State.GetState<RaceGameState>().Controls.a();
+				State.GetState<RaceGameState>().Controls.HideHud();
 				this.CanvasRankingRoot.st = true;
 				this.CanvasMenu.st = true;
 			}
@@ -394,7 +394,7 @@ namespace SkiRacing
 				State.GetState<ModeGameMenu>().CompetitionRanks = new System.Collections.Generic.Dictionary<System.Int32, C.RankInfo>();
 			}
 			global::SkiRacing.IRaceResult bF = State.GetState<RaceGameState>().CurrentTrack().PlayerSkier.RaceResult;
-			System.String ro = bF.rT.ro;
+			System.String ro = bF.Track.ro;
 			if (this.NationalRankings == null)
 			{
 				return;

@@ -402,10 +402,10 @@ namespace SkiRacing
         protected void ProcessEvents()
         {
             PhysicsSkier skier = RaceSession.CurrentTrack().PlayerSkier;
-            while (RaceSession != null && skier.collisionEventQueue.Count > 0)
+            while (RaceSession != null && skier.Events.Count > 0)
             {
-                TrackCurveDefaults ev = skier.collisionEventQueue[0];
-                skier.collisionEventQueue.RemoveAt(0);
+                TrackCurveDefaults ev = skier.Events[0];
+                skier.Events.RemoveAt(0);
                 if (ev is CheckpointEvent)
                 { // received checkpoint trigger event then add text
                     ShowCheckpointSplit(ev as CheckpointEvent);

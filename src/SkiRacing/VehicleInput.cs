@@ -58,12 +58,6 @@ namespace SkiRacing {
         	LoadSettings();
         }
         
-        public bool a() { return GetAutoThrottle(); }
-        public bool b() { return GetTiltSteering(); }
-        public bool B() { return GetTiltCamera(); }
-        public float A() { return GetSensitivity(); }
-        public void C() { LoadSettings(); }
-
         // as the touch pad of a mobile player
         public bool IsVisible() { return IsEnabled; }
         public bool UsesTilt() { return GetTiltSteering(); }

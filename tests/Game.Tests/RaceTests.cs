@@ -265,7 +265,7 @@ public class RaceTests : RaceScene
     race.SetGame(7, 900f);
     Click("Start");
     Frames(30, KeyCode.UpArrow);
-    race.CurrentTrack().PlayerSkier.collisionEventQueue.AddRange(new TrackCurveDefaults[] { new FlagMissedEvent(0, false), new FlagPassedEvent(false, 80f) });
+    race.CurrentTrack().PlayerSkier.Events.AddRange(new TrackCurveDefaults[] { new FlagMissedEvent(0, false), new FlagPassedEvent(false, 80f) });
     Assert.DoesNotContain("EXCEPTION", Errors(() => Frames(1)));
     Assert.Contains("You missed a gate: the run is disqualified.", Frames(3));
   }
