@@ -15,7 +15,7 @@ namespace SkiRacing
     public abstract class GameStateBase : State
     {
         /// <summary>What the checker does next: fetch games, race the one checked, submit the verdict.</summary>
-        public enum Dy
+        public enum CheckerStep
         {
             SK,
             Sk,
@@ -41,7 +41,7 @@ namespace SkiRacing
 
         public UncheckedGamesRequest SG;
         public int Sf;
-        public Dy SI;
+        public CheckerStep SI;
 
         public abstract void SubmitResult();
 
@@ -54,7 +54,7 @@ namespace SkiRacing
         /// <summary>The games are fetched once the checker is logged in.</summary>
         protected virtual void SendLogin()
         {
-            SI = Dy.SK;
+            SI = CheckerStep.SK;
         }
 
         public override void OnEnable2()
@@ -76,13 +76,13 @@ namespace SkiRacing
             }
             switch (SI)
             {
-                case Dy.SK:
+                case CheckerStep.SK:
                     FetchGames();
                     break;
-                case Dy.Sk:
+                case CheckerStep.Sk:
                     UpdateRace();
                     break;
-                case Dy.SL:
+                case CheckerStep.SL:
                     SubmitResult();
                     break;
             }
@@ -128,7 +128,7 @@ namespace SkiRacing
             }
             else
             {
-                SI = Dy.SK;
+                SI = CheckerStep.SK;
             }
         }
 
@@ -140,20 +140,20 @@ namespace SkiRacing
             }
             else
             {
-                SG = new UncheckedGamesRequest(this, e(), (int)SE, int.MaxValue, SH, 0, GamesPerRequest);
+                SG = new UncheckedGamesRequest(this, GetTrackId(), (int)SE, int.MaxValue, SH, 0, GamesPerRequest);
             }
             State.GetState<StateNetworkTransfer>().AddCommand(SG);
             AddChild<StateNetworkTransfer>();
         }
 
         /// <summary>The id of the track Sd.</summary>
-        public new int e()
+        public new int GetTrackId()
         {
             return State.GetState<EditionSettings>().GetTrackId(Sd);
         }
 
         /// <summary>The games are fetched from this ranking place on.</summary>
-        public void a(int place)
+        public void SetStartPlace(int place)
         {
             SH = place;
         }
@@ -165,7 +165,7 @@ namespace SkiRacing
         }
 
         /// <summary>Loads an asset bundle; one that can't be had is logged.</summary>
-        public void a(string bundle)
+        public void LoadBundle(string bundle)
         {
             State.GetState<AssetBundleManager>().LoadBundle(this, bundle,
                 delegate { global::b.AppLog.a(LogCat.STREAMING, "checker: bundle " + bundle + " loaded"); },
@@ -173,7 +173,7 @@ namespace SkiRacing
         }
 
         /// <summary>Runs the task once the loading is done.</summary>
-        public void A(string name, AdTextureBinding task)
+        public void QueueTask(string name, AdTextureBinding task)
         {
             State.GetState<AssetBundleManager>().QueuePostLoadingAction(this, name, task,
                 delegate { global::b.AppLog.a(LogCat.STREAMING, "checker: " + name + " done"); },

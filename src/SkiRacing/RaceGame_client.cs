@@ -64,7 +64,7 @@ namespace SkiRacing
             {
                 SH = validateThisResult.Quantity + 1;
 
-                SI = Dy.SK;
+                SI = CheckerStep.SK;
                 return;
             }
             
@@ -78,7 +78,7 @@ namespace SkiRacing
             }
             else
             {
-                rgscdc = new SetCheckedGameRequest(this, e(), (int)SE, validateThisResult.Name, resultStatus, string.Empty, validateThisResult.Level);
+                rgscdc = new SetCheckedGameRequest(this, GetTrackId(), (int)SE, validateThisResult.Name, resultStatus, string.Empty, validateThisResult.Level);
             }
 
             Sf++;
@@ -106,12 +106,12 @@ namespace SkiRacing
                 DisposeSkier();
                 LoadTrack();
                 Skier.StartRace();
-                SI = Dy.Sk;
+                SI = CheckerStep.Sk;
             }
             else
             {
                 AppLog.A("could not parse racedata '" + game.Comment + "', disqualifying");
-                SI = Dy.SL;
+                SI = CheckerStep.SL;
             }
         }
         #endregion
@@ -130,10 +130,10 @@ namespace SkiRacing
 	    {
 		    base.OnEnable2();
 		    
-		    a(0);
+		    SetStartPlace(0);
             AppLog.a(LogCat.PHYSICS, "start loading track " + Sd);
 		    A(Sd, false);
-		    a("Physic" + Sd);
+		    LoadBundle("Physic" + Sd);
 		    GameObject skierRoot = GameObject.Find("SkierScene");
 		    if (! skierRoot)
 		    {
@@ -146,7 +146,7 @@ namespace SkiRacing
 		    }
 		    //init the world
 	        AdTextureBinding done = new AdTextureBinding(EnableAudioListener);
-		    A("InitWorld", done);
+		    QueueTask("InitWorld", done);
 	    }
 
         protected override void SendLogin()
@@ -166,21 +166,21 @@ namespace SkiRacing
 				Skier.Update();
 				if(((PlayerController)Skier.PlayerSkier).HasFinished())
 				{
-					SI = Dy.SL;
+					SI = CheckerStep.SL;
 				} 
 				if (Skier.PlayerSkier.Status == PlayerController.SkierStatus.CRASHING)
 				{
-	                SI = Dy.SL;
+	                SI = CheckerStep.SL;
 				}
 				
 				if (Skier.PlayerSkier.IsStopped())
 				{
-				   SI = Dy.SL; 
+				   SI = CheckerStep.SL; 
 				}
 				
 	            if (Skier.AccumulatedTime > TimeLimit)
 	            {
-	                SI = Dy.SL;
+	                SI = CheckerStep.SL;
 	            } 
             }
          }
