@@ -147,7 +147,7 @@ namespace SkiRacing
         }
 
         /// <summary>The id of the track Sd.</summary>
-        public new int GetTrackId()
+        public int GetTrackId()
         {
             return State.GetState<EditionSettings>().GetTrackId(Sd);
         }
@@ -156,12 +156,6 @@ namespace SkiRacing
         public void SetStartPlace(int place)
         {
             SH = place;
-        }
-
-        /// <summary>Loads a level, in place of the scene or added to it.</summary>
-        public void A(string level, bool additive)
-        {
-            LoadLevel(level, additive);
         }
 
         /// <summary>Loads an asset bundle; one that can't be had is logged.</summary>

@@ -132,12 +132,12 @@ namespace SkiRacing
 		    
 		    SetStartPlace(0);
             AppLog.a(LogCat.PHYSICS, "start loading track " + Sd);
-		    A(Sd, false);
+		    LoadLevel(Sd, false);
 		    LoadBundle("Physic" + Sd);
 		    GameObject skierRoot = GameObject.Find("SkierScene");
 		    if (! skierRoot)
 		    {
-		        A("Skier", true);
+		        LoadLevel("Skier", true);
 		    }
 		    if (! State.GetState<LoadingState>().h())
 		    {
