@@ -31,13 +31,13 @@ namespace SkiRacing
             EndPoint = rightPos;
         }
 
-        public bool Intersect(PhysicsSkier pos, out GateCrossing result)
+        public bool Intersect(PhysicsSkier skier, out GateCrossing result)
         {
             PositionSample dir = EndPoint - StartPoint;
             Line2d normal = new Line2d(dir.oH, -dir.oG);
             
-			PositionSample newPos = pos.GetPosition();
-            PositionSample oldPos = pos.GetPreviousPosition();
+			PositionSample newPos = skier.GetPosition();
+            PositionSample oldPos = skier.GetPreviousPosition();
             
             PositionSample newOldDir = newPos - oldPos;
             

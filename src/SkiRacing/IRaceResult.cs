@@ -21,18 +21,18 @@ namespace SkiRacing
         public int Penalties;
 
         [ProtoMember(5)]
-        protected int Difficulty;
+        protected int TopJump;
 
-        public int GetTopSpeed()
+        public int GetTopJump()
         {
-            return Difficulty;
+            return TopJump;
         }
 
-        public void SetTopSpeed(int value)
+        public void SetTopJump(int value)
         {
             if (Kind > 0)
             {
-                Difficulty = value;
+                TopJump = value;
             }
         }
 
@@ -67,8 +67,8 @@ namespace SkiRacing
         {
         }
 
-        public IRaceResult(RaceData.DataType type, int version, TrackInfo parentCommand, SpeedInfo resultCommand, SkierSettings skierSettings)
-            : base(type, version, parentCommand, resultCommand)
+        public IRaceResult(RaceData.DataType type, int credit, TrackInfo track, SpeedInfo speedData, SkierSettings skierSettings)
+            : base(type, credit, track, speedData)
         {
             SetSettings(skierSettings);
             
@@ -92,7 +92,7 @@ namespace SkiRacing
 
             CheckpointTimes.Clear();
             Penalties = 0;
-            Difficulty = 0;
+            TopJump = 0;
         }
 
         /// <summary>

@@ -68,9 +68,9 @@ namespace SkiRacing
             protected set;
         }
 
-        public PhysicManager(GameObject skiRootGO, string trackName)
+        public PhysicManager(GameObject trackRoot, string trackName)
         {
-            m_trackRoot = skiRootGO;
+            m_trackRoot = trackRoot;
             FastForward = false;
             Skiers = new List<Skier>();
             PhysicsWorld = new UnityPhysicsWorld();
@@ -80,7 +80,7 @@ namespace SkiRacing
             TrackPhysics = new TrackPhysics(PhysicsWorld, trackName);
             TrackPhysics.Load();
             AppLog.Info(LogCat.PHYSICS, "Initialized PhysicTrack.", null);
-            CameraObject = skiRootGO.transform.Find("Camera").gameObject;
+            CameraObject = trackRoot.transform.Find("Camera").gameObject;
             m_cameraFollow = CameraObject.GetComponent<SmoothFollowGame>();
             m_cameraLookAt = CameraObject.GetComponent<SmoothLookAtGame>();
             CameraObject.GetComponentInChildren<Camera>().enabled = true;

@@ -15,8 +15,8 @@ namespace SkiRacing
     public class PhysicsSkier : Skier
     {
 		#region Algorithm constants
-        private const float WINDQUALITY_TURBOGX = 1.5f;
-        private const float WINDQUALITY_XC = 1.1f;
+        private const float UprightHeight = 1.5f;
+        private const float TuckedHeight = 1.1f;
         protected const int InitialIndex = 0;
         protected const int StepIndex = 1;
         protected const float CarveSpeedFactor = 1.4f;
@@ -42,7 +42,7 @@ namespace SkiRacing
 		#endregion
 
         public List<float> CheckpointTimes;
-        public float FinishTime;
+        public float ImpactSpeed;
         public FeatureMap TrackColorMap;
         public List<FlagGate> Flags;
         public bool DebugLogging;
@@ -51,7 +51,7 @@ namespace SkiRacing
         protected float CarveFactor;
         private int mAirfrictionIndex;
         private XmlAppTrackAirfriction[] mAirfrictionSections;
-        protected float CarveWidth;
+        protected float BodyHeight;
         protected float CarveForce;
         protected float SpeedFrictionFactor;
         private bool mHasRecordedPositions;
@@ -62,17 +62,17 @@ namespace SkiRacing
         protected int NextTimeSplitIndex;
         protected float FrictionScale;
         protected float CarveScale;
-        protected float CameraHeightOffset;
+        protected float HeightAboveSurface;
         private RayHit mRayHit;
-        protected bool WasCarving;
-        protected float PreviousRate;
+        protected bool WasAirborne;
+        protected float PreviousJumpDistance;
         protected float VerticalOffset;
         protected PositionSample Heading;
         protected PositionSample SmoothedDriftDirection;
         protected PositionSample Velocity;
         protected PositionSample Position;
         protected PositionSample PreviousPosition;
-        protected PhysicManager Settings;
+        protected PhysicManager Manager;
         protected global::b.SpinLimiter RandomSource;
         private bool mHasMomentum;
         private float mAirfrictionFactor;
@@ -100,7 +100,7 @@ namespace SkiRacing
             PhysicManager physicManager, bool playSound, XmlAppTrackAirfriction[] airfrictionSections)
             : base(name, resourcePath, physicsWorld, raceResult, weather)
         {
-            Settings = physicManager;
+            Manager = physicManager;
             mPlaySound = playSound;
 
             if (RaceResult.KeyEvents.GetStates().Count > 0)
@@ -262,7 +262,7 @@ namespace SkiRacing
             {
                 PositionSample vector = SurfacePoint;
                 vector.og = vector.og + 0.15f;
-                Shadow.SetSamples(vector, SurfaceNormal, CameraHeightOffset + CarveWidth);
+                Shadow.SetSamples(vector, SurfaceNormal, HeightAboveSurface + BodyHeight);
             }
 
 			base.StepPhysics();
@@ -329,7 +329,7 @@ namespace SkiRacing
 
 	    public void RestartRun()
         {
-            SetTrackPosition(Settings.StartPosition);
+            SetTrackPosition(Manager.StartPosition);
 
             PreviousDistance = GetTrackPosition() ;
 
@@ -377,7 +377,7 @@ namespace SkiRacing
                 PreviousPosition = Position;
                 SurfacePoint = raycastHit.position;
                 SurfaceNormal = raycastHit.normal;
-                CameraHeightOffset = 0.0f;
+                HeightAboveSurface = 0.0f;
             }
             
             SetAirborne(false);
@@ -404,7 +404,7 @@ namespace SkiRacing
         {
             if (mRayHit.contactInfo.contactCount == 1)
             {
-                FinishTime = Velocity.d();
+                ImpactSpeed = Velocity.d();
                 JustCrash();
                 return true;
             }
@@ -442,13 +442,13 @@ namespace SkiRacing
             PositionSample rayEnd = Position + direction * lookAhead;
             rayEnd += lift;
 
-            Settings.TrackPhysics.Collections["trackColl"][0].SetIsActive(true);
+            Manager.TrackPhysics.Collections["trackColl"][0].SetIsActive(true);
             bool hasHit = PhysicsWorld.Raycast(out raycastHit, rayStart, rayEnd);
-            Settings.TrackPhysics.Collections["trackColl"][0].SetIsActive(false);
+            Manager.TrackPhysics.Collections["trackColl"][0].SetIsActive(false);
 
             if (hasHit && raycastHit.contactInfo.contactCount == 1)
             {
-                FinishTime = Velocity.d();
+                ImpactSpeed = Velocity.d();
                 JustCrash();
                 return true;
             }
@@ -557,7 +557,7 @@ namespace SkiRacing
 
             SurfacePoint = mRayHit.position;
             SurfaceNormal = mRayHit.normal;
-            CameraHeightOffset = mRayHit.fraction * 2000f - 1000f;
+            HeightAboveSurface = mRayHit.fraction * 2000f - 1000f;
 
             if (Position.og < SurfacePoint.og)
             {
@@ -623,7 +623,7 @@ namespace SkiRacing
             RaceResult.Distance = 0;
             RaceResult.FinalTime = 0;
 
-            RaceResult.SetTopSpeed(0);
+            RaceResult.SetTopJump(0);
             ((RaceData)RaceResult).SetTopSpeed(0);
         }
 
@@ -668,7 +668,7 @@ namespace SkiRacing
             return false;
         }
 
-        private void FakeImpulse()
+        private void AnnounceNextCheckpoint()
         {
             if (NextTimeSplitIndex >= CheckpointTimes.Count && NextTimeSplitIndex > NextCheckpointIndex)
             {
@@ -691,7 +691,7 @@ namespace SkiRacing
             Status = SkierStatus.RACING;
             base.RequestSlowMotion(false, PositionSample.oM);
 
-            FinishTime = 0f;
+            ImpactSpeed = 0f;
 
             SetTrackPosition(GetTrackPosition() - 20f);     // look back 20 m
 
@@ -784,7 +784,7 @@ namespace SkiRacing
         private void SetTime()
         {
             CalculateNewRaceState();
-            FakeImpulse();
+            AnnounceNextCheckpoint();
 
             while (NextCheckpointIndex < CheckpointTimes.Count)
             {
@@ -795,12 +795,12 @@ namespace SkiRacing
             }
 
             int jumpDistance;
-            if (!IsAirborne() && WasCarving)
+            if (!IsAirborne() && WasAirborne)
             {
                 jumpDistance = (int)(GetDistance() * 1000f);
-                if (jumpDistance > RaceResult.GetTopSpeed())
+                if (jumpDistance > RaceResult.GetTopJump())
                 {
-                    RaceResult.SetTopSpeed(jumpDistance);
+                    RaceResult.SetTopJump(jumpDistance);
                 }
             }
 
@@ -812,13 +812,13 @@ namespace SkiRacing
 
             if (IsAirborne())
             {
-                if (PreviousRate < 10f && GetDistance() >= 10f)
+                if (PreviousJumpDistance < 10f && GetDistance() >= 10f)
                 {
                     FlagPassedEvent jumpRecord = new FlagPassedEvent(IsAirborne(), GetDistance());
                     Events.Add(jumpRecord);
                 }
             }
-            else if (WasCarving && PreviousRate >= 10f)
+            else if (WasAirborne && PreviousJumpDistance >= 10f)
             {
                 FlagPassedEvent landingRecord = new FlagPassedEvent(IsAirborne(), GetDistance());
                 Events.Add(landingRecord);
@@ -901,8 +901,8 @@ namespace SkiRacing
 
         private void UpdateAirState()
         {
-            WasCarving = IsAirborne();
-            PreviousRate = GetDistance();
+            WasAirborne = IsAirborne();
+            PreviousJumpDistance = GetDistance();
 
             if (!IsAirborne())
             {
@@ -945,9 +945,9 @@ namespace SkiRacing
             Float4 rotation = Float4.A(basis);
 
             float balance = Pose == null ? 0.5f : Pose.Crouch();
-            CarveWidth = Mathf.Lerp(WINDQUALITY_TURBOGX, WINDQUALITY_XC, balance);
+            BodyHeight = Mathf.Lerp(UprightHeight, TuckedHeight, balance);
 
-            PositionSample heightOffset = new PositionSample(0f, CarveWidth, 0f);
+            PositionSample heightOffset = new PositionSample(0f, BodyHeight, 0f);
             PositionSample renderPosition = Position + heightOffset;
 
             if (snap)
@@ -974,7 +974,7 @@ namespace SkiRacing
 
             mAirfrictionFactor = 1f;
 
-            if (skierSettings.IsValid())
+            if (skierSettings.IsBeginnerSki())
             {
                 global::b.AppLog.A(LogCat.PHYSICS, "Beginner Ski!");
                 float beginnerRatio = (speed - 50f) / 50f;

@@ -6,7 +6,7 @@ namespace SkiRacing
 {
 	public class RaceCommandState : State
 	{
-		protected virtual void GoToResults()
+		protected virtual void GoToRace()
 		{
 			ChangeState(State.GetState<global::SkiRacing.RacePlayState>());
 		}
@@ -38,7 +38,7 @@ namespace SkiRacing
 				if (command2 != null)
 				{
 					race.SetGame(command2.GameId, command2.Duration);
-					this.GoToResults();
+					this.GoToRace();
 					return;
 				}
 			}

@@ -2,15 +2,15 @@ namespace SkiRacing
 {
     public class CheckpointEvent : TrackCurveDefaults
     {
-        public int Flag;
-        public bool Success;
+        public int Checkpoint;
+        public bool IsAnnouncement;
         public int Time;
 
-        public CheckpointEvent(int flag, int time, bool success)
+        public CheckpointEvent(int checkpoint, int time, bool announcement)
         {
-            Flag = flag;
+            Checkpoint = checkpoint;
             Time = time;
-            Success = success;
+            IsAnnouncement = announcement;
         }
     }
 
@@ -23,24 +23,24 @@ namespace SkiRacing
 
     public class FlagMissedEvent : TrackCurveDefaults
     {
-        public int Checkpoint;
-        public bool Passed;
+        public int Flag;
+        public bool Behind;
 
-        public FlagMissedEvent(int checkpoint, bool passed)
+        public FlagMissedEvent(int flag, bool behind)
         {
-            Checkpoint = checkpoint;
-            Passed = passed;
+            Flag = flag;
+            Behind = behind;
         }
     }
 
     public class FlagPassedEvent : TrackCurveDefaults
     {
-        public bool Reverse;
+        public bool InAir;
         public float Distance;
 
-        public FlagPassedEvent(bool reverse, float distance)
+        public FlagPassedEvent(bool inAir, float distance)
         {
-            Reverse = reverse;
+            InAir = inAir;
             Distance = distance;
         }
     }

@@ -20,7 +20,7 @@ namespace SkiRacing
         protected GameObject CarObject;
         protected float CheckpointMessageTimer;
         private float frameDelta;
-        protected PhysicsSkier PlayerRaceData;
+        protected PhysicsSkier PlayerSkier;
         protected IRaceResult GhostRaceData;
         protected float FlagMessageTimer;
         protected RaceGameState RaceSession;
@@ -65,7 +65,7 @@ namespace SkiRacing
 
             ReplayMode = false;
             FinishDelayTimer = 1f;
-            PlayerRaceData = null;
+            PlayerSkier = null;
             GhostRaceData = null;
             if (RaceSession.StartMenuQuick != null)
             {
@@ -125,7 +125,7 @@ namespace SkiRacing
                 RaceSession.InitGhostSimulation();
             }
             RaceSession.InitGhostRecording();
-            PlayerRaceData = RaceSession.CurrentTrack().PlayerSkier;
+            PlayerSkier = RaceSession.CurrentTrack().PlayerSkier;
             GhostRaceData = !ReplayMode ? RaceSession.GhostGroup : null;
             RefreshRaceInfo();
             RaceSession.Controls.SetPadVisible(false);
@@ -185,16 +185,16 @@ namespace SkiRacing
                 return;
             }
             UpdateHud();
-            if (PlayerRaceData != null)
+            if (PlayerSkier != null)
             {
-                Skier.SkierStatus skierStatus = PlayerRaceData.Status;
+                Skier.SkierStatus skierStatus = PlayerSkier.Status;
                 if (skierStatus == Skier.SkierStatus.FINISHED)
                 {
                     RaceSession.Controls.SetState(HudController.HudState.FINISHED, GhostRaceData != null, true);
                     FinishDelayTimer -= frameDelta;
                     if (FinishDelayTimer <= 0f)
                     {
-                        Restart();
+                        FinishRace();
                     }
                 }
             }
@@ -206,7 +206,7 @@ namespace SkiRacing
             int num2 = 0;
             if ((int)((IRaceContext)RaceSession).GetRaceType() == 0)
             {
-                num = PlayerRaceData.RaceResult.FinalTime;
+                num = PlayerSkier.RaceResult.FinalTime;
                 if (GhostRaceData != null)
                 {
                     num2 = GhostRaceData.FinalTime;
@@ -218,7 +218,7 @@ namespace SkiRacing
             }
             else if (RaceSession.IsLocalGame())
             {
-                num = PlayerRaceData.RaceResult.FinalTime;
+                num = PlayerSkier.RaceResult.FinalTime;
             }
             else if (RaceSession.RankingEntries != null && RaceSession.RankingEntries.Count >= 2)
             {
@@ -227,7 +227,7 @@ namespace SkiRacing
                 num = RaceSession.RankingEntries[1].Level;
             }
             RaceSession.Controls.SetState(HudController.HudState.BEFORE_STARTING, GhostRaceData != null, true);
-            RaceSession.Controls.PlayerText.text = PlayerRaceData.RaceResult.Track.Label + ":" + timePadding + RaceGameState.FormatTime(num);
+            RaceSession.Controls.PlayerText.text = PlayerSkier.RaceResult.Track.Label + ":" + timePadding + RaceGameState.FormatTime(num);
             if (GhostRaceData != null)
             {
                 RaceSession.Controls.GhostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(num2);
@@ -266,14 +266,14 @@ namespace SkiRacing
         /** Measure and output runtime statistics */
         private void OutputStats()
         {
-            if (PlayerRaceData == null
+            if (PlayerSkier == null
                 || RaceSession == null
                 || RaceSession.CurrentTrack() == null
-                || PlayerRaceData.Status == Skier.SkierStatus.BEFORE_START)
+                || PlayerSkier.Status == Skier.SkierStatus.BEFORE_START)
             {
                 return;
             }
-            IRaceResult status = PlayerRaceData.RaceResult;
+            IRaceResult status = PlayerSkier.RaceResult;
             int trackID = RaceSession.TrackId;
             int tournamentID = ((IRaceContext)RaceSession).GetTournamentId();
             int weatherID = (int)((IRaceContext)RaceSession).GetWeather();
@@ -286,7 +286,7 @@ namespace SkiRacing
             int isDsqualy = 0;
             int penalties = status.Penalties;
             int topSpeed = ((RaceData)status).GetTopSpeed();
-            int resultTopSpeed = status.GetTopSpeed();
+            int resultTopSpeed = status.GetTopJump();
             State.GetState<AdTextureCache>().GetServices().Analytics().TrackRace(trackID,
                                             tournamentID,
                                             weatherID,
@@ -317,12 +317,12 @@ namespace SkiRacing
             {
                 return;
             }
-            if (ev.Success)
+            if (ev.IsAnnouncement)
             {
                 RaceSession.Controls.SetState(HudController.HudState.PRE_CHECKPOINT, GhostRaceData != null, true);
-                if (GhostRaceData != null && ev.Flag < GhostRaceData.CheckpointTimes.Count)
+                if (GhostRaceData != null && ev.Checkpoint < GhostRaceData.CheckpointTimes.Count)
                 {
-                    int num = GhostRaceData.CheckpointTimes[ev.Flag];
+                    int num = GhostRaceData.CheckpointTimes[ev.Checkpoint];
                     RaceSession.Controls.GhostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(num);
                 }
             }
@@ -330,15 +330,15 @@ namespace SkiRacing
             {
                 string text = RaceGameState.FormatTime(ev.Time);
                 
-                RaceSession.Controls.PlayerText.text = PlayerRaceData.RaceResult.Track.Label + ":" + timePadding + text;
+                RaceSession.Controls.PlayerText.text = PlayerSkier.RaceResult.Track.Label + ":" + timePadding + text;
                 CheckpointMessageTimer = 3f;
-                if (GhostRaceData != null && ev.Flag < GhostRaceData.CheckpointTimes.Count)
+                if (GhostRaceData != null && ev.Checkpoint < GhostRaceData.CheckpointTimes.Count)
                 {
                     GUIText guitext = RaceSession.Controls.GhostText;
                     if ((bool)guitext)
                     {
                         guitext.text = string.Empty;
-                        int num2 = GhostRaceData.CheckpointTimes[ev.Flag];
+                        int num2 = GhostRaceData.CheckpointTimes[ev.Checkpoint];
                         int num3 = ev.Time - num2;
                         guitext.text += RaceGameState.FormatTimeDifference(num3);
                         RaceSession.Controls.SetState(HudController.HudState.CHECKPOINT, true, num3 >= 0);
@@ -364,7 +364,7 @@ namespace SkiRacing
         }
 
         /* Finish the race and then go to the results */
-        protected void Restart()
+        protected void FinishRace()
         {
             RaceSession.CurrentTrack().FinishRace();
             GoToResults();
@@ -387,7 +387,7 @@ namespace SkiRacing
             {
                 return;
             }
-            if (ev.Reverse)
+            if (ev.InAir)
             {
                 lastDistance = (int)ev.Distance;
                 FlagMessageTimer = 0f;
@@ -527,7 +527,7 @@ namespace SkiRacing
             }
             else if (RaceSession.Controls.SpeedPanel.active)
             {
-                lastDistance = (int)PlayerRaceData.GetDistance();
+                lastDistance = (int)PlayerSkier.GetDistance();
                 GUIText text = RaceSession.Controls.SpeedText;
                 string str0 = text.text;
                 text.text = str0 + "\n" + lastDistance + " m";
@@ -538,7 +538,7 @@ namespace SkiRacing
         {
             if (RaceSession.Controls.SpeedPanel.active)
             {
-                int speedometer = (int)(PlayerRaceData.GetSpeed() * 3.6f);
+                int speedometer = (int)(PlayerSkier.GetSpeed() * 3.6f);
                 RaceSession.Controls.SpeedText.text = speedometer + " km/h";
             }
         }
@@ -564,7 +564,7 @@ namespace SkiRacing
                     timeCurrentGhost.text = string.Empty;
                     if (RaceSession.Controls.CurrentState != HudController.HudState.RACING)
                     {
-                        timeCurrentGhost.text = timeCurrentGhost.text + PlayerRaceData.RaceResult.Track.Label + ":" + wideTimePadding;
+                        timeCurrentGhost.text = timeCurrentGhost.text + PlayerSkier.RaceResult.Track.Label + ":" + wideTimePadding;
                     }
                     timeCurrentGhost.text = timeCurrentGhost.text + str;
                 }

@@ -84,7 +84,7 @@ namespace SkiRacing {
 			this.ButtonVibration.ClickCallback = this.ButtonOnClick;
 			this.ButtonMusic.ClickCallback = this.ButtonOnClick;
 			this.ButtonSound.ClickCallback = this.ButtonOnClick;
-			this.ButtonOnClick();
+			this.UpdateLabels();
 		}
 
 		/// <summary>
@@ -122,7 +122,7 @@ namespace SkiRacing {
 					State.GetState<StateNetworkTransfer>().GetTransfer().Language = user.Language;
 
 				//Update
-				this.ButtonOnClick();
+				this.UpdateLabels();
 			}
 
 			//2) Vibration
@@ -177,7 +177,7 @@ namespace SkiRacing {
 		/// <summary>
 		/// Update this instance.
 		/// </summary>
-		private void ButtonOnClick() {
+		private void UpdateLabels() {
 			//Update panel
 			var user = (XmlGameUserConfig) State.GetState<UserConfigState>().Config();
 			

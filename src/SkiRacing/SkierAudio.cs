@@ -72,7 +72,7 @@ namespace SkiRacing
                 {
                     case Skier.SkierStatus.CRASHING:
                         StopSkiSound();
-                        if (m_skier.FinishTime > 0)
+                        if (m_skier.ImpactSpeed > 0)
                         {
                             m_soundCrash.Play();
                         }

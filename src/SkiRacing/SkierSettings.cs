@@ -17,22 +17,22 @@ namespace SkiRacing
         public const int MAX_TURNINESS_DARKNESS = 0;
         public const int MAX_TURNINESS_STORM = 50;
 
-        public const int MAX_RUBBER = 75;
+        public const int BEGINNER_SPEED = 75;
         public const int MAX_RUBBER_DARKNESS = 0;
         public const int MAX_RUBBER_STORM = 25;
 
-        public const float MAX_ROTATION = 50.0f;
-        public const int MAX_OBSTACLE = 35;
+        public const float BEGINNER_MIN_SPEED = 50.0f;
+        public const int CLASSIC_SPEED = 35;
         public const int MAX_OBSTACLE_DARKNESS = 50;
         public const int MAX_OBSTACLE_STORM = 15;
 
-        public const int STANDARD_TURNINESS = 33;
-        public const int STANDARD_RUBBER = 33;
-        public const int STANDARD_OBSTACLE = 34;
+        public const int CUSTOM_SPEED = 33;
+        public const int CUSTOM_JUMPS = 33;
+        public const int CUSTOM_TURNS = 34;
 
         public const int CLASSIC_TURINESS = 25;
         public const int CLASSIC_RUBBER = 15;
-        public const int CLASSIC_OBSTACLE = 60;
+        public const int EXTREME_TURNS = 60;
 
         [ProtoMember(1)]
         public int Speed;
@@ -66,18 +66,18 @@ namespace SkiRacing
         /// <summary>
         /// create settings, load from the stored profile settings
         /// </summary>
-        /// <param name="ski"></param>
+        /// <param name="trackName"></param>
         /// <param name="weather"></param>
-        public SkierSettings(String ski, Weather weather)
+        public SkierSettings(String trackName, Weather weather)
         {
-            TrackName = ski;
+            TrackName = trackName;
             Weather = weather;
 
             XmlDictionary results = State.GetState<ProfileController>().Config().Settings;
 
             string settings;
 
-            if (results.TryGetValue(ski + weather, out settings))
+            if (results.TryGetValue(trackName + weather, out settings))
             {
                 string[] splittedResult = settings.Split('-');
 
@@ -100,9 +100,9 @@ namespace SkiRacing
             }
         }
 
-        public bool IsValid()
+        public bool IsBeginnerSki()
         {
-            return Speed >= MAX_ROTATION;
+            return Speed >= BEGINNER_MIN_SPEED;
         }
 
         public bool Matches(SkierSettings other)
@@ -114,9 +114,9 @@ namespace SkiRacing
                 && (Turns == other.Turns));
         }
 
-        public bool MatchesKey(string skiName, Weather weather)
+        public bool MatchesKey(string trackName, Weather weather)
         {
-            bool result = ((skiName == TrackName) && (weather == Weather));
+            bool result = ((trackName == TrackName) && (weather == Weather));
 
             if(!CheckLimits())
             {
@@ -154,24 +154,24 @@ namespace SkiRacing
                     Turns = MaxSkill;
                     break;
                 case Preset.BEGINNER:
-                    Speed = MAX_RUBBER;
+                    Speed = BEGINNER_SPEED;
                     Jumps = 0;
                     Turns = 25;
                     break;
                 case Preset.CLASSIC:
-                    Speed = MAX_OBSTACLE;
+                    Speed = CLASSIC_SPEED;
                     Jumps = 50;
                     Turns = 15;
                     break;
                 case Preset.EXTREME:
                     Speed = 25;
                     Jumps = 15;
-                    Turns = CLASSIC_OBSTACLE;
+                    Turns = EXTREME_TURNS;
                     break;
                 case Preset.CUSTOM:
-                    Speed = STANDARD_TURNINESS;
-                    Jumps = STANDARD_RUBBER;
-                    Turns = STANDARD_OBSTACLE;
+                    Speed = CUSTOM_SPEED;
+                    Jumps = CUSTOM_JUMPS;
+                    Turns = CUSTOM_TURNS;
                     break;
             }
         }

@@ -142,9 +142,9 @@ namespace SkiRacing {
 			} else {
 				if( Application.platform == RuntimePlatform.IPhonePlayer ||
 					Application.platform == RuntimePlatform.Android ) {
-					Configuration();
+					ReadTouch();
 				} else {
-			    	Messaging();
+			    	ReadKeyboard();
 				}
 			}
 			
@@ -163,7 +163,7 @@ namespace SkiRacing {
 			currentValues.CopyTo( previousValues, 0 );
 		}
 		
-		protected void Messaging () {
+		protected void ReadKeyboard () {
 			// forward/reverse
 			currentValues[ (int) Controls.THROTTLE ] = ( Input.GetKey( KeyCode.UpArrow ) )
 				? 1.0f
@@ -190,7 +190,7 @@ namespace SkiRacing {
 				: 0.0f;
 		}
 		
-		protected void Configuration () {
+		protected void ReadTouch () {
 			float		throttleAxis	= 0.0f;
 			float		steeringAxis	= 0.0f;
 			

@@ -217,7 +217,7 @@ public class SkierTests : IDisposable
 
     PhysicsSkier replay = Race(result, false, 600);
 
-    Assert.Equal((missed.Checkpoint, missed.Passed), replay.Events.OfType<FlagMissedEvent>().Select(e => (e.Checkpoint, e.Passed)).Single());
+    Assert.Equal((missed.Flag, missed.Behind), replay.Events.OfType<FlagMissedEvent>().Select(e => (e.Flag, e.Behind)).Single());
     Assert.Equal(time, race.CurrentTrack().PhysicsWorld.GetTime());
     Assert.Equal(position, replay.GetPosition());
   }
@@ -284,9 +284,9 @@ public class SkierTests : IDisposable
     Assert.False(IRaceResult.TryLoad("not a race", out read));
 
     var qualifying = new IRaceResult(RaceData.DataType.DATATYPE_QUALIFYING, 1, new TrackInfo(), new SpeedInfo(), result.GetSettings());
-    qualifying.SetTopSpeed(80);
+    qualifying.SetTopJump(80);
     qualifying.ResetFields();
-    Assert.Equal(0, qualifying.GetTopSpeed());
+    Assert.Equal(0, qualifying.GetTopJump());
   }
 
   [Fact]
