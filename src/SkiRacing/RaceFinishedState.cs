@@ -75,26 +75,26 @@ namespace SkiRacing
 				this.ToggleRanking();
 			});
 			CanvasMenu.st = false;
-			RaceGameState aT = State.GetState<RaceGameState>();
-			this.isTournament = ((global::Client.Screens.IRaceContext)aT).f() == Magic.Game.Common.User.RaceType.TOURNAMENT;
-			this.isTraining = ((global::Client.Screens.IRaceContext)aT).f() == Magic.Game.Common.User.RaceType.TRAINING;
-			System.Boolean flag = true;
+			RaceGameState race = State.GetState<RaceGameState>();
+			this.isTournament = ((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.TOURNAMENT;
+			this.isTraining = ((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.TRAINING;
+			System.Boolean won = true;
 			if (this.PreviousResult != null)
 			{
-				flag = (aT.CurrentTrack().PlayerSkier.RaceResult.FinalTime < this.PreviousResult.FinalTime);
+				won = (race.CurrentTrack().PlayerSkier.RaceResult.FinalTime < this.PreviousResult.FinalTime);
 			}
-			UnityEngine.GameObject gameObject = UnityEngine.GameObject.Find("EndPosition");
-			if (gameObject != null)
+			UnityEngine.GameObject endPosition = UnityEngine.GameObject.Find("EndPosition");
+			if (endPosition != null)
 			{
-				aT.CurrentTrack().PlayerSkier.ResetPose(new global::GameServer.PositionSample(gameObject.transform.position), new global::GameServer.Float4(gameObject.transform.rotation));
-				aT.CurrentTrack().PlayerSkier.Pose.Won = flag;
-				aT.CurrentTrack().PlayerSkier.Status = Skier.SkierStatus.FINISHANIMATION;
-				UnityEngine.GameObject gameObject2 = UnityEngine.GameObject.Find("EndCamera");
-				if (gameObject2 != null)
+				race.CurrentTrack().PlayerSkier.ResetPose(new global::GameServer.PositionSample(endPosition.transform.position), new global::GameServer.Float4(endPosition.transform.rotation));
+				race.CurrentTrack().PlayerSkier.Pose.Won = won;
+				race.CurrentTrack().PlayerSkier.Status = Skier.SkierStatus.FINISHANIMATION;
+				UnityEngine.GameObject endCamera = UnityEngine.GameObject.Find("EndCamera");
+				if (endCamera != null)
 				{
-					aT.CurrentTrack().CameraObject.GetComponent<SmoothFollowGame>().Pause = true;
-					UnityEngine.Transform transform = aT.CurrentTrack().CameraObject.transform;
-					transform.parent = gameObject2.transform;
+					race.CurrentTrack().CameraObject.GetComponent<SmoothFollowGame>().Pause = true;
+					UnityEngine.Transform transform = race.CurrentTrack().CameraObject.transform;
+					transform.parent = endCamera.transform;
 					transform.localPosition = UnityEngine.Vector3.zero;
 					transform.localRotation = UnityEngine.Quaternion.identity;
 					transform.localScale = UnityEngine.Vector3.one;
@@ -102,7 +102,7 @@ namespace SkiRacing
 			}
 			this.CanvasRankingRoot.st = false;
 			State.GetState<global::GameServer.AdTextureCache>().f();
-			if (aT.IsLocalGame())
+			if (race.IsLocalGame())
 			{
 				return;
 			}
@@ -110,19 +110,19 @@ namespace SkiRacing
 			{
 				this.LabelRankTitle.SetText(global::b.Localization.a("LabelTraining"));
 				this.CanvasRankingSwitch.st = false;
-				global::Client.Screens.RaceData bF = aT.CurrentTrack().PlayerSkier.RaceResult;
-				this.isNewBest = (this.PreviousResult == null || bF.FinalTime <= this.PreviousResult.FinalTime);
-				C.GetRankingCommand.RankingEntry item = new C.GetRankingCommand.RankingEntry
+				global::Client.Screens.RaceData result = race.CurrentTrack().PlayerSkier.RaceResult;
+				this.isNewBest = (this.PreviousResult == null || result.FinalTime <= this.PreviousResult.FinalTime);
+				C.GetRankingCommand.RankingEntry currentEntry = new C.GetRankingCommand.RankingEntry
 				{
-					Name = bF.Track.ro,
-					Tag = bF.Track.rO,
-					Level = bF.FinalTime,
+					Name = result.Track.ro,
+					Tag = result.Track.rO,
+					Level = result.FinalTime,
 					Id = ((!this.isNewBest) ? 2 : 1),
 					Score = -1f
 				};
-				System.Collections.Generic.List<C.GetRankingCommand.RankingEntry> list = new System.Collections.Generic.List<C.GetRankingCommand.RankingEntry>
+				System.Collections.Generic.List<C.GetRankingCommand.RankingEntry> entries = new System.Collections.Generic.List<C.GetRankingCommand.RankingEntry>
 				{
-					item
+					currentEntry
 				};
 				if (this.PreviousResult != null)
 				{
@@ -136,29 +136,29 @@ namespace SkiRacing
 					};
 					if (this.isNewBest)
 					{
-						list.Add(previousEntry);
+						entries.Add(previousEntry);
 					}
 					else
 					{
-						list.Insert(0, previousEntry);
+						entries.Insert(0, previousEntry);
 					}
 				}
-				this.ShowRanking(list);
+				this.ShowRanking(entries);
 				if (this.isNewBest)
 				{
 					XmlGameUserConfig xmlGameUserConfig = (XmlGameUserConfig)State.GetState<global::Client.Screens.UserConfigState>().Config();
-					XmlGameUserConfig.GhostDataPair ghostDataPair = System.Linq.Enumerable.FirstOrDefault<XmlGameUserConfig.GhostDataPair>(xmlGameUserConfig.TrainingGhosts, (XmlGameUserConfig.GhostDataPair pair) => pair.Track == ((global::Client.Screens.IRaceContext)aT).g() && pair.Weather == ((global::Client.Screens.IRaceContext)aT).H());
+					XmlGameUserConfig.GhostDataPair ghostDataPair = System.Linq.Enumerable.FirstOrDefault<XmlGameUserConfig.GhostDataPair>(xmlGameUserConfig.TrainingGhosts, (XmlGameUserConfig.GhostDataPair pair) => pair.Track == ((global::Client.Screens.IRaceContext)race).g() && pair.Weather == ((global::Client.Screens.IRaceContext)race).H());
 					if (ghostDataPair != null)
 					{
-						ghostDataPair.Data = bF.Serialize();
+						ghostDataPair.Data = result.Serialize();
 					}
 					else
 					{
 						xmlGameUserConfig.TrainingGhosts.Add(new XmlGameUserConfig.GhostDataPair
 						{
-							Data = bF.Serialize(),
-							Track = ((global::Client.Screens.IRaceContext)aT).g(),
-							Weather = ((global::Client.Screens.IRaceContext)aT).H()
+							Data = result.Serialize(),
+							Track = ((global::Client.Screens.IRaceContext)race).g(),
+							Weather = ((global::Client.Screens.IRaceContext)race).H()
 						});
 					}
 					State.GetState<global::Client.Screens.UserConfigState>().Save();
@@ -171,7 +171,7 @@ namespace SkiRacing
 				this.LabelRankTitle.SetText((!this.isTournament) ? global::b.Localization.a("LabelQualification") : global::b.Localization.a("LabelTournament"));
 				this.UpdateCompetitionRanks();
 			}
-			this.LabelRankTitleSub.SetText(global::b.Localization.a(((global::Client.Screens.IRaceContext)aT).g()));
+			this.LabelRankTitleSub.SetText(global::b.Localization.a(((global::Client.Screens.IRaceContext)race).g()));
 		}
 
 		public override void C()
@@ -206,25 +206,25 @@ namespace SkiRacing
 				canvas.M();
 			}
 			this.rankRows.Clear();
-			System.Int32 num = (global::b.AppLog.d() != MagicPlatform.MOBILE) ? entries.Count : System.Math.Min(entries.Count, 9);
-			System.Single? num2 = this.CanvasRank.j();
-			for (System.Int32 i = 1; i < num; i++)
+			System.Int32 rowCount = (global::b.AppLog.d() != MagicPlatform.MOBILE) ? entries.Count : System.Math.Min(entries.Count, 9);
+			System.Single? rowOffset = this.CanvasRank.j();
+			for (System.Int32 i = 1; i < rowCount; i++)
 			{
-				Magic.Gui.Unity.Controls.Canvas canvas2 = this.CanvasRank.B(true) as Magic.Gui.Unity.Controls.Canvas;
-				if (canvas2 != null)
+				Magic.Gui.Unity.Controls.Canvas row = this.CanvasRank.B(true) as Magic.Gui.Unity.Controls.Canvas;
+				if (row != null)
 				{
-					if (num2 != null)
+					if (rowOffset != null)
 					{
-						num2 = num2 + this.CanvasRank.e();
+						rowOffset = rowOffset + this.CanvasRank.e();
 					}
-					canvas2.c(num2);
-					canvas2.a(i < entries.Count);
-					if (canvas2.d())
+					row.c(rowOffset);
+					row.a(i < entries.Count);
+					if (row.d())
 					{
-						this.FillRankRow(canvas2, entries[i], i);
+						this.FillRankRow(row, entries[i], i);
 					}
-					this.CanvasRank.g().A(canvas2);
-					this.rankRows.Add(canvas2);
+					this.CanvasRank.g().A(row);
+					this.rankRows.Add(row);
 				}
 			}
 			this.FillRankRow(this.CanvasRank, entries[0], 0);
@@ -233,29 +233,29 @@ namespace SkiRacing
 		private void FillRankRow(Magic.Gui.Unity.Controls.Control row, global::GameServer.GetRankingCommand.RankingEntry entry, System.Int32 index)
 		{
 			RaceGameState race = State.GetState<RaceGameState>();
-			System.String ro = race.CurrentTrack().PlayerSkier.RaceResult.Track.ro;
-			Magic.Gui.Unity.Controls.Image image = row.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBg");
-			Magic.Gui.Unity.Controls.Image image2 = row.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBgHl");
-			if (image != null && image2 != null)
+			System.String playerName = race.CurrentTrack().PlayerSkier.RaceResult.Track.ro;
+			Magic.Gui.Unity.Controls.Image background = row.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBg");
+			Magic.Gui.Unity.Controls.Image highlight = row.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBgHl");
+			if (background != null && highlight != null)
 			{
-				System.Boolean flag = ro == entry.Name;
+				System.Boolean isPlayer = playerName == entry.Name;
 				if (((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.TRAINING)
 				{
-					flag &= ((!this.isNewBest) ? (index == 1) : (index == 0));
+					isPlayer &= ((!this.isNewBest) ? (index == 1) : (index == 0));
 				}
-				image.st = !flag;
-				image2.st = flag;
+				background.st = !isPlayer;
+				highlight.st = isPlayer;
 			}
 			Magic.Gui.Unity.Controls.Label label = row.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelRank");
 			if (label != null)
 			{
 				label.SetText(entry.Id.ToString());
 			}
-			Magic.Gui.Unity.Controls.Image image3 = row.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageFlag");
-			if (image3 != null)
+			Magic.Gui.Unity.Controls.Image flagImage = row.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageFlag");
+			if (flagImage != null)
 			{
 				XmlAppEdition edition = ConfigApp.Get<XmlAppSectionEditions>().GetEdition(entry.Tag);
-				image3.Texture = this.GetFlagTexture(edition);
+				flagImage.Texture = this.GetFlagTexture(edition);
 			}
 			label = row.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelName");
 			if (label != null)
@@ -276,12 +276,12 @@ namespace SkiRacing
 
 		private UnityEngine.Texture2D GetFlagTexture(XmlAppEdition edition)
 		{
-			System.String text = "International";
+			System.String country = "International";
 			if (edition != null && edition.Country != (int)XmlAppEdition.CountryCode.INTERNATIONAL)
 			{
-				text = edition.Country.ToString();
+				country = edition.Country.ToString();
 			}
-			return global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Flag" + text + ".png") as UnityEngine.Texture2D;
+			return global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Flag" + country + ".png") as UnityEngine.Texture2D;
 		}
 
 		private void LeaveResults(System.Boolean replay)
@@ -308,26 +308,26 @@ namespace SkiRacing
 		{
 			if (!System.String.IsNullOrEmpty(this.BonusCode))
 			{
-				System.String text = global::b.Localization.a("LabelBonuscodeMessage", null);
-				if (!System.String.IsNullOrEmpty(text))
+				System.String message = global::b.Localization.a("LabelBonuscodeMessage", null);
+				if (!System.String.IsNullOrEmpty(message))
 				{
-					text = text.Replace("[bonuscode]", this.BonusCode);
+					message = message.Replace("[bonuscode]", this.BonusCode);
 				}
 				else
 				{
-					text = this.BonusCode;
+					message = this.BonusCode;
 				}
 				this.AddChild<global::Client.Screens.MessageState>();
-				State.GetState<global::Client.Screens.MessageState>().Text.SetText(text);
+				State.GetState<global::Client.Screens.MessageState>().Text.SetText(message);
 				this.BonusCode = System.String.Empty;
 				return true;
 			}
 			if (this.PendingMessages.Count > 0)
 			{
-				System.String text2 = this.PendingMessages[0];
+				System.String warning = this.PendingMessages[0];
 				this.PendingMessages.RemoveAt(0);
 				this.AddChild<global::Client.Screens.MessageState>();
-				State.GetState<global::Client.Screens.MessageState>().Text.SetText(text2);
+				State.GetState<global::Client.Screens.MessageState>().Text.SetText(warning);
 				return true;
 			}
 			if (!System.String.IsNullOrEmpty(this.PendingMessage))
@@ -360,9 +360,9 @@ namespace SkiRacing
 
 		private System.String FormatTime(System.Single seconds)
 		{
-			System.Int32 num = (System.Int32)(seconds / 60f);
-			seconds -= (float)(num * 60);
-			return num + ":" + seconds.ToString("00.000");
+			System.Int32 minutes = (System.Int32)(seconds / 60f);
+			seconds -= (float)(minutes * 60);
+			return minutes + ":" + seconds.ToString("00.000");
 		}
 
 		private void ShowRankingWhenReady()
@@ -393,15 +393,15 @@ namespace SkiRacing
 			{
 				State.GetState<ModeGameMenu>().CompetitionRanks = new System.Collections.Generic.Dictionary<System.Int32, C.RankInfo>();
 			}
-			global::SkiRacing.IRaceResult bF = State.GetState<RaceGameState>().CurrentTrack().PlayerSkier.RaceResult;
-			System.String ro = bF.Track.ro;
+			global::SkiRacing.IRaceResult result = State.GetState<RaceGameState>().CurrentTrack().PlayerSkier.RaceResult;
+			System.String playerName = result.Track.ro;
 			if (this.NationalRankings == null)
 			{
 				return;
 			}
 			for (System.Int32 i = 0; i < this.NationalRankings.Count; i++)
 			{
-				if (this.NationalRankings[i].Name.Equals(ro))
+				if (this.NationalRankings[i].Name.Equals(playerName))
 				{
 					if (((global::Client.Screens.IRaceContext)State.GetState<RaceGameState>()).f() == Magic.Game.Common.User.RaceType.TOURNAMENT || ((global::Client.Screens.IRaceContext)State.GetState<RaceGameState>()).f() == Magic.Game.Common.User.RaceType.TOURNAMENT_CLOSED)
 					{
@@ -428,18 +428,18 @@ namespace SkiRacing
 					{
 						for (System.Int32 j = 0; j < this.CompetitionIds.Count; j++)
 						{
-							System.Int32 num = this.CompetitionIds[j];
-							C.RankInfo rankInfo2;
-							State.GetState<ModeGameMenu>().CompetitionRanks.TryGetValue(num, out rankInfo2);
-							if (rankInfo2 != null)
+							System.Int32 competitionId = this.CompetitionIds[j];
+							C.RankInfo competitionRank;
+							State.GetState<ModeGameMenu>().CompetitionRanks.TryGetValue(competitionId, out competitionRank);
+							if (competitionRank != null)
 							{
-								rankInfo2.IsFeatured = true;
+								competitionRank.IsFeatured = true;
 							}
 							else
 							{
-								State.GetState<ModeGameMenu>().CompetitionRanks.Add(num, new C.RankInfo
+								State.GetState<ModeGameMenu>().CompetitionRanks.Add(competitionId, new C.RankInfo
 								{
-									Id = num,
+									Id = competitionId,
 									IsFeatured = true,
 									IsOpen = true,
 									Tier = 0,

@@ -110,8 +110,8 @@ namespace SkiRacing
             if ((int)((IRaceContext)RaceSession).GetRaceType() == 0 && RaceSession.IsLocalGame() == false)
             { // cleanup old data
                 RaceSession.AddGhost((string)null);
-                var q = from tmpX in user.TrainingGhosts where (tmpX.Track == ((IRaceContext)RaceSession).GetTrack() && tmpX.Weather == ((IRaceContext)RaceSession).GetWeather()) select tmpX.Data;
-                string ghost = q.FirstOrDefault();
+                var ghosts = from pair in user.TrainingGhosts where (pair.Track == ((IRaceContext)RaceSession).GetTrack() && pair.Weather == ((IRaceContext)RaceSession).GetWeather()) select pair.Data;
+                string ghost = ghosts.FirstOrDefault();
                 if (!String.IsNullOrEmpty(ghost))
                 {
                     RaceSession.AddGhost(ghost);
@@ -202,35 +202,35 @@ namespace SkiRacing
 
         public void RefreshRaceInfo()
         {
-            int num = 0;
-            int num2 = 0;
+            int playerTime = 0;
+            int ghostTime = 0;
             if ((int)((IRaceContext)RaceSession).GetRaceType() == 0)
             {
-                num = PlayerSkier.RaceResult.FinalTime;
+                playerTime = PlayerSkier.RaceResult.FinalTime;
                 if (GhostRaceData != null)
                 {
-                    num2 = GhostRaceData.FinalTime;
+                    ghostTime = GhostRaceData.FinalTime;
                 }
-                if ( num2 > 0)
+                if ( ghostTime > 0)
                 {
-                    num = num2;
+                    playerTime = ghostTime;
                 }
             }
             else if (RaceSession.IsLocalGame())
             {
-                num = PlayerSkier.RaceResult.FinalTime;
+                playerTime = PlayerSkier.RaceResult.FinalTime;
             }
             else if (RaceSession.RankingEntries != null && RaceSession.RankingEntries.Count >= 2)
             {
                 GetRankingCommand.RankingEntry rankingEntry = RaceSession.RankingEntries[0];
-                num2 = rankingEntry.Level;
-                num = RaceSession.RankingEntries[1].Level;
+                ghostTime = rankingEntry.Level;
+                playerTime = RaceSession.RankingEntries[1].Level;
             }
             RaceSession.Controls.SetState(HudController.HudState.BEFORE_STARTING, GhostRaceData != null, true);
-            RaceSession.Controls.PlayerText.text = PlayerSkier.RaceResult.Track.Label + ":" + timePadding + RaceGameState.FormatTime(num);
+            RaceSession.Controls.PlayerText.text = PlayerSkier.RaceResult.Track.Label + ":" + timePadding + RaceGameState.FormatTime(playerTime);
             if (GhostRaceData != null)
             {
-                RaceSession.Controls.GhostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(num2);
+                RaceSession.Controls.GhostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(ghostTime);
             }
         }
 
@@ -273,31 +273,31 @@ namespace SkiRacing
             {
                 return;
             }
-            IRaceResult status = PlayerSkier.RaceResult;
+            IRaceResult raceResult = PlayerSkier.RaceResult;
             int trackID = RaceSession.TrackId;
             int tournamentID = ((IRaceContext)RaceSession).GetTournamentId();
             int weatherID = (int)((IRaceContext)RaceSession).GetWeather();
             Magic.Game.Common.User.RaceType type = ((IRaceContext)RaceSession).GetRaceType();
             float runTime = RaceSession.CurrentTrack().PhysicsWorld.GetTime();
-            int result = status.FinalTime <= 0 ? (int)(runTime * 1000.0f) : status.FinalTime; // time in miliseconds 
-            int resultU = status.Distance;
+            int result = raceResult.FinalTime <= 0 ? (int)(runTime * 1000.0f) : raceResult.FinalTime; // time in miliseconds 
+            int distance = raceResult.Distance;
             int isFinish = 1;
             int hasGhost = GhostRaceData == null ? 0 : 1;
-            int isDsqualy = 0;
-            int penalties = status.Penalties;
-            int topSpeed = ((RaceData)status).GetTopSpeed();
-            int resultTopSpeed = status.GetTopJump();
+            int isDisqualified = 0;
+            int penalties = raceResult.Penalties;
+            int topSpeed = ((RaceData)raceResult).GetTopSpeed();
+            int topJump = raceResult.GetTopJump();
             State.GetState<AdTextureCache>().GetServices().Analytics().TrackRace(trackID,
                                             tournamentID,
                                             weatherID,
                                             type,
                                             result,
-                                            resultU,
+                                            distance,
                                             isFinish,
                                             hasGhost,
-                                            isDsqualy,
+                                            isDisqualified,
                                             topSpeed,
-                                            resultTopSpeed,
+                                            topJump,
                                             penalties);
         }
 
@@ -322,26 +322,26 @@ namespace SkiRacing
                 RaceSession.Controls.SetState(HudController.HudState.PRE_CHECKPOINT, GhostRaceData != null, true);
                 if (GhostRaceData != null && ev.Checkpoint < GhostRaceData.CheckpointTimes.Count)
                 {
-                    int num = GhostRaceData.CheckpointTimes[ev.Checkpoint];
-                    RaceSession.Controls.GhostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(num);
+                    int ghostTime = GhostRaceData.CheckpointTimes[ev.Checkpoint];
+                    RaceSession.Controls.GhostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(ghostTime);
                 }
             }
             else
             {
-                string text = RaceGameState.FormatTime(ev.Time);
+                string time = RaceGameState.FormatTime(ev.Time);
                 
-                RaceSession.Controls.PlayerText.text = PlayerSkier.RaceResult.Track.Label + ":" + timePadding + text;
+                RaceSession.Controls.PlayerText.text = PlayerSkier.RaceResult.Track.Label + ":" + timePadding + time;
                 CheckpointMessageTimer = 3f;
                 if (GhostRaceData != null && ev.Checkpoint < GhostRaceData.CheckpointTimes.Count)
                 {
-                    GUIText guitext = RaceSession.Controls.GhostText;
-                    if ((bool)guitext)
+                    GUIText ghostText = RaceSession.Controls.GhostText;
+                    if ((bool)ghostText)
                     {
-                        guitext.text = string.Empty;
-                        int num2 = GhostRaceData.CheckpointTimes[ev.Checkpoint];
-                        int num3 = ev.Time - num2;
-                        guitext.text += RaceGameState.FormatTimeDifference(num3);
-                        RaceSession.Controls.SetState(HudController.HudState.CHECKPOINT, true, num3 >= 0);
+                        ghostText.text = string.Empty;
+                        int ghostTime = GhostRaceData.CheckpointTimes[ev.Checkpoint];
+                        int difference = ev.Time - ghostTime;
+                        ghostText.text += RaceGameState.FormatTimeDifference(difference);
+                        RaceSession.Controls.SetState(HudController.HudState.CHECKPOINT, true, difference >= 0);
                     }
                 }
             }
@@ -355,9 +355,9 @@ namespace SkiRacing
             {
                 EditorAssets.Vibrate();
             }
-            bool rt = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING;
-            bool rt2 = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
-            if ((rt || rt2) && (GetParent() as State) != null)
+            bool isQualifying = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING;
+            bool isTournament = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
+            if ((isQualifying || isTournament) && (GetParent() as State) != null)
             { // in online games we disqualifiy on crash
                 Disqualify(RaceDisqualifiedState.DisqualifiedReason.REASON_CRASH);
             }
@@ -373,9 +373,9 @@ namespace SkiRacing
         /* Handle a flag missed event */
         protected void HandleFlagMissed(FlagMissedEvent ev)
         { // received flag missed event
-            bool rt = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING;
-            bool rt2 = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
-            if ((rt || rt2) && (GetParent() as State) != null)
+            bool isQualifying = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING;
+            bool isTournament = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
+            if ((isQualifying || isTournament) && (GetParent() as State) != null)
             { // in online games we disqualifiy on a missed flag
                 Disqualify(RaceDisqualifiedState.DisqualifiedReason.REASON_FLAGMISSED);
             }
@@ -459,11 +459,11 @@ namespace SkiRacing
             if (GhostRaceData != null && CountdownTimer > 0f)
             {
                 RaceSession.Controls.SetState(HudController.HudState.STARTING, true, true);
-                int rq = GhostRaceData.FinalTime;
-                GUIText timeCurrent = RaceSession.Controls.GhostText;
-                if (timeCurrent != null)
+                int ghostTime = GhostRaceData.FinalTime;
+                GUIText ghostText = RaceSession.Controls.GhostText;
+                if (ghostText != null)
                 {
-                    timeCurrent.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(rq);
+                    ghostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(ghostTime);
                 }
             }
             if (CountdownTimer > 0f)
@@ -482,8 +482,8 @@ namespace SkiRacing
             {
                 return;
             }
-            float num = timeoutUTC - AppLog.GetTime();
-            if (num < 0f)
+            float remaining = timeoutUTC - AppLog.GetTime();
+            if (remaining < 0f)
             { // the time limit is over
                 State state = GetParent() as State;
                 if ((UnityEngine.Object)state != null)
@@ -492,15 +492,15 @@ namespace SkiRacing
                     ChangeState<RaceDisqualifiedState>();
                 }
             }
-            else if (num <= 180f)
+            else if (remaining <= 180f)
             { // otherwise display counter
                 RaceSession.Controls.OnlineTimePanel.SetActiveRecursively(true);
-                int num2 = (int)num / 60;
-                int num3 = (int)(num - num2 * 60);
+                int minutes = (int)remaining / 60;
+                int seconds = (int)(remaining - minutes * 60);
                 GUIText timeLeft = RaceSession.Controls.OnlineTimeText;
                 if ((bool)timeLeft)
                 {
-                    timeLeft.text = num2 + ":" + num3.ToString("00");
+                    timeLeft.text = minutes + ":" + seconds.ToString("00");
                 }
             }
         }
@@ -520,17 +520,17 @@ namespace SkiRacing
                 }
                 else
                 {
-                    GUIText text = RaceSession.Controls.SpeedText;
-                    string str = text.text;
-                    text.text = str + "\n" + lastDistance + " m";
+                    GUIText speedText = RaceSession.Controls.SpeedText;
+                    string speed = speedText.text;
+                    speedText.text = speed + "\n" + lastDistance + " m";
                 }
             }
             else if (RaceSession.Controls.SpeedPanel.active)
             {
                 lastDistance = (int)PlayerSkier.GetDistance();
-                GUIText text = RaceSession.Controls.SpeedText;
-                string str0 = text.text;
-                text.text = str0 + "\n" + lastDistance + " m";
+                GUIText speedText = RaceSession.Controls.SpeedText;
+                string speed = speedText.text;
+                speedText.text = speed + "\n" + lastDistance + " m";
             }
         }
 
@@ -555,18 +555,18 @@ namespace SkiRacing
             }
             else
             {
-                GUIText timeCurrentGhost = RaceSession.Controls.PlayerText;
-                if (timeCurrentGhost != null)
+                GUIText playerText = RaceSession.Controls.PlayerText;
+                if (playerText != null)
                 {
-                    float b = RaceSession.CurrentTrack().PhysicsWorld.GetTime();
-                    b = Mathf.Max(b, 0f);
-                    string str = RaceGameState.FormatSeconds(b);
-                    timeCurrentGhost.text = string.Empty;
+                    float raceTime = RaceSession.CurrentTrack().PhysicsWorld.GetTime();
+                    raceTime = Mathf.Max(raceTime, 0f);
+                    string time = RaceGameState.FormatSeconds(raceTime);
+                    playerText.text = string.Empty;
                     if (RaceSession.Controls.CurrentState != HudController.HudState.RACING)
                     {
-                        timeCurrentGhost.text = timeCurrentGhost.text + PlayerSkier.RaceResult.Track.Label + ":" + wideTimePadding;
+                        playerText.text = playerText.text + PlayerSkier.RaceResult.Track.Label + ":" + wideTimePadding;
                     }
-                    timeCurrentGhost.text = timeCurrentGhost.text + str;
+                    playerText.text = playerText.text + time;
                 }
             }
         }
