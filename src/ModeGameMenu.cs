@@ -44,8 +44,8 @@ public class ModeGameMenu : ModeMenu
 	{
 		base.OnEnable2();
 		LoadLevel("Menu", false);
-		GameObject gameObject = GameObject.Find("SkierScene");
-		if (!gameObject)
+		GameObject skierScene = GameObject.Find("SkierScene");
+		if (!skierScene)
 		{
 			LoadLevel("Skier", true);
 		}
@@ -55,11 +55,11 @@ public class ModeGameMenu : ModeMenu
 	{
 		base.OnLateEnable();
 		ShowMenuScene();
-		GameObject gameObject = GameObject.Find("SkierScene");
-		UnityEngine.Object.DontDestroyOnLoad(gameObject);
+		GameObject skierScene = GameObject.Find("SkierScene");
+		UnityEngine.Object.DontDestroyOnLoad(skierScene);
 		CreateSkierModel();
-		GameObject gameObject2 = GameObject.Find("Menu");
-		mCustomizerNodes = gameObject2.GetComponentsInChildren<DressCustomizer>();
+		GameObject menu = GameObject.Find("Menu");
+		mCustomizerNodes = menu.GetComponentsInChildren<DressCustomizer>();
 		LoadDressColor();
 		SetContentEnabled(mShowSkier);
 	}
@@ -81,23 +81,23 @@ public class ModeGameMenu : ModeMenu
 	public void SetContentEnabled(bool value)
 	{
 		mShowSkier = value;
-		GameObject gameObject = GameObject.Find("SkierPlane");
-		if (gameObject != null)
+		GameObject skierPlane = GameObject.Find("SkierPlane");
+		if (skierPlane != null)
 		{
-			gameObject.GetComponent<MeshRenderer>().enabled = value;
+			skierPlane.GetComponent<MeshRenderer>().enabled = value;
 		}
 		if (!value)
 		{
-			GameObject gameObject2;
+			GameObject skier;
 			while (true)
 			{
-				gameObject2 = GameObject.Find("Skier");
-				if (!(gameObject2 != null))
+				skier = GameObject.Find("Skier");
+				if (!(skier != null))
 				{
 					break;
 				}
-				Transform[] componentsInChildren = gameObject2.GetComponentsInChildren<Transform>();
-				foreach (Transform transform in componentsInChildren)
+				Transform[] transforms = skier.GetComponentsInChildren<Transform>();
+				foreach (Transform transform in transforms)
 				{
 					mDeactivatedObjects.AddLast(transform.gameObject);
 					transform.gameObject.active = false;
@@ -115,8 +115,8 @@ public class ModeGameMenu : ModeMenu
 		}
 		if (SkierModelInstance != null)
 		{
-			Animation[] componentsInChildren2 = SkierModelInstance.GetComponentsInChildren<Animation>();
-			Animation animation = componentsInChildren2.Where(IsSkierAnimation).FirstOrDefault();
+			Animation[] animations = SkierModelInstance.GetComponentsInChildren<Animation>();
+			Animation animation = animations.Where(IsSkierAnimation).FirstOrDefault();
 			if (animation != null)
 			{
 				animation.Play("finish_win");
@@ -129,19 +129,19 @@ public class ModeGameMenu : ModeMenu
 		if (mCustomizerNodes != null)
 		{
 			XmlProfile xmlProfile = State.GetState<ProfileController>().Config();
-			string value2;
-			if (!xmlProfile.Settings.TryGetValue("DressColor", out value2) || value2 != value.ToString())
+			string stored;
+			if (!xmlProfile.Settings.TryGetValue("DressColor", out stored) || stored != value.ToString())
 			{
 				xmlProfile.Settings["DressColor"] = value.ToString();
 				xmlProfile.Settings.OnlineSaved = false;
 			}
-			UnityEngine.Color value3 = AppLog.HsvToColor(value, 1f, 1f);
-			UnityEngine.Color value4 = AppLog.HsvToColor(value, 1f, 0.25f);
+			UnityEngine.Color dressColor = AppLog.HsvToColor(value, 1f, 1f);
+			UnityEngine.Color shadeColor = AppLog.HsvToColor(value, 1f, 0.25f);
 			DressCustomizer[] array = mCustomizerNodes;
 			foreach (DressCustomizer dressCustomizer in array)
 			{
-				dressCustomizer.Color0 = value3;
-				dressCustomizer.Color1 = value4;
+				dressCustomizer.Color0 = dressColor;
+				dressCustomizer.Color1 = shadeColor;
 			}
 		}
 		if (((ControlNode)State.GetState<DressColorState>()).IsActive())
@@ -154,12 +154,12 @@ public class ModeGameMenu : ModeMenu
 	{
 		XmlDictionary settings = State.GetState<ProfileController>().Config().Settings;
 		float value = 0f;
-		string value2;
-		if (settings.TryGetValue("DressColor", out value2))
+		string stored;
+		if (settings.TryGetValue("DressColor", out stored))
 		{
 			try
 			{
-				value = Convert.ToSingle(value2);
+				value = Convert.ToSingle(stored);
 			}
 			catch (FormatException)
 			{
@@ -178,35 +178,35 @@ public class ModeGameMenu : ModeMenu
 
 	private void CreateSkierModel()
 	{
-		string text = "SkierModel";
+		string modelName = "SkierModel";
 		string name = "MenuSkier";
-		GameObject gameObject = GameObject.Find(text);
-		if (gameObject == null)
+		GameObject model = GameObject.Find(modelName);
+		if (model == null)
 		{
 			AppLog.LogError("Could not find skier model", null);
 			return;
 		}
-		SkierModelInstance = UnityEngine.Object.Instantiate(gameObject) as GameObject;
+		SkierModelInstance = UnityEngine.Object.Instantiate(model) as GameObject;
 		if (SkierModelInstance == null)
 		{
-			AppLog.LogError("Could not instantiate skier '" + text + "'", null);
+			AppLog.LogError("Could not instantiate skier '" + modelName + "'", null);
 			return;
 		}
-		GameObject gameObject2 = GameObject.Find("SkierPosition");
+		GameObject position = GameObject.Find("SkierPosition");
 		SkierModelInstance.name = name + "Model";
-		SkierModelInstance.transform.parent = gameObject2.transform;
+		SkierModelInstance.transform.parent = position.transform;
 		SkierModelInstance.transform.localPosition = Vector3.zero;
 		SkierModelInstance.transform.localRotation = Quaternion.identity;
-		GameObject gameObject3 = SkierModelInstance.transform.FindChild("Skier").gameObject;
-		gameObject3.animation["finish_win"].enabled = true;
-		gameObject3.animation["finish_win"].weight = 1f;
-		gameObject3.animation.Play("finish_win");
-		MaterialSwitcher[] componentsInChildren = SkierModelInstance.GetComponentsInChildren<MaterialSwitcher>();
-		if (componentsInChildren == null)
+		GameObject skier = SkierModelInstance.transform.FindChild("Skier").gameObject;
+		skier.animation["finish_win"].enabled = true;
+		skier.animation["finish_win"].weight = 1f;
+		skier.animation.Play("finish_win");
+		MaterialSwitcher[] switchers = SkierModelInstance.GetComponentsInChildren<MaterialSwitcher>();
+		if (switchers == null)
 		{
 			return;
 		}
-		MaterialSwitcher[] array = componentsInChildren;
+		MaterialSwitcher[] array = switchers;
 		foreach (MaterialSwitcher materialSwitcher in array)
 		{
 			XmlGameEdition xmlGameEdition = (XmlGameEdition)State.GetState<EditionSettings>().Edition;

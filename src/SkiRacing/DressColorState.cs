@@ -39,10 +39,10 @@ namespace SkiRacing
 				if (!(onlineSaved.GetValueOrDefault() ? true : false) && onlineSaved.HasValue)
 				{
 					pendingDone = done;
-					StateNetworkTransfer obj = State.GetState<StateNetworkTransfer>();
-					obj.AddCommand(new SetPropertyRequest(Property.APPEARANCE, xmlProfile.Settings.ToString()));
-					obj.IsWaitingForReconnect = true;
-					AddChild(obj);
+					StateNetworkTransfer transfer = State.GetState<StateNetworkTransfer>();
+					transfer.AddCommand(new SetPropertyRequest(Property.APPEARANCE, xmlProfile.Settings.ToString()));
+					transfer.IsWaitingForReconnect = true;
+					AddChild(transfer);
 					return;
 				}
 			}
@@ -75,14 +75,14 @@ namespace SkiRacing
 			State.GetState<ModeGameMenu>().SetContentEnabled(false);
 		}
 
-		public override void OnEvent(object evt_r, ref bool stop_b)
+		public override void OnEvent(object evt, ref bool consumed)
 		{
-			PropertyReference reference = evt_r as PropertyReference;
+			PropertyReference reference = evt as PropertyReference;
 			if (reference != null && reference.Kind == Property.APPEARANCE)
 			{
 				State.GetState<ModeGameMenu>().LoadDressColor();
 			}
-			base.OnEvent(evt_r, ref stop_b);
+			base.OnEvent(evt, ref consumed);
 		}
 
 		protected override void OnLateEnable()
@@ -109,7 +109,7 @@ namespace SkiRacing
 
 		public override void OnUpdate2()
 		{
-			bool flag = true;
+			bool opening = true;
 			if (ContentCanvas() != null)
 			{
 				if (dressColor != SliderDressColor.Value)
@@ -117,8 +117,8 @@ namespace SkiRacing
 					dressColor = SliderDressColor.Value;
 					State.GetState<ModeGameMenu>().ApplyDressColor(dressColor);
 				}
-				bool? nullable = toggleDirection;
-				if ((nullable.GetValueOrDefault() == flag && nullable.HasValue) || toggleProgress == 1f)
+				bool? direction = toggleDirection;
+				if ((direction.GetValueOrDefault() == opening && direction.HasValue) || toggleProgress == 1f)
 				{
 					if (Input.anyKey && !CanvasToggleCustomize.IsMouseOver())
 					{
@@ -130,28 +130,28 @@ namespace SkiRacing
 			base.OnUpdate2();
 		}
 
-		public void SetDressColor(float i)
+		public void SetDressColor(float color)
 		{
-			dressColor = i;
+			dressColor = color;
 			if (SliderDressColor != null)
 			{
-				SliderDressColor.Value = i;
+				SliderDressColor.Value = color;
 			}
 		}
 
 		private void ToggleCustomize()
 		{
-			bool? nullable;
+			bool? next;
 			if (!toggleDirection.HasValue)
 			{
-				nullable = toggleProgress == 0f;
+				next = toggleProgress == 0f;
 			}
 			else
 			{
-				bool? nullable2 = toggleDirection;
-				nullable = ((!nullable2.HasValue) ? default(bool?) : new bool?(!nullable2.Value));
+				bool? current = toggleDirection;
+				next = ((!current.HasValue) ? default(bool?) : new bool?(!current.Value));
 			}
-			toggleDirection = nullable;
+			toggleDirection = next;
 			CanvasToggleCustomizeLeft.Visible = true;
 		}
 
@@ -169,11 +169,11 @@ namespace SkiRacing
 			{
 				toggleDirection = null;
 			}
-			float num = (0f - CanvasToggleCustomize.GetRect().width) + ButtonToggleCustomize.GetRect().width;
-			float num2 = 0f;
+			float closedOffset = (0f - CanvasToggleCustomize.GetRect().width) + ButtonToggleCustomize.GetRect().width;
+			float openOffset = 0f;
 			if (CanvasToggleCustomize.GetOffsetX().HasValue)
 			{
-				CanvasToggleCustomize.SetOffsetX(num * (1f - toggleProgress) + num2 * toggleProgress);
+				CanvasToggleCustomize.SetOffsetX(closedOffset * (1f - toggleProgress) + openOffset * toggleProgress);
 			}
 			CanvasToggleCustomizeLeft.Visible = !(toggleProgress == 0f);
 		}

@@ -39,31 +39,31 @@ namespace SkiRacing
 			PositionSample newPos = skier.GetPosition();
             PositionSample oldPos = skier.GetPreviousPosition();
             
-            PositionSample newOldDir = newPos - oldPos;
+            PositionSample movement = newPos - oldPos;
             
-            DistancePlane line = new DistancePlane(normal, Line2d.B(normal, new Line2d(StartPoint.oG, StartPoint.oH)));
+            DistancePlane plane = new DistancePlane(normal, Line2d.B(normal, new Line2d(StartPoint.oG, StartPoint.oH)));
             
-            if( MathUtil.e( line.Distance( new Line2d(oldPos.oG, oldPos.oH) ) ) != MathUtil.e( line.Distance( new Line2d(newPos.oG, newPos.oH) ) ) )
+            if( MathUtil.e( plane.Distance( new Line2d(oldPos.oG, oldPos.oH) ) ) != MathUtil.e( plane.Distance( new Line2d(newPos.oG, newPos.oH) ) ) )
             {
-                float denominator = newOldDir.oG * dir.oH - dir.oG * newOldDir.oH;
-                float countor = -((oldPos.oG - StartPoint.oG) * newOldDir.oH - (oldPos.oH - StartPoint.oH) * newOldDir.oG);
+                float denominator = movement.oG * dir.oH - dir.oG * movement.oH;
+                float numerator = -((oldPos.oG - StartPoint.oG) * movement.oH - (oldPos.oH - StartPoint.oH) * movement.oG);
 
-                float result_1 = countor / denominator;
-                float denomAbs = MathUtil.A(countor);
-                float contorAbs = MathUtil.A(denominator);
+                float fraction = numerator / denominator;
+                float numeratorAbs = MathUtil.A(numerator);
+                float denominatorAbs = MathUtil.A(denominator);
                 
-                if( denomAbs < Tolerance || (denomAbs > contorAbs - Tolerance && denomAbs < contorAbs + Tolerance))
+                if( numeratorAbs < Tolerance || (numeratorAbs > denominatorAbs - Tolerance && numeratorAbs < denominatorAbs + Tolerance))
                 {
                     result = GateCrossing.Edge;
                     return true;
                 }
 
-                if (result_1 < 0)
+                if (fraction < 0)
                 {
                     result = GateCrossing.Behind;
 
                 }
-                else if (result_1 <= 1)
+                else if (fraction <= 1)
                 {
                     result = GateCrossing.Within;
                 }

@@ -120,13 +120,13 @@ namespace SkiRacing
                 
                 DistancePlane plane = new DistancePlane(normal, Line2d.B(normal, new Line2d(p0.oG, p0.oH)));
 
-                float d = plane.Distance(new Line2d(start.oG, start.oH));
+                float side = plane.Distance(new Line2d(start.oG, start.oH));
 
-                FlagGate f = d >= 0 ? new FlagGate(flagIndex, start, end) : new FlagGate(flagIndex, end, start);
+                FlagGate gate = side >= 0 ? new FlagGate(flagIndex, start, end) : new FlagGate(flagIndex, end, start);
 
-                f.SplinePosition = (percStart + percEnd) / 2;
+                gate.SplinePosition = (percStart + percEnd) / 2;
 
-                Flags.Add( f );
+                Flags.Add( gate );
                 flagIndex++;
             }
 

@@ -30,12 +30,12 @@ namespace SkiRacing
 			ButtonPrevPage.OnClick = OnPageButtonClicked;
 			if (pageCount == 0)
 			{
-				bool flag = false;
-				int num = 0;
-				while (!flag)
+				bool done = false;
+				int page = 0;
+				while (!done)
 				{
-					string text = Localization.Get(LabelTopic.GetLocalizationKey() + ".Page" + num++, string.Empty);
-					if (string.IsNullOrEmpty(text))
+					string topic = Localization.Get(LabelTopic.GetLocalizationKey() + ".Page" + page++, string.Empty);
+					if (string.IsNullOrEmpty(topic))
 					{
 						break;
 					}

@@ -18,19 +18,19 @@ namespace SkiRacing
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			string value = Localization.Get(Text.GetLocalizationKey());
+			string raw = Localization.Get(Text.GetLocalizationKey());
 			string[] separator = new string[1] { "<br/>" };
-			string[] array = value.Split(separator, StringSplitOptions.None);
+			string[] lines = raw.Split(separator, StringSplitOptions.None);
 			string text = string.Empty;
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < lines.Length; i++)
 			{
 				if (i == 0)
 				{
-					text += array[i];
+					text += lines[i];
 				}
 				else
 				{
-					text = text + "\n" + array[i];
+					text = text + "\n" + lines[i];
 				}
 			}
 			Text.SetText(text);

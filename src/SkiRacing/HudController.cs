@@ -344,47 +344,47 @@ namespace SkiRacing
 
             if (this.PlayerTexture != null)
             {
-                float un = PlayerTexture.texture.width * m_ratioX;
-                float deux = PlayerTexture.texture.height * m_ratioY;
-                PlayerTexture.pixelInset = new Rect(-un, -deux, un, deux);
+                float width = PlayerTexture.texture.width * m_ratioX;
+                float height = PlayerTexture.texture.height * m_ratioY;
+                PlayerTexture.pixelInset = new Rect(-width, -height, width, height);
             }
 
             if (this.SpeedTexture != null)
             {
-                float un = SpeedTexture.texture.width * m_ratioX;
-                float deux = SpeedTexture.texture.height * m_ratioY;
-                SpeedTexture.pixelInset = new Rect(-un, -deux, un, deux);
+                float width = SpeedTexture.texture.width * m_ratioX;
+                float height = SpeedTexture.texture.height * m_ratioY;
+                SpeedTexture.pixelInset = new Rect(-width, -height, width, height);
             }
 
             // Online logo
             if (this.OnlineTimeTexture != null)
             {
-                float un = OnlineTimeTexture.texture.width * m_ratioX;
-                float deux = OnlineTimeTexture.texture.height * m_ratioY;
-                this.OnlineTimeTexture.pixelInset = new Rect(-un * 0.5f, 0, un, deux);
+                float width = OnlineTimeTexture.texture.width * m_ratioX;
+                float height = OnlineTimeTexture.texture.height * m_ratioY;
+                this.OnlineTimeTexture.pixelInset = new Rect(-width * 0.5f, 0, width, height);
             }
 
             // Restart
             if (this.RestartTexture != null)
             {
-                float un = RestartTexture.texture.width * m_ratioX;
-                float deux = RestartTexture.texture.height * m_ratioY;
-                RestartTexture.pixelInset = new Rect(0, -deux, un, deux);
+                float width = RestartTexture.texture.width * m_ratioX;
+                float height = RestartTexture.texture.height * m_ratioY;
+                RestartTexture.pixelInset = new Rect(0, -height, width, height);
             }
 
             // Replay
             if (this.ReplayTexture != null)
             {
-                float un = ReplayTexture.texture.width * m_ratioY;
-                float deux = ReplayTexture.texture.height * m_ratioY;
-                ReplayTexture.pixelInset = new Rect(0, -deux, un, deux);
+                float width = ReplayTexture.texture.width * m_ratioY;
+                float height = ReplayTexture.texture.height * m_ratioY;
+                ReplayTexture.pixelInset = new Rect(0, -height, width, height);
             }
 
             if (this.ResumeTexture != null)
             {
-                float un = ResumeTexture.texture.width * m_ratioX;
-                float deux = ResumeTexture.texture.height * m_ratioY;
-                ResumeTexture.pixelInset = new Rect(-un, -deux, un, deux);
+                float width = ResumeTexture.texture.width * m_ratioX;
+                float height = ResumeTexture.texture.height * m_ratioY;
+                ResumeTexture.pixelInset = new Rect(-width, -height, width, height);
             }
 
             if (Application.isEditor)

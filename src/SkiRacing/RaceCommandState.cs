@@ -27,17 +27,17 @@ namespace SkiRacing
 			if (transfer != null && !transfer.GetIsDone())
 			{
 				RaceGameState race = State.GetState<RaceGameState>();
-				global::GameServer.GetGhostCommand command = transfer.GetCommand<global::GameServer.GetGhostCommand>();
-				if (command != null)
+				global::GameServer.GetGhostCommand ghostCommand = transfer.GetCommand<global::GameServer.GetGhostCommand>();
+				if (ghostCommand != null)
 				{
-					race.AddGhost(command.Owner);
+					race.AddGhost(ghostCommand.Owner);
 					race.StartRace();
-					race.RankingEntries = command.Ghosts;
+					race.RankingEntries = ghostCommand.Ghosts;
 				}
-				global::GameServer.NewGameRequest command2 = transfer.GetCommand<global::GameServer.NewGameRequest>();
-				if (command2 != null)
+				global::GameServer.NewGameRequest newGame = transfer.GetCommand<global::GameServer.NewGameRequest>();
+				if (newGame != null)
 				{
-					race.SetGame(command2.GameId, command2.Duration);
+					race.SetGame(newGame.GameId, newGame.Duration);
 					this.GoToRace();
 					return;
 				}
@@ -61,9 +61,9 @@ namespace SkiRacing
 			}
 			else if (((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.TOURNAMENT || ((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT)
 			{
-				bool flag = ((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT;
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, ((global::Client.Screens.IRaceContext)race).G(), flag));
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.GhostMode, race.GhostParam, ((global::Client.Screens.IRaceContext)race).G(), flag));
+				bool isPrivate = ((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT;
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, ((global::Client.Screens.IRaceContext)race).G(), isPrivate));
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.GhostMode, race.GhostParam, ((global::Client.Screens.IRaceContext)race).G(), isPrivate));
 			}
 			this.AddChild<global::Client.Screens.StateNetworkTransfer>();
 		}

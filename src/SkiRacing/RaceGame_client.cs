@@ -70,22 +70,22 @@ namespace SkiRacing
             
             validateThisResult.IsChecked = validResult;
 
-            SetCheckedGameRequest rgscdc = null;
+            SetCheckedGameRequest request = null;
 
             if (SD > -1)
             {
-                rgscdc = new SetCheckedGameRequest(this, SD, validateThisResult.Name, resultStatus, string.Empty, validateThisResult.Level);
+                request = new SetCheckedGameRequest(this, SD, validateThisResult.Name, resultStatus, string.Empty, validateThisResult.Level);
             }
             else
             {
-                rgscdc = new SetCheckedGameRequest(this, GetTrackId(), (int)SE, validateThisResult.Name, resultStatus, string.Empty, validateThisResult.Level);
+                request = new SetCheckedGameRequest(this, GetTrackId(), (int)SE, validateThisResult.Name, resultStatus, string.Empty, validateThisResult.Level);
             }
 
             Sf++;
 
             AppLog.a("sending setcheckedgame " + validResult);
 
-            State.GetState<StateNetworkTransfer>().AddCommand(rgscdc);
+            State.GetState<StateNetworkTransfer>().AddCommand(request);
             AddChild<StateNetworkTransfer>();
         }
 
@@ -203,8 +203,8 @@ namespace SkiRacing
 
         bool EnableAudioListener()
         {
-            AudioListener track = AppLog.A("Track", true);
-            if (track == null)
+            AudioListener listener = AppLog.A("Track", true);
+            if (listener == null)
             {
                 AppLog.A("EnableAudioListener: listener not found in Track.");
             }

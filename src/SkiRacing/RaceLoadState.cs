@@ -13,21 +13,21 @@ namespace SkiRacing
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			RaceGameState lT = State.GetState<RaceGameState>();
-			lT.StopRace();
-			lT.SetReplayMode(false);
+			RaceGameState race = State.GetState<RaceGameState>();
+			race.StopRace();
+			race.SetReplayMode(false);
 			ContinueRace();
 		}
 
 		private void ContinueRace()
 		{
-			RaceGameState lT = State.GetState<RaceGameState>();
-			if ((int)((IRaceContext)lT).GetRaceType() != 0 && !((IRaceContext)lT).HasRetries())
+			RaceGameState race = State.GetState<RaceGameState>();
+			if ((int)((IRaceContext)race).GetRaceType() != 0 && !((IRaceContext)race).HasRetries())
 			{
 				ChangeState<RaceCommandState>();
 				return;
 			}
-			lT.StartRace();
+			race.StartRace();
 			ChangeState<RacePlayState>();
 		}
 	}

@@ -25,30 +25,30 @@ namespace SkiRacing
             {
                 RaceGameState raceState = State.GetState<RaceGameState>();
                 RaceFinishedState finishedState = State.GetState<RaceFinishedState>();
-                GetRankingCommand command = transfer.GetCommand<GetRankingCommand>();
-                if (command != null)
+                GetRankingCommand rankingCommand = transfer.GetCommand<GetRankingCommand>();
+                if (rankingCommand != null)
                 {
-                    finishedState.NationalRankings = command.TopEntries;
-                    finishedState.InternationalRankings = command.ExtraEntries;
+                    finishedState.NationalRankings = rankingCommand.TopEntries;
+                    finishedState.InternationalRankings = rankingCommand.ExtraEntries;
                 }
-                GetGhostCommand command2 = transfer.GetCommand<GetGhostCommand>();
-                if (command2 != null)
+                GetGhostCommand ghostCommand = transfer.GetCommand<GetGhostCommand>();
+                if (ghostCommand != null)
                 {
-                    raceState.AddGhost(command2.Owner);
-                    raceState.RankingEntries = command2.Ghosts;
+                    raceState.AddGhost(ghostCommand.Owner);
+                    raceState.RankingEntries = ghostCommand.Ghosts;
                 }
-                NewGameRequest command3 = transfer.GetCommand<NewGameRequest>();
-                if (command3 != null)
+                NewGameRequest newGame = transfer.GetCommand<NewGameRequest>();
+                if (newGame != null)
                 {
-                    raceState.SetGame(command3.GameId, command3.Duration);
+                    raceState.SetGame(newGame.GameId, newGame.Duration);
                 }
-                SendGameRequest command4 = transfer.GetCommand<SendGameRequest>();
-                if (command4 != null)
+                SendGameRequest sendGame = transfer.GetCommand<SendGameRequest>();
+                if (sendGame != null)
                 {
-                    finishedState.BonusCode = command4.ResultCode;
-                    finishedState.PendingMessages = command4.Warnings;
-                    finishedState.PendingMessage = command4.Note;
-                    finishedState.CompetitionIds = command4.ResultValues;
+                    finishedState.BonusCode = sendGame.ResultCode;
+                    finishedState.PendingMessages = sendGame.Warnings;
+                    finishedState.PendingMessage = sendGame.Note;
+                    finishedState.CompetitionIds = sendGame.ResultValues;
                     ChangeState(State.GetState<RaceFinishedState>());
                     return;
                 }
@@ -63,14 +63,14 @@ namespace SkiRacing
             SendGameRequest.GameData param;
             param = default(SendGameRequest.GameData);
             
-            RaceData startIntent = raceState.CurrentTrack().PlayerSkier.RaceResult;
-            if (startIntent.Credit == 0)
+            RaceData raceResult = raceState.CurrentTrack().PlayerSkier.RaceResult;
+            if (raceResult.Credit == 0)
             {
                 AppLog.Error("Credit in race data is 0", null);
             }
-            param.Credit = startIntent.Credit;
-            param.Data = startIntent.Serialize();
-            param.Time = startIntent.FinalTime;
+            param.Credit = raceResult.Credit;
+            param.Data = raceResult.Serialize();
+            param.Time = raceResult.FinalTime;
             State.GetState<StateNetworkTransfer>().AddCommand(new SendGameRequest(null, param));
             if (((IRaceContext)raceState).GetRaceType() == RaceType.QUALIFYING)
             {

@@ -47,7 +47,7 @@ namespace SkiRacing
 			ImageDeclined.Visible = !accepted;
 		}
 
-		private void OnAcceptClicked(Button bu)
+		private void OnAcceptClicked(Button sender)
 		{
 			ToggleAccepted();
 		}

@@ -37,9 +37,9 @@ namespace SkiRacing
 
         public void ApplyCollections()
         {
-            foreach (KeyValuePair<string, List<PhysicsObject>> bla in Collections)
+            foreach (KeyValuePair<string, List<PhysicsObject>> collection in Collections)
             {
-                foreach( PhysicsObject physic in bla.Value)
+                foreach( PhysicsObject physic in collection.Value)
                 {
                     m_PhysicsWorld.AddBody(physic);
                 }
@@ -71,19 +71,19 @@ namespace SkiRacing
 
                     foreach (GridData grid in entry.Value)
                     {
-                        MeshBodyBuilder es = new MeshBodyBuilder { VD = grid };
-                        PhysicsObject p = m_PhysicsWorld.CreateBody(es, true);
+                        MeshBodyBuilder builder = new MeshBodyBuilder { VD = grid };
+                        PhysicsObject body = m_PhysicsWorld.CreateBody(builder, true);
 
                         if (entry.Key == TRACK_COLL_NAME)
                         {
-                            p.SetContactInfo(LowPhysicMaterial);
+                            body.SetContactInfo(LowPhysicMaterial);
                         }
                         else if (entry.Key == OBSTACLE_COLL_NAME)
                         {
-                            p.SetContactInfo(TrackPhysicMaterial);
+                            body.SetContactInfo(TrackPhysicMaterial);
                         }
 
-                        physics.Add(p);
+                        physics.Add(body);
                     }
 
                     Collections.Add(entry.Key, physics);

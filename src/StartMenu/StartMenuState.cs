@@ -55,10 +55,10 @@ namespace StartMenu
 				this.cameraRig.transform.localPosition = Vector3.zero;
 				this.cameraRig.transform.localRotation = Quaternion.identity;
 				this.cameraRig.transform.localScale = Vector3.one;
-				SmoothFollowGame component = this.cameraRig.GetComponent<SmoothFollowGame>();
-				component.Pause = false;
-				component.SnapToTarget();
-				component.ApplySmoothedPose(0f);
+				SmoothFollowGame cameraFollow = this.cameraRig.GetComponent<SmoothFollowGame>();
+				cameraFollow.Pause = false;
+				cameraFollow.SnapToTarget();
+				cameraFollow.ApplySmoothedPose(0f);
 			}
 			this.cameraRig = null;
 			this.pendingAction = null;
@@ -118,8 +118,8 @@ namespace StartMenu
 					this.pendingAction = onComplete;
 					try
 					{
-						string text = string.Empty;
-						string text2 = string.Empty;
+						string appearance = string.Empty;
+						string controls = string.Empty;
 						if (options.GhostChanged)
 						{
 							StringBuilder stringBuilder = new StringBuilder();
@@ -128,10 +128,10 @@ namespace StartMenu
 								XmlSerializer xmlSerializer = new XmlSerializer(typeof(XmlDictionary));
 								xmlSerializer.Serialize(textWriter, State.GetState<ProfileController>().Config().Settings);
 							}
-							text = stringBuilder.ToString();
-							if (!string.IsNullOrEmpty(text))
+							appearance = stringBuilder.ToString();
+							if (!string.IsNullOrEmpty(appearance))
 							{
-								State.GetState<StateNetworkTransfer>().AddCommand(new SetPropertyRequest(Property.APPEARANCE, text));
+								State.GetState<StateNetworkTransfer>().AddCommand(new SetPropertyRequest(Property.APPEARANCE, appearance));
 							}
 						}
 						if (options.ControlsChanged)
@@ -142,14 +142,14 @@ namespace StartMenu
 								XmlSerializer xmlSerializer2 = new XmlSerializer(typeof(XmlDictionary));
 								xmlSerializer2.Serialize(textWriter2, State.GetState<ProfileController>().Config().Controls);
 							}
-							text2 = stringBuilder2.ToString();
-							if (!string.IsNullOrEmpty(text2))
+							controls = stringBuilder2.ToString();
+							if (!string.IsNullOrEmpty(controls))
 							{
-								State.GetState<StateNetworkTransfer>().AddCommand(new SetPropertyRequest(Property.CONTROLS, text2));
+								State.GetState<StateNetworkTransfer>().AddCommand(new SetPropertyRequest(Property.CONTROLS, controls));
 							}
 						}
 						options.ControlsChanged = (options.GhostChanged = false);
-						if (!string.IsNullOrEmpty(text2) || !string.IsNullOrEmpty(text))
+						if (!string.IsNullOrEmpty(controls) || !string.IsNullOrEmpty(appearance))
 						{
 							State.GetState<StateNetworkTransfer>().IsWaitingForReconnect = true;
 							this.AddChild<StateNetworkTransfer>();
