@@ -91,7 +91,7 @@ namespace SkiRacing
         public List<TrackCurveDefaults> Events = new List<TrackCurveDefaults>();
         public StateBuffer InterpolationState = new StateBuffer(true);
         protected PositionSample DriftDirection = PositionSample.oM;
-        protected PositionSample GravityVector = new PositionSample(0f, -9.81f, 0f);
+        protected PositionSample GravityVector = new PositionSample(0f, -Gravity, 0f);
         protected PositionSample SurfaceNormal = new PositionSample(0f, 1f, 0f);
         protected PositionSample SurfacePoint = PositionSample.oM;
         protected PositionSample AirbornePoint = PositionSample.oM;
@@ -121,79 +121,66 @@ namespace SkiRacing
 
 		#region Methods
 
-        [System.Runtime.CompilerServices.SpecialName]
         public bool IsStopped()
         {
             return mIsStopped;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         protected void SetStopped(bool value)
         {
             mIsStopped = value;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public bool IsAirborne()
         {
             return mIsAirborne;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         protected void SetAirborne(bool value)
         {
             mIsAirborne = value;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public float GetDistance()
         {
             return mDistance;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         protected void SetDistance(float value)
         {
             mDistance = value;
         }
 
-	    [System.Runtime.CompilerServices.SpecialName]
 	    public PositionSample GetPosition()
 		{
 			return Position;
 		}
 
-	    [System.Runtime.CompilerServices.SpecialName]
 	    public PositionSample GetPreviousPosition()
 		{
 			return PreviousPosition;
 		}
 
-	    [System.Runtime.CompilerServices.SpecialName]
 	    public float GetSpeed()
 	    {
 	        return mSpeed;
 	    }
 
-	    [System.Runtime.CompilerServices.SpecialName]
 	    protected void SetSpeed(float value)
 	    {
 	        mSpeed = value;
 	    }
 
-	    [System.Runtime.CompilerServices.SpecialName]
 	    public float GetTrackPosition()
 	    {
 	        return mTrackPosition;
 	    }
 
-	    [System.Runtime.CompilerServices.SpecialName]
 	    protected void SetTrackPosition(float value)
 	    {
 	        mTrackPosition = value;
 	    }
 
-        [System.Runtime.CompilerServices.SpecialName]
         protected bool IsCrashing()
         {
             return CrashTimer > 0.0f;
@@ -624,7 +611,7 @@ namespace SkiRacing
             RaceResult.FinalTime = 0;
 
             RaceResult.SetTopJump(0);
-            ((RaceData)RaceResult).SetTopSpeed(0);
+            RaceResult.SetTopSpeed(0);
         }
 
         private void SetRaceFinished()
@@ -717,7 +704,7 @@ namespace SkiRacing
             if (Status == SkierStatus.STARTANIMATION)
             {
                 // skier controllable - start animation is over
-                SetSpeed(5f);
+                SetSpeed(AnimationStartSpeed);
                 Status = SkierStatus.STARTING;
             }
             else if (Status == SkierStatus.STARTING && PhysicsWorld.GetElapsedTime() > 3f)
@@ -805,9 +792,9 @@ namespace SkiRacing
             }
 
             int speed = (int)(GetSpeed() * 1000f);
-            if (speed > ((RaceData)RaceResult).GetTopSpeed())
+            if (speed > RaceResult.GetTopSpeed())
             {
-                ((RaceData)RaceResult).SetTopSpeed(speed);
+                RaceResult.SetTopSpeed(speed);
             }
 
             if (IsAirborne())
