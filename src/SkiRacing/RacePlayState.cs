@@ -41,7 +41,7 @@ namespace SkiRacing
         public override void OnChildClosed(ControlNode child)
         {
             base.OnChildClosed(child);
-            if ((object)child is RacePauseMenu || (object)child is TrainingHintState)
+            if (child is RacePauseMenu || child is TrainingHintState)
             { // resume the race
                 SetRunning(true);
                 State.GetState<AppState>().MenuActive = false;
@@ -81,8 +81,7 @@ namespace SkiRacing
             base.OnEnable2();
 
             SetRunning(true);
-            ConsoleState gui = (ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceRacing");
-            base.SetGui(gui);
+            base.SetGui((ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceRacing"));
 
             RaceSession = State.GetState<RaceGameState>();
             if (RaceSession.GetTouchPad() != null && RaceSession.GetTouchPad().IsVisible() && RaceSession.GetTouchPad().UsesTilt())
@@ -96,9 +95,9 @@ namespace SkiRacing
             CheckpointMessageTimer = 0f;
             FlagMessageTimer = 0f;
             lastDistance = -1;
-            CountdownTimer = 3.0f;
+            CountdownTimer = CountdownSeconds;
 
-            timeoutUTC = ((IRaceContext)RaceSession).EndOfLifeTimestamp();
+            timeoutUTC = RaceSession.EndOfLifeTimestamp();
             float now = AppLog.GetTime();
             if (timeoutUTC > now + RaceSession.RemainingTimeout())
             { // in the case the timeout is bigger than our remaining time of play (ok case, but better have it here)
@@ -106,11 +105,11 @@ namespace SkiRacing
             }
 
             /* set ghost for training if needed */
-            XmlGameUserConfig user = (XmlGameUserConfig)(object)State.GetState<UserConfigState>().Config();
-            if ((int)((IRaceContext)RaceSession).GetRaceType() == 0 && RaceSession.IsLocalGame() == false)
+            XmlGameUserConfig user = (XmlGameUserConfig)State.GetState<UserConfigState>().Config();
+            if (RaceSession.GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING && RaceSession.IsLocalGame() == false)
             { // cleanup old data
-                RaceSession.AddGhost((string)null);
-                var ghosts = from pair in user.TrainingGhosts where (pair.Track == ((IRaceContext)RaceSession).GetTrack() && pair.Weather == ((IRaceContext)RaceSession).GetWeather()) select pair.Data;
+                RaceSession.AddGhost(null);
+                var ghosts = from pair in user.TrainingGhosts where (pair.Track == RaceSession.GetTrack() && pair.Weather == RaceSession.GetWeather()) select pair.Data;
                 string ghost = ghosts.FirstOrDefault();
                 if (!String.IsNullOrEmpty(ghost))
                 {
@@ -204,7 +203,7 @@ namespace SkiRacing
         {
             int playerTime = 0;
             int ghostTime = 0;
-            if ((int)((IRaceContext)RaceSession).GetRaceType() == 0)
+            if (RaceSession.GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING)
             {
                 playerTime = PlayerSkier.RaceResult.FinalTime;
                 if (GhostRaceData != null)
@@ -243,7 +242,7 @@ namespace SkiRacing
         protected virtual void GoToResults()
         {
             State.GetState<RaceFinishedState>().PreviousResult = GhostRaceData;
-            if ((int)((IRaceContext)RaceSession).GetRaceType() != 0 && RaceSession.IsLocalGame() == false)
+            if (RaceSession.GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING && RaceSession.IsLocalGame() == false)
             {
                 ChangeState<RaceSetupState>();
                 return;
@@ -254,7 +253,7 @@ namespace SkiRacing
         protected virtual void OpenPauseMenu()
         {
             SetRunning(false);
-            if (FindChild((ControlNode node) => (object)node is TrainingHintState) != null)
+            if (FindChild((ControlNode node) => node is TrainingHintState) != null)
             { // hide control hint
                 CloseChild(State.GetState<TrainingHintState>());
             }
@@ -275,9 +274,9 @@ namespace SkiRacing
             }
             IRaceResult raceResult = PlayerSkier.RaceResult;
             int trackID = RaceSession.TrackId;
-            int tournamentID = ((IRaceContext)RaceSession).GetTournamentId();
-            int weatherID = (int)((IRaceContext)RaceSession).GetWeather();
-            Magic.Game.Common.User.RaceType type = ((IRaceContext)RaceSession).GetRaceType();
+            int tournamentID = RaceSession.GetTournamentId();
+            int weatherID = (int)RaceSession.GetWeather();
+            Magic.Game.Common.User.RaceType type = RaceSession.GetRaceType();
             float runTime = RaceSession.CurrentTrack().PhysicsWorld.GetTime();
             int result = raceResult.FinalTime <= 0 ? (int)(runTime * 1000.0f) : raceResult.FinalTime; // time in miliseconds 
             int distance = raceResult.Distance;
@@ -285,7 +284,7 @@ namespace SkiRacing
             int hasGhost = GhostRaceData == null ? 0 : 1;
             int isDisqualified = 0;
             int penalties = raceResult.Penalties;
-            int topSpeed = ((RaceData)raceResult).GetTopSpeed();
+            int topSpeed = raceResult.GetTopSpeed();
             int topJump = raceResult.GetTopJump();
             State.GetState<AdTextureCache>().GetServices().Analytics().TrackRace(trackID,
                                             tournamentID,
@@ -335,7 +334,7 @@ namespace SkiRacing
                 if (GhostRaceData != null && ev.Checkpoint < GhostRaceData.CheckpointTimes.Count)
                 {
                     GUIText ghostText = RaceSession.Controls.GhostText;
-                    if ((bool)ghostText)
+                    if (ghostText)
                     {
                         ghostText.text = string.Empty;
                         int ghostTime = GhostRaceData.CheckpointTimes[ev.Checkpoint];
@@ -350,13 +349,13 @@ namespace SkiRacing
         /* Handle a collision event */
         protected void HandleCrash()
         { // received collision event
-            XmlGameUserConfig user = (XmlGameUserConfig)(object)State.GetState<UserConfigState>().Config();
+            XmlGameUserConfig user = (XmlGameUserConfig)State.GetState<UserConfigState>().Config();
             if (user.Vibration)
             {
                 EditorAssets.Vibrate();
             }
-            bool isQualifying = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING;
-            bool isTournament = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
+            bool isQualifying = RaceSession.GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING;
+            bool isTournament = RaceSession.GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
             if ((isQualifying || isTournament) && (GetParent() as State) != null)
             { // in online games we disqualifiy on crash
                 Disqualify(RaceDisqualifiedState.DisqualifiedReason.REASON_CRASH);
@@ -373,8 +372,8 @@ namespace SkiRacing
         /* Handle a flag missed event */
         protected void HandleFlagMissed(FlagMissedEvent ev)
         { // received flag missed event
-            bool isQualifying = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING;
-            bool isTournament = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
+            bool isQualifying = RaceSession.GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING;
+            bool isTournament = RaceSession.GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
             if ((isQualifying || isTournament) && (GetParent() as State) != null)
             { // in online games we disqualifiy on a missed flag
                 Disqualify(RaceDisqualifiedState.DisqualifiedReason.REASON_FLAGMISSED);
@@ -429,10 +428,10 @@ namespace SkiRacing
         { // user touched, start the race
             if (RaceSession.IsLocalGame() == false)
             {
-                XmlGameUserConfig user = (XmlGameUserConfig)(object)State.GetState<UserConfigState>().Config();
+                XmlGameUserConfig user = (XmlGameUserConfig)State.GetState<UserConfigState>().Config();
                 user.ShowControlHint = false;
             }
-            if (FindChild((ControlNode node) => (object)node is TrainingHintState) != null)
+            if (FindChild((ControlNode node) => node is TrainingHintState) != null)
             { // hide control hint
                 CloseChild(State.GetState<TrainingHintState>());
             }
@@ -478,7 +477,7 @@ namespace SkiRacing
 
         private void UpdateFinishCountDown()
         { // check if we reached our timeout
-            if ((int)((IRaceContext)RaceSession).GetRaceType() == 0 || RaceSession.IsLocalGame())
+            if (RaceSession.GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING || RaceSession.IsLocalGame())
             {
                 return;
             }
@@ -486,7 +485,7 @@ namespace SkiRacing
             if (remaining < 0f)
             { // the time limit is over
                 State state = GetParent() as State;
-                if ((UnityEngine.Object)state != null)
+                if (state != null)
                 {
                     State.GetState<RaceDisqualifiedState>().Reason = RaceDisqualifiedState.DisqualifiedReason.REASON_TIMEOUT;
                     ChangeState<RaceDisqualifiedState>();
@@ -498,7 +497,7 @@ namespace SkiRacing
                 int minutes = (int)remaining / 60;
                 int seconds = (int)(remaining - minutes * 60);
                 GUIText timeLeft = RaceSession.Controls.OnlineTimeText;
-                if ((bool)timeLeft)
+                if (timeLeft)
                 {
                     timeLeft.text = minutes + ":" + seconds.ToString("00");
                 }
