@@ -22,7 +22,7 @@ namespace SkiRacing
 		private void ContinueRace()
 		{
 			RaceGameState race = State.GetState<RaceGameState>();
-			if ((int)((IRaceContext)race).GetRaceType() != 0 && !((IRaceContext)race).HasRetries())
+			if (race.GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING && !race.HasRetries())
 			{
 				ChangeState<RaceCommandState>();
 				return;

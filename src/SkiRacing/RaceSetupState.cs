@@ -72,22 +72,22 @@ namespace SkiRacing
             param.Data = raceResult.Serialize();
             param.Time = raceResult.FinalTime;
             State.GetState<StateNetworkTransfer>().AddCommand(new SendGameRequest(null, param));
-            if (((IRaceContext)raceState).GetRaceType() == RaceType.QUALIFYING)
+            if (raceState.GetRaceType() == RaceType.QUALIFYING)
             {
-                State.GetState<StateNetworkTransfer>().AddCommand(new GetRankingCommand((State)null, raceState.TrackId, (int)((IRaceContext)raceState).GetWeather(), 9));
-                State.GetState<StateNetworkTransfer>().AddCommand(new NewGameRequest((State)null, raceState.TrackId, (int)((IRaceContext)raceState).GetWeather()));
-                State.GetState<StateNetworkTransfer>().AddCommand(new GetGhostCommand((State)null, raceState.GhostMode, raceState.GhostParam, raceState.TrackId, (int)((IRaceContext)raceState).GetWeather()));
+                State.GetState<StateNetworkTransfer>().AddCommand(new GetRankingCommand(null, raceState.TrackId, (int)raceState.GetWeather(), 9));
+                State.GetState<StateNetworkTransfer>().AddCommand(new NewGameRequest(null, raceState.TrackId, (int)raceState.GetWeather()));
+                State.GetState<StateNetworkTransfer>().AddCommand(new GetGhostCommand(null, raceState.GhostMode, raceState.GhostParam, raceState.TrackId, (int)raceState.GetWeather()));
             }
-            else if (((IRaceContext)raceState).GetRaceType() == RaceType.TOURNAMENT || ((IRaceContext)raceState).GetRaceType() == RaceType.PRIVATETOURNAMENT)
+            else if (raceState.GetRaceType() == RaceType.TOURNAMENT || raceState.GetRaceType() == RaceType.PRIVATETOURNAMENT)
             {
-                bool isPrivateTournament = (((IRaceContext)raceState).GetRaceType() == RaceType.PRIVATETOURNAMENT);
-                State.GetState<StateNetworkTransfer>().AddCommand(new GetRankingCommand((State)null, ((IRaceContext)raceState).GetTournamentId(), 9));
-                State.GetState<StateNetworkTransfer>().AddCommand(new NewGameRequest((State)null, ((IRaceContext)raceState).GetTournamentId(), isPrivateTournament));
-                State.GetState<StateNetworkTransfer>().AddCommand(new GetGhostCommand((State)null, raceState.GhostMode, raceState.GhostParam, ((IRaceContext)raceState).GetTournamentId(), isPrivateTournament));
+                bool isPrivateTournament = (raceState.GetRaceType() == RaceType.PRIVATETOURNAMENT);
+                State.GetState<StateNetworkTransfer>().AddCommand(new GetRankingCommand(null, raceState.GetTournamentId(), 9));
+                State.GetState<StateNetworkTransfer>().AddCommand(new NewGameRequest(null, raceState.GetTournamentId(), isPrivateTournament));
+                State.GetState<StateNetworkTransfer>().AddCommand(new GetGhostCommand(null, raceState.GhostMode, raceState.GhostParam, raceState.GetTournamentId(), isPrivateTournament));
             }
             AddChild<StateNetworkTransfer>();
             raceState.SetGame(0, 0f);
-            raceState.AddGhost((string)null);
+            raceState.AddGhost(null);
         }
     }
 }

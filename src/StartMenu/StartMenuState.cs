@@ -32,14 +32,14 @@ namespace StartMenu
         public override void OnChildClosed(ControlNode child)
 		{
 			StateNetworkTransfer transfer = child as StateNetworkTransfer;
-			if ((UnityEngine.Object)transfer != (UnityEngine.Object)null && transfer.GetCommand<SetPropertyRequest>() != null && (object)pendingAction != null)
+			if (transfer != null && transfer.GetCommand<SetPropertyRequest>() != null && pendingAction != null)
 			{
 				pendingAction();
 				pendingAction = null;
 			}
 			if (child is RaceOptionsState)
 			{
-				((TextControl)ButtonSettings).SetText(Localization.Get(ButtonSettings.GetTextKey()));
+				ButtonSettings.SetText(Localization.Get(ButtonSettings.GetTextKey()));
 			}
 			base.OnChildClosed(child);
 		}
@@ -48,7 +48,7 @@ namespace StartMenu
 		{
 			base.OnDisable2();
 			this.SkipIntro = false;
-			if ((UnityEngine.Object)this.startMenuCam != (UnityEngine.Object)null)
+			if (this.startMenuCam != null)
 			{
 				this.startMenuCam.animation.Stop();
 				this.cameraRig.transform.parent = this.cameraParent;
@@ -70,7 +70,7 @@ namespace StartMenu
 		{
 			base.OnEnable2();
 			LoadingState loadingState = State.GetState<LoadingState>();
-            if (((ControlNode)loadingState).IsOpen())
+            if (loadingState.IsOpen())
 			{
 				State.GetState<RaceGameState>().QueueTask("InitScene", new AdTextureBinding(this.InitScene));
 			}
@@ -88,20 +88,20 @@ namespace StartMenu
 
 		private void LeaveMenu()
 		{
-			((ControlNode)this).CloseChildren();
+			CloseChildren();
 			this.SaveSettings(new Action(this.ShowMainMenu));
 		}
 
 		private void ToggleSettings()
 		{
 			RaceOptionsState options = State.GetState<RaceOptionsState>();
-			if (((ControlNode)options).IsOpen())
+			if (options.IsOpen())
 			{
 				this.CloseChild(options);
 			}
 			else
 			{
-				((TextControl)ButtonSettings).SetText(Localization.Get("ButtonClose"));
+				ButtonSettings.SetText(Localization.Get("ButtonClose"));
 				AddChild(options);
 			}
 		}
@@ -167,7 +167,7 @@ namespace StartMenu
 
 		private void ShowMainMenu()
 		{
-			if (!((ControlNode)State.GetState<LoadingState>()).IsOpen())
+			if (!State.GetState<LoadingState>().IsOpen())
 			{
 				State.GetState<ChildHostState>().EnsureChildOpen();
 			}
@@ -176,9 +176,9 @@ namespace StartMenu
 		private void BeginRace()
 		{
 			RaceGameState raceState = State.GetState<RaceGameState>();
-			((ControlNode)this).CloseChildren();
+			CloseChildren();
 			/* Start button in a competition? */
-			if ((int)((IRaceContext)raceState).GetRaceType() != 0 && (!((IRaceContext)raceState).HasRetries() || this.SkipIntro == true))
+			if (raceState.GetRaceType() != RaceType.TRAINING && (!raceState.HasRetries() || this.SkipIntro == true))
 			{
 				this.SaveSettings(new Action(ChangeState<RaceCommandState>));
 			}
@@ -191,8 +191,7 @@ namespace StartMenu
 
 		private bool InitScene()
 		{
-			ConsoleState gui = (ConsoleState)GuiReader.LoadGui("StateGameRaceStartMenu");
-			base.SetGui(gui);
+			base.SetGui((ConsoleState)GuiReader.LoadGui("StateGameRaceStartMenu"));
 			
 			this.ButtonMenu.OnClick = new Action<Button>(this.OnMenuClicked);
 			this.ButtonSettings.OnClick = new Action<Button>(this.OnSettingsClicked);
