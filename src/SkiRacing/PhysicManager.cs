@@ -124,8 +124,8 @@ namespace SkiRacing
         public void CreateSkier(IRaceResult result, bool ghost)
         {
             RaceGameState raceState = State.GetState<RaceGameState>();
-            string trackName = ((IRaceContext)raceState).GetTrackName();
-            Weather weather = ((IRaceContext)raceState).GetWeather();
+            string trackName = raceState.GetTrackName();
+            Weather weather = raceState.GetWeather();
             if (String.IsNullOrEmpty(trackName))
             {
                 DebugDataState debugState = State.GetState<DebugDataState>();

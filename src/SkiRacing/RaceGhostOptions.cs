@@ -54,9 +54,9 @@ namespace SkiRacing
                 if (CanvasOnline.Visible)
                 {
                     userConfig.GhostMode = ghostMode.ToString();
-                    userConfig.GhostParam = ((TextInput.Visible == false) ? (string.Empty) : (((TextControl)TextInput).Caption));
+                    userConfig.GhostParam = ((TextInput.Visible == false) ? (string.Empty) : (TextInput.Caption));
                     raceState.GhostMode = ghostMode;
-                    raceState.GhostParam = ((TextInput.Visible == false) ? (string.Empty) : (((TextControl)TextInput).Caption));
+                    raceState.GhostParam = ((TextInput.Visible == false) ? (string.Empty) : (TextInput.Caption));
                 }
                 raceState.ShowGhost = showGhost;
                 State.GetState<UserConfigState>().Save();
@@ -74,13 +74,13 @@ namespace SkiRacing
             ButtonGhostType.Clicked = OnGhostTypePressed;
             ButtonReplayOwnGhost.Clicked = ButtonReplay.Clicked = OnReplayPressed;
             ButtonDelete.Clicked = OnDeletePressed;
-            ButtonReplayOwnGhost.Visible = ButtonDelete.Visible = (((IRaceContext)raceState).GetRaceType() == RaceType.TRAINING);
-            CanvasTraining.Visible = (((IRaceContext)raceState).GetRaceType() == RaceType.TRAINING);
+            ButtonReplayOwnGhost.Visible = ButtonDelete.Visible = (raceState.GetRaceType() == RaceType.TRAINING);
+            CanvasTraining.Visible = (raceState.GetRaceType() == RaceType.TRAINING);
             CanvasOnline.Visible = (CanvasTraining.Visible == false);
             XmlGameUserConfig userConfig = ((XmlGameUserConfig)State.GetState<UserConfigState>().Config());
             showGhost = userConfig.ShowGhost;
             UpdateShowGhostLabel();
-            if ((((IRaceContext)raceState).GetRaceType() != RaceType.TRAINING))
+            if ((raceState.GetRaceType() != RaceType.TRAINING))
             {
                 if ((raceState.GhostMode != GetGhostCommand.GhostModes._invalid))
                 {
@@ -124,16 +124,16 @@ namespace SkiRacing
         public override void OnUpdate2()
         {
             base.OnUpdate2();
-            if ((lastInput != ((TextControl)TextInput).Caption))
+            if ((lastInput != TextInput.Caption))
             {
-                lastInput = ((TextControl)TextInput).Caption;
+                lastInput = TextInput.Caption;
                 ButtonReplay.SetEnabled(((TextInput.Visible == false) || (IsInputValid() == true)));
             }
         }
 
         void CycleGhostMode()
         {
-            const int modeCount = 6;
+            const int modeCount = (int)GetGhostCommand.GhostModes.QUANTITY;
             switch (((int)ghostMode + 1))
             {
                 case 0: ghostMode = ((GetGhostCommand.GhostModes)(modeCount - 1)); break;
@@ -150,7 +150,7 @@ namespace SkiRacing
 
         void DeleteOwnGhost()
         {
-            if ((((IRaceContext)raceState).GetRaceType() == RaceType.TRAINING))
+            if ((raceState.GetRaceType() == RaceType.TRAINING))
             {
                 List<XmlGameUserConfig.GhostDataPair> trainingGhosts = ((XmlGameUserConfig)State.GetState<UserConfigState>().Config()).TrainingGhosts;
                 XmlGameUserConfig.GhostDataPair ownGhost = trainingGhosts.FirstOrDefault(MatchesCurrentRaceForDelete);
@@ -170,7 +170,7 @@ namespace SkiRacing
         {
             if ((aPressedButton == ButtonReplay))
             {
-                State.GetState<StateNetworkTransfer>().AddCommand(new GetGhostCommand((State)null, ghostMode, ((TextControl)TextInput).Caption, raceState.TrackId, (int)((IRaceContext)raceState).GetWeather()));
+                State.GetState<StateNetworkTransfer>().AddCommand(new GetGhostCommand(null, ghostMode, TextInput.Caption, raceState.TrackId, (int)raceState.GetWeather()));
                 AddChild<StateNetworkTransfer>();
 
                 return;
@@ -204,13 +204,13 @@ namespace SkiRacing
             }
 
             raceEntry.IsReplay = true;
-            ((ControlNode)raceState).CloseChildren();
-            raceState.AddChild((ControlNode)raceEntry);
+            raceState.CloseChildren();
+            raceState.AddChild(raceEntry);
         }
 
         bool IsInputValid()
         {
-            return TextInput.IsValid() && ((ghostMode != GetGhostCommand.GhostModes.TIME) || (Regex.IsMatch(((TextControl)TextInput).Caption, "^\\d{0,2}:\\d{0,2}\\.\\d{0,1}$")));
+            return TextInput.IsValid() && ((ghostMode != GetGhostCommand.GhostModes.TIME) || (Regex.IsMatch(TextInput.Caption, "^\\d{0,2}:\\d{0,2}\\.\\d{0,1}$")));
         }
 
         void UpdateShowGhostLabel()
@@ -233,7 +233,7 @@ namespace SkiRacing
         }
         bool MatchesCurrentRace(XmlGameUserConfig.GhostDataPair p)
         {
-            return ((p.Track == ((IRaceContext)raceState).GetTrack()) && (p.Weather == ((IRaceContext)raceState).GetWeather()));
+            return ((p.Track == raceState.GetTrack()) && (p.Weather == raceState.GetWeather()));
         }
         private static string GetGhostData(XmlGameUserConfig.GhostDataPair p)
         {
@@ -241,11 +241,11 @@ namespace SkiRacing
         }
         bool MatchesCurrentRaceForDelete(XmlGameUserConfig.GhostDataPair p)
         {
-            return ((p.Track == ((IRaceContext)raceState).GetTrack()) && (p.Weather == ((IRaceContext)raceState).GetWeather()));
+            return ((p.Track == raceState.GetTrack()) && (p.Weather == raceState.GetWeather()));
         }
         bool MatchesCurrentRaceForReplay(XmlGameUserConfig.GhostDataPair p)
         {
-            return ((p.Track == ((IRaceContext)raceState).GetTrack()) && (p.Weather == ((IRaceContext)raceState).GetWeather()));
+            return ((p.Track == raceState.GetTrack()) && (p.Weather == raceState.GetWeather()));
         }
         private static string GetReplayGhostData(XmlGameUserConfig.GhostDataPair p)
         {

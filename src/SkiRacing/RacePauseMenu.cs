@@ -40,9 +40,9 @@ namespace SkiRacing
             raceState.SetPaused(true);
             raceState.Controls.SaveVisibility();
             raceState.Controls.HideHud();
-            raceState.Controls.ResumePanel.SetActiveRecursively(((bool)(true)));
+            raceState.Controls.ResumePanel.SetActiveRecursively(true);
             ApplyGui(GuiReader.LoadGui("StateGameRacePaused"));
-            CanvasResume.Visible = ((bool)(false));
+            CanvasResume.Visible = false;
             ButtonRestart.Clicked = OnRestartPressed;
             ButtonStartMenu.Clicked = OnStartMenuPressed;
             ButtonReplay.Clicked = OnReplayPressed;
@@ -53,7 +53,7 @@ namespace SkiRacing
         {
             aDisallowExit = true;
             SetResuming((isResuming == false));
-            State.GetState<RaceGameState>().Controls.ResumePanel.SetActiveRecursively(((bool)(isResuming == false)));
+            State.GetState<RaceGameState>().Controls.ResumePanel.SetActiveRecursively(isResuming == false);
         }
 
         public override void OnUpdate2()
@@ -61,7 +61,7 @@ namespace SkiRacing
             base.OnUpdate2();
             if (Input.GetMouseButtonUp(0))
             {
-                mouseReleased = ((bool)(true));
+                mouseReleased = true;
             }
         
             if ((mouseReleased && (isResuming == false) && Input.GetMouseButtonDown(0) && resumeArea.Contains(Input.mousePosition)))
@@ -134,7 +134,7 @@ namespace SkiRacing
         void ShowCountdown(int tick)
         {
             LabelResumeCountdown.SetText(((ResumeSeconds - tick).ToString()));
-            CanvasResume.Visible = ((bool)(true));
+            CanvasResume.Visible = true;
         }
 
 

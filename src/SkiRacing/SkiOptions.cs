@@ -18,7 +18,7 @@ namespace SkiRacing
         public override void OnDisable2()
         {
             RaceGameState raceState = State.GetState<RaceGameState>();
-            if ((currentSettings.MatchesKey(((IRaceContext)raceState).GetTrack(), ((IRaceContext)raceState).GetWeather()) == false))
+            if ((currentSettings.MatchesKey(raceState.GetTrack(), raceState.GetWeather()) == false))
             {
                 currentSettings.ApplyBeginner();
             }
@@ -81,9 +81,9 @@ namespace SkiRacing
             int value = ((int)SliderSki.Value);
             int inverse = (100 - value);
 
-            currentSettings.Speed = ((int)(inverse));
+            currentSettings.Speed = inverse;
             currentSettings.Jumps = 0;
-            currentSettings.Turns = ((int)(value));
+            currentSettings.Turns = value;
 
             UpdateLabels();
         }
