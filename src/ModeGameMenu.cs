@@ -137,14 +137,13 @@ public class ModeGameMenu : ModeMenu
 			}
 			UnityEngine.Color dressColor = AppLog.HsvToColor(value, 1f, 1f);
 			UnityEngine.Color shadeColor = AppLog.HsvToColor(value, 1f, 0.25f);
-			DressCustomizer[] array = mCustomizerNodes;
-			foreach (DressCustomizer dressCustomizer in array)
+			foreach (DressCustomizer dressCustomizer in mCustomizerNodes)
 			{
 				dressCustomizer.Color0 = dressColor;
 				dressCustomizer.Color1 = shadeColor;
 			}
 		}
-		if (((ControlNode)State.GetState<DressColorState>()).IsActive())
+		if (State.GetState<DressColorState>().IsActive())
 		{
 			State.GetState<DressColorState>().SetDressColor(value);
 		}
@@ -206,8 +205,7 @@ public class ModeGameMenu : ModeMenu
 		{
 			return;
 		}
-		MaterialSwitcher[] array = switchers;
-		foreach (MaterialSwitcher materialSwitcher in array)
+		foreach (MaterialSwitcher materialSwitcher in switchers)
 		{
 			XmlGameEdition xmlGameEdition = (XmlGameEdition)State.GetState<EditionSettings>().Edition;
 			if (xmlGameEdition.DressCustomization && materialSwitcher.Materials.Length > 3)

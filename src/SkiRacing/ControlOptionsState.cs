@@ -32,10 +32,10 @@ namespace SkiRacing
 
 		public override void OnDisable2()
 		{
-			this.controls["AutoThrottle"] = this.autoAccel.ToString();
-			this.controls["TiltSteering"] = this.tiltSteering.ToString();
-			this.controls["TiltCamera"] = this.camTilt.ToString();
-			this.controls["TiltSensitivity"] = this.sensitivity.ToString();
+			this.controls[VehicleInput.AutoThrottleKey] = this.autoAccel.ToString();
+			this.controls[VehicleInput.TiltSteeringKey] = this.tiltSteering.ToString();
+			this.controls[VehicleInput.TiltCameraKey] = this.camTilt.ToString();
+			this.controls[VehicleInput.TiltSensitivityKey] = this.sensitivity.ToString();
 			State.GetState<global::SkiRacing.RaceOptionsState>().ControlsChanged |= (this.initialAutoAccel != this.autoAccel || this.initialTiltSteering != this.tiltSteering || this.initialCamTilt != this.camTilt || this.initialSensitivity != this.sensitivity);
 			if (State.GetState<RaceGameState>().GetInput() != null)
 			{

@@ -163,7 +163,7 @@ namespace SkiRacing
 			}
 			if (!initial)
 			{
-				toggleProgress = Mathf.Clamp01(toggleProgress + Time.deltaTime / ToggleDuration * (float)((!toggleDirection.Value) ? (-1) : 1));
+				toggleProgress = Mathf.Clamp01(toggleProgress + Time.deltaTime / ToggleDuration * ((!toggleDirection.Value) ? (-1) : 1));
 			}
 			if (toggleDirection.HasValue && (toggleProgress == 0f || toggleProgress == 1f))
 			{

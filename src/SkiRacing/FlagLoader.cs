@@ -88,11 +88,9 @@ namespace SkiRacing
                 PositionSample translation = new PositionSample(mf.sharedMesh.bounds.center);
                 translation = translation + pos;
 				
-                PositionSample v = translation;
-				
-				AppLog.a(LogCat.PHYSICS, mf.name + " get spline pos at " + v);
+				AppLog.a(LogCat.PHYSICS, mf.name + " get spline pos at " + translation);
 
-                float splinePos = m_spline.LengthFromPosition(v, false);
+                float splinePos = m_spline.LengthFromPosition(translation, false);
 
                 splinePositions.Add(splinePos);
 

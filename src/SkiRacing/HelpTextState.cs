@@ -19,8 +19,7 @@ namespace SkiRacing
 		{
 			base.OnEnable2();
 			string raw = Localization.Get(Text.GetLocalizationKey());
-			string[] separator = new string[1] { "<br/>" };
-			string[] lines = raw.Split(separator, StringSplitOptions.None);
+			string[] lines = raw.Split(new string[1] { "<br/>" }, StringSplitOptions.None);
 			string text = string.Empty;
 			for (int i = 0; i < lines.Length; i++)
 			{

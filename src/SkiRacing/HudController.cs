@@ -404,7 +404,7 @@ namespace SkiRacing
             backgroundTransform = TexturePadBackground.transform;
             thumbTransform = TexturePadThumb.transform;
 
-            m_padThumbSize = new Vector2((float)TexturePadThumb.texture.width / (float)Screen.width, (float)TexturePadThumb.texture.height / (float)Screen.height);
+            m_padThumbSize = new Vector2((float)TexturePadThumb.texture.width / Screen.width, (float)TexturePadThumb.texture.height / Screen.height);
         }
 
         private void SetTexture(Texture2D tex)

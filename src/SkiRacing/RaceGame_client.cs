@@ -145,8 +145,7 @@ namespace SkiRacing
 		        State.GetState<LoadingState>().ExitOnFinish = false;
 		    }
 		    //init the world
-	        AdTextureBinding done = new AdTextureBinding(EnableAudioListener);
-		    QueueTask("InitWorld", done);
+		    QueueTask("InitWorld", new AdTextureBinding(EnableAudioListener));
 	    }
 
         protected override void SendLogin()
@@ -164,7 +163,7 @@ namespace SkiRacing
             {
                 Time.timeScale = 99;
 				Skier.Update();
-				if(((PlayerController)Skier.PlayerSkier).HasFinished())
+				if(Skier.PlayerSkier.HasFinished())
 				{
 					SI = CheckerStep.SL;
 				} 

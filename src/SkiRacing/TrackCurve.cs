@@ -159,8 +159,7 @@ namespace SkiRacing
 
         public float Distance(Line2d point)
         {
-            float distance = Line2d.B(this.Normal, point) - this.Offset;
-            return distance;
+            return Line2d.B(this.Normal, point) - this.Offset;
         }
 
         public int Side(Line2d point)
@@ -256,7 +255,7 @@ namespace SkiRacing
         {
             int step = 100;
             int nearestIndex = -1;
-            float nearestDistance = 3.40282347E+38f;
+            float nearestDistance = float.MaxValue;
             int count = this.samples.Count;
             for (int i = 0; i < count; i += step)
             {
@@ -469,7 +468,7 @@ namespace SkiRacing
             }
             int count = this.samples.Count;
             int nearestIndex = -1;
-            float nearestDistance = 3.40282347E+38f;
+            float nearestDistance = float.MaxValue;
             for (int i = 0; i <= (int)span; i++)
             {
                 int rawIndex = (int)fromLength + i;

@@ -104,9 +104,7 @@ namespace SkiRacing
                 mesh.GridBoxSize = 4.0f;
                 mesh.Build();
 
-                GridData rawSphericalGridData = mesh.VD as GridData;
-
-                return rawSphericalGridData;
+                return mesh.VD as GridData;
             }
 
             return null;

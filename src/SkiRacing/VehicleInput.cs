@@ -43,7 +43,7 @@ namespace SkiRacing {
 		private int				accelFingerId		= -1;
 		
 		private float			tiltMultiplier		= 1f;
-		private float			sensitivity		= 0.5f;
+		private float			sensitivity		= DEFAULT_TILT_SENSITIVITY;
 		
 		private	float[]			steeringSamples		= new float[] { 0, 0, 0, 0, 0 };
 		private	float[]			throttleSamples		= new float[] { 0, 0, 0, 0, 0 };
@@ -127,7 +127,7 @@ namespace SkiRacing {
 			if( controls.TryGetValue( TiltSensitivityKey, out val ) )
 				this.SetSensitivity( float.Parse( val ) );
 			else
-				this.SetSensitivity( 0.5f );
+				this.SetSensitivity( DEFAULT_TILT_SENSITIVITY );
 			
 			Reset();
 		}
@@ -136,7 +136,7 @@ namespace SkiRacing {
 			if( keyEvents == null )
 				return;
 			
-			if( ( (Skier) raceState.CurrentTrack().PlayerSkier ).HasFinished() ) {
+			if( raceState.CurrentTrack().PlayerSkier.HasFinished() ) {
 				for( int i = 0; i < (int) Controls.QUANTITY; ++i )
 					currentValues[ i ] = 0;
 			} else {
