@@ -318,7 +318,7 @@ namespace SkiRacing
                     }
                 }
             }
-            float baseLength = (float)nearestIndex * this.sampleSpacing;
+            float baseLength = nearestIndex * this.sampleSpacing;
             PositionSample nearestPoint = (nearestIndex != count) ? this.samples[nearestIndex].Position : this.endPosition;
             PositionSample previousDirection;
             if (nearestIndex == 0)
@@ -406,7 +406,7 @@ namespace SkiRacing
             else
             {
                 laps = (int)fraction;
-                fraction -= (float)laps;
+                fraction -= laps;
                 if (fraction < 0f)
                 {
                     reversed = true;
@@ -440,18 +440,18 @@ namespace SkiRacing
             if (index == this.samples.Count - 1)
             {
                 float lastWeight = (fraction - this.samples[index].ArcLength) / (1f - this.samples[index].ArcLength);
-                segmentLength = (1f - lastWeight) * (float)index * this.sampleSpacing + lastWeight * this.length;
+                segmentLength = (1f - lastWeight) * index * this.sampleSpacing + lastWeight * this.length;
             }
             else
             {
                 float weight = (fraction - this.samples[index].ArcLength) / (this.samples[index + 1].ArcLength - this.samples[index].ArcLength);
-                segmentLength = ((1f - weight) * (float)index + weight * (float)(index + 1)) * this.sampleSpacing;
+                segmentLength = ((1f - weight) * index + weight * (index + 1)) * this.sampleSpacing;
             }
             if (reversed)
             {
                 segmentLength = this.length - segmentLength;
             }
-            float result = (float)laps * this.length + segmentLength;
+            float result = laps * this.length + segmentLength;
             if (result > this.length)
             {
                 AppLog.A(this.IsClosed, "result > mCurveLength on open spline");
@@ -491,7 +491,7 @@ namespace SkiRacing
                     nearestIndex = index;
                 }
             }
-            float baseLength = (float)nearestIndex * this.sampleSpacing;
+            float baseLength = nearestIndex * this.sampleSpacing;
             PositionSample nearestPoint = (nearestIndex != count) ? this.samples[nearestIndex].Position : this.endPosition;
             PositionSample previousDirection;
             if (nearestIndex == 0)
@@ -570,7 +570,7 @@ namespace SkiRacing
             }
             float scaled = curveLength / this.sampleSpacing;
             int index = (int)scaled;
-            float weight = scaled - (float)index;
+            float weight = scaled - index;
             if (index == this.samples.Count - 1)
             {
                 return (1f - weight) * this.samples[index].Position + weight * this.endPosition;
@@ -594,7 +594,7 @@ namespace SkiRacing
             int high = this.samples.Count - 1;
             while (high - low > 1)
             {
-                int middle = (int)((float)(low + high) / 2f);
+                int middle = (int)((low + high) / 2f);
                 CurveSample sample = this.samples[middle];
                 float arcLength = sample.ArcLength;
                 if (arcLength < fraction)
@@ -686,7 +686,7 @@ namespace SkiRacing
             {
                 return 1f;
             }
-            float weight = scaled - (float)index;
+            float weight = scaled - index;
             if (index >= this.samples.Count - 1)
             {
                 CurveSample last = this.samples[index];
@@ -696,11 +696,11 @@ namespace SkiRacing
             float result = sample.ArcLength * (1f - weight) + this.samples[index + 1].ArcLength * weight;
             if (reversed)
             {
-                result = -((float)laps + 1f - result);
+                result = -(laps + 1f - result);
             }
             else
             {
-                result += (float)laps;
+                result += laps;
             }
             return result;
         }
@@ -816,7 +816,7 @@ namespace SkiRacing
                 this.samples.Add(sample);
             }
             this.endPosition = this.SampleSpline(1f);
-            this.length = (float)(this.samples.Count - 1) * sampleSpacing + (this.endPosition - lastPosition).d();
+            this.length = (this.samples.Count - 1) * sampleSpacing + (this.endPosition - lastPosition).d();
         }
 
         [ProtoBuf.ProtoContract]
