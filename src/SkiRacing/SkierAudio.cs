@@ -5,7 +5,7 @@ namespace SkiRacing
     public class SkierAudio
     {
         private AudioSource _skiing;
-        private bool m_soundState;
+        private bool m_wasAirborne;
 
         private AudioSource m_soundLanding;
         private AudioSource m_soundCrash;
@@ -39,11 +39,11 @@ namespace SkiRacing
 
                 _skiing.volume = vel;
 
-                bool cs = m_skier.IsAirborne();
+                bool airborne = m_skier.IsAirborne();
 
-                if (m_soundState != cs)
+                if (m_wasAirborne != airborne)
                 {
-                    if (cs)
+                    if (airborne)
                     {
                         _skiing.Stop();
                     }
@@ -56,7 +56,7 @@ namespace SkiRacing
                 }
                 else
                 {
-                    bool skiingPlaying = !cs;
+                    bool skiingPlaying = !airborne;
                     if (skiingPlaying && !_skiing.isPlaying)
                     {
                         _skiing.time = Random.Range(0.0f, 1.0f);
@@ -64,7 +64,7 @@ namespace SkiRacing
                     }
                 }
 
-                m_soundState = cs;
+                m_wasAirborne = airborne;
             }
             else if (previousStatus != status)
             {

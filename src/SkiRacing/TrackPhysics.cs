@@ -22,8 +22,8 @@ namespace SkiRacing
         public const string TRACK_COLL_NAME = "trackColl";
         public const string TRACK_COLL_LOW_NAME = "trackColl_low";
 
-        protected ContactInfo TrackPhysicMaterial = new ContactInfo(1, 0.85f);
-        protected ContactInfo LowPhysicMaterial = new ContactInfo(0, 0.85f);
+        protected ContactInfo ObstacleMaterial = new ContactInfo(1, 0.85f);
+        protected ContactInfo TrackMaterial = new ContactInfo(0, 0.85f);
 
         public Dictionary<string, List<PhysicsObject>> Collections = new Dictionary<string,List<PhysicsObject>>();
 		private string m_map;
@@ -76,11 +76,11 @@ namespace SkiRacing
 
                         if (entry.Key == TRACK_COLL_NAME)
                         {
-                            body.SetContactInfo(LowPhysicMaterial);
+                            body.SetContactInfo(TrackMaterial);
                         }
                         else if (entry.Key == OBSTACLE_COLL_NAME)
                         {
-                            body.SetContactInfo(TrackPhysicMaterial);
+                            body.SetContactInfo(ObstacleMaterial);
                         }
 
                         physics.Add(body);
