@@ -225,7 +225,7 @@ namespace SkiRacing
             }
         }
 
-        /// <summary>The pose the model's animation blends to: lean (Lean), in the air (Airborne), throttle (Throttle, -1 to 1).</summary>
+        /// <summary>The pose the model's animation blends to: its lean, whether it is in the air, its throttle (-1 to 1).</summary>
         public class SkierPose
         {
             public float Lean;
