@@ -563,14 +563,14 @@ namespace SkiRacing
                     var playerDirectionXZ = Heading;
                     playerDirectionXZ.og = 0.0f;
                     playerDirectionXZ.c();
-                    var ra1 = MathUtil.a(PositionSample.B(playerDirectionXZ, PositionSample.oJ));
+                    var yaw = MathUtil.a(PositionSample.B(playerDirectionXZ, PositionSample.oJ));
 
                     if (playerDirectionXZ.oH < 0.0f)
                     {
-                        ra1 = 6.2831855f - ra1;
+                        yaw = 6.2831855f - yaw;
                     }
 
-                    Transform3D resultQuaternion = Transform3D.A(SurfaceNormal, ra1);
+                    Transform3D resultQuaternion = Transform3D.A(SurfaceNormal, yaw);
                     Heading = resultQuaternion.a(0);
                 }
             }
