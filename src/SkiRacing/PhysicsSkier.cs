@@ -870,10 +870,8 @@ namespace SkiRacing
                 global::b.AppLog.a(string.Format("mSkierInputThrottle={0,16:X} mSkierInputSteer={1,16:X}", BitConverter.DoubleToInt64Bits(mThrottleInput), BitConverter.DoubleToInt64Bits(mSteerInput)), null);
             }
 
-            var modificationSteerValue = CarveSmoothing;
-
             CarveFactor = 1f - mThrottleInput * StandingCarveRate;
-            SteerAcceleration = mSteerInput * -1.0f * modificationSteerValue * SpeedFrictionFactor * CarveFactor;
+            SteerAcceleration = mSteerInput * -1.0f * CarveSmoothing * SpeedFrictionFactor * CarveFactor;
 
             if (DebugLogging)
             {
