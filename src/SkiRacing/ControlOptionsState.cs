@@ -32,14 +32,14 @@ namespace SkiRacing
 
 		public override void OnDisable2()
 		{
-			this.controls["AutoThrottle"] = this.autoAccel.ToString();
-			this.controls["TiltSteering"] = this.tiltSteering.ToString();
-			this.controls["TiltCamera"] = this.camTilt.ToString();
-			this.controls["TiltSensitivity"] = this.sensitivity.ToString();
+			this.controls[VehicleInput.AutoThrottleKey] = this.autoAccel.ToString();
+			this.controls[VehicleInput.TiltSteeringKey] = this.tiltSteering.ToString();
+			this.controls[VehicleInput.TiltCameraKey] = this.camTilt.ToString();
+			this.controls[VehicleInput.TiltSensitivityKey] = this.sensitivity.ToString();
 			State.GetState<global::SkiRacing.RaceOptionsState>().ControlsChanged |= (this.initialAutoAccel != this.autoAccel || this.initialTiltSteering != this.tiltSteering || this.initialCamTilt != this.camTilt || this.initialSensitivity != this.sensitivity);
-			if (State.GetState<RaceGameState>().a() != null)
+			if (State.GetState<RaceGameState>().GetInput() != null)
 			{
-				State.GetState<RaceGameState>().a().C();
+				State.GetState<RaceGameState>().GetInput().LoadSettings();
 			}
 			base.OnDisable2();
 		}
@@ -49,10 +49,10 @@ namespace SkiRacing
 			base.OnEnable2();
 			this.a((global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptionsControls"));
 			RaceGameState race = State.GetState<RaceGameState>();
-			this.autoAccel = race.a().a();
-			this.tiltSteering = race.a().b();
-			this.camTilt = race.a().B();
-			this.sensitivity = race.a().A();
+			this.autoAccel = race.GetInput().GetAutoThrottle();
+			this.tiltSteering = race.GetInput().GetTiltSteering();
+			this.camTilt = race.GetInput().GetTiltCamera();
+			this.sensitivity = race.GetInput().GetSensitivity();
 			this.initialAutoAccel = this.autoAccel;
 			this.initialTiltSteering = this.tiltSteering;
 			this.initialCamTilt = this.camTilt;

@@ -31,39 +31,39 @@ namespace SkiRacing
             EndPoint = rightPos;
         }
 
-        public bool Intersect(PhysicsSkier pos, out GateCrossing result)
+        public bool Intersect(PhysicsSkier skier, out GateCrossing result)
         {
             PositionSample dir = EndPoint - StartPoint;
             Line2d normal = new Line2d(dir.Z, -dir.X);
             
-			PositionSample newPos = pos.GetPosition();
-            PositionSample oldPos = pos.GetPreviousPosition();
+			PositionSample newPos = skier.GetPosition();
+            PositionSample oldPos = skier.GetPreviousPosition();
             
-            PositionSample newOldDir = newPos - oldPos;
+            PositionSample movement = newPos - oldPos;
             
-            DistancePlane line = new DistancePlane(normal, Line2d.Dot(normal, new Line2d(StartPoint.X, StartPoint.Z)));
+            DistancePlane plane = new DistancePlane(normal, Line2d.Dot(normal, new Line2d(StartPoint.X, StartPoint.Z)));
             
-            if( MathUtil.e( line.Distance( new Line2d(oldPos.X, oldPos.Z) ) ) != MathUtil.e( line.Distance( new Line2d(newPos.X, newPos.Z) ) ) )
+            if( MathUtil.e( plane.Distance( new Line2d(oldPos.X, oldPos.Z) ) ) != MathUtil.e( plane.Distance( new Line2d(newPos.X, newPos.Z) ) ) )
             {
-                float denominator = newOldDir.X * dir.Z - dir.X * newOldDir.Z;
-                float countor = -((oldPos.X - StartPoint.X) * newOldDir.Z - (oldPos.Z - StartPoint.Z) * newOldDir.X);
+                float denominator = movement.X * dir.Z - dir.X * movement.Z;
+                float numerator = -((oldPos.X - StartPoint.X) * movement.Z - (oldPos.Z - StartPoint.Z) * movement.X);
 
-                float result_1 = countor / denominator;
-                float denomAbs = MathUtil.A(countor);
-                float contorAbs = MathUtil.A(denominator);
+                float fraction = numerator / denominator;
+                float numeratorAbs = MathUtil.A(numerator);
+                float denominatorAbs = MathUtil.A(denominator);
                 
-                if( denomAbs < Tolerance || (denomAbs > contorAbs - Tolerance && denomAbs < contorAbs + Tolerance))
+                if( numeratorAbs < Tolerance || (numeratorAbs > denominatorAbs - Tolerance && numeratorAbs < denominatorAbs + Tolerance))
                 {
                     result = GateCrossing.Edge;
                     return true;
                 }
 
-                if (result_1 < 0)
+                if (fraction < 0)
                 {
                     result = GateCrossing.Behind;
 
                 }
-                else if (result_1 <= 1)
+                else if (fraction <= 1)
                 {
                     result = GateCrossing.Within;
                 }

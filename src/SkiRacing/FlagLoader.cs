@@ -88,11 +88,9 @@ namespace SkiRacing
                 PositionSample translation = new PositionSample(mf.sharedMesh.bounds.center);
                 translation = translation + pos;
 				
-                PositionSample v = translation;
-				
-				AppLog.Log(LogCat.PHYSICS, mf.name + " get spline pos at " + v);
+				AppLog.Log(LogCat.PHYSICS, mf.name + " get spline pos at " + translation);
 
-                float splinePos = m_spline.LengthFromPosition(v, false);
+                float splinePos = m_spline.LengthFromPosition(translation, false);
 
                 splinePositions.Add(splinePos);
 
@@ -120,13 +118,13 @@ namespace SkiRacing
                 
                 DistancePlane plane = new DistancePlane(normal, Line2d.Dot(normal, new Line2d(p0.X, p0.Z)));
 
-                float d = plane.Distance(new Line2d(start.X, start.Z));
+                float side = plane.Distance(new Line2d(start.X, start.Z));
 
-                FlagGate f = d >= 0 ? new FlagGate(flagIndex, start, end) : new FlagGate(flagIndex, end, start);
+                FlagGate gate = side >= 0 ? new FlagGate(flagIndex, start, end) : new FlagGate(flagIndex, end, start);
 
-                f.SplinePosition = (percStart + percEnd) / 2;
+                gate.SplinePosition = (percStart + percEnd) / 2;
 
-                Flags.Add( f );
+                Flags.Add( gate );
                 flagIndex++;
             }
 

@@ -21,18 +21,18 @@ namespace SkiRacing
         public int Penalties;
 
         [ProtoMember(5)]
-        protected int Difficulty;
+        protected int TopJump;
 
-        public int GetTopSpeed()
+        public int GetTopJump()
         {
-            return Difficulty;
+            return TopJump;
         }
 
-        public void SetTopSpeed(int value)
+        public void SetTopJump(int value)
         {
             if (Kind > 0)
             {
-                Difficulty = value;
+                TopJump = value;
             }
         }
 
@@ -62,16 +62,13 @@ namespace SkiRacing
         [ProtoMember(7)]
         public int Lap;
 
-        public int rq { get { return FinalTime; } }
-        public TrackInfo rT { get { return Track; } }
-
 
         public IRaceResult()
         {
         }
 
-        public IRaceResult(RaceData.DataType type, int version, TrackInfo parentCommand, SpeedInfo resultCommand, SkierSettings skierSettings)
-            : base(type, version, parentCommand, resultCommand)
+        public IRaceResult(RaceData.DataType type, int credit, TrackInfo track, SpeedInfo speedData, SkierSettings skierSettings)
+            : base(type, credit, track, speedData)
         {
             SetSettings(skierSettings);
             
@@ -95,7 +92,7 @@ namespace SkiRacing
 
             CheckpointTimes.Clear();
             Penalties = 0;
-            Difficulty = 0;
+            TopJump = 0;
         }
 
         /// <summary>

@@ -47,17 +47,8 @@ namespace SkiRacing
             protected set;
         }
 
-        public PhysicsSkier getPlayerSkier() { return PlayerSkier; }
-        public PhysicsSkier A() { return PlayerSkier; }
-        public GameObject WorldRoot { get { return CameraObject; } }
-        public GameObject cW { get { return CameraObject; } }
-        /// <summary>The race clock: the physics' time.</summary>
-        public PhysicsWorld GetRaceClock() { return PhysicsWorld; }
-
         /// <summary>Whether the player's run has recorded input to replay.</summary>
         public bool HasData() { return PlayerSkier != null && PlayerSkier.RaceResult.KeyEvents.GetEventCount() > 0; }
-        public void Stop() { FinishRace(); }
-        public PhysicsSkier GetSession() { return PlayerSkier; }
 
         public List<Skier> Skiers
         {
@@ -77,9 +68,9 @@ namespace SkiRacing
             protected set;
         }
 
-        public PhysicManager(GameObject skiRootGO, string trackName)
+        public PhysicManager(GameObject trackRoot, string trackName)
         {
-            m_trackRoot = skiRootGO;
+            m_trackRoot = trackRoot;
             FastForward = false;
             Skiers = new List<Skier>();
             PhysicsWorld = new UnityPhysicsWorld();
@@ -89,7 +80,7 @@ namespace SkiRacing
             TrackPhysics = new TrackPhysics(PhysicsWorld, trackName);
             TrackPhysics.Load();
             AppLog.Info(LogCat.PHYSICS, "Initialized PhysicTrack.", null);
-            CameraObject = skiRootGO.transform.Find("Camera").gameObject;
+            CameraObject = trackRoot.transform.Find("Camera").gameObject;
             m_cameraFollow = CameraObject.GetComponent<SmoothFollowGame>();
             m_cameraLookAt = CameraObject.GetComponent<SmoothLookAtGame>();
             CameraObject.GetComponentInChildren<Camera>().enabled = true;
@@ -133,8 +124,8 @@ namespace SkiRacing
         public void CreateSkier(IRaceResult result, bool ghost)
         {
             RaceGameState raceState = State.GetState<RaceGameState>();
-            string trackName = ((IRaceContext)raceState).GetTrackName();
-            Weather weather = ((IRaceContext)raceState).GetWeather();
+            string trackName = raceState.GetTrackName();
+            Weather weather = raceState.GetWeather();
             if (String.IsNullOrEmpty(trackName))
             {
                 DebugDataState debugState = State.GetState<DebugDataState>();

@@ -15,8 +15,8 @@ namespace SkiRacing
     public class PhysicsSkier : Skier
     {
 		#region Algorithm constants
-        private const float WINDQUALITY_TURBOGX = 1.5f;
-        private const float WINDQUALITY_XC = 1.1f;
+        private const float UprightHeight = 1.5f;
+        private const float TuckedHeight = 1.1f;
         protected const int InitialIndex = 0;
         protected const int StepIndex = 1;
         protected const float CarveSpeedFactor = 1.4f;
@@ -42,7 +42,7 @@ namespace SkiRacing
 		#endregion
 
         public List<float> CheckpointTimes;
-        public float FinishTime;
+        public float ImpactSpeed;
         public FeatureMap TrackColorMap;
         public List<FlagGate> Flags;
         public bool DebugLogging;
@@ -51,7 +51,7 @@ namespace SkiRacing
         protected float CarveFactor;
         private int mAirfrictionIndex;
         private XmlAppTrackAirfriction[] mAirfrictionSections;
-        protected float CarveWidth;
+        protected float BodyHeight;
         protected float CarveForce;
         protected float SpeedFrictionFactor;
         private bool mHasRecordedPositions;
@@ -62,17 +62,17 @@ namespace SkiRacing
         protected int NextTimeSplitIndex;
         protected float FrictionScale;
         protected float CarveScale;
-        protected float CameraHeightOffset;
+        protected float HeightAboveSurface;
         private RayHit mRayHit;
-        protected bool WasCarving;
-        protected float PreviousRate;
+        protected bool WasAirborne;
+        protected float PreviousJumpDistance;
         protected float VerticalOffset;
         protected PositionSample Heading;
         protected PositionSample SmoothedDriftDirection;
         protected PositionSample Velocity;
         protected PositionSample Position;
         protected PositionSample PreviousPosition;
-        protected PhysicManager Settings;
+        protected PhysicManager Manager;
         protected global::b.SpinLimiter RandomSource;
         private bool mHasMomentum;
         private float mAirfrictionFactor;
@@ -89,10 +89,9 @@ namespace SkiRacing
         private float mSpeed;
         private float mTrackPosition;
         public List<TrackCurveDefaults> Events = new List<TrackCurveDefaults>();
-        public List<TrackCurveDefaults> collisionEventQueue { get { return Events; } }
         public StateBuffer InterpolationState = new StateBuffer(true);
         protected PositionSample DriftDirection = PositionSample.Zero;
-        protected PositionSample GravityVector = new PositionSample(0f, -9.81f, 0f);
+        protected PositionSample GravityVector = new PositionSample(0f, -Gravity, 0f);
         protected PositionSample SurfaceNormal = new PositionSample(0f, 1f, 0f);
         protected PositionSample SurfacePoint = PositionSample.Zero;
         protected PositionSample AirbornePoint = PositionSample.Zero;
@@ -101,10 +100,10 @@ namespace SkiRacing
             PhysicManager physicManager, bool playSound, XmlAppTrackAirfriction[] airfrictionSections)
             : base(name, resourcePath, physicsWorld, raceResult, weather)
         {
-            Settings = physicManager;
+            Manager = physicManager;
             mPlaySound = playSound;
 
-            if (BF.KeyEvents.GetStates().Count > 0)
+            if (RaceResult.KeyEvents.GetStates().Count > 0)
             {
                 mHasRecordedPositions = true;
             }
@@ -112,7 +111,7 @@ namespace SkiRacing
             ResetPhysicsState();
             UpdateSkiParameters();
 
-            RandomSource = new global::b.SpinLimiter(BF.Credit);
+            RandomSource = new global::b.SpinLimiter(RaceResult.Credit);
 
             SetStopped(false);
 
@@ -122,79 +121,66 @@ namespace SkiRacing
 
 		#region Methods
 
-        [System.Runtime.CompilerServices.SpecialName]
         public bool IsStopped()
         {
             return mIsStopped;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         protected void SetStopped(bool value)
         {
             mIsStopped = value;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public bool IsAirborne()
         {
             return mIsAirborne;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         protected void SetAirborne(bool value)
         {
             mIsAirborne = value;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         public float GetDistance()
         {
             return mDistance;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
         protected void SetDistance(float value)
         {
             mDistance = value;
         }
 
-	    [System.Runtime.CompilerServices.SpecialName]
 	    public PositionSample GetPosition()
 		{
 			return Position;
 		}
 
-	    [System.Runtime.CompilerServices.SpecialName]
 	    public PositionSample GetPreviousPosition()
 		{
 			return PreviousPosition;
 		}
 
-	    [System.Runtime.CompilerServices.SpecialName]
 	    public float GetSpeed()
 	    {
 	        return mSpeed;
 	    }
 
-	    [System.Runtime.CompilerServices.SpecialName]
 	    protected void SetSpeed(float value)
 	    {
 	        mSpeed = value;
 	    }
 
-	    [System.Runtime.CompilerServices.SpecialName]
 	    public float GetTrackPosition()
 	    {
 	        return mTrackPosition;
 	    }
 
-	    [System.Runtime.CompilerServices.SpecialName]
 	    protected void SetTrackPosition(float value)
 	    {
 	        mTrackPosition = value;
 	    }
 
-        [System.Runtime.CompilerServices.SpecialName]
         protected bool IsCrashing()
         {
             return CrashTimer > 0.0f;
@@ -219,18 +205,18 @@ namespace SkiRacing
 
 		    if (!mHasRecordedPositions)
             {
-                if (BP.stepCount % 300 == 0)
+                if (PhysicsWorld.stepCount % 300 == 0)
                 {
-                    BF.KeyEvents.AddState(BP.stepCount, GetPosition());
+                    RaceResult.KeyEvents.AddState(PhysicsWorld.stepCount, GetPosition());
                 }
             }
             else
             {
-		        if (BF.KeyEvents.ReadState(BP.stepCount, out recordedPosition))
+		        if (RaceResult.KeyEvents.ReadState(PhysicsWorld.stepCount, out recordedPosition))
                 {
                     if (recordedPosition != GetPosition())
                     {
-                        global::b.AppLog.Error("Physic is asynchron! " + BP.stepCount, null);
+                        global::b.AppLog.Error("Physic is asynchron! " + PhysicsWorld.stepCount, null);
                         global::b.AppLog.Error(recordedPosition.ToString(), null);
                         global::b.AppLog.Error(GetPosition().ToString(), null);
                     }
@@ -239,7 +225,7 @@ namespace SkiRacing
 
 		    ApplyPose(false);
 
-			Bg.Bz = VerticalOffset - mSteerInput;
+			Pose.Lean = VerticalOffset - mSteerInput;
 
             float result = VerticalOffset;
 
@@ -248,22 +234,22 @@ namespace SkiRacing
                 result += -mSteerInput;
             }
 
-            Bg.Bz = result;
-			Bg.BZ = IsAirborne();
+            Pose.Lean = result;
+			Pose.Airborne = IsAirborne();
 
-            float simulatedThrottle = BP.GetElapsedTime() > 1.5f ? base.D() : -1.0f;
+            float simulatedThrottle = PhysicsWorld.GetElapsedTime() > 1.5f ? base.GetThrottle() : -1.0f;
             if (MissedFlagTimer > 0.0f)
             {
                 simulatedThrottle = mThrottleInput;
             }
 
-            Bg.ba = simulatedThrottle;
+            Pose.Throttle = simulatedThrottle;
 
-            if (Bq != null)
+            if (Shadow != null)
             {
                 PositionSample vector = SurfacePoint;
                 vector.Y = vector.Y + 0.15f;
-                Bq.SetSamples(vector, SurfaceNormal, CameraHeightOffset + CarveWidth);
+                Shadow.SetSamples(vector, SurfaceNormal, HeightAboveSurface + BodyHeight);
             }
 
 			base.StepPhysics();
@@ -271,26 +257,26 @@ namespace SkiRacing
 
 	    public override void UpdateTransform(float deltaTime, float interpolation)
         {
-            IsPhysicsReady = BK.IsPositionDirty();
+            IsPhysicsReady = BodyState.IsPositionDirty();
             if (IsPhysicsReady)
             {
-                BK.ClearDirty();
-                Bg.Reset();
-                if (Bq != null)
+                BodyState.ClearDirty();
+                Pose.Reset();
+                if (Shadow != null)
                 {
-                    Bq.SetSamples(SurfacePoint, SurfaceNormal, 0.0f);
-                    Bq.SetSamples(SurfacePoint, SurfaceNormal, 0.0f);
+                    Shadow.SetSamples(SurfacePoint, SurfaceNormal, 0.0f);
+                    Shadow.SetSamples(SurfacePoint, SurfaceNormal, 0.0f);
                 }
             }
 
-            BS.position = BK.GetInterpolatedPosition(interpolation).ToVector3();
-            BS.rotation = BK.GetInterpolatedRotation(interpolation).ToQuaternion();
+            ModelTransform.position = BodyState.GetInterpolatedPosition(interpolation).ToVector3();
+            ModelTransform.rotation = BodyState.GetInterpolatedRotation(interpolation).ToQuaternion();
 
             base.UpdateTransform(deltaTime, interpolation);
 
-            if (Bq != null)
+            if (Shadow != null)
             {
-                Bq.UpdateManualBlob(interpolation);
+                Shadow.UpdateManualBlob(interpolation);
             }
         }
 
@@ -300,7 +286,7 @@ namespace SkiRacing
 
 			if(mPlaySound)
 			{
-				Bj = new SkierAudio(this);
+				Audio = new SkierAudio(this);
 			}
 		}
 
@@ -308,7 +294,7 @@ namespace SkiRacing
         {
             if (IsCrashing())
             {
-                Bd = false;
+                IsStanding = false;
                 return;
             }
 
@@ -318,21 +304,19 @@ namespace SkiRacing
         public override void Start()
         {
             base.Start();
-            BD = SkierStatus.STARTANIMATION;
+            Status = SkierStatus.STARTANIMATION;
         }
-
-        public void A(PositionSample position, Float4 rotation) { ResetPose(position, rotation); }
 
         public void ResetPose(PositionSample position, Float4 rotation)
         {
             PositionSkierAt(position);
-            BK.SetPosition(Position);
-            BK.SetRotation(rotation);
+            BodyState.SetPosition(Position);
+            BodyState.SetRotation(rotation);
         }
 
 	    public void RestartRun()
         {
-            SetTrackPosition(Settings.StartPosition);
+            SetTrackPosition(Manager.StartPosition);
 
             PreviousDistance = GetTrackPosition() ;
 
@@ -347,7 +331,7 @@ namespace SkiRacing
 		/// <param name="seed"></param>
 		public void SetRandomSeed(int seed)
 		{
-			BF.Credit = seed;
+			RaceResult.Credit = seed;
 			RandomSource = new global::b.SpinLimiter(seed);
 		}
 
@@ -357,7 +341,7 @@ namespace SkiRacing
 		/// <param name="skierSettings">The skier settings.</param>
 		public void LoadSkierConfig(SkierSettings skierSettings)
 		{
-			BF.SetSettings(skierSettings);
+			RaceResult.SetSettings(skierSettings);
 			
             UpdateSkiParameters();
 		}
@@ -370,7 +354,7 @@ namespace SkiRacing
             PositionSample secondRaycastShifted = secondRaycastSoure;
             secondRaycastShifted.Y = -secondRaycastShifted.Y;
 
-            bool hasHit = BP.Raycast(out raycastHit, secondRaycastSoure, secondRaycastShifted);
+            bool hasHit = PhysicsWorld.Raycast(out raycastHit, secondRaycastSoure, secondRaycastShifted);
 
             raycastHit.normal.Normalize();
 
@@ -380,7 +364,7 @@ namespace SkiRacing
                 PreviousPosition = Position;
                 SurfacePoint = raycastHit.position;
                 SurfaceNormal = raycastHit.normal;
-                CameraHeightOffset = 0.0f;
+                HeightAboveSurface = 0.0f;
             }
             
             SetAirborne(false);
@@ -407,7 +391,7 @@ namespace SkiRacing
         {
             if (mRayHit.contactInfo.contactCount == 1)
             {
-                FinishTime = Velocity.Length();
+                ImpactSpeed = Velocity.Length();
                 JustCrash();
                 return true;
             }
@@ -445,13 +429,13 @@ namespace SkiRacing
             PositionSample rayEnd = Position + direction * lookAhead;
             rayEnd += lift;
 
-            Settings.TrackPhysics.Collections["trackColl"][0].SetIsActive(true);
-            bool hasHit = BP.Raycast(out raycastHit, rayStart, rayEnd);
-            Settings.TrackPhysics.Collections["trackColl"][0].SetIsActive(false);
+            Manager.TrackPhysics.Collections["trackColl"][0].SetIsActive(true);
+            bool hasHit = PhysicsWorld.Raycast(out raycastHit, rayStart, rayEnd);
+            Manager.TrackPhysics.Collections["trackColl"][0].SetIsActive(false);
 
             if (hasHit && raycastHit.contactInfo.contactCount == 1)
             {
-                FinishTime = Velocity.Length();
+                ImpactSpeed = Velocity.Length();
                 JustCrash();
                 return true;
             }
@@ -523,7 +507,7 @@ namespace SkiRacing
                         case FlagGate.GateCrossing.Behind:
                         case FlagGate.GateCrossing.Ahead:
                             global::b.AppLog.Log(LogCat.PHYSICS, "flag missed: " + NextFlagIndex, null);
-                            if (!base.C())
+                            if (!base.HasFinished())
                             {
                             	FlagMissedEvent missedRecord = new FlagMissedEvent(NextFlagIndex, crossing == FlagGate.GateCrossing.Behind);
                                 Events.Add(missedRecord);
@@ -546,7 +530,7 @@ namespace SkiRacing
         private bool RaycastDirection()
         {
             var heightToApply = new PositionSample(0f, 1000f, 0f); 
-            var resultBool = BP.Raycast(out mRayHit, Position + heightToApply, Position - heightToApply);
+            var resultBool = PhysicsWorld.Raycast(out mRayHit, Position + heightToApply, Position - heightToApply);
 
             if (!resultBool)
             {
@@ -560,12 +544,12 @@ namespace SkiRacing
 
             SurfacePoint = mRayHit.position;
             SurfaceNormal = mRayHit.normal;
-            CameraHeightOffset = mRayHit.fraction * 2000f - 1000f;
+            HeightAboveSurface = mRayHit.fraction * 2000f - 1000f;
 
             if (Position.Y < SurfacePoint.Y)
             {
                 Position.Y = SurfacePoint.Y;
-                Velocity = (Position - PreviousPosition) * (1.0f / BP.timeStep);
+                Velocity = (Position - PreviousPosition) * (1.0f / PhysicsWorld.timeStep);
 
                 var velocity = Velocity.Length();
                 SetSpeed(GetSpeed() >= 0f ? velocity : -velocity);
@@ -579,14 +563,14 @@ namespace SkiRacing
                     var playerDirectionXZ = Heading;
                     playerDirectionXZ.Y = 0.0f;
                     playerDirectionXZ.Normalize();
-                    var ra1 = MathUtil.a(PositionSample.Dot(playerDirectionXZ, PositionSample.Right));
+                    var yaw = MathUtil.a(PositionSample.Dot(playerDirectionXZ, PositionSample.Right));
 
                     if (playerDirectionXZ.Z < 0.0f)
                     {
-                        ra1 = 6.2831855f - ra1;
+                        yaw = 6.2831855f - yaw;
                     }
 
-                    Transform3D resultQuaternion = Transform3D.FromAxisAngle(SurfaceNormal, ra1);
+                    Transform3D resultQuaternion = Transform3D.FromAxisAngle(SurfaceNormal, yaw);
                     Heading = resultQuaternion.GetRow(0);
                 }
             }
@@ -598,45 +582,45 @@ namespace SkiRacing
 
         private void JustCrash()
         {
-            if (BD != SkierStatus.CRASHING)
+            if (Status != SkierStatus.CRASHING)
             {
                 global::b.AppLog.Error(LogCat.PHYSICS, "crashing");
-                BD = SkierStatus.CRASHING;
+                Status = SkierStatus.CRASHING;
             }
 
-            if (CrashTimer <= 0.0f && !base.C())
+            if (CrashTimer <= 0.0f && !base.HasFinished())
             {
                 CrashEvent collisionRecord = new CrashEvent();
 
                 Events.Add(collisionRecord);
 
-                BF.Penalties = BF.Penalties + 1;
+                RaceResult.Penalties = RaceResult.Penalties + 1;
 
                 CrashTimer = 3f;
 
-                base.A(true, Velocity);
+                base.RequestSlowMotion(true, Velocity);
             }
         }
 
         private void ResetPhysicsState()
         {
-            BF.CheckpointTimes.Clear();
+            RaceResult.CheckpointTimes.Clear();
 
-            BF.Penalties = 0;
-            BF.Distance = 0;
-            BF.FinalTime = 0;
+            RaceResult.Penalties = 0;
+            RaceResult.Distance = 0;
+            RaceResult.FinalTime = 0;
 
-            BF.SetTopSpeed(0);
-            ((RaceData)BF).SetTopSpeed(0);
+            RaceResult.SetTopJump(0);
+            RaceResult.SetTopSpeed(0);
         }
 
         private void SetRaceFinished()
         {
-            Bk = true;
+            PassedFinish = true;
 
-            if (BD < SkierStatus.CRASHING)
+            if (Status < SkierStatus.CRASHING)
             {
-                BD = SkierStatus.FINISHED;
+                Status = SkierStatus.FINISHED;
             }
         }
 
@@ -646,22 +630,22 @@ namespace SkiRacing
 
             if (GetTrackPosition() >= goalPosition)
             {
-                float elapsedTime = BP.GetElapsedTime();
+                float elapsedTime = PhysicsWorld.GetElapsedTime();
                 float deltaPosZ = (goalPosition - PreviousDistance) / (GetTrackPosition() - PreviousDistance);
-                float intermediateTime = elapsedTime + BP.timeStep * deltaPosZ;
+                float intermediateTime = elapsedTime + PhysicsWorld.timeStep * deltaPosZ;
                 int racetimeInMilliSeconds = (int)(intermediateTime * 1000f);
 
                 CheckpointEvent checkpointRecord = new CheckpointEvent(NextCheckpointIndex, racetimeInMilliSeconds, false);
                 Events.Add(checkpointRecord);
 
-                BF.CheckpointTimes.Add(racetimeInMilliSeconds);
+                RaceResult.CheckpointTimes.Add(racetimeInMilliSeconds);
 
                 NextCheckpointIndex++;
 
                 if (NextCheckpointIndex >= CheckpointTimes.Count)
                 {
                     global::b.AppLog.Error(LogCat.PHYSICS, "Finish, finaltime = " + racetimeInMilliSeconds);
-                    BF.FinalTime = racetimeInMilliSeconds;
+                    RaceResult.FinalTime = racetimeInMilliSeconds;
                     SetRaceFinished();
                 }
 
@@ -671,7 +655,7 @@ namespace SkiRacing
             return false;
         }
 
-        private void FakeImpulse()
+        private void AnnounceNextCheckpoint()
         {
             if (NextTimeSplitIndex >= CheckpointTimes.Count && NextTimeSplitIndex > NextCheckpointIndex)
             {
@@ -691,10 +675,10 @@ namespace SkiRacing
 
         private void SetupResetState()
         {
-            BD = SkierStatus.RACING;
-            base.A(false, PositionSample.Zero);
+            Status = SkierStatus.RACING;
+            base.RequestSlowMotion(false, PositionSample.Zero);
 
-            FinishTime = 0f;
+            ImpactSpeed = 0f;
 
             SetTrackPosition(GetTrackPosition() - 20f);     // look back 20 m
 
@@ -712,24 +696,24 @@ namespace SkiRacing
 
         private void UpdateTrackPreviousDistance()
         {
-            if (BF.Lap > 0 && BP.stepCount > BF.Lap)
+            if (RaceResult.Lap > 0 && PhysicsWorld.stepCount > RaceResult.Lap)
             {
                 return;
             }
 
-            if (BD == SkierStatus.STARTANIMATION)
+            if (Status == SkierStatus.STARTANIMATION)
             {
                 // skier controllable - start animation is over
-                SetSpeed(5f);
-                BD = SkierStatus.STARTING;
+                SetSpeed(AnimationStartSpeed);
+                Status = SkierStatus.STARTING;
             }
-            else if (BD == SkierStatus.STARTING && BP.GetElapsedTime() > 3f)
+            else if (Status == SkierStatus.STARTING && PhysicsWorld.GetElapsedTime() > 3f)
             {
                 // after some seconds the skier is racing
-                BD = SkierStatus.RACING;
+                Status = SkierStatus.RACING;
             }
 
-            float deltaTime = BP.timeStep;
+            float deltaTime = PhysicsWorld.timeStep;
 
             if (CrashTimer > 0.0f)
             {
@@ -774,7 +758,7 @@ namespace SkiRacing
                 return;
             }
 
-            if (base.C())
+            if (base.HasFinished())
             {
                 return;
             }
@@ -787,7 +771,7 @@ namespace SkiRacing
         private void SetTime()
         {
             CalculateNewRaceState();
-            FakeImpulse();
+            AnnounceNextCheckpoint();
 
             while (NextCheckpointIndex < CheckpointTimes.Count)
             {
@@ -798,30 +782,30 @@ namespace SkiRacing
             }
 
             int jumpDistance;
-            if (!IsAirborne() && WasCarving)
+            if (!IsAirborne() && WasAirborne)
             {
                 jumpDistance = (int)(GetDistance() * 1000f);
-                if (jumpDistance > BF.GetTopSpeed())
+                if (jumpDistance > RaceResult.GetTopJump())
                 {
-                    BF.SetTopSpeed(jumpDistance);
+                    RaceResult.SetTopJump(jumpDistance);
                 }
             }
 
             int speed = (int)(GetSpeed() * 1000f);
-            if (speed > ((RaceData)BF).GetTopSpeed())
+            if (speed > RaceResult.GetTopSpeed())
             {
-                ((RaceData)BF).SetTopSpeed(speed);
+                RaceResult.SetTopSpeed(speed);
             }
 
             if (IsAirborne())
             {
-                if (PreviousRate < 10f && GetDistance() >= 10f)
+                if (PreviousJumpDistance < 10f && GetDistance() >= 10f)
                 {
                     FlagPassedEvent jumpRecord = new FlagPassedEvent(IsAirborne(), GetDistance());
                     Events.Add(jumpRecord);
                 }
             }
-            else if (WasCarving && PreviousRate >= 10f)
+            else if (WasAirborne && PreviousJumpDistance >= 10f)
             {
                 FlagPassedEvent landingRecord = new FlagPassedEvent(IsAirborne(), GetDistance());
                 Events.Add(landingRecord);
@@ -843,23 +827,23 @@ namespace SkiRacing
 
             SetTrackPosition(TrackSurface.AdvanceLength(ref Position, minTrackPosition, maxTrackPosition, false));
 
-            BF.Distance = (int)GetTrackPosition();
+            RaceResult.Distance = (int)GetTrackPosition();
         }
 
         private void CreateSimualtedInput()
         {
-            mThrottleInput = base.D();
-            mSteerInput = base.d();
+            mThrottleInput = base.GetThrottle();
+            mSteerInput = base.GetSteering();
 
             if (DebugLogging)
             {
-                global::b.AppLog.Log(string.Format("InputThrottle={0,16:X} InputSteer={1,16:X}", BitConverter.DoubleToInt64Bits(base.D()), BitConverter.DoubleToInt64Bits(base.d())), null);
+                global::b.AppLog.Log(string.Format("InputThrottle={0,16:X} InputSteer={1,16:X}", BitConverter.DoubleToInt64Bits(base.GetThrottle()), BitConverter.DoubleToInt64Bits(base.GetSteering())), null);
             }
 
-            bool noAccel = BP.GetElapsedTime() <= 0.5f;
-            bool doAccel = BP.GetElapsedTime() > 0.5f && BP.GetElapsedTime() <= 3.0f && !IsCrashing();
+            bool noAccel = PhysicsWorld.GetElapsedTime() <= 0.5f;
+            bool doAccel = PhysicsWorld.GetElapsedTime() > 0.5f && PhysicsWorld.GetElapsedTime() <= 3.0f && !IsCrashing();
 
-            if (BP.GetElapsedTime() <= 3.0f)
+            if (PhysicsWorld.GetElapsedTime() <= 3.0f)
             {
                 mSteerInput = 0.0f;
             }
@@ -880,23 +864,21 @@ namespace SkiRacing
 
             if (DebugLogging)
             {
-                LogValue("mPhysicsManager.Time", BP.GetElapsedTime());
+                LogValue("mPhysicsManager.Time", PhysicsWorld.GetElapsedTime());
                 global::b.AppLog.Log("noAccel=" + noAccel + " doAccel=" + doAccel, null);
                 LogValue("mTimeoutMissedFlag", MissedFlagTimer);
                 global::b.AppLog.Log(string.Format("mSkierInputThrottle={0,16:X} mSkierInputSteer={1,16:X}", BitConverter.DoubleToInt64Bits(mThrottleInput), BitConverter.DoubleToInt64Bits(mSteerInput)), null);
             }
 
-            var modificationSteerValue = CarveSmoothing;
-
             CarveFactor = 1f - mThrottleInput * StandingCarveRate;
-            SteerAcceleration = mSteerInput * -1.0f * modificationSteerValue * SpeedFrictionFactor * CarveFactor;
+            SteerAcceleration = mSteerInput * -1.0f * CarveSmoothing * SpeedFrictionFactor * CarveFactor;
 
             if (DebugLogging)
             {
                 global::b.AppLog.Log(string.Format("mAccelerateCarveFactor={0,16:X} mSteer={1,16:X}", BitConverter.DoubleToInt64Bits(CarveFactor), BitConverter.DoubleToInt64Bits(SteerAcceleration)), null);
             }
 
-            if (base.E() == 1.0f)
+            if (base.GetQuickCheckpoint() == 1.0f)
             {
                 PrepareStart();
             }
@@ -904,8 +886,8 @@ namespace SkiRacing
 
         private void UpdateAirState()
         {
-            WasCarving = IsAirborne();
-            PreviousRate = GetDistance();
+            WasAirborne = IsAirborne();
+            PreviousJumpDistance = GetDistance();
 
             if (!IsAirborne())
             {
@@ -925,7 +907,7 @@ namespace SkiRacing
                 SetDistance((AirbornePoint - Position).Length());
 
                 PositionSample flightDirection = Velocity * (1.0f / GetSpeed());
-                float resultForRate = BP.timeStep * CarveSmoothing;
+                float resultForRate = PhysicsWorld.timeStep * CarveSmoothing;
                 SmoothedDriftDirection = flightDirection * resultForRate + SmoothedDriftDirection * (1.0f - resultForRate);
             }
             else
@@ -947,37 +929,37 @@ namespace SkiRacing
             Transform3D basis = new Transform3D(ref right, ref up, ref forward, false);
             Float4 rotation = Float4.FromMatrix(basis);
 
-            float balance = Bg == null ? 0.5f : Bg.A();
-            CarveWidth = Mathf.Lerp(WINDQUALITY_TURBOGX, WINDQUALITY_XC, balance);
+            float balance = Pose == null ? 0.5f : Pose.Crouch();
+            BodyHeight = Mathf.Lerp(UprightHeight, TuckedHeight, balance);
 
-            PositionSample heightOffset = new PositionSample(0f, CarveWidth, 0f);
+            PositionSample heightOffset = new PositionSample(0f, BodyHeight, 0f);
             PositionSample renderPosition = Position + heightOffset;
 
             if (snap)
             {
-                BK.SetPosition(Position);
-                BK.SetRotation(rotation);
+                BodyState.SetPosition(Position);
+                BodyState.SetRotation(rotation);
                 InterpolationState.SetPosition(renderPosition);
                 InterpolationState.SetRotation(rotation);
                 SmoothedDriftDirection = Heading;
             }
             else
             {
-                BK.SetState(Position, rotation);
+                BodyState.SetState(Position, rotation);
                 InterpolationState.SetState(renderPosition, rotation);
             }
         }
 
         private void UpdateSkiParameters()
         {
-            SkierSettings skierSettings = BF.GetSettings();
+            SkierSettings skierSettings = RaceResult.GetSettings();
             float speed = skierSettings.Speed;
             float carve = 15f;
             float turns = skierSettings.Turns;
 
             mAirfrictionFactor = 1f;
 
-            if (skierSettings.IsValid())
+            if (skierSettings.IsBeginnerSki())
             {
                 global::b.AppLog.Error(LogCat.PHYSICS, "Beginner Ski!");
                 float beginnerRatio = (speed - 50f) / 50f;
@@ -1000,11 +982,11 @@ namespace SkiRacing
             float speedWeatherFactor = 1f;
             float frictionWeatherFactor = 1f;
 
-            if (BT == Weather.ICE)
+            if (Weather == Weather.ICE)
             {
                 carveWeatherFactor = 0.7f;
             }
-            else if (BT == Weather.SNOW)
+            else if (Weather == Weather.SNOW)
             {
                 frictionWeatherFactor = 0.85f;
                 speedWeatherFactor = 1.15f;
@@ -1021,7 +1003,7 @@ namespace SkiRacing
 
         private void IntegrateMotion()
         {
-            float deltaTime = BP.timeStep;
+            float deltaTime = PhysicsWorld.timeStep;
 
             bool accelerating = false;
             bool braking = false;
@@ -1182,7 +1164,7 @@ namespace SkiRacing
             float acceleration = -friction;
             acceleration += forwardSteep * Gravity;
 
-            if (BP.GetElapsedTime() > 3f && GetSpeed() >= 0f && GetSpeed() < 10f && mThrottleInput > 0f)
+            if (PhysicsWorld.GetElapsedTime() > 3f && GetSpeed() >= 0f && GetSpeed() < 10f && mThrottleInput > 0f)
             {
                 acceleration *= mThrottleInput * 5f;
             }

@@ -6,7 +6,7 @@ namespace SkiRacing
 {
 	public class RaceCommandState : State
 	{
-		protected virtual void GoToResults()
+		protected virtual void GoToRace()
 		{
 			ChangeState(State.GetState<global::SkiRacing.RacePlayState>());
 		}
@@ -27,18 +27,18 @@ namespace SkiRacing
 			if (transfer != null && !transfer.GetIsDone())
 			{
 				RaceGameState race = State.GetState<RaceGameState>();
-				global::GameServer.GetGhostCommand command = transfer.GetCommand<global::GameServer.GetGhostCommand>();
-				if (command != null)
+				global::GameServer.GetGhostCommand ghostCommand = transfer.GetCommand<global::GameServer.GetGhostCommand>();
+				if (ghostCommand != null)
 				{
-					race.a(command.Owner);
-					race.G();
-					race.Dt = command.Ghosts;
+					race.AddGhost(ghostCommand.Owner);
+					race.StartRace();
+					race.RankingEntries = ghostCommand.Ghosts;
 				}
-				global::GameServer.NewGameRequest command2 = transfer.GetCommand<global::GameServer.NewGameRequest>();
-				if (command2 != null)
+				global::GameServer.NewGameRequest newGame = transfer.GetCommand<global::GameServer.NewGameRequest>();
+				if (newGame != null)
 				{
-					race.A(command2.GameId, command2.Duration);
-					this.GoToResults();
+					race.SetGame(newGame.GameId, newGame.Duration);
+					this.GoToRace();
 					return;
 				}
 			}
@@ -52,18 +52,18 @@ namespace SkiRacing
 		{
 			base.OnEnable2();
 			RaceGameState race = State.GetState<RaceGameState>();
-			race.a(null);
-			race.G();
+			race.AddGhost(null);
+			race.StartRace();
 			if (((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.QUALIFYING)
 			{
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, race.rW, (int)((global::Client.Screens.IRaceContext)race).H()));
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.DU, race.Du, race.rW, (int)((global::Client.Screens.IRaceContext)race).H()));
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, race.TrackId, (int)((global::Client.Screens.IRaceContext)race).H()));
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.GhostMode, race.GhostParam, race.TrackId, (int)((global::Client.Screens.IRaceContext)race).H()));
 			}
 			else if (((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.TOURNAMENT || ((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT)
 			{
-				bool flag = ((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT;
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, ((global::Client.Screens.IRaceContext)race).G(), flag));
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.DU, race.Du, ((global::Client.Screens.IRaceContext)race).G(), flag));
+				bool isPrivate = ((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT;
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, ((global::Client.Screens.IRaceContext)race).G(), isPrivate));
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.GhostMode, race.GhostParam, ((global::Client.Screens.IRaceContext)race).G(), isPrivate));
 			}
 			this.AddChild<global::Client.Screens.StateNetworkTransfer>();
 		}

@@ -25,7 +25,7 @@ namespace SkiRacing
 
             bool validResult = true;
             
-            if (validateThisResult.GameId != Skier.PlayerSkier.BF.FinalTime)
+            if (validateThisResult.GameId != Skier.PlayerSkier.RaceResult.FinalTime)
             {
                 AppLog.Log("validation failed, final time does not match");
                 validResult = false;
@@ -37,7 +37,7 @@ namespace SkiRacing
                 validResult = false;
             }
 
-            if (Skier.PlayerSkier.BD == PlayerController.SkierStatus.CRASHING)
+            if (Skier.PlayerSkier.Status == PlayerController.SkierStatus.CRASHING)
             {
                 AppLog.Log("validation failed, skier crashed");
                 validResult = false;
@@ -64,28 +64,28 @@ namespace SkiRacing
             {
                 SH = validateThisResult.Quantity + 1;
 
-                SI = Dy.SK;
+                SI = CheckerStep.SK;
                 return;
             }
             
             validateThisResult.IsChecked = validResult;
 
-            SetCheckedGameRequest rgscdc = null;
+            SetCheckedGameRequest request = null;
 
             if (SD > -1)
             {
-                rgscdc = new SetCheckedGameRequest(this, SD, validateThisResult.Name, resultStatus, string.Empty, validateThisResult.Level);
+                request = new SetCheckedGameRequest(this, SD, validateThisResult.Name, resultStatus, string.Empty, validateThisResult.Level);
             }
             else
             {
-                rgscdc = new SetCheckedGameRequest(this, e(), (int)SE, validateThisResult.Name, resultStatus, string.Empty, validateThisResult.Level);
+                request = new SetCheckedGameRequest(this, GetTrackId(), (int)SE, validateThisResult.Name, resultStatus, string.Empty, validateThisResult.Level);
             }
 
             Sf++;
 
             AppLog.Log("sending setcheckedgame " + validResult);
 
-            State.GetState<StateNetworkTransfer>().AddCommand(rgscdc);
+            State.GetState<StateNetworkTransfer>().AddCommand(request);
             AddChild<StateNetworkTransfer>();
         }
 
@@ -106,12 +106,12 @@ namespace SkiRacing
                 DisposeSkier();
                 LoadTrack();
                 Skier.StartRace();
-                SI = Dy.Sk;
+                SI = CheckerStep.Sk;
             }
             else
             {
                 AppLog.Error("could not parse racedata '" + game.Comment + "', disqualifying");
-                SI = Dy.SL;
+                SI = CheckerStep.SL;
             }
         }
         #endregion
@@ -130,14 +130,14 @@ namespace SkiRacing
 	    {
 		    base.OnEnable2();
 		    
-		    a(0);
+		    SetStartPlace(0);
             AppLog.Log(LogCat.PHYSICS, "start loading track " + Sd);
-		    A(Sd, false);
-		    a("Physic" + Sd);
+		    LoadLevel(Sd, false);
+		    LoadBundle("Physic" + Sd);
 		    GameObject skierRoot = GameObject.Find("SkierScene");
 		    if (! skierRoot)
 		    {
-		        A("Skier", true);
+		        LoadLevel("Skier", true);
 		    }
 		    if (! State.GetState<LoadingState>().h())
 		    {
@@ -145,8 +145,7 @@ namespace SkiRacing
 		        State.GetState<LoadingState>().ExitOnFinish = false;
 		    }
 		    //init the world
-	        AdTextureBinding done = new AdTextureBinding(EnableAudioListener);
-		    A("InitWorld", done);
+		    QueueTask("InitWorld", new AdTextureBinding(EnableAudioListener));
 	    }
 
         protected override void SendLogin()
@@ -164,23 +163,23 @@ namespace SkiRacing
             {
                 Time.timeScale = 99;
 				Skier.Update();
-				if(((PlayerController)Skier.PlayerSkier).C())
+				if(Skier.PlayerSkier.HasFinished())
 				{
-					SI = Dy.SL;
+					SI = CheckerStep.SL;
 				} 
-				if (Skier.PlayerSkier.BD == PlayerController.SkierStatus.CRASHING)
+				if (Skier.PlayerSkier.Status == PlayerController.SkierStatus.CRASHING)
 				{
-	                SI = Dy.SL;
+	                SI = CheckerStep.SL;
 				}
 				
 				if (Skier.PlayerSkier.IsStopped())
 				{
-				   SI = Dy.SL; 
+				   SI = CheckerStep.SL; 
 				}
 				
 	            if (Skier.AccumulatedTime > TimeLimit)
 	            {
-	                SI = Dy.SL;
+	                SI = CheckerStep.SL;
 	            } 
             }
          }
@@ -203,8 +202,8 @@ namespace SkiRacing
 
         bool EnableAudioListener()
         {
-            AudioListener track = AppLog.SwitchAudioListener("Track", true);
-            if (track == null)
+            AudioListener listener = AppLog.SwitchAudioListener("Track", true);
+            if (listener == null)
             {
                 AppLog.Error("EnableAudioListener: listener not found in Track.");
             }

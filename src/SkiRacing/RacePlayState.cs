@@ -20,7 +20,7 @@ namespace SkiRacing
         protected GameObject CarObject;
         protected float CheckpointMessageTimer;
         private float frameDelta;
-        protected PhysicsSkier PlayerRaceData;
+        protected PhysicsSkier PlayerSkier;
         protected IRaceResult GhostRaceData;
         protected float FlagMessageTimer;
         protected RaceGameState RaceSession;
@@ -41,7 +41,7 @@ namespace SkiRacing
         public override void OnChildClosed(ControlNode child)
         {
             base.OnChildClosed(child);
-            if ((object)child is RacePauseMenu || (object)child is TrainingHintState)
+            if (child is RacePauseMenu || child is TrainingHintState)
             { // resume the race
                 SetRunning(true);
                 State.GetState<AppState>().MenuActive = false;
@@ -54,9 +54,9 @@ namespace SkiRacing
             base.OnDisable2();
             OutputStats();
 
-            if (RaceSession.CurrentTrack() != null && RaceSession.CurrentTrack().WorldRoot != null)
+            if (RaceSession.CurrentTrack() != null && RaceSession.CurrentTrack().CameraObject != null)
             {
-                MobileTiltCam mobileTiltCam = RaceSession.CurrentTrack().WorldRoot.GetComponentInChildren<MobileTiltCam>();
+                MobileTiltCam mobileTiltCam = RaceSession.CurrentTrack().CameraObject.GetComponentInChildren<MobileTiltCam>();
                 if (mobileTiltCam != null)
                 { // cam might already be deleted...
                     mobileTiltCam.Enabled = false;
@@ -65,7 +65,7 @@ namespace SkiRacing
 
             ReplayMode = false;
             FinishDelayTimer = 1f;
-            PlayerRaceData = null;
+            PlayerSkier = null;
             GhostRaceData = null;
             if (RaceSession.StartMenuQuick != null)
             {
@@ -81,13 +81,12 @@ namespace SkiRacing
             base.OnEnable2();
 
             SetRunning(true);
-            ConsoleState gui = (ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceRacing");
-            base.SetGui(gui);
+            base.SetGui((ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceRacing"));
 
             RaceSession = State.GetState<RaceGameState>();
             if (RaceSession.GetTouchPad() != null && RaceSession.GetTouchPad().IsVisible() && RaceSession.GetTouchPad().UsesTilt())
             { // enable the tilt camera
-                MobileTiltCam mobileTiltCam = RaceSession.CurrentTrack().WorldRoot.GetComponentInChildren<MobileTiltCam>();
+                MobileTiltCam mobileTiltCam = RaceSession.CurrentTrack().CameraObject.GetComponentInChildren<MobileTiltCam>();
                 if (mobileTiltCam != null && RaceSession.IsLocalGame() == false)
                 {
                     mobileTiltCam.Enabled = true;
@@ -96,9 +95,9 @@ namespace SkiRacing
             CheckpointMessageTimer = 0f;
             FlagMessageTimer = 0f;
             lastDistance = -1;
-            CountdownTimer = 3.0f;
+            CountdownTimer = CountdownSeconds;
 
-            timeoutUTC = ((IRaceContext)RaceSession).EndOfLifeTimestamp();
+            timeoutUTC = RaceSession.EndOfLifeTimestamp();
             float now = AppLog.GetTime();
             if (timeoutUTC > now + RaceSession.RemainingTimeout())
             { // in the case the timeout is bigger than our remaining time of play (ok case, but better have it here)
@@ -106,12 +105,12 @@ namespace SkiRacing
             }
 
             /* set ghost for training if needed */
-            XmlGameUserConfig user = (XmlGameUserConfig)(object)State.GetState<UserConfigState>().Config();
-            if ((int)((IRaceContext)RaceSession).GetRaceType() == 0 && RaceSession.IsLocalGame() == false)
+            XmlGameUserConfig user = (XmlGameUserConfig)State.GetState<UserConfigState>().Config();
+            if (RaceSession.GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING && RaceSession.IsLocalGame() == false)
             { // cleanup old data
-                RaceSession.AddGhost((string)null);
-                var q = from tmpX in user.TrainingGhosts where (tmpX.Track == ((IRaceContext)RaceSession).GetTrack() && tmpX.Weather == ((IRaceContext)RaceSession).GetWeather()) select tmpX.Data;
-                string ghost = q.FirstOrDefault();
+                RaceSession.AddGhost(null);
+                var ghosts = from pair in user.TrainingGhosts where (pair.Track == RaceSession.GetTrack() && pair.Weather == RaceSession.GetWeather()) select pair.Data;
+                string ghost = ghosts.FirstOrDefault();
                 if (!String.IsNullOrEmpty(ghost))
                 {
                     RaceSession.AddGhost(ghost);
@@ -125,7 +124,7 @@ namespace SkiRacing
                 RaceSession.InitGhostSimulation();
             }
             RaceSession.InitGhostRecording();
-            PlayerRaceData = RaceSession.CurrentTrack().getPlayerSkier();
+            PlayerSkier = RaceSession.CurrentTrack().PlayerSkier;
             GhostRaceData = !ReplayMode ? RaceSession.GhostGroup : null;
             RefreshRaceInfo();
             RaceSession.Controls.SetPadVisible(false);
@@ -185,16 +184,16 @@ namespace SkiRacing
                 return;
             }
             UpdateHud();
-            if (PlayerRaceData != null)
+            if (PlayerSkier != null)
             {
-                Skier.SkierStatus skierStatus = PlayerRaceData.Status;
+                Skier.SkierStatus skierStatus = PlayerSkier.Status;
                 if (skierStatus == Skier.SkierStatus.FINISHED)
                 {
                     RaceSession.Controls.SetState(HudController.HudState.FINISHED, GhostRaceData != null, true);
                     FinishDelayTimer -= frameDelta;
                     if (FinishDelayTimer <= 0f)
                     {
-                        Restart();
+                        FinishRace();
                     }
                 }
             }
@@ -202,35 +201,35 @@ namespace SkiRacing
 
         public void RefreshRaceInfo()
         {
-            int num = 0;
-            int num2 = 0;
-            if ((int)((IRaceContext)RaceSession).GetRaceType() == 0)
+            int playerTime = 0;
+            int ghostTime = 0;
+            if (RaceSession.GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING)
             {
-                num = PlayerRaceData.raceInfo.FinalTime;
+                playerTime = PlayerSkier.RaceResult.FinalTime;
                 if (GhostRaceData != null)
                 {
-                    num2 = GhostRaceData.FinalTime;
+                    ghostTime = GhostRaceData.FinalTime;
                 }
-                if ( num2 > 0)
+                if ( ghostTime > 0)
                 {
-                    num = num2;
+                    playerTime = ghostTime;
                 }
             }
             else if (RaceSession.IsLocalGame())
             {
-                num = PlayerRaceData.raceInfo.FinalTime;
+                playerTime = PlayerSkier.RaceResult.FinalTime;
             }
             else if (RaceSession.RankingEntries != null && RaceSession.RankingEntries.Count >= 2)
             {
                 GetRankingCommand.RankingEntry rankingEntry = RaceSession.RankingEntries[0];
-                num2 = rankingEntry.Level;
-                num = RaceSession.RankingEntries[1].Level;
+                ghostTime = rankingEntry.Level;
+                playerTime = RaceSession.RankingEntries[1].Level;
             }
             RaceSession.Controls.SetState(HudController.HudState.BEFORE_STARTING, GhostRaceData != null, true);
-            RaceSession.Controls.PlayerText.text = PlayerRaceData.raceInfo.Track.Label + ":" + timePadding + RaceGameState.FormatTime(num);
+            RaceSession.Controls.PlayerText.text = PlayerSkier.RaceResult.Track.Label + ":" + timePadding + RaceGameState.FormatTime(playerTime);
             if (GhostRaceData != null)
             {
-                RaceSession.Controls.GhostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(num2);
+                RaceSession.Controls.GhostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(ghostTime);
             }
         }
 
@@ -243,7 +242,7 @@ namespace SkiRacing
         protected virtual void GoToResults()
         {
             State.GetState<RaceFinishedState>().PreviousResult = GhostRaceData;
-            if ((int)((IRaceContext)RaceSession).GetRaceType() != 0 && RaceSession.IsLocalGame() == false)
+            if (RaceSession.GetRaceType() != Magic.Game.Common.User.RaceType.TRAINING && RaceSession.IsLocalGame() == false)
             {
                 ChangeState<RaceSetupState>();
                 return;
@@ -254,7 +253,7 @@ namespace SkiRacing
         protected virtual void OpenPauseMenu()
         {
             SetRunning(false);
-            if (FindChild((ControlNode node) => (object)node is TrainingHintState) != null)
+            if (FindChild((ControlNode node) => node is TrainingHintState) != null)
             { // hide control hint
                 CloseChild(State.GetState<TrainingHintState>());
             }
@@ -266,38 +265,38 @@ namespace SkiRacing
         /** Measure and output runtime statistics */
         private void OutputStats()
         {
-            if (PlayerRaceData == null
+            if (PlayerSkier == null
                 || RaceSession == null
                 || RaceSession.CurrentTrack() == null
-                || PlayerRaceData.Status == Skier.SkierStatus.BEFORE_START)
+                || PlayerSkier.Status == Skier.SkierStatus.BEFORE_START)
             {
                 return;
             }
-            IRaceResult status = PlayerRaceData.raceInfo;
+            IRaceResult raceResult = PlayerSkier.RaceResult;
             int trackID = RaceSession.TrackId;
-            int tournamentID = ((IRaceContext)RaceSession).GetTournamentId();
-            int weatherID = (int)((IRaceContext)RaceSession).GetWeather();
-            Magic.Game.Common.User.RaceType type = ((IRaceContext)RaceSession).GetRaceType();
-            float runTime = RaceSession.CurrentTrack().GetRaceClock().GetTime();
-            int result = status.FinalTime <= 0 ? (int)(runTime * 1000.0f) : status.FinalTime; // time in miliseconds 
-            int resultU = status.Distance;
+            int tournamentID = RaceSession.GetTournamentId();
+            int weatherID = (int)RaceSession.GetWeather();
+            Magic.Game.Common.User.RaceType type = RaceSession.GetRaceType();
+            float runTime = RaceSession.CurrentTrack().PhysicsWorld.GetTime();
+            int result = raceResult.FinalTime <= 0 ? (int)(runTime * 1000.0f) : raceResult.FinalTime; // time in miliseconds 
+            int distance = raceResult.Distance;
             int isFinish = 1;
             int hasGhost = GhostRaceData == null ? 0 : 1;
-            int isDsqualy = 0;
-            int penalties = status.Penalties;
-            int topSpeed = ((RaceData)status).GetTopSpeed();
-            int resultTopSpeed = status.GetTopSpeed();
+            int isDisqualified = 0;
+            int penalties = raceResult.Penalties;
+            int topSpeed = raceResult.GetTopSpeed();
+            int topJump = raceResult.GetTopJump();
             State.GetState<AdTextureCache>().GetServices().Analytics().TrackRace(trackID,
                                             tournamentID,
                                             weatherID,
                                             type,
                                             result,
-                                            resultU,
+                                            distance,
                                             isFinish,
                                             hasGhost,
-                                            isDsqualy,
+                                            isDisqualified,
                                             topSpeed,
-                                            resultTopSpeed,
+                                            topJump,
                                             penalties);
         }
 
@@ -317,31 +316,31 @@ namespace SkiRacing
             {
                 return;
             }
-            if (ev.Success)
+            if (ev.IsAnnouncement)
             {
                 RaceSession.Controls.SetState(HudController.HudState.PRE_CHECKPOINT, GhostRaceData != null, true);
-                if (GhostRaceData != null && ev.Flag < GhostRaceData.CheckpointTimes.Count)
+                if (GhostRaceData != null && ev.Checkpoint < GhostRaceData.CheckpointTimes.Count)
                 {
-                    int num = GhostRaceData.CheckpointTimes[ev.Flag];
-                    RaceSession.Controls.GhostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(num);
+                    int ghostTime = GhostRaceData.CheckpointTimes[ev.Checkpoint];
+                    RaceSession.Controls.GhostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(ghostTime);
                 }
             }
             else
             {
-                string text = RaceGameState.FormatTime(ev.Time);
+                string time = RaceGameState.FormatTime(ev.Time);
                 
-                RaceSession.Controls.PlayerText.text = PlayerRaceData.raceInfo.Track.Label + ":" + timePadding + text;
+                RaceSession.Controls.PlayerText.text = PlayerSkier.RaceResult.Track.Label + ":" + timePadding + time;
                 CheckpointMessageTimer = 3f;
-                if (GhostRaceData != null && ev.Flag < GhostRaceData.CheckpointTimes.Count)
+                if (GhostRaceData != null && ev.Checkpoint < GhostRaceData.CheckpointTimes.Count)
                 {
-                    GUIText guitext = RaceSession.Controls.GhostText;
-                    if ((bool)guitext)
+                    GUIText ghostText = RaceSession.Controls.GhostText;
+                    if (ghostText)
                     {
-                        guitext.text = string.Empty;
-                        int num2 = GhostRaceData.CheckpointTimes[ev.Flag];
-                        int num3 = ev.Time - num2;
-                        guitext.text += RaceGameState.FormatTimeDifference(num3);
-                        RaceSession.Controls.SetState(HudController.HudState.CHECKPOINT, true, num3 >= 0);
+                        ghostText.text = string.Empty;
+                        int ghostTime = GhostRaceData.CheckpointTimes[ev.Checkpoint];
+                        int difference = ev.Time - ghostTime;
+                        ghostText.text += RaceGameState.FormatTimeDifference(difference);
+                        RaceSession.Controls.SetState(HudController.HudState.CHECKPOINT, true, difference >= 0);
                     }
                 }
             }
@@ -350,21 +349,21 @@ namespace SkiRacing
         /* Handle a collision event */
         protected void HandleCrash()
         { // received collision event
-            XmlGameUserConfig user = (XmlGameUserConfig)(object)State.GetState<UserConfigState>().Config();
+            XmlGameUserConfig user = (XmlGameUserConfig)State.GetState<UserConfigState>().Config();
             if (user.Vibration)
             {
                 EditorAssets.Vibrate();
             }
-            bool rt = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING;
-            bool rt2 = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
-            if ((rt || rt2) && (GetParent() as State) != null)
+            bool isQualifying = RaceSession.GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING;
+            bool isTournament = RaceSession.GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
+            if ((isQualifying || isTournament) && (GetParent() as State) != null)
             { // in online games we disqualifiy on crash
                 Disqualify(RaceDisqualifiedState.DisqualifiedReason.REASON_CRASH);
             }
         }
 
         /* Finish the race and then go to the results */
-        protected void Restart()
+        protected void FinishRace()
         {
             RaceSession.CurrentTrack().FinishRace();
             GoToResults();
@@ -373,9 +372,9 @@ namespace SkiRacing
         /* Handle a flag missed event */
         protected void HandleFlagMissed(FlagMissedEvent ev)
         { // received flag missed event
-            bool rt = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING;
-            bool rt2 = ((IRaceContext)RaceSession).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
-            if ((rt || rt2) && (GetParent() as State) != null)
+            bool isQualifying = RaceSession.GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING;
+            bool isTournament = RaceSession.GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
+            if ((isQualifying || isTournament) && (GetParent() as State) != null)
             { // in online games we disqualifiy on a missed flag
                 Disqualify(RaceDisqualifiedState.DisqualifiedReason.REASON_FLAGMISSED);
             }
@@ -387,7 +386,7 @@ namespace SkiRacing
             {
                 return;
             }
-            if (ev.Reverse)
+            if (ev.InAir)
             {
                 lastDistance = (int)ev.Distance;
                 FlagMessageTimer = 0f;
@@ -401,11 +400,11 @@ namespace SkiRacing
         /* Check and transfer events from racer */
         protected void ProcessEvents()
         {
-            PhysicsSkier skier = RaceSession.CurrentTrack().getPlayerSkier();
-            while (RaceSession != null && skier.collisionEventQueue.Count > 0)
+            PhysicsSkier skier = RaceSession.CurrentTrack().PlayerSkier;
+            while (RaceSession != null && skier.Events.Count > 0)
             {
-                TrackCurveDefaults ev = skier.collisionEventQueue[0];
-                skier.collisionEventQueue.RemoveAt(0);
+                TrackCurveDefaults ev = skier.Events[0];
+                skier.Events.RemoveAt(0);
                 if (ev is CheckpointEvent)
                 { // received checkpoint trigger event then add text
                     ShowCheckpointSplit(ev as CheckpointEvent);
@@ -429,10 +428,10 @@ namespace SkiRacing
         { // user touched, start the race
             if (RaceSession.IsLocalGame() == false)
             {
-                XmlGameUserConfig user = (XmlGameUserConfig)(object)State.GetState<UserConfigState>().Config();
+                XmlGameUserConfig user = (XmlGameUserConfig)State.GetState<UserConfigState>().Config();
                 user.ShowControlHint = false;
             }
-            if (FindChild((ControlNode node) => (object)node is TrainingHintState) != null)
+            if (FindChild((ControlNode node) => node is TrainingHintState) != null)
             { // hide control hint
                 CloseChild(State.GetState<TrainingHintState>());
             }
@@ -459,11 +458,11 @@ namespace SkiRacing
             if (GhostRaceData != null && CountdownTimer > 0f)
             {
                 RaceSession.Controls.SetState(HudController.HudState.STARTING, true, true);
-                int rq = GhostRaceData.FinalTime;
-                GUIText timeCurrent = RaceSession.Controls.GhostText;
-                if (timeCurrent != null)
+                int ghostTime = GhostRaceData.FinalTime;
+                GUIText ghostText = RaceSession.Controls.GhostText;
+                if (ghostText != null)
                 {
-                    timeCurrent.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(rq);
+                    ghostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(ghostTime);
                 }
             }
             if (CountdownTimer > 0f)
@@ -478,29 +477,29 @@ namespace SkiRacing
 
         private void UpdateFinishCountDown()
         { // check if we reached our timeout
-            if ((int)((IRaceContext)RaceSession).GetRaceType() == 0 || RaceSession.IsLocalGame())
+            if (RaceSession.GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING || RaceSession.IsLocalGame())
             {
                 return;
             }
-            float num = timeoutUTC - AppLog.GetTime();
-            if (num < 0f)
+            float remaining = timeoutUTC - AppLog.GetTime();
+            if (remaining < 0f)
             { // the time limit is over
                 State state = GetParent() as State;
-                if ((UnityEngine.Object)state != null)
+                if (state != null)
                 {
                     State.GetState<RaceDisqualifiedState>().Reason = RaceDisqualifiedState.DisqualifiedReason.REASON_TIMEOUT;
                     ChangeState<RaceDisqualifiedState>();
                 }
             }
-            else if (num <= 180f)
+            else if (remaining <= 180f)
             { // otherwise display counter
                 RaceSession.Controls.OnlineTimePanel.SetActiveRecursively(true);
-                int num2 = (int)num / 60;
-                int num3 = (int)(num - num2 * 60);
+                int minutes = (int)remaining / 60;
+                int seconds = (int)(remaining - minutes * 60);
                 GUIText timeLeft = RaceSession.Controls.OnlineTimeText;
-                if ((bool)timeLeft)
+                if (timeLeft)
                 {
-                    timeLeft.text = num2 + ":" + num3.ToString("00");
+                    timeLeft.text = minutes + ":" + seconds.ToString("00");
                 }
             }
         }
@@ -520,17 +519,17 @@ namespace SkiRacing
                 }
                 else
                 {
-                    GUIText text = RaceSession.Controls.SpeedText;
-                    string str = text.text;
-                    text.text = str + "\n" + lastDistance + " m";
+                    GUIText speedText = RaceSession.Controls.SpeedText;
+                    string speed = speedText.text;
+                    speedText.text = speed + "\n" + lastDistance + " m";
                 }
             }
             else if (RaceSession.Controls.SpeedPanel.active)
             {
-                lastDistance = (int)PlayerRaceData.GetDistance();
-                GUIText text = RaceSession.Controls.SpeedText;
-                string str0 = text.text;
-                text.text = str0 + "\n" + lastDistance + " m";
+                lastDistance = (int)PlayerSkier.GetDistance();
+                GUIText speedText = RaceSession.Controls.SpeedText;
+                string speed = speedText.text;
+                speedText.text = speed + "\n" + lastDistance + " m";
             }
         }
 
@@ -538,7 +537,7 @@ namespace SkiRacing
         {
             if (RaceSession.Controls.SpeedPanel.active)
             {
-                int speedometer = (int)(PlayerRaceData.GetSpeed() * 3.6f);
+                int speedometer = (int)(PlayerSkier.GetSpeed() * 3.6f);
                 RaceSession.Controls.SpeedText.text = speedometer + " km/h";
             }
         }
@@ -555,18 +554,18 @@ namespace SkiRacing
             }
             else
             {
-                GUIText timeCurrentGhost = RaceSession.Controls.PlayerText;
-                if (timeCurrentGhost != null)
+                GUIText playerText = RaceSession.Controls.PlayerText;
+                if (playerText != null)
                 {
-                    float b = RaceSession.CurrentTrack().GetRaceClock().GetTime();
-                    b = Mathf.Max(b, 0f);
-                    string str = RaceGameState.FormatSeconds(b);
-                    timeCurrentGhost.text = string.Empty;
+                    float raceTime = RaceSession.CurrentTrack().PhysicsWorld.GetTime();
+                    raceTime = Mathf.Max(raceTime, 0f);
+                    string time = RaceGameState.FormatSeconds(raceTime);
+                    playerText.text = string.Empty;
                     if (RaceSession.Controls.CurrentState != HudController.HudState.RACING)
                     {
-                        timeCurrentGhost.text = timeCurrentGhost.text + PlayerRaceData.raceInfo.Track.Label + ":" + wideTimePadding;
+                        playerText.text = playerText.text + PlayerSkier.RaceResult.Track.Label + ":" + wideTimePadding;
                     }
-                    timeCurrentGhost.text = timeCurrentGhost.text + str;
+                    playerText.text = playerText.text + time;
                 }
             }
         }

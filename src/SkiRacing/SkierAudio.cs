@@ -5,7 +5,7 @@ namespace SkiRacing
     public class SkierAudio
     {
         private AudioSource _skiing;
-        private bool m_soundState;
+        private bool m_wasAirborne;
 
         private AudioSource m_soundLanding;
         private AudioSource m_soundCrash;
@@ -17,9 +17,9 @@ namespace SkiRacing
         {
             m_skier = skier;
 
-            _skiing = m_skier.Bi.SoundSki.GetComponent<AudioSource>();
-            m_soundLanding = m_skier.Bi.SoundLanding.GetComponent<AudioSource>();
-            m_soundCrash = m_skier.Bi.SoundCrashing.GetComponent<AudioSource>();
+            _skiing = m_skier.BaseSetup.SoundSki.GetComponent<AudioSource>();
+            m_soundLanding = m_skier.BaseSetup.SoundLanding.GetComponent<AudioSource>();
+            m_soundCrash = m_skier.BaseSetup.SoundCrashing.GetComponent<AudioSource>();
         }
 
         public void StopSkiSound()
@@ -29,7 +29,7 @@ namespace SkiRacing
 
         public void Update()
         {
-            Skier.SkierStatus status = m_skier.BD;
+            Skier.SkierStatus status = m_skier.Status;
 
             if (status >= Skier.SkierStatus.STARTANIMATION &&
                 status <= Skier.SkierStatus.RACING)
@@ -39,11 +39,11 @@ namespace SkiRacing
 
                 _skiing.volume = vel;
 
-                bool cs = m_skier.IsAirborne();
+                bool airborne = m_skier.IsAirborne();
 
-                if (m_soundState != cs)
+                if (m_wasAirborne != airborne)
                 {
-                    if (cs)
+                    if (airborne)
                     {
                         _skiing.Stop();
                     }
@@ -56,7 +56,7 @@ namespace SkiRacing
                 }
                 else
                 {
-                    bool skiingPlaying = !cs;
+                    bool skiingPlaying = !airborne;
                     if (skiingPlaying && !_skiing.isPlaying)
                     {
                         _skiing.time = Random.Range(0.0f, 1.0f);
@@ -64,7 +64,7 @@ namespace SkiRacing
                     }
                 }
 
-                m_soundState = cs;
+                m_wasAirborne = airborne;
             }
             else if (previousStatus != status)
             {
@@ -72,7 +72,7 @@ namespace SkiRacing
                 {
                     case Skier.SkierStatus.CRASHING:
                         StopSkiSound();
-                        if (m_skier.FinishTime > 0)
+                        if (m_skier.ImpactSpeed > 0)
                         {
                             m_soundCrash.Play();
                         }

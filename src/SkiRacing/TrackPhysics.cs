@@ -22,8 +22,8 @@ namespace SkiRacing
         public const string TRACK_COLL_NAME = "trackColl";
         public const string TRACK_COLL_LOW_NAME = "trackColl_low";
 
-        protected ContactInfo TrackPhysicMaterial = new ContactInfo(1, 0.85f);
-        protected ContactInfo LowPhysicMaterial = new ContactInfo(0, 0.85f);
+        protected ContactInfo ObstacleMaterial = new ContactInfo(1, 0.85f);
+        protected ContactInfo TrackMaterial = new ContactInfo(0, 0.85f);
 
         public Dictionary<string, List<PhysicsObject>> Collections = new Dictionary<string,List<PhysicsObject>>();
 		private string m_map;
@@ -37,9 +37,9 @@ namespace SkiRacing
 
         public void ApplyCollections()
         {
-            foreach (KeyValuePair<string, List<PhysicsObject>> bla in Collections)
+            foreach (KeyValuePair<string, List<PhysicsObject>> collection in Collections)
             {
-                foreach( PhysicsObject physic in bla.Value)
+                foreach( PhysicsObject physic in collection.Value)
                 {
                     m_PhysicsWorld.AddBody(physic);
                 }
@@ -71,19 +71,19 @@ namespace SkiRacing
 
                     foreach (GridData grid in entry.Value)
                     {
-                        MeshBodyBuilder es = new MeshBodyBuilder { VD = grid };
-                        PhysicsObject p = m_PhysicsWorld.CreateBody(es, true);
+                        MeshBodyBuilder builder = new MeshBodyBuilder { VD = grid };
+                        PhysicsObject body = m_PhysicsWorld.CreateBody(builder, true);
 
                         if (entry.Key == TRACK_COLL_NAME)
                         {
-                            p.SetContactInfo(LowPhysicMaterial);
+                            body.SetContactInfo(TrackMaterial);
                         }
                         else if (entry.Key == OBSTACLE_COLL_NAME)
                         {
-                            p.SetContactInfo(TrackPhysicMaterial);
+                            body.SetContactInfo(ObstacleMaterial);
                         }
 
-                        physics.Add(p);
+                        physics.Add(body);
                     }
 
                     Collections.Add(entry.Key, physics);
@@ -104,9 +104,7 @@ namespace SkiRacing
                 mesh.GridBoxSize = 4.0f;
                 mesh.Build();
 
-                GridData rawSphericalGridData = mesh.VD as GridData;
-
-                return rawSphericalGridData;
+                return mesh.VD as GridData;
             }
 
             return null;

@@ -43,7 +43,7 @@ namespace SkiRacing {
 		private int				accelFingerId		= -1;
 		
 		private float			tiltMultiplier		= 1f;
-		private float			sensitivity		= 0.5f;
+		private float			sensitivity		= DEFAULT_TILT_SENSITIVITY;
 		
 		private	float[]			steeringSamples		= new float[] { 0, 0, 0, 0, 0 };
 		private	float[]			throttleSamples		= new float[] { 0, 0, 0, 0, 0 };
@@ -58,12 +58,6 @@ namespace SkiRacing {
         	LoadSettings();
         }
         
-        public bool a() { return GetAutoThrottle(); }
-        public bool b() { return GetTiltSteering(); }
-        public bool B() { return GetTiltCamera(); }
-        public float A() { return GetSensitivity(); }
-        public void C() { LoadSettings(); }
-
         // as the touch pad of a mobile player
         public bool IsVisible() { return IsEnabled; }
         public bool UsesTilt() { return GetTiltSteering(); }
@@ -133,7 +127,7 @@ namespace SkiRacing {
 			if( controls.TryGetValue( TiltSensitivityKey, out val ) )
 				this.SetSensitivity( float.Parse( val ) );
 			else
-				this.SetSensitivity( 0.5f );
+				this.SetSensitivity( DEFAULT_TILT_SENSITIVITY );
 			
 			Reset();
 		}
@@ -142,15 +136,15 @@ namespace SkiRacing {
 			if( keyEvents == null )
 				return;
 			
-			if( ( (Skier) raceState.CurrentTrack().PlayerSkier ).C() ) {
+			if( raceState.CurrentTrack().PlayerSkier.HasFinished() ) {
 				for( int i = 0; i < (int) Controls.QUANTITY; ++i )
 					currentValues[ i ] = 0;
 			} else {
 				if( Application.platform == RuntimePlatform.IPhonePlayer ||
 					Application.platform == RuntimePlatform.Android ) {
-					Configuration();
+					ReadTouch();
 				} else {
-			    	Messaging();
+			    	ReadKeyboard();
 				}
 			}
 			
@@ -169,7 +163,7 @@ namespace SkiRacing {
 			currentValues.CopyTo( previousValues, 0 );
 		}
 		
-		protected void Messaging () {
+		protected void ReadKeyboard () {
 			// forward/reverse
 			currentValues[ (int) Controls.THROTTLE ] = ( Input.GetKey( KeyCode.UpArrow ) )
 				? 1.0f
@@ -196,7 +190,7 @@ namespace SkiRacing {
 				: 0.0f;
 		}
 		
-		protected void Configuration () {
+		protected void ReadTouch () {
 			float		throttleAxis	= 0.0f;
 			float		steeringAxis	= 0.0f;
 			

@@ -32,14 +32,14 @@ namespace StartMenu
         public override void OnChildClosed(ControlNode child)
 		{
 			StateNetworkTransfer transfer = child as StateNetworkTransfer;
-			if ((UnityEngine.Object)transfer != (UnityEngine.Object)null && transfer.GetCommand<SetPropertyRequest>() != null && (object)pendingAction != null)
+			if (transfer != null && transfer.GetCommand<SetPropertyRequest>() != null && pendingAction != null)
 			{
 				pendingAction();
 				pendingAction = null;
 			}
 			if (child is RaceOptionsState)
 			{
-				((TextControl)ButtonSettings).SetText(Localization.Get(ButtonSettings.GetTextKey()));
+				ButtonSettings.SetText(Localization.Get(ButtonSettings.GetTextKey()));
 			}
 			base.OnChildClosed(child);
 		}
@@ -48,17 +48,17 @@ namespace StartMenu
 		{
 			base.OnDisable2();
 			this.SkipIntro = false;
-			if ((UnityEngine.Object)this.startMenuCam != (UnityEngine.Object)null)
+			if (this.startMenuCam != null)
 			{
 				this.startMenuCam.animation.Stop();
 				this.cameraRig.transform.parent = this.cameraParent;
 				this.cameraRig.transform.localPosition = Vector3.zero;
 				this.cameraRig.transform.localRotation = Quaternion.identity;
 				this.cameraRig.transform.localScale = Vector3.one;
-				SmoothFollowGame component = this.cameraRig.GetComponent<SmoothFollowGame>();
-				component.Pause = false;
-				component.SnapToTarget();
-				component.ApplySmoothedPose(0f);
+				SmoothFollowGame cameraFollow = this.cameraRig.GetComponent<SmoothFollowGame>();
+				cameraFollow.Pause = false;
+				cameraFollow.SnapToTarget();
+				cameraFollow.ApplySmoothedPose(0f);
 			}
 			this.cameraRig = null;
 			this.pendingAction = null;
@@ -70,7 +70,7 @@ namespace StartMenu
 		{
 			base.OnEnable2();
 			LoadingState loadingState = State.GetState<LoadingState>();
-            if (((ControlNode)loadingState).IsOpen())
+            if (loadingState.IsOpen())
 			{
 				State.GetState<RaceGameState>().QueueTask("InitScene", new AdTextureBinding(this.InitScene));
 			}
@@ -88,20 +88,20 @@ namespace StartMenu
 
 		private void LeaveMenu()
 		{
-			((ControlNode)this).CloseChildren();
+			CloseChildren();
 			this.SaveSettings(new Action(this.ShowMainMenu));
 		}
 
 		private void ToggleSettings()
 		{
 			RaceOptionsState options = State.GetState<RaceOptionsState>();
-			if (((ControlNode)options).IsOpen())
+			if (options.IsOpen())
 			{
 				this.CloseChild(options);
 			}
 			else
 			{
-				((TextControl)ButtonSettings).SetText(Localization.Get("ButtonClose"));
+				ButtonSettings.SetText(Localization.Get("ButtonClose"));
 				AddChild(options);
 			}
 		}
@@ -118,8 +118,8 @@ namespace StartMenu
 					this.pendingAction = onComplete;
 					try
 					{
-						string text = string.Empty;
-						string text2 = string.Empty;
+						string appearance = string.Empty;
+						string controls = string.Empty;
 						if (options.GhostChanged)
 						{
 							StringBuilder stringBuilder = new StringBuilder();
@@ -128,10 +128,10 @@ namespace StartMenu
 								XmlSerializer xmlSerializer = new XmlSerializer(typeof(XmlDictionary));
 								xmlSerializer.Serialize(textWriter, State.GetState<ProfileController>().Config().Settings);
 							}
-							text = stringBuilder.ToString();
-							if (!string.IsNullOrEmpty(text))
+							appearance = stringBuilder.ToString();
+							if (!string.IsNullOrEmpty(appearance))
 							{
-								State.GetState<StateNetworkTransfer>().AddCommand(new SetPropertyRequest(Property.APPEARANCE, text));
+								State.GetState<StateNetworkTransfer>().AddCommand(new SetPropertyRequest(Property.APPEARANCE, appearance));
 							}
 						}
 						if (options.ControlsChanged)
@@ -142,14 +142,14 @@ namespace StartMenu
 								XmlSerializer xmlSerializer2 = new XmlSerializer(typeof(XmlDictionary));
 								xmlSerializer2.Serialize(textWriter2, State.GetState<ProfileController>().Config().Controls);
 							}
-							text2 = stringBuilder2.ToString();
-							if (!string.IsNullOrEmpty(text2))
+							controls = stringBuilder2.ToString();
+							if (!string.IsNullOrEmpty(controls))
 							{
-								State.GetState<StateNetworkTransfer>().AddCommand(new SetPropertyRequest(Property.CONTROLS, text2));
+								State.GetState<StateNetworkTransfer>().AddCommand(new SetPropertyRequest(Property.CONTROLS, controls));
 							}
 						}
 						options.ControlsChanged = (options.GhostChanged = false);
-						if (!string.IsNullOrEmpty(text2) || !string.IsNullOrEmpty(text))
+						if (!string.IsNullOrEmpty(controls) || !string.IsNullOrEmpty(appearance))
 						{
 							State.GetState<StateNetworkTransfer>().IsWaitingForReconnect = true;
 							this.AddChild<StateNetworkTransfer>();
@@ -167,7 +167,7 @@ namespace StartMenu
 
 		private void ShowMainMenu()
 		{
-			if (!((ControlNode)State.GetState<LoadingState>()).IsOpen())
+			if (!State.GetState<LoadingState>().IsOpen())
 			{
 				State.GetState<ChildHostState>().EnsureChildOpen();
 			}
@@ -176,9 +176,9 @@ namespace StartMenu
 		private void BeginRace()
 		{
 			RaceGameState raceState = State.GetState<RaceGameState>();
-			((ControlNode)this).CloseChildren();
+			CloseChildren();
 			/* Start button in a competition? */
-			if ((int)((IRaceContext)raceState).GetRaceType() != 0 && (!((IRaceContext)raceState).HasRetries() || this.SkipIntro == true))
+			if (raceState.GetRaceType() != RaceType.TRAINING && (!raceState.HasRetries() || this.SkipIntro == true))
 			{
 				this.SaveSettings(new Action(ChangeState<RaceCommandState>));
 			}
@@ -191,8 +191,7 @@ namespace StartMenu
 
 		private bool InitScene()
 		{
-			ConsoleState gui = (ConsoleState)GuiReader.LoadGui("StateGameRaceStartMenu");
-			base.SetGui(gui);
+			base.SetGui((ConsoleState)GuiReader.LoadGui("StateGameRaceStartMenu"));
 			
 			this.ButtonMenu.OnClick = new Action<Button>(this.OnMenuClicked);
 			this.ButtonSettings.OnClick = new Action<Button>(this.OnSettingsClicked);
@@ -208,7 +207,7 @@ namespace StartMenu
             
 			if (this.startMenuCam != null)
 			{
-				this.cameraRig = raceState.CurrentTrack().WorldRoot;
+				this.cameraRig = raceState.CurrentTrack().CameraObject;
 				this.cameraParent = this.cameraRig.transform.parent;
 				this.cameraRig.transform.parent = this.startMenuCam.transform;
 				this.cameraRig.transform.localPosition = Vector3.zero;

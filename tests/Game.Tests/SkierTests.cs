@@ -168,7 +168,7 @@ public class SkierTests : IDisposable
     {
       EngineLoop.Frame();
       PhysicsSkier skier = track.PlayerSkier;
-      if (track.IsStarted && (skier.C() || skier.Status == Skier.SkierStatus.CRASHING || skier.IsStopped()))
+      if (track.IsStarted && (skier.HasFinished() || skier.Status == Skier.SkierStatus.CRASHING || skier.IsStopped()))
         track.FinishRace();
     }
     EngineLoop.Frame();
@@ -212,13 +212,13 @@ public class SkierTests : IDisposable
     IRaceResult result = NewResult(5);
     EngineLoop.Hold(KeyCode.RightArrow, 150);
     FlagMissedEvent missed = Race(result, true, 600, KeyCode.UpArrow).Events.OfType<FlagMissedEvent>().Single();
-    float time = race.CurrentTrack().GetRaceClock().GetTime();
+    float time = race.CurrentTrack().PhysicsWorld.GetTime();
     PositionSample position = race.CurrentTrack().PlayerSkier.GetPosition();
 
     PhysicsSkier replay = Race(result, false, 600);
 
-    Assert.Equal((missed.Checkpoint, missed.Passed), replay.Events.OfType<FlagMissedEvent>().Select(e => (e.Checkpoint, e.Passed)).Single());
-    Assert.Equal(time, race.CurrentTrack().GetRaceClock().GetTime());
+    Assert.Equal((missed.Flag, missed.Behind), replay.Events.OfType<FlagMissedEvent>().Select(e => (e.Flag, e.Behind)).Single());
+    Assert.Equal(time, race.CurrentTrack().PhysicsWorld.GetTime());
     Assert.Equal(position, replay.GetPosition());
   }
 
@@ -284,9 +284,9 @@ public class SkierTests : IDisposable
     Assert.False(IRaceResult.TryLoad("not a race", out read));
 
     var qualifying = new IRaceResult(RaceData.DataType.DATATYPE_QUALIFYING, 1, new TrackInfo(), new SpeedInfo(), result.GetSettings());
-    qualifying.SetTopSpeed(80);
+    qualifying.SetTopJump(80);
     qualifying.ResetFields();
-    Assert.Equal(0, qualifying.GetTopSpeed());
+    Assert.Equal(0, qualifying.GetTopJump());
   }
 
   [Fact]

@@ -159,8 +159,7 @@ namespace SkiRacing
 
         public float Distance(Line2d point)
         {
-            float distance = Line2d.Dot(this.Normal, point) - this.Offset;
-            return distance;
+            return Line2d.Dot(this.Normal, point) - this.Offset;
         }
 
         public int Side(Line2d point)
@@ -256,7 +255,7 @@ namespace SkiRacing
         {
             int step = 100;
             int nearestIndex = -1;
-            float nearestDistance = 3.40282347E+38f;
+            float nearestDistance = float.MaxValue;
             int count = this.samples.Count;
             for (int i = 0; i < count; i += step)
             {
@@ -319,7 +318,7 @@ namespace SkiRacing
                     }
                 }
             }
-            float baseLength = (float)nearestIndex * this.sampleSpacing;
+            float baseLength = nearestIndex * this.sampleSpacing;
             PositionSample nearestPoint = (nearestIndex != count) ? this.samples[nearestIndex].Position : this.endPosition;
             PositionSample previousDirection;
             if (nearestIndex == 0)
@@ -407,7 +406,7 @@ namespace SkiRacing
             else
             {
                 laps = (int)fraction;
-                fraction -= (float)laps;
+                fraction -= laps;
                 if (fraction < 0f)
                 {
                     reversed = true;
@@ -441,18 +440,18 @@ namespace SkiRacing
             if (index == this.samples.Count - 1)
             {
                 float lastWeight = (fraction - this.samples[index].ArcLength) / (1f - this.samples[index].ArcLength);
-                segmentLength = (1f - lastWeight) * (float)index * this.sampleSpacing + lastWeight * this.length;
+                segmentLength = (1f - lastWeight) * index * this.sampleSpacing + lastWeight * this.length;
             }
             else
             {
                 float weight = (fraction - this.samples[index].ArcLength) / (this.samples[index + 1].ArcLength - this.samples[index].ArcLength);
-                segmentLength = ((1f - weight) * (float)index + weight * (float)(index + 1)) * this.sampleSpacing;
+                segmentLength = ((1f - weight) * index + weight * (index + 1)) * this.sampleSpacing;
             }
             if (reversed)
             {
                 segmentLength = this.length - segmentLength;
             }
-            float result = (float)laps * this.length + segmentLength;
+            float result = laps * this.length + segmentLength;
             if (result > this.length)
             {
                 AppLog.Assert(this.IsClosed, "result > mCurveLength on open spline");
@@ -469,7 +468,7 @@ namespace SkiRacing
             }
             int count = this.samples.Count;
             int nearestIndex = -1;
-            float nearestDistance = 3.40282347E+38f;
+            float nearestDistance = float.MaxValue;
             for (int i = 0; i <= (int)span; i++)
             {
                 int rawIndex = (int)fromLength + i;
@@ -492,7 +491,7 @@ namespace SkiRacing
                     nearestIndex = index;
                 }
             }
-            float baseLength = (float)nearestIndex * this.sampleSpacing;
+            float baseLength = nearestIndex * this.sampleSpacing;
             PositionSample nearestPoint = (nearestIndex != count) ? this.samples[nearestIndex].Position : this.endPosition;
             PositionSample previousDirection;
             if (nearestIndex == 0)
@@ -571,7 +570,7 @@ namespace SkiRacing
             }
             float scaled = curveLength / this.sampleSpacing;
             int index = (int)scaled;
-            float weight = scaled - (float)index;
+            float weight = scaled - index;
             if (index == this.samples.Count - 1)
             {
                 return (1f - weight) * this.samples[index].Position + weight * this.endPosition;
@@ -595,7 +594,7 @@ namespace SkiRacing
             int high = this.samples.Count - 1;
             while (high - low > 1)
             {
-                int middle = (int)((float)(low + high) / 2f);
+                int middle = (int)((low + high) / 2f);
                 CurveSample sample = this.samples[middle];
                 float arcLength = sample.ArcLength;
                 if (arcLength < fraction)
@@ -687,7 +686,7 @@ namespace SkiRacing
             {
                 return 1f;
             }
-            float weight = scaled - (float)index;
+            float weight = scaled - index;
             if (index >= this.samples.Count - 1)
             {
                 CurveSample last = this.samples[index];
@@ -697,11 +696,11 @@ namespace SkiRacing
             float result = sample.ArcLength * (1f - weight) + this.samples[index + 1].ArcLength * weight;
             if (reversed)
             {
-                result = -((float)laps + 1f - result);
+                result = -(laps + 1f - result);
             }
             else
             {
-                result += (float)laps;
+                result += laps;
             }
             return result;
         }
@@ -817,7 +816,7 @@ namespace SkiRacing
                 this.samples.Add(sample);
             }
             this.endPosition = this.SampleSpline(1f);
-            this.length = (float)(this.samples.Count - 1) * sampleSpacing + (this.endPosition - lastPosition).Length();
+            this.length = (this.samples.Count - 1) * sampleSpacing + (this.endPosition - lastPosition).Length();
         }
 
         [ProtoBuf.ProtoContract]
