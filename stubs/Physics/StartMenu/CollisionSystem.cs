@@ -3,7 +3,6 @@ using App.AssetBundles;
 using Jitter2;
 using Jitter2.Collision;
 using Jitter2.Collision.Shapes;
-using Jitter2.LinearMath;
 using Tuning;
 
 namespace StartMenu
@@ -13,7 +12,7 @@ namespace StartMenu
 	/// </summary>
 	public abstract class ad
 	{
-		internal World world;
+		internal Jitter2.World world;
 
 		/// <summary>
 		/// Casts the ray origin + fraction * direction (fraction from 0 on) and gives the nearest body hit
@@ -23,7 +22,7 @@ namespace StartMenu
 		{
 			bool hit = world.DynamicTree.RayCast(origin.J, direction.J, null,
 				result => callback(BodyOf(result.Entity), BM.From(result.Normal), result.Lambda),
-				out IDynamicTreeProxy proxy, out JVector hitNormal, out fraction);
+				out IDynamicTreeProxy proxy, out Jitter2.LinearMath.JVector hitNormal, out fraction);
 			body = hit ? BodyOf(proxy) : null;
 			normal = BM.From(hitNormal);
 			return hit;

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using App.AssetBundles;
 using Jitter2.Collision.Shapes;
-using Jitter2.LinearMath;
 
 namespace StartMenu
 {
@@ -49,15 +48,15 @@ namespace StartMenu
 
 		class PointShape : RigidBodyShape
 		{
-			readonly JVector point;
+			readonly Jitter2.LinearMath.JVector point;
 
-			public PointShape(JVector point)
+			public PointShape(Jitter2.LinearMath.JVector point)
 			{
 				this.point = point;
 			}
 
-			public override void SupportMap(in JVector direction, out JVector result) { result = point; }
-			public override void GetCenter(out JVector center) { center = point; }
+			public override void SupportMap(in Jitter2.LinearMath.JVector direction, out Jitter2.LinearMath.JVector result) { result = point; }
+			public override void GetCenter(out Jitter2.LinearMath.JVector center) { center = point; }
 		}
 	}
 
@@ -75,7 +74,7 @@ namespace StartMenu
 
 		internal override IEnumerable<RigidBodyShape> Create()
 		{
-			return children.SelectMany(child => child.A().Create().Select(s => (RigidBodyShape)new TransformedShape(s, child.position.J, child.orientation.M)));
+			return children.SelectMany(child => child.A().Create().Select(s => (RigidBodyShape)new Jitter2.Collision.Shapes.TransformedShape(s, child.position.J, child.orientation.M)));
 		}
 
 		/// <summary>
@@ -130,7 +129,7 @@ namespace StartMenu
 
 		internal override IEnumerable<RigidBodyShape> Create()
 		{
-			return new RigidBodyShape[] { new SphereShape(radius) };
+			return new RigidBodyShape[] { new Jitter2.Collision.Shapes.SphereShape(radius) };
 		}
 	}
 

@@ -12,7 +12,7 @@ namespace App.AssetBundles
 	public class Bd
 	{
 		readonly Shape shape;
-		RigidBody body;
+		Jitter2.Dynamics.RigidBody body;
 		BM position, linearVelocity, angularVelocity;
 		Bi orientation = Bi.Identity;
 		Bi inertia = Bi.Identity;
@@ -98,11 +98,11 @@ namespace App.AssetBundles
 
 		public void ClearForces()
 		{
-			body.Force = JVector.Zero;
-			body.Torque = JVector.Zero;
+			body.Force = Jitter2.LinearMath.JVector.Zero;
+			body.Torque = Jitter2.LinearMath.JVector.Zero;
 		}
 
-		internal void AddTo(World world)
+		internal void AddTo(Jitter2.World world)
 		{
 			body = world.CreateRigidBody();
 			body.Tag = this;
@@ -116,7 +116,7 @@ namespace App.AssetBundles
 			IsStatic = isStatic;
 		}
 
-		internal void RemoveFrom(World world)
+		internal void RemoveFrom(Jitter2.World world)
 		{
 			position = Position;
 			orientation = Orientation;

@@ -9,7 +9,7 @@ namespace App.AssetBundles
 	/// </summary>
 	public class Bo
 	{
-		readonly World world = new World();
+		readonly Jitter2.World world = new Jitter2.World();
 
 		public Bo(ad collisionSystem)
 		{

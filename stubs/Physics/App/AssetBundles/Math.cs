@@ -20,8 +20,8 @@ namespace App.AssetBundles
 		public static BM operator +(BM a, BM b) { return new BM(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
 		public static BM operator *(BM a, float s) { return new BM(a.X * s, a.Y * s, a.Z * s); }
 
-		internal JVector J { get { return new JVector(X, Y, Z); } }
-		internal static BM From(JVector v) { return new BM(v.X, v.Y, v.Z); }
+		internal Jitter2.LinearMath.JVector J { get { return new Jitter2.LinearMath.JVector(X, Y, Z); } }
+		internal static BM From(Jitter2.LinearMath.JVector v) { return new BM(v.X, v.Y, v.Z); }
 	}
 
 	/// <summary>
@@ -40,12 +40,12 @@ namespace App.AssetBundles
 			M31 = m31; M32 = m32; M33 = m33;
 		}
 
-		internal JMatrix M { get { return new JMatrix(M11, M12, M13, M21, M22, M23, M31, M32, M33); } }
+		internal Jitter2.LinearMath.JMatrix M { get { return new Jitter2.LinearMath.JMatrix(M11, M12, M13, M21, M22, M23, M31, M32, M33); } }
 		internal JQuaternion Q { get { return JQuaternion.CreateFromMatrix(M); } }
 
 		internal static Bi From(JQuaternion q)
 		{
-			JMatrix m = JMatrix.CreateFromQuaternion(q);
+			Jitter2.LinearMath.JMatrix m = Jitter2.LinearMath.JMatrix.CreateFromQuaternion(q);
 			return new Bi(m.M11, m.M12, m.M13, m.M21, m.M22, m.M23, m.M31, m.M32, m.M33);
 		}
 	}
