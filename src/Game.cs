@@ -36,7 +36,7 @@ public class Game : PersistenceState
     GetState<ModeMenu>().GotoModePlayAction = () => AddChild<RaceGameState>();
     GetState<RaceGameState>().ChildAddedCallback = () => AddChild<ModeMenu>();
 
-    AddChild<Protocols.Ec>();
+    AddChild<Protocols.ProtocolUpdater>();
     AddChild<App.AssetBundles.AssetBundleManager>();
     AddChild<Persistence.OnlineUpdateManager>();
     AddChild<EditionSettings>();

@@ -393,7 +393,7 @@ namespace Network
 
 		private void OnDisconnected(bool cleanClose)
 		{
-			State.GetState<Protocols.Ec>().A(this);
+			State.GetState<Protocols.ProtocolUpdater>().OnConnectionClosed(this);
 			this.Owner().A(new DisconnectedEvent(cleanClose), true);
 		}
 

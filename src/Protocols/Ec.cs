@@ -6,11 +6,11 @@ namespace Protocols
 	/// <summary>
 	/// Keeps the open protocols and updates them every frame.
 	/// </summary>
-	public class Ec : State
+	public class ProtocolUpdater : State
 	{
 		private readonly List<Protocol> protocols = new List<Protocol>();
 
-		public void A(Protocol protocol)
+		public void Add(Protocol protocol)
 		{
 			protocols.Add(protocol);
 		}
@@ -21,7 +21,7 @@ namespace Protocols
 		}
 
 		/// <summary>The connection closed: the protocols over it are no longer updated.</summary>
-		public void A(Network.ScriptConnectionWww connection)
+		public void OnConnectionClosed(Network.ScriptConnectionWww connection)
 		{
 			protocols.RemoveAll(protocol => protocol.Transport() == connection);
 		}

@@ -7,32 +7,32 @@ namespace Protocols
 	/// <summary>
 	/// Converts between the game's vectors and rotations and the physics engine's.
 	/// </summary>
-	public static class EE
+	public static class EngineConvert
 	{
-		public static BM A(PositionSample v)
+		public static JVector ToJVector(PositionSample v)
 		{
-			return new BM(v.oG, v.og, v.oH);
+			return new JVector(v.oG, v.og, v.oH);
 		}
 
-		public static BM A(Vector3 v)
+		public static JVector ToJVector(Vector3 v)
 		{
-			return new BM(v.x, v.y, v.z);
+			return new JVector(v.x, v.y, v.z);
 		}
 
-		public static PositionSample a(BM v)
+		public static PositionSample ToPositionSample(JVector v)
 		{
 			return new PositionSample(v.X, v.Y, v.Z);
 		}
 
 		/// <summary>Rotation matrix of the quaternion.</summary>
-		public static Bi a(Float4 rotation)
+		public static JMatrix ToJMatrix(Float4 rotation)
 		{
 			Transform3D m = Transform3D.a(rotation);
-			return new Bi(m.M11, m.M12, m.M13, m.M21, m.M22, m.M23, m.M31, m.M32, m.M33);
+			return new JMatrix(m.M11, m.M12, m.M13, m.M21, m.M22, m.M23, m.M31, m.M32, m.M33);
 		}
 
 		/// <summary>Quaternion of the rotation matrix.</summary>
-		public static Float4 A(Bi m)
+		public static Float4 ToFloat4(JMatrix m)
 		{
 			return Float4.A(new Transform3D { M11 = m.M11, M12 = m.M12, M13 = m.M13, M21 = m.M21, M22 = m.M22, M23 = m.M23, M31 = m.M31, M32 = m.M32, M33 = m.M33 });
 		}

@@ -96,7 +96,7 @@ namespace Protocols
 		{
 			Stop();
 			isActive = false;
-			State.GetState<Ec>().Remove(this);
+			State.GetState<ProtocolUpdater>().Remove(this);
 		}
 
 		public override void Stop()

@@ -4,51 +4,51 @@ using GameServer;
 namespace Protocols
 {
 	/// <summary>
-	/// A body of the physics engine, VC. A shape that has built no engine shape gives no engine body.
+	/// A body of the physics engine, engineBody. A shape that has built no engine shape gives no engine body.
 	/// </summary>
-	public class ED : PhysicsObject
+	public class PhysicsBody : PhysicsObject
 	{
-		public Bd VC;
+		public RigidBody engineBody;
 
-		public ED(PhysicsShape shape, bool kinematic, Bo world) : base(shape, kinematic)
+		public PhysicsBody(PhysicsShape shape, bool kinematic, World world) : base(shape, kinematic)
 		{
-			Ed builder = shape as Ed;
-			if (builder != null && builder.VD != null)
-				VC = new Bd(builder.VD) { IsStatic = kinematic };
+			ShapeBuilder builder = shape as ShapeBuilder;
+			if (builder != null && builder.engineShape != null)
+				engineBody = new RigidBody(builder.engineShape) { IsStatic = kinematic };
 		}
 
-		public override void ClearForces() { VC.ClearForces(); }
-		public override void AddForce(PositionSample force) { VC.AddForce(EE.A(force)); }
-		public override void AddForceAtPosition(PositionSample force, PositionSample position) { VC.AddForce(EE.A(force), EE.A(position)); }
-		public override void AddTorque(PositionSample torque) { VC.AddTorque(EE.A(torque)); }
-		public override PositionSample GetVelocity() { return EE.a(VC.LinearVelocity); }
+		public override void ClearForces() { engineBody.ClearForces(); }
+		public override void AddForce(PositionSample force) { engineBody.AddForce(EngineConvert.ToJVector(force)); }
+		public override void AddForceAtPosition(PositionSample force, PositionSample position) { engineBody.AddForce(EngineConvert.ToJVector(force), EngineConvert.ToJVector(position)); }
+		public override void AddTorque(PositionSample torque) { engineBody.AddTorque(EngineConvert.ToJVector(torque)); }
+		public override PositionSample GetVelocity() { return EngineConvert.ToPositionSample(engineBody.LinearVelocity); }
 
 		public override PositionSample GetPointVelocity(PositionSample point)
 		{
-			return GetVelocity() + PositionSample.c(EE.a(VC.AngularVelocity), point - GetPosition());
+			return GetVelocity() + PositionSample.c(EngineConvert.ToPositionSample(engineBody.AngularVelocity), point - GetPosition());
 		}
 
-		protected override PositionSample GetPosition() { return EE.a(VC.Position); }
-		protected override Float4 GetRotation() { return EE.A(VC.Orientation); }
-		protected override void SetPosition(PositionSample position) { VC.Position = EE.A(position); }
-		protected override void SetRotation(Float4 rotation) { VC.Orientation = EE.a(rotation); }
-		public override void SetVelocity(PositionSample velocity) { VC.LinearVelocity = EE.A(velocity); }
-		public override void SetAngularVelocity(PositionSample velocity) { VC.AngularVelocity = EE.A(velocity); }
-		public override bool IsAwake() { return VC.IsActive; }
-		public override void SetStatic(bool value) { VC.IsStatic = value; }
-		public override void SetDamping(float linear, float angular) { VC.SetDamping(linear, angular); }
-		public override void SetMass(float mass) { VC.Mass = mass; }
-		public override void SetInertia(float inertia) { SetMassProperties(VC.Mass, new PositionSample(inertia, inertia, inertia)); }
+		protected override PositionSample GetPosition() { return EngineConvert.ToPositionSample(engineBody.Position); }
+		protected override Float4 GetRotation() { return EngineConvert.ToFloat4(engineBody.Orientation); }
+		protected override void SetPosition(PositionSample position) { engineBody.Position = EngineConvert.ToJVector(position); }
+		protected override void SetRotation(Float4 rotation) { engineBody.Orientation = EngineConvert.ToJMatrix(rotation); }
+		public override void SetVelocity(PositionSample velocity) { engineBody.LinearVelocity = EngineConvert.ToJVector(velocity); }
+		public override void SetAngularVelocity(PositionSample velocity) { engineBody.AngularVelocity = EngineConvert.ToJVector(velocity); }
+		public override bool IsAwake() { return engineBody.IsActive; }
+		public override void SetStatic(bool value) { engineBody.IsStatic = value; }
+		public override void SetDamping(float linear, float angular) { engineBody.SetDamping(linear, angular); }
+		public override void SetMass(float mass) { engineBody.Mass = mass; }
+		public override void SetInertia(float inertia) { SetMassProperties(engineBody.Mass, new PositionSample(inertia, inertia, inertia)); }
 
 		public override PositionSample GetInertia()
 		{
-			Bi inertia = VC.Inertia;
+			JMatrix inertia = engineBody.Inertia;
 			return new PositionSample(inertia.M11, inertia.M22, inertia.M33);
 		}
 
 		public override void SetMassProperties(float mass, PositionSample inertia)
 		{
-			VC.SetMassProperties(new Bi(inertia.oG, 0f, 0f, 0f, inertia.og, 0f, 0f, 0f, inertia.oH), mass);
+			engineBody.SetMassProperties(new JMatrix(inertia.oG, 0f, 0f, 0f, inertia.og, 0f, 0f, 0f, inertia.oH), mass);
 		}
 	}
 }

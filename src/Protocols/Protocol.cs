@@ -62,7 +62,7 @@ namespace Protocols
 			this.transport = transport;
 			this.isActive = true;
 			this.phase = ProtocolState.IDLE;
-			State.GetState<Ec>().A(this);
+			State.GetState<ProtocolUpdater>().Add(this);
 		}
 
 		public bool IsRetryable()

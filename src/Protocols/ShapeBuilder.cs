@@ -4,21 +4,21 @@ using UnityEngine;
 namespace Protocols
 {
 	/// <summary>
-	/// A shape that builds the physics engine's shape, VD.
+	/// A shape that builds the physics engine's shape, engineShape.
 	/// </summary>
-	public abstract class Ed : PhysicsShape
+	public abstract class ShapeBuilder : PhysicsShape
 	{
-		public StartMenu.Shape VD;
+		public StartMenu.Shape engineShape;
 	}
 
 	/// <summary>Builds a point.</summary>
-	public interface Em
+	public interface IPointShapeBuilder
 	{
 		void SetPoint(PositionSample point);
 	}
 
 	/// <summary>Builds a compound of shapes.</summary>
-	public interface EN
+	public interface ICompoundShapeBuilder
 	{
 		void AddChild(PhysicsShape child, PositionSample position, Float4 rotation);
 		void RemoveChild(PhysicsShape child);
@@ -26,19 +26,19 @@ namespace Protocols
 	}
 
 	/// <summary>Builds the convex hull of a mesh.</summary>
-	public interface En
+	public interface IMeshShapeBuilder
 	{
 		bool SetMesh(Mesh mesh, Transform transform);
 	}
 
 	/// <summary>Builds a sphere.</summary>
-	public interface EO
+	public interface ISphereShapeBuilder
 	{
 		void SetRadius(float radius);
 	}
 
 	/// <summary>Builds a triangle mesh of meshes.</summary>
-	public interface Eo
+	public interface IMeshBodyBuilder
 	{
 		bool SetMeshData(Mesh mesh, Transform transform);
 		void Build();

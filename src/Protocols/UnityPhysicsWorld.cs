@@ -16,19 +16,19 @@ namespace Protocols
         /// <summary>
         /// 碰撞系统
         /// </summary>
-        private StartMenu.ad collisionSystem;
+        private StartMenu.CollisionSystem collisionSystem;
 
 		/// <summary>
 		/// 物件实体
 		/// </summary>
-		App.AssetBundles.Bo scene=null;
-		public App.AssetBundles.Bo GetElapsedTime(){return scene;}
-		protected void SetScene(App.AssetBundles.Bo value){scene=value;}
+		App.AssetBundles.World world=null;
+		public App.AssetBundles.World GetWorld(){return world;}
+		protected void SetWorld(App.AssetBundles.World value){world=value;}
 
 		/// <summary>
 		/// 刚体到物件实体的映射
 		/// </summary>
-		private Dictionary<App.AssetBundles.Bd,PhysicsObject>	bodyLookup				= new Dictionary<App.AssetBundles.Bd,PhysicsObject>();
+		private Dictionary<App.AssetBundles.RigidBody,PhysicsObject>	bodyLookup				= new Dictionary<App.AssetBundles.RigidBody,PhysicsObject>();
 
 #endregion
 	public UnityPhysicsWorld()
@@ -38,44 +38,44 @@ namespace Protocols
 	public override void AddBody(PhysicsObject body)
 	{
 		base.AddBody(body);
-		if(this.GetElapsedTime()!=null && body is ED)
+		if(this.GetWorld()!=null && body is PhysicsBody)
 		{
-			ED unityBody = body as ED;
-			if(unityBody.VC!=null)
+			PhysicsBody unityBody = body as PhysicsBody;
+			if(unityBody.engineBody!=null)
 			{
-				this.GetElapsedTime().a(unityBody.VC);
-				bodyLookup.Add(unityBody.VC,unityBody);
+				this.GetWorld().AddBody(unityBody.engineBody);
+				bodyLookup.Add(unityBody.engineBody,unityBody);
 			}
 		}
 	}
 	public override bool RemoveAllBodies()
 	{
 		base.RemoveAllBodies();	
-		this.SetScene(null);
+		this.SetWorld(null);
 		collisionSystem = null;
 		return true;
 	}
 	public override PhysicsObject CreateBody(PhysicsShape shape,bool isKinematic)
 	{
-		return new ED(shape,isKinematic,this.GetElapsedTime());
+		return new PhysicsBody(shape,isKinematic,this.GetWorld());
 	}
 	public override bool Initialize()
 	{
 		base.Initialize();
-		collisionSystem = new StartMenu.aF();
-		this.SetScene(new App.AssetBundles.Bo(collisionSystem));
-		this.GetElapsedTime().B().b(0.1f);
+		collisionSystem = new StartMenu.DefaultCollisionSystem();
+		this.SetWorld(new App.AssetBundles.World(collisionSystem));
+		this.GetWorld().GetContactSettings().SetTolerance(0.1f);
 		return true;
 	}
 	public override void OnBodyRemoved(PhysicsObject body)
 	{
-		if(this.GetElapsedTime()!=null && body is ED)
+		if(this.GetWorld()!=null && body is PhysicsBody)
 		{
-			ED unityBody = body as ED;
-			if(unityBody.VC!=null)
+			PhysicsBody unityBody = body as PhysicsBody;
+			if(unityBody.engineBody!=null)
 			{
-				this.GetElapsedTime().A(unityBody.VC);
-				bodyLookup.Remove(unityBody.VC);
+				this.GetWorld().RemoveBody(unityBody.engineBody);
+				bodyLookup.Remove(unityBody.engineBody);
 			}
 		}
 		base.OnBodyRemoved(body);
@@ -90,9 +90,9 @@ namespace Protocols
 	public override void Advance()
 	{
 		this.FinalizeBodies();
-		if(this.GetElapsedTime()!=null)
+		if(this.GetWorld()!=null)
 		{
-			this.GetElapsedTime().A(timeStep,false);
+			this.GetWorld().Step(timeStep,false);
 		}
 		base.Advance();
 		this.UpdateBodies();
@@ -100,33 +100,33 @@ namespace Protocols
 	public override bool Raycast(out RayHit hit, GameServer.PositionSample start, GameServer.PositionSample end, uint mask, PhysicsWorld.BodyFilter filter)
 	{		
 		collisionMask = mask;
-		App.AssetBundles.BM origin=EE.A(start);
-		App.AssetBundles.BM direction=EE.A(end-start);
+		App.AssetBundles.JVector origin=EngineConvert.ToJVector(start);
+		App.AssetBundles.JVector direction=EngineConvert.ToJVector(end-start);
 		bodyFilter=filter;
-		App.AssetBundles.Bd hitBody;
-		App.AssetBundles.BM hitNormal;
+		App.AssetBundles.RigidBody hitBody;
+		App.AssetBundles.JVector hitNormal;
 		float fraction=0f;
-		bool isHit=collisionSystem.A(origin,direction,new Tuning.eC(this.FilterBody),out hitBody,out hitNormal,out fraction);
+		bool isHit=collisionSystem.Raycast(origin,direction,new Tuning.RaycastCallback(this.FilterBody),out hitBody,out hitNormal,out fraction);
 		hit = new RayHit();
 		if(isHit&& hitBody!=null && fraction<=1f)
 		{
 			hit.fraction=fraction;
-			hit.normal=EE.a(hitNormal);hit.normal.c();
-			hit.position=EE.a(origin+(direction*fraction));
+			hit.normal=EngineConvert.ToPositionSample(hitNormal);hit.normal.c();
+			hit.position=EngineConvert.ToPositionSample(origin+(direction*fraction));
 			hit.body=bodyLookup[hitBody];
 			hit.contactInfo = hit.body.GetContactInfo()??hit.body.shape.shapeInfo;
 			return true;
 		}
 		return false;
 	}
-	private bool FilterBody(App.AssetBundles.Bd rigidBody,App.AssetBundles.BM normal,float fraction)
+	private bool FilterBody(App.AssetBundles.RigidBody rigidBody,App.AssetBundles.JVector normal,float fraction)
 	{
 		PhysicsObject body=bodyLookup[rigidBody];
-		return PassesFilter(body,EE.a(normal),fraction);
+		return PassesFilter(body,EngineConvert.ToPositionSample(normal),fraction);
 	}
     }
 
-    public class PointShapeBuilder : Ed,Em
+    public class PointShapeBuilder : ShapeBuilder,IPointShapeBuilder
     {
 
 #region Property
@@ -136,41 +136,41 @@ namespace Protocols
 
 		public void SetPoint(GameServer.PositionSample point)
 		{
-			VD = new StartMenu.aK(EE.A(point));
+			engineShape = new StartMenu.PointShape(EngineConvert.ToJVector(point));
 		}
     }
 
         /// <summary>
     /// Join碰撞物体
     /// </summary>
-    public class CompoundShapeBuilder : Ed,EN
+    public class CompoundShapeBuilder : ShapeBuilder,ICompoundShapeBuilder
     {
 
 #region Property
-		List<StartMenu.aL.al> children = new List<StartMenu.aL.al>();
+		List<StartMenu.CompoundShape.TransformedShape> children = new List<StartMenu.CompoundShape.TransformedShape>();
 #endregion
 
         public CompoundShapeBuilder() { }
 
 		public void AddChild(PhysicsShape child ,GameServer.PositionSample position,GameServer.Float4 rotation)
 		{
-			if(child is Ed)
+			if(child is ShapeBuilder)
 			{
-				Ed	shape = child as Ed;
-				App.AssetBundles.BM	offset = EE.A(position);
-				App.AssetBundles.Bi	orientation = EE.a(rotation);
-				StartMenu.aL.al entry = 
-					new StartMenu.aL.al(shape.VD,orientation,offset);
+				ShapeBuilder	shape = child as ShapeBuilder;
+				App.AssetBundles.JVector	offset = EngineConvert.ToJVector(position);
+				App.AssetBundles.JMatrix	orientation = EngineConvert.ToJMatrix(rotation);
+				StartMenu.CompoundShape.TransformedShape entry = 
+					new StartMenu.CompoundShape.TransformedShape(shape.engineShape,orientation,offset);
 				children.Add(entry);
 			}
 		}
 
 		public void RemoveChild(PhysicsShape child)
 		{
-			if(child is Ed)
+			if(child is ShapeBuilder)
 			{
-				Ed	shape = child as Ed;
-				foreach(StartMenu.aL.al entry in (from item in children where item.A() == shape.VD select item).ToList())
+				ShapeBuilder	shape = child as ShapeBuilder;
+				foreach(StartMenu.CompoundShape.TransformedShape entry in (from item in children where item.GetShape() == shape.engineShape select item).ToList())
 				{
 					children.Remove(entry);
 				}
@@ -180,14 +180,14 @@ namespace Protocols
 		public void Build()
 		{
 			if(children.Count>0)
-				VD = new StartMenu.aL(children);
+				engineShape = new StartMenu.CompoundShape(children);
 		}
     }
 
         /// <summary>
     /// mesh碰撞体
     /// </summary>
-    public class MeshShapeBuilder : Ed,En
+    public class MeshShapeBuilder : ShapeBuilder,IMeshShapeBuilder
     {
         public MeshShapeBuilder() { }
 
@@ -195,7 +195,7 @@ namespace Protocols
 		{
 			if(mesh && mesh.vertices.Length>0)
 			{
-				List<App.AssetBundles.BM> points = new List<App.AssetBundles.BM>();
+				List<App.AssetBundles.JVector> points = new List<App.AssetBundles.JVector>();
 				foreach(UnityEngine.Vector3 vertex in mesh.vertices)
 				{
 					UnityEngine.Vector3 point = vertex;
@@ -206,10 +206,10 @@ namespace Protocols
 						point += transform.position;
 					}
 
-					App.AssetBundles.BM converted = EE.A(point);
+					App.AssetBundles.JVector converted = EngineConvert.ToJVector(point);
 					points.Add(converted);	
 				}
-				VD = new StartMenu.am(points);
+				engineShape = new StartMenu.ConvexHullShape(points);
 				return true;
 			}
 			return false;
@@ -254,21 +254,21 @@ namespace Protocols
 		}
 
 
-    public class SphereShapeBuilder : Ed,EO
+    public class SphereShapeBuilder : ShapeBuilder,ISphereShapeBuilder
     {
 
         public SphereShapeBuilder() { }
 
 		public void SetRadius(float radius)
 		{
-			VD = new StartMenu.aP(radius);
+			engineShape = new StartMenu.SphereShape(radius);
 		}
     }
 
     /// <summary>
     /// 凹型碰撞体
     /// </summary>
-    public class MeshBodyBuilder : Ed,Eo
+    public class MeshBodyBuilder : ShapeBuilder,IMeshBodyBuilder
     {
 
 #region Property
@@ -276,12 +276,12 @@ namespace Protocols
 		/// <summary>
 		/// 三角形数组
 		/// </summary>
-		BJ.Bj[] triangles;
+		Octree.TriangleVertexIndices[] triangles;
 
 		/// <summary>
 		/// 顶点列表
 		/// </summary>
-		BM[] vertices;
+		JVector[] vertices;
 
 		/// <summary>
 		/// 网格尺寸
@@ -306,7 +306,7 @@ namespace Protocols
 			{
 				//添加 vertice
 				int vertexOffset=vertices==null?0:vertices.Length;
-				BM[] newVertices= new BM[ vertexOffset + mesh.vertices.Length ];
+				JVector[] newVertices= new JVector[ vertexOffset + mesh.vertices.Length ];
 				if(vertices!=null)
 					vertices.CopyTo(newVertices,0);
 				vertices=newVertices;
@@ -321,7 +321,7 @@ namespace Protocols
 						worldVertex.Scale( transform.lossyScale);
 						worldVertex += transform.position;
 					}
-					BM converted = EE.A(worldVertex);
+					JVector converted = EngineConvert.ToJVector(worldVertex);
 					vertices[vertexOffset+index] = converted;
 					index++;	
 				}
@@ -330,13 +330,13 @@ namespace Protocols
 				global::b.AppLog.a(LogCat.PHYSICS,"convert triangles(" + mesh.triangles.Length + ")");
 				int[] meshTriangles = mesh.triangles;
 				int triangleOffset=triangles==null?0:triangles.Length;
-				BJ.Bj[] newTriangles = new BJ.Bj[ triangleOffset + meshTriangles.Length/3 ];
+				Octree.TriangleVertexIndices[] newTriangles = new Octree.TriangleVertexIndices[ triangleOffset + meshTriangles.Length/3 ];
 				if(triangles!=null)
 					triangles.CopyTo(newTriangles,0);
 				triangles=newTriangles;
 				for(int i=0;i<meshTriangles.Length;i+=3)
 				{
-					BJ.Bj triangle = new BJ.Bj(
+					Octree.TriangleVertexIndices triangle = new Octree.TriangleVertexIndices(
 						meshTriangles[i] + vertexOffset,
 						meshTriangles[i+2] + vertexOffset,	//Unity3d 里面的面序列是是逆时针的，而我们要的是顺时针
 						meshTriangles[i+1]+ vertexOffset);
@@ -353,16 +353,16 @@ namespace Protocols
 			if(!useGrid)
 			{
 			global::b.AppLog.a(LogCat.PHYSICS,"Warning: using normal JOctree instead of JGrid -> could lead to problems on big meshes.");
-				List<BM>	vertexList = new List<BM>(vertices);
-				List<BJ.Bj>	triangleList = new List<BJ.Bj>(triangles);
-				BJ 			octree=new BJ(vertexList,triangleList);
-				VD = new StartMenu.aQ(octree);
+				List<JVector>	vertexList = new List<JVector>(vertices);
+				List<Octree.TriangleVertexIndices>	triangleList = new List<Octree.TriangleVertexIndices>(triangles);
+				Octree 			octree=new Octree(vertexList,triangleList);
+				engineShape = new StartMenu.TriangleMeshShape(octree);
 			}
 			else
 			{
 				global::b.AppLog.a("vertices: " + vertices.Length +" triangles: " + triangles.Length, null);
-				BH 			grid = new BH(vertices , triangles,GridBoxSize);
-				VD = new StartMenu.GridData(grid);
+				JGrid 			grid = new JGrid(vertices , triangles,GridBoxSize);
+				engineShape = new StartMenu.GridData(grid);
 			}
 
 			vertices = null;

@@ -71,7 +71,7 @@ namespace SkiRacing
 
                     foreach (GridData grid in entry.Value)
                     {
-                        MeshBodyBuilder es = new MeshBodyBuilder { VD = grid };
+                        MeshBodyBuilder es = new MeshBodyBuilder { engineShape = grid };
                         PhysicsObject p = m_PhysicsWorld.CreateBody(es, true);
 
                         if (entry.Key == TRACK_COLL_NAME)
@@ -104,7 +104,7 @@ namespace SkiRacing
                 mesh.GridBoxSize = 4.0f;
                 mesh.Build();
 
-                GridData rawSphericalGridData = mesh.VD as GridData;
+                GridData rawSphericalGridData = mesh.engineShape as GridData;
 
                 return rawSphericalGridData;
             }

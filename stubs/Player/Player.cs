@@ -100,7 +100,7 @@ public static class Player
   {
     ConfigApp.Load();
     var root = new GameObject("Checker").AddComponent<State>();
-    root.AddChild<Protocols.Ec>();
+    root.AddChild<Protocols.ProtocolUpdater>();
     root.AddChild<App.AssetBundles.AssetBundleManager>();
     root.AddChild<Persistence.OnlineUpdateManager>();
     root.AddChild<EditionSettings>();

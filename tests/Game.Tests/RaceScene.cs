@@ -30,7 +30,7 @@ public abstract class RaceScene : IDisposable
     root.AddChild<EditionSettings>();
     State.GetState<EditionSettings>().SetEdition("AT");
     scene = new[] { new GameObject("Track"), SkierTests.CrashMap(), SkierTests.SkierModel() };
-    root.AddChild<Protocols.Ec>();
+    root.AddChild<Protocols.ProtocolUpdater>();
     root.AddChild<App.AssetBundles.AssetBundleManager>();
     root.AddChild<Persistence.OnlineUpdateManager>();
     LoadBundles(root);

@@ -33,7 +33,7 @@ public static class Slope
     var mesh = new Mesh { vertices = new[] { Ground(-15, -20), Ground(-15, 260), Ground(15, 260), Ground(15, -20) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
     var grid = (MeshBodyBuilder)new UnityPhysicsWorld().shapeFactory.CreateBodyMeshShape(mesh, null);
     grid.Build();
-    Save(folder, "PhysicTrack.bytes", new Dictionary<string, List<GridData>> { { TrackPhysics.TRACK_COLL_NAME, new List<GridData> { (GridData)grid.VD } } });
+    Save(folder, "PhysicTrack.bytes", new Dictionary<string, List<GridData>> { { TrackPhysics.TRACK_COLL_NAME, new List<GridData> { (GridData)grid.engineShape } } });
 
     var spline = new GameObject("TrackCurve").AddComponent<DSplineController>();
     foreach (float z in new[] { 0f, 200f })

@@ -10,7 +10,7 @@ namespace StartMenu
 	/// <summary>
 	/// The collision system of a world.
 	/// </summary>
-	public abstract class ad
+	public abstract class CollisionSystem
 	{
 		internal Jitter2.World world;
 
@@ -18,26 +18,26 @@ namespace StartMenu
 		/// Casts the ray origin + fraction * direction (fraction from 0 on) and gives the nearest body hit
 		/// that the callback accepts, with the surface normal there.
 		/// </summary>
-		public bool A(BM origin, BM direction, eC callback, out Bd body, out BM normal, out float fraction)
+		public bool Raycast(JVector origin, JVector direction, RaycastCallback callback, out RigidBody body, out JVector normal, out float fraction)
 		{
 			bool hit = world.DynamicTree.RayCast(origin.J, direction.J, null,
-				result => callback(BodyOf(result.Entity), BM.From(result.Normal), result.Lambda),
+				result => callback(BodyOf(result.Entity), JVector.From(result.Normal), result.Lambda),
 				out IDynamicTreeProxy proxy, out Jitter2.LinearMath.JVector hitNormal, out fraction);
 			body = hit ? BodyOf(proxy) : null;
-			normal = BM.From(hitNormal);
+			normal = JVector.From(hitNormal);
 			return hit;
 		}
 
-		static Bd BodyOf(IDynamicTreeProxy proxy)
+		static RigidBody BodyOf(IDynamicTreeProxy proxy)
 		{
-			return (Bd)((RigidBodyShape)proxy).RigidBody.Tag;
+			return (RigidBody)((RigidBodyShape)proxy).RigidBody.Tag;
 		}
 	}
 
 	/// <summary>
 	/// The collision system that the game uses.
 	/// </summary>
-	public class aF : ad
+	public class DefaultCollisionSystem : CollisionSystem
 	{
 	}
 }

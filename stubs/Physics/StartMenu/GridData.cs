@@ -25,15 +25,15 @@ namespace StartMenu
 		{
 		}
 
-		public GridData(BH grid)
+		public GridData(JGrid grid)
 		{
-			vertices = MemoryMarshal.Cast<BM, float>(grid.vertices).ToArray();
-			triangles = MemoryMarshal.Cast<BJ.Bj, int>(grid.triangles).ToArray();
+			vertices = MemoryMarshal.Cast<JVector, float>(grid.vertices).ToArray();
+			triangles = MemoryMarshal.Cast<Octree.TriangleVertexIndices, int>(grid.triangles).ToArray();
 		}
 
 		internal override IEnumerable<RigidBodyShape> Create()
 		{
-			return Triangles(MemoryMarshal.Cast<float, BM>(vertices), MemoryMarshal.Cast<int, BJ.Bj>(triangles));
+			return Triangles(MemoryMarshal.Cast<float, JVector>(vertices), MemoryMarshal.Cast<int, Octree.TriangleVertexIndices>(triangles));
 		}
 	}
 }

@@ -16,7 +16,7 @@ namespace StartMenu
 		internal abstract IEnumerable<RigidBodyShape> Create();
 
 		/// <summary>Jitter2 triangles of a mesh: the library's triangles are clockwise, Jitter2's counter-clockwise.</summary>
-		internal static IEnumerable<RigidBodyShape> Triangles(ReadOnlySpan<BM> vertices, ReadOnlySpan<BJ.Bj> triangles)
+		internal static IEnumerable<RigidBodyShape> Triangles(ReadOnlySpan<JVector> vertices, ReadOnlySpan<Octree.TriangleVertexIndices> triangles)
 		{
 			int[] indices = new int[triangles.Length * 3];
 			for (int i = 0; i < triangles.Length; i++)
@@ -32,25 +32,25 @@ namespace StartMenu
 	/// <summary>
 	/// A point.
 	/// </summary>
-	public class aK : Shape
+	public class PointShape : Shape
 	{
-		readonly BM point;
+		readonly JVector point;
 
-		public aK(BM point)
+		public PointShape(JVector point)
 		{
 			this.point = point;
 		}
 
 		internal override IEnumerable<RigidBodyShape> Create()
 		{
-			return new RigidBodyShape[] { new PointShape(point.J) };
+			return new RigidBodyShape[] { new Jitter2PointShape(point.J) };
 		}
 
-		class PointShape : RigidBodyShape
+		class Jitter2PointShape : RigidBodyShape
 		{
 			readonly Jitter2.LinearMath.JVector point;
 
-			public PointShape(Jitter2.LinearMath.JVector point)
+			public Jitter2PointShape(Jitter2.LinearMath.JVector point)
 			{
 				this.point = point;
 			}
@@ -63,48 +63,48 @@ namespace StartMenu
 	/// <summary>
 	/// A compound of shapes, each moved and turned.
 	/// </summary>
-	public class aL : Shape
+	public class CompoundShape : Shape
 	{
-		readonly al[] children;
+		readonly TransformedShape[] children;
 
-		public aL(List<al> children)
+		public CompoundShape(List<TransformedShape> children)
 		{
 			this.children = children.ToArray();
 		}
 
 		internal override IEnumerable<RigidBodyShape> Create()
 		{
-			return children.SelectMany(child => child.A().Create().Select(s => (RigidBodyShape)new Jitter2.Collision.Shapes.TransformedShape(s, child.position.J, child.orientation.M)));
+			return children.SelectMany(child => child.GetShape().Create().Select(s => (RigidBodyShape)new Jitter2.Collision.Shapes.TransformedShape(s, child.position.J, child.orientation.M)));
 		}
 
 		/// <summary>
 		/// A child shape turned by orientation and moved by position.
 		/// </summary>
-		public class al
+		public class TransformedShape
 		{
 			readonly Shape shape;
-			internal readonly Bi orientation;
-			internal readonly BM position;
+			internal readonly JMatrix orientation;
+			internal readonly JVector position;
 
-			public al(Shape shape, Bi orientation, BM position)
+			public TransformedShape(Shape shape, JMatrix orientation, JVector position)
 			{
 				this.shape = shape;
 				this.orientation = orientation;
 				this.position = position;
 			}
 
-			public Shape A() { return shape; }
+			public Shape GetShape() { return shape; }
 		}
 	}
 
 	/// <summary>
 	/// The convex hull of points.
 	/// </summary>
-	public class am : Shape
+	public class ConvexHullShape : Shape
 	{
-		readonly List<BM> points;
+		readonly List<JVector> points;
 
-		public am(List<BM> points)
+		public ConvexHullShape(List<JVector> points)
 		{
 			this.points = points;
 		}
@@ -118,11 +118,11 @@ namespace StartMenu
 	/// <summary>
 	/// A sphere about the origin.
 	/// </summary>
-	public class aP : Shape
+	public class SphereShape : Shape
 	{
 		readonly float radius;
 
-		public aP(float radius)
+		public SphereShape(float radius)
 		{
 			this.radius = radius;
 		}
@@ -136,11 +136,11 @@ namespace StartMenu
 	/// <summary>
 	/// A triangle mesh.
 	/// </summary>
-	public class aQ : Shape
+	public class TriangleMeshShape : Shape
 	{
-		readonly BJ mesh;
+		readonly Octree mesh;
 
-		public aQ(BJ mesh)
+		public TriangleMeshShape(Octree mesh)
 		{
 			this.mesh = mesh;
 		}

@@ -6,5 +6,5 @@ namespace Tuning
 	/// <summary>
 	/// Tells whether a ray hit on body (with the surface normal and the fraction of the ray) counts.
 	/// </summary>
-	public delegate bool eC(Bd body, BM normal, float fraction);
+	public delegate bool RaycastCallback(RigidBody body, JVector normal, float fraction);
 }

@@ -9,43 +9,43 @@ namespace App.AssetBundles
 	/// <summary>
 	/// A rigid body of one shape. Out of a world it keeps its pose, motion and mass; mass 1 and unit inertia until they are set.
 	/// </summary>
-	public class Bd
+	public class RigidBody
 	{
 		readonly Shape shape;
 		Jitter2.Dynamics.RigidBody body;
-		BM position, linearVelocity, angularVelocity;
-		Bi orientation = Bi.Identity;
-		Bi inertia = Bi.Identity;
+		JVector position, linearVelocity, angularVelocity;
+		JMatrix orientation = JMatrix.Identity;
+		JMatrix inertia = JMatrix.Identity;
 		float mass = 1f;
 		bool isStatic;
 		(float, float) damping = (0.002f, 0.005f);	// Jitter2's own
 
-		public Bd(Shape shape)
+		public RigidBody(Shape shape)
 		{
 			this.shape = shape;
 		}
 
-		public BM Position
+		public JVector Position
 		{
-			get { return body == null ? position : BM.From(body.Position); }
+			get { return body == null ? position : JVector.From(body.Position); }
 			set { position = value; if (body != null) body.Position = value.J; }
 		}
 
-		public Bi Orientation
+		public JMatrix Orientation
 		{
-			get { return body == null ? orientation : Bi.From(body.Orientation); }
+			get { return body == null ? orientation : JMatrix.From(body.Orientation); }
 			set { orientation = value; if (body != null) body.Orientation = value.Q; }
 		}
 
-		public BM LinearVelocity
+		public JVector LinearVelocity
 		{
-			get { return body == null ? linearVelocity : BM.From(body.Velocity); }
+			get { return body == null ? linearVelocity : JVector.From(body.Velocity); }
 			set { linearVelocity = value; if (body != null) body.Velocity = value.J; }
 		}
 
-		public BM AngularVelocity
+		public JVector AngularVelocity
 		{
-			get { return body == null ? angularVelocity : BM.From(body.AngularVelocity); }
+			get { return body == null ? angularVelocity : JVector.From(body.AngularVelocity); }
 			set { angularVelocity = value; if (body != null) body.AngularVelocity = value.J; }
 		}
 
@@ -72,26 +72,26 @@ namespace App.AssetBundles
 			set { SetMassProperties(Scale(inertia, value / mass), value); }
 		}
 
-		public Bi Inertia { get { return inertia; } }
+		public JMatrix Inertia { get { return inertia; } }
 
-		public void SetMassProperties(Bi inertia, float mass)
+		public void SetMassProperties(JMatrix inertia, float mass)
 		{
 			this.inertia = inertia;
 			this.mass = mass;
 			if (body != null) body.SetMassInertia(Symmetric(inertia), mass);
 		}
 
-		public void AddForce(BM force)
+		public void AddForce(JVector force)
 		{
 			body.AddForce(force.J);
 		}
 
-		public void AddForce(BM force, BM position)
+		public void AddForce(JVector force, JVector position)
 		{
 			body.AddForce(force.J, position.J);
 		}
 
-		public void AddTorque(BM torque)
+		public void AddTorque(JVector torque)
 		{
 			body.Torque += torque.J;
 		}
@@ -126,12 +126,12 @@ namespace App.AssetBundles
 			body = null;
 		}
 
-		static Bi Scale(Bi m, float s)
+		static JMatrix Scale(JMatrix m, float s)
 		{
-			return new Bi(m.M11 * s, m.M12 * s, m.M13 * s, m.M21 * s, m.M22 * s, m.M23 * s, m.M31 * s, m.M32 * s, m.M33 * s);
+			return new JMatrix(m.M11 * s, m.M12 * s, m.M13 * s, m.M21 * s, m.M22 * s, m.M23 * s, m.M31 * s, m.M32 * s, m.M33 * s);
 		}
 
-		static JSymmetricMatrix Symmetric(Bi m)
+		static JSymmetricMatrix Symmetric(JMatrix m)
 		{
 			return new JSymmetricMatrix(m.M11, m.M12, m.M13, m.M22, m.M23, m.M33);
 		}

@@ -7,41 +7,41 @@ namespace App.AssetBundles
 	/// <summary>
 	/// A world of bodies.
 	/// </summary>
-	public class Bo
+	public class World
 	{
 		readonly Jitter2.World world = new Jitter2.World();
 
-		public Bo(ad collisionSystem)
+		public World(CollisionSystem collisionSystem)
 		{
 			collisionSystem.world = world;
 		}
 
 		/// <summary>Jitter2's world holds unmanaged memory.</summary>
-		~Bo()
+		~World()
 		{
 			world.Dispose();
 		}
 
 		/// <summary>Adds the body.</summary>
-		public void a(Bd body)
+		public void AddBody(RigidBody body)
 		{
 			body.AddTo(world);
 		}
 
 		/// <summary>Removes the body.</summary>
-		public void A(Bd body)
+		public void RemoveBody(RigidBody body)
 		{
 			body.RemoveFrom(world);
 		}
 
 		/// <summary>Steps the world by timeStep seconds.</summary>
-		public void A(float timeStep, bool multithread)
+		public void Step(float timeStep, bool multithread)
 		{
 			world.Step(timeStep, multithread);
 		}
 
 		/// <summary>The contact settings.</summary>
-		public ContactSettings B()
+		public ContactSettings GetContactSettings()
 		{
 			return contactSettings;
 		}
@@ -54,7 +54,7 @@ namespace App.AssetBundles
 		public class ContactSettings
 		{
 			/// <summary>Sets a contact tolerance (the game sets 0.1).</summary>
-			public void b(float value)
+			public void SetTolerance(float value)
 			{
 			}
 		}

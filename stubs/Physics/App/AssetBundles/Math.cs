@@ -6,34 +6,34 @@ namespace App.AssetBundles
 	/// <summary>
 	/// A vector (x, y, z).
 	/// </summary>
-	public struct BM
+	public struct JVector
 	{
 		public float X, Y, Z;
 
-		public BM(float x, float y, float z)
+		public JVector(float x, float y, float z)
 		{
 			X = x;
 			Y = y;
 			Z = z;
 		}
 
-		public static BM operator +(BM a, BM b) { return new BM(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
-		public static BM operator *(BM a, float s) { return new BM(a.X * s, a.Y * s, a.Z * s); }
+		public static JVector operator +(JVector a, JVector b) { return new JVector(a.X + b.X, a.Y + b.Y, a.Z + b.Z); }
+		public static JVector operator *(JVector a, float s) { return new JVector(a.X * s, a.Y * s, a.Z * s); }
 
 		internal Jitter2.LinearMath.JVector J { get { return new Jitter2.LinearMath.JVector(X, Y, Z); } }
-		internal static BM From(Jitter2.LinearMath.JVector v) { return new BM(v.X, v.Y, v.Z); }
+		internal static JVector From(Jitter2.LinearMath.JVector v) { return new JVector(v.X, v.Y, v.Z); }
 	}
 
 	/// <summary>
 	/// A 3x3 matrix (a rotation or an inertia tensor); M12 is row 1, column 2.
 	/// </summary>
-	public struct Bi
+	public struct JMatrix
 	{
 		public float M11, M12, M13, M21, M22, M23, M31, M32, M33;
 
-		public static readonly Bi Identity = new Bi(1f, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 1f);
+		public static readonly JMatrix Identity = new JMatrix(1f, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 1f);
 
-		public Bi(float m11, float m12, float m13, float m21, float m22, float m23, float m31, float m32, float m33)
+		public JMatrix(float m11, float m12, float m13, float m21, float m22, float m23, float m31, float m32, float m33)
 		{
 			M11 = m11; M12 = m12; M13 = m13;
 			M21 = m21; M22 = m22; M23 = m23;
@@ -43,10 +43,10 @@ namespace App.AssetBundles
 		internal Jitter2.LinearMath.JMatrix M { get { return new Jitter2.LinearMath.JMatrix(M11, M12, M13, M21, M22, M23, M31, M32, M33); } }
 		internal JQuaternion Q { get { return JQuaternion.CreateFromMatrix(M); } }
 
-		internal static Bi From(JQuaternion q)
+		internal static JMatrix From(JQuaternion q)
 		{
 			Jitter2.LinearMath.JMatrix m = Jitter2.LinearMath.JMatrix.CreateFromQuaternion(q);
-			return new Bi(m.M11, m.M12, m.M13, m.M21, m.M22, m.M23, m.M31, m.M32, m.M33);
+			return new JMatrix(m.M11, m.M12, m.M13, m.M21, m.M22, m.M23, m.M31, m.M32, m.M33);
 		}
 	}
 }

@@ -7,12 +7,12 @@ namespace App.AssetBundles
 	/// <summary>
 	/// The triangles of a triangle mesh shape (an octree in the library).
 	/// </summary>
-	public class BJ
+	public class Octree
 	{
-		internal readonly List<BM> vertices;
-		internal readonly List<Bj> triangles;
+		internal readonly List<JVector> vertices;
+		internal readonly List<TriangleVertexIndices> triangles;
 
-		public BJ(List<BM> vertices, List<Bj> triangles)
+		public Octree(List<JVector> vertices, List<TriangleVertexIndices> triangles)
 		{
 			this.vertices = vertices;
 			this.triangles = triangles;
@@ -21,11 +21,11 @@ namespace App.AssetBundles
 		/// <summary>
 		/// The vertex indices of a triangle, in clockwise order.
 		/// </summary>
-		public struct Bj
+		public struct TriangleVertexIndices
 		{
 			public int I0, I1, I2;
 
-			public Bj(int i0, int i1, int i2)
+			public TriangleVertexIndices(int i0, int i1, int i2)
 			{
 				I0 = i0;
 				I1 = i1;
@@ -37,12 +37,12 @@ namespace App.AssetBundles
 	/// <summary>
 	/// The triangles of a grid mesh shape (a grid of boxes of the given size in the library).
 	/// </summary>
-	public class BH
+	public class JGrid
 	{
-		internal readonly BM[] vertices;
-		internal readonly BJ.Bj[] triangles;
+		internal readonly JVector[] vertices;
+		internal readonly Octree.TriangleVertexIndices[] triangles;
 
-		public BH(BM[] vertices, BJ.Bj[] triangles, float boxSize)
+		public JGrid(JVector[] vertices, Octree.TriangleVertexIndices[] triangles, float boxSize)
 		{
 			this.vertices = vertices;
 			this.triangles = triangles;
