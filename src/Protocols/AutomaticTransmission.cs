@@ -1,5 +1,5 @@
 using UnityEngine;
-using App.AssetBundles;
+using Jitter;
 namespace Protocols
 {
 	/// <summary>

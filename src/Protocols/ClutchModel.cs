@@ -1,6 +1,6 @@
 using UnityEngine;
 //物理学相关
-using App.AssetBundles;
+using Jitter;
 
 namespace Protocols
 {

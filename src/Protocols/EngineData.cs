@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using App.AssetBundles;
+using Jitter;
 namespace Protocols
 {
     public class EngineData

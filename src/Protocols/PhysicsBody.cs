@@ -1,4 +1,4 @@
-using App.AssetBundles;
+using Jitter;
 using GameServer;
 
 namespace Protocols

@@ -8,7 +8,7 @@ namespace Protocols
 	/// </summary>
 	public abstract class ShapeBuilder : PhysicsShape
 	{
-		public StartMenu.Shape engineShape;
+		public Jitter.Shape engineShape;
 	}
 
 	/// <summary>Builds a point.</summary>

@@ -2,7 +2,7 @@ using System;
 
 using System.Collections.Generic;
 using System.Linq;
-using App.AssetBundles;
+using Jitter;
 
 namespace Protocols
 {
@@ -16,19 +16,19 @@ namespace Protocols
         /// <summary>
         /// 碰撞系统
         /// </summary>
-        private StartMenu.CollisionSystem collisionSystem;
+        private Jitter.CollisionSystem collisionSystem;
 
 		/// <summary>
 		/// 物件实体
 		/// </summary>
-		App.AssetBundles.World world=null;
-		public App.AssetBundles.World GetWorld(){return world;}
-		protected void SetWorld(App.AssetBundles.World value){world=value;}
+		Jitter.World world=null;
+		public Jitter.World GetWorld(){return world;}
+		protected void SetWorld(Jitter.World value){world=value;}
 
 		/// <summary>
 		/// 刚体到物件实体的映射
 		/// </summary>
-		private Dictionary<App.AssetBundles.RigidBody,PhysicsObject>	bodyLookup				= new Dictionary<App.AssetBundles.RigidBody,PhysicsObject>();
+		private Dictionary<Jitter.RigidBody,PhysicsObject>	bodyLookup				= new Dictionary<Jitter.RigidBody,PhysicsObject>();
 
 #endregion
 	public UnityPhysicsWorld()
@@ -62,8 +62,8 @@ namespace Protocols
 	public override bool Initialize()
 	{
 		base.Initialize();
-		collisionSystem = new StartMenu.DefaultCollisionSystem();
-		this.SetWorld(new App.AssetBundles.World(collisionSystem));
+		collisionSystem = new Jitter.DefaultCollisionSystem();
+		this.SetWorld(new Jitter.World(collisionSystem));
 		this.GetWorld().GetContactSettings().SetTolerance(0.1f);
 		return true;
 	}
@@ -100,13 +100,13 @@ namespace Protocols
 	public override bool Raycast(out RayHit hit, GameServer.PositionSample start, GameServer.PositionSample end, uint mask, PhysicsWorld.BodyFilter filter)
 	{		
 		collisionMask = mask;
-		App.AssetBundles.JVector origin=EngineConvert.ToJVector(start);
-		App.AssetBundles.JVector direction=EngineConvert.ToJVector(end-start);
+		Jitter.JVector origin=EngineConvert.ToJVector(start);
+		Jitter.JVector direction=EngineConvert.ToJVector(end-start);
 		bodyFilter=filter;
-		App.AssetBundles.RigidBody hitBody;
-		App.AssetBundles.JVector hitNormal;
+		Jitter.RigidBody hitBody;
+		Jitter.JVector hitNormal;
 		float fraction=0f;
-		bool isHit=collisionSystem.Raycast(origin,direction,new Tuning.RaycastCallback(this.FilterBody),out hitBody,out hitNormal,out fraction);
+		bool isHit=collisionSystem.Raycast(origin,direction,new Jitter.RaycastCallback(this.FilterBody),out hitBody,out hitNormal,out fraction);
 		hit = new RayHit();
 		if(isHit&& hitBody!=null && fraction<=1f)
 		{
@@ -119,7 +119,7 @@ namespace Protocols
 		}
 		return false;
 	}
-	private bool FilterBody(App.AssetBundles.RigidBody rigidBody,App.AssetBundles.JVector normal,float fraction)
+	private bool FilterBody(Jitter.RigidBody rigidBody,Jitter.JVector normal,float fraction)
 	{
 		PhysicsObject body=bodyLookup[rigidBody];
 		return PassesFilter(body,EngineConvert.ToPositionSample(normal),fraction);
@@ -136,7 +136,7 @@ namespace Protocols
 
 		public void SetPoint(GameServer.PositionSample point)
 		{
-			engineShape = new StartMenu.PointShape(EngineConvert.ToJVector(point));
+			engineShape = new Jitter.PointShape(EngineConvert.ToJVector(point));
 		}
     }
 
@@ -147,7 +147,7 @@ namespace Protocols
     {
 
 #region Property
-		List<StartMenu.CompoundShape.TransformedShape> children = new List<StartMenu.CompoundShape.TransformedShape>();
+		List<Jitter.CompoundShape.TransformedShape> children = new List<Jitter.CompoundShape.TransformedShape>();
 #endregion
 
         public CompoundShapeBuilder() { }
@@ -157,10 +157,10 @@ namespace Protocols
 			if(child is ShapeBuilder)
 			{
 				ShapeBuilder	shape = child as ShapeBuilder;
-				App.AssetBundles.JVector	offset = EngineConvert.ToJVector(position);
-				App.AssetBundles.JMatrix	orientation = EngineConvert.ToJMatrix(rotation);
-				StartMenu.CompoundShape.TransformedShape entry = 
-					new StartMenu.CompoundShape.TransformedShape(shape.engineShape,orientation,offset);
+				Jitter.JVector	offset = EngineConvert.ToJVector(position);
+				Jitter.JMatrix	orientation = EngineConvert.ToJMatrix(rotation);
+				Jitter.CompoundShape.TransformedShape entry = 
+					new Jitter.CompoundShape.TransformedShape(shape.engineShape,orientation,offset);
 				children.Add(entry);
 			}
 		}
@@ -170,7 +170,7 @@ namespace Protocols
 			if(child is ShapeBuilder)
 			{
 				ShapeBuilder	shape = child as ShapeBuilder;
-				foreach(StartMenu.CompoundShape.TransformedShape entry in (from item in children where item.GetShape() == shape.engineShape select item).ToList())
+				foreach(Jitter.CompoundShape.TransformedShape entry in (from item in children where item.GetShape() == shape.engineShape select item).ToList())
 				{
 					children.Remove(entry);
 				}
@@ -180,7 +180,7 @@ namespace Protocols
 		public void Build()
 		{
 			if(children.Count>0)
-				engineShape = new StartMenu.CompoundShape(children);
+				engineShape = new Jitter.CompoundShape(children);
 		}
     }
 
@@ -195,7 +195,7 @@ namespace Protocols
 		{
 			if(mesh && mesh.vertices.Length>0)
 			{
-				List<App.AssetBundles.JVector> points = new List<App.AssetBundles.JVector>();
+				List<Jitter.JVector> points = new List<Jitter.JVector>();
 				foreach(UnityEngine.Vector3 vertex in mesh.vertices)
 				{
 					UnityEngine.Vector3 point = vertex;
@@ -206,10 +206,10 @@ namespace Protocols
 						point += transform.position;
 					}
 
-					App.AssetBundles.JVector converted = EngineConvert.ToJVector(point);
+					Jitter.JVector converted = EngineConvert.ToJVector(point);
 					points.Add(converted);	
 				}
-				engineShape = new StartMenu.ConvexHullShape(points);
+				engineShape = new Jitter.ConvexHullShape(points);
 				return true;
 			}
 			return false;
@@ -261,7 +261,7 @@ namespace Protocols
 
 		public void SetRadius(float radius)
 		{
-			engineShape = new StartMenu.SphereShape(radius);
+			engineShape = new Jitter.SphereShape(radius);
 		}
     }
 
@@ -356,13 +356,13 @@ namespace Protocols
 				List<JVector>	vertexList = new List<JVector>(vertices);
 				List<Octree.TriangleVertexIndices>	triangleList = new List<Octree.TriangleVertexIndices>(triangles);
 				Octree 			octree=new Octree(vertexList,triangleList);
-				engineShape = new StartMenu.TriangleMeshShape(octree);
+				engineShape = new Jitter.TriangleMeshShape(octree);
 			}
 			else
 			{
 				global::b.AppLog.a("vertices: " + vertices.Length +" triangles: " + triangles.Length, null);
 				JGrid 			grid = new JGrid(vertices , triangles,GridBoxSize);
-				engineShape = new StartMenu.GridData(grid);
+				engineShape = new Jitter.GridData(grid);
 			}
 
 			vertices = null;

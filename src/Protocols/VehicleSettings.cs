@@ -1,5 +1,5 @@
 using Persistence;
-using App.AssetBundles;
+using Jitter;
 namespace Protocols
 {
     /// <summary>

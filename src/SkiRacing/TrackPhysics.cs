@@ -5,7 +5,7 @@ using ProtoBuf;
 using UnityEngine;
 using App.AssetBundles;
 using Protocols;
-using StartMenu;
+using Jitter;
 using b;
 
 #pragma warning disable 168, 414

@@ -8,7 +8,7 @@ using Magic.Game.Common.User;
 using ProtoBuf;
 using Protocols;
 using SkiRacing;
-using StartMenu;
+using Jitter;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;

@@ -1,7 +1,7 @@
 // Stands in for the outside physics library: its vector and matrix, handed to Jitter2 as JVector, JMatrix and JQuaternion.
 using Jitter2.LinearMath;
 
-namespace App.AssetBundles
+namespace Jitter
 {
 	/// <summary>
 	/// A vector (x, y, z).

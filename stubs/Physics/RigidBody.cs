@@ -1,10 +1,8 @@
 // Stands in for the outside physics library: its rigid body, which is a Jitter2 body while it is in a world.
-using Jitter2;
 using Jitter2.Dynamics;
 using Jitter2.LinearMath;
-using StartMenu;
 
-namespace App.AssetBundles
+namespace Jitter
 {
 	/// <summary>
 	/// A rigid body of one shape. Out of a world it keeps its pose, motion and mass; mass 1 and unit inertia until they are set.

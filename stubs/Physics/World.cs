@@ -1,8 +1,6 @@
 // Stands in for the outside physics library: its world, which a Jitter2 world steps.
-using Jitter2;
-using StartMenu;
 
-namespace App.AssetBundles
+namespace Jitter
 {
 	/// <summary>
 	/// A world of bodies.

@@ -2,7 +2,7 @@
 // sorts the triangles of a body, so neither the octree nor the grid partitions them here.
 using System.Collections.Generic;
 
-namespace App.AssetBundles
+namespace Jitter
 {
 	/// <summary>
 	/// The triangles of a triangle mesh shape (an octree in the library).

@@ -3,10 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using App.AssetBundles;
 using Jitter2.Collision.Shapes;
 
-namespace StartMenu
+namespace Jitter
 {
 	/// <summary>
 	/// The common base of the shapes.

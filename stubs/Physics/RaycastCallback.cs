@@ -1,7 +1,6 @@
 // Stands in for the outside physics library: the callback of its ray cast.
-using App.AssetBundles;
 
-namespace Tuning
+namespace Jitter
 {
 	/// <summary>
 	/// Tells whether a ray hit on body (with the surface normal and the fraction of the ray) counts.

@@ -1,11 +1,8 @@
 // Stands in for the outside physics library: its collision system, whose ray cast Jitter2's dynamic tree does.
-using App.AssetBundles;
-using Jitter2;
 using Jitter2.Collision;
 using Jitter2.Collision.Shapes;
-using Tuning;
 
-namespace StartMenu
+namespace Jitter
 {
 	/// <summary>
 	/// The collision system of a world.

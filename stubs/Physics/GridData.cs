@@ -1,11 +1,10 @@
 // Stands in for the outside physics library: its grid mesh shape, which the game also stores in its track files.
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using App.AssetBundles;
 using Jitter2.Collision.Shapes;
 using ProtoBuf;
 
-namespace StartMenu
+namespace Jitter
 {
 	/// <summary>
 	/// A grid mesh: the triangles of a track, which the game also serialises with protobuf.
