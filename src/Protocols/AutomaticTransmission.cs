@@ -13,7 +13,7 @@ namespace Protocols
 		/// </summary>
 		public int			gear				= 0;
 		private float		shiftTimer			= 0f;
-		private SteeringModel	gearModel		= null;
+		private GearTable	gearModel		= null;
 		private float		shiftDelay			= 0.1f;
 		private float		shiftCooldown		= 0f;
 		private const float ShiftHoldTime		= 1.5f;
@@ -21,14 +21,14 @@ namespace Protocols
 		public override float ComputeOutputSpeed(float deltaTime){
             if (gear == 0)
             {
-                return vQ.vS;
+                return Parent.AngularSpeed;
             }
             float total = 0f;
             int count = 0;
 			int i;
             for (i = 0; i < 2; i++)
             {
-                DriveNode child = vq[i];
+                DriveNode child = Children[i];
                 if (child != null)
                 {
                     total += child.ComputeOutputSpeed(deltaTime);
@@ -36,19 +36,19 @@ namespace Protocols
                 }
             }
             total /= count;
-            vS = total;
-            float ratio = gearModel.A(gear);
+            AngularSpeed = total;
+            float ratio = gearModel.GetRatio(gear);
 
             float output = total / ratio;
 
             return output;
         }
-        public override bool A(VehicleController vehicle)
+        public override bool AttachTo(VehicleController vehicle)
         {
-            bool bound = base.A(vehicle);
+            bool bound = base.AttachTo(vehicle);
             if (bound)
             {
-                gearModel = vehicle.Parameters.Steer;
+                gearModel = vehicle.Parameters.Gears;
                 return gearModel != null;
             }
             return false;
@@ -64,7 +64,7 @@ namespace Protocols
 		/// </summary>
         public override void Update(float timeStep)
         {
-            if (vQ == null)
+            if (Parent == null)
             {
                 return;
             }
@@ -72,15 +72,15 @@ namespace Protocols
             {
                 this.UpdateAutoShift(timeStep);
             }
-            float ratio = gearModel.A(gear);
+            float ratio = gearModel.GetRatio(gear);
             if (ratio != 0f)
             {
-                vR = vQ.vR / ratio;
-                vS = vQ.vS * ratio;
+                Torque = Parent.Torque / ratio;
+                AngularSpeed = Parent.AngularSpeed * ratio;
             }
             else
             {
-                vR = 0f;
+                Torque = 0f;
             }
             base.Update(timeStep);
         }
@@ -92,27 +92,27 @@ namespace Protocols
         }
         private float TorqueForGear(int targetGear)
         {
-			float ratio = gearModel.A(targetGear);
+			float ratio = gearModel.GetRatio(targetGear);
             if (ratio == 0f)
             {
                 return 0f;
             }
-            if ((vQ == null) || !(vQ is EngineWheel))
+            if ((Parent == null) || !(Parent is EngineWheel))
             {
                 return 0f;
             }
-            EngineWheel engine = vQ as EngineWheel;
-			float wheelSpeed = vS / ratio;			
+            EngineWheel engine = Parent as EngineWheel;
+			float wheelSpeed = AngularSpeed / ratio;			
             float torque = engine.ComputeEngineTorque(engine.ToRpm(wheelSpeed));
             return torque;
 		}
         private void UpdateAutoShift(float deltaTime)
         {
-			if ((vQ == null) || !(vQ is EngineWheel))
+			if ((Parent == null) || !(Parent is EngineWheel))
 			{
 				return;
 			}
-			EngineWheel engine = vQ as EngineWheel;
+			EngineWheel engine = Parent as EngineWheel;
 			EngineData data = engine.engineData;
 			if (data == null)
 			{
@@ -152,16 +152,16 @@ namespace Protocols
             do
             {
                 repeat = false;
-                if ((gear < gearModel.A()) && (engine.throttleInput > 0f) && (vR > 0f))
+                if ((gear < gearModel.TopGear()) && (engine.throttleInput > 0f) && (Torque > 0f))
                 {
                     int currentGear = gear;
                     int nextGear = currentGear + 1;
                     float nextTorque = this.TorqueForGear(nextGear);
                     float currentTorque = this.TorqueForGear(currentGear);
-                    float nextSpeed = vS / gearModel.A(nextGear);
+                    float nextSpeed = AngularSpeed / gearModel.GetRatio(nextGear);
                     float nextRpm = engine.ToRpm(nextSpeed);
-                    nextTorque /= gearModel.A(nextGear);
-                    currentTorque /= gearModel.A(currentGear);
+                    nextTorque /= gearModel.GetRatio(nextGear);
+                    currentTorque /= gearModel.GetRatio(currentGear);
                     if ((nextTorque > currentTorque) && (nextRpm >= data.idleRpm))
                     {
                         gear = nextGear;
@@ -182,10 +182,10 @@ namespace Protocols
                         int lowerGear = currentGear2 - 1;
 						float lowerTorque = this.TorqueForGear(lowerGear);
 						float currentTorque2 = this.TorqueForGear(currentGear2);
-                        float lowerSpeed = vS / gearModel.A(lowerGear);
+                        float lowerSpeed = AngularSpeed / gearModel.GetRatio(lowerGear);
                         float lowerRpm = engine.ToRpm(lowerSpeed);
-                        lowerTorque /= gearModel.A(lowerGear);
-                        currentTorque2 /= gearModel.A(currentGear2);
+                        lowerTorque /= gearModel.GetRatio(lowerGear);
+                        currentTorque2 /= gearModel.GetRatio(currentGear2);
                         if ((lowerTorque > currentTorque2) && (lowerRpm <= data.shiftRpm))
                         {
                             gear = lowerGear;

@@ -24,43 +24,43 @@ namespace Protocols
 			int i;
             for (i = 0; i < 2; i++)
             {
-                DriveNode child = vq[i];
+                DriveNode child = Children[i];
                 if (child != null)
                 {
-                    total += child.vS;
+                    total += child.AngularSpeed;
                     count++;
                 }
             }
 
             total /= count;//两个轮子求得平均值
-            vS = total;
+            AngularSpeed = total;
 			float output = total / gearRatio;
 			
 			return output;
 		}
 		public override void Update(float timeStep){
-			vR = vQ.vR / gearRatio;
-			vS = vQ.vS * gearRatio;
+			Torque = Parent.Torque / gearRatio;
+			AngularSpeed = Parent.AngularSpeed * gearRatio;
 			for (int i = 0; i < 2;i++)
 			{
-				DriveNode child = vq[i];
+				DriveNode child = Children[i];
 				if ((child != null) && (child is Wheel))
 				{
 					Wheel wheel = child as Wheel;
-					float torque = vR * wheel.vr;
-					wheel.vR += torque;
+					float torque = Torque * wheel.TorqueShare;
+					wheel.Torque += torque;
 				}
 			}
         }
 		public float ComputeSteerAngle()
 		{
-			float angle = this.c().DistanceTravelled * 0.017453292f * ratio;
+			float angle = this.GetVehicle().DistanceTravelled * 0.017453292f * ratio;
 			return angle;
 		}
 		public void SetWheels(Wheel left, Wheel right)
         {
-			this.A(0, left);
-			this.A(1, right);
+			this.SetChild(0, left);
+			this.SetChild(1, right);
 		}
 
 

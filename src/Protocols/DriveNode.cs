@@ -7,15 +7,15 @@ namespace Protocols
 	public abstract class DriveNode
 	{
 		/// <summary>Children.</summary>
-		public DriveNode[] vq = new DriveNode[2];
+		public DriveNode[] Children = new DriveNode[2];
 		/// <summary>Parent.</summary>
-		public DriveNode vQ;
+		public DriveNode Parent;
 		/// <summary>Torque.</summary>
-		public float vR;
+		public float Torque;
 		/// <summary>Angular speed.</summary>
-		public float vS;
+		public float AngularSpeed;
 		/// <summary>Share of the parent's torque (two children share it).</summary>
-		public float vr = 0.5f;
+		public float TorqueShare = 0.5f;
 
 		private VehicleController vehicle;
 		private float damping = 1f;
@@ -23,55 +23,55 @@ namespace Protocols
 
 		public virtual float ComputeOutputSpeed(float deltaTime)
 		{
-			return vS;
+			return AngularSpeed;
 		}
 
 		/// <summary>Updates the children.</summary>
 		public virtual void Update(float timeStep)
 		{
-			foreach (DriveNode child in vq)
+			foreach (DriveNode child in Children)
 				if (child != null)
 					child.Update(timeStep);
 		}
 
 		public virtual void Reset()
 		{
-			vR = 0f;
-			vS = 0f;
+			Torque = 0f;
+			AngularSpeed = 0f;
 		}
 
 		public virtual bool Detach()
 		{
-			vQ = null;
+			Parent = null;
 			vehicle = null;
 			return true;
 		}
 
 		/// <summary>Binds the node to the vehicle.</summary>
-		public virtual bool A(VehicleController vehicle)
+		public virtual bool AttachTo(VehicleController vehicle)
 		{
 			this.vehicle = vehicle;
 			return vehicle != null;
 		}
 
 		/// <summary>Sets child index.</summary>
-		public void A(int index, DriveNode child)
+		public void SetChild(int index, DriveNode child)
 		{
-			vq[index] = child;
+			Children[index] = child;
 		}
 
 		/// <summary>The vehicle.</summary>
-		public VehicleController c()
+		public VehicleController GetVehicle()
 		{
 			return vehicle;
 		}
 
 		/// <summary>Inverse stiffness: a factor of the spin gain, as an inverse inertia is.</summary>
-		public float a() { return 1f / stiffness; }
-		public void C(float value) { stiffness = value; }
+		public float GetInverseStiffness() { return 1f / stiffness; }
+		public void SetStiffness(float value) { stiffness = value; }
 
 		/// <summary>Inverse damping: the other factor of the spin gain.</summary>
-		public float B() { return 1f / damping; }
-		public void b(float value) { damping = value; }
+		public float GetInverseDamping() { return 1f / damping; }
+		public void SetDamping(float value) { damping = value; }
 	}
 }

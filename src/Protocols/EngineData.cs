@@ -5,7 +5,7 @@ namespace Protocols
     public class EngineData
     {
 		public float friction				= 160f;
-		public List<float>	gearRatios		= new List<float>();
+		public List<float>	torqueCurveRpms		= new List<float>();
 		public List<float>	torqueCurve		= new List<float>();			//N.M（扭矩）
 
 		public float		inertia		= 4f;									//点火惯性比
@@ -20,14 +20,14 @@ namespace Protocols
 		{
 			float peakTorque = 0f;
 			float peakRpm = 0f;
-			int count = gearRatios.Count;
+			int count = torqueCurveRpms.Count;
 			for (int i = 0; i < count; i++)
 			{
 
 				if (peakTorque < torqueCurve[i])
 				{
 					peakTorque = torqueCurve[i];
-					peakRpm = gearRatios[i];
+					peakRpm = torqueCurveRpms[i];
 				}
 			}
 
@@ -41,10 +41,10 @@ namespace Protocols
 			{
 				return torqueCurve[lower];
 			}
-			lower = lower < gearRatios.Count ? lower : gearRatios.Count - 1;
-			upper = upper < gearRatios.Count ? upper : gearRatios.Count - 1;
-			float lowerRpm = gearRatios[lower];
-			float upperRpm = gearRatios[upper];
+			lower = lower < torqueCurveRpms.Count ? lower : torqueCurveRpms.Count - 1;
+			upper = upper < torqueCurveRpms.Count ? upper : torqueCurveRpms.Count - 1;
+			float lowerRpm = torqueCurveRpms[lower];
+			float upperRpm = torqueCurveRpms[upper];
 			float lowerTorque = torqueCurve[lower];
 			float upperTorque = torqueCurve[upper];
 			float t;
@@ -64,10 +64,10 @@ namespace Protocols
 		public bool FindSegment(out int lower, out int upper, float rpm)
 		{
 			int i;
-			int count = gearRatios.Count;
+			int count = torqueCurveRpms.Count;
 			for (i = 0; i < count; i++)
 			{
-				if (rpm < gearRatios[i])
+				if (rpm < torqueCurveRpms[i])
 				{
 					break;
 				}

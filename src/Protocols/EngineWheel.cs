@@ -13,7 +13,7 @@ namespace Protocols
         /// <summary>
         /// 当前速度
         /// </summary>
-        public float    angularSpeed              = 0f;
+        public float    engineRpm              = 0f;
         private float stallRpm = 0f;
         private float stallTime = 0f;
         private bool isStalled = false;
@@ -36,12 +36,12 @@ namespace Protocols
             int count = 0;
             if ((throttle == 0f) && !isStalled)
             {
-                angularSpeed = Persistence.MathUtil.b(angularSpeed, engineData.idleRpm);
-                return this.ToAngularSpeed(angularSpeed);
+                engineRpm = Persistence.MathUtil.b(engineRpm, engineData.idleRpm);
+                return this.ToAngularSpeed(engineRpm);
             }
             for (int i = 0; i < 2; i++)
             {
-                DriveNode child = vq[i];
+                DriveNode child = Children[i];
                 if (child != null)
                 {
                     total += child.ComputeOutputSpeed(deltaTime);
@@ -53,7 +53,7 @@ namespace Protocols
             if (isStalled)
             {
                 float blend = throttle;
-                rpm = rpm * blend + angularSpeed * (1f - blend);
+                rpm = rpm * blend + engineRpm * (1f - blend);
                 if ((rpm > stallRpm) || (throttleInput == 0f))
                 {
                     float duration = stallTime / 40f;
@@ -63,19 +63,19 @@ namespace Protocols
                         isStalled = false;
                 }
             }
-            vS = total;
-            angularSpeed = Persistence.MathUtil.b(rpm, engineData.idleRpm);
-            vS = ToAngularSpeed(angularSpeed);
+            AngularSpeed = total;
+            engineRpm = Persistence.MathUtil.b(rpm, engineData.idleRpm);
+            AngularSpeed = ToAngularSpeed(engineRpm);
             return total;
         }
-        public override bool A(VehicleController vehicle)
+        public override bool AttachTo(VehicleController vehicle)
         {
-            bool bound = base.A(vehicle);
+            bool bound = base.AttachTo(vehicle);
             if (!bound)
             {
                 return false;
             }
-            engineData = vehicle.Parameters.Diff;//获得当前引擎数据
+            engineData = vehicle.Parameters.Engine;//获得当前引擎数据
             if (engineData == null)
             {
                 global::b.AppLog.A("Wheeled vehicle data has no engine part");
@@ -87,7 +87,7 @@ namespace Protocols
         {
 			throttleInput				= 0f;
             throttle = 0f;
-            angularSpeed = 0f;
+            engineRpm = 0f;
             isStalled = false;
             stallRpm = 0f;
             stallTime = 0f;
@@ -104,36 +104,36 @@ namespace Protocols
             {
                 speedFactor = 0.9f;
             }
-            if (angularSpeed * speedFactor < engineData.redlineRpm)
+            if (engineRpm * speedFactor < engineData.redlineRpm)
             {
-                torque = ComputeEngineTorque(angularSpeed) * throttleInput;
+                torque = ComputeEngineTorque(engineRpm) * throttleInput;
             }
 			EngineData data = engineData;
             float inverseInertia = 1f / data.inertia;
             float inverseClutchInertia = 1f / data.clutchInertia;
             float friction = data.friction;
             float acceleration = (torque - friction) * inverseInertia * inverseClutchInertia;
-            float nextSpeed = angularSpeed + acceleration;
-            if ((isStalled||isBraking) && angularSpeed * speedFactor > data.shiftRpm && throttleInput > 0f)
+            float nextSpeed = engineRpm + acceleration;
+            if ((isStalled||isBraking) && engineRpm * speedFactor > data.shiftRpm && throttleInput > 0f)
             {
-                angularSpeed = data.shiftRpm;
+                engineRpm = data.shiftRpm;
                 nextSpeed = data.shiftRpm;
             }
-            if (nextSpeed < angularSpeed)
+            if (nextSpeed < engineRpm)
             {
-                if (Persistence.MathUtil.d(this.c().SpeedKmh()) > 5f)
+                if (Persistence.MathUtil.d(this.GetVehicle().SpeedKmh()) > 5f)
                 {
-                    vR = 0f - angularSpeed * data.brakeFactor;
+                    Torque = 0f - engineRpm * data.brakeFactor;
                 }
             }
             else
             {
-                vR = !(friction > torque) ? torque : 1f;
+                Torque = !(friction > torque) ? torque : 1f;
             }
             if (throttle == 0d)
             {
-                angularSpeed = nextSpeed;
-                vS = this.ToAngularSpeed(angularSpeed);
+                engineRpm = nextSpeed;
+                AngularSpeed = this.ToAngularSpeed(engineRpm);
             }
             base.Update(timeStep);
         }

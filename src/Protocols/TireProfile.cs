@@ -8,25 +8,25 @@ namespace Protocols
 	public class TireProfile
 	{
 		/// <summary>Cornering stiffness (N per unit of tan slip angle).</summary>
-		public float WC = 60000f;
+		public float CorneringStiffness = 60000f;
 		/// <summary>Longitudinal stiffness (N per unit of slip ratio).</summary>
-		public float Wd = 80000f;
+		public float LongitudinalStiffness = 80000f;
 		/// <summary>Friction coefficient at no load.</summary>
-		public float Wf = 1.1f;
-		/// <summary>Fall of the friction with the load: friction = Wf * exp(-Wb * load).</summary>
-		public float Wb = 0.00001f;
+		public float Friction = 1.1f;
+		/// <summary>Fall of the friction with the load: friction = Friction * exp(-LoadFalloff * load).</summary>
+		public float LoadFalloff = 0.00001f;
 		/// <summary>Longitudinal friction as a share of the lateral.</summary>
-		public float WD = 1f;
-		/// <summary>Shape of the force curve: see A.</summary>
-		public float WE = 1f / 3f;
-		public float We = 1f / 27f;
+		public float LongitudinalGripRatio = 1f;
+		/// <summary>Shape of the force curve: see ForceCurve.</summary>
+		public float CurveShapeA = 1f / 3f;
+		public float CurveShapeB = 1f / 27f;
 		/// <summary>Combined slip past which the tyre slides.</summary>
-		public float WF = 3f;
+		public float SlideThreshold = 3f;
 		/// <summary>Load added to the wheel's own.</summary>
-		public float Wc = 0f;
+		public float LoadOffset = 0f;
 
 		/// <summary>Force at the combined slip k as a share of the grip: k - a k² + b k³, at most 1.</summary>
-		public float A(float k, float a, float b)
+		public float ForceCurve(float k, float a, float b)
 		{
 			return MathUtil.C(1f, k - a * k * k + b * k * k * k);
 		}

@@ -50,9 +50,9 @@ namespace Protocols
 
 		protected float DriveTorque;
 
-		protected EngineWheel Chassis;
+		protected EngineWheel Engine;
 
-		protected AutomaticTransmission Engine;
+		protected AutomaticTransmission Transmission;
 
 		private float pendingForce;
 
@@ -80,9 +80,9 @@ namespace Protocols
 
 		public Wheel[] Wheels = new Wheel[4];
 
-		protected DifferentialDrive[] Suspensions = new DifferentialDrive[2];
+		protected DifferentialDrive[] Differentials = new DifferentialDrive[2];
 
-		protected ClutchModel[] Axles = new ClutchModel[2];
+		protected ClutchModel[] Clutches = new ClutchModel[2];
 
 		private float accumulatedMomentum = 1f;
 
@@ -124,7 +124,7 @@ namespace Protocols
 
 		public int CurrentGear()
 		{
-			return Engine.gear;
+			return Transmission.gear;
 		}
 
 		public ControlState GetState()
@@ -172,9 +172,9 @@ namespace Protocols
 			probe = value;
 		}
 
-		public float GetBodySpeed()
+		public float GetEngineRpm()
 		{
-			return Chassis.angularSpeed;
+			return Engine.engineRpm;
 		}
 
 		public VehicleController(PhysicsWorld world)
@@ -306,18 +306,18 @@ namespace Protocols
 			}
 			for (int j = 0; j < 2; j++)
 			{
-				if (Suspensions[j] != null)
+				if (Differentials[j] != null)
 				{
-					Suspensions[j].Reset();
+					Differentials[j].Reset();
 				}
-			}
-			if (Chassis != null)
-			{
-				Chassis.Reset();
 			}
 			if (Engine != null)
 			{
 				Engine.Reset();
+			}
+			if (Transmission != null)
+			{
+				Transmission.Reset();
 			}
 			GetBody().SetVelocity(PositionSample.oM);
 			GetBody().SetAngularVelocity(PositionSample.oM);
@@ -356,14 +356,14 @@ namespace Protocols
 			{
 				return false;
 			}
-			if (Chassis != null)
-			{
-				Snapshot.Speed = Chassis.angularSpeed;
-				Snapshot.SpeedLimit = Chassis.throttleInput;
-			}
 			if (Engine != null)
 			{
-				Snapshot.Gear = Engine.gear;
+				Snapshot.Speed = Engine.engineRpm;
+				Snapshot.SpeedLimit = Engine.throttleInput;
+			}
+			if (Transmission != null)
+			{
+				Snapshot.Gear = Transmission.gear;
 			}
 			float maxForceFactor = 0f;
 			for (int i = 0; i < 4; i++)
@@ -395,8 +395,8 @@ namespace Protocols
 			if (Snapshot == null)
 			{
 				Snapshot = new ControlState();
-				Snapshot.RawSpeed = Chassis.engineData.idleRpm;
-				Snapshot.MaxSpeed = Chassis.engineData.redlineRpm;
+				Snapshot.RawSpeed = Engine.engineData.idleRpm;
+				Snapshot.MaxSpeed = Engine.engineData.redlineRpm;
 				Snapshot.WheelGrounded.Clear();
 				Snapshot.WheelIndices.Clear();
 				for (int i = 0; i < Wheels.Length; i++)
@@ -452,7 +452,7 @@ namespace Protocols
 
 		public float MaxSpeed;
 
-		public SteeringModel.SteeringCurve SteeringProfile;
+		public GearTable.SteeringCurve SteeringProfile;
 
 		public VehicleSettings Aero = new VehicleSettings();
 
@@ -470,7 +470,7 @@ namespace Protocols
 
 		public float MaxEngineForce = 40000f;
 
-		public ClutchSettings Gearbox = new ClutchSettings();
+		public ClutchSettings Clutch = new ClutchSettings();
 
 		public float Epsilon = 1E-07f;
 
@@ -482,7 +482,7 @@ namespace Protocols
 
 		public PositionSample CenterOfMassShift = PositionSample.oM;
 
-		public EngineData Diff = new EngineData();
+		public EngineData Engine = new EngineData();
 
 		public PositionSample LocalOffset = PositionSample.oM;
 
@@ -524,7 +524,7 @@ namespace Protocols
 
 		public PositionSample BodySize = new PositionSample(1.9f, 1.32f, 4.8f);
 
-		public SteeringModel Steer = new SteeringModel();
+		public GearTable Gears = new GearTable();
 
 		public WheelSettings WheelDefaults = new WheelSettings();
 
@@ -654,15 +654,15 @@ namespace Protocols
 
 		private bool ComputeTireForces(float deltaTime, out PositionSample point, out PositionSample force)
 		{
-			float latStiffness = tireProfile.WC;
-			float longStiffness = tireProfile.Wd;
-			float frictionScale = tireProfile.Wf;
-			float loadFalloff = tireProfile.Wb;
-			float longGripRatio = tireProfile.WD;
-			float curveShapeA = tireProfile.WE;
-			float curveShapeB = tireProfile.We;
-			float slideThreshold = tireProfile.WF;
-			float planeReaction = RideHeight + tireProfile.Wc;
+			float latStiffness = tireProfile.CorneringStiffness;
+			float longStiffness = tireProfile.LongitudinalStiffness;
+			float frictionScale = tireProfile.Friction;
+			float loadFalloff = tireProfile.LoadFalloff;
+			float longGripRatio = tireProfile.LongitudinalGripRatio;
+			float curveShapeA = tireProfile.CurveShapeA;
+			float curveShapeB = tireProfile.CurveShapeB;
+			float slideThreshold = tireProfile.SlideThreshold;
+			float planeReaction = RideHeight + tireProfile.LoadOffset;
 			float muY = frictionScale * MathUtil.D((0f - loadFalloff) * planeReaction);
 			float muX = muY * longGripRatio;
 			float latForce;
@@ -671,7 +671,7 @@ namespace Protocols
 			float normSlipRatio = longStiffness * SlipVelocity / (muX * planeReaction);
 			float k2 = normSlipAngle * normSlipAngle + normSlipRatio * normSlipRatio;
 			float k = MathUtil.f(k2);
-			if (c().DebugLogging)
+			if (GetVehicle().DebugLogging)
 			{
 				AppLog.a($"muY={BitConverter.DoubleToInt64Bits(muY):X}", null);
 				AppLog.a($"muX={BitConverter.DoubleToInt64Bits(muX):X}", null);
@@ -687,7 +687,7 @@ namespace Protocols
 			{
 				longForce = longStiffness * SlipVelocity;
 				latForce = latStiffness * TanSlipAngle;
-				if (c().DebugLogging)
+				if (GetVehicle().DebugLogging)
 				{
 					AppLog.a(string.Concat("longStiff=", longStiffness, " SlipVelocity=", SlipVelocity), null);
 					AppLog.a($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle):X}", null);
@@ -696,8 +696,8 @@ namespace Protocols
 			}
 			else
 			{
-				float curve = tireProfile.A(k, curveShapeA, curveShapeB);
-				if (c().DebugLogging)
+				float curve = tireProfile.ForceCurve(k, curveShapeA, curveShapeB);
+				if (GetVehicle().DebugLogging)
 				{
 					AppLog.a($"R={BitConverter.DoubleToInt64Bits(curve):X} SlipCurveMulti={BitConverter.DoubleToInt64Bits(SlipCurveMultiplier):X}", null);
 				}
@@ -710,7 +710,7 @@ namespace Protocols
 				float normFy = (0f - scale) * latTerm;
 				latForce = normFy * muY * planeReaction;
 				longForce = normFx * muX * planeReaction;
-				if (c().DebugLogging)
+				if (GetVehicle().DebugLogging)
 				{
 					AppLog.a($"normFx={BitConverter.DoubleToInt64Bits(normFx):X} muX={BitConverter.DoubleToInt64Bits(muX):X}", null);
 				}
@@ -719,7 +719,7 @@ namespace Protocols
 			float maxForce = planeReaction * muX * 0.85f;
 			float maxForce2 = maxForce * maxForce;
 			maxForce2 *= MaxForceMultiplier;
-			if (c().DebugLogging)
+			if (GetVehicle().DebugLogging)
 			{
 				AppLog.a(string.Concat("longForce=", longForce, " k=", k), null);
 				AppLog.a($"longForce={BitConverter.DoubleToInt64Bits(longForce):X}", null);
@@ -751,7 +751,7 @@ namespace Protocols
 			PositionSample lateral = patchLateral * MathUtil.d(latForce) * sign;
 			PositionSample longitudinal = patchLongitudinal * longForce * (0f - SlipDirection);
 			force = lateral + longitudinal;
-			if (c().LogForces)
+			if (GetVehicle().LogForces)
 			{
 				string text = "x=" + BitConverter.DoubleToInt64Bits(force.oG).ToString("X") + " y=" + BitConverter.DoubleToInt64Bits(force.oH).ToString("X") + " z=" + BitConverter.DoubleToInt64Bits(force.og).ToString("X");
 				AppLog.a("forceOut=" + text, null);
@@ -772,14 +772,14 @@ namespace Protocols
 			}
 			PositionSample lateral = patchLateral;
 			PositionSample longitudinal = patchLongitudinal;
-			if (c().LogForces)
+			if (GetVehicle().LogForces)
 			{
 				AppLog.a($"mVelWorld X={BitConverter.DoubleToInt64Bits(patchVelocity.oG),16:X} Y={BitConverter.DoubleToInt64Bits(patchVelocity.og),16:X} Z={BitConverter.DoubleToInt64Bits(patchVelocity.oH),16:X}", null);
 			}
 			float lateralSpeed = PositionSample.B(lateral, patchVelocity);
 			float longitudinalSpeed = PositionSample.B(longitudinal, patchVelocity);
 			float speedSquared = lateralSpeed * lateralSpeed + longitudinalSpeed * longitudinalSpeed;
-			if (c().DebugLogging)
+			if (GetVehicle().DebugLogging)
 			{
 				AppLog.a($"lV={BitConverter.DoubleToInt64Bits(lateralSpeed),16:X}", null);
 				AppLog.a($"lU={BitConverter.DoubleToInt64Bits(longitudinalSpeed),16:X}", null);
@@ -793,7 +793,7 @@ namespace Protocols
 				SlipAngle = MathUtil.A(lateralSpeed, longitudinalSpeed);
 				TanSlipAngle = MathUtil.G(SlipAngle);
 				LateralSlipIntegral = 0f;
-				if (c().DebugLogging)
+				if (GetVehicle().DebugLogging)
 				{
 					AppLog.a($"SlipAngle={BitConverter.DoubleToInt64Bits(SlipAngle),16:X}", null);
 					AppLog.a($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle),16:X}", null);
@@ -812,7 +812,7 @@ namespace Protocols
 			TanSlipAngle = MathUtil.C(10f, TanSlipAngle);
 			TanSlipAngle = MathUtil.b(-10f, TanSlipAngle);
 			SlipAngle = MathUtil.b(TanSlipAngle);
-			if (c().DebugLogging)
+			if (GetVehicle().DebugLogging)
 			{
 				AppLog.a($"lDelta={BitConverter.DoubleToInt64Bits(delta):X}", null);
 				AppLog.a($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle),16:X}", null);
@@ -829,7 +829,7 @@ namespace Protocols
 				return;
 			}
 			PositionSample longitudinal = patchLongitudinal;
-			if (c().DebugLogging)
+			if (GetVehicle().DebugLogging)
 			{
 				AppLog.a(string.Concat("mVelWorld=", patchVelocity, " mPatchLong=", patchLongitudinal), null);
 			}
@@ -851,13 +851,13 @@ namespace Protocols
 				slipRatio = MathUtil.b(-10f, slipRatio);
 				slipRatio = MathUtil.C(10f, slipRatio);
 				SlipVelocity = 0f - slipRatio;
-				if (c().DebugLogging)
+				if (GetVehicle().DebugLogging)
 				{
 					AppLog.a(string.Concat(new object[] { "SlipVelocity=", SlipVelocity, " lLongWheelSpeed=", wheelSpeed, "lLongPatchSpeed=", patchSpeed }), null);
 				}
 				return;
 			}
-			if (c().DebugLogging)
+			if (GetVehicle().DebugLogging)
 			{
 				AppLog.a(string.Concat(new object[] { "LastLongVel=", LastLongitudinalVelocity, " lLongPatchSpeed=", patchSpeed, " DifferentialSlipVelocity=", DifferentialSlipVelocity }), null);
 			}
@@ -891,7 +891,7 @@ namespace Protocols
 				return;
 			}
 			PositionSample anchor = WorldAnchor;
-			patchVelocity = c().GetBody().GetPointVelocity(anchor);
+			patchVelocity = GetVehicle().GetBody().GetPointVelocity(anchor);
 			ComputePatchAxes(out patchLongitudinal, out patchLateral, Contact.normal);
 		}
 	}
@@ -990,14 +990,14 @@ namespace Protocols
 
 		public virtual bool AddSlipWork(PositionSample point, PositionSample force)
 		{
-			base.c().GetBody().AddForceAtPosition(force, point);
+			base.GetVehicle().GetBody().AddForceAtPosition(force, point);
 			Transform3D steered = transform;
 			PositionSample axis = steered.A(0);
 			PositionSample lastPosition = LastPosition;
 			PositionSample offset = point - lastPosition;
 			PositionSample torque = PositionSample.c(offset, force);
 			float amount = PositionSample.B(torque, axis);
-			vR += amount;
+			Torque += amount;
 			return true;
 		}
 
@@ -1008,7 +1008,7 @@ namespace Protocols
 			return false;
 		}
 
-		public float GetCompression()
+		public float GetSteerAngle()
 		{
 			if (differential == null)
 			{
@@ -1019,9 +1019,9 @@ namespace Protocols
 
 		protected Transform3D GetSteeredTransform()
 		{
-			Transform3D vehicleTransform = base.c().GetTransform();
-			float angle = GetCompression();
-			Transform3D result = ((!(angle == 0f)) ? (Transform3D.A(PositionSample.ol, GetCompression()) * vehicleTransform) : vehicleTransform);
+			Transform3D vehicleTransform = base.GetVehicle().GetTransform();
+			float angle = GetSteerAngle();
+			Transform3D result = ((!(angle == 0f)) ? (Transform3D.A(PositionSample.ol, GetSteerAngle()) * vehicleTransform) : vehicleTransform);
 			return result;
 		}
 
@@ -1029,17 +1029,17 @@ namespace Protocols
 		{
 			differential = drive;
 			SetSettings(wheelSettings);
-			vQ = drive;
-			b(GetSettings().Damping);
-			C(GetSettings().Stiffness);
-			return base.A(differential.c());
+			Parent = drive;
+			SetDamping(GetSettings().Damping);
+			SetStiffness(GetSettings().Stiffness);
+			return base.AttachTo(differential.GetVehicle());
 		}
 
 		public void UpdateRotation(float deltaTime)
 		{
-			AngularVelocity += vR * base.a() * base.B() * deltaTime;
+			AngularVelocity += Torque * base.GetInverseStiffness() * base.GetInverseDamping() * deltaTime;
 			RollAngle += AngularVelocity * deltaTime;
-			vS = AngularVelocity;
+			AngularSpeed = AngularVelocity;
 			RollAngle = MathUtil.a(MathUtil.a(RollAngle, (float)Math.PI * 2f) + (float)Math.PI * 2f, (float)Math.PI * 2f);
 		}
 

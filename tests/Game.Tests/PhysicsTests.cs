@@ -107,20 +107,20 @@ public class PhysicsTests
 		{
 			SetBody(body);
 			Parameters = new VehicleParameters();
-			Parameters.Diff.gearRatios.AddRange(new[] { 0f, 2000f, 4000f, 6000f });
-			Parameters.Diff.torqueCurve.AddRange(new[] { 150f, 300f, 350f, 250f });
-			Parameters.Steer.ratios.AddRange(new[] { 0f, 0.3f, 0.5f, 0.7f, 0.9f });
-			Chassis = new EngineWheel();
-			Engine = new AutomaticTransmission();
-			Chassis.A(this);
-			Engine.A(this);
-			Chassis.A(0, Engine);
-			Engine.vQ = Chassis;
+			Parameters.Engine.torqueCurveRpms.AddRange(new[] { 0f, 2000f, 4000f, 6000f });
+			Parameters.Engine.torqueCurve.AddRange(new[] { 150f, 300f, 350f, 250f });
+			Parameters.Gears.ratios.AddRange(new[] { 0f, 0.3f, 0.5f, 0.7f, 0.9f });
+			Engine = new EngineWheel();
+			Transmission = new AutomaticTransmission();
+			Engine.AttachTo(this);
+			Transmission.AttachTo(this);
+			Engine.SetChild(0, Transmission);
+			Transmission.Parent = Engine;
 			for (int axle = 0; axle < 2; axle++)
 			{
-				var differential = Suspensions[axle] = new DifferentialDrive { vQ = Engine };
-				differential.A(this);
-				Engine.A(axle, differential);
+				var differential = Differentials[axle] = new DifferentialDrive { Parent = Transmission };
+				differential.AttachTo(this);
+				Transmission.SetChild(axle, differential);
 				for (int side = 0; side < 2; side++)
 				{
 					Wheels[2 * axle + side] = new TireForceModel();
@@ -132,8 +132,8 @@ public class PhysicsTests
 
 		public override void OnFixedStep(float deltaTime)
 		{
-			Chassis.throttleInput = Throttle;
-			Chassis.Update(deltaTime);
+			Engine.throttleInput = Throttle;
+			Engine.Update(deltaTime);
 			float load = Parameters.Mass * 9.81f / 4f;
 			for (int i = 0; i < 4; i++)
 			{
@@ -148,9 +148,9 @@ public class PhysicsTests
 					wheel.AddSlipWork(point, force);
 				StrongestTyreForce = Math.Max(StrongestTyreForce, force.d());
 				wheel.UpdateRotation(deltaTime);
-				wheel.vR = 0f;
+				wheel.Torque = 0f;
 			}
-			EngineSpeed = Chassis.ComputeOutputSpeed(deltaTime);
+			EngineSpeed = Engine.ComputeOutputSpeed(deltaTime);
 		}
 	}
 
@@ -182,14 +182,14 @@ public class PhysicsTests
 		Assert.Equal(3.6f, speed, 1);
 		Assert.InRange(car.Wheels[0].AngularVelocity * car.Wheels[0].GetRadius() * 3.6f, speed * 2, speed * 3);
 		Assert.Equal(1, car.CurrentGear());
-		Assert.True(car.GetBodySpeed() > car.Parameters.Diff.idleRpm);
+		Assert.True(car.GetEngineRpm() > car.Parameters.Engine.idleRpm);
 		// the strongest tyre force is the grip of a quarter of the car's weight
 		float load = car.Parameters.Mass * 9.81f / 4f;
 		TireProfile tyre = car.Parameters.WheelDefaults.Profile;
-		Assert.Equal(load * tyre.Wf * (float)Math.Exp(-tyre.Wb * load) * tyre.WD * 0.85f * (float)Math.Sqrt(2.5), car.StrongestTyreForce, 0);
+		Assert.Equal(load * tyre.Friction * (float)Math.Exp(-tyre.LoadFalloff * load) * tyre.LongitudinalGripRatio * 0.85f * (float)Math.Sqrt(2.5), car.StrongestTyreForce, 0);
 		Assert.Equal(0f, DriveFor(0f, out car), 1);
 		Assert.Equal(0, car.CurrentGear());
-		Assert.Equal(car.Parameters.Diff.idleRpm * 2 * (float)Math.PI / 60, car.EngineSpeed, 2);
+		Assert.Equal(car.Parameters.Engine.idleRpm * 2 * (float)Math.PI / 60, car.EngineSpeed, 2);
 	}
 
 	[Fact]
