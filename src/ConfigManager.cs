@@ -22,7 +22,7 @@ public class ConfigManager
 
   public static ConfigManager This
   {
-    get { return Persistence.Ch.A().Get<ConfigManager>(); }
+    get { return Persistence.ServiceLocator.Instance().Get<ConfigManager>(); }
   }
 
   /// <summary>

@@ -64,7 +64,7 @@ public class Game : PersistenceState
   public override void OnChildClosed(ControlNode node)
   {
     base.OnChildClosed(node);
-    if (node is Persistence.Cp)
+    if (node is Persistence.SplashState)
       AddChild<GameEditionChooserState>();
     else if (node is BootStepState)
     {

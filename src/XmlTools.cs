@@ -16,7 +16,7 @@ public class XmlTools
 
   public static XmlTools This
   {
-    get { return Persistence.Ch.A().Get<XmlTools>(); }
+    get { return Persistence.ServiceLocator.Instance().Get<XmlTools>(); }
   }
 
   /// <summary>

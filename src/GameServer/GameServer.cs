@@ -186,7 +186,7 @@ namespace GameServer
 			{
 				return "developer.1.developer";
 			}
-			return string.Concat(new object[]{this.iW, ".", State.GetState<Persistence.OnlineUpdateManager>().b(), ".", this.B()});
+			return string.Concat(new object[]{this.iW, ".", State.GetState<Persistence.OnlineUpdateManager>().GetClientVersion(), ".", this.GetPackageId()});
 		}
 
 		public override void OnEnable2()
@@ -237,7 +237,7 @@ namespace GameServer
 			this.Edition = editions.GetEdition(edition);
 			if (this.Edition == null)
 			{
-				global::b.AppState.a("Edition " + edition + " specified in GameSettings for package " + this.iX.TemplateId + " is not defined");
+				global::b.AppState.a("Edition " + edition + " specified in GameSettings for package " + this.Package.TemplateId + " is not defined");
 			}
 		}
 	}

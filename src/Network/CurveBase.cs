@@ -58,7 +58,7 @@ namespace Network
 		{
 			int index = 0;
 			int removed = 0;
-			while (index < this.Diagnostics())
+			while (index < this.KeyCount())
 			{
 				if (removed < 254)
 				{
@@ -111,7 +111,7 @@ namespace Network
 			return this.Keys[0].Frame;
 		}
 
-		public int Diagnostics()
+		public int KeyCount()
 		{
 			return this.Keys.Count;
 		}
@@ -127,7 +127,7 @@ namespace Network
 
 		protected float ReadHalf(byte[] data, int offset)
 		{
-			HalfFloat half = HalfFloat.A(data, offset);
+			HalfFloat half = HalfFloat.FromBytes(data, offset);
 			float value = (float)half;
 			return value;
 		}
@@ -136,7 +136,7 @@ namespace Network
 		protected byte[] WriteHalf(float value)
 		{
 			HalfFloat half = new HalfFloat(value);
-			return HalfFloat.d(half);
+			return HalfFloat.ToBytes(half);
 		}
 
 		// returns whether the key is flagged for removal:
@@ -166,7 +166,7 @@ namespace Network
                 b.AppLog.A("start < 0");
                 return;
             }
-            if (end > this.Diagnostics())
+            if (end > this.KeyCount())
             {
                 b.AppLog.A("end > maximum framecount");
                 return;

@@ -35,7 +35,7 @@ namespace Network
 			{
 				curve.Reduce(tolerance);
 			}
-			for (int i = 0; i < curves[0].Diagnostics(); i++)
+			for (int i = 0; i < curves[0].KeyCount(); i++)
 			{
 				bool keepFrame = curves.Aggregate(false, (bool havePotentialJump, CurveBase fc) => havePotentialJump || !fc.IsFlagged(i));
 				if (keepFrame)
@@ -56,10 +56,10 @@ namespace Network
 			}
 			else
 			{
-				int frameCount = Curves[0].Diagnostics();
+				int frameCount = Curves[0].KeyCount();
 				for (int i = 1; i < Curves.Count; i++)
 				{
-					if (frameCount != Curves[i].Diagnostics())
+					if (frameCount != Curves[i].KeyCount())
 					{
                         b.AppLog.A("frame counts are not equal");
 					}

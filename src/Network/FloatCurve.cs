@@ -145,7 +145,7 @@ namespace Network
 			string text = string.Empty;
 			for (int i = 0; i < this.Keys.Count; i++)
 			{
-				text += this.RemoveKeyAt(i) + "\n";
+				text += this.FormatKey(i) + "\n";
 			}
 			return text;
 		}
@@ -213,7 +213,7 @@ namespace Network
 			this.Keys.Insert(i, item);
 		}
 
-		public new void PruneFlagged()
+		public new void ToDeltas()
 		{
 			for (int i = this.Keys.Count - 1; i > 0; i--)
 			{
@@ -228,7 +228,7 @@ namespace Network
         }
 
 		// get value at frame:
-		public new float IsFlagged(int frame)
+		public new float ValueAt(int frame)
 		{
 			int before = 0;
 			int after = this.Keys.Count - 1;
@@ -268,7 +268,7 @@ namespace Network
 			return result;
 		}
 
-        public new void ClearKeys()
+        public new void InvertValues()
         {
             foreach(FloatKey fr in Keys)
             {
@@ -280,7 +280,7 @@ namespace Network
             }
         }
 
-		public new string RemoveKeyAt(int index)
+		public new string FormatKey(int index)
 		{
 			string result = Keys[index].Frame + " " + ((FloatKey)Keys[index]).Value.ToString("F5");
 			result = result.Replace('.', ',');

@@ -14,12 +14,12 @@ namespace Network
 			bits = BitConverter.HalfToUInt16Bits((Half)value);
 		}
 
-		public static HalfFloat A(byte[] data, int offset)
+		public static HalfFloat FromBytes(byte[] data, int offset)
 		{
 			return new HalfFloat { bits = BitConverter.ToUInt16(data, offset) };
 		}
 
-		public static byte[] d(HalfFloat half)
+		public static byte[] ToBytes(HalfFloat half)
 		{
 			return BitConverter.GetBytes(half.bits);
 		}

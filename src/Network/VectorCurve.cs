@@ -149,7 +149,7 @@ namespace Network
 			string text = string.Empty;
 			for (int i = 0; i < this.Keys.Count; i++)
 			{
-				text += this.RemoveKeyAt(i) + "\n";
+				text += this.FormatKey(i) + "\n";
 			}
 			return text;
 		}
@@ -250,7 +250,7 @@ namespace Network
         }
 
 		// get value at frame:
-		public new GameServer.Float4 IsFlagged(int frame)
+		public new GameServer.Float4 ValueAt(int frame)
 		{
 			int before = 0;
 			int after = this.Keys.Count - 1;
@@ -290,7 +290,7 @@ namespace Network
 			return result;
 		}
 
-		public new string RemoveKeyAt(int index)
+		public new string FormatKey(int index)
 		{
             Vector4Key fr = (Vector4Key)Keys[index];
 

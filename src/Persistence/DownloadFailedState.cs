@@ -19,7 +19,7 @@ namespace Persistence
 		  base.B();
 		  if (!mSplashLoadFailed && mSplashTexture == null)
 		  {
-		    mSplashTexture = Cp.a("SplashLoading.png");
+		    mSplashTexture = SplashState.FindSplashTexture("SplashLoading.png");
 		    mSplashLoadFailed = (null == ((UnityEngine.Object) mSplashTexture));
 		  }
 		  if ((null != ((UnityEngine.Object) global::b.AppState.Get().LF)) && (mLabelStyle == null))
@@ -40,7 +40,7 @@ namespace Persistence
 		  }
 		  if (UnityEngine.GUI.Button(mCancelRect, this.GetCancelText()))
 		  {
-		    State.GetState<OnlineUpdateManager>().i();
+		    State.GetState<OnlineUpdateManager>().CancelUpdate();
 		    State.GetState<b.AppState>().F();
 		  }
 		}

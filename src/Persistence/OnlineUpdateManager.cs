@@ -31,15 +31,15 @@ namespace Persistence
 		private readonly Dictionary<string, BundleInfo> bundles = new Dictionary<string, BundleInfo>();
 
 		/// <summary>The client's version: the main bundle version of the build.</summary>
-		public string b()
+		public string GetClientVersion()
 		{
-			return State.GetState<GameInfoState>().iV.MainBundleVersion.ToString();
+			return State.GetState<GameInfoState>().BuildInfo.MainBundleVersion.ToString();
 		}
 
 		/// <summary>Starts the version check.</summary>
 		public void Execute()
 		{
-			request = new WWW(State.GetState<GameInfoState>().GetNetworkHandler(), Encoding.UTF8.GetBytes("command=getversion&packageid=" + State.GetState<GameInfoState>().B()));
+			request = new WWW(State.GetState<GameInfoState>().GetGameServerUrl(), Encoding.UTF8.GetBytes("command=getversion&packageid=" + State.GetState<GameInfoState>().GetPackageId()));
 		}
 
 		/// <summary>Whether no check is running.</summary>
@@ -62,11 +62,11 @@ namespace Persistence
 			int start = text.IndexOf(field) + field.Length;
 			int end = text.IndexOf('&', start);
 			int version = global::b.AppLog.A(end < 0 ? text.Substring(start) : text.Substring(start, end - start), 0, 10);
-			return version > State.GetState<GameInfoState>().iV.MainBundleVersion ? SetOnlineModeResult.MAINBUNDLEUPDATE_REQUIRED : SetOnlineModeResult.SUCCESS;
+			return version > State.GetState<GameInfoState>().BuildInfo.MainBundleVersion ? SetOnlineModeResult.MAINBUNDLEUPDATE_REQUIRED : SetOnlineModeResult.SUCCESS;
 		}
 
 		/// <summary>Where the update server offers the bundle; false when it offers none.</summary>
-		public bool A(string bundleId, out string url, out int version, out int size)
+		public bool GetBundleInfo(string bundleId, out string url, out int version, out int size)
 		{
 			BundleInfo info;
 			bool known = bundles.TryGetValue(bundleId, out info);
@@ -77,7 +77,7 @@ namespace Persistence
 		}
 
 		/// <summary>Gives up the update: forgets the bundles the update server offered.</summary>
-		public void i()
+		public void CancelUpdate()
 		{
 			bundles.Clear();
 		}

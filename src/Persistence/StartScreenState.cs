@@ -11,7 +11,7 @@ namespace Persistence
 		{
 		  if (UnityEngine.GUI.Button(new Rect(0f, 0f, (float) UnityEngine.Screen.width, (float) UnityEngine.Screen.height), "Start"))
 		  {
-		    Cp splashState = State.GetState<Cp>();
+		    SplashState splashState = State.GetState<SplashState>();
 		    if (!((ControlNode) global::b.AppState.Get()).h() && !((ControlNode) splashState).h())
 		    {
 		      ControlNode.jv.AddChild(splashState);

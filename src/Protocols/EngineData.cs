@@ -55,8 +55,8 @@ namespace Protocols
 			else
 			{
 				t = (rpm - lowerRpm) / (upperRpm - lowerRpm);
-				t = Persistence.MathUtil.C(1f, t);
-				t = Persistence.MathUtil.b(0f, t);
+				t = Persistence.MathUtil.Min(1f, t);
+				t = Persistence.MathUtil.Max(0f, t);
 			}
 			float torque= lowerTorque * (1f - t) + (upperTorque * t);	
 			return torque;

@@ -36,7 +36,7 @@ namespace Protocols
             int count = 0;
             if ((throttle == 0f) && !isStalled)
             {
-                engineRpm = Persistence.MathUtil.b(engineRpm, engineData.idleRpm);
+                engineRpm = Persistence.MathUtil.Max(engineRpm, engineData.idleRpm);
                 return this.ToAngularSpeed(engineRpm);
             }
             for (int i = 0; i < 2; i++)
@@ -64,7 +64,7 @@ namespace Protocols
                 }
             }
             AngularSpeed = total;
-            engineRpm = Persistence.MathUtil.b(rpm, engineData.idleRpm);
+            engineRpm = Persistence.MathUtil.Max(rpm, engineData.idleRpm);
             AngularSpeed = ToAngularSpeed(engineRpm);
             return total;
         }

@@ -28,7 +28,7 @@ namespace Protocols
 		/// <summary>Force at the combined slip k as a share of the grip: k - a k² + b k³, at most 1.</summary>
 		public float ForceCurve(float k, float a, float b)
 		{
-			return MathUtil.C(1f, k - a * k * k + b * k * k * k);
+			return MathUtil.Min(1f, k - a * k * k + b * k * k * k);
 		}
 	}
 }

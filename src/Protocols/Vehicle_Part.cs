@@ -380,7 +380,7 @@ namespace Protocols
 				}
 				if (wheel.IsActive())
 				{
-					maxForceFactor = MathUtil.b(maxForceFactor, MathUtil.d(wheel.GetForceFactor()));
+					maxForceFactor = MathUtil.Max(maxForceFactor, MathUtil.d(wheel.GetForceFactor()));
 				}
 			}
 			Snapshot.Torque = maxForceFactor;
@@ -539,9 +539,9 @@ namespace Protocols
 		public float GetSteerRangeAngle(float speed)
 		{
 			float blend = (speed - SteerSpeedMin) / (SteerSpeedMax - SteerSpeedMin);
-			blend = MathUtil.C(1f, blend);
-			blend = MathUtil.b(0f, blend);
-			blend = MathUtil.F(blend * (float)Math.PI / 2f);
+			blend = MathUtil.Min(1f, blend);
+			blend = MathUtil.Max(0f, blend);
+			blend = MathUtil.Sin(blend * (float)Math.PI / 2f);
 			float angle = SteerRangeLow * (1f - blend) + SteerRangeHigh * blend;
 			return angle;
 		}
@@ -549,9 +549,9 @@ namespace Protocols
 		public float GetSteerLimit(float speed)
 		{
 			float blend = (speed - SteerSpeedMin) / (SteerSpeedMax - SteerSpeedMin);
-			blend = MathUtil.C(1f, blend);
-			blend = MathUtil.b(0f, blend);
-			blend = MathUtil.F(blend * (float)Math.PI / 2f);
+			blend = MathUtil.Min(1f, blend);
+			blend = MathUtil.Max(0f, blend);
+			blend = MathUtil.Sin(blend * (float)Math.PI / 2f);
 			float limit = SteerLimitLow * (1f - blend) + SteerLimitHigh * blend;
 			return limit;
 		}
@@ -663,14 +663,14 @@ namespace Protocols
 			float curveShapeB = tireProfile.CurveShapeB;
 			float slideThreshold = tireProfile.SlideThreshold;
 			float planeReaction = RideHeight + tireProfile.LoadOffset;
-			float muY = frictionScale * MathUtil.D((0f - loadFalloff) * planeReaction);
+			float muY = frictionScale * MathUtil.Exp((0f - loadFalloff) * planeReaction);
 			float muX = muY * longGripRatio;
 			float latForce;
 			float longForce;
 			float normSlipAngle = latStiffness * TanSlipAngle / (muY * planeReaction);
 			float normSlipRatio = longStiffness * SlipVelocity / (muX * planeReaction);
 			float k2 = normSlipAngle * normSlipAngle + normSlipRatio * normSlipRatio;
-			float k = MathUtil.f(k2);
+			float k = MathUtil.Sqrt(k2);
 			if (GetVehicle().DebugLogging)
 			{
 				AppLog.a($"muY={BitConverter.DoubleToInt64Bits(muY):X}", null);
@@ -705,7 +705,7 @@ namespace Protocols
 				float quarterK2 = k2 / 4f;
 				float longTerm = normSlipRatio * (longStiffness + latStiffness * quarterK2);
 				float latTerm = normSlipAngle * latStiffness * (1f + quarterK2);
-				float scale = curve / MathUtil.f(longTerm * longTerm + latTerm * latTerm);
+				float scale = curve / MathUtil.Sqrt(longTerm * longTerm + latTerm * latTerm);
 				float normFx = scale * longTerm;
 				float normFy = (0f - scale) * latTerm;
 				latForce = normFy * muY * planeReaction;
@@ -732,7 +732,7 @@ namespace Protocols
 			ForceFactor = 0f;
 			if (maxForce2 <= forceLen2 && maxForce2 > 1E-05f)
 			{
-				float ratio = MathUtil.f(maxForce2 / forceLen2);
+				float ratio = MathUtil.Sqrt(maxForce2 / forceLen2);
 				latForce *= ratio;
 				longForce *= ratio;
 			}
@@ -790,8 +790,8 @@ namespace Protocols
 			SlipState = -1f;
 			if (speedSquared >= 25f)
 			{
-				SlipAngle = MathUtil.A(lateralSpeed, longitudinalSpeed);
-				TanSlipAngle = MathUtil.G(SlipAngle);
+				SlipAngle = MathUtil.Atan2(lateralSpeed, longitudinalSpeed);
+				TanSlipAngle = MathUtil.Tan(SlipAngle);
 				LateralSlipIntegral = 0f;
 				if (GetVehicle().DebugLogging)
 				{
@@ -800,7 +800,7 @@ namespace Protocols
 				}
 				return;
 			}
-			if (MathUtil.B(LastLateralVelocity, lateralSpeed))
+			if (MathUtil.SignsDiffer(LastLateralVelocity, lateralSpeed))
 			{
 				LateralSlipIntegral *= SlipDecay;
 			}
@@ -809,9 +809,9 @@ namespace Protocols
 			float delta = lateralSpeed / relaxationLength - absLongitudinal / relaxationLength * LateralSlipIntegral;
 			LateralSlipIntegral += delta * deltaTime;
 			TanSlipAngle = LateralSlipIntegral + damping * delta;
-			TanSlipAngle = MathUtil.C(10f, TanSlipAngle);
-			TanSlipAngle = MathUtil.b(-10f, TanSlipAngle);
-			SlipAngle = MathUtil.b(TanSlipAngle);
+			TanSlipAngle = MathUtil.Min(10f, TanSlipAngle);
+			TanSlipAngle = MathUtil.Max(-10f, TanSlipAngle);
+			SlipAngle = MathUtil.Atan(TanSlipAngle);
 			if (GetVehicle().DebugLogging)
 			{
 				AppLog.a($"lDelta={BitConverter.DoubleToInt64Bits(delta):X}", null);
@@ -848,8 +848,8 @@ namespace Protocols
 			if (relaxationSteps > 0.5f)
 			{
 				float slipRatio = wheelSpeed / patchSpeed - 1f;
-				slipRatio = MathUtil.b(-10f, slipRatio);
-				slipRatio = MathUtil.C(10f, slipRatio);
+				slipRatio = MathUtil.Max(-10f, slipRatio);
+				slipRatio = MathUtil.Min(10f, slipRatio);
 				SlipVelocity = 0f - slipRatio;
 				if (GetVehicle().DebugLogging)
 				{
@@ -861,7 +861,7 @@ namespace Protocols
 			{
 				AppLog.a(string.Concat(new object[] { "LastLongVel=", LastLongitudinalVelocity, " lLongPatchSpeed=", patchSpeed, " DifferentialSlipVelocity=", DifferentialSlipVelocity }), null);
 			}
-			if (MathUtil.B(LastLongitudinalVelocity, patchSpeed))
+			if (MathUtil.SignsDiffer(LastLongitudinalVelocity, patchSpeed))
 			{
 				DifferentialSlipVelocity = (0f - DifferentialSlipVelocity) * SlipDecay;
 			}
@@ -876,8 +876,8 @@ namespace Protocols
 				delta = (patchSpeed - wheelSpeed) / relaxationLength - patchSpeed / relaxationLength * DifferentialSlipVelocity;
 			}
 			DifferentialSlipVelocity += delta * deltaTime;
-			DifferentialSlipVelocity = MathUtil.b(-10f, DifferentialSlipVelocity);
-			DifferentialSlipVelocity = MathUtil.C(10f, DifferentialSlipVelocity);
+			DifferentialSlipVelocity = MathUtil.Max(-10f, DifferentialSlipVelocity);
+			DifferentialSlipVelocity = MathUtil.Min(10f, DifferentialSlipVelocity);
 			SlipVelocity = DifferentialSlipVelocity;
 		}
 
@@ -1040,7 +1040,7 @@ namespace Protocols
 			AngularVelocity += Torque * base.GetInverseStiffness() * base.GetInverseDamping() * deltaTime;
 			RollAngle += AngularVelocity * deltaTime;
 			AngularSpeed = AngularVelocity;
-			RollAngle = MathUtil.a(MathUtil.a(RollAngle, (float)Math.PI * 2f) + (float)Math.PI * 2f, (float)Math.PI * 2f);
+			RollAngle = MathUtil.Remainder(MathUtil.Remainder(RollAngle, (float)Math.PI * 2f) + (float)Math.PI * 2f, (float)Math.PI * 2f);
 		}
 
 		private float GetSurfaceSpeed()

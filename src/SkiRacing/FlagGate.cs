@@ -43,7 +43,7 @@ namespace SkiRacing
             
             DistancePlane line = new DistancePlane(normal, Line2d.B(normal, new Line2d(StartPoint.oG, StartPoint.oH)));
             
-            if( MathUtil.e( line.Distance( new Line2d(oldPos.oG, oldPos.oH) ) ) != MathUtil.e( line.Distance( new Line2d(newPos.oG, newPos.oH) ) ) )
+            if( MathUtil.Sign( line.Distance( new Line2d(oldPos.oG, oldPos.oH) ) ) != MathUtil.Sign( line.Distance( new Line2d(newPos.oG, newPos.oH) ) ) )
             {
                 float denominator = newOldDir.oG * dir.oH - dir.oG * newOldDir.oH;
                 float countor = -((oldPos.oG - StartPoint.oG) * newOldDir.oH - (oldPos.oH - StartPoint.oH) * newOldDir.oG);

@@ -244,7 +244,7 @@ namespace SkiRacing
             {
                 delta.og = 0f;
             }
-            return MathUtil.f(delta.oG * delta.oG + delta.og * delta.og + delta.oH * delta.oH);
+            return MathUtil.Sqrt(delta.oG * delta.oG + delta.og * delta.og + delta.oH * delta.oH);
         }
 
         public float TotalLength()
@@ -354,8 +354,8 @@ namespace SkiRacing
             float forwardProjection;
             if (ignoreHeight)
             {
-                backProjection = (previousDirection.oG * offset.oG + previousDirection.oH * offset.oH) / MathUtil.f(previousDirection.oG * previousDirection.oG + previousDirection.oH * previousDirection.oH);
-                forwardProjection = (nextDirection.oG * offset.oG + nextDirection.oH * offset.oH) / MathUtil.f(nextDirection.oG * nextDirection.oG + nextDirection.oH * nextDirection.oH);
+                backProjection = (previousDirection.oG * offset.oG + previousDirection.oH * offset.oH) / MathUtil.Sqrt(previousDirection.oG * previousDirection.oG + previousDirection.oH * previousDirection.oH);
+                forwardProjection = (nextDirection.oG * offset.oG + nextDirection.oH * offset.oH) / MathUtil.Sqrt(nextDirection.oG * nextDirection.oG + nextDirection.oH * nextDirection.oH);
             }
             else
             {
@@ -527,8 +527,8 @@ namespace SkiRacing
             float forwardProjection;
             if (ignoreHeight)
             {
-                backProjection = (previousDirection.oG * offset.oG + previousDirection.oH * offset.oH) / MathUtil.f(previousDirection.oG * previousDirection.oG + previousDirection.oH * previousDirection.oH);
-                forwardProjection = (nextDirection.oG * offset.oG + nextDirection.oH * offset.oH) / MathUtil.f(nextDirection.oG * nextDirection.oG + nextDirection.oH * nextDirection.oH);
+                backProjection = (previousDirection.oG * offset.oG + previousDirection.oH * offset.oH) / MathUtil.Sqrt(previousDirection.oG * previousDirection.oG + previousDirection.oH * previousDirection.oH);
+                forwardProjection = (nextDirection.oG * offset.oG + nextDirection.oH * offset.oH) / MathUtil.Sqrt(nextDirection.oG * nextDirection.oG + nextDirection.oH * nextDirection.oH);
             }
             else
             {

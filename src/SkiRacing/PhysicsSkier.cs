@@ -438,8 +438,8 @@ namespace SkiRacing
             direction.c();
 
             float lookAheadRatio = velocity / 20f;
-            lookAheadRatio = MathUtil.C(1f, lookAheadRatio);
-            lookAheadRatio = MathUtil.b(0f, lookAheadRatio);
+            lookAheadRatio = MathUtil.Min(1f, lookAheadRatio);
+            lookAheadRatio = MathUtil.Max(0f, lookAheadRatio);
             float lookAhead = 1f + 4f * lookAheadRatio;
 
             PositionSample rayEnd = Position + direction * lookAhead;
@@ -579,7 +579,7 @@ namespace SkiRacing
                     var playerDirectionXZ = Heading;
                     playerDirectionXZ.og = 0.0f;
                     playerDirectionXZ.c();
-                    var ra1 = MathUtil.a(PositionSample.B(playerDirectionXZ, PositionSample.oJ));
+                    var ra1 = MathUtil.Acos(PositionSample.B(playerDirectionXZ, PositionSample.oJ));
 
                     if (playerDirectionXZ.oH < 0.0f)
                     {
@@ -835,10 +835,10 @@ namespace SkiRacing
             float minTrackPosition = GetTrackPosition() - searchMargin - 1.0f;
             float maxTrackPosition = GetTrackPosition() + searchMargin + 1.0f;
 
-            minTrackPosition = MathUtil.b(minTrackPosition, 0.0f);
-            minTrackPosition = MathUtil.C(minTrackPosition, TrackSurface.TotalLength());
-            maxTrackPosition = MathUtil.b(maxTrackPosition, 0.0f);
-            maxTrackPosition = MathUtil.C(maxTrackPosition, TrackSurface.TotalLength());
+            minTrackPosition = MathUtil.Max(minTrackPosition, 0.0f);
+            minTrackPosition = MathUtil.Min(minTrackPosition, TrackSurface.TotalLength());
+            maxTrackPosition = MathUtil.Max(maxTrackPosition, 0.0f);
+            maxTrackPosition = MathUtil.Min(maxTrackPosition, TrackSurface.TotalLength());
             PreviousDistance = GetTrackPosition();
 
             SetTrackPosition(TrackSurface.AdvanceLength(ref Position, minTrackPosition, maxTrackPosition, false));
@@ -1139,8 +1139,8 @@ namespace SkiRacing
             float accelCos = PositionSample.B(downhill, Heading);
             float steepness = -downhill.og;
             float forwardSteep = accelCos * steepness;
-            float sinCarve = MathUtil.F(SteerAcceleration);
-            float cosCarve = MathUtil.c(SteerAcceleration);
+            float sinCarve = MathUtil.Sin(SteerAcceleration);
+            float cosCarve = MathUtil.Cos(SteerAcceleration);
 
             CarveForce = forwardSteep * sinCarve;
 

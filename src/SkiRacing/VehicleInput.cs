@@ -257,7 +257,7 @@ namespace SkiRacing {
 							bool	sign			= val < 0;
 							
 							val *= ( sign ) ? -1 : 1;
-							val = global::Persistence.MathUtil.c( val, 1.5f );
+							val = global::Persistence.MathUtil.Pow( val, 1.5f );
 							val *= ( sign ) ? -1 : 1;
 							
 							val = ( val <=  1.0f )

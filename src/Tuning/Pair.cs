@@ -11,7 +11,7 @@ namespace Tuning
 			this.second = second;
 		}
 
-		public T1 A() { return first; }
-		public T2 a() { return second; }
+		public T1 First() { return first; }
+		public T2 Second() { return second; }
 	}
 }

@@ -19,7 +19,7 @@ public class CurveTests
 		for (int frame = Frames - 1; frame >= 0; frame--)
 			curve.AddKey(frame, Ramp(frame));
 		new CurveGroup(curve).Simplify(0.001f);
-		Assert.InRange(curve.Diagnostics(), 3, 10);
+		Assert.InRange(curve.KeyCount(), 3, 10);
 
 		foreach (CurveBase.StreamType type in new[] { CurveBase.StreamType.ST_FLOAT, CurveBase.StreamType.ST_HALF })
 		{
@@ -30,21 +30,21 @@ public class CurveTests
 			Assert.Equal(buffer.Length, offset);
 
 			var read = new FloatCurve();
-			read.ReadStream(buffer, 0, curve.Diagnostics(), curve.Diagnostics(), type);
-			Assert.Equal(curve.Diagnostics(), read.Diagnostics());
+			read.ReadStream(buffer, 0, curve.KeyCount(), curve.KeyCount(), type);
+			Assert.Equal(curve.KeyCount(), read.KeyCount());
 			Assert.Equal(Frames - 1, read.LastFrame());
 			for (int frame = 0; frame < Frames; frame++)
 			{
-				Assert.Equal(curve.IsFlagged(frame), read.IsFlagged(frame), 0.001f);
-				Assert.Equal(Ramp(frame), read.IsFlagged(frame), 0.02f);
+				Assert.Equal(curve.ValueAt(frame), read.ValueAt(frame), 0.001f);
+				Assert.Equal(Ramp(frame), read.ValueAt(frame), 0.02f);
 			}
-			Assert.Equal(read.IsFlagged(Frames - 1), read.IsFlagged(Frames + 10));
+			Assert.Equal(read.ValueAt(Frames - 1), read.ValueAt(Frames + 10));
 		}
 
 		var single = new FloatCurve();
 		single.AddKey(5, 0.5f);
 		new CurveGroup(single).Simplify(0.001f);
-		Assert.Equal(1, single.Diagnostics());
+		Assert.Equal(1, single.KeyCount());
 	}
 
 	[Fact]
@@ -52,8 +52,8 @@ public class CurveTests
 	{
 		var curve = new FloatCurve();
 		foreach (float value in new[] { 1f, 3f, 6f, 10f })
-			curve.AddKey(curve.Diagnostics(), value);
-		curve.PruneFlagged();
+			curve.AddKey(curve.KeyCount(), value);
+		curve.ToDeltas();
 		Assert.Equal(new[] { 0f, 2f, 3f, 4f }, new[] { curve.Get(0), curve.Get(1), curve.Get(2), curve.Get(3) });
 	}
 
@@ -69,8 +69,8 @@ public class CurveTests
 			state.AddKey(frame, (byte)(frame < 150 ? 1 : 2));
 		}
 		new CurveGroup(new CurveBase[] { rotation, state }).Simplify(0.001f);
-		Assert.Equal(rotation.Diagnostics(), state.Diagnostics());
-		Assert.True(rotation.Diagnostics() < Frames / 10);
+		Assert.Equal(rotation.KeyCount(), state.KeyCount());
+		Assert.True(rotation.KeyCount() < Frames / 10);
 
 		var buffer = new byte[rotation.GetSize(CurveBase.StreamType.ST_HALF, true) + state.GetSize(CurveBase.StreamType.ST_BYTE, false)];
 		int offset = 0;
@@ -79,7 +79,7 @@ public class CurveTests
 		state.Write(ref buffer, ref offset, CurveBase.StreamType.ST_BYTE);
 		Assert.Equal(buffer.Length, offset);
 
-		int count = rotation.Diagnostics();
+		int count = rotation.KeyCount();
 		var readRotation = new VectorCurve();
 		var readState = new ByteCurve();
 		readRotation.ReadStream(buffer, 0, count, count, CurveBase.StreamType.ST_HALF);
@@ -87,17 +87,17 @@ public class CurveTests
 		for (int frame = 1; frame < Frames; frame++)
 		{
 			float angle = Ramp(frame);
-			Assert.Equal(rotation.IsFlagged(frame).OY, readRotation.IsFlagged(frame).OY, 0.001f);
-			Assert.Equal((float)Math.Sin(angle / 2), readRotation.IsFlagged(frame).OY, 0.02f);
-			Assert.Equal(frame < 150 ? 1 : 2, readState.IsFlagged(frame));
+			Assert.Equal(rotation.ValueAt(frame).OY, readRotation.ValueAt(frame).OY, 0.001f);
+			Assert.Equal((float)Math.Sin(angle / 2), readRotation.ValueAt(frame).OY, 0.02f);
+			Assert.Equal(frame < 150 ? 1 : 2, readState.ValueAt(frame));
 		}
-		Assert.Equal(readRotation.IsFlagged(Frames - 1).OY, readRotation.IsFlagged(Frames + 10).OY);
+		Assert.Equal(readRotation.ValueAt(Frames - 1).OY, readRotation.ValueAt(Frames + 10).OY);
 
 		var singleRotation = new VectorCurve();
 		var singleState = new ByteCurve();
 		singleRotation.AddKey(5, new Float4(0f, 0f, 0f, 1f));
 		singleState.AddKey(5, 1);
 		new CurveGroup(new CurveBase[] { singleRotation, singleState }).Simplify(0.001f);
-		Assert.Equal(1, singleRotation.Diagnostics());
+		Assert.Equal(1, singleRotation.KeyCount());
 	}
 }

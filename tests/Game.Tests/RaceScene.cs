@@ -39,8 +39,8 @@ public abstract class RaceScene : IDisposable
   /// <summary>The splash loads the bundles the build ships with, the track's data among them, as at the game's start.</summary>
   internal static void LoadBundles(ControlNode root)
   {
-    root.AddChild<Persistence.Cp>();
-    for (int i = 0; i < 100 && State.GetState<Persistence.Cp>().IsOpen(); i++)
+    root.AddChild<Persistence.SplashState>();
+    for (int i = 0; i < 100 && State.GetState<Persistence.SplashState>().IsOpen(); i++)
       EngineLoop.Frame();
   }
 

@@ -38,7 +38,7 @@ public class SplashTests
     Assert.DoesNotContain("Start", Shown());
     Assert.Contains("texture    (0,0 1024x768)               SplashLoading", Shown());
     Assert.Contains("0.0 / 0.0 MB", Shown());
-    for (int i = 0; i < 100 && State.GetState<Cp>().IsOpen(); i++)
+    for (int i = 0; i < 100 && State.GetState<SplashState>().IsOpen(); i++)
       EngineLoop.Frame();
     EngineLoop.Frame();
     Assert.Contains("Choose your edition", Shown());

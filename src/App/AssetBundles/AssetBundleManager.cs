@@ -305,7 +305,7 @@ namespace App.AssetBundles
 		public void LoadScene(State state, string sceneName, Action doneAction, Action errorAction, bool additive)
 		{
 			XmlAppSceneBundle bundle;
-			XmlAppSceneImport sceneToLoad = State.GetState<GameInfoState>().iX.Scenes.FirstOrDefault(sc => sc.GetSceneId().Equals(sceneName));
+			XmlAppSceneImport sceneToLoad = State.GetState<GameInfoState>().Package.Scenes.FirstOrDefault(sc => sc.GetSceneId().Equals(sceneName));
 
 			if (sceneToLoad != null)
 			{
@@ -654,7 +654,7 @@ namespace App.AssetBundles
 
 		private string[] __GetEditorBundleContent(string bundleId, bool logWarnings = true)
 		{
-			XmlAppPackage package = State.GetState<GameInfoState>().iX;
+			XmlAppPackage package = State.GetState<GameInfoState>().Package;
 			if (package == null)
 			{
 				AppLog.A(LogCat.STREAMING, "AssetBundleManager.GetBundleContent('" + bundleId + "'): package is null", null);
@@ -719,7 +719,7 @@ namespace App.AssetBundles
 				}
 			}
 
-			string bundlesFolder = State.GetState<GameInfoState>().B() + ".Bundles";
+			string bundlesFolder = State.GetState<GameInfoState>().GetPackageId() + ".Bundles";
 			string relativePath;
 			if (Application.isWebPlayer) relativePath = "../" + bundlesFolder;
 			else relativePath = AppLog.a() ? "../../../" + bundlesFolder : "../../" + bundlesFolder;
@@ -735,7 +735,7 @@ namespace App.AssetBundles
 			if (Application.isEditor)
 			{
 				XmlAppSectionPackages sectionPackages = ConfigApp.Get<XmlAppSectionPackages>();
-				XmlAppPackage package = sectionPackages.GetPackageTemplate(AppLog.B(), State.GetState<GameInfoState>().B());
+				XmlAppPackage package = sectionPackages.GetPackageTemplate(AppLog.B(), State.GetState<GameInfoState>().GetPackageId());
 				return package.Bundles.Any(bundle => bundle.Id.Equals(bundleId) && bundle.GetDeployType(AppLog.B()) == XmlAppBundleImport.DeployType.PRECACHED);
 			}
 
@@ -755,18 +755,18 @@ namespace App.AssetBundles
 		private bool GetSceneBundle(string sceneName, out XmlAppSceneBundle sceneBundle)
 		{
 			sceneBundle = null;
-			XmlAppPackage package = State.GetState<GameInfoState>().iX;
+			XmlAppPackage package = State.GetState<GameInfoState>().Package;
 			if (package == null)
 			{
-				AppLog.B(LogCat.STREAMING, "GetSceneBundle: package " + State.GetState<GameInfoState>().B() + " not configured", null);
+				AppLog.B(LogCat.STREAMING, "GetSceneBundle: package " + State.GetState<GameInfoState>().GetPackageId() + " not configured", null);
 				return false;
 			}
 
 			XmlAppSectionBundles sectionBundles = ConfigApp.Get<XmlAppSectionBundles>();
 			sceneBundle = sectionBundles.Bundles.OfType<XmlAppSceneBundle>()
 				.SelectMany(bundle => package.Bundles, (bundle, bundleImport) => new Pair<XmlAppSceneBundle, XmlAppBundleImport>(bundle, bundleImport))
-				.Where(pair => pair.A().Id.Equals(pair.a().Id) && pair.A().IsPlatformSupported(AppLog.B()) && pair.A().Scenes.Any(sc => sc.GetSceneId().Equals(sceneName)))
-				.Select(pair => pair.A())
+				.Where(pair => pair.First().Id.Equals(pair.Second().Id) && pair.First().IsPlatformSupported(AppLog.B()) && pair.First().Scenes.Any(sc => sc.GetSceneId().Equals(sceneName)))
+				.Select(pair => pair.First())
 				.FirstOrDefault();
 			return sceneBundle != null;
 		}
@@ -841,8 +841,8 @@ namespace App.AssetBundles
 					if (updateManagerEnabled)
 					{
 						OnlineUpdateManager updateManager = State.GetState<OnlineUpdateManager>();
-						bool known = updateManager.A(entry.Name, out entry.Url, out entry.Version, out entry.Size);
-						entry.IsSimulated = !known || entry.Version < 0 || entry.Version == State.GetState<GameInfoState>().iV.MainBundleVersion;
+						bool known = updateManager.GetBundleInfo(entry.Name, out entry.Url, out entry.Version, out entry.Size);
+						entry.IsSimulated = !known || entry.Version < 0 || entry.Version == State.GetState<GameInfoState>().BuildInfo.MainBundleVersion;
 					}
 					else
 					{
@@ -854,7 +854,7 @@ namespace App.AssetBundles
 				if (updateManagerEnabled)
 				{
 					OnlineUpdateManager updateManager = State.GetState<OnlineUpdateManager>();
-					bool known = updateManager.A(entry.Name, out entry.Url, out entry.Version, out entry.Size);
+					bool known = updateManager.GetBundleInfo(entry.Name, out entry.Url, out entry.Version, out entry.Size);
 					if (!known)
 					{
 						if (Application.isEditor)
@@ -878,8 +878,8 @@ namespace App.AssetBundles
 			if (updateManagerEnabled)
 			{
 				OnlineUpdateManager updateManager = State.GetState<OnlineUpdateManager>();
-				bool known = updateManager.A(entry.Name, out entry.Url, out entry.Version, out entry.Size);
-				int mainBundleVersion = State.GetState<GameInfoState>().iV.MainBundleVersion;
+				bool known = updateManager.GetBundleInfo(entry.Name, out entry.Url, out entry.Version, out entry.Size);
+				int mainBundleVersion = State.GetState<GameInfoState>().BuildInfo.MainBundleVersion;
 				if (!known || entry.Version == mainBundleVersion)
 				{
 					if (__GetPrecachedBundleUrl(entry.Name, ref entry.Url))

@@ -9,32 +9,32 @@ namespace App.AssetBundles
 	{
 		public string GameId;
 		public XmlGameSettingsBase GameSettings;
-		public XmlAppPackage iX;
-		public XmlBuildInfo iV;
+		public XmlAppPackage Package;
+		public XmlBuildInfo BuildInfo;
 
 		public string iW { get { return GameId; } set { GameId = value; } }
 		public XmlGameSettingsBase iw { get { return GameSettings; } }
 		public XmlGameSettingsBase Settings { get { return GameSettings; } }
 		/// <summary>The product as the stores know it.</summary>
-		public XmlAppPackage Info { get { return iX; } }
-		public XmlAppPackage RailsVersionResult { get { return iX; } }
+		public XmlAppPackage Info { get { return Package; } }
+		public XmlAppPackage RailsVersionResult { get { return Package; } }
 
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			iX = ConfigApp.Get<XmlAppSectionPackages>().Packages.First();
-			GameSettings = iX.GameSettings;
-			iV = Persistence.VersionInfo.LoadVersion();
+			Package = ConfigApp.Get<XmlAppSectionPackages>().Packages.First();
+			GameSettings = Package.GameSettings;
+			BuildInfo = Persistence.VersionInfo.LoadVersion();
 		}
 
 		/// <summary>Address of the game server.</summary>
-		public string GetNetworkHandler()
+		public string GetGameServerUrl()
 		{
-			return iX.Servers.First(f => f.Type == ServerType.GAME).Url;
+			return Package.Servers.First(f => f.Type == ServerType.GAME).Url;
 		}
 
 		/// <summary>The package id.</summary>
-		public string B()
+		public string GetPackageId()
 		{
 			return GameSettings.PackageId;
 		}

@@ -166,7 +166,7 @@ namespace Client.Screens
             bool flag = num2 > 0 && num < num2;
             float num5 = flag ? Mathf.Clamp01(num / (float)num2) : ((num4 <= 0) ? 1f : Mathf.Clamp01(num3 / (float)num4));
             LabelPercentage.st = (CanvasCancelLoading.st = flag);
-            LabelPercentage.SetText(!flag ? string.Empty : Cp.A(num, num2));
+            LabelPercentage.SetText(!flag ? string.Empty : SplashState.FormatProgress(num, num2));
             int num6 = Mathf.FloorToInt(Time.time) % 4;
             string text = (ControlNode.f().A() != LoadingPhase.POSTACTIONS) ? loadingTitle : preparingTitle;
             LabelTitel.SetText(text.PadRight(num6 + text.Length, '.'));

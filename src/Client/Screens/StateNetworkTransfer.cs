@@ -304,7 +304,7 @@ namespace Client.Screens
         SetTransfer(null);
       }
       EditionSettings settings = State.GetState<EditionSettings>();
-      SetTransfer(new LoginCredentials(new HttpConnection(this), settings.GetNetworkHandler(), 0));
+      SetTransfer(new LoginCredentials(new HttpConnection(this), settings.GetGameServerUrl(), 0));
       XmlUserConfig config = State.GetState<UserConfigState>().Config();
       GetTransfer().LoginPlayer = null;
       GetTransfer().LoginPassword = null;
@@ -331,7 +331,7 @@ namespace Client.Screens
         SetTransfer(null);
       }
       EditionSettings settings = State.GetState<EditionSettings>();
-      SetTransfer(new LoginCredentials(new HttpConnection(this), settings.GetNetworkHandler(), 0));
+      SetTransfer(new LoginCredentials(new HttpConnection(this), settings.GetGameServerUrl(), 0));
       XmlUserConfig config = State.GetState<UserConfigState>().Config();
       GetTransfer().LoginPlayer = name;
       GetTransfer().LoginPassword = password;
@@ -358,7 +358,7 @@ namespace Client.Screens
         SetTransfer(null);
       }
       EditionSettings settings = State.GetState<EditionSettings>();
-      SetTransfer(new LoginCredentials(new HttpConnection(this), settings.GetNetworkHandler(), 0));
+      SetTransfer(new LoginCredentials(new HttpConnection(this), settings.GetGameServerUrl(), 0));
       GetTransfer().Start(false);
     }
 

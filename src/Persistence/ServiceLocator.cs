@@ -6,12 +6,12 @@ namespace Persistence
 	/// <summary>
 	/// Service locator: one instance of each service, made on first use.
 	/// </summary>
-	public class Ch
+	public class ServiceLocator
 	{
-		static readonly Ch instance = new Ch();
+		static readonly ServiceLocator instance = new ServiceLocator();
 		readonly Dictionary<Type, object> services = new Dictionary<Type, object>();
 
-		public static Ch A()
+		public static ServiceLocator Instance()
 		{
 			return instance;
 		}

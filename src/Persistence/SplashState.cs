@@ -9,20 +9,20 @@ namespace Persistence
 	/// precached, showing its texture and the progress, and closes once they are loaded. When one fails, the
 	/// download failed dialog opens; when it closes, the splash loads again.
 	/// </summary>
-	public class Cp : State
+	public class SplashState : State
 	{
 		private Texture2D mSplashTexture;
 		private int mLoading;
 		private bool mFailed;
 
 		/// <summary>Progress of a download as text: "loaded / total MB".</summary>
-		public static string A(int loaded, int total)
+		public static string FormatProgress(int loaded, int total)
 		{
 			return (loaded / 1048576f).ToString("0.0") + " / " + (total / 1048576f).ToString("0.0") + " MB";
 		}
 
 		/// <summary>A splash texture by its file name; null when there is none.</summary>
-		public static Texture2D a(string fileName)
+		public static Texture2D FindSplashTexture(string fileName)
 		{
 			return AssetBundleManager.FindAsset(fileName) as Texture2D;
 		}
@@ -30,7 +30,7 @@ namespace Persistence
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			mSplashTexture = a("SplashLoading.png");
+			mSplashTexture = FindSplashTexture("SplashLoading.png");
 			LoadBundles();
 		}
 
@@ -50,12 +50,12 @@ namespace Persistence
 			State.GetState<AssetBundleManager>().GetLoadingStatistics(out downloaded, out toBeDownloaded, out done, out loading);
 			float scale = (UnityEngine.Screen.height / 320f);
 			UnityEngine.GUI.DrawTexture(new Rect(0f, 0f, (float) UnityEngine.Screen.width, (float) UnityEngine.Screen.height), mSplashTexture);
-			UnityEngine.GUI.Label(new Rect(0f, (((float) UnityEngine.Screen.height) - (75f * scale)), (float) UnityEngine.Screen.width, (25f * scale)), A(downloaded, toBeDownloaded));
+			UnityEngine.GUI.Label(new Rect(0f, (((float) UnityEngine.Screen.height) - (75f * scale)), (float) UnityEngine.Screen.width, (25f * scale)), FormatProgress(downloaded, toBeDownloaded));
 		}
 
 		private void LoadBundles()
 		{
-			string[] precached = State.GetState<GameInfoState>().iX.Bundles
+			string[] precached = State.GetState<GameInfoState>().Package.Bundles
 				.Where(bundle => bundle.GetDeployType(global::b.AppLog.B()) == XmlAppBundleImport.DeployType.PRECACHED)
 				.Select(bundle => bundle.Id).ToArray();
 			mLoading = precached.Length;
