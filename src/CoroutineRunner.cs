@@ -13,7 +13,6 @@ public static class CoroutineRunner
     scheduler.Schedule(action, delay);
   }
 
-  public static void A(Action action, double delay) { Start(action, delay); }
   public static void SetTimeout(Action action, double delay) { Start(action, delay); }
 
   /// <summary>Calls the action count times with its index, the first after delay seconds.</summary>
@@ -28,7 +27,6 @@ public static class CoroutineRunner
     scheduler.Clear();
   }
 
-  public static void A() { Stop(); }
   public static void RemoveTimeout() { Stop(); }
   public static void CancelRepeat() { Stop(); }
 

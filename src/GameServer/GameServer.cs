@@ -186,13 +186,13 @@ namespace GameServer
 			{
 				return "developer.1.developer";
 			}
-			return string.Concat(new object[]{this.iW, ".", State.GetState<Persistence.OnlineUpdateManager>().GetClientVersion(), ".", this.GetPackageId()});
+			return string.Concat(new object[]{this.GameId, ".", State.GetState<Persistence.OnlineUpdateManager>().GetClientVersion(), ".", this.GetPackageId()});
 		}
 
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			this.iW = ((XmlGameSettings) this.iw).GameId;
+			this.GameId = ((XmlGameSettings) this.GameSettings).GameId;
 		}
 
 		public int GetTrackId(string name)

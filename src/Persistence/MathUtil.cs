@@ -12,9 +12,6 @@ namespace Persistence
 		public static float Ceil(float x) { return (float)Math.Ceiling(x); }
 		public static int Max(int x, int y) { return Math.Max(x, y); }
 
-		/// <summary>Absolute value.</summary>
-		public static float A(float x) { return Math.Abs(x); }
-		public static float d(float x) { return Math.Abs(x); }
 		/// <summary>Angle of the vector (x, y).</summary>
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 		public static float Acos(float x) { return (float)Math.Acos(x); }

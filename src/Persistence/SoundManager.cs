@@ -19,7 +19,5 @@ namespace Persistence
 		{
 			volumes[group] = volume;
 		}
-
-		public void A(SoundGroup group, float volume) { SetVolume(group, volume); }
 	}
 }

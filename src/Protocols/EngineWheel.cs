@@ -121,7 +121,7 @@ namespace Protocols
             }
             if (nextSpeed < engineRpm)
             {
-                if (Persistence.MathUtil.d(this.GetVehicle().SpeedKmh()) > 5f)
+                if (Persistence.MathUtil.Abs(this.GetVehicle().SpeedKmh()) > 5f)
                 {
                     Torque = 0f - engineRpm * data.brakeFactor;
                 }

@@ -380,7 +380,7 @@ namespace Protocols
 				}
 				if (wheel.IsActive())
 				{
-					maxForceFactor = MathUtil.Max(maxForceFactor, MathUtil.d(wheel.GetForceFactor()));
+					maxForceFactor = MathUtil.Max(maxForceFactor, MathUtil.Abs(wheel.GetForceFactor()));
 				}
 			}
 			Snapshot.Torque = maxForceFactor;
@@ -736,9 +736,9 @@ namespace Protocols
 				latForce *= ratio;
 				longForce *= ratio;
 			}
-			if (MathUtil.d(k) > slideThreshold)
+			if (MathUtil.Abs(k) > slideThreshold)
 			{
-				float slide = 1f - slideThreshold / MathUtil.d(k);
+				float slide = 1f - slideThreshold / MathUtil.Abs(k);
 				SetActive(true);
 				ForceFactor = slide;
 			}
@@ -748,7 +748,7 @@ namespace Protocols
 			{
 				sign = -1f;
 			}
-			PositionSample lateral = patchLateral * MathUtil.d(latForce) * sign;
+			PositionSample lateral = patchLateral * MathUtil.Abs(latForce) * sign;
 			PositionSample longitudinal = patchLongitudinal * longForce * (0f - SlipDirection);
 			force = lateral + longitudinal;
 			if (GetVehicle().LogForces)
@@ -805,7 +805,7 @@ namespace Protocols
 				LateralSlipIntegral *= SlipDecay;
 			}
 			LastLateralVelocity = lateralSpeed;
-			float absLongitudinal = MathUtil.d(longitudinalSpeed);
+			float absLongitudinal = MathUtil.Abs(longitudinalSpeed);
 			float delta = lateralSpeed / relaxationLength - absLongitudinal / relaxationLength * LateralSlipIntegral;
 			LateralSlipIntegral += delta * deltaTime;
 			TanSlipAngle = LateralSlipIntegral + damping * delta;
@@ -844,7 +844,7 @@ namespace Protocols
 				SlipDirection = 1f;
 			}
 			float relaxationLength = 0.11f;
-			float relaxationSteps = MathUtil.d(patchSpeed) * deltaTime / relaxationLength;
+			float relaxationSteps = MathUtil.Abs(patchSpeed) * deltaTime / relaxationLength;
 			if (relaxationSteps > 0.5f)
 			{
 				float slipRatio = wheelSpeed / patchSpeed - 1f;

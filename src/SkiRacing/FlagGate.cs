@@ -49,8 +49,8 @@ namespace SkiRacing
                 float countor = -((oldPos.oG - StartPoint.oG) * newOldDir.oH - (oldPos.oH - StartPoint.oH) * newOldDir.oG);
 
                 float result_1 = countor / denominator;
-                float denomAbs = MathUtil.A(countor);
-                float contorAbs = MathUtil.A(denominator);
+                float denomAbs = MathUtil.Abs(countor);
+                float contorAbs = MathUtil.Abs(denominator);
                 
                 if( denomAbs < Tolerance || (denomAbs > contorAbs - Tolerance && denomAbs < contorAbs + Tolerance))
                 {

@@ -998,7 +998,7 @@ namespace App.AssetBundles
 			double delta = AppLog.E() - startTime;
 
 			AppLog.a(LogCat.STREAMING, "State '" + scene.Owner + "' requested scene '" + scene.SceneName + "', loaded from AssetDatabase or Assets/Resources (blocking) in " + delta.ToString("0.000") + "s", null);
-			CoroutineRunner.A(() => __SceneLoadingPostprocess(scene), 1);
+			CoroutineRunner.Start(() => __SceneLoadingPostprocess(scene), 1);
 		}
 
 		private void __RemoveEntry(string bundleId)

@@ -12,12 +12,9 @@ namespace App.AssetBundles
 		public XmlAppPackage Package;
 		public XmlBuildInfo BuildInfo;
 
-		public string iW { get { return GameId; } set { GameId = value; } }
-		public XmlGameSettingsBase iw { get { return GameSettings; } }
 		public XmlGameSettingsBase Settings { get { return GameSettings; } }
 		/// <summary>The product as the stores know it.</summary>
 		public XmlAppPackage Info { get { return Package; } }
-		public XmlAppPackage RailsVersionResult { get { return Package; } }
 
 		public override void OnEnable2()
 		{

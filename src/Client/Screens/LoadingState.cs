@@ -29,7 +29,7 @@ namespace Client.Screens
         public override void OnDisable2()
         {
             IsLoadingReady = false;
-            CoroutineRunner.A();
+            CoroutineRunner.Stop();
             loadingTitle = string.Empty;
             preparingTitle = string.Empty;
             base.OnDisable2();
@@ -49,7 +49,7 @@ namespace Client.Screens
             }
             else
             {
-                CoroutineRunner.A(StartLoading, 0.5);
+                CoroutineRunner.Start(StartLoading, 0.5);
             }
         }
 
@@ -87,7 +87,7 @@ namespace Client.Screens
                     if (F() == null)
                     {
                         StartLoading();
-                        CoroutineRunner.A();
+                        CoroutineRunner.Stop();
                     }
                     break;
                 case LoadingPhase.FINISHED:

@@ -99,7 +99,7 @@ namespace Client.Screens
                             Value = this.SliderAmbience.Value
                         });
                     }
-                    this.soundManager.A(SoundManager.SoundGroup.AMBIENCE, this.SliderAmbience.Value);
+                    this.soundManager.SetVolume(SoundManager.SoundGroup.AMBIENCE, this.SliderAmbience.Value);
                 }
                 else if (slider == this.SliderMusic)
                 {
@@ -119,7 +119,7 @@ namespace Client.Screens
                             Value = this.SliderMusic.Value
                         });
                     }
-                    this.soundManager.A(SoundManager.SoundGroup.MUSIC, this.SliderMusic.Value);
+                    this.soundManager.SetVolume(SoundManager.SoundGroup.MUSIC, this.SliderMusic.Value);
                 }
             }
         }

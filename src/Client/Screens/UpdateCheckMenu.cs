@@ -71,7 +71,7 @@ namespace Client.Screens
         {
           case MagicPlatform.MOBILE:
             url = Localization.Text("UpdateUrl");
-            url = url.Replace("[bundleId]", State.GetState< GameInfoState >().RailsVersionResult.ProductIdentifier);
+            url = url.Replace("[bundleId]", State.GetState< GameInfoState >().Package.ProductIdentifier);
             url = url.Replace("[platform]", Enum.GetName(typeof(MagicBuildTarget), AppLog.GetBuildTarget()));
             Application.OpenURL(url);
             break;
