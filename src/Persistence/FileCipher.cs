@@ -12,52 +12,52 @@ namespace Persistence
 	{
 		static b.bk cipher = new b.bk(new byte[]{0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00});
 
-		public static Stream OpenStream(string f)
+		public static Stream OpenStream(string fileName)
 		{
-			var g1 = ReadDecoded(new FileInfo(f));
-			return new MemoryStream(g1);
+			var data = ReadDecoded(new FileInfo(fileName));
+			return new MemoryStream(data);
 		}
 		
-		public static byte[] Decode(byte[] f) { return cipher.a(f, 0); }
-		public static void SaveXmlFile(XmlDocument f, string g)
+		public static byte[] Decode(byte[] data) { return cipher.a(data, 0); }
+		public static void SaveXmlFile(XmlDocument document, string fileName)
 		{
-			var h2 = new StringBuilder();
-			var i3 = new StringWriter(h2);
-			f.Save(i3);
-			i3.Close();
+			var builder = new StringBuilder();
+			var writer = new StringWriter(builder);
+			document.Save(writer);
+			writer.Close();
 
-			var j1 = h2.ToString();
-			var k1 = new UTF8Encoding();
-			var l1 = k1.GetBytes(j1);
+			var text = builder.ToString();
+			var encoding = new UTF8Encoding();
+			var bytes = encoding.GetBytes(text);
 
-			EncodeAndWrite(l1, new FileInfo(g));
+			EncodeAndWrite(bytes, new FileInfo(fileName));
 		}
 
-		private static byte[] ReadDecoded(FileInfo f)
+		private static byte[] ReadDecoded(FileInfo file)
 		{
-			var g = ReadFileBytes(f);
-			b.AppLog.A(g !=  null);
-			return Decode(g);
+			var bytes = ReadFileBytes(file);
+			b.AppLog.A(bytes !=  null);
+			return Decode(bytes);
 		}
 
 		/// <summary>
 		/// encodes and writes a file
 		/// </summary>
-		private static void EncodeAndWrite(byte[] f, FileInfo g)
+		private static void EncodeAndWrite(byte[] data, FileInfo file)
 		{
-			var h = Encode(f);
-			b.AppLog.SaveBytes(g.FullName, h);
+			var encoded = Encode(data);
+			b.AppLog.SaveBytes(file.FullName, encoded);
 		}
 
-		private static byte[] Encode(byte[] f) { return cipher.A(f, 0); }
+		private static byte[] Encode(byte[] data) { return cipher.A(data, 0); }
 
-		private static byte[] ReadFileBytes(FileInfo f)
+		private static byte[] ReadFileBytes(FileInfo file)
 		{
 			FileStream s = null;
 			byte[] buffer;
 			try
 			{
-				s = File.OpenRead(f.FullName);
+				s = File.OpenRead(file.FullName);
 				buffer = new byte[s.Length];
 
 				var offset = 0;
@@ -80,13 +80,13 @@ namespace Persistence
 			return buffer;
 		}
 
-		internal static void WriteFileBytes(FileInfo f, byte[] g)
+		internal static void WriteFileBytes(FileInfo file, byte[] data)
 		{
 			FileStream s = null;
 			try
 			{
-				s = File.Create(f.FullName);
-				s.Write(g, 0, g.Length);
+				s = File.Create(file.FullName);
+				s.Write(data, 0, data.Length);
 			}
 			finally
 			{

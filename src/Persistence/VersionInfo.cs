@@ -27,18 +27,18 @@ namespace Persistence
 				return null;
 			}
 
-			var f = XmlTools.This.LoadXml<XmlBuildInfo>(VersionFilePath);
-			if(f == null)
+			var info = XmlTools.This.LoadXml<XmlBuildInfo>(VersionFilePath);
+			if(info == null)
 			{
 				b.AppLog.A("VersionInfo.ReadVersion failed");
 				return null;
 			}
-			return f;
+			return info;
 		}
 		
-		public static string SaveVersion(XmlBuildInfo f)
+		public static string SaveVersion(XmlBuildInfo info)
 		{
-			XmlTools.This.SaveXml(VersionFilePath, f);
+			XmlTools.This.SaveXml(VersionFilePath, info);
 			return VersionFilePath;
 		}
 	}

@@ -724,7 +724,7 @@ namespace SkiRacing
         {
             PositionSample result = PositionSample.oM;
             Float4 rotation = default(Float4);
-            this.spline.SplineInterp.A(time, ref result, ref rotation);
+            this.spline.SplineInterp.GetPositionAndRotation(time, ref result, ref rotation);
             return result;
         }
 
@@ -748,11 +748,11 @@ namespace SkiRacing
             this.spline = spline;
             DSplineInterpolator splineInterp = spline.SplineInterp;
             this.sampleSpacing = sampleSpacing;
-            this.startTangent = splineInterp.A(0f);
-            float timeStep = 0.25f / splineInterp.A();
+            this.startTangent = splineInterp.GetTangent(0f);
+            float timeStep = 0.25f / splineInterp.GetLength();
             float time = 0f;
             float spacingSquared = sampleSpacing * sampleSpacing;
-            PositionSample lastPosition = splineInterp.A(0);
+            PositionSample lastPosition = splineInterp.GetNode(0);
             CurveSample first;
             first.Position = lastPosition;
             first.ArcLength = 0f;

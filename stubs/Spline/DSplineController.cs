@@ -27,16 +27,16 @@ public class DSplineInterpolator
 	}
 
 	/// <summary>Position and rotation (facing along the spline) at t.</summary>
-	public void A(float t, ref PositionSample position, ref Float4 rotation)
+	public void GetPositionAndRotation(float t, ref PositionSample position, ref Float4 rotation)
 	{
 		int segment = Segment(t);
 		float s = Mathf.Clamp01(t) * (nodes.Count - 1) - segment;
 		position = nodes[segment] * (1f - s) + nodes[segment + 1] * s;
-		rotation = new Float4(Quaternion.LookRotation(A(t).ToVector3()));
+		rotation = new Float4(Quaternion.LookRotation(GetTangent(t).ToVector3()));
 	}
 
 	/// <summary>Direction at t.</summary>
-	public PositionSample A(float t)
+	public PositionSample GetTangent(float t)
 	{
 		int segment = Segment(t);
 		PositionSample tangent = nodes[segment + 1] - nodes[segment];
@@ -45,7 +45,7 @@ public class DSplineInterpolator
 	}
 
 	/// <summary>Length.</summary>
-	public float A()
+	public float GetLength()
 	{
 		float length = 0f;
 		for (int i = 1; i < nodes.Count; i++)
@@ -54,7 +54,7 @@ public class DSplineInterpolator
 	}
 
 	/// <summary>Node i.</summary>
-	public PositionSample A(int i)
+	public PositionSample GetNode(int i)
 	{
 		return nodes[i];
 	}
