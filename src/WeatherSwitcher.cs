@@ -50,7 +50,7 @@ public class WeatherSwitcher : MonoBehaviour {
 			// overwrite distances for view distance cameras in custom build
 			float maxViewDistance = RenderSettings.fogEndDistance;
 			foreach(Camera cam in ViewDistanceCams)
-				cam.far = maxViewDistance;
+				cam.farClipPlane = maxViewDistance;
 		}
 		// if no skybox is used, we can turn off the target skybox, to allow for the camera to
 		// determine clipping dependent on the fogend and fogstart settings

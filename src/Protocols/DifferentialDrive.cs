@@ -54,7 +54,7 @@ namespace Protocols
         }
 		public float ComputeSteerAngle()
 		{
-			float angle = this.GetVehicle().DistanceTravelled * 0.017453292f * ratio;
+			float angle = this.GetVehicle().DistanceTravelled * Mathf.Deg2Rad * ratio;
 			return angle;
 		}
 		public void SetWheels(Wheel left, Wheel right)

@@ -81,7 +81,7 @@ namespace Protocols
 
         public bool Raycast(out RayHit hit, GameServer.PositionSample start, GameServer.PositionSample end)
         {
-            return Raycast(out hit, start, end, 0xffffffff, null);
+            return Raycast(out hit, start, end, uint.MaxValue, null);
         }
         public bool Raycast(out RayHit hit, GameServer.PositionSample start, GameServer.PositionSample end, uint mask)
         {

@@ -83,8 +83,6 @@ namespace UnityEngine
 		public bool orthographic;
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
 		public float farClipPlane = 1000f;
-
-		public float far { get { return farClipPlane; } set { farClipPlane = value; } }
 		float? mAspect;
 
 		/// <summary>Width over height: the screen's until it is set.</summary>
