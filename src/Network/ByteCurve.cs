@@ -104,7 +104,7 @@ namespace Network
 		}
 		
 		// get value at frame:
-		public new byte ValueAt(int frame)
+		public byte ValueAt(int frame)
 		{
 			for (int i = 1; i < this.Keys.Count; i++)
 			{

@@ -128,8 +128,7 @@ namespace Network
 		protected float ReadHalf(byte[] data, int offset)
 		{
 			HalfFloat half = HalfFloat.FromBytes(data, offset);
-			float value = (float)half;
-			return value;
+			return (float)half;
 		}
 		
 

@@ -34,8 +34,7 @@ namespace Network
 				return 0f;
 			}
 			float interpolated = ((FloatKey)Keys[start]).Value + (((FloatKey)Keys[end]).Value - ((FloatKey)Keys[start]).Value) * ((float)(position - start) / (float)(end - start));
-			float result = Math.Abs(((FloatKey)Keys[position]).Value - interpolated);
-			return result;
+			return Math.Abs(((FloatKey)Keys[position]).Value - interpolated);
 		}
 		
 		public override void SampleAt(int start, int end, out int frame, out float value)
@@ -213,7 +212,7 @@ namespace Network
 			this.Keys.Insert(i, item);
 		}
 
-		public new void ToDeltas()
+		public void ToDeltas()
 		{
 			for (int i = this.Keys.Count - 1; i > 0; i--)
 			{
@@ -228,7 +227,7 @@ namespace Network
         }
 
 		// get value at frame:
-		public new float ValueAt(int frame)
+		public float ValueAt(int frame)
 		{
 			int before = 0;
 			int after = this.Keys.Count - 1;
@@ -264,11 +263,10 @@ namespace Network
 				return ((FloatKey)Keys[before]).Value;
 			}
 			
-			float result = ((FloatKey)Keys[before]).Value + (((FloatKey)Keys[after]).Value - ((FloatKey)Keys[before]).Value) * ((frame-Keys[before].Frame) /(float)(Keys[after].Frame-Keys[before].Frame));
-			return result;
+			return ((FloatKey)Keys[before]).Value + (((FloatKey)Keys[after]).Value - ((FloatKey)Keys[before]).Value) * ((frame-Keys[before].Frame) /(float)(Keys[after].Frame-Keys[before].Frame));
 		}
 
-        public new void InvertValues()
+        public void InvertValues()
         {
             foreach(FloatKey fr in Keys)
             {
@@ -280,7 +278,7 @@ namespace Network
             }
         }
 
-		public new string FormatKey(int index)
+		public string FormatKey(int index)
 		{
 			string result = Keys[index].Frame + " " + ((FloatKey)Keys[index]).Value.ToString("F5");
 			result = result.Replace('.', ',');

@@ -30,8 +30,7 @@ namespace Network
 		{
 			GameServer.Float4 interpolated = GameServer.Float4.A(((Vector4Key)Keys[start]).Value, ((Vector4Key)Keys[end]).Value, (float)(position-start) / (float)(end-start));
 			
-			float error = ((((Vector4Key)Keys[position]).Value - interpolated)).B();
-			return error;
+			return ((((Vector4Key)Keys[position]).Value - interpolated)).B();
 		}
 		
 
@@ -250,7 +249,7 @@ namespace Network
         }
 
 		// get value at frame:
-		public new GameServer.Float4 ValueAt(int frame)
+		public GameServer.Float4 ValueAt(int frame)
 		{
 			int before = 0;
 			int after = this.Keys.Count - 1;
@@ -286,11 +285,10 @@ namespace Network
 				return ((Vector4Key)Keys[before]).Value;
 			}
 			
-			GameServer.Float4 result = GameServer.Float4.A(((Vector4Key)Keys[before]).Value, ((Vector4Key)Keys[after]).Value, (frame-Keys[before].Frame) /(float)(Keys[after].Frame-Keys[before].Frame));
-			return result;
+			return GameServer.Float4.A(((Vector4Key)Keys[before]).Value, ((Vector4Key)Keys[after]).Value, (frame-Keys[before].Frame) /(float)(Keys[after].Frame-Keys[before].Frame));
 		}
 
-		public new string FormatKey(int index)
+		public string FormatKey(int index)
 		{
             Vector4Key fr = (Vector4Key)Keys[index];
 

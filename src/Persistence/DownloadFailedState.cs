@@ -20,17 +20,17 @@ namespace Persistence
 		  if (!mSplashLoadFailed && mSplashTexture == null)
 		  {
 		    mSplashTexture = SplashState.FindSplashTexture("SplashLoading.png");
-		    mSplashLoadFailed = (null == ((UnityEngine.Object) mSplashTexture));
+		    mSplashLoadFailed = mSplashTexture == null;
 		  }
-		  if ((null != ((UnityEngine.Object) global::b.AppState.Get().LF)) && (mLabelStyle == null))
+		  if (global::b.AppState.Get().LF != null && mLabelStyle == null)
 		  {
 		    mLabelStyle = new GUIStyle(global::b.AppState.Get().LF.FindStyle("Label"));
 		    mLabelStyle.alignment = TextAnchor.MiddleCenter;
 		    mLabelStyle.normal.textColor = UnityEngine.Color.black;
 		    float scale = (UnityEngine.Screen.height / 320f);
-		    mMessageRect = new Rect((0f * ((float) UnityEngine.Screen.width)), (((float) UnityEngine.Screen.height) - (50f * scale)), (float) UnityEngine.Screen.width, (25f * scale));
-		    mRetryRect = new Rect((((float) UnityEngine.Screen.width) * 0.5f) - (110f * scale), (((float) UnityEngine.Screen.height) - (25f * scale)), (100f * scale), (25f * scale));
-		    mCancelRect = new Rect((((float) UnityEngine.Screen.width) * 0.5f) + (10f * scale), (((float) UnityEngine.Screen.height) - (25f * scale)), (100f * scale), (25f * scale));
+		    mMessageRect = new Rect(0f * UnityEngine.Screen.width, UnityEngine.Screen.height - 50f * scale, UnityEngine.Screen.width, 25f * scale);
+		    mRetryRect = new Rect(UnityEngine.Screen.width * 0.5f - 110f * scale, UnityEngine.Screen.height - 25f * scale, 100f * scale, 25f * scale);
+		    mCancelRect = new Rect(UnityEngine.Screen.width * 0.5f + 10f * scale, UnityEngine.Screen.height - 25f * scale, 100f * scale, 25f * scale);
 		  }
 		  string label = this.GetMessageText();
 		  UnityEngine.GUI.Label(mMessageRect, label, mLabelStyle);

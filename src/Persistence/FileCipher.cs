@@ -14,8 +14,7 @@ namespace Persistence
 
 		public static Stream OpenStream(string fileName)
 		{
-			var data = ReadDecoded(new FileInfo(fileName));
-			return new MemoryStream(data);
+			return new MemoryStream(ReadDecoded(new FileInfo(fileName)));
 		}
 		
 		public static byte[] Decode(byte[] data) { return cipher.a(data, 0); }
@@ -26,11 +25,7 @@ namespace Persistence
 			document.Save(writer);
 			writer.Close();
 
-			var text = builder.ToString();
-			var encoding = new UTF8Encoding();
-			var bytes = encoding.GetBytes(text);
-
-			EncodeAndWrite(bytes, new FileInfo(fileName));
+			EncodeAndWrite(new UTF8Encoding().GetBytes(builder.ToString()), new FileInfo(fileName));
 		}
 
 		private static byte[] ReadDecoded(FileInfo file)
@@ -45,8 +40,7 @@ namespace Persistence
 		/// </summary>
 		private static void EncodeAndWrite(byte[] data, FileInfo file)
 		{
-			var encoded = Encode(data);
-			b.AppLog.SaveBytes(file.FullName, encoded);
+			b.AppLog.SaveBytes(file.FullName, Encode(data));
 		}
 
 		private static byte[] Encode(byte[] data) { return cipher.A(data, 0); }

@@ -49,8 +49,8 @@ namespace Persistence
 			int downloaded, toBeDownloaded, done, loading;
 			State.GetState<AssetBundleManager>().GetLoadingStatistics(out downloaded, out toBeDownloaded, out done, out loading);
 			float scale = (UnityEngine.Screen.height / 320f);
-			UnityEngine.GUI.DrawTexture(new Rect(0f, 0f, (float) UnityEngine.Screen.width, (float) UnityEngine.Screen.height), mSplashTexture);
-			UnityEngine.GUI.Label(new Rect(0f, (((float) UnityEngine.Screen.height) - (75f * scale)), (float) UnityEngine.Screen.width, (25f * scale)), FormatProgress(downloaded, toBeDownloaded));
+			UnityEngine.GUI.DrawTexture(new Rect(0f, 0f, UnityEngine.Screen.width, UnityEngine.Screen.height), mSplashTexture);
+			UnityEngine.GUI.Label(new Rect(0f, UnityEngine.Screen.height - 75f * scale, UnityEngine.Screen.width, 25f * scale), FormatProgress(downloaded, toBeDownloaded));
 		}
 
 		private void LoadBundles()

@@ -9,7 +9,7 @@ namespace Persistence
 
 		public void OnGUI()
 		{
-		  if (UnityEngine.GUI.Button(new Rect(0f, 0f, (float) UnityEngine.Screen.width, (float) UnityEngine.Screen.height), "Start"))
+		  if (UnityEngine.GUI.Button(new Rect(0f, 0f, UnityEngine.Screen.width, UnityEngine.Screen.height), "Start"))
 		  {
 		    SplashState splashState = State.GetState<SplashState>();
 		    if (!((ControlNode) global::b.AppState.Get()).h() && !((ControlNode) splashState).h())

@@ -39,9 +39,7 @@ namespace Protocols
             AngularSpeed = total;
             float ratio = gearModel.GetRatio(gear);
 
-            float output = total / ratio;
-
-            return output;
+            return total / ratio;
         }
         public override bool AttachTo(VehicleController vehicle)
         {
@@ -103,8 +101,7 @@ namespace Protocols
             }
             EngineWheel engine = Parent as EngineWheel;
 			float wheelSpeed = AngularSpeed / ratio;			
-            float torque = engine.ComputeEngineTorque(engine.ToRpm(wheelSpeed));
-            return torque;
+            return engine.ComputeEngineTorque(engine.ToRpm(wheelSpeed));
 		}
         private void UpdateAutoShift(float deltaTime)
         {

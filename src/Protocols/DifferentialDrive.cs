@@ -34,9 +34,7 @@ namespace Protocols
 
             total /= count;//两个轮子求得平均值
             AngularSpeed = total;
-			float output = total / gearRatio;
-			
-			return output;
+			return total / gearRatio;
 		}
 		public override void Update(float timeStep){
 			Torque = Parent.Torque / gearRatio;
@@ -54,8 +52,7 @@ namespace Protocols
         }
 		public float ComputeSteerAngle()
 		{
-			float angle = this.GetVehicle().DistanceTravelled * Mathf.Deg2Rad * ratio;
-			return angle;
+			return this.GetVehicle().DistanceTravelled * Mathf.Deg2Rad * ratio;
 		}
 		public void SetWheels(Wheel left, Wheel right)
         {

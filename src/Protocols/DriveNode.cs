@@ -6,13 +6,9 @@ namespace Protocols
 	/// </summary>
 	public abstract class DriveNode
 	{
-		/// <summary>Children.</summary>
 		public DriveNode[] Children = new DriveNode[2];
-		/// <summary>Parent.</summary>
 		public DriveNode Parent;
-		/// <summary>Torque.</summary>
 		public float Torque;
-		/// <summary>Angular speed.</summary>
 		public float AngularSpeed;
 		/// <summary>Share of the parent's torque (two children share it).</summary>
 		public float TorqueShare = 0.5f;

@@ -58,8 +58,7 @@ namespace Protocols
 				t = Persistence.MathUtil.Min(1f, t);
 				t = Persistence.MathUtil.Max(0f, t);
 			}
-			float torque= lowerTorque * (1f - t) + (upperTorque * t);	
-			return torque;
+			return lowerTorque * (1f - t) + (upperTorque * t);
 		}
 		public bool FindSegment(out int lower, out int upper, float rpm)
 		{

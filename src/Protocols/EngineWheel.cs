@@ -148,8 +148,7 @@ namespace Protocols
 		/// </summary>
 		public float ToRpm(float speed)
 		{
-			float rpm = speed * 60 / 6.2831855f;
-			return rpm;
+			return speed * 60 / 6.2831855f;
 		}
 		/// <summary>
 		/// 获得扭矩
@@ -185,8 +184,7 @@ namespace Protocols
         /// <returns>车轮的角度速度</returns>
         private float ToAngularSpeed(float speed)
         {
-            float result = speed * 6.2831855f / 60f;
-            return result;
+            return speed * 6.2831855f / 60f;
         }
     }
 }

@@ -18,8 +18,7 @@ namespace Protocols
             float xx = size.oG * size.oG;
             float yy = size.og * size.og;
             float zz = size.oH * size.oH;
-            GameServer.PositionSample inertia = new GameServer.PositionSample((yy + zz) * mass / 12, (xx + zz) * mass / 12, (xx + yy) * mass / 12);
-            return inertia;
+            return new GameServer.PositionSample((yy + zz) * mass / 12, (xx + zz) * mass / 12, (xx + yy) * mass / 12);
         }
         /// <summary>
         /// Unity世界坐标转化倒游戏世界坐标

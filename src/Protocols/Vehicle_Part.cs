@@ -118,8 +118,7 @@ namespace Protocols
 
 		public float SpeedKmh()
 		{
-			float speedKmh = ComputeSpeed() * 60f * 60f / 1000f;
-			return speedKmh;
+			return ComputeSpeed() * 60f * 60f / 1000f;
 		}
 
 		public int CurrentGear()
@@ -542,8 +541,7 @@ namespace Protocols
 			blend = MathUtil.Min(1f, blend);
 			blend = MathUtil.Max(0f, blend);
 			blend = MathUtil.Sin(blend * (float)Math.PI / 2f);
-			float angle = SteerRangeLow * (1f - blend) + SteerRangeHigh * blend;
-			return angle;
+			return SteerRangeLow * (1f - blend) + SteerRangeHigh * blend;
 		}
 
 		public float GetSteerLimit(float speed)
@@ -552,8 +550,7 @@ namespace Protocols
 			blend = MathUtil.Min(1f, blend);
 			blend = MathUtil.Max(0f, blend);
 			blend = MathUtil.Sin(blend * (float)Math.PI / 2f);
-			float limit = SteerLimitLow * (1f - blend) + SteerLimitHigh * blend;
-			return limit;
+			return SteerLimitLow * (1f - blend) + SteerLimitHigh * blend;
 		}
 	}
 	public class TireForceModel : Wheel
@@ -1021,8 +1018,7 @@ namespace Protocols
 		{
 			Transform3D vehicleTransform = base.GetVehicle().GetTransform();
 			float angle = GetSteerAngle();
-			Transform3D result = ((!(angle == 0f)) ? (Transform3D.A(PositionSample.ol, GetSteerAngle()) * vehicleTransform) : vehicleTransform);
-			return result;
+			return angle != 0f ? Transform3D.A(PositionSample.ol, GetSteerAngle()) * vehicleTransform : vehicleTransform;
 		}
 
 		public virtual bool Attach(DifferentialDrive drive, WheelSettings wheelSettings)
@@ -1045,8 +1041,7 @@ namespace Protocols
 
 		private float GetSurfaceSpeed()
 		{
-			float surfaceSpeed = AngularVelocity * GetRadius();
-			return surfaceSpeed;
+			return AngularVelocity * GetRadius();
 		}
 
 		public struct WheelSample
