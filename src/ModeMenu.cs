@@ -86,7 +86,7 @@ public class ModeMenu : State
 		this.AddChild(this.CachedState ?? State.GetState< MainMenu >());
     
     Lod.Enabled = false;
-    SendEvent("SetAdTextures", new AdTextureBinding(State.GetState< AdTextureCache >().AdTexture));
+    SendEvent("SetAdTextures", new PostLoadingAction(State.GetState< AdTextureCache >().AdTexture));
 	}
 
 	public override void OnEvent(object obj, ref Boolean consumed)

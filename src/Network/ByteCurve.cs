@@ -50,7 +50,7 @@ namespace Network
             {
                 if (((ByteKey)this.Keys[i-1]).Value == ((ByteKey)this.Keys[i]).Value)
                 {
-                    this.Keys[i].Selected = true;
+                    this.Keys[i].Flagged = true;
                 }
             }
         }       

@@ -30,12 +30,12 @@ namespace Network
 		
 		protected class KeyFrame
 		{
-			public bool Selected;
+			public bool Flagged;
 			public int Frame;
 			public KeyFrame(int frame)
 			{
 				Frame = frame;
-				Selected = false;
+				Flagged = false;
 			}
 		}
 
@@ -141,7 +141,7 @@ namespace Network
 		// returns whether the key is flagged for removal:
 		public bool IsFlagged(int index)
 		{
-            return this.Keys[index].Selected;
+            return this.Keys[index].Flagged;
 		}
 
 		public abstract void ReadStream(byte[] data, int deltaOffset, int valueOffset, int count, StreamType type);
@@ -216,7 +216,7 @@ namespace Network
 		
 		public void SetFlagged(int index, bool flagged)
 		{
-            this.Keys[index].Selected = flagged;
+            this.Keys[index].Flagged = flagged;
 		}
 	}
 }

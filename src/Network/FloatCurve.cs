@@ -116,7 +116,7 @@ namespace Network
 				{
                     for (int i = low + 1; i < high; i++)
                     {
-                        Keys[i].Selected = true;
+                        Keys[i].Flagged = true;
                     }
 
 					low = high;
@@ -132,7 +132,7 @@ namespace Network
 			// flag everything after low:
             for (int i = low + 1; i < this.Keys.Count-1; i++)
             {
-                Keys[i].Selected = true;
+                Keys[i].Flagged = true;
             }
 		}
 		

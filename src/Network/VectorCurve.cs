@@ -120,7 +120,7 @@ namespace Network
 				{
                     for (int i = low + 1; i < high; i++)
                     {
-                        Keys[i].Selected = true;
+                        Keys[i].Flagged = true;
                     }
 
 					low = high;
@@ -136,7 +136,7 @@ namespace Network
 			// flag everything after low:
             for (int i = low + 1; i < this.Keys.Count-1; i++)
             {
-                Keys[i].Selected = true;
+                Keys[i].Flagged = true;
             }
 		}
 		

@@ -173,7 +173,7 @@ namespace SkiRacing
         }
 
         /// <summary>Runs the task once the loading is done.</summary>
-        public void A(string name, AdTextureBinding task)
+        public void A(string name, PostLoadingAction task)
         {
             State.GetState<AssetBundleManager>().QueuePostLoadingAction(this, name, task,
                 delegate { global::b.AppLog.a(LogCat.STREAMING, "checker: " + name + " done"); },

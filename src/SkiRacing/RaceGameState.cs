@@ -113,7 +113,7 @@ namespace SkiRacing
         }
 
         /// <summary>Runs the action once loading is done.</summary>
-        public void QueueTask(string name, AdTextureBinding task)
+        public void QueueTask(string name, PostLoadingAction task)
         {
             State.GetState<App.AssetBundles.AssetBundleManager>().QueuePostLoadingAction(this, name, task, delegate { },
                 delegate { global::b.AppLog.A(LogCat.STREAMING, "race: " + name + " failed"); });

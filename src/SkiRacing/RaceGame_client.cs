@@ -145,7 +145,7 @@ namespace SkiRacing
 		        State.GetState<LoadingState>().ExitOnFinish = false;
 		    }
 		    //init the world
-	        AdTextureBinding done = new AdTextureBinding(EnableAudioListener);
+	        PostLoadingAction done = new PostLoadingAction(EnableAudioListener);
 		    A("InitWorld", done);
 	    }
 

@@ -72,7 +72,7 @@ namespace StartMenu
 			LoadingState loadingState = State.GetState<LoadingState>();
             if (((ControlNode)loadingState).IsOpen())
 			{
-				State.GetState<RaceGameState>().QueueTask("InitScene", new AdTextureBinding(this.InitScene));
+				State.GetState<RaceGameState>().QueueTask("InitScene", new PostLoadingAction(this.InitScene));
 			}
 			else
 			{

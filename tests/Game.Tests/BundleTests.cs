@@ -118,7 +118,7 @@ public class BundleTests : IDisposable
     bundles.LoadScene(root, "Finish", Report("Finish loaded"), Report("Finish failed"), false);
     bundles.LoadScene(root, "Finish", Report("second Finish loaded"), Report("second Finish failed"), false);
     bundles.QueuePostLoadingAction(root, "Finish", () => { reported.Add("post-load action"); return true; }, Report("post-load done"), Report("post-load failed"));
-    AdTextureBinding dropped = () => true;
+    PostLoadingAction dropped = () => true;
     bundles.QueuePostLoadingAction(root, "Finish", dropped, Report("dropped done"), Report("dropped cancelled"));
     bundles.CancelPostLoadingAction(dropped);
     bundles.LoadBundle(root, "Later", Report("Later loaded"), Report("Later cancelled"));

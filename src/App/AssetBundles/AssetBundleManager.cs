@@ -125,7 +125,7 @@ namespace App.AssetBundles
 		/// <param name='errorAction'>
 		///     Error action.
 		/// </param>
-		public void QueuePostLoadingAction(State state, string scene, AdTextureBinding postLoadingAction, Action doneAction, Action errorAction)
+		public void QueuePostLoadingAction(State state, string scene, PostLoadingAction postLoadingAction, Action doneAction, Action errorAction)
 		{
 			m_LoadingDone = false;
 			AppLog.a(
@@ -426,7 +426,7 @@ namespace App.AssetBundles
 		/// <param name='action'>
 		///     Post loading action.
 		/// </param>
-		public void CancelPostLoadingAction(AdTextureBinding action)
+		public void CancelPostLoadingAction(PostLoadingAction action)
 		{
 			PostLoadAction pla = mPostLoadingActions.FirstOrDefault(e => e.Condition == action);
 			if (pla == null)
@@ -1093,9 +1093,9 @@ namespace App.AssetBundles
 
 		private class PostLoadAction : LoadRequest
 		{
-			public AdTextureBinding Condition;
+			public PostLoadingAction Condition;
 
-			public PostLoadAction(State owner, AdTextureBinding condition, Action completeCallback, Action cancelCallback) : base(owner, completeCallback, cancelCallback)
+			public PostLoadAction(State owner, PostLoadingAction condition, Action completeCallback, Action cancelCallback) : base(owner, completeCallback, cancelCallback)
 			{
 				Condition = condition;
 			}

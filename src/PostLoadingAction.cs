@@ -1,4 +1,4 @@
 /// <summary>
 /// A step run after loading: answers whether it succeeded.
 /// </summary>
-public delegate bool AdTextureBinding();
+public delegate bool PostLoadingAction();
