@@ -102,8 +102,8 @@ namespace Network
 				
 				for (int i=low+1; i<high; i++)
 				{
-					float prediction2 = ((FloatKey)Keys[low]).Value + newdelta * (i-low);
-					if (Mathf.Abs(((FloatKey)Keys[i]).Value - prediction2) >= tolerance)
+					float newPrediction = ((FloatKey)Keys[low]).Value + newdelta * (i-low);
+					if (Mathf.Abs(((FloatKey)Keys[i]).Value - newPrediction) >= tolerance)
 					{
 						allpredictionsclose = false;
 					}

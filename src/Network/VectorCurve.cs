@@ -105,8 +105,8 @@ namespace Network
 				
 				for (int i=low+1; i<high; i++)
 				{
-					GameServer.Float4 prediction2 = ((Vector4Key)Keys[low]).Value + GameServer.Float4.A(newdelta, (float)(i - low));
-					float magnitude = (((Vector4Key)Keys[i]).Value - prediction2).b();
+					GameServer.Float4 newPrediction = ((Vector4Key)Keys[low]).Value + GameServer.Float4.A(newdelta, (float)(i - low));
+					float magnitude = (((Vector4Key)Keys[i]).Value - newPrediction).b();
 					if (magnitude >= maxerror)
 					{
 						allpredictionsclose = false;

@@ -175,15 +175,15 @@ namespace Protocols
                     repeat = false;
                     if (gear > 1)
                     {
-                        int currentGear2 = gear;
-                        int lowerGear = currentGear2 - 1;
+                        int currentGear = gear;
+                        int lowerGear = currentGear - 1;
 						float lowerTorque = this.TorqueForGear(lowerGear);
-						float currentTorque2 = this.TorqueForGear(currentGear2);
+						float currentTorque = this.TorqueForGear(currentGear);
                         float lowerSpeed = AngularSpeed / gearModel.GetRatio(lowerGear);
                         float lowerRpm = engine.ToRpm(lowerSpeed);
                         lowerTorque /= gearModel.GetRatio(lowerGear);
-                        currentTorque2 /= gearModel.GetRatio(currentGear2);
-                        if ((lowerTorque > currentTorque2) && (lowerRpm <= data.shiftRpm))
+                        currentTorque /= gearModel.GetRatio(currentGear);
+                        if ((lowerTorque > currentTorque) && (lowerRpm <= data.shiftRpm))
                         {
                             gear = lowerGear;
                             repeat = true;

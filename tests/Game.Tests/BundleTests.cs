@@ -107,7 +107,7 @@ public class BundleTests : IDisposable
     Assert.Equal("from the bundle", Text("Gui/Note.txt"));
     Assert.Equal("from the common folder", Text("Gui/Hint.txt"));
 
-    bundles.UnloadBundle2("Textures");
+    bundles.UnloadBundle("Textures");
     Assert.Null(Text("Gui/Note.txt"));
   }
 

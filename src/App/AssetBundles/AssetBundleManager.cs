@@ -199,13 +199,13 @@ namespace App.AssetBundles
 
 		public BundleProgress BuildBundleSet(string[] bundleIds, string[] scenes)
 		{
-			List<string> __list = new List<string>();
+			List<string> sceneBundleIds = new List<string>();
 			foreach (string scene in scenes)
 			{
 				XmlAppSceneBundle sceneBundle;
-				if (GetSceneBundle(scene, out sceneBundle)) __list.Add(sceneBundle.Id);
+				if (GetSceneBundle(scene, out sceneBundle)) sceneBundleIds.Add(sceneBundle.Id);
 			}
-			string[] allPossibleBundles = __list.Distinct().Union(bundleIds).ToArray();
+			string[] allPossibleBundles = sceneBundleIds.Distinct().Union(bundleIds).ToArray();
 			return new BundleProgress(allPossibleBundles);
 		}
 
@@ -263,8 +263,8 @@ namespace App.AssetBundles
 
 		public static UnityEngine.Object FindAsset(string path)
 		{
-			UnityEngine.Object r = State.GetState<AssetBundleManager>().__GetAsset(path);
-			if (r != null) return r;
+			UnityEngine.Object asset = State.GetState<AssetBundleManager>().__GetAsset(path);
+			if (asset != null) return asset;
 
 			// we didn't find the asset, look at all dependencies
 			if (!ConfigApp.HasSection<XmlAppSectionDependencies>()) return null;
@@ -277,8 +277,8 @@ namespace App.AssetBundles
 			var sectionDependencies = ConfigApp.Get<XmlAppSectionDependencies>();
 			foreach (string dependency in sectionDependencies.Dependencies)
 			{
-				r = State.GetState<AssetBundleManager>().__GetAsset(root + "/" + dependency + "/" + rel);
-				if (r != null) return r;
+				asset = State.GetState<AssetBundleManager>().__GetAsset(root + "/" + dependency + "/" + rel);
+				if (asset != null) return asset;
 			}
 			return null;
 		}
@@ -446,7 +446,7 @@ namespace App.AssetBundles
 		/// <param name='bundleId'>
 		///     Bundle identifier.
 		/// </param>
-		public void UnloadBundle2(string bundleId)
+		public void UnloadBundle(string bundleId)
 		{
 			BundleEntry entry;
 			if (!mEntries.TryGetValue(bundleId, out entry))
@@ -472,14 +472,14 @@ namespace App.AssetBundles
 
 		private void __ManageDownloads(BundleEntry entry, List<string> failures)
 		{
-			double millisecondsSinceDownloadStarted = 0;
-			if (AppLog.kc) millisecondsSinceDownloadStarted = ConfigProject.Get<XmlProjectSectionApplication>().GsSimulateLoadDelay;
+			double simulatedDelay = 0;
+			if (AppLog.kc) simulatedDelay = ConfigProject.Get<XmlProjectSectionApplication>().GsSimulateLoadDelay;
 
 			double passedTime = AppLog.E() - entry.DownloadStart;
 
 			if (entry.IsSimulated)
 			{
-				if (passedTime >= millisecondsSinceDownloadStarted)
+				if (passedTime >= simulatedDelay)
 				{
 					entry.State = BundleState.Downloaded;
 
