@@ -72,7 +72,7 @@ namespace Protocols
 
 		private PhysicsObject body;
 
-		private PhysicsWorld probe;
+		private PhysicsWorld world;
 
 		public float SpeedFactor = 1f;
 
@@ -161,14 +161,14 @@ namespace Protocols
 			body = value;
 		}
 
-		public PhysicsWorld GetProbe()
+		public PhysicsWorld GetWorld()
 		{
-			return probe;
+			return world;
 		}
 
-		protected void SetProbe(PhysicsWorld value)
+		protected void SetWorld(PhysicsWorld value)
 		{
-			probe = value;
+			world = value;
 		}
 
 		public float GetEngineRpm()
@@ -178,7 +178,7 @@ namespace Protocols
 
 		public VehicleController(PhysicsWorld world)
 		{
-			SetProbe(world);
+			SetWorld(world);
 		}
 
 		public void PlaceOnGround(PositionSample target, Transform3D rotation, PositionSample offset)
@@ -188,7 +188,7 @@ namespace Protocols
 			PositionSample end = start;
 			end.og = 0f - end.og;
 			PhysicsWorld.BodyFilter filter = IsDifferentBody;
-			bool found = GetProbe().Raycast(out RayHit hit, start, end, uint.MaxValue, filter);
+			bool found = GetWorld().Raycast(out RayHit hit, start, end, uint.MaxValue, filter);
 			if (!found)
 			{
 				AppLog.A("Could not find somewhere to place vehicle on ground", null);

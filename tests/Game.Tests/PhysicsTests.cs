@@ -139,7 +139,7 @@ public class PhysicsTests
 			{
 				Wheel wheel = Wheels[i];
 				PositionSample mount = GetPosition() + Parameters.WheelOffsets[i];
-				wheel.IsGrounded = GetProbe().Raycast(out wheel.Contact, mount, mount - new PositionSample(0, 2, 0), uint.MaxValue, IsDifferentBody);
+				wheel.IsGrounded = GetWorld().Raycast(out wheel.Contact, mount, mount - new PositionSample(0, 2, 0), uint.MaxValue, IsDifferentBody);
 				wheel.RideHeight = load;
 				wheel.WorldAnchor = wheel.Contact.position;
 				wheel.LastPosition = wheel.Contact.position + new PositionSample(0, wheel.GetRadius(), 0);
