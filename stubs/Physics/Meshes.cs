@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace Jitter
 {
 	/// <summary>
-	/// The triangles of a triangle mesh shape (an octree in the library).
+	/// The octree of a triangle mesh shape: here only its triangles.
 	/// </summary>
 	public class Octree
 	{
@@ -35,7 +35,7 @@ namespace Jitter
 	}
 
 	/// <summary>
-	/// The triangles of a grid mesh shape (a grid of boxes of the given size in the library).
+	/// The grid of a grid mesh shape (boxes of the given size in the library): here only its triangles.
 	/// </summary>
 	public class JGrid
 	{
