@@ -36,7 +36,7 @@ public class Game : PersistenceState
     GetState<ModeMenu>().GotoModePlayAction = () => AddChild<RaceGameState>();
     GetState<RaceGameState>().ChildAddedCallback = () => AddChild<ModeMenu>();
 
-    AddChild<Protocols.Ec>();
+    AddChild<Protocols.ProtocolUpdater>();
     AddChild<App.AssetBundles.AssetBundleManager>();
     AddChild<Persistence.OnlineUpdateManager>();
     AddChild<EditionSettings>();
@@ -64,7 +64,7 @@ public class Game : PersistenceState
   public override void OnChildClosed(ControlNode node)
   {
     base.OnChildClosed(node);
-    if (node is Persistence.Cp)
+    if (node is Persistence.SplashState)
       AddChild<GameEditionChooserState>();
     else if (node is BootStepState)
     {

@@ -50,7 +50,7 @@ namespace Network
             {
                 if (((ByteKey)this.Keys[i-1]).Value == ((ByteKey)this.Keys[i]).Value)
                 {
-                    this.Keys[i].Selected = true;
+                    this.Keys[i].Flagged = true;
                 }
             }
         }       
@@ -104,7 +104,7 @@ namespace Network
 		}
 		
 		// get value at frame:
-		public new byte IsFlagged(int frame)
+		public byte ValueAt(int frame)
 		{
 			for (int i = 1; i < this.Keys.Count; i++)
 			{

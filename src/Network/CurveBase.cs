@@ -30,12 +30,12 @@ namespace Network
 		
 		protected class KeyFrame
 		{
-			public bool Selected;
+			public bool Flagged;
 			public int Frame;
 			public KeyFrame(int frame)
 			{
 				Frame = frame;
-				Selected = false;
+				Flagged = false;
 			}
 		}
 
@@ -58,7 +58,7 @@ namespace Network
 		{
 			int index = 0;
 			int removed = 0;
-			while (index < this.Diagnostics())
+			while (index < this.KeyCount())
 			{
 				if (removed < 254)
 				{
@@ -111,7 +111,7 @@ namespace Network
 			return this.Keys[0].Frame;
 		}
 
-		public int Diagnostics()
+		public int KeyCount()
 		{
 			return this.Keys.Count;
 		}
@@ -127,22 +127,21 @@ namespace Network
 
 		protected float ReadHalf(byte[] data, int offset)
 		{
-			HalfFloat half = HalfFloat.A(data, offset);
-			float value = (float)half;
-			return value;
+			HalfFloat half = HalfFloat.FromBytes(data, offset);
+			return (float)half;
 		}
 		
 
 		protected byte[] WriteHalf(float value)
 		{
 			HalfFloat half = new HalfFloat(value);
-			return HalfFloat.d(half);
+			return HalfFloat.ToBytes(half);
 		}
 
 		// returns whether the key is flagged for removal:
 		public bool IsFlagged(int index)
 		{
-            return this.Keys[index].Selected;
+            return this.Keys[index].Flagged;
 		}
 
 		public abstract void ReadStream(byte[] data, int deltaOffset, int valueOffset, int count, StreamType type);
@@ -166,7 +165,7 @@ namespace Network
                 b.AppLog.Error("start < 0");
                 return;
             }
-            if (end > this.Diagnostics())
+            if (end > this.KeyCount())
             {
                 b.AppLog.Error("end > maximum framecount");
                 return;
@@ -217,7 +216,7 @@ namespace Network
 		
 		public void SetFlagged(int index, bool flagged)
 		{
-            this.Keys[index].Selected = flagged;
+            this.Keys[index].Flagged = flagged;
 		}
 	}
 }

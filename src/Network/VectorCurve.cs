@@ -30,8 +30,7 @@ namespace Network
 		{
 			GameServer.Float4 interpolated = GameServer.Float4.Slerp(((Vector4Key)Keys[start]).Value, ((Vector4Key)Keys[end]).Value, (float)(position-start) / (float)(end-start));
 			
-			float error = ((((Vector4Key)Keys[position]).Value - interpolated)).Length();
-			return error;
+			return ((((Vector4Key)Keys[position]).Value - interpolated)).Length();
 		}
 		
 
@@ -106,8 +105,8 @@ namespace Network
 				
 				for (int i=low+1; i<high; i++)
 				{
-					GameServer.Float4 prediction2 = ((Vector4Key)Keys[low]).Value + GameServer.Float4.Scale(newdelta, (float)(i - low));
-					float magnitude = (((Vector4Key)Keys[i]).Value - prediction2).LengthSquared();
+					GameServer.Float4 newPrediction = ((Vector4Key)Keys[low]).Value + GameServer.Float4.Scale(newdelta, (float)(i - low));
+					float magnitude = (((Vector4Key)Keys[i]).Value - newPrediction).LengthSquared();
 					if (magnitude >= maxerror)
 					{
 						allpredictionsclose = false;
@@ -121,7 +120,7 @@ namespace Network
 				{
                     for (int i = low + 1; i < high; i++)
                     {
-                        Keys[i].Selected = true;
+                        Keys[i].Flagged = true;
                     }
 
 					low = high;
@@ -137,7 +136,7 @@ namespace Network
 			// flag everything after low:
             for (int i = low + 1; i < this.Keys.Count-1; i++)
             {
-                Keys[i].Selected = true;
+                Keys[i].Flagged = true;
             }
 		}
 		
@@ -149,7 +148,7 @@ namespace Network
 			string text = string.Empty;
 			for (int i = 0; i < this.Keys.Count; i++)
 			{
-				text += this.RemoveKeyAt(i) + "\n";
+				text += this.FormatKey(i) + "\n";
 			}
 			return text;
 		}
@@ -250,7 +249,7 @@ namespace Network
         }
 
 		// get value at frame:
-		public new GameServer.Float4 IsFlagged(int frame)
+		public GameServer.Float4 ValueAt(int frame)
 		{
 			int before = 0;
 			int after = this.Keys.Count - 1;
@@ -286,11 +285,10 @@ namespace Network
 				return ((Vector4Key)Keys[before]).Value;
 			}
 			
-			GameServer.Float4 result = GameServer.Float4.Slerp(((Vector4Key)Keys[before]).Value, ((Vector4Key)Keys[after]).Value, (frame-Keys[before].Frame) /(float)(Keys[after].Frame-Keys[before].Frame));
-			return result;
+			return GameServer.Float4.Slerp(((Vector4Key)Keys[before]).Value, ((Vector4Key)Keys[after]).Value, (frame-Keys[before].Frame) /(float)(Keys[after].Frame-Keys[before].Frame));
 		}
 
-		public new string RemoveKeyAt(int index)
+		public string FormatKey(int index)
 		{
             Vector4Key fr = (Vector4Key)Keys[index];
 

@@ -9,9 +9,9 @@ namespace Persistence
 
 		public void OnGUI()
 		{
-		  if (UnityEngine.GUI.Button(new Rect(0f, 0f, (float) UnityEngine.Screen.width, (float) UnityEngine.Screen.height), "Start"))
+		  if (UnityEngine.GUI.Button(new Rect(0f, 0f, UnityEngine.Screen.width, UnityEngine.Screen.height), "Start"))
 		  {
-		    Cp splashState = State.GetState<Cp>();
+		    SplashState splashState = State.GetState<SplashState>();
 		    if (!((ControlNode) global::b.AppState.Get()).h() && !((ControlNode) splashState).h())
 		    {
 		      ControlNode.jv.AddChild(splashState);

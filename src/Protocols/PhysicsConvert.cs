@@ -1,6 +1,6 @@
 using UnityEngine;
 //物理学相关
-using App.AssetBundles;
+using Jitter;
 
 namespace Protocols
 {
@@ -18,8 +18,7 @@ namespace Protocols
             float xx = size.X * size.X;
             float yy = size.Y * size.Y;
             float zz = size.Z * size.Z;
-            GameServer.PositionSample inertia = new GameServer.PositionSample((yy + zz) * mass / 12, (xx + zz) * mass / 12, (xx + yy) * mass / 12);
-            return inertia;
+            return new GameServer.PositionSample((yy + zz) * mass / 12, (xx + zz) * mass / 12, (xx + yy) * mass / 12);
         }
         /// <summary>
         /// Unity世界坐标转化倒游戏世界坐标

@@ -43,14 +43,14 @@ namespace SkiRacing
             
             DistancePlane plane = new DistancePlane(normal, Line2d.Dot(normal, new Line2d(StartPoint.X, StartPoint.Z)));
             
-            if( MathUtil.e( plane.Distance( new Line2d(oldPos.X, oldPos.Z) ) ) != MathUtil.e( plane.Distance( new Line2d(newPos.X, newPos.Z) ) ) )
+            if( MathUtil.Sign( plane.Distance( new Line2d(oldPos.X, oldPos.Z) ) ) != MathUtil.Sign( plane.Distance( new Line2d(newPos.X, newPos.Z) ) ) )
             {
                 float denominator = movement.X * dir.Z - dir.X * movement.Z;
                 float numerator = -((oldPos.X - StartPoint.X) * movement.Z - (oldPos.Z - StartPoint.Z) * movement.X);
 
                 float fraction = numerator / denominator;
-                float numeratorAbs = MathUtil.A(numerator);
-                float denominatorAbs = MathUtil.A(denominator);
+                float numeratorAbs = MathUtil.Abs(numerator);
+                float denominatorAbs = MathUtil.Abs(denominator);
                 
                 if( numeratorAbs < Tolerance || (numeratorAbs > denominatorAbs - Tolerance && numeratorAbs < denominatorAbs + Tolerance))
                 {

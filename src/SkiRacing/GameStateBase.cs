@@ -167,7 +167,7 @@ namespace SkiRacing
         }
 
         /// <summary>Runs the task once the loading is done.</summary>
-        public void QueueTask(string name, AdTextureBinding task)
+        public void QueueTask(string name, PostLoadingAction task)
         {
             State.GetState<AssetBundleManager>().QueuePostLoadingAction(this, name, task,
                 delegate { global::b.AppLog.Log(LogCat.STREAMING, "checker: " + name + " done"); },

@@ -422,8 +422,8 @@ namespace SkiRacing
             direction.Normalize();
 
             float lookAheadRatio = velocity / 20f;
-            lookAheadRatio = MathUtil.C(1f, lookAheadRatio);
-            lookAheadRatio = MathUtil.b(0f, lookAheadRatio);
+            lookAheadRatio = MathUtil.Min(1f, lookAheadRatio);
+            lookAheadRatio = MathUtil.Max(0f, lookAheadRatio);
             float lookAhead = 1f + 4f * lookAheadRatio;
 
             PositionSample rayEnd = Position + direction * lookAhead;
@@ -563,7 +563,7 @@ namespace SkiRacing
                     var playerDirectionXZ = Heading;
                     playerDirectionXZ.Y = 0.0f;
                     playerDirectionXZ.Normalize();
-                    var yaw = MathUtil.a(PositionSample.Dot(playerDirectionXZ, PositionSample.Right));
+                    var yaw = MathUtil.Acos(PositionSample.Dot(playerDirectionXZ, PositionSample.Right));
 
                     if (playerDirectionXZ.Z < 0.0f)
                     {
@@ -819,10 +819,10 @@ namespace SkiRacing
             float minTrackPosition = GetTrackPosition() - searchMargin - 1.0f;
             float maxTrackPosition = GetTrackPosition() + searchMargin + 1.0f;
 
-            minTrackPosition = MathUtil.b(minTrackPosition, 0.0f);
-            minTrackPosition = MathUtil.C(minTrackPosition, TrackSurface.TotalLength());
-            maxTrackPosition = MathUtil.b(maxTrackPosition, 0.0f);
-            maxTrackPosition = MathUtil.C(maxTrackPosition, TrackSurface.TotalLength());
+            minTrackPosition = MathUtil.Max(minTrackPosition, 0.0f);
+            minTrackPosition = MathUtil.Min(minTrackPosition, TrackSurface.TotalLength());
+            maxTrackPosition = MathUtil.Max(maxTrackPosition, 0.0f);
+            maxTrackPosition = MathUtil.Min(maxTrackPosition, TrackSurface.TotalLength());
             PreviousDistance = GetTrackPosition();
 
             SetTrackPosition(TrackSurface.AdvanceLength(ref Position, minTrackPosition, maxTrackPosition, false));
@@ -1121,8 +1121,8 @@ namespace SkiRacing
             float accelCos = PositionSample.Dot(downhill, Heading);
             float steepness = -downhill.Y;
             float forwardSteep = accelCos * steepness;
-            float sinCarve = MathUtil.F(SteerAcceleration);
-            float cosCarve = MathUtil.c(SteerAcceleration);
+            float sinCarve = MathUtil.Sin(SteerAcceleration);
+            float cosCarve = MathUtil.Cos(SteerAcceleration);
 
             CarveForce = forwardSteep * sinCarve;
 

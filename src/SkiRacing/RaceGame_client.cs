@@ -145,7 +145,7 @@ namespace SkiRacing
 		        State.GetState<LoadingState>().ExitOnFinish = false;
 		    }
 		    //init the world
-		    QueueTask("InitWorld", new AdTextureBinding(EnableAudioListener));
+		    QueueTask("InitWorld", new PostLoadingAction(EnableAudioListener));
 	    }
 
         protected override void SendLogin()

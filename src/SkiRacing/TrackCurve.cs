@@ -243,7 +243,7 @@ namespace SkiRacing
             {
                 delta.Y = 0f;
             }
-            return MathUtil.f(delta.X * delta.X + delta.Y * delta.Y + delta.Z * delta.Z);
+            return MathUtil.Sqrt(delta.X * delta.X + delta.Y * delta.Y + delta.Z * delta.Z);
         }
 
         public float TotalLength()
@@ -353,8 +353,8 @@ namespace SkiRacing
             float forwardProjection;
             if (ignoreHeight)
             {
-                backProjection = (previousDirection.X * offset.X + previousDirection.Z * offset.Z) / MathUtil.f(previousDirection.X * previousDirection.X + previousDirection.Z * previousDirection.Z);
-                forwardProjection = (nextDirection.X * offset.X + nextDirection.Z * offset.Z) / MathUtil.f(nextDirection.X * nextDirection.X + nextDirection.Z * nextDirection.Z);
+                backProjection = (previousDirection.X * offset.X + previousDirection.Z * offset.Z) / MathUtil.Sqrt(previousDirection.X * previousDirection.X + previousDirection.Z * previousDirection.Z);
+                forwardProjection = (nextDirection.X * offset.X + nextDirection.Z * offset.Z) / MathUtil.Sqrt(nextDirection.X * nextDirection.X + nextDirection.Z * nextDirection.Z);
             }
             else
             {
@@ -526,8 +526,8 @@ namespace SkiRacing
             float forwardProjection;
             if (ignoreHeight)
             {
-                backProjection = (previousDirection.X * offset.X + previousDirection.Z * offset.Z) / MathUtil.f(previousDirection.X * previousDirection.X + previousDirection.Z * previousDirection.Z);
-                forwardProjection = (nextDirection.X * offset.X + nextDirection.Z * offset.Z) / MathUtil.f(nextDirection.X * nextDirection.X + nextDirection.Z * nextDirection.Z);
+                backProjection = (previousDirection.X * offset.X + previousDirection.Z * offset.Z) / MathUtil.Sqrt(previousDirection.X * previousDirection.X + previousDirection.Z * previousDirection.Z);
+                forwardProjection = (nextDirection.X * offset.X + nextDirection.Z * offset.Z) / MathUtil.Sqrt(nextDirection.X * nextDirection.X + nextDirection.Z * nextDirection.Z);
             }
             else
             {
@@ -723,7 +723,7 @@ namespace SkiRacing
         {
             PositionSample result = PositionSample.Zero;
             Float4 rotation = default(Float4);
-            this.spline.SplineInterp.A(time, ref result, ref rotation);
+            this.spline.SplineInterp.GetPositionAndRotation(time, ref result, ref rotation);
             return result;
         }
 
@@ -747,11 +747,11 @@ namespace SkiRacing
             this.spline = spline;
             DSplineInterpolator splineInterp = spline.SplineInterp;
             this.sampleSpacing = sampleSpacing;
-            this.startTangent = splineInterp.A(0f);
-            float timeStep = 0.25f / splineInterp.A();
+            this.startTangent = splineInterp.GetTangent(0f);
+            float timeStep = 0.25f / splineInterp.GetLength();
             float time = 0f;
             float spacingSquared = sampleSpacing * sampleSpacing;
-            PositionSample lastPosition = splineInterp.A(0);
+            PositionSample lastPosition = splineInterp.GetNode(0);
             CurveSample first;
             first.Position = lastPosition;
             first.ArcLength = 0f;

@@ -5,7 +5,7 @@ using ProtoBuf;
 using UnityEngine;
 using App.AssetBundles;
 using Protocols;
-using StartMenu;
+using Jitter;
 using b;
 
 #pragma warning disable 168, 414
@@ -71,7 +71,7 @@ namespace SkiRacing
 
                     foreach (GridData grid in entry.Value)
                     {
-                        MeshBodyBuilder builder = new MeshBodyBuilder { VD = grid };
+                        MeshBodyBuilder builder = new MeshBodyBuilder { engineShape = grid };
                         PhysicsObject body = m_PhysicsWorld.CreateBody(builder, true);
 
                         if (entry.Key == TRACK_COLL_NAME)
@@ -104,7 +104,7 @@ namespace SkiRacing
                 mesh.GridBoxSize = 4.0f;
                 mesh.Build();
 
-                return mesh.VD as GridData;
+                return mesh.engineShape as GridData;
             }
 
             return null;

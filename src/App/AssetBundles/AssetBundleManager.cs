@@ -125,7 +125,7 @@ namespace App.AssetBundles
 		/// <param name='errorAction'>
 		///     Error action.
 		/// </param>
-		public void QueuePostLoadingAction(State state, string scene, AdTextureBinding postLoadingAction, Action doneAction, Action errorAction)
+		public void QueuePostLoadingAction(State state, string scene, PostLoadingAction postLoadingAction, Action doneAction, Action errorAction)
 		{
 			m_LoadingDone = false;
 			AppLog.Log(
@@ -199,13 +199,13 @@ namespace App.AssetBundles
 
 		public BundleProgress BuildBundleSet(string[] bundleIds, string[] scenes)
 		{
-			List<string> __list = new List<string>();
+			List<string> sceneBundleIds = new List<string>();
 			foreach (string scene in scenes)
 			{
 				XmlAppSceneBundle sceneBundle;
-				if (GetSceneBundle(scene, out sceneBundle)) __list.Add(sceneBundle.Id);
+				if (GetSceneBundle(scene, out sceneBundle)) sceneBundleIds.Add(sceneBundle.Id);
 			}
-			string[] allPossibleBundles = __list.Distinct().Union(bundleIds).ToArray();
+			string[] allPossibleBundles = sceneBundleIds.Distinct().Union(bundleIds).ToArray();
 			return new BundleProgress(allPossibleBundles);
 		}
 
@@ -263,8 +263,8 @@ namespace App.AssetBundles
 
 		public static UnityEngine.Object FindAsset(string path)
 		{
-			UnityEngine.Object r = State.GetState<AssetBundleManager>().__GetAsset(path);
-			if (r != null) return r;
+			UnityEngine.Object asset = State.GetState<AssetBundleManager>().__GetAsset(path);
+			if (asset != null) return asset;
 
 			// we didn't find the asset, look at all dependencies
 			if (!ConfigApp.HasSection<XmlAppSectionDependencies>()) return null;
@@ -277,8 +277,8 @@ namespace App.AssetBundles
 			var sectionDependencies = ConfigApp.Get<XmlAppSectionDependencies>();
 			foreach (string dependency in sectionDependencies.Dependencies)
 			{
-				r = State.GetState<AssetBundleManager>().__GetAsset(root + "/" + dependency + "/" + rel);
-				if (r != null) return r;
+				asset = State.GetState<AssetBundleManager>().__GetAsset(root + "/" + dependency + "/" + rel);
+				if (asset != null) return asset;
 			}
 			return null;
 		}
@@ -305,7 +305,7 @@ namespace App.AssetBundles
 		public void LoadScene(State state, string sceneName, Action doneAction, Action errorAction, bool additive)
 		{
 			XmlAppSceneBundle bundle;
-			XmlAppSceneImport sceneToLoad = State.GetState<GameInfoState>().iX.Scenes.FirstOrDefault(sc => sc.GetSceneId().Equals(sceneName));
+			XmlAppSceneImport sceneToLoad = State.GetState<GameInfoState>().Package.Scenes.FirstOrDefault(sc => sc.GetSceneId().Equals(sceneName));
 
 			if (sceneToLoad != null)
 			{
@@ -426,7 +426,7 @@ namespace App.AssetBundles
 		/// <param name='action'>
 		///     Post loading action.
 		/// </param>
-		public void CancelPostLoadingAction(AdTextureBinding action)
+		public void CancelPostLoadingAction(PostLoadingAction action)
 		{
 			PostLoadAction pla = mPostLoadingActions.FirstOrDefault(e => e.Condition == action);
 			if (pla == null)
@@ -446,7 +446,7 @@ namespace App.AssetBundles
 		/// <param name='bundleId'>
 		///     Bundle identifier.
 		/// </param>
-		public void UnloadBundle2(string bundleId)
+		public void UnloadBundle(string bundleId)
 		{
 			BundleEntry entry;
 			if (!mEntries.TryGetValue(bundleId, out entry))
@@ -472,14 +472,14 @@ namespace App.AssetBundles
 
 		private void __ManageDownloads(BundleEntry entry, List<string> failures)
 		{
-			double millisecondsSinceDownloadStarted = 0;
-			if (AppLog.kc) millisecondsSinceDownloadStarted = ConfigProject.Get<XmlProjectSectionApplication>().GsSimulateLoadDelay;
+			double simulatedDelay = 0;
+			if (AppLog.kc) simulatedDelay = ConfigProject.Get<XmlProjectSectionApplication>().GsSimulateLoadDelay;
 
 			double passedTime = AppLog.GetTime() - entry.DownloadStart;
 
 			if (entry.IsSimulated)
 			{
-				if (passedTime >= millisecondsSinceDownloadStarted)
+				if (passedTime >= simulatedDelay)
 				{
 					entry.State = BundleState.Downloaded;
 
@@ -654,7 +654,7 @@ namespace App.AssetBundles
 
 		private string[] __GetEditorBundleContent(string bundleId, bool logWarnings = true)
 		{
-			XmlAppPackage package = State.GetState<GameInfoState>().iX;
+			XmlAppPackage package = State.GetState<GameInfoState>().Package;
 			if (package == null)
 			{
 				AppLog.Error(LogCat.STREAMING, "AssetBundleManager.GetBundleContent('" + bundleId + "'): package is null", null);
@@ -719,7 +719,7 @@ namespace App.AssetBundles
 				}
 			}
 
-			string bundlesFolder = State.GetState<GameInfoState>().B() + ".Bundles";
+			string bundlesFolder = State.GetState<GameInfoState>().GetPackageId() + ".Bundles";
 			string relativePath;
 			if (Application.isWebPlayer) relativePath = "../" + bundlesFolder;
 			else relativePath = AppLog.IsOsxAppBundle() ? "../../../" + bundlesFolder : "../../" + bundlesFolder;
@@ -735,7 +735,7 @@ namespace App.AssetBundles
 			if (Application.isEditor)
 			{
 				XmlAppSectionPackages sectionPackages = ConfigApp.Get<XmlAppSectionPackages>();
-				XmlAppPackage package = sectionPackages.GetPackageTemplate(AppLog.GetBuildTarget(), State.GetState<GameInfoState>().B());
+				XmlAppPackage package = sectionPackages.GetPackageTemplate(AppLog.GetBuildTarget(), State.GetState<GameInfoState>().GetPackageId());
 				return package.Bundles.Any(bundle => bundle.Id.Equals(bundleId) && bundle.GetDeployType(AppLog.GetBuildTarget()) == XmlAppBundleImport.DeployType.PRECACHED);
 			}
 
@@ -755,18 +755,18 @@ namespace App.AssetBundles
 		private bool GetSceneBundle(string sceneName, out XmlAppSceneBundle sceneBundle)
 		{
 			sceneBundle = null;
-			XmlAppPackage package = State.GetState<GameInfoState>().iX;
+			XmlAppPackage package = State.GetState<GameInfoState>().Package;
 			if (package == null)
 			{
-				AppLog.Warning(LogCat.STREAMING, "GetSceneBundle: package " + State.GetState<GameInfoState>().B() + " not configured", null);
+				AppLog.Warning(LogCat.STREAMING, "GetSceneBundle: package " + State.GetState<GameInfoState>().GetPackageId() + " not configured", null);
 				return false;
 			}
 
 			XmlAppSectionBundles sectionBundles = ConfigApp.Get<XmlAppSectionBundles>();
 			sceneBundle = sectionBundles.Bundles.OfType<XmlAppSceneBundle>()
 				.SelectMany(bundle => package.Bundles, (bundle, bundleImport) => new Pair<XmlAppSceneBundle, XmlAppBundleImport>(bundle, bundleImport))
-				.Where(pair => pair.A().Id.Equals(pair.a().Id) && pair.A().IsPlatformSupported(AppLog.GetBuildTarget()) && pair.A().Scenes.Any(sc => sc.GetSceneId().Equals(sceneName)))
-				.Select(pair => pair.A())
+				.Where(pair => pair.First().Id.Equals(pair.Second().Id) && pair.First().IsPlatformSupported(AppLog.GetBuildTarget()) && pair.First().Scenes.Any(sc => sc.GetSceneId().Equals(sceneName)))
+				.Select(pair => pair.First())
 				.FirstOrDefault();
 			return sceneBundle != null;
 		}
@@ -841,8 +841,8 @@ namespace App.AssetBundles
 					if (updateManagerEnabled)
 					{
 						OnlineUpdateManager updateManager = State.GetState<OnlineUpdateManager>();
-						bool known = updateManager.A(entry.Name, out entry.Url, out entry.Version, out entry.Size);
-						entry.IsSimulated = !known || entry.Version < 0 || entry.Version == State.GetState<GameInfoState>().iV.MainBundleVersion;
+						bool known = updateManager.GetBundleInfo(entry.Name, out entry.Url, out entry.Version, out entry.Size);
+						entry.IsSimulated = !known || entry.Version < 0 || entry.Version == State.GetState<GameInfoState>().BuildInfo.MainBundleVersion;
 					}
 					else
 					{
@@ -854,7 +854,7 @@ namespace App.AssetBundles
 				if (updateManagerEnabled)
 				{
 					OnlineUpdateManager updateManager = State.GetState<OnlineUpdateManager>();
-					bool known = updateManager.A(entry.Name, out entry.Url, out entry.Version, out entry.Size);
+					bool known = updateManager.GetBundleInfo(entry.Name, out entry.Url, out entry.Version, out entry.Size);
 					if (!known)
 					{
 						if (Application.isEditor)
@@ -878,8 +878,8 @@ namespace App.AssetBundles
 			if (updateManagerEnabled)
 			{
 				OnlineUpdateManager updateManager = State.GetState<OnlineUpdateManager>();
-				bool known = updateManager.A(entry.Name, out entry.Url, out entry.Version, out entry.Size);
-				int mainBundleVersion = State.GetState<GameInfoState>().iV.MainBundleVersion;
+				bool known = updateManager.GetBundleInfo(entry.Name, out entry.Url, out entry.Version, out entry.Size);
+				int mainBundleVersion = State.GetState<GameInfoState>().BuildInfo.MainBundleVersion;
 				if (!known || entry.Version == mainBundleVersion)
 				{
 					if (__GetPrecachedBundleUrl(entry.Name, ref entry.Url))
@@ -998,7 +998,7 @@ namespace App.AssetBundles
 			double delta = AppLog.GetTime() - startTime;
 
 			AppLog.Log(LogCat.STREAMING, "State '" + scene.Owner + "' requested scene '" + scene.SceneName + "', loaded from AssetDatabase or Assets/Resources (blocking) in " + delta.ToString("0.000") + "s", null);
-			CoroutineRunner.A(() => __SceneLoadingPostprocess(scene), 1);
+			CoroutineRunner.Start(() => __SceneLoadingPostprocess(scene), 1);
 		}
 
 		private void __RemoveEntry(string bundleId)
@@ -1093,9 +1093,9 @@ namespace App.AssetBundles
 
 		private class PostLoadAction : LoadRequest
 		{
-			public AdTextureBinding Condition;
+			public PostLoadingAction Condition;
 
-			public PostLoadAction(State owner, AdTextureBinding condition, Action completeCallback, Action cancelCallback) : base(owner, completeCallback, cancelCallback)
+			public PostLoadAction(State owner, PostLoadingAction condition, Action completeCallback, Action cancelCallback) : base(owner, completeCallback, cancelCallback)
 			{
 				Condition = condition;
 			}

@@ -1,44 +1,40 @@
 // Stands in for the outside physics library: its collision system, whose ray cast Jitter2's dynamic tree does.
-using App.AssetBundles;
-using Jitter2;
 using Jitter2.Collision;
 using Jitter2.Collision.Shapes;
-using Jitter2.LinearMath;
-using Tuning;
 
-namespace StartMenu
+namespace Jitter
 {
 	/// <summary>
 	/// The collision system of a world.
 	/// </summary>
-	public abstract class ad
+	public abstract class CollisionSystem
 	{
-		internal World world;
+		internal Jitter2.World world;
 
 		/// <summary>
 		/// Casts the ray origin + fraction * direction (fraction from 0 on) and gives the nearest body hit
 		/// that the callback accepts, with the surface normal there.
 		/// </summary>
-		public bool A(BM origin, BM direction, eC callback, out Bd body, out BM normal, out float fraction)
+		public bool Raycast(JVector origin, JVector direction, RaycastCallback callback, out RigidBody body, out JVector normal, out float fraction)
 		{
 			bool hit = world.DynamicTree.RayCast(origin.J, direction.J, null,
-				result => callback(BodyOf(result.Entity), BM.From(result.Normal), result.Lambda),
-				out IDynamicTreeProxy proxy, out JVector hitNormal, out fraction);
+				result => callback(BodyOf(result.Entity), JVector.From(result.Normal), result.Lambda),
+				out IDynamicTreeProxy proxy, out Jitter2.LinearMath.JVector hitNormal, out fraction);
 			body = hit ? BodyOf(proxy) : null;
-			normal = BM.From(hitNormal);
+			normal = JVector.From(hitNormal);
 			return hit;
 		}
 
-		static Bd BodyOf(IDynamicTreeProxy proxy)
+		static RigidBody BodyOf(IDynamicTreeProxy proxy)
 		{
-			return (Bd)((RigidBodyShape)proxy).RigidBody.Tag;
+			return (RigidBody)((RigidBodyShape)proxy).RigidBody.Tag;
 		}
 	}
 
 	/// <summary>
 	/// The collision system that the game uses.
 	/// </summary>
-	public class aF : ad
+	public class DefaultCollisionSystem : CollisionSystem
 	{
 	}
 }

@@ -1,11 +1,10 @@
 // Stands in for the outside physics library: its grid mesh shape, which the game also stores in its track files.
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using App.AssetBundles;
 using Jitter2.Collision.Shapes;
 using ProtoBuf;
 
-namespace StartMenu
+namespace Jitter
 {
 	/// <summary>
 	/// A grid mesh: the triangles of a track, which the game also serialises with protobuf.
@@ -25,15 +24,15 @@ namespace StartMenu
 		{
 		}
 
-		public GridData(BH grid)
+		public GridData(JGrid grid)
 		{
-			vertices = MemoryMarshal.Cast<BM, float>(grid.vertices).ToArray();
-			triangles = MemoryMarshal.Cast<BJ.Bj, int>(grid.triangles).ToArray();
+			vertices = MemoryMarshal.Cast<JVector, float>(grid.vertices).ToArray();
+			triangles = MemoryMarshal.Cast<Octree.TriangleVertexIndices, int>(grid.triangles).ToArray();
 		}
 
 		internal override IEnumerable<RigidBodyShape> Create()
 		{
-			return Triangles(MemoryMarshal.Cast<float, BM>(vertices), MemoryMarshal.Cast<int, BJ.Bj>(triangles));
+			return Triangles(MemoryMarshal.Cast<float, JVector>(vertices), MemoryMarshal.Cast<int, Octree.TriangleVertexIndices>(triangles));
 		}
 	}
 }

@@ -50,9 +50,9 @@ namespace Protocols
 
 		protected float DriveTorque;
 
-		protected EngineWheel Chassis;
+		protected EngineWheel Engine;
 
-		protected AutomaticTransmission Engine;
+		protected AutomaticTransmission Transmission;
 
 		private float pendingForce;
 
@@ -72,7 +72,7 @@ namespace Protocols
 
 		private PhysicsObject body;
 
-		private PhysicsWorld probe;
+		private PhysicsWorld world;
 
 		public float SpeedFactor = 1f;
 
@@ -80,9 +80,9 @@ namespace Protocols
 
 		public Wheel[] Wheels = new Wheel[4];
 
-		protected DifferentialDrive[] Suspensions = new DifferentialDrive[2];
+		protected DifferentialDrive[] Differentials = new DifferentialDrive[2];
 
-		protected ClutchModel[] Axles = new ClutchModel[2];
+		protected ClutchModel[] Clutches = new ClutchModel[2];
 
 		private float accumulatedMomentum = 1f;
 
@@ -118,13 +118,12 @@ namespace Protocols
 
 		public float SpeedKmh()
 		{
-			float speedKmh = ComputeSpeed() * 60f * 60f / 1000f;
-			return speedKmh;
+			return ComputeSpeed() * 60f * 60f / 1000f;
 		}
 
 		public int CurrentGear()
 		{
-			return Engine.gear;
+			return Transmission.gear;
 		}
 
 		public ControlState GetState()
@@ -162,24 +161,24 @@ namespace Protocols
 			body = value;
 		}
 
-		public PhysicsWorld GetProbe()
+		public PhysicsWorld GetWorld()
 		{
-			return probe;
+			return world;
 		}
 
-		protected void SetProbe(PhysicsWorld value)
+		protected void SetWorld(PhysicsWorld value)
 		{
-			probe = value;
+			world = value;
 		}
 
-		public float GetBodySpeed()
+		public float GetEngineRpm()
 		{
-			return Chassis.angularSpeed;
+			return Engine.engineRpm;
 		}
 
 		public VehicleController(PhysicsWorld world)
 		{
-			SetProbe(world);
+			SetWorld(world);
 		}
 
 		public void PlaceOnGround(PositionSample target, Transform3D rotation, PositionSample offset)
@@ -189,7 +188,7 @@ namespace Protocols
 			PositionSample end = start;
 			end.Y = 0f - end.Y;
 			PhysicsWorld.BodyFilter filter = IsDifferentBody;
-			bool found = GetProbe().Raycast(out RayHit hit, start, end, uint.MaxValue, filter);
+			bool found = GetWorld().Raycast(out RayHit hit, start, end, uint.MaxValue, filter);
 			if (!found)
 			{
 				AppLog.Error("Could not find somewhere to place vehicle on ground", null);
@@ -306,18 +305,18 @@ namespace Protocols
 			}
 			for (int j = 0; j < 2; j++)
 			{
-				if (Suspensions[j] != null)
+				if (Differentials[j] != null)
 				{
-					Suspensions[j].Reset();
+					Differentials[j].Reset();
 				}
-			}
-			if (Chassis != null)
-			{
-				Chassis.Reset();
 			}
 			if (Engine != null)
 			{
 				Engine.Reset();
+			}
+			if (Transmission != null)
+			{
+				Transmission.Reset();
 			}
 			GetBody().SetVelocity(PositionSample.Zero);
 			GetBody().SetAngularVelocity(PositionSample.Zero);
@@ -356,14 +355,14 @@ namespace Protocols
 			{
 				return false;
 			}
-			if (Chassis != null)
-			{
-				Snapshot.Speed = Chassis.angularSpeed;
-				Snapshot.SpeedLimit = Chassis.throttleInput;
-			}
 			if (Engine != null)
 			{
-				Snapshot.Gear = Engine.gear;
+				Snapshot.Speed = Engine.engineRpm;
+				Snapshot.SpeedLimit = Engine.throttleInput;
+			}
+			if (Transmission != null)
+			{
+				Snapshot.Gear = Transmission.gear;
 			}
 			float maxForceFactor = 0f;
 			for (int i = 0; i < 4; i++)
@@ -380,7 +379,7 @@ namespace Protocols
 				}
 				if (wheel.IsActive())
 				{
-					maxForceFactor = MathUtil.b(maxForceFactor, MathUtil.d(wheel.GetForceFactor()));
+					maxForceFactor = MathUtil.Max(maxForceFactor, MathUtil.Abs(wheel.GetForceFactor()));
 				}
 			}
 			Snapshot.Torque = maxForceFactor;
@@ -395,8 +394,8 @@ namespace Protocols
 			if (Snapshot == null)
 			{
 				Snapshot = new ControlState();
-				Snapshot.RawSpeed = Chassis.engineData.idleRpm;
-				Snapshot.MaxSpeed = Chassis.engineData.redlineRpm;
+				Snapshot.RawSpeed = Engine.engineData.idleRpm;
+				Snapshot.MaxSpeed = Engine.engineData.redlineRpm;
 				Snapshot.WheelGrounded.Clear();
 				Snapshot.WheelIndices.Clear();
 				for (int i = 0; i < Wheels.Length; i++)
@@ -452,7 +451,7 @@ namespace Protocols
 
 		public float MaxSpeed;
 
-		public SteeringModel.SteeringCurve SteeringProfile;
+		public GearTable.SteeringCurve SteeringProfile;
 
 		public VehicleSettings Aero = new VehicleSettings();
 
@@ -470,7 +469,7 @@ namespace Protocols
 
 		public float MaxEngineForce = 40000f;
 
-		public ClutchSettings Gearbox = new ClutchSettings();
+		public ClutchSettings Clutch = new ClutchSettings();
 
 		public float Epsilon = 1E-07f;
 
@@ -482,7 +481,7 @@ namespace Protocols
 
 		public PositionSample CenterOfMassShift = PositionSample.Zero;
 
-		public EngineData Diff = new EngineData();
+		public EngineData Engine = new EngineData();
 
 		public PositionSample LocalOffset = PositionSample.Zero;
 
@@ -524,7 +523,7 @@ namespace Protocols
 
 		public PositionSample BodySize = new PositionSample(1.9f, 1.32f, 4.8f);
 
-		public SteeringModel Steer = new SteeringModel();
+		public GearTable Gears = new GearTable();
 
 		public WheelSettings WheelDefaults = new WheelSettings();
 
@@ -539,21 +538,19 @@ namespace Protocols
 		public float GetSteerRangeAngle(float speed)
 		{
 			float blend = (speed - SteerSpeedMin) / (SteerSpeedMax - SteerSpeedMin);
-			blend = MathUtil.C(1f, blend);
-			blend = MathUtil.b(0f, blend);
-			blend = MathUtil.F(blend * (float)Math.PI / 2f);
-			float angle = SteerRangeLow * (1f - blend) + SteerRangeHigh * blend;
-			return angle;
+			blend = MathUtil.Min(1f, blend);
+			blend = MathUtil.Max(0f, blend);
+			blend = MathUtil.Sin(blend * (float)Math.PI / 2f);
+			return SteerRangeLow * (1f - blend) + SteerRangeHigh * blend;
 		}
 
 		public float GetSteerLimit(float speed)
 		{
 			float blend = (speed - SteerSpeedMin) / (SteerSpeedMax - SteerSpeedMin);
-			blend = MathUtil.C(1f, blend);
-			blend = MathUtil.b(0f, blend);
-			blend = MathUtil.F(blend * (float)Math.PI / 2f);
-			float limit = SteerLimitLow * (1f - blend) + SteerLimitHigh * blend;
-			return limit;
+			blend = MathUtil.Min(1f, blend);
+			blend = MathUtil.Max(0f, blend);
+			blend = MathUtil.Sin(blend * (float)Math.PI / 2f);
+			return SteerLimitLow * (1f - blend) + SteerLimitHigh * blend;
 		}
 	}
 	public class TireForceModel : Wheel
@@ -654,24 +651,24 @@ namespace Protocols
 
 		private bool ComputeTireForces(float deltaTime, out PositionSample point, out PositionSample force)
 		{
-			float latStiffness = tireProfile.WC;
-			float longStiffness = tireProfile.Wd;
-			float frictionScale = tireProfile.Wf;
-			float loadFalloff = tireProfile.Wb;
-			float longGripRatio = tireProfile.WD;
-			float curveShapeA = tireProfile.WE;
-			float curveShapeB = tireProfile.We;
-			float slideThreshold = tireProfile.WF;
-			float planeReaction = RideHeight + tireProfile.Wc;
-			float muY = frictionScale * MathUtil.D((0f - loadFalloff) * planeReaction);
+			float latStiffness = tireProfile.CorneringStiffness;
+			float longStiffness = tireProfile.LongitudinalStiffness;
+			float frictionScale = tireProfile.Friction;
+			float loadFalloff = tireProfile.LoadFalloff;
+			float longGripRatio = tireProfile.LongitudinalGripRatio;
+			float curveShapeA = tireProfile.CurveShapeA;
+			float curveShapeB = tireProfile.CurveShapeB;
+			float slideThreshold = tireProfile.SlideThreshold;
+			float planeReaction = RideHeight + tireProfile.LoadOffset;
+			float muY = frictionScale * MathUtil.Exp((0f - loadFalloff) * planeReaction);
 			float muX = muY * longGripRatio;
 			float latForce;
 			float longForce;
 			float normSlipAngle = latStiffness * TanSlipAngle / (muY * planeReaction);
 			float normSlipRatio = longStiffness * SlipVelocity / (muX * planeReaction);
 			float k2 = normSlipAngle * normSlipAngle + normSlipRatio * normSlipRatio;
-			float k = MathUtil.f(k2);
-			if (c().DebugLogging)
+			float k = MathUtil.Sqrt(k2);
+			if (GetVehicle().DebugLogging)
 			{
 				AppLog.Log($"muY={BitConverter.DoubleToInt64Bits(muY):X}", null);
 				AppLog.Log($"muX={BitConverter.DoubleToInt64Bits(muX):X}", null);
@@ -687,7 +684,7 @@ namespace Protocols
 			{
 				longForce = longStiffness * SlipVelocity;
 				latForce = latStiffness * TanSlipAngle;
-				if (c().DebugLogging)
+				if (GetVehicle().DebugLogging)
 				{
 					AppLog.Log(string.Concat("longStiff=", longStiffness, " SlipVelocity=", SlipVelocity), null);
 					AppLog.Log($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle):X}", null);
@@ -696,8 +693,8 @@ namespace Protocols
 			}
 			else
 			{
-				float curve = tireProfile.A(k, curveShapeA, curveShapeB);
-				if (c().DebugLogging)
+				float curve = tireProfile.ForceCurve(k, curveShapeA, curveShapeB);
+				if (GetVehicle().DebugLogging)
 				{
 					AppLog.Log($"R={BitConverter.DoubleToInt64Bits(curve):X} SlipCurveMulti={BitConverter.DoubleToInt64Bits(SlipCurveMultiplier):X}", null);
 				}
@@ -705,12 +702,12 @@ namespace Protocols
 				float quarterK2 = k2 / 4f;
 				float longTerm = normSlipRatio * (longStiffness + latStiffness * quarterK2);
 				float latTerm = normSlipAngle * latStiffness * (1f + quarterK2);
-				float scale = curve / MathUtil.f(longTerm * longTerm + latTerm * latTerm);
+				float scale = curve / MathUtil.Sqrt(longTerm * longTerm + latTerm * latTerm);
 				float normFx = scale * longTerm;
 				float normFy = (0f - scale) * latTerm;
 				latForce = normFy * muY * planeReaction;
 				longForce = normFx * muX * planeReaction;
-				if (c().DebugLogging)
+				if (GetVehicle().DebugLogging)
 				{
 					AppLog.Log($"normFx={BitConverter.DoubleToInt64Bits(normFx):X} muX={BitConverter.DoubleToInt64Bits(muX):X}", null);
 				}
@@ -719,7 +716,7 @@ namespace Protocols
 			float maxForce = planeReaction * muX * 0.85f;
 			float maxForce2 = maxForce * maxForce;
 			maxForce2 *= MaxForceMultiplier;
-			if (c().DebugLogging)
+			if (GetVehicle().DebugLogging)
 			{
 				AppLog.Log(string.Concat("longForce=", longForce, " k=", k), null);
 				AppLog.Log($"longForce={BitConverter.DoubleToInt64Bits(longForce):X}", null);
@@ -732,13 +729,13 @@ namespace Protocols
 			ForceFactor = 0f;
 			if (maxForce2 <= forceLen2 && maxForce2 > 1E-05f)
 			{
-				float ratio = MathUtil.f(maxForce2 / forceLen2);
+				float ratio = MathUtil.Sqrt(maxForce2 / forceLen2);
 				latForce *= ratio;
 				longForce *= ratio;
 			}
-			if (MathUtil.d(k) > slideThreshold)
+			if (MathUtil.Abs(k) > slideThreshold)
 			{
-				float slide = 1f - slideThreshold / MathUtil.d(k);
+				float slide = 1f - slideThreshold / MathUtil.Abs(k);
 				SetActive(true);
 				ForceFactor = slide;
 			}
@@ -748,10 +745,10 @@ namespace Protocols
 			{
 				sign = -1f;
 			}
-			PositionSample lateral = patchLateral * MathUtil.d(latForce) * sign;
+			PositionSample lateral = patchLateral * MathUtil.Abs(latForce) * sign;
 			PositionSample longitudinal = patchLongitudinal * longForce * (0f - SlipDirection);
 			force = lateral + longitudinal;
-			if (c().LogForces)
+			if (GetVehicle().LogForces)
 			{
 				string text = "x=" + BitConverter.DoubleToInt64Bits(force.X).ToString("X") + " y=" + BitConverter.DoubleToInt64Bits(force.Z).ToString("X") + " z=" + BitConverter.DoubleToInt64Bits(force.Y).ToString("X");
 				AppLog.Log("forceOut=" + text, null);
@@ -772,14 +769,14 @@ namespace Protocols
 			}
 			PositionSample lateral = patchLateral;
 			PositionSample longitudinal = patchLongitudinal;
-			if (c().LogForces)
+			if (GetVehicle().LogForces)
 			{
 				AppLog.Log($"mVelWorld X={BitConverter.DoubleToInt64Bits(patchVelocity.X),16:X} Y={BitConverter.DoubleToInt64Bits(patchVelocity.Y),16:X} Z={BitConverter.DoubleToInt64Bits(patchVelocity.Z),16:X}", null);
 			}
 			float lateralSpeed = PositionSample.Dot(lateral, patchVelocity);
 			float longitudinalSpeed = PositionSample.Dot(longitudinal, patchVelocity);
 			float speedSquared = lateralSpeed * lateralSpeed + longitudinalSpeed * longitudinalSpeed;
-			if (c().DebugLogging)
+			if (GetVehicle().DebugLogging)
 			{
 				AppLog.Log($"lV={BitConverter.DoubleToInt64Bits(lateralSpeed),16:X}", null);
 				AppLog.Log($"lU={BitConverter.DoubleToInt64Bits(longitudinalSpeed),16:X}", null);
@@ -790,29 +787,29 @@ namespace Protocols
 			SlipState = -1f;
 			if (speedSquared >= 25f)
 			{
-				SlipAngle = MathUtil.A(lateralSpeed, longitudinalSpeed);
-				TanSlipAngle = MathUtil.G(SlipAngle);
+				SlipAngle = MathUtil.Atan2(lateralSpeed, longitudinalSpeed);
+				TanSlipAngle = MathUtil.Tan(SlipAngle);
 				LateralSlipIntegral = 0f;
-				if (c().DebugLogging)
+				if (GetVehicle().DebugLogging)
 				{
 					AppLog.Log($"SlipAngle={BitConverter.DoubleToInt64Bits(SlipAngle),16:X}", null);
 					AppLog.Log($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle),16:X}", null);
 				}
 				return;
 			}
-			if (MathUtil.B(LastLateralVelocity, lateralSpeed))
+			if (MathUtil.SignsDiffer(LastLateralVelocity, lateralSpeed))
 			{
 				LateralSlipIntegral *= SlipDecay;
 			}
 			LastLateralVelocity = lateralSpeed;
-			float absLongitudinal = MathUtil.d(longitudinalSpeed);
+			float absLongitudinal = MathUtil.Abs(longitudinalSpeed);
 			float delta = lateralSpeed / relaxationLength - absLongitudinal / relaxationLength * LateralSlipIntegral;
 			LateralSlipIntegral += delta * deltaTime;
 			TanSlipAngle = LateralSlipIntegral + damping * delta;
-			TanSlipAngle = MathUtil.C(10f, TanSlipAngle);
-			TanSlipAngle = MathUtil.b(-10f, TanSlipAngle);
-			SlipAngle = MathUtil.b(TanSlipAngle);
-			if (c().DebugLogging)
+			TanSlipAngle = MathUtil.Min(10f, TanSlipAngle);
+			TanSlipAngle = MathUtil.Max(-10f, TanSlipAngle);
+			SlipAngle = MathUtil.Atan(TanSlipAngle);
+			if (GetVehicle().DebugLogging)
 			{
 				AppLog.Log($"lDelta={BitConverter.DoubleToInt64Bits(delta):X}", null);
 				AppLog.Log($"TanSlipAngle={BitConverter.DoubleToInt64Bits(TanSlipAngle),16:X}", null);
@@ -829,7 +826,7 @@ namespace Protocols
 				return;
 			}
 			PositionSample longitudinal = patchLongitudinal;
-			if (c().DebugLogging)
+			if (GetVehicle().DebugLogging)
 			{
 				AppLog.Log(string.Concat("mVelWorld=", patchVelocity, " mPatchLong=", patchLongitudinal), null);
 			}
@@ -844,24 +841,24 @@ namespace Protocols
 				SlipDirection = 1f;
 			}
 			float relaxationLength = 0.11f;
-			float relaxationSteps = MathUtil.d(patchSpeed) * deltaTime / relaxationLength;
+			float relaxationSteps = MathUtil.Abs(patchSpeed) * deltaTime / relaxationLength;
 			if (relaxationSteps > 0.5f)
 			{
 				float slipRatio = wheelSpeed / patchSpeed - 1f;
-				slipRatio = MathUtil.b(-10f, slipRatio);
-				slipRatio = MathUtil.C(10f, slipRatio);
+				slipRatio = MathUtil.Max(-10f, slipRatio);
+				slipRatio = MathUtil.Min(10f, slipRatio);
 				SlipVelocity = 0f - slipRatio;
-				if (c().DebugLogging)
+				if (GetVehicle().DebugLogging)
 				{
 					AppLog.Log(string.Concat(new object[] { "SlipVelocity=", SlipVelocity, " lLongWheelSpeed=", wheelSpeed, "lLongPatchSpeed=", patchSpeed }), null);
 				}
 				return;
 			}
-			if (c().DebugLogging)
+			if (GetVehicle().DebugLogging)
 			{
 				AppLog.Log(string.Concat(new object[] { "LastLongVel=", LastLongitudinalVelocity, " lLongPatchSpeed=", patchSpeed, " DifferentialSlipVelocity=", DifferentialSlipVelocity }), null);
 			}
-			if (MathUtil.B(LastLongitudinalVelocity, patchSpeed))
+			if (MathUtil.SignsDiffer(LastLongitudinalVelocity, patchSpeed))
 			{
 				DifferentialSlipVelocity = (0f - DifferentialSlipVelocity) * SlipDecay;
 			}
@@ -876,8 +873,8 @@ namespace Protocols
 				delta = (patchSpeed - wheelSpeed) / relaxationLength - patchSpeed / relaxationLength * DifferentialSlipVelocity;
 			}
 			DifferentialSlipVelocity += delta * deltaTime;
-			DifferentialSlipVelocity = MathUtil.b(-10f, DifferentialSlipVelocity);
-			DifferentialSlipVelocity = MathUtil.C(10f, DifferentialSlipVelocity);
+			DifferentialSlipVelocity = MathUtil.Max(-10f, DifferentialSlipVelocity);
+			DifferentialSlipVelocity = MathUtil.Min(10f, DifferentialSlipVelocity);
 			SlipVelocity = DifferentialSlipVelocity;
 		}
 
@@ -891,7 +888,7 @@ namespace Protocols
 				return;
 			}
 			PositionSample anchor = WorldAnchor;
-			patchVelocity = c().GetBody().GetPointVelocity(anchor);
+			patchVelocity = GetVehicle().GetBody().GetPointVelocity(anchor);
 			ComputePatchAxes(out patchLongitudinal, out patchLateral, Contact.normal);
 		}
 	}
@@ -990,14 +987,14 @@ namespace Protocols
 
 		public virtual bool AddSlipWork(PositionSample point, PositionSample force)
 		{
-			base.c().GetBody().AddForceAtPosition(force, point);
+			base.GetVehicle().GetBody().AddForceAtPosition(force, point);
 			Transform3D steered = transform;
 			PositionSample axis = steered.GetColumn(0);
 			PositionSample lastPosition = LastPosition;
 			PositionSample offset = point - lastPosition;
 			PositionSample torque = PositionSample.Cross(offset, force);
 			float amount = PositionSample.Dot(torque, axis);
-			vR += amount;
+			Torque += amount;
 			return true;
 		}
 
@@ -1008,7 +1005,7 @@ namespace Protocols
 			return false;
 		}
 
-		public float GetCompression()
+		public float GetSteerAngle()
 		{
 			if (differential == null)
 			{
@@ -1019,34 +1016,32 @@ namespace Protocols
 
 		protected Transform3D GetSteeredTransform()
 		{
-			Transform3D vehicleTransform = base.c().GetTransform();
-			float angle = GetCompression();
-			Transform3D result = ((!(angle == 0f)) ? (Transform3D.FromAxisAngle(PositionSample.Up, GetCompression()) * vehicleTransform) : vehicleTransform);
-			return result;
+			Transform3D vehicleTransform = base.GetVehicle().GetTransform();
+			float angle = GetSteerAngle();
+			return angle != 0f ? Transform3D.FromAxisAngle(PositionSample.Up, GetSteerAngle()) * vehicleTransform : vehicleTransform;
 		}
 
 		public virtual bool Attach(DifferentialDrive drive, WheelSettings wheelSettings)
 		{
 			differential = drive;
 			SetSettings(wheelSettings);
-			vQ = drive;
-			b(GetSettings().Damping);
-			C(GetSettings().Stiffness);
-			return base.A(differential.c());
+			Parent = drive;
+			SetDamping(GetSettings().Damping);
+			SetStiffness(GetSettings().Stiffness);
+			return base.AttachTo(differential.GetVehicle());
 		}
 
 		public void UpdateRotation(float deltaTime)
 		{
-			AngularVelocity += vR * base.a() * base.B() * deltaTime;
+			AngularVelocity += Torque * base.GetInverseStiffness() * base.GetInverseDamping() * deltaTime;
 			RollAngle += AngularVelocity * deltaTime;
-			vS = AngularVelocity;
-			RollAngle = MathUtil.a(MathUtil.a(RollAngle, (float)Math.PI * 2f) + (float)Math.PI * 2f, (float)Math.PI * 2f);
+			AngularSpeed = AngularVelocity;
+			RollAngle = MathUtil.Remainder(MathUtil.Remainder(RollAngle, (float)Math.PI * 2f) + (float)Math.PI * 2f, (float)Math.PI * 2f);
 		}
 
 		private float GetSurfaceSpeed()
 		{
-			float surfaceSpeed = AngularVelocity * GetRadius();
-			return surfaceSpeed;
+			return AngularVelocity * GetRadius();
 		}
 
 		public struct WheelSample
@@ -1073,22 +1068,5 @@ namespace Protocols
 				Direction.Normalize();
 			}
 		}
-	}
-}
-namespace Tuning
-{
-	public class WheelSettings
-	{
-		public float Inertia;
-
-		public float Damping = 15f;
-
-		public float Radius = 0.3f;
-
-		public float Stiffness = 1.5f;
-
-		public TireProfile Profile = new TireProfile();
-
-		public float SlipFactor = 0.3f;
 	}
 }
