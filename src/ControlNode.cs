@@ -6,33 +6,28 @@ using UnityEngine;
 
 /// <summary>
 /// A node of the application's state tree: opened under a parent, closed with its children.
-/// The first node that starts with no parent is the root (jv).
+/// The first node that starts with no parent is the root.
 /// </summary>
 public class ControlNode : MonoBehaviour
 {
-  public static ControlNode jv;
+  public static ControlNode root;
 
   private readonly List<ControlNode> mChildren = new List<ControlNode>();
   private ControlNode mParent;
   private bool mOpen;
   private bool mPersistent;
 
-  public static ControlNode f()
+  public static ControlNode GetRoot()
   {
-    return jv;
+    return root;
   }
 
   /// <summary>Sends the event to every open node, depth first, until one consumes it.</summary>
   public static void BroadcastEvent(object evt, bool toAllStates)
   {
     bool consumed = false;
-    if (jv != null)
-      jv.Deliver(evt, ref consumed);
-  }
-
-  public static void a(object evt, bool toAllStates)
-  {
-    BroadcastEvent(evt, toAllStates);
+    if (root != null)
+      root.Deliver(evt, ref consumed);
   }
 
   private void Deliver(object evt, ref bool consumed)
@@ -47,9 +42,9 @@ public class ControlNode : MonoBehaviour
 
   private void Start()
   {
-    if (jv == null && mParent == null)
+    if (root == null && mParent == null)
     {
-      jv = this;
+      root = this;
       Open(null);
     }
   }
@@ -57,25 +52,22 @@ public class ControlNode : MonoBehaviour
   /// <summary>The root closes every node when the application ends.</summary>
   private void OnApplicationQuit()
   {
-    if (this == jv)
+    if (this == root)
       Close();
   }
 
   public bool IsOpen() { return mOpen; }
   public bool IsActive() { return mOpen; }
-  public bool h() { return mOpen; }
 
   /// <summary>A persistent node stays open when loading is cancelled.</summary>
-  public bool e() { return mPersistent; }
-  public void B(bool persistent) { mPersistent = persistent; }
+  public bool IsPersistent() { return mPersistent; }
+  public void SetPersistent(bool persistent) { mPersistent = persistent; }
 
   public ControlNode GetParent() { return mParent; }
-  public ControlNode c() { return mParent; }
 
-  public IEnumerable<ControlNode> GetState() { return mChildren.ToList(); }
+  public IEnumerable<ControlNode> GetChildren() { return mChildren.ToList(); }
   public ControlNode GetChild(int index) { return index < mChildren.Count ? mChildren[index] : null; }
-  public ControlNode B(int index) { return GetChild(index); }
-  public bool A(Predicate<ControlNode> match) { return mChildren.Any(n => match(n)); }
+  public bool HasChild(Predicate<ControlNode> match) { return mChildren.Any(n => match(n)); }
   public ControlNode FindChild(Predicate<ControlNode> match) { return mChildren.FirstOrDefault(n => match(n)); }
 
   /// <summary>Closes the node if it is a child of this one.</summary>
@@ -85,7 +77,7 @@ public class ControlNode : MonoBehaviour
       child.Close();
   }
 
-  public void C(Action<ControlNode> action)
+  public void ForEachChild(Action<ControlNode> action)
   {
     foreach (var child in mChildren.ToList())
       action(child);
@@ -142,18 +134,14 @@ public class ControlNode : MonoBehaviour
         ((State)node).OnChildClosed(this);
   }
 
-  public void J() { Close(); }
-
   public void CloseChildren()
   {
     foreach (var child in mChildren.ToList())
       child.Close();
   }
 
-  public void I() { CloseChildren(); }
-
   /// <summary>Where the loading of bundles and post-load actions stands.</summary>
-  public LoadingPhase A()
+  public LoadingPhase GetLoadingPhase()
   {
     int totalDownloaded, totalToBeDownloaded, downloaded, downloading;
     State.GetState<AssetBundleManager>().GetLoadingStatistics(out totalDownloaded, out totalToBeDownloaded, out downloaded, out downloading);
@@ -163,7 +151,7 @@ public class ControlNode : MonoBehaviour
   }
 
   /// <summary>Cancels the loading: tells every state.</summary>
-  public void H()
+  public void BroadcastCancel()
   {
     BroadcastEvent(new b.bS(), true);
   }

@@ -66,7 +66,7 @@ public class ModeMenu : State
   public override void OnDisable2()
 	{
     // remeber old child states to restore it if possible
-		this.CachedState = this.GetState().OfType< State >().FirstOrDefault();
+		this.CachedState = this.GetChildren().OfType< State >().FirstOrDefault();
     base.OnDisable2();
 	}
 
@@ -191,7 +191,7 @@ public class ModeMenu : State
 
   private void AddStateToChild< TType >() where TType : State
   {
-    State currentState = this.GetState().OfType< State >().FirstOrDefault();
+    State currentState = this.GetChildren().OfType< State >().FirstOrDefault();
     if (currentState != null)
     {
       currentState.AddChild< TType >();
@@ -200,7 +200,7 @@ public class ModeMenu : State
 
   private void ShowLoginMenu(Button obj)
   {
-    State currentState = this.GetState().OfType< State >().FirstOrDefault();
+    State currentState = this.GetChildren().OfType< State >().FirstOrDefault();
     if (currentState != null)
     {
       currentState.AddChild(State.GetState< LoginMenu >());
@@ -209,7 +209,7 @@ public class ModeMenu : State
 
   private void CreateProfile(Button obj)
   {
-    State currentState = this.GetState().OfType< State >().FirstOrDefault();
+    State currentState = this.GetChildren().OfType< State >().FirstOrDefault();
     if (currentState != null)
     {
       currentState.AddChild(State.GetState< SignupMenuState >());

@@ -157,7 +157,7 @@ public class State : ControlNode
 
   private void Update()
   {
-    if (this == jv)
+    if (this == root)
       CoroutineRunner.Update();
     if (!mRunning)
       return;
@@ -174,7 +174,7 @@ public class State : ControlNode
       mLateEnablePending = false;
       OnLateEnable();
     }
-    if (this == jv && RootNode.delegateOnLateUpdate != null)
+    if (this == root && RootNode.delegateOnLateUpdate != null)
     {
       Action action = RootNode.delegateOnLateUpdate;
       RootNode.delegateOnLateUpdate = null;
@@ -263,7 +263,7 @@ public class State : ControlNode
   /// disabled), runs the clicks they took, then gives the back key to the topmost state.</summary>
   private void OnGUI()
   {
-    if (this != jv)
+    if (this != root)
       return;
     var open = new List<State>();
     Collect(this, open);
@@ -294,6 +294,6 @@ public class State : ControlNode
   {
     if (node is State)
       open.Add((State)node);
-    node.C(child => Collect(child, open));
+    node.ForEachChild(child => Collect(child, open));
   }
 }

@@ -15,7 +15,7 @@ namespace Network
       Localization.BeginUpdate();
       Localization.SetVariable("language", user.Language);
       Localization.EndUpdate();
-      Relocalize(jv);
+      Relocalize(root);
     }
 
     private static void Relocalize(ControlNode node)
@@ -23,7 +23,7 @@ namespace Network
       var state = node as State;
       if (state != null && state.GetGui() != null)
         state.GetGui().UpdateLocalisation();
-      node.C(Relocalize);
+      node.ForEachChild(Relocalize);
     }
   }
 }

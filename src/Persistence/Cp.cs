@@ -62,7 +62,7 @@ namespace Persistence
 			mFailed = false;
 			if (mLoading == 0)
 			{
-				this.J();
+				this.Close();
 			}
 			foreach (string bundleId in precached)
 			{
@@ -83,7 +83,7 @@ namespace Persistence
 			}
 			else
 			{
-				this.J();
+				this.Close();
 			}
 		}
 	}

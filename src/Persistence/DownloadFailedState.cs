@@ -36,7 +36,7 @@ namespace Persistence
 		  UnityEngine.GUI.Label(mMessageRect, label, mLabelStyle);
 		  if (UnityEngine.GUI.Button(mRetryRect, this.GetRetryText()))
 		  {
-		    this.J();
+		    this.Close();
 		  }
 		  if (UnityEngine.GUI.Button(mCancelRect, this.GetCancelText()))
 		  {

@@ -12,11 +12,11 @@ namespace Persistence
 		  if (UnityEngine.GUI.Button(new Rect(0f, 0f, (float) UnityEngine.Screen.width, (float) UnityEngine.Screen.height), "Start"))
 		  {
 		    Cp splashState = State.GetState<Cp>();
-		    if (!((ControlNode) global::b.AppState.Get()).h() && !((ControlNode) splashState).h())
+		    if (!((ControlNode) global::b.AppState.Get()).IsOpen() && !((ControlNode) splashState).IsOpen())
 		    {
-		      ControlNode.jv.AddChild(splashState);
+		      ControlNode.root.AddChild(splashState);
 		    }
-		    this.J();
+		    this.Close();
 		  }
 		}
 	}

@@ -68,8 +68,8 @@ namespace SkiRacing
 		public override void OnBackPressed(ref System.Boolean handled)
 		{
 			handled = true;
-			this.J();
-			State.GetState<global::SkiRacing.RaceOptionsState>().J();
+			this.Close();
+			State.GetState<global::SkiRacing.RaceOptionsState>().Close();
 		}
 
 		private void ToggleAutoAccel()

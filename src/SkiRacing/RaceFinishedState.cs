@@ -371,7 +371,7 @@ namespace SkiRacing
 			{
 				return;
 			}
-			if (((ControlNode)this).A((ControlNode controlNode) => controlNode is global::Client.Screens.MessageState))
+			if (((ControlNode)this).HasChild((ControlNode controlNode) => controlNode is global::Client.Screens.MessageState))
 			{
 				return;
 			}

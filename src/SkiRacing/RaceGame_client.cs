@@ -139,7 +139,7 @@ namespace SkiRacing
 		    {
 		        A("Skier", true);
 		    }
-		    if (! State.GetState<LoadingState>().h())
+		    if (! State.GetState<LoadingState>().IsOpen())
 		    {
 		        AddChild(State.GetState<LoadingState>());
 		        State.GetState<LoadingState>().ExitOnFinish = false;

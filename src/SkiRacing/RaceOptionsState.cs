@@ -22,7 +22,7 @@ namespace SkiRacing
 
 		public override void OnDisable2()
 		{
-			((ControlNode)this).I();
+			((ControlNode)this).CloseChildren();
 			base.OnDisable2();
 		}
 
@@ -68,7 +68,7 @@ namespace SkiRacing
 
 		private void ChangeChildState<TType>() where TType : State
 		{
-			State state = ((ControlNode)this).B(0) as State;
+			State state = ((ControlNode)this).GetChild(0) as State;
 			if (state != null && !(state is TType))
 			{
 				state.ChangeState(State.GetState<TType>());

@@ -77,11 +77,11 @@ public class BundleTests : IDisposable
   /// <summary>Runs frames until the condition holds, giving the reads time; the loading phase after each.</summary>
   List<LoadingPhase> Frames(Func<bool> until)
   {
-    var phases = new List<LoadingPhase> { root.A() };
+    var phases = new List<LoadingPhase> { root.GetLoadingPhase() };
     for (int i = 0; i < 200 && !until(); i++)
     {
       EngineLoop.Frame();
-      phases.Add(root.A());
+      phases.Add(root.GetLoadingPhase());
       Thread.Sleep(5);
     }
     return phases;
@@ -127,7 +127,7 @@ public class BundleTests : IDisposable
     bundles.GetLoadingStatistics(out downloaded, out toBeDownloaded, out done, out loading);
     Assert.Equal(new[] { 0, 10485760, 0, 3 }, new[] { downloaded, toBeDownloaded, done, loading });
 
-    List<LoadingPhase> phases = Frames(() => reported.Contains("post-load done") && root.A() == LoadingPhase.FINISHED);
+    List<LoadingPhase> phases = Frames(() => reported.Contains("post-load done") && root.GetLoadingPhase() == LoadingPhase.FINISHED);
     Assert.Equal(new[] { LoadingPhase.BUNDLES, LoadingPhase.POSTACTIONS, LoadingPhase.FINISHED }, phases.Distinct());
     Assert.Equal(new[] { "dropped cancelled", "Later cancelled", "Snow loaded", "Finish loaded", "post-load action", "post-load done" }, reported);
     Assert.Equal("from the bundles folder", Text("Physic/Snow/Flakes.txt"));

@@ -92,7 +92,7 @@ namespace App.AssetBundles
 
 			if (m_LoadingDone) return; // short circuit if no load has been requested since last postload
 			OnlineUpdateManager updateManager = State.GetState<OnlineUpdateManager>();
-			if (!((ControlNode)updateManager).h()) return;
+			if (!((ControlNode)updateManager).IsOpen()) return;
 
 			List<Action> done = new List<Action>();
 			List<string> failed = new List<string>();

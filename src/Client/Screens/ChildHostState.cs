@@ -8,7 +8,7 @@ namespace Client.Screens {
         }
 
         public virtual void EnsureChildOpen() {
-            if (!State.GetState<LoadingState>().h()) {
+            if (!State.GetState<LoadingState>().IsOpen()) {
                 this.AddChild<LoadingState>();
                 this.ChildAddedCallback.Invoke();
             }

@@ -38,7 +38,7 @@ namespace Client.Screens
         private void OnButtonClicked(Button k)
         {
             SetConfirmed(k == ButtonOk);
-            J();
+            Close();
         }
     }
 }

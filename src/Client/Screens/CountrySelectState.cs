@@ -21,7 +21,7 @@ namespace Client.Screens {
 
         private void OnCountryClicked(object sender) {
             State.GetState<Registration>().OnInfoToggledIndex(Convert.ToInt32(((Button)sender).f().Replace("Button", string.Empty)));
-            this.J();
+            this.Close();
         }
 
         private void BuildCountryButtons() {
@@ -54,7 +54,7 @@ namespace Client.Screens {
         }
 
         private void OnCloseClicked(Button button) {
-            this.J();
+            this.Close();
         }
     }
 }

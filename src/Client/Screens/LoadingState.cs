@@ -38,7 +38,7 @@ namespace Client.Screens
         public override void OnEnable2()
         {
             base.OnEnable2();
-            B(true);
+            SetPersistent(true);
             lq = false;
             ExitOnFinish = true;
             stopped = false;
@@ -58,7 +58,7 @@ namespace Client.Screens
             base.OnEvent(k, ref l);
             if (k is bS)
             {
-                ControlNode.f().C(CloseStates);
+                ControlNode.GetRoot().ForEachChild(CloseStates);
                 stopped = true;
             }
         }
@@ -79,7 +79,7 @@ namespace Client.Screens
             {
                 return;
             }
-            switch (ControlNode.f().A())
+            switch (ControlNode.GetRoot().GetLoadingPhase())
             {
                 case LoadingPhase.BUNDLES:
                     break;
@@ -93,11 +93,11 @@ namespace Client.Screens
                 case LoadingPhase.FINISHED:
                     if (ExitOnFinish)
                     {
-                        ((ControlNode)this).c().J();
+                        ((ControlNode)this).GetParent().Close();
                     }
                     else
                     {
-                        J();
+                        Close();
                     }
                     break;
                 default:
@@ -112,7 +112,7 @@ namespace Client.Screens
 
         protected virtual void StartLoading()
         {
-            if (!((ControlNode)this).h() || F() != null)
+            if (!((ControlNode)this).IsOpen() || F() != null)
             {
                 return;
             }
@@ -130,7 +130,7 @@ namespace Client.Screens
 
         private void CancelLoading()
         {
-            ControlNode.jv.H();
+            ControlNode.root.BroadcastCancel();
         }
 
         private void CloseStates(ControlNode k)
@@ -138,14 +138,14 @@ namespace Client.Screens
             var l = k as State;
             if (l == null)
             {
-                k.C(CloseStates);
+                k.ForEachChild(CloseStates);
                 return;
             }
-            if (!l.e())
+            if (!l.IsPersistent())
             {
-                l.J();
+                l.Close();
             }
-            k.C(CloseStates);
+            k.ForEachChild(CloseStates);
         }
 
         private void UpdateProgress()
@@ -168,7 +168,7 @@ namespace Client.Screens
             LabelPercentage.st = (CanvasCancelLoading.st = flag);
             LabelPercentage.SetText(!flag ? string.Empty : Cp.A(num, num2));
             int num6 = Mathf.FloorToInt(Time.time) % 4;
-            string text = (ControlNode.f().A() != LoadingPhase.POSTACTIONS) ? loadingTitle : preparingTitle;
+            string text = (ControlNode.GetRoot().GetLoadingPhase() != LoadingPhase.POSTACTIONS) ? loadingTitle : preparingTitle;
             LabelTitel.SetText(text.PadRight(num6 + text.Length, '.'));
             ImageLoading.Width = ImageBackground.H().width * num5;
             ImageLoading.st = ((!flag || AppLog.d() != MagicPlatform.MOBILE) && ImageLoading.H().width > 0f);

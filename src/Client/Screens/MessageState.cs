@@ -28,7 +28,7 @@ namespace Client.Screens
 
         private void OnButtonClicked(Button k)
         {
-            J();
+            Close();
         }
     }
 }

@@ -64,7 +64,7 @@ namespace Client.Screens
             XmlProfiles xmlProfiles2 = base.Config();
             xmlProfiles.CurrentProfile = (xmlProfiles2.CurrentProfile = xmlProfiles2.CurrentProfile + 1) % base.Config().ProfilList.Count;
             Config().IsOnline = false;
-            ControlNode.a(new ProfileChangedSignal(), true);
+            ControlNode.BroadcastEvent(new ProfileChangedSignal(), true);
             return Config();
         }
 
@@ -74,7 +74,7 @@ namespace Client.Screens
             XmlProfiles xmlProfiles2 = base.Config();
             xmlProfiles.CurrentProfile = (xmlProfiles2.CurrentProfile = (xmlProfiles2.CurrentProfile - 1 + base.Config().ProfilList.Count) % base.Config().ProfilList.Count);
             Config().IsOnline = false;
-            ControlNode.a(new ProfileChangedSignal(), true);
+            ControlNode.BroadcastEvent(new ProfileChangedSignal(), true);
             return Config();
         }
 
@@ -88,7 +88,7 @@ namespace Client.Screens
             base.Config().ProfilList.Remove(Config());
             base.Config().CurrentProfile %= base.Config().ProfilList.Count;
             Config().IsOnline = false;
-            ControlNode.a(new ProfileChangedSignal(), true);
+            ControlNode.BroadcastEvent(new ProfileChangedSignal(), true);
         }
 
         public XmlProfile UpdateCurrentProfile(string k, string l)

@@ -20,7 +20,7 @@ namespace Client.Screens
             if (transfer != null)
             {
                 State.GetState<ProfileController>().Config().IsOnline = !transfer.GetIsDone();
-                this.J();
+                this.Close();
             }
             base.OnChildClosed(child);
         }
@@ -44,7 +44,7 @@ namespace Client.Screens
 
         private void OnCancelClicked(Button button)
         {
-            this.J();
+            this.Close();
         }
     }
 }

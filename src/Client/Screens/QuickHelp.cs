@@ -17,12 +17,12 @@ namespace Client.Screens
             this.lq = true;
             this.a(GuiReader.LoadGui("StateMenuQuickHelp"));
             this.ButtonOk.sh = new System.Action<Button>(this.OnOkClicked);
-            this.Text.SetText(global::b.Localization.a(this.Text.E() + "." + base.c().GetType().Name));
+            this.Text.SetText(global::b.Localization.a(this.Text.E() + "." + base.GetParent().GetType().Name));
         }
 
         private void OnOkClicked(Button button)
         {
-            this.J();
+            this.Close();
         }
     }
 }

@@ -73,7 +73,7 @@ namespace Client.Screens
                         profile.IsOnline = true;
                         State.GetState<ProfileController>().Save();
                     }
-                    this.J();
+                    this.Close();
                 }
             }
         }

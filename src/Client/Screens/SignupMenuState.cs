@@ -20,7 +20,7 @@ namespace Client.Screens {
         }
 
         private void OnBackClicked(Button button) {
-            this.J();
+            this.Close();
         }
 
         private void OnRegisterClicked(Button button) {

@@ -56,7 +56,7 @@ namespace Magic.Game.Common.Profile
                 if (mIsOnline != value)
                 {
                     mIsOnline = value;
-                    ControlNode.a(new ProfileController.ProfileChangedSignal(), true);
+                    ControlNode.BroadcastEvent(new ProfileController.ProfileChangedSignal(), true);
                 }
             }
         }
