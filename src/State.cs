@@ -28,9 +28,6 @@ public class State : ControlNode
   public bool UpdateCommadQueueState;
   public State LastState;
 
-  public bool lq { get { return IsModal; } set { IsModal = value; } }
-  public State lR { get { return LastState; } }
-
   /// <summary>Makes GetState of TState give an instance of TImplementation.</summary>
   public static void Register<TState, TImplementation>() where TImplementation : TState where TState : State
   {
@@ -97,12 +94,12 @@ public class State : ControlNode
   }
 
   /// <summary>Per-frame hook, before OnUpdate2.</summary>
-  public virtual void C()
+  public virtual void OnPreUpdate()
   {
   }
 
   /// <summary>GUI hook, after the state's layout is drawn.</summary>
-  public virtual void B()
+  public virtual void OnDrawGui()
   {
   }
 
@@ -127,7 +124,7 @@ public class State : ControlNode
   }
 
   /// <summary>Posts the event to this state.</summary>
-  public void A(object evt, bool broadcast)
+  public void PostEvent(object evt, bool broadcast)
   {
     bool consumed = false;
     OnEvent(evt, ref consumed);
@@ -161,7 +158,7 @@ public class State : ControlNode
       CoroutineRunner.Update();
     if (!mRunning)
       return;
-    C();
+    OnPreUpdate();
     OnUpdate2();
     UpdateLoadingPhase();
     ValidateInputs();
@@ -225,18 +222,15 @@ public class State : ControlNode
     mGui.Refresh();
   }
 
-  public void a(Control gui) { LoadXml(gui); }
   public void ApplyGui(Control gui) { LoadXml(gui); }
   public void SetGui(global::b.ConsoleState gui) { LoadXml(gui); }
 
   public global::b.ConsoleState GetGui() { return mGui; }
   public global::b.ConsoleState GetControl() { return mGui; }
-  public global::b.ConsoleState F() { return mGui; }
   public Magic.Gui.Unity.Controls.Canvas ContentCanvas() { return mGui as Magic.Gui.Unity.Controls.Canvas; }
 
   /// <summary>A busy state takes no input and blocks the GUI below it, as a modal one does.</summary>
   public void SetBusy(bool busy) { mBusy = busy; }
-  public void b(bool busy) { SetBusy(busy); }
   public void TriggerButtonVisibility(bool busy) { SetBusy(busy); }
   public bool IsEnabled() { return IsOpen(); }
   /// <summary>Ends the modal state: closes it.</summary>
@@ -273,7 +267,7 @@ public class State : ControlNode
       GUI.enabled = i >= blocking && !open[i].mBusy;
       if (open[i].mGui != null)
         open[i].mGui.Paint();
-      open[i].B();
+      open[i].OnDrawGui();
     }
     GUI.enabled = true;
     Action actions = RootNode.actions;

@@ -394,7 +394,7 @@ namespace Network
 		private void OnDisconnected(bool cleanClose)
 		{
 			State.GetState<Protocols.Ec>().A(this);
-			this.Owner().A(new DisconnectedEvent(cleanClose), true);
+			this.Owner().PostEvent(new DisconnectedEvent(cleanClose), true);
 		}
 
 		private static long ParseNumber(byte[] data, int position)
@@ -416,7 +416,7 @@ namespace Network
 		{
 			if (this.connectAttempts >= 5)
 			{
-				this.Owner().A(new ConnectionFailedEvent(), true);
+				this.Owner().PostEvent(new ConnectionFailedEvent(), true);
 				this.SetStatus(ConnectionState.DISCONNECTED);
 				AppLog.A(LogCat.NETWORK, string.Concat(new object[]
 				{
@@ -545,7 +545,7 @@ namespace Network
 					if (this.sessionId != 0L)
 					{
 						AppLog.a(LogCat.NETWORK, "ConnectionMux: open succeeded", null);
-						this.Owner().A(new ConnectionOpenedEvent(), true);
+						this.Owner().PostEvent(new ConnectionOpenedEvent(), true);
 						this.SetStatus(ConnectionState.CONNECTED);
 						this.openRequest = null;
 						return;
@@ -553,7 +553,7 @@ namespace Network
 				}
 				this.openRequest = null;
 				this.SetStatus(ConnectionState.DISCONNECTED);
-				this.Owner().A(new ConnectionFailedEvent(), true);
+				this.Owner().PostEvent(new ConnectionFailedEvent(), true);
 				AppLog.A(LogCat.NETWORK, string.Concat(new object[]
 				{
 					"ConnectionWww: connecting to ",

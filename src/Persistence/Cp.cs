@@ -43,9 +43,9 @@ namespace Persistence
 			}
 		}
 
-		public override void B()
+		public override void OnDrawGui()
 		{
-			base.B();
+			base.OnDrawGui();
 			int downloaded, toBeDownloaded, done, loading;
 			State.GetState<AssetBundleManager>().GetLoadingStatistics(out downloaded, out toBeDownloaded, out done, out loading);
 			float scale = (UnityEngine.Screen.height / 320f);

@@ -14,9 +14,9 @@ namespace Persistence
 		private Rect mCancelRect;
 		private Rect mMessageRect;
 
-		public override void B()
+		public override void OnDrawGui()
 		{
-		  base.B();
+		  base.OnDrawGui();
 		  if (!mSplashLoadFailed && mSplashTexture == null)
 		  {
 		    mSplashTexture = Cp.a("SplashLoading.png");

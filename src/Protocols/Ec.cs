@@ -26,9 +26,9 @@ namespace Protocols
 			protocols.RemoveAll(protocol => protocol.Transport() == connection);
 		}
 
-		public override void C()
+		public override void OnPreUpdate()
 		{
-			base.C();
+			base.OnPreUpdate();
 			foreach (Protocol protocol in protocols.ToList())
 				protocol.Update();
 		}

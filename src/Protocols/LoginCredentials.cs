@@ -233,7 +233,7 @@ namespace Protocols
 
 		private void Post(NetworkEvent evt)
 		{
-			transport.ActiveState.A(evt, true);
+			transport.ActiveState.PostEvent(evt, true);
 		}
 	}
 }

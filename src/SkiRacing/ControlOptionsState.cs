@@ -47,7 +47,7 @@ namespace SkiRacing
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			this.a((global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptionsControls"));
+			this.LoadXml((global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptionsControls"));
 			RaceGameState race = State.GetState<RaceGameState>();
 			this.autoAccel = race.a().a();
 			this.tiltSteering = race.a().b();

@@ -57,7 +57,7 @@ namespace SkiRacing
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			this.a((S.ConsoleState)GuiReader.LoadGui("StateGameRaceFinished"));
+			this.LoadXml((S.ConsoleState)GuiReader.LoadGui("StateGameRaceFinished"));
 			ButtonRestart.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
 			{
 				this.Restart();
@@ -174,9 +174,9 @@ namespace SkiRacing
 			this.LabelRankTitleSub.SetText(global::b.Localization.a(((global::Client.Screens.IRaceContext)aT).g()));
 		}
 
-		public override void C()
+		public override void OnPreUpdate()
 		{
-			base.C();
+			base.OnPreUpdate();
 			if (!UnityEngine.Input.anyKey)
 			{
 				this.inputReleased = true;
@@ -352,7 +352,7 @@ namespace SkiRacing
 				this.ImageRanking.Texture = this.GetFlagTexture(State.GetState<global::GameServer.EditionSettings>().Edition);
 			}
 			this.ShowRanking((!this.showInternational) ? this.NationalRankings : this.InternationalRankings);
-			if (!this.F().n())
+			if (!this.GetGui().n())
 			{
 				this.CanvasRanking.m();
 			}

@@ -30,7 +30,7 @@ namespace SkiRacing
 		{
 			base.OnEnable2();
 			this.ControlsChanged = (this.GhostChanged = false);
-			this.a((global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptions"));
+			this.LoadXml((global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptions"));
 			this.ButtonCatControls.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
 			this.ButtonCatGhost.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
 			this.ButtonCatSki.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);

@@ -86,9 +86,9 @@ namespace App.AssetBundles
 		}
 
 
-		public override void C()
+		public override void OnPreUpdate()
 		{
-			base.C();
+			base.OnPreUpdate();
 
 			if (m_LoadingDone) return; // short circuit if no load has been requested since last postload
 			OnlineUpdateManager updateManager = State.GetState<OnlineUpdateManager>();

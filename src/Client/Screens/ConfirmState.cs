@@ -29,10 +29,10 @@ namespace Client.Screens
         public override void OnEnable2()
         {
             base.OnEnable2();
-            a((ConsoleState)GuiReader.LoadGui("StateConfirm"));
+            LoadXml((ConsoleState)GuiReader.LoadGui("StateConfirm"));
             ButtonOk.sh = OnButtonClicked;
             ButtonCancel.sh = OnButtonClicked;
-            lq = true;
+            IsModal = true;
         }
 
         private void OnButtonClicked(Button k)

@@ -13,8 +13,8 @@ namespace Client.Screens {
         }
 
         public override void OnEnable2() {
-            this.lq = true;
-            this.a(GuiReader.LoadGui("StateMenuSelCountry"));
+            this.IsModal = true;
+            this.LoadXml(GuiReader.LoadGui("StateMenuSelCountry"));
             this.ButtonClose.sh = new Action<Button>(this.OnCloseClicked);
             this.BuildCountryButtons();
         }

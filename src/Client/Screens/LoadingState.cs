@@ -39,10 +39,10 @@ namespace Client.Screens
         {
             base.OnEnable2();
             SetPersistent(true);
-            lq = false;
+            IsModal = false;
             ExitOnFinish = true;
             stopped = false;
-            b(true);
+            SetBusy(true);
             if (IsLoadingReady)
             {
                 StartLoading();
@@ -84,7 +84,7 @@ namespace Client.Screens
                 case LoadingPhase.BUNDLES:
                     break;
                 case LoadingPhase.POSTACTIONS:
-                    if (F() == null)
+                    if (GetGui() == null)
                     {
                         StartLoading();
                         CoroutineRunner.A();
@@ -104,7 +104,7 @@ namespace Client.Screens
                     AppLog.F();
                     break;
             }
-            if (F() != null)
+            if (GetGui() != null)
             {
                 UpdateProgress();
             }
@@ -112,19 +112,19 @@ namespace Client.Screens
 
         protected virtual void StartLoading()
         {
-            if (!((ControlNode)this).IsOpen() || F() != null)
+            if (!((ControlNode)this).IsOpen() || GetGui() != null)
             {
                 return;
             }
-            a((ConsoleState)GuiReader.LoadGui("StateLoading"));
-            if (F() != null)
+            LoadXml((ConsoleState)GuiReader.LoadGui("StateLoading"));
+            if (GetGui() != null)
             {
-                F().ss = UpdateProgress;
-                F().A();
+                GetGui().ss = UpdateProgress;
+                GetGui().A();
             }
             ButtonCancelLoading.sh = OnCancelClicked;
-            b(false);
-            lq = true;
+            SetBusy(false);
+            IsModal = true;
             UpdateProgress();
         }
 

@@ -15,8 +15,8 @@ namespace Client.Screens
 
         public override void OnEnable2()
         {
-            lq = true;
-            a((ConsoleState)GuiReader.LoadGui("StateMessage"));
+            IsModal = true;
+            LoadXml((ConsoleState)GuiReader.LoadGui("StateMessage"));
             ButtonOk.sh = OnButtonClicked;
             base.OnEnable2();
         }

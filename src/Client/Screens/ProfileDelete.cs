@@ -27,8 +27,8 @@ namespace Client.Screens
 
         public override void OnEnable2()
         {
-            this.lq = true;
-            this.a(GuiReader.LoadGui("StateMenuProfileDelete"));
+            this.IsModal = true;
+            this.LoadXml(GuiReader.LoadGui("StateMenuProfileDelete"));
             this.Text.SetText(string.Format(this.Text.Caption, State.GetState<ProfileController>().Config().Player.Nickname));
             this.ButtonCancel.sh = new System.Action<Button>(this.OnCancelClicked);
             this.ButtonDelete.sh = new System.Action<Button>(this.OnDeleteClicked);

@@ -14,8 +14,8 @@ namespace Client.Screens
 
         public override void OnEnable2()
         {
-            this.lq = true;
-            this.a(GuiReader.LoadGui("StateMenuQuickHelp"));
+            this.IsModal = true;
+            this.LoadXml(GuiReader.LoadGui("StateMenuQuickHelp"));
             this.ButtonOk.sh = new System.Action<Button>(this.OnOkClicked);
             this.Text.SetText(global::b.Localization.a(this.Text.E() + "." + base.GetParent().GetType().Name));
         }

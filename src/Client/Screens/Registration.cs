@@ -81,8 +81,8 @@ namespace Client.Screens
         public override void OnEnable2()
         {
             base.OnEnable2();
-            this.lq = true;
-            this.a(GuiReader.LoadGui("StateMenuRegister"));
+            this.IsModal = true;
+            this.LoadXml(GuiReader.LoadGui("StateMenuRegister"));
             this.ButtonBack.sh = new System.Action<Button>(this.OnBackClicked);
             this.ButtonNext.SetText(global::b.Localization.a(this.ButtonNext.E() + (this.isSaveMode ? ".Register" : ".Save")));
             this.ButtonNext.sh = new System.Action<Button>(this.OnNextClicked);
@@ -91,7 +91,7 @@ namespace Client.Screens
             int num = 1;
             while (true)
             {
-                Canvas controlById = this.F().GetControlById<Canvas>("CanvasInfo" + num);
+                Canvas controlById = this.GetGui().GetControlById<Canvas>("CanvasInfo" + num);
                 if (controlById == null)
                 {
                     break;
@@ -177,7 +177,7 @@ namespace Client.Screens
 
         private void OnBackClicked(Button button)
         {
-            this.ChangeState(this.lR);
+            this.ChangeState(this.LastState);
         }
 
         private void OnNextClicked(Button button)

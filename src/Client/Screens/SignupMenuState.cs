@@ -12,8 +12,8 @@ namespace Client.Screens {
         }
 
         public override void OnEnable2() {
-            this.lq = true;
-            this.a(GuiReader.LoadGui("StateMenuSignup"));
+            this.IsModal = true;
+            this.LoadXml(GuiReader.LoadGui("StateMenuSignup"));
             this.ButtonBack.sh = new Action<Button>(this.OnBackClicked);
             this.ButtonRegister.sh = new Action<Button>(this.OnRegisterClicked);
             this.ButtonLogin.sh = new Action<Button>(this.OnLoginClicked);

@@ -12,7 +12,7 @@ namespace Client.Screens {
 
         protected override void OnLateEnable() {
             base.OnLateEnable();
-            this.a(GuiReader.LoadGui("StateMenuTrackSelection"));
+            this.LoadXml(GuiReader.LoadGui("StateMenuTrackSelection"));
             this.ButtonBack.sh = new Action<Button>(this.OnBackClicked);
         }
 
