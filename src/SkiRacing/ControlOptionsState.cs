@@ -57,9 +57,9 @@ namespace SkiRacing
 			this.initialTiltSteering = this.tiltSteering;
 			this.initialCamTilt = this.camTilt;
 			this.initialSensitivity = this.sensitivity;
-			this.ButtonTilt.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnTiltPressed);
-			this.ButtonAutoAccel.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnAutoAccelPressed);
-			this.ButtonCamTilt.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCamTiltPressed);
+			this.ButtonTilt.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnTiltPressed);
+			this.ButtonAutoAccel.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnAutoAccelPressed);
+			this.ButtonCamTilt.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCamTiltPressed);
 			this.SliderSensitivity.ValueChanged = new System.Action<Magic.Gui.Unity.Controls.Slider>(this.OnSensitivityChanged);
 			this.SliderSensitivity.Value = this.sensitivity;
 			this.RefreshControls();
@@ -101,7 +101,7 @@ namespace SkiRacing
 			this.LabelAutoAccelValue.SetText(global::b.Localization.a((!this.autoAccel) ? "Off" : "On"));
 			this.LabelCamTiltValue.SetText(global::b.Localization.a((!this.camTilt) ? "Off" : "On"));
 			this.ImageControls.Texture = (!this.tiltSteering || !this.autoAccel) ? ((!this.tiltSteering || this.autoAccel) ? ((this.tiltSteering || !this.autoAccel) ? (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Padmanual.png") as UnityEngine.Texture2D) : (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Padauto.png") as UnityEngine.Texture2D)) : (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Tiltmanual.png") as UnityEngine.Texture2D)) : (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Tiltauto.png") as UnityEngine.Texture2D);
-			this.CanvasTiltSettings.st = this.tiltSteering;
+			this.CanvasTiltSettings.IsVisible = this.tiltSteering;
 		}
 
 		private void OnTiltPressed(Magic.Gui.Unity.Controls.Button button)

@@ -54,16 +54,16 @@ namespace SkiRacing
 			RaceGameState race = State.GetState<RaceGameState>();
 			race.a(null);
 			race.G();
-			if (((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.QUALIFYING)
+			if (((global::Client.Screens.IRaceContext)race).GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING)
 			{
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, race.rW, (int)((global::Client.Screens.IRaceContext)race).H()));
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.DU, race.Du, race.rW, (int)((global::Client.Screens.IRaceContext)race).H()));
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, race.rW, (int)((global::Client.Screens.IRaceContext)race).GetWeather()));
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.DU, race.Du, race.rW, (int)((global::Client.Screens.IRaceContext)race).GetWeather()));
 			}
-			else if (((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.TOURNAMENT || ((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT)
+			else if (((global::Client.Screens.IRaceContext)race).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT || ((global::Client.Screens.IRaceContext)race).GetRaceType() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT)
 			{
-				bool flag = ((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT;
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, ((global::Client.Screens.IRaceContext)race).G(), flag));
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.DU, race.Du, ((global::Client.Screens.IRaceContext)race).G(), flag));
+				bool flag = ((global::Client.Screens.IRaceContext)race).GetRaceType() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT;
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, ((global::Client.Screens.IRaceContext)race).GetTournamentId(), flag));
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.DU, race.Du, ((global::Client.Screens.IRaceContext)race).GetTournamentId(), flag));
 			}
 			this.AddChild<global::Client.Screens.StateNetworkTransfer>();
 		}

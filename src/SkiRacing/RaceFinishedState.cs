@@ -58,26 +58,26 @@ namespace SkiRacing
 		{
 			base.OnEnable2();
 			this.LoadXml((S.ConsoleState)GuiReader.LoadGui("StateGameRaceFinished"));
-			ButtonRestart.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
+			ButtonRestart.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
 			{
 				this.Restart();
 			});
-			ButtonReplay.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
+			ButtonReplay.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
 			{
 				this.LeaveResults(true);
 			});
-			ButtonStartMenu.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
+			ButtonStartMenu.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
 			{
 				this.LeaveResults(false);
 			});
-			ButtonRanking.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
+			ButtonRanking.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
 			{
 				this.ToggleRanking();
 			});
-			CanvasMenu.st = false;
+			CanvasMenu.IsVisible = false;
 			RaceGameState aT = State.GetState<RaceGameState>();
-			this.isTournament = ((global::Client.Screens.IRaceContext)aT).f() == Magic.Game.Common.User.RaceType.TOURNAMENT;
-			this.isTraining = ((global::Client.Screens.IRaceContext)aT).f() == Magic.Game.Common.User.RaceType.TRAINING;
+			this.isTournament = ((global::Client.Screens.IRaceContext)aT).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
+			this.isTraining = ((global::Client.Screens.IRaceContext)aT).GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING;
 			System.Boolean flag = true;
 			if (this.PreviousResult != null)
 			{
@@ -100,7 +100,7 @@ namespace SkiRacing
 					transform.localScale = UnityEngine.Vector3.one;
 				}
 			}
-			this.CanvasRankingRoot.st = false;
+			this.CanvasRankingRoot.IsVisible = false;
 			State.GetState<global::GameServer.AdTextureCache>().f();
 			if (aT.i())
 			{
@@ -109,13 +109,13 @@ namespace SkiRacing
 			if (this.isTraining)
 			{
 				this.LabelRankTitle.SetText(global::b.Localization.a("LabelTraining"));
-				this.CanvasRankingSwitch.st = false;
+				this.CanvasRankingSwitch.IsVisible = false;
 				global::Client.Screens.RaceData bF = aT.B().A().BF;
 				this.isNewBest = (this.PreviousResult == null || bF.FinalTime <= this.PreviousResult.rq);
 				C.GetRankingCommand.RankingEntry item = new C.GetRankingCommand.RankingEntry
 				{
-					Name = bF.Track.ro,
-					Tag = bF.Track.rO,
+					Name = bF.Track.Label,
+					Tag = bF.Track.Edition,
 					Level = bF.FinalTime,
 					Id = ((!this.isNewBest) ? 2 : 1),
 					Score = -1f
@@ -128,8 +128,8 @@ namespace SkiRacing
 				{
 					C.GetRankingCommand.RankingEntry previousEntry = new C.GetRankingCommand.RankingEntry
 					{
-						Name = this.PreviousResult.rT.ro,
-						Tag = this.PreviousResult.rT.rO,
+						Name = this.PreviousResult.rT.Label,
+						Tag = this.PreviousResult.rT.Edition,
 						Level = this.PreviousResult.rq,
 						Id = ((!this.isNewBest) ? 1 : 2),
 						Score = -1f
@@ -147,7 +147,7 @@ namespace SkiRacing
 				if (this.isNewBest)
 				{
 					XmlGameUserConfig xmlGameUserConfig = (XmlGameUserConfig)State.GetState<global::Client.Screens.UserConfigState>().Config();
-					XmlGameUserConfig.GhostDataPair ghostDataPair = System.Linq.Enumerable.FirstOrDefault<XmlGameUserConfig.GhostDataPair>(xmlGameUserConfig.TrainingGhosts, (XmlGameUserConfig.GhostDataPair pair) => pair.Track == ((global::Client.Screens.IRaceContext)aT).g() && pair.Weather == ((global::Client.Screens.IRaceContext)aT).H());
+					XmlGameUserConfig.GhostDataPair ghostDataPair = System.Linq.Enumerable.FirstOrDefault<XmlGameUserConfig.GhostDataPair>(xmlGameUserConfig.TrainingGhosts, (XmlGameUserConfig.GhostDataPair pair) => pair.Track == ((global::Client.Screens.IRaceContext)aT).GetTrack() && pair.Weather == ((global::Client.Screens.IRaceContext)aT).GetWeather());
 					if (ghostDataPair != null)
 					{
 						ghostDataPair.Data = bF.Serialize();
@@ -157,8 +157,8 @@ namespace SkiRacing
 						xmlGameUserConfig.TrainingGhosts.Add(new XmlGameUserConfig.GhostDataPair
 						{
 							Data = bF.Serialize(),
-							Track = ((global::Client.Screens.IRaceContext)aT).g(),
-							Weather = ((global::Client.Screens.IRaceContext)aT).H()
+							Track = ((global::Client.Screens.IRaceContext)aT).GetTrack(),
+							Weather = ((global::Client.Screens.IRaceContext)aT).GetWeather()
 						});
 					}
 					State.GetState<global::Client.Screens.UserConfigState>().Save();
@@ -171,7 +171,7 @@ namespace SkiRacing
 				this.LabelRankTitle.SetText((!this.isTournament) ? global::b.Localization.a("LabelQualification") : global::b.Localization.a("LabelTournament"));
 				this.UpdateCompetitionRanks();
 			}
-			this.LabelRankTitleSub.SetText(global::b.Localization.a(((global::Client.Screens.IRaceContext)aT).g()));
+			this.LabelRankTitleSub.SetText(global::b.Localization.a(((global::Client.Screens.IRaceContext)aT).GetTrack()));
 		}
 
 		public override void OnPreUpdate()
@@ -203,27 +203,27 @@ namespace SkiRacing
 			}
 			foreach (Magic.Gui.Unity.Controls.Canvas canvas in this.rankRows)
 			{
-				canvas.M();
+				canvas.RemoveFromParent();
 			}
 			this.rankRows.Clear();
 			System.Int32 num = (global::b.AppLog.d() != MagicPlatform.MOBILE) ? entries.Count : System.Math.Min(entries.Count, 9);
-			System.Single? num2 = this.CanvasRank.j();
+			System.Single? num2 = this.CanvasRank.GetOffsetY();
 			for (System.Int32 i = 1; i < num; i++)
 			{
-				Magic.Gui.Unity.Controls.Canvas canvas2 = this.CanvasRank.B(true) as Magic.Gui.Unity.Controls.Canvas;
+				Magic.Gui.Unity.Controls.Canvas canvas2 = this.CanvasRank.Clone(true) as Magic.Gui.Unity.Controls.Canvas;
 				if (canvas2 != null)
 				{
 					if (num2 != null)
 					{
-						num2 = num2 + this.CanvasRank.e();
+						num2 = num2 + this.CanvasRank.GetHeight();
 					}
-					canvas2.c(num2);
-					canvas2.a(i < entries.Count);
-					if (canvas2.d())
+					canvas2.SetOffsetY(num2);
+					canvas2.SetEnabled(i < entries.Count);
+					if (canvas2.isEnabled())
 					{
 						this.FillRankRow(canvas2, entries[i], i);
 					}
-					this.CanvasRank.g().A(canvas2);
+					this.CanvasRank.GetParent().AddChild(canvas2);
 					this.rankRows.Add(canvas2);
 				}
 			}
@@ -233,18 +233,18 @@ namespace SkiRacing
 		private void FillRankRow(Magic.Gui.Unity.Controls.Control row, global::GameServer.GetRankingCommand.RankingEntry entry, System.Int32 index)
 		{
 			RaceGameState race = State.GetState<RaceGameState>();
-			System.String ro = race.B().A().BF.Track.ro;
+			System.String ro = race.B().A().BF.Track.Label;
 			Magic.Gui.Unity.Controls.Image image = row.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBg");
 			Magic.Gui.Unity.Controls.Image image2 = row.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBgHl");
 			if (image != null && image2 != null)
 			{
 				System.Boolean flag = ro == entry.Name;
-				if (((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.TRAINING)
+				if (((global::Client.Screens.IRaceContext)race).GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING)
 				{
 					flag &= ((!this.isNewBest) ? (index == 1) : (index == 0));
 				}
-				image.st = !flag;
-				image2.st = flag;
+				image.IsVisible = !flag;
+				image2.IsVisible = flag;
 			}
 			Magic.Gui.Unity.Controls.Label label = row.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelRank");
 			if (label != null)
@@ -354,7 +354,7 @@ namespace SkiRacing
 			this.ShowRanking((!this.showInternational) ? this.NationalRankings : this.InternationalRankings);
 			if (!this.GetGui().n())
 			{
-				this.CanvasRanking.m();
+				this.CanvasRanking.Relayout();
 			}
 		}
 
@@ -367,7 +367,7 @@ namespace SkiRacing
 
 		private void ShowRankingWhenReady()
 		{
-			if (this.CanvasRankingRoot.st)
+			if (this.CanvasRankingRoot.IsVisible)
 			{
 				return;
 			}
@@ -377,13 +377,13 @@ namespace SkiRacing
 			}
 			if (State.GetState<RaceGameState>().i())
 			{
-				this.CanvasMenu.st = true;
+				this.CanvasMenu.IsVisible = true;
 			}
 			else if (this.isTraining || !this.ShowNextMessage())
 			{
 				State.GetState<RaceGameState>().Ds.a();
-				this.CanvasRankingRoot.st = true;
-				this.CanvasMenu.st = true;
+				this.CanvasRankingRoot.IsVisible = true;
+				this.CanvasMenu.IsVisible = true;
 			}
 		}
 
@@ -394,7 +394,7 @@ namespace SkiRacing
 				State.GetState<ModeGameMenu>().CompetitionRanks = new System.Collections.Generic.Dictionary<System.Int32, C.RankInfo>();
 			}
 			global::SkiRacing.IRaceResult bF = State.GetState<RaceGameState>().B().A().BF;
-			System.String ro = bF.rT.ro;
+			System.String ro = bF.rT.Label;
 			if (this.NationalRankings == null)
 			{
 				return;
@@ -403,9 +403,9 @@ namespace SkiRacing
 			{
 				if (this.NationalRankings[i].Name.Equals(ro))
 				{
-					if (((global::Client.Screens.IRaceContext)State.GetState<RaceGameState>()).f() == Magic.Game.Common.User.RaceType.TOURNAMENT || ((global::Client.Screens.IRaceContext)State.GetState<RaceGameState>()).f() == Magic.Game.Common.User.RaceType.TOURNAMENT_CLOSED)
+					if (((global::Client.Screens.IRaceContext)State.GetState<RaceGameState>()).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT || ((global::Client.Screens.IRaceContext)State.GetState<RaceGameState>()).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT_CLOSED)
 					{
-						System.Int32 key = ((global::Client.Screens.IRaceContext)State.GetState<RaceGameState>()).G();
+						System.Int32 key = ((global::Client.Screens.IRaceContext)State.GetState<RaceGameState>()).GetTournamentId();
 						C.RankInfo rankInfo;
 						if (State.GetState<ModeGameMenu>().CompetitionRanks.TryGetValue(key, out rankInfo))
 						{

@@ -31,11 +31,11 @@ namespace SkiRacing
 			base.OnEnable2();
 			this.ControlsChanged = (this.GhostChanged = false);
 			this.LoadXml((global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptions"));
-			this.ButtonCatControls.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
-			this.ButtonCatGhost.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
-			this.ButtonCatSki.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
+			this.ButtonCatControls.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
+			this.ButtonCatGhost.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
+			this.ButtonCatSki.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
 			this.AddChild<SkiOptions>();
-			this.ImageSkiSelected.st = true;
+			this.ImageSkiSelected.IsVisible = true;
 			this.selectedButton = this.ButtonCatSki;
 		}
 
@@ -46,23 +46,23 @@ namespace SkiRacing
 				return;
 			}
 			this.selectedButton = button;
-			this.ImageSkiSelected.st = (this.ImageControlsSelected.st = (this.ImageGhostSelected.st = false));
+			this.ImageSkiSelected.IsVisible = (this.ImageControlsSelected.IsVisible = (this.ImageGhostSelected.IsVisible = false));
 			if (this.selectedButton == this.ButtonCatControls)
 			{
 				this.ChangeChildState<global::SkiRacing.ControlOptionsState>();
-				this.ImageControlsSelected.st = true;
+				this.ImageControlsSelected.IsVisible = true;
 				return;
 			}
 			if (this.selectedButton == this.ButtonCatGhost)
 			{
 				this.ChangeChildState<RaceGhostOptions>();
-				this.ImageGhostSelected.st = true;
+				this.ImageGhostSelected.IsVisible = true;
 				return;
 			}
 			if (this.selectedButton == this.ButtonCatSki)
 			{
 				this.ChangeChildState<SkiOptions>();
-				this.ImageSkiSelected.st = true;
+				this.ImageSkiSelected.IsVisible = true;
 			}
 		}
 

@@ -30,8 +30,8 @@ namespace Client.Screens
         {
             base.OnEnable2();
             LoadXml((ConsoleState)GuiReader.LoadGui("StateConfirm"));
-            ButtonOk.sh = OnButtonClicked;
-            ButtonCancel.sh = OnButtonClicked;
+            ButtonOk.OnClick = OnButtonClicked;
+            ButtonCancel.OnClick = OnButtonClicked;
             IsModal = true;
         }
 

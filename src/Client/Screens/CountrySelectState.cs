@@ -15,41 +15,41 @@ namespace Client.Screens {
         public override void OnEnable2() {
             this.IsModal = true;
             this.LoadXml(GuiReader.LoadGui("StateMenuSelCountry"));
-            this.ButtonClose.sh = new Action<Button>(this.OnCloseClicked);
+            this.ButtonClose.OnClick = new Action<Button>(this.OnCloseClicked);
             this.BuildCountryButtons();
         }
 
         private void OnCountryClicked(object sender) {
-            State.GetState<Registration>().OnInfoToggledIndex(Convert.ToInt32(((Button)sender).f().Replace("Button", string.Empty)));
+            State.GetState<Registration>().OnInfoToggledIndex(Convert.ToInt32(((Button)sender).GetId().Replace("Button", string.Empty)));
             this.Close();
         }
 
         private void BuildCountryButtons() {
-            this.ButtonCountry.sh = new Action<Button>(this.OnCountryClicked);
+            this.ButtonCountry.OnClick = new Action<Button>(this.OnCountryClicked);
             float offsetX = 0f;
             float offsetY = 0f;
-            float? rowY = this.ButtonCountry.j();
+            float? rowY = this.ButtonCountry.GetOffsetY();
             for (int i = 1; i < this.countries.Count; i++) {
-                Button button = this.ButtonCountry.B(false) as Button;
+                Button button = this.ButtonCountry.Clone(false) as Button;
                 if (button != null) {
-                    ((Control)button).A("Button" + i);
+                    ((Control)button).SetId("Button" + i);
                     ((TextControl)button).SetText(this.countries[i].Value);
                     if ((i % 2) != 0) {
-                        float? left = this.ButtonCountry.G();
-                        float? width = this.ButtonCountry.k();
+                        float? left = this.ButtonCountry.GetOffsetX();
+                        float? width = this.ButtonCountry.GetWidth();
                         float? right = (left.HasValue && width.HasValue) ? new float?(left.GetValueOrDefault() + width.GetValueOrDefault()) : null;
                         float? columnX = (right.HasValue) ? new float?(right.GetValueOrDefault() + offsetX) : null;
-                        button.b(columnX);
+                        button.SetOffsetX(columnX);
                     } else {
-                        float? height = this.ButtonCountry.e();
+                        float? height = this.ButtonCountry.GetHeight();
                         float? nextRow = (rowY.HasValue && height.HasValue) ? new float?(rowY.GetValueOrDefault() + height.GetValueOrDefault()) : null;
                         rowY = (nextRow.HasValue) ? new float?(nextRow.GetValueOrDefault() + offsetY) : null;
                     }
-                    button.c(rowY);
-                    this.ButtonCountry.g().A(button);
+                    button.SetOffsetY(rowY);
+                    this.ButtonCountry.GetParent().AddChild(button);
                 }
             }
-            ((Control)this.ButtonCountry).A("Button" + 0);
+            ((Control)this.ButtonCountry).SetId("Button" + 0);
             ((TextControl)this.ButtonCountry).SetText(this.countries[0].Value);
         }
 

@@ -65,7 +65,7 @@ namespace Client.Screens
       
       foreach (Text text in Sections)
       {
-			  text.Y = Screen.height - Top + 0.5f;
+			  text.Top = Screen.height - Top + 0.5f;
 
 			  isUpdating |= text.LayoutRegion.y + text.LayoutRegion.height > 0;
 		  }

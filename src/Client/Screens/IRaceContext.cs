@@ -21,13 +21,5 @@ namespace Client.Screens
         bool HasRetries();
 
         float EndOfLifeTimestamp();
-
-        RaceType f() { return GetRaceType(); }
-
-        Weather H() { return GetWeather(); }
-
-        string g() { return GetTrack(); }
-
-        int G() { return GetTournamentId(); }
     }
 }

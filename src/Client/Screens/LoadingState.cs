@@ -66,7 +66,7 @@ namespace Client.Screens
         public override void OnBackPressed(ref bool k)
         {
             k = true;
-            if (CanvasCancelLoading != null && CanvasCancelLoading.st && ButtonCancelLoading != null && ButtonCancelLoading.st && ButtonCancelLoading.d())
+            if (CanvasCancelLoading != null && CanvasCancelLoading.IsVisible && ButtonCancelLoading != null && ButtonCancelLoading.IsVisible && ButtonCancelLoading.isEnabled())
             {
                 CancelLoading();
             }
@@ -122,7 +122,7 @@ namespace Client.Screens
                 GetGui().ss = UpdateProgress;
                 GetGui().A();
             }
-            ButtonCancelLoading.sh = OnCancelClicked;
+            ButtonCancelLoading.OnClick = OnCancelClicked;
             SetBusy(false);
             IsModal = true;
             UpdateProgress();
@@ -152,11 +152,11 @@ namespace Client.Screens
         {
             if (string.IsNullOrEmpty(loadingTitle))
             {
-                loadingTitle = Localization.a(LabelTitel.E());
+                loadingTitle = Localization.a(LabelTitel.GetI18NId());
             }
             if (string.IsNullOrEmpty(preparingTitle))
             {
-                preparingTitle = Localization.a(LabelTitel.E() + ".Preparing");
+                preparingTitle = Localization.a(LabelTitel.GetI18NId() + ".Preparing");
             }
 			
 			Int32 num, num2, num3, num4;
@@ -165,13 +165,13 @@ namespace Client.Screens
 			
             bool flag = num2 > 0 && num < num2;
             float num5 = flag ? Mathf.Clamp01(num / (float)num2) : ((num4 <= 0) ? 1f : Mathf.Clamp01(num3 / (float)num4));
-            LabelPercentage.st = (CanvasCancelLoading.st = flag);
+            LabelPercentage.IsVisible = (CanvasCancelLoading.IsVisible = flag);
             LabelPercentage.SetText(!flag ? string.Empty : Cp.A(num, num2));
             int num6 = Mathf.FloorToInt(Time.time) % 4;
             string text = (ControlNode.GetRoot().GetLoadingPhase() != LoadingPhase.POSTACTIONS) ? loadingTitle : preparingTitle;
             LabelTitel.SetText(text.PadRight(num6 + text.Length, '.'));
-            ImageLoading.Width = ImageBackground.H().width * num5;
-            ImageLoading.st = ((!flag || AppLog.d() != MagicPlatform.MOBILE) && ImageLoading.H().width > 0f);
+            ImageLoading.Width = ImageBackground.GetRect().width * num5;
+            ImageLoading.IsVisible = ((!flag || AppLog.d() != MagicPlatform.MOBILE) && ImageLoading.GetRect().width > 0f);
         }
 
         private void OnCancelClicked(Button k)

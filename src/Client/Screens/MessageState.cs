@@ -17,7 +17,7 @@ namespace Client.Screens
         {
             IsModal = true;
             LoadXml((ConsoleState)GuiReader.LoadGui("StateMessage"));
-            ButtonOk.sh = OnButtonClicked;
+            ButtonOk.OnClick = OnButtonClicked;
             base.OnEnable2();
         }
 

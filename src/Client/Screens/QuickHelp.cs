@@ -16,8 +16,8 @@ namespace Client.Screens
         {
             this.IsModal = true;
             this.LoadXml(GuiReader.LoadGui("StateMenuQuickHelp"));
-            this.ButtonOk.sh = new System.Action<Button>(this.OnOkClicked);
-            this.Text.SetText(global::b.Localization.a(this.Text.E() + "." + base.GetParent().GetType().Name));
+            this.ButtonOk.OnClick = new System.Action<Button>(this.OnOkClicked);
+            this.Text.SetText(global::b.Localization.a(this.Text.GetI18NId() + "." + base.GetParent().GetType().Name));
         }
 
         private void OnOkClicked(Button button)

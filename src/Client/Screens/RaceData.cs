@@ -28,9 +28,8 @@ namespace Client.Screens {
 
         /// <summary>The player's name, as the HUD labels a time.</summary>
         public string Label { get { return Name; } }
-        public string ro { get { return Name; } }
         /// <summary>The player's edition.</summary>
-        public string rO { get { return Description; } }
+        public string Edition { get { return Description; } }
     }
 
     [ProtoContract]

@@ -83,10 +83,10 @@ namespace Client.Screens
             base.OnEnable2();
             this.IsModal = true;
             this.LoadXml(GuiReader.LoadGui("StateMenuRegister"));
-            this.ButtonBack.sh = new System.Action<Button>(this.OnBackClicked);
-            this.ButtonNext.SetText(global::b.Localization.a(this.ButtonNext.E() + (this.isSaveMode ? ".Register" : ".Save")));
-            this.ButtonNext.sh = new System.Action<Button>(this.OnNextClicked);
-            this.ButtonNext.a(false);
+            this.ButtonBack.OnClick = new System.Action<Button>(this.OnBackClicked);
+            this.ButtonNext.SetText(global::b.Localization.a(this.ButtonNext.GetI18NId() + (this.isSaveMode ? ".Register" : ".Save")));
+            this.ButtonNext.OnClick = new System.Action<Button>(this.OnNextClicked);
+            this.ButtonNext.SetEnabled(false);
             this.acceptedInfos = new List<bool>();
             int num = 1;
             while (true)
@@ -98,7 +98,7 @@ namespace Client.Screens
                 }
                 string infoText = global::b.Localization.a("RegistrationInfoText" + num, string.Empty);
                 bool flag = !string.IsNullOrEmpty(infoText);
-                controlById.st = flag;
+                controlById.IsVisible = flag;
                 if (flag)
                 {
                     bool item = infoText.StartsWith("[+]");
@@ -109,9 +109,9 @@ namespace Client.Screens
                     Button button = controlById.GetControlById<Button>("ButtonInfo");
                     Text text = controlById.GetControlById<Text>("TextInfo");
                     AppLog.A((image != null) && (image2 != null) && (button != null) && (text != null));
-                    image.st = item;
-                    image2.st = !item;
-                    button.sh = new Action<Button>(this.OnInfoClicked);
+                    image.IsVisible = item;
+                    image2.IsVisible = !item;
+                    button.OnClick = new Action<Button>(this.OnInfoClicked);
                     text.SetText(infoText);
                 }
                 num++;
@@ -130,7 +130,7 @@ namespace Client.Screens
             this.LabelConfirmD.SetTextColor(!flag3 ? errorColor : validColor);
             bool flag4 = this.TextInputEmail.IsValid();
             this.LabelEmailD.SetTextColor(!flag4 ? errorColor : validColor);
-            if ((this.CanvasInputVisible != null) && this.CanvasInputVisible.st)
+            if ((this.CanvasInputVisible != null) && this.CanvasInputVisible.IsVisible)
             {
                 passwordValid = flag2;
             }
@@ -139,7 +139,7 @@ namespace Client.Screens
                 passwordValid = true;
             }
             bool flag6 = passwordValid && flag3;
-            this.ButtonNext.a(flag && (flag6 && flag4));
+            this.ButtonNext.SetEnabled(flag && (flag6 && flag4));
         }
 
         protected virtual void OnSubmit()
@@ -165,14 +165,14 @@ namespace Client.Screens
 
         private void OnInfoClicked(Button button)
         {
-            Canvas canvas = button.g() as Canvas;
-            Image image = button.g().GetControlById<Image>("ImageAccepted");
-            Image image2 = button.g().GetControlById<Image>("ImageDeclined");
+            Canvas canvas = button.GetParent() as Canvas;
+            Image image = button.GetParent().GetControlById<Image>("ImageAccepted");
+            Image image2 = button.GetParent().GetControlById<Image>("ImageDeclined");
             AppLog.A((canvas != null) && (image != null) && (image2 != null));
-            image.st = !image.st;
-            image2.st = !image2.st;
-            int num = Convert.ToInt32(canvas.f().Replace("CanvasInfo", string.Empty));
-            this.acceptedInfos[num - 1] = image.st;
+            image.IsVisible = !image.IsVisible;
+            image2.IsVisible = !image2.IsVisible;
+            int num = Convert.ToInt32(canvas.GetId().Replace("CanvasInfo", string.Empty));
+            this.acceptedInfos[num - 1] = image.IsVisible;
         }
 
         private void OnBackClicked(Button button)

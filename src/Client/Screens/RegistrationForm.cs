@@ -126,20 +126,20 @@ namespace Client.Screens {
                     break;
                 }
             }
-            this.ButtonCountryPrev.sh = new Action<Button>(this.OnCountryPrevClicked);
-            this.ButtonCountryNext.sh = new Action<Button>(this.OnCountryNextClicked);
-            this.ButtonChooseCountry.sh = new Action<Button>(this.OnChooseCountryClicked);
-            this.CanvasInputVisible.st = this.isSaveMode;
-            this.CanvasInputInvisible.st = !this.isSaveMode;
-            this.ButtonChangePwd.sh = new Action<Button>(this.OnChangePasswordClicked);
-            this.ButtonDevFill.st = this.TextHint.st = AppLog.kc;
+            this.ButtonCountryPrev.OnClick = new Action<Button>(this.OnCountryPrevClicked);
+            this.ButtonCountryNext.OnClick = new Action<Button>(this.OnCountryNextClicked);
+            this.ButtonChooseCountry.OnClick = new Action<Button>(this.OnChooseCountryClicked);
+            this.CanvasInputVisible.IsVisible = this.isSaveMode;
+            this.CanvasInputInvisible.IsVisible = !this.isSaveMode;
+            this.ButtonChangePwd.OnClick = new Action<Button>(this.OnChangePasswordClicked);
+            this.ButtonDevFill.IsVisible = this.TextHint.IsVisible = AppLog.kc;
             this.TextHint.SetText("Dev-Mode: press '#' or use button below to fill inputs.");
-            this.ButtonDevFill.sh = new Action<Button>(this.OnDevFillClicked);
+            this.ButtonDevFill.OnClick = new Action<Button>(this.OnDevFillClicked);
             if (!this.isSaveMode) {
                 ((TextControl)this.TextInputNickname).SetText(State.GetState<ProfileController>().Config().Player.Nickname);
-                this.TextInputNickname.a(false);
-                this.LabelNicknameD.st = false;
-                ((TextControl)this.LabelTitel).SetText(Localization.a(this.LabelTitel.E() + ".Change"));
+                this.TextInputNickname.SetEnabled(false);
+                this.LabelNicknameD.IsVisible = false;
+                ((TextControl)this.LabelTitel).SetText(Localization.a(this.LabelTitel.GetI18NId() + ".Change"));
                 State.GetState<StateNetworkTransfer>().AddCommand(new GetRegisterDataCommand(null));
                 this.AddChild<StateNetworkTransfer>();
             }
@@ -176,7 +176,7 @@ namespace Client.Screens {
             ((TextControl)this.LabelPlaceD).SetTextColor(!placeValid ? Registration.errorColor : Registration.validColor);
             bool postcodeValid = this.TextInputPostcode.IsValid();
             ((TextControl)this.LabelPostcodeD).SetTextColor(!postcodeValid ? Registration.errorColor : Registration.validColor);
-            this.ButtonNext.a(this.ButtonNext.d() && nameValid && lastNameValid && birthDateValid && genderValid && streetValid && numberValid && placeValid && postcodeValid);
+            this.ButtonNext.SetEnabled(this.ButtonNext.isEnabled() && nameValid && lastNameValid && birthDateValid && genderValid && streetValid && numberValid && placeValid && postcodeValid);
         }
 
         private static int CompareCountries(KeyValuePair<string, string> first, KeyValuePair<string, string> second) {
@@ -224,8 +224,8 @@ namespace Client.Screens {
         }
 
         private void OnChangePasswordClicked(Button button) {
-            this.CanvasInputVisible.st = true;
-            this.CanvasInputInvisible.st = false;
+            this.CanvasInputVisible.IsVisible = true;
+            this.CanvasInputInvisible.IsVisible = false;
             ((TextControl)this.TextInputPassword).SetText(string.Empty);
             ((TextControl)this.TextInputConfirm).SetText(string.Empty);
         }

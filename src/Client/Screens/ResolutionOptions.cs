@@ -26,16 +26,16 @@ namespace Client.Screens
             this.resolutionWidth = Screen.width;
             this.resolutionHeight = Screen.height;
             this.LabelRes.SetText(this.resolutionWidth + "x" + this.resolutionHeight);
-            this.ButtonResApply.sh = new System.Action<Button>(this.OnApplyClicked);
-            this.ButtonResInc.sh = new System.Action<Button>(this.OnIncreaseClicked);
-            this.ButtonResDec.sh = new System.Action<Button>(this.OnDecreaseClicked);
+            this.ButtonResApply.OnClick = new System.Action<Button>(this.OnApplyClicked);
+            this.ButtonResInc.OnClick = new System.Action<Button>(this.OnIncreaseClicked);
+            this.ButtonResDec.OnClick = new System.Action<Button>(this.OnDecreaseClicked);
         }
 
         public override void OnUpdate2()
         {
             if (this.ButtonResApply != null)
             {
-                this.ButtonResApply.a(this.resolutionWidth != Screen.width || this.resolutionHeight != Screen.height || this.RadioButtonFullscreen.Selected != Screen.fullScreen);
+                this.ButtonResApply.SetEnabled(this.resolutionWidth != Screen.width || this.resolutionHeight != Screen.height || this.RadioButtonFullscreen.Selected != Screen.fullScreen);
             }
             base.OnUpdate2();
         }

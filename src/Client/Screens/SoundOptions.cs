@@ -40,7 +40,7 @@ namespace Client.Screens
             this.SliderAmbience.ValueChanged = new Action<Slider>(this.OnSliderChanged);
             this.SliderMusic.ValueChanged = new Action<Slider>(this.OnSliderChanged);
             this.SliderVolume.ValueChanged = new Action<Slider>(this.OnSliderChanged);
-            this.ButtonDefault.sh = new Action<Button>(this.OnDefaultClicked);
+            this.ButtonDefault.OnClick = new Action<Button>(this.OnDefaultClicked);
         }
 
         private void ResetToDefaults()

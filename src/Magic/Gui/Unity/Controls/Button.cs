@@ -17,7 +17,6 @@ namespace Magic.Gui.Unity.Controls
 		{
 		}
 
-		public Action<Button> sh { get { return OnClick; } set { OnClick = value; } }
 		public Action<Button> Clicked { get { return OnClick; } set { OnClick = value; } }
 		public Action<Button> ClickCallback { get { return OnClick; } set { OnClick = value; } }
 		public Action<Button> pressedEvent { get { return OnClick; } set { OnClick = value; } }

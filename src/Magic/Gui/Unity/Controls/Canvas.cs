@@ -506,7 +506,6 @@ namespace Magic.Gui.Unity.Controls
             this.UpdateScrollState(null);
         }
 
-        public void m() { Relayout(); }
 
         /// <summary>
         /// recalculate the display boundaries for the canvas

@@ -69,20 +69,17 @@ namespace Magic.Gui.Unity.Controls
 
 		public string GetId() { return id; }
 		public string getId() { return id; }
-		public string f() { return id; }
-		public void A(string value) { id = value; }
+		public void SetId(string value) { id = value; }
 
 		/// <summary>Localisation key: the layout's key attribute, else the id.</summary>
 		public string GetI18NId() { return i18nId ?? id; }
 		public string GetKey() { return GetI18NId(); }
 		public string GetTextKey() { return GetI18NId(); }
 		public string GetLocalizationKey() { return GetI18NId(); }
-		public string E() { return GetI18NId(); }
 		public string getText() { return GetI18NId(); }
 
 		public Control GetParent() { return parent; }
 		public Control getParent() { return parent; }
-		public Control g() { return parent; }
 		public IEnumerable<Control> getChildren() { return controls; }
 
 		/// <summary>The root of the layout this control belongs to.</summary>
@@ -99,10 +96,8 @@ namespace Magic.Gui.Unity.Controls
 				c.Invalidate();
 		}
 
-		public void A(Control c) { AddChild(c); }
-
 		/// <summary>Takes the control out of its parent.</summary>
-		public void M()
+		public void RemoveFromParent()
 		{
 			if (parent != null)
 				parent.controls.Remove(this);
@@ -110,12 +105,12 @@ namespace Magic.Gui.Unity.Controls
 		}
 
 		/// <summary>Copy of the control, with copies of its children when deep.</summary>
-		public Control B(bool deep)
+		public Control Clone(bool deep)
 		{
 			var copy = (Control)Activator.CreateInstance(GetType(), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { this }, null);
 			if (deep)
 				foreach (var child in controls)
-					copy.AddChild(child.B(true));
+					copy.AddChild(child.Clone(true));
 			return copy;
 		}
 
@@ -146,12 +141,9 @@ namespace Magic.Gui.Unity.Controls
 		// visibility and state
 
 		public bool IsVisible { get { return Visible; } set { Visible = value; } }
-		public bool st { get { return Visible; } set { Visible = value; } }
 		public bool doesDraw { get { return Visible; } }
 		public void setVisible(bool value) { Visible = value; }
 
-		public bool d() { return IsActive; }
-		public void a(bool value) { IsActive = value; }
 		public bool isEnabled() { return IsActive; }
 		public void SetEnabled(bool value) { IsActive = value; }
 
@@ -167,7 +159,6 @@ namespace Magic.Gui.Unity.Controls
 		public Rect getBounds() { return rect; }
 		public Rect GetBounds() { return rect; }
 		public Rect GetRect() { return rect; }
-		public Rect H() { return rect; }
 		public Rect LayoutRegion { get { return rect; } }
 		public Rect GetSize() { return rect; }
 		public Rect GetParentSize() { return parent != null ? parent.rect : new Rect(0f, 0f, UnityEngine.Screen.width, UnityEngine.Screen.height); }
@@ -183,15 +174,13 @@ namespace Magic.Gui.Unity.Controls
 		public float? Bottom { get { return bottom; } set { bottom = value; bottomSetLast = true; Invalidate(); } }
 		public float? Width { get { return widthPercent; } set { setWidth(value); Invalidate(); } }
 		public float? Height { get { return heightPercent; } set { setHeight(value); Invalidate(); } }
-		public float? G() { return left; }
-		public float? j() { return top; }
-		public float? k() { return widthPercent; }
-		public float? e() { return heightPercent; }
-		public void b(float? value) { Left = value; }
-		public void c(float? value) { Top = value; }
+		public float? GetOffsetY() { return top; }
+		public float? GetWidth() { return widthPercent; }
+		public float? GetHeight() { return heightPercent; }
+		public void SetOffsetX(float? value) { Left = value; }
+		public void SetOffsetY(float? value) { Top = value; }
 		public float? GetOffsetX() { return left; }
 		public void SetOffsetX(float value) { Left = value; }
-		public float Y { set { Top = value; } }
 
 		public void setWidth(float? value) { widthPercent = value; }
 		public void setHeight(float? value) { heightPercent = value; }

@@ -13,7 +13,7 @@ namespace Magic.Gui.Unity.Controls
         public float Maximum;
         public float Minimum;
         public float Value;
-        private GUIStyle st;
+        private GUIStyle styleTrack;
         private GUIStyle styleThumb;
         private Vector2 thumbSize;
         private Vector2 sliderSize = new Vector2(-1, -1);
@@ -35,9 +35,9 @@ namespace Magic.Gui.Unity.Controls
             GuiReader.TryGetString(node, "thumbDownSkin", out string thumbDown, string.Empty);
             GuiReader.TryGetString(node, "trackSkin", out string track, string.Empty);
             
-            st = GuiHelper.GetStyle(!IsHorizontal ? "verticalslider" : "horizontalslider");
+            styleTrack = GuiHelper.GetStyle(!IsHorizontal ? "verticalslider" : "horizontalslider");
             styleThumb = GuiHelper.GetStyle(!IsHorizontal ? "verticalsliderthumb" : "horizontalsliderthumb");
-            if (st == null || styleThumb == null)
+            if (styleTrack == null || styleThumb == null)
             {
                 AppLog.warning(LogCat.GUI, "Slider: failed to get styles");
                 return;
@@ -51,10 +51,10 @@ namespace Magic.Gui.Unity.Controls
             if (texThumb != null)
                 this.thumbSize = new Vector2(texThumb.width, texThumb.height);
             var texSlider = GuiHelper.LoadTextureFromSource(track, parameters);
-            st.normal.background = texSlider ?? st.normal.background;
+            styleTrack.normal.background = texSlider ?? styleTrack.normal.background;
             if (texSlider != null)
             {
-                GuiHelper.ApplyScaleGrid(parameters, texSlider, st.border);
+                GuiHelper.ApplyScaleGrid(parameters, texSlider, styleTrack.border);
                 this.sliderSize.x = Math.Max(texSlider.width, styleThumb.normal.background.width);
                 this.sliderSize.y = Math.Max(texSlider.height, styleThumb.normal.background.height);
             }
@@ -87,18 +87,18 @@ namespace Magic.Gui.Unity.Controls
                 }
                 
                 if (IsHorizontal && this.sliderSize.y != -1)
-                    st.fixedHeight = this.sliderSize.y*this.rect.height/parent.rect.height;
+                    styleTrack.fixedHeight = this.sliderSize.y*this.rect.height/parent.rect.height;
                 else if (this.sliderSize.x != -1)
-                    st.fixedWidth = this.sliderSize.x*this.rect.width/parent.rect.width;
+                    styleTrack.fixedWidth = this.sliderSize.x*this.rect.width/parent.rect.width;
             }
         }
 
         public override void Draw()
         {
             base.Draw();
-            if (st != null && styleThumb != null)
+            if (styleTrack != null && styleThumb != null)
             {
-                float value = !IsHorizontal ? GUI.VerticalSlider(rect, Value, Minimum, Maximum, st, styleThumb) : GUI.HorizontalSlider(rect, Value, Minimum, Maximum, st, styleThumb);
+                float value = !IsHorizontal ? GUI.VerticalSlider(rect, Value, Minimum, Maximum, styleTrack, styleThumb) : GUI.HorizontalSlider(rect, Value, Minimum, Maximum, styleTrack, styleThumb);
                 if (Value != value)
                 {
                     Value = value;
