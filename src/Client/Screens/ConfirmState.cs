@@ -21,9 +21,9 @@ namespace Client.Screens
             return confirmed;
         }
 
-        private void SetConfirmed(bool k)
+        private void SetConfirmed(bool value)
         {
-            confirmed = k;
+            confirmed = value;
         }
 
         public override void OnEnable2()
@@ -35,9 +35,9 @@ namespace Client.Screens
             IsModal = true;
         }
 
-        private void OnButtonClicked(Button k)
+        private void OnButtonClicked(Button button)
         {
-            SetConfirmed(k == ButtonOk);
+            SetConfirmed(button == ButtonOk);
             Close();
         }
     }

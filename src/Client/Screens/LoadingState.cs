@@ -53,19 +53,19 @@ namespace Client.Screens
             }
         }
 
-        public override void OnEvent(object k, ref bool l)
+        public override void OnEvent(object evt, ref bool consumed)
         {
-            base.OnEvent(k, ref l);
-            if (k is bS)
+            base.OnEvent(evt, ref consumed);
+            if (evt is bS)
             {
                 ControlNode.GetRoot().ForEachChild(CloseStates);
                 stopped = true;
             }
         }
 
-        public override void OnBackPressed(ref bool k)
+        public override void OnBackPressed(ref bool consumed)
         {
-            k = true;
+            consumed = true;
             if (CanvasCancelLoading != null && CanvasCancelLoading.IsVisible && ButtonCancelLoading != null && ButtonCancelLoading.IsVisible && ButtonCancelLoading.isEnabled())
             {
                 CancelLoading();
@@ -133,19 +133,19 @@ namespace Client.Screens
             ControlNode.root.BroadcastCancel();
         }
 
-        private void CloseStates(ControlNode k)
+        private void CloseStates(ControlNode node)
         {
-            var l = k as State;
-            if (l == null)
+            var state = node as State;
+            if (state == null)
             {
-                k.ForEachChild(CloseStates);
+                node.ForEachChild(CloseStates);
                 return;
             }
-            if (!l.IsPersistent())
+            if (!state.IsPersistent())
             {
-                l.Close();
+                state.Close();
             }
-            k.ForEachChild(CloseStates);
+            node.ForEachChild(CloseStates);
         }
 
         private void UpdateProgress()
@@ -159,22 +159,22 @@ namespace Client.Screens
                 preparingTitle = Localization.a(LabelTitel.GetI18NId() + ".Preparing");
             }
 			
-			Int32 num, num2, num3, num4;
+			Int32 totalDownloaded, totalToBeDownloaded, downloaded, downloading;
 
-            State.GetState<AssetBundleManager>().GetLoadingStatistics(out num, out num2, out num3, out num4);
+            State.GetState<AssetBundleManager>().GetLoadingStatistics(out totalDownloaded, out totalToBeDownloaded, out downloaded, out downloading);
 			
-            bool flag = num2 > 0 && num < num2;
-            float num5 = flag ? Mathf.Clamp01(num / (float)num2) : ((num4 <= 0) ? 1f : Mathf.Clamp01(num3 / (float)num4));
-            LabelPercentage.IsVisible = (CanvasCancelLoading.IsVisible = flag);
-            LabelPercentage.SetText(!flag ? string.Empty : Cp.A(num, num2));
-            int num6 = Mathf.FloorToInt(Time.time) % 4;
-            string text = (ControlNode.GetRoot().GetLoadingPhase() != LoadingPhase.POSTACTIONS) ? loadingTitle : preparingTitle;
-            LabelTitel.SetText(text.PadRight(num6 + text.Length, '.'));
-            ImageLoading.Width = ImageBackground.GetRect().width * num5;
-            ImageLoading.IsVisible = ((!flag || AppLog.d() != MagicPlatform.MOBILE) && ImageLoading.GetRect().width > 0f);
+            bool loadingBundles = totalToBeDownloaded > 0 && totalDownloaded < totalToBeDownloaded;
+            float progress = loadingBundles ? Mathf.Clamp01(totalDownloaded / (float)totalToBeDownloaded) : ((downloading <= 0) ? 1f : Mathf.Clamp01(downloaded / (float)downloading));
+            LabelPercentage.IsVisible = (CanvasCancelLoading.IsVisible = loadingBundles);
+            LabelPercentage.SetText(!loadingBundles ? string.Empty : Cp.A(totalDownloaded, totalToBeDownloaded));
+            int dots = Mathf.FloorToInt(Time.time) % 4;
+            string title = (ControlNode.GetRoot().GetLoadingPhase() != LoadingPhase.POSTACTIONS) ? loadingTitle : preparingTitle;
+            LabelTitel.SetText(title.PadRight(dots + title.Length, '.'));
+            ImageLoading.Width = ImageBackground.GetRect().width * progress;
+            ImageLoading.IsVisible = ((!loadingBundles || AppLog.d() != MagicPlatform.MOBILE) && ImageLoading.GetRect().width > 0f);
         }
 
-        private void OnCancelClicked(Button k)
+        private void OnCancelClicked(Button button)
         {
             CancelLoading();
         }

@@ -21,12 +21,12 @@ namespace Client.Screens
             base.OnEnable2();
         }
 
-        public override void OnBackPressed(ref bool k)
+        public override void OnBackPressed(ref bool consumed)
         {
-            k = true;
+            consumed = true;
         }
 
-        private void OnButtonClicked(Button k)
+        private void OnButtonClicked(Button button)
         {
             Close();
         }

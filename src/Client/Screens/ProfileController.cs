@@ -23,36 +23,36 @@ namespace Client.Screens
             return null;
         }
 
-        public XmlProfile SelectOrAddProfile(string k, string l)
+        public XmlProfile SelectOrAddProfile(string nickname, string password)
         {
             for (int i = 0; i < base.Config().ProfilList.Count; i++)
             {
-                if (base.Config().ProfilList[i].Player.Nickname == k)
+                if (base.Config().ProfilList[i].Player.Nickname == nickname)
                 {
                     XmlProfile xmlProfile = base.Config().ProfilList[base.Config().CurrentProfile = i];
-                    xmlProfile.Player.Password = l;
+                    xmlProfile.Player.Password = password;
                     return xmlProfile;
                 }
             }
-            base.Config().ProfilList.Add(new XmlProfile(k, l));
+            base.Config().ProfilList.Add(new XmlProfile(nickname, password));
             base.Config().CurrentProfile = base.Config().ProfilList.Count - 1;
             RemoveDefaultProfiles();
             return base.Config().ProfilList[base.Config().CurrentProfile];
         }
 
-        public XmlProfile SelectOrAddSocialProfile(string k, string l, SocialNetworkType m)
+        public XmlProfile SelectOrAddSocialProfile(string nickname, string socialId, SocialNetworkType socialNetworkType)
         {
             for (int i = 0; i < base.Config().ProfilList.Count; i++)
             {
-                if (base.Config().ProfilList[i].Player.Nickname == k)
+                if (base.Config().ProfilList[i].Player.Nickname == nickname)
                 {
                     XmlProfile xmlProfile = base.Config().ProfilList[base.Config().CurrentProfile = i];
-                    xmlProfile.Player.SocialId = l;
-                    xmlProfile.Player.SocialNetworkType = (int)m;
+                    xmlProfile.Player.SocialId = socialId;
+                    xmlProfile.Player.SocialNetworkType = (int)socialNetworkType;
                     return xmlProfile;
                 }
             }
-            base.Config().ProfilList.Add(new XmlProfile(k, l, m));
+            base.Config().ProfilList.Add(new XmlProfile(nickname, socialId, socialNetworkType));
             base.Config().CurrentProfile = base.Config().ProfilList.Count - 1;
             RemoveDefaultProfiles();
             return base.Config().ProfilList[base.Config().CurrentProfile];
@@ -91,20 +91,20 @@ namespace Client.Screens
             ControlNode.BroadcastEvent(new ProfileChangedSignal(), true);
         }
 
-        public XmlProfile UpdateCurrentProfile(string k, string l)
+        public XmlProfile UpdateCurrentProfile(string nickname, string password)
         {
             XmlProfile xmlProfile = base.Config().ProfilList[base.Config().CurrentProfile];
-            xmlProfile.Player.Nickname = k;
-            xmlProfile.Player.Password = l; 
+            xmlProfile.Player.Nickname = nickname;
+            xmlProfile.Player.Password = password; 
             return xmlProfile;
         }
 
-        public XmlProfile UpdateCurrentSocialProfile(string k, string l, SocialNetworkType m)
+        public XmlProfile UpdateCurrentSocialProfile(string nickname, string socialId, SocialNetworkType socialNetworkType)
         {
             XmlProfile xmlProfile = base.Config().ProfilList[base.Config().CurrentProfile];
-            xmlProfile.Player.Nickname = k;
-            xmlProfile.Player.SocialId = l;
-            xmlProfile.Player.SocialNetworkType = (int)m;
+            xmlProfile.Player.Nickname = nickname;
+            xmlProfile.Player.SocialId = socialId;
+            xmlProfile.Player.SocialNetworkType = (int)socialNetworkType;
             return xmlProfile;
         }
 

@@ -101,8 +101,8 @@ namespace Client.Screens {
 
         public override string ToString() {
             string result = "RaceData:";
-            int num = (this.KeyEvents != null) ? this.KeyEvents.GetStates().Count : 0;
-            result = result + " KeyEventsCount=" + num;
+            int keyEventsCount = (this.KeyEvents != null) ? this.KeyEvents.GetStates().Count : 0;
+            result = result + " KeyEventsCount=" + keyEventsCount;
             result = result + " OperatingSystem=" + this.OperatingSystem;
             result = result + " Credit=" + this.Credit;
             result = result + " PhysicsVersion=" + this.PhysicsVersion;

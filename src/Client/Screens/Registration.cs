@@ -88,33 +88,33 @@ namespace Client.Screens
             this.ButtonNext.OnClick = new System.Action<Button>(this.OnNextClicked);
             this.ButtonNext.SetEnabled(false);
             this.acceptedInfos = new List<bool>();
-            int num = 1;
+            int infoNumber = 1;
             while (true)
             {
-                Canvas controlById = this.GetGui().GetControlById<Canvas>("CanvasInfo" + num);
-                if (controlById == null)
+                Canvas canvasInfo = this.GetGui().GetControlById<Canvas>("CanvasInfo" + infoNumber);
+                if (canvasInfo == null)
                 {
                     break;
                 }
-                string infoText = global::b.Localization.a("RegistrationInfoText" + num, string.Empty);
-                bool flag = !string.IsNullOrEmpty(infoText);
-                controlById.IsVisible = flag;
-                if (flag)
+                string infoText = global::b.Localization.a("RegistrationInfoText" + infoNumber, string.Empty);
+                bool hasInfo = !string.IsNullOrEmpty(infoText);
+                canvasInfo.IsVisible = hasInfo;
+                if (hasInfo)
                 {
-                    bool item = infoText.StartsWith("[+]");
-                    this.acceptedInfos.Add(item);
+                    bool accepted = infoText.StartsWith("[+]");
+                    this.acceptedInfos.Add(accepted);
                     infoText = infoText.Replace("[+]", string.Empty).Replace("[-]", string.Empty).Trim();
-                    Image image = controlById.GetControlById<Image>("ImageAccepted");
-                    Image image2 = controlById.GetControlById<Image>("ImageDeclined");
-                    Button button = controlById.GetControlById<Button>("ButtonInfo");
-                    Text text = controlById.GetControlById<Text>("TextInfo");
-                    AppLog.A((image != null) && (image2 != null) && (button != null) && (text != null));
-                    image.IsVisible = item;
-                    image2.IsVisible = !item;
+                    Image imageAccepted = canvasInfo.GetControlById<Image>("ImageAccepted");
+                    Image imageDeclined = canvasInfo.GetControlById<Image>("ImageDeclined");
+                    Button button = canvasInfo.GetControlById<Button>("ButtonInfo");
+                    Text text = canvasInfo.GetControlById<Text>("TextInfo");
+                    AppLog.A((imageAccepted != null) && (imageDeclined != null) && (button != null) && (text != null));
+                    imageAccepted.IsVisible = accepted;
+                    imageDeclined.IsVisible = !accepted;
                     button.OnClick = new Action<Button>(this.OnInfoClicked);
                     text.SetText(infoText);
                 }
-                num++;
+                infoNumber++;
             }
         }
 
@@ -122,24 +122,24 @@ namespace Client.Screens
         {
             bool passwordValid;
             base.ValidateInputs();
-            bool flag = this.TextInputNickname.IsValid();
-            this.LabelNicknameD.SetTextColor(!flag ? errorColor : validColor);
-            bool flag2 = this.TextInputPassword.IsValid();
-            this.LabelPasswordD.SetTextColor(!flag2 ? errorColor : validColor);
-            bool flag3 = this.TextInputConfirm.IsValid() && (((TextControl)this.TextInputPassword).Caption == ((TextControl)this.TextInputConfirm).Caption);
-            this.LabelConfirmD.SetTextColor(!flag3 ? errorColor : validColor);
-            bool flag4 = this.TextInputEmail.IsValid();
-            this.LabelEmailD.SetTextColor(!flag4 ? errorColor : validColor);
+            bool nicknameValid = this.TextInputNickname.IsValid();
+            this.LabelNicknameD.SetTextColor(!nicknameValid ? errorColor : validColor);
+            bool passwordInputValid = this.TextInputPassword.IsValid();
+            this.LabelPasswordD.SetTextColor(!passwordInputValid ? errorColor : validColor);
+            bool confirmValid = this.TextInputConfirm.IsValid() && (((TextControl)this.TextInputPassword).Caption == ((TextControl)this.TextInputConfirm).Caption);
+            this.LabelConfirmD.SetTextColor(!confirmValid ? errorColor : validColor);
+            bool emailValid = this.TextInputEmail.IsValid();
+            this.LabelEmailD.SetTextColor(!emailValid ? errorColor : validColor);
             if ((this.CanvasInputVisible != null) && this.CanvasInputVisible.IsVisible)
             {
-                passwordValid = flag2;
+                passwordValid = passwordInputValid;
             }
             else
             {
                 passwordValid = true;
             }
-            bool flag6 = passwordValid && flag3;
-            this.ButtonNext.SetEnabled(flag && (flag6 && flag4));
+            bool passwordsValid = passwordValid && confirmValid;
+            this.ButtonNext.SetEnabled(nicknameValid && (passwordsValid && emailValid));
         }
 
         protected virtual void OnSubmit()
@@ -148,15 +148,15 @@ namespace Client.Screens
 
         protected string GetAcceptedIndices()
         {
-            string str = string.Empty;
+            string indices = string.Empty;
             for (int i = 0; i < this.acceptedInfos.Count; i++)
             {
                 if (this.acceptedInfos[i])
                 {
-                    str = str + ((str.Length > 0) ? "," : string.Empty) + i;
+                    indices = indices + ((indices.Length > 0) ? "," : string.Empty) + i;
                 }
             }
-            return str;
+            return indices;
         }
 
         public virtual void OnInfoToggledIndex(int index)
@@ -166,13 +166,13 @@ namespace Client.Screens
         private void OnInfoClicked(Button button)
         {
             Canvas canvas = button.GetParent() as Canvas;
-            Image image = button.GetParent().GetControlById<Image>("ImageAccepted");
-            Image image2 = button.GetParent().GetControlById<Image>("ImageDeclined");
-            AppLog.A((canvas != null) && (image != null) && (image2 != null));
-            image.IsVisible = !image.IsVisible;
-            image2.IsVisible = !image2.IsVisible;
-            int num = Convert.ToInt32(canvas.GetId().Replace("CanvasInfo", string.Empty));
-            this.acceptedInfos[num - 1] = image.IsVisible;
+            Image imageAccepted = button.GetParent().GetControlById<Image>("ImageAccepted");
+            Image imageDeclined = button.GetParent().GetControlById<Image>("ImageDeclined");
+            AppLog.A((canvas != null) && (imageAccepted != null) && (imageDeclined != null));
+            imageAccepted.IsVisible = !imageAccepted.IsVisible;
+            imageDeclined.IsVisible = !imageDeclined.IsVisible;
+            int infoNumber = Convert.ToInt32(canvas.GetId().Replace("CanvasInfo", string.Empty));
+            this.acceptedInfos[infoNumber - 1] = imageAccepted.IsVisible;
         }
 
         private void OnBackClicked(Button button)

@@ -16,7 +16,7 @@ namespace Client.Screens
         {
             if (!HasError())
             {
-                int num;
+                int tournamentState;
                 var tournamentsStartTime = "";
                 var tournamentsEndTime = "";
                 var info = new TournamentInfo();
@@ -24,7 +24,7 @@ namespace Client.Screens
                 TryGetField("0", out info.Title);
                 TryGetField("1", out info.Track);
                 TryGetField("2", out info.Host);
-                TryGetField("3", out num);
+                TryGetField("3", out tournamentState);
                 TryGetField("4", out info.Rank);
                 TryGetField("5", out info.Name);
                 TryGetField("6", out info.Players);
@@ -33,7 +33,7 @@ namespace Client.Screens
                 TryGetField("9", out tournamentsStartTime);
                 TryGetField("10", out tournamentsEndTime);
 
-                info.IsNotStarted = num == 1;
+                info.IsNotStarted = tournamentState == 1;
                 DateTime.TryParseExact(tournamentsStartTime, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out info.StartDate);
                 DateTime.TryParseExact(tournamentsEndTime, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out info.EndDate);
                 Result = info;

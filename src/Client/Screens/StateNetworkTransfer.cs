@@ -75,18 +75,18 @@ namespace Client.Screens
       CleanupIfActivated();
     }
 
-    public override void OnEvent(object inMessage, ref bool outBroadcastToAllGameStates)
+    public override void OnEvent(object evt, ref bool consumed)
     {
-      base.OnEvent(inMessage, ref outBroadcastToAllGameStates);
+      base.OnEvent(evt, ref consumed);
 
       if (IsWaitingForReconnect)
       {
-        if (inMessage is ConnectionFailedEvent ||
-           inMessage is DisconnectedEvent ||
-           inMessage is ResetEvent ||
-           inMessage is ErrorEvent)
+        if (evt is ConnectionFailedEvent ||
+           evt is DisconnectedEvent ||
+           evt is ResetEvent ||
+           evt is ErrorEvent)
         {
-          if (!(inMessage is ErrorEvent))
+          if (!(evt is ErrorEvent))
           {
             GetTransfer().Destroy();
             SetTransfer(null);
@@ -99,7 +99,7 @@ namespace Client.Screens
         }
       }
 
-      if (GetCommands().CountCommands() == 0 && inMessage is ConnectionOpenedEvent)
+      if (GetCommands().CountCommands() == 0 && evt is ConnectionOpenedEvent)
       {
         if (mOldParallelCommands != null && mOldParallelCommands.CountCommands() > 0)
         {
@@ -116,7 +116,7 @@ namespace Client.Screens
           Cleanup();
         }
       }
-      else if (inMessage is ConnectionFailedEvent)
+      else if (evt is ConnectionFailedEvent)
       {
         State.GetState<ProfileController>().Config().IsOnline = false;
         SetIsDone(true);
@@ -125,7 +125,7 @@ namespace Client.Screens
         Text.SetText(Localization.Get(Text.GetKey() + ".ConnectFailed"));
         ((TextControl)ButtonCancelM).SetText(Localization.Get("ButtonOk"));
       }
-      else if (inMessage is DisconnectedEvent)
+      else if (evt is DisconnectedEvent)
       {
         State.GetState<ProfileController>().Config().IsOnline = false;
         SetIsDone(true);
@@ -134,7 +134,7 @@ namespace Client.Screens
         Text.SetText(Localization.Get(Text.GetKey() + ".ConnectionClosed"));
         ((TextControl)ButtonCancelM).SetText(Localization.Get("ButtonOk"));
       }
-      else if (inMessage is ResetEvent)
+      else if (evt is ResetEvent)
       {
         State.GetState<ProfileController>().Config().IsOnline = false;
         SetIsDone(true);
@@ -147,12 +147,12 @@ namespace Client.Screens
           ButtonCancel.Visible = ButtonRetry.Visible = true;
         }
       }
-      else if (inMessage is ErrorEvent)
+      else if (evt is ErrorEvent)
       {
         SetIsDone(true);
 
         ShowDialog();
-        Text.SetText(((ErrorEvent)inMessage).message);
+        Text.SetText(((ErrorEvent)evt).message);
         ((TextControl)ButtonCancelM).SetText(Localization.Get("ButtonOk"));
       }
     }

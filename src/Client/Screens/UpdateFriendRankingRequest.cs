@@ -32,18 +32,18 @@ namespace Client.Screens
             GetPositional(0, out playersStr);
             var groupsStr = "";
             GetPositional(1, out groupsStr);
-            var p = new b.bL(ref playersStr);
-            while (p.A())
+            var parser = new b.bL(ref playersStr);
+            while (parser.A())
             {
                 var item = default(GetRankingCommand.RankingEntry);
-                if (!item.Parse(p.a())) return false;
+                if (!item.Parse(parser.a())) return false;
                 Friends.Add(item);
             }
-            p = new b.bL(ref groupsStr);
-            while (p.A())
+            parser = new b.bL(ref groupsStr);
+            while (parser.A())
             {
                 var item = default(GetRankingCommand.RankingEntry);
-                if (!item.Parse(p.a())) return false;
+                if (!item.Parse(parser.a())) return false;
                 FriendRankings.Add(item);
             }
             return true;

@@ -558,13 +558,13 @@ namespace Magic.Gui.Unity.Controls
         /// <summary>
         /// gets skins
         /// </summary>
-        private Texture2D getTexture(XmlNode node, string node1, string node2, Dictionary<string, string> dict)
+        private Texture2D getTexture(XmlNode node, string styleAttribute, string property, Dictionary<string, string> dict)
         {
-            string str;
-            if (GuiReader.TryGetString(node, node1, out node1, String.Empty))
+            string source;
+            if (GuiReader.TryGetString(node, styleAttribute, out styleAttribute, String.Empty))
             {
-                GuiReader.TryGetStyleValue(node1, node2, out str);
-                return GuiHelper.LoadTextureFromSource(str, dict);
+                GuiReader.TryGetStyleValue(styleAttribute, property, out source);
+                return GuiHelper.LoadTextureFromSource(source, dict);
             }
             return null;
         }

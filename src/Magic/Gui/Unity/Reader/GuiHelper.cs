@@ -67,10 +67,10 @@ namespace Magic.Gui.Unity.Reader
 					: (style != "normal" ? FontStyle.Italic : FontStyle.Normal);
 		}
 
-		public static void FontStyleToNames(FontStyle fontStyle, out string fontWeight, out string fontStyle_)
+		public static void FontStyleToNames(FontStyle fontStyle, out string fontWeight, out string fontStyleName)
 		{
 			fontWeight = fontStyle != FontStyle.Normal && fontStyle != FontStyle.Italic ? "bold" : "normal";
-			fontStyle_ = fontStyle != FontStyle.Normal && fontStyle != FontStyle.Bold ? "italic" : "normal";
+			fontStyleName = fontStyle != FontStyle.Normal && fontStyle != FontStyle.Bold ? "italic" : "normal";
 		}
 
 		public static Font LoadFontFile(string fontName)
@@ -98,19 +98,19 @@ namespace Magic.Gui.Unity.Reader
 				else
 				{
 					// extract available font names using regular expression
-					var m1 = from nm in names
+					var fontMatches = from nm in names
 						let m = Regex.Match(nm, @"/([a-zA-Z]+)([\d]+)([\D]+).ttf$")
 						where m.Success
 						select m;
 
 					// store (cache) available fonts
-					foreach (var m2 in m1)
+					foreach (var fontMatch in fontMatches)
 					{
 						_fonts.Add(new FontAsset()
 						{
-							Family = m2.Groups[1].Value,
-							Size = Convert.ToInt32(m2.Groups[2].Value),
-							Style = m2.Groups[3].Value
+							Family = fontMatch.Groups[1].Value,
+							Size = Convert.ToInt32(fontMatch.Groups[2].Value),
+							Style = fontMatch.Groups[3].Value
 						});
 					}
 				}
@@ -121,11 +121,11 @@ namespace Magic.Gui.Unity.Reader
 
 			// search for exact match
 			var availSize = -1;
-			foreach (var f in _fonts)
+			foreach (var font in _fonts)
 			{
-				if (f.Family == fontFamily && f.Style == styleString && f.Size <= fontSize && f.Size > availSize)
+				if (font.Family == fontFamily && font.Style == styleString && font.Size <= fontSize && font.Size > availSize)
 				{
-					availSize = f.Size;
+					availSize = font.Size;
 				}
 			}
 			availableFontSize = availSize;
@@ -163,15 +163,15 @@ namespace Magic.Gui.Unity.Reader
 		public static void ApplyScaleGrid(
 			Dictionary<string, string> parameters,
 			Texture2D tex,
-			RectOffset br)
+			RectOffset border)
 		{
-			if (parameters != null && tex != null && br != null)
+			if (parameters != null && tex != null && border != null)
 			{
 				string s;
-				br.top = !parameters.TryGetValue("scaleGridTop", out s) ? 0 : Convert.ToInt32(s);
-				br.left = !parameters.TryGetValue("scaleGridLeft", out s) ? 0 : Convert.ToInt32(s);
-				br.bottom = !parameters.TryGetValue("scaleGridBottom", out s) ? 0 : tex.height - Convert.ToInt32(s);
-				br.right = !parameters.TryGetValue("scaleGridRight", out s) ? 0 : tex.width - Convert.ToInt32(s);
+				border.top = !parameters.TryGetValue("scaleGridTop", out s) ? 0 : Convert.ToInt32(s);
+				border.left = !parameters.TryGetValue("scaleGridLeft", out s) ? 0 : Convert.ToInt32(s);
+				border.bottom = !parameters.TryGetValue("scaleGridBottom", out s) ? 0 : tex.height - Convert.ToInt32(s);
+				border.right = !parameters.TryGetValue("scaleGridRight", out s) ? 0 : tex.width - Convert.ToInt32(s);
 			}
 		}
 
@@ -201,13 +201,13 @@ namespace Magic.Gui.Unity.Reader
 				else // complicated case, extract everything available
 				{
 					// extract parameters
-					var m1 = from nm in Regex.Matches(sourceString, @"(\w+)='([^']+)'").Cast<Match>()
+					var pairs = from nm in Regex.Matches(sourceString, @"(\w+)='([^']+)'").Cast<Match>()
 						select nm.Groups;
 
 					// store parameters
-					foreach (var m2 in m1)
+					foreach (var pair in pairs)
 					{
-						parameters[m2[1].Value] = m2[2].Value;
+						parameters[pair[1].Value] = pair[2].Value;
 					}
 
 					// now load source (should always be there!)

@@ -95,12 +95,12 @@ namespace Magic.Gui.Unity.Reader
 
 		public static bool TryGetFloat(XmlNode xml, string name, out float result, float defaultValue)
 		{
-			string _result;
-			if (TryGetString(xml, name, out _result, string.Empty))
+			string text;
+			if (TryGetString(xml, name, out text, string.Empty))
 			{
 				try
 				{
-					result = Convert.ToSingle(_result);
+					result = Convert.ToSingle(text);
 					return true;
 				}
 				catch (FormatException)
@@ -116,12 +116,12 @@ namespace Magic.Gui.Unity.Reader
 
 		public static bool TryGetInt(XmlNode xml, string name, out int result, int defaultValue)
 		{
-			string _result;
-			if (TryGetString(xml, name, out _result, string.Empty))
+			string text;
+			if (TryGetString(xml, name, out text, string.Empty))
 			{
 				try
 				{
-					result = Convert.ToInt32(_result);
+					result = Convert.ToInt32(text);
 					return true;
 				}
 				catch (FormatException)
@@ -137,12 +137,12 @@ namespace Magic.Gui.Unity.Reader
 
 		public static bool TryGetNullableFloat(XmlNode xml, string name, out float? result, float? defaultValue)
 		{
-			string _result;
-			if (TryGetString(xml, name, out _result, string.Empty))
+			string text;
+			if (TryGetString(xml, name, out text, string.Empty))
 			{
 				try
 				{
-					result = Convert.ToSingle(_result);
+					result = Convert.ToSingle(text);
 					return true;
 				}
 				catch (FormatException)
@@ -158,13 +158,13 @@ namespace Magic.Gui.Unity.Reader
 
 		public static bool TryGetPercentFloat(XmlNode xml, string name, out float? result, out bool isPercentage, float? defaultValue)
 		{
-			string _result;
-			if (TryGetString(xml, name, out _result, string.Empty))
+			string text;
+			if (TryGetString(xml, name, out text, string.Empty))
 			{
 				try
 				{
-					isPercentage = _result.EndsWith("%");
-					result = Convert.ToSingle(_result.TrimEnd('%'));
+					isPercentage = text.EndsWith("%");
+					result = Convert.ToSingle(text.TrimEnd('%'));
 					return true;
 				}
 				catch (FormatException)
@@ -181,12 +181,12 @@ namespace Magic.Gui.Unity.Reader
 
 		public static bool TryGetBool(XmlNode xml, string name, out bool result, bool defaultValue)
 		{
-			string _result;
-			if (TryGetString(xml, name, out _result, string.Empty))
+			string text;
+			if (TryGetString(xml, name, out text, string.Empty))
 			{
 				try
 				{
-					result = Convert.ToBoolean(_result);
+					result = Convert.ToBoolean(text);
 					return true;
 				}
 				catch (FormatException)
@@ -375,15 +375,15 @@ namespace Magic.Gui.Unity.Reader
 					result = temp;
 					continue;
 				}
-				foreach (var a in temp.ClassRules)
+				foreach (var rule in temp.ClassRules)
 				{
-					if (!result.ClassRules.ContainsKey(a.Key))
-						result.ClassRules[a.Key] = a.Value;
+					if (!result.ClassRules.ContainsKey(rule.Key))
+						result.ClassRules[rule.Key] = rule.Value;
 				}
-				foreach (var a in temp.MixinRules)
+				foreach (var rule in temp.MixinRules)
 				{
-					if (!result.MixinRules.ContainsKey(a.Key))
-						result.MixinRules[a.Key] = a.Value;
+					if (!result.MixinRules.ContainsKey(rule.Key))
+						result.MixinRules[rule.Key] = rule.Value;
 				}
 				if (result.GlobalValues.Count == 0)
 					result.GlobalValues = temp.GlobalValues;
