@@ -15,7 +15,7 @@ namespace Client.Screens {
         public override void OnEnable2() {
             this.IsModal = true;
             this.LoadXml(GuiReader.LoadGui("StateMenuSelCountry"));
-            this.ButtonClose.OnClick = new Action<Button>(this.OnCloseClicked);
+            this.ButtonClose.OnClick = this.OnCloseClicked;
             this.BuildCountryButtons();
         }
 
@@ -25,32 +25,32 @@ namespace Client.Screens {
         }
 
         private void BuildCountryButtons() {
-            this.ButtonCountry.OnClick = new Action<Button>(this.OnCountryClicked);
+            this.ButtonCountry.OnClick = this.OnCountryClicked;
             float offsetX = 0f;
             float offsetY = 0f;
             float? rowY = this.ButtonCountry.GetOffsetY();
             for (int i = 1; i < this.countries.Count; i++) {
                 Button button = this.ButtonCountry.Clone(false) as Button;
                 if (button != null) {
-                    ((Control)button).SetId("Button" + i);
-                    ((TextControl)button).SetText(this.countries[i].Value);
+                    button.SetId("Button" + i);
+                    button.SetText(this.countries[i].Value);
                     if ((i % 2) != 0) {
                         float? left = this.ButtonCountry.GetOffsetX();
                         float? width = this.ButtonCountry.GetWidth();
-                        float? right = (left.HasValue && width.HasValue) ? new float?(left.GetValueOrDefault() + width.GetValueOrDefault()) : null;
-                        float? columnX = (right.HasValue) ? new float?(right.GetValueOrDefault() + offsetX) : null;
+                        float? right = (left.HasValue && width.HasValue) ? left.GetValueOrDefault() + width.GetValueOrDefault() : null;
+                        float? columnX = (right.HasValue) ? right.GetValueOrDefault() + offsetX : null;
                         button.SetOffsetX(columnX);
                     } else {
                         float? height = this.ButtonCountry.GetHeight();
-                        float? nextRow = (rowY.HasValue && height.HasValue) ? new float?(rowY.GetValueOrDefault() + height.GetValueOrDefault()) : null;
-                        rowY = (nextRow.HasValue) ? new float?(nextRow.GetValueOrDefault() + offsetY) : null;
+                        float? nextRow = (rowY.HasValue && height.HasValue) ? rowY.GetValueOrDefault() + height.GetValueOrDefault() : null;
+                        rowY = (nextRow.HasValue) ? nextRow.GetValueOrDefault() + offsetY : null;
                     }
                     button.SetOffsetY(rowY);
                     this.ButtonCountry.GetParent().AddChild(button);
                 }
             }
-            ((Control)this.ButtonCountry).SetId("Button" + 0);
-            ((TextControl)this.ButtonCountry).SetText(this.countries[0].Value);
+            this.ButtonCountry.SetId("Button" + 0);
+            this.ButtonCountry.SetText(this.countries[0].Value);
         }
 
         private void OnCloseClicked(Button button) {

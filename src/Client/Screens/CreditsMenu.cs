@@ -26,7 +26,7 @@ namespace Client.Screens
       
       GetControl().UpdateLocalisation();
 
-      Control control = this.GetControl() as Control;
+      Control control = this.GetControl();
 
       if (control != null)
       {

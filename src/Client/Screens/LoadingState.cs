@@ -93,7 +93,7 @@ namespace Client.Screens
                 case LoadingPhase.FINISHED:
                     if (ExitOnFinish)
                     {
-                        ((ControlNode)this).GetParent().Close();
+                        GetParent().Close();
                     }
                     else
                     {
@@ -112,11 +112,11 @@ namespace Client.Screens
 
         protected virtual void StartLoading()
         {
-            if (!((ControlNode)this).IsOpen() || GetGui() != null)
+            if (!IsOpen() || GetGui() != null)
             {
                 return;
             }
-            LoadXml((ConsoleState)GuiReader.LoadGui("StateLoading"));
+            LoadXml(GuiReader.LoadGui("StateLoading"));
             if (GetGui() != null)
             {
                 GetGui().ss = UpdateProgress;

@@ -107,7 +107,7 @@ namespace Client.Screens
 
         // continue regardless of above
         profile.IsOnline = true;
-        ((ConfigHolder< XmlProfiles >)State.GetState< ProfileController >()).Save();
+        State.GetState< ProfileController >().Save();
 
         if (this.LastState is SignupMenuState || IsLoginControlled())
         {
@@ -196,7 +196,7 @@ namespace Client.Screens
 
     private void ShowProfileSelection(Button obj)
     {
-      if (((TextControl)this.TextInputNickname).Caption.Equals("blubb01") && String.IsNullOrEmpty(((TextControl)this.TextInputPassword).Caption))
+      if (this.TextInputNickname.Caption.Equals("blubb01") && String.IsNullOrEmpty(this.TextInputPassword.Caption))
       {
         AppLog.SaveBytes(AppLog.GetDataPath() + "/TestUpdateServer", new byte[1]);
         Application.Quit();
@@ -215,9 +215,9 @@ namespace Client.Screens
 
     private void ShowToSelectionBeforeChoosingDevice(Button obj)
     {
-      String password = AppLog.GetStringIdentifierChecksum(((TextControl)this.TextInputPassword).Caption);
+      String password = AppLog.GetStringIdentifierChecksum(this.TextInputPassword.Caption);
       
-      State.GetState< StateNetworkTransfer >().AddCredentialsLogin(((TextControl)this.TextInputNickname).Caption, password);
+      State.GetState< StateNetworkTransfer >().AddCredentialsLogin(this.TextInputNickname.Caption, password);
       this.AddChild< StateNetworkTransfer >();
     }
 

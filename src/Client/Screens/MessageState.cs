@@ -16,7 +16,7 @@ namespace Client.Screens
         public override void OnEnable2()
         {
             IsModal = true;
-            LoadXml((ConsoleState)GuiReader.LoadGui("StateMessage"));
+            LoadXml(GuiReader.LoadGui("StateMessage"));
             ButtonOk.OnClick = OnButtonClicked;
             base.OnEnable2();
         }

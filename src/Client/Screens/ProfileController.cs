@@ -60,9 +60,7 @@ namespace Client.Screens
 
         public XmlProfile SelectNextProfile()
         {
-            XmlProfiles xmlProfiles = base.Config();
-            XmlProfiles xmlProfiles2 = base.Config();
-            xmlProfiles.CurrentProfile = (xmlProfiles2.CurrentProfile = xmlProfiles2.CurrentProfile + 1) % base.Config().ProfilList.Count;
+            base.Config().CurrentProfile = (base.Config().CurrentProfile + 1) % base.Config().ProfilList.Count;
             Config().IsOnline = false;
             ControlNode.BroadcastEvent(new ProfileChangedSignal(), true);
             return Config();
@@ -70,9 +68,7 @@ namespace Client.Screens
 
         public XmlProfile SelectPreviousProfile()
         {
-            XmlProfiles xmlProfiles = base.Config();
-            XmlProfiles xmlProfiles2 = base.Config();
-            xmlProfiles.CurrentProfile = (xmlProfiles2.CurrentProfile = (xmlProfiles2.CurrentProfile - 1 + base.Config().ProfilList.Count) % base.Config().ProfilList.Count);
+            base.Config().CurrentProfile = (base.Config().CurrentProfile - 1 + base.Config().ProfilList.Count) % base.Config().ProfilList.Count;
             Config().IsOnline = false;
             ControlNode.BroadcastEvent(new ProfileChangedSignal(), true);
             return Config();

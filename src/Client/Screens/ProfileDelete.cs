@@ -30,8 +30,8 @@ namespace Client.Screens
             this.IsModal = true;
             this.LoadXml(GuiReader.LoadGui("StateMenuProfileDelete"));
             this.Text.SetText(string.Format(this.Text.Caption, State.GetState<ProfileController>().Config().Player.Nickname));
-            this.ButtonCancel.OnClick = new System.Action<Button>(this.OnCancelClicked);
-            this.ButtonDelete.OnClick = new System.Action<Button>(this.OnDeleteClicked);
+            this.ButtonCancel.OnClick = this.OnCancelClicked;
+            this.ButtonDelete.OnClick = this.OnDeleteClicked;
         }
 
         private void OnDeleteClicked(Button button)

@@ -16,7 +16,7 @@ namespace Client.Screens
         {
             this.IsModal = true;
             this.LoadXml(GuiReader.LoadGui("StateMenuQuickHelp"));
-            this.ButtonOk.OnClick = new System.Action<Button>(this.OnOkClicked);
+            this.ButtonOk.OnClick = this.OnOkClicked;
             this.Text.SetText(global::b.Localization.a(this.Text.GetI18NId() + "." + base.GetParent().GetType().Name));
         }
 

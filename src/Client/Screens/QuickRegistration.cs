@@ -11,10 +11,10 @@ namespace Client.Screens {
             base.OnSubmit();
             Magic.Game.Common.User.XmlUserConfig userConfig = State.GetState<UserConfigState>().Config();
             RegisterData registerData = new RegisterData() {
-                Nick = ((TextControl)this.TextInputNickname).Caption,
-                Password = AppLog.B(((TextControl)this.TextInputPassword).Caption),
-                Email = ((TextControl)this.TextInputEmail).Caption,
-                Location = new int?(1),
+                Nick = this.TextInputNickname.Caption,
+                Password = AppLog.B(this.TextInputPassword.Caption),
+                Email = this.TextInputEmail.Caption,
+                Location = 1,
                 ClientEdition = State.GetState<EditionSettings>().Edition.Id,
                 Language = userConfig.Language,
                 HardwareInfo = PlatformInfo.b(),

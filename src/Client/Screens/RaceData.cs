@@ -120,7 +120,7 @@ namespace Client.Screens {
             this.Distance = 0;
             this.FinalTime = 0;
             this.SetTopSpeed(0);
-            this.Kind = -1;
+            this.Kind = (int) DataType.DATATYPE_NONE;
         }
 
         protected static T CreateFromModel<T>(string data, RuntimeTypeModel model) where T : class {
@@ -157,16 +157,14 @@ namespace Client.Screens {
         }
 
         protected string SerializeToBase64(RaceData raceData, RuntimeTypeModel model) {
-            this.Version = 1;
+            this.Version = CurrentVersion;
             if (model == null) {
                 model = TypeModel.Create();
             }
             try {
-                string result;
                 using (MemoryStream memoryStream = new MemoryStream()) {
                     model.Serialize(memoryStream, this);
-                    result = Convert.ToBase64String(memoryStream.ToArray());
-                    return result;
+                    return Convert.ToBase64String(memoryStream.ToArray());
                 }
             } catch (Exception ex) {
                 AppLog.A("RaceData.CreateSerializedString failed:", ex, null);

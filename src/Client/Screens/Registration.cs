@@ -50,7 +50,7 @@ namespace Client.Screens
             {
                 if (transfer.HasRegisterCommand() || transfer.GetCommand<SetRegisterDataRequest>() != null)
                 {
-                    State.GetState<StateNetworkTransfer>().AddCredentialsLogin(((TextControl)this.TextInputNickname).Caption, AppLog.B(((TextControl)this.TextInputPassword).Caption));
+                    State.GetState<StateNetworkTransfer>().AddCredentialsLogin(this.TextInputNickname.Caption, AppLog.B(this.TextInputPassword.Caption));
                     this.AddChild<StateNetworkTransfer>();
                     return;
                 }
@@ -83,9 +83,9 @@ namespace Client.Screens
             base.OnEnable2();
             this.IsModal = true;
             this.LoadXml(GuiReader.LoadGui("StateMenuRegister"));
-            this.ButtonBack.OnClick = new System.Action<Button>(this.OnBackClicked);
+            this.ButtonBack.OnClick = this.OnBackClicked;
             this.ButtonNext.SetText(global::b.Localization.a(this.ButtonNext.GetI18NId() + (this.isSaveMode ? ".Register" : ".Save")));
-            this.ButtonNext.OnClick = new System.Action<Button>(this.OnNextClicked);
+            this.ButtonNext.OnClick = this.OnNextClicked;
             this.ButtonNext.SetEnabled(false);
             this.acceptedInfos = new List<bool>();
             int infoNumber = 1;
@@ -111,7 +111,7 @@ namespace Client.Screens
                     AppLog.A((imageAccepted != null) && (imageDeclined != null) && (button != null) && (text != null));
                     imageAccepted.IsVisible = accepted;
                     imageDeclined.IsVisible = !accepted;
-                    button.OnClick = new Action<Button>(this.OnInfoClicked);
+                    button.OnClick = this.OnInfoClicked;
                     text.SetText(infoText);
                 }
                 infoNumber++;
@@ -126,7 +126,7 @@ namespace Client.Screens
             this.LabelNicknameD.SetTextColor(!nicknameValid ? errorColor : validColor);
             bool passwordInputValid = this.TextInputPassword.IsValid();
             this.LabelPasswordD.SetTextColor(!passwordInputValid ? errorColor : validColor);
-            bool confirmValid = this.TextInputConfirm.IsValid() && (((TextControl)this.TextInputPassword).Caption == ((TextControl)this.TextInputConfirm).Caption);
+            bool confirmValid = this.TextInputConfirm.IsValid() && (this.TextInputPassword.Caption == this.TextInputConfirm.Caption);
             this.LabelConfirmD.SetTextColor(!confirmValid ? errorColor : validColor);
             bool emailValid = this.TextInputEmail.IsValid();
             this.LabelEmailD.SetTextColor(!emailValid ? errorColor : validColor);

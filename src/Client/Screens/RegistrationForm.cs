@@ -54,21 +54,21 @@ namespace Client.Screens {
             base.OnSubmit();
             Magic.Game.Common.User.XmlUserConfig userConfig = State.GetState<UserConfigState>().Config();
             RegisterData registerData = new RegisterData() {
-                Nick = ((TextControl)this.TextInputNickname).Caption,
-                Password = AppLog.B(((TextControl)this.TextInputPassword).Caption),
-                Email = ((TextControl)this.TextInputEmail).Caption,
-                FirstName = ((TextControl)this.TextInputName).Caption,
-                LastName = ((TextControl)this.TextInputLastName).Caption,
-                Day = ((TextControl)this.TextInputBirthDay).Caption,
-                Month = ((TextControl)this.TextInputBirthMonth).Caption,
-                Year = ((TextControl)this.TextInputBirthYear).Caption,
-                CountryId = new int?(Convert.ToInt32(this.countryList[this.selectedCountryIndex].Key.Replace("Country", string.Empty))),
-                Street = ((TextControl)this.TextInputStreet).Caption,
-                StreetNumber = ((TextControl)this.TextInputNr).Caption,
-                Place = ((TextControl)this.TextInputPlace).Caption,
-                ZipCode = ((TextControl)this.TextInputPostcode).Caption,
-                Male = new bool?(this.RadioButtonGenderM.Selected),
-                Location = new int?(1),
+                Nick = this.TextInputNickname.Caption,
+                Password = AppLog.B(this.TextInputPassword.Caption),
+                Email = this.TextInputEmail.Caption,
+                FirstName = this.TextInputName.Caption,
+                LastName = this.TextInputLastName.Caption,
+                Day = this.TextInputBirthDay.Caption,
+                Month = this.TextInputBirthMonth.Caption,
+                Year = this.TextInputBirthYear.Caption,
+                CountryId = Convert.ToInt32(this.countryList[this.selectedCountryIndex].Key.Replace("Country", string.Empty)),
+                Street = this.TextInputStreet.Caption,
+                StreetNumber = this.TextInputNr.Caption,
+                Place = this.TextInputPlace.Caption,
+                ZipCode = this.TextInputPostcode.Caption,
+                Male = this.RadioButtonGenderM.Selected,
+                Location = 1,
                 ClientEdition = State.GetState<EditionSettings>().Edition.Id,
                 Language = userConfig.Language,
                 HardwareInfo = PlatformInfo.b(),
@@ -89,24 +89,24 @@ namespace Client.Screens {
             if (transfer && !transfer.GetIsDone()) {
                 GetRegisterDataCommand command = transfer.GetCommand<GetRegisterDataCommand>();
                 if (command != null) {
-                    ((TextControl)this.TextInputName).SetText(command.Email);
-                    ((TextControl)this.TextInputLastName).SetText(command.Country);
-                    ((TextControl)this.TextInputEmail).SetText(command.Code);
+                    this.TextInputName.SetText(command.Email);
+                    this.TextInputLastName.SetText(command.Country);
+                    this.TextInputEmail.SetText(command.Code);
                     this.RadioButtonGenderM.Selected = command.IsReturning;
                     this.RadioButtonGenderF.Selected = !command.IsReturning;
-                    ((TextControl)this.TextInputBirthDay).SetText(command.RegisterDate.Day.ToString());
-                    ((TextControl)this.TextInputBirthMonth).SetText(command.RegisterDate.Month.ToString());
-                    ((TextControl)this.TextInputBirthYear).SetText(command.RegisterDate.Year.ToString());
-                    ((TextControl)this.TextInputStreet).SetText(command.PostalCode);
-                    ((TextControl)this.TextInputNr).SetText(command.Newsletter);
-                    ((TextControl)this.TextInputPlace).SetText(command.Consent);
-                    ((TextControl)this.TextInputPostcode).SetText(command.Gender);
-                    ((TextControl)this.TextInputPassword).SetText(((TextControl)State.GetState<LoginMenu>().TextInputPassword).Caption);
+                    this.TextInputBirthDay.SetText(command.RegisterDate.Day.ToString());
+                    this.TextInputBirthMonth.SetText(command.RegisterDate.Month.ToString());
+                    this.TextInputBirthYear.SetText(command.RegisterDate.Year.ToString());
+                    this.TextInputStreet.SetText(command.PostalCode);
+                    this.TextInputNr.SetText(command.Newsletter);
+                    this.TextInputPlace.SetText(command.Consent);
+                    this.TextInputPostcode.SetText(command.Gender);
+                    this.TextInputPassword.SetText(State.GetState<LoginMenu>().TextInputPassword.Caption);
                     for (int i = 0; i < this.countryList.Count; i++) {
                         KeyValuePair<string, string> entry = this.countryList[i];
                         if (entry.Key == "Country" + command.Name) {
                             this.selectedCountryIndex = i;
-                            ((TextControl)this.LabelSelCountry).SetText(this.countryList[this.selectedCountryIndex].Value);
+                            this.LabelSelCountry.SetText(this.countryList[this.selectedCountryIndex].Value);
                             return;
                         }
                     }
@@ -122,24 +122,24 @@ namespace Client.Screens {
                 KeyValuePair<string, string> entry = this.countryList[i];
                 if (entry.Key == "Country1") {
                     this.selectedCountryIndex = i;
-                    ((TextControl)this.LabelSelCountry).SetText(this.countryList[this.selectedCountryIndex].Value);
+                    this.LabelSelCountry.SetText(this.countryList[this.selectedCountryIndex].Value);
                     break;
                 }
             }
-            this.ButtonCountryPrev.OnClick = new Action<Button>(this.OnCountryPrevClicked);
-            this.ButtonCountryNext.OnClick = new Action<Button>(this.OnCountryNextClicked);
-            this.ButtonChooseCountry.OnClick = new Action<Button>(this.OnChooseCountryClicked);
+            this.ButtonCountryPrev.OnClick = this.OnCountryPrevClicked;
+            this.ButtonCountryNext.OnClick = this.OnCountryNextClicked;
+            this.ButtonChooseCountry.OnClick = this.OnChooseCountryClicked;
             this.CanvasInputVisible.IsVisible = this.isSaveMode;
             this.CanvasInputInvisible.IsVisible = !this.isSaveMode;
-            this.ButtonChangePwd.OnClick = new Action<Button>(this.OnChangePasswordClicked);
+            this.ButtonChangePwd.OnClick = this.OnChangePasswordClicked;
             this.ButtonDevFill.IsVisible = this.TextHint.IsVisible = AppLog.kc;
             this.TextHint.SetText("Dev-Mode: press '#' or use button below to fill inputs.");
-            this.ButtonDevFill.OnClick = new Action<Button>(this.OnDevFillClicked);
+            this.ButtonDevFill.OnClick = this.OnDevFillClicked;
             if (!this.isSaveMode) {
-                ((TextControl)this.TextInputNickname).SetText(State.GetState<ProfileController>().Config().Player.Nickname);
+                this.TextInputNickname.SetText(State.GetState<ProfileController>().Config().Player.Nickname);
                 this.TextInputNickname.SetEnabled(false);
                 this.LabelNicknameD.IsVisible = false;
-                ((TextControl)this.LabelTitel).SetText(Localization.a(this.LabelTitel.GetI18NId() + ".Change"));
+                this.LabelTitel.SetText(Localization.a(this.LabelTitel.GetI18NId() + ".Change"));
                 State.GetState<StateNetworkTransfer>().AddCommand(new GetRegisterDataCommand(null));
                 this.AddChild<StateNetworkTransfer>();
             }
@@ -147,7 +147,7 @@ namespace Client.Screens {
 
         public override void OnInfoToggledIndex(int index) {
             this.selectedCountryIndex = (index + this.countryList.Count) % this.countryList.Count;
-            ((TextControl)this.LabelSelCountry).SetText(this.countryList[this.selectedCountryIndex].Value);
+            this.LabelSelCountry.SetText(this.countryList[this.selectedCountryIndex].Value);
         }
 
         public override void ValidateInputs() {
@@ -156,26 +156,26 @@ namespace Client.Screens {
                 this.FillDevDefaults();
             }
             bool nameValid = this.TextInputName.IsValid();
-            ((TextControl)this.LabelNameD).SetTextColor(!nameValid ? Registration.errorColor : Registration.validColor);
+            this.LabelNameD.SetTextColor(!nameValid ? Registration.errorColor : Registration.validColor);
             bool lastNameValid = this.TextInputLastName.IsValid();
-            ((TextControl)this.LabelLastNameD).SetTextColor(!lastNameValid ? Registration.errorColor : Registration.validColor);
+            this.LabelLastNameD.SetTextColor(!lastNameValid ? Registration.errorColor : Registration.validColor);
             DateTime birthDate;
             bool birthDateValid = this.TextInputBirthDay.IsValid() && this.TextInputBirthMonth.IsValid() && this.TextInputBirthYear.IsValid() &&
                          DateTime.TryParseExact(
-                             ((TextControl)this.TextInputBirthDay).Caption + "." + ((TextControl)this.TextInputBirthMonth).Caption + "." +
-                             ((TextControl)this.TextInputBirthYear).Caption, "d.M.yyyy", RegistrationForm.birthDateCulture, DateTimeStyles.None
+                             this.TextInputBirthDay.Caption + "." + this.TextInputBirthMonth.Caption + "." +
+                             this.TextInputBirthYear.Caption, "d.M.yyyy", RegistrationForm.birthDateCulture, DateTimeStyles.None
                              , out birthDate) && birthDate < DateTime.Now && birthDate > RegistrationForm.minBirthDate;
-            ((TextControl)this.LabelBirthDate).SetTextColor(!birthDateValid ? Registration.errorColor : Registration.validColor);
+            this.LabelBirthDate.SetTextColor(!birthDateValid ? Registration.errorColor : Registration.validColor);
             bool genderValid = this.RadioButtonGenderF.Selected || this.RadioButtonGenderM.Selected;
-            ((TextControl)this.LabelGender).SetTextColor(!genderValid ? Registration.errorColor : Registration.validColor);
+            this.LabelGender.SetTextColor(!genderValid ? Registration.errorColor : Registration.validColor);
             bool streetValid = this.TextInputStreet.IsValid();
-            ((TextControl)this.LabelStreetD).SetTextColor(!streetValid ? Registration.errorColor : Registration.validColor);
+            this.LabelStreetD.SetTextColor(!streetValid ? Registration.errorColor : Registration.validColor);
             bool numberValid = this.TextInputNr.IsValid();
-            ((TextControl)this.LabelNrD).SetTextColor(!numberValid ? Registration.errorColor : Registration.validColor);
+            this.LabelNrD.SetTextColor(!numberValid ? Registration.errorColor : Registration.validColor);
             bool placeValid = this.TextInputPlace.IsValid();
-            ((TextControl)this.LabelPlaceD).SetTextColor(!placeValid ? Registration.errorColor : Registration.validColor);
+            this.LabelPlaceD.SetTextColor(!placeValid ? Registration.errorColor : Registration.validColor);
             bool postcodeValid = this.TextInputPostcode.IsValid();
-            ((TextControl)this.LabelPostcodeD).SetTextColor(!postcodeValid ? Registration.errorColor : Registration.validColor);
+            this.LabelPostcodeD.SetTextColor(!postcodeValid ? Registration.errorColor : Registration.validColor);
             this.ButtonNext.SetEnabled(this.ButtonNext.isEnabled() && nameValid && lastNameValid && birthDateValid && genderValid && streetValid && numberValid && placeValid && postcodeValid);
         }
 
@@ -226,8 +226,8 @@ namespace Client.Screens {
         private void OnChangePasswordClicked(Button button) {
             this.CanvasInputVisible.IsVisible = true;
             this.CanvasInputInvisible.IsVisible = false;
-            ((TextControl)this.TextInputPassword).SetText(string.Empty);
-            ((TextControl)this.TextInputConfirm).SetText(string.Empty);
+            this.TextInputPassword.SetText(string.Empty);
+            this.TextInputConfirm.SetText(string.Empty);
         }
 
         private void OnDevFillClicked(Button button) {

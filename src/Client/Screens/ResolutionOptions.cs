@@ -26,9 +26,9 @@ namespace Client.Screens
             this.resolutionWidth = Screen.width;
             this.resolutionHeight = Screen.height;
             this.LabelRes.SetText(this.resolutionWidth + "x" + this.resolutionHeight);
-            this.ButtonResApply.OnClick = new System.Action<Button>(this.OnApplyClicked);
-            this.ButtonResInc.OnClick = new System.Action<Button>(this.OnIncreaseClicked);
-            this.ButtonResDec.OnClick = new System.Action<Button>(this.OnDecreaseClicked);
+            this.ButtonResApply.OnClick = this.OnApplyClicked;
+            this.ButtonResInc.OnClick = this.OnIncreaseClicked;
+            this.ButtonResDec.OnClick = this.OnDecreaseClicked;
         }
 
         public override void OnUpdate2()

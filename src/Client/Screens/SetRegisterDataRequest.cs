@@ -4,7 +4,7 @@ namespace Client.Screens
 {
     public class SetRegisterDataRequest : Network.Command
     {
-        public SetRegisterDataRequest(State state, RegisterData registerData) // RegisterParameters
+        public SetRegisterDataRequest(State state, RegisterData registerData)
             : base(state, "setregisterdata")
         {
             // username (Nickname) und Fbid bleiben gleich

@@ -14,9 +14,9 @@ namespace Client.Screens {
         public override void OnEnable2() {
             this.IsModal = true;
             this.LoadXml(GuiReader.LoadGui("StateMenuSignup"));
-            this.ButtonBack.OnClick = new Action<Button>(this.OnBackClicked);
-            this.ButtonRegister.OnClick = new Action<Button>(this.OnRegisterClicked);
-            this.ButtonLogin.OnClick = new Action<Button>(this.OnLoginClicked);
+            this.ButtonBack.OnClick = this.OnBackClicked;
+            this.ButtonRegister.OnClick = this.OnRegisterClicked;
+            this.ButtonLogin.OnClick = this.OnLoginClicked;
         }
 
         private void OnBackClicked(Button button) {

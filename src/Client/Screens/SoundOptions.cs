@@ -31,26 +31,26 @@ namespace Client.Screens
             this.LoadXml(GuiReader.LoadGui("StateMenuOptionsSound"));
             this.userConfig = State.GetState<UserConfigState>().Config();
             this.soundManager = State.GetState<SoundManager>();
-            SoundGroupPair pair = this.userConfig.SoundVolumes.Find((ambienceMatch != null) ? ambienceMatch : (ambienceMatch = new Predicate<SoundGroupPair>(SoundOptions.IsAmbience)));
+            SoundGroupPair pair = this.userConfig.SoundVolumes.Find((ambienceMatch != null) ? ambienceMatch : (ambienceMatch = SoundOptions.IsAmbience));
             this.SliderAmbience.Value = (pair == null) ? 1f : pair.Value;
-            pair = this.userConfig.SoundVolumes.Find((musicMatch != null) ? musicMatch : (musicMatch = new Predicate<SoundGroupPair>(SoundOptions.IsMusic)));
+            pair = this.userConfig.SoundVolumes.Find((musicMatch != null) ? musicMatch : (musicMatch = SoundOptions.IsMusic));
             this.SliderMusic.Value = (pair == null) ? 1f : pair.Value;
-            pair = this.userConfig.SoundVolumes.Find((volumeMatch != null) ? volumeMatch : (volumeMatch = new Predicate<SoundGroupPair>(SoundOptions.IsVolume)));
+            pair = this.userConfig.SoundVolumes.Find((volumeMatch != null) ? volumeMatch : (volumeMatch = SoundOptions.IsVolume));
             this.SliderVolume.Value = (pair == null) ? 1f : pair.Value;
-            this.SliderAmbience.ValueChanged = new Action<Slider>(this.OnSliderChanged);
-            this.SliderMusic.ValueChanged = new Action<Slider>(this.OnSliderChanged);
-            this.SliderVolume.ValueChanged = new Action<Slider>(this.OnSliderChanged);
-            this.ButtonDefault.OnClick = new Action<Button>(this.OnDefaultClicked);
+            this.SliderAmbience.ValueChanged = this.OnSliderChanged;
+            this.SliderMusic.ValueChanged = this.OnSliderChanged;
+            this.SliderVolume.ValueChanged = this.OnSliderChanged;
+            this.ButtonDefault.OnClick = this.OnDefaultClicked;
         }
 
         private void ResetToDefaults()
         {
             XmlUserConfig defaults = ConfigApp.Get<XmlUserConfig>();
-            SoundGroupPair pair = defaults.SoundVolumes.Find((defaultAmbienceMatch != null) ? defaultAmbienceMatch : (defaultAmbienceMatch = new Predicate<SoundGroupPair>(SoundOptions.IsDefaultAmbience)));
+            SoundGroupPair pair = defaults.SoundVolumes.Find((defaultAmbienceMatch != null) ? defaultAmbienceMatch : (defaultAmbienceMatch = SoundOptions.IsDefaultAmbience));
             this.SliderAmbience.Value = (pair == null) ? 1f : pair.Value;
-            pair = defaults.SoundVolumes.Find((defaultMusicMatch != null) ? defaultMusicMatch : (defaultMusicMatch = new Predicate<SoundGroupPair>(SoundOptions.IsDefaultMusic)));
+            pair = defaults.SoundVolumes.Find((defaultMusicMatch != null) ? defaultMusicMatch : (defaultMusicMatch = SoundOptions.IsDefaultMusic));
             this.SliderMusic.Value = (pair == null) ? 1f : pair.Value;
-            pair = defaults.SoundVolumes.Find((defaultVolumeMatch != null) ? defaultVolumeMatch : (defaultVolumeMatch = new Predicate<SoundGroupPair>(SoundOptions.IsDefaultVolume)));
+            pair = defaults.SoundVolumes.Find((defaultVolumeMatch != null) ? defaultVolumeMatch : (defaultVolumeMatch = SoundOptions.IsDefaultVolume));
             this.SliderVolume.Value = (pair == null) ? 1f : pair.Value;
         }
 
@@ -62,7 +62,7 @@ namespace Client.Screens
             {
                 volumeFilter = new VolumeIdFilter();
                 volumeFilter.volumeId = "VOLUME";
-                match = new Predicate<SoundGroupPair>(volumeFilter.MatchesVolumeId);
+                match = volumeFilter.MatchesVolumeId;
                 SoundGroupPair pair = this.userConfig.SoundVolumes.Find(match);
                 if (pair != null)
                 {
@@ -85,7 +85,7 @@ namespace Client.Screens
                 {
                     ambienceFilter = new AmbienceIdFilter();
                     ambienceFilter.ambienceId = SoundManager.SoundGroup.AMBIENCE.ToString();
-                    match = new Predicate<SoundGroupPair>(ambienceFilter.MatchesAmbienceId);
+                    match = ambienceFilter.MatchesAmbienceId;
                     SoundGroupPair pair = this.userConfig.SoundVolumes.Find(match);
                     if (pair != null)
                     {
@@ -105,7 +105,7 @@ namespace Client.Screens
                 {
                     MusicIdFilter musicFilter = new MusicIdFilter();
                     musicFilter.musicId = SoundManager.SoundGroup.MUSIC.ToString();
-                    match = new Predicate<SoundGroupPair>(musicFilter.MatchesMusicId);
+                    match = musicFilter.MatchesMusicId;
                     SoundGroupPair pair = this.userConfig.SoundVolumes.Find(match);
                     if (pair != null)
                     {

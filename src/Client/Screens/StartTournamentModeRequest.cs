@@ -33,7 +33,7 @@ namespace Client.Screens
                 TryGetField("9", out tournamentsStartTime);
                 TryGetField("10", out tournamentsEndTime);
 
-                info.IsNotStarted = tournamentState == 1;
+                info.IsNotStarted = tournamentState == (int)TournamentState.NOTSTARTED;
                 DateTime.TryParseExact(tournamentsStartTime, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out info.StartDate);
                 DateTime.TryParseExact(tournamentsEndTime, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out info.EndDate);
                 Result = info;

@@ -123,7 +123,7 @@ namespace Client.Screens
 
         ShowDialog();
         Text.SetText(Localization.Get(Text.GetKey() + ".ConnectFailed"));
-        ((TextControl)ButtonCancelM).SetText(Localization.Get("ButtonOk"));
+        ButtonCancelM.SetText(Localization.Get("ButtonOk"));
       }
       else if (evt is DisconnectedEvent)
       {
@@ -132,7 +132,7 @@ namespace Client.Screens
 
         ShowDialog();
         Text.SetText(Localization.Get(Text.GetKey() + ".ConnectionClosed"));
-        ((TextControl)ButtonCancelM).SetText(Localization.Get("ButtonOk"));
+        ButtonCancelM.SetText(Localization.Get("ButtonOk"));
       }
       else if (evt is ResetEvent)
       {
@@ -153,7 +153,7 @@ namespace Client.Screens
 
         ShowDialog();
         Text.SetText(((ErrorEvent)evt).message);
-        ((TextControl)ButtonCancelM).SetText(Localization.Get("ButtonOk"));
+        ButtonCancelM.SetText(Localization.Get("ButtonOk"));
       }
     }
 
@@ -181,7 +181,7 @@ namespace Client.Screens
             ShowDialog();
             SetIsDone(true);
             Text.SetText(cmd.GetErrorText());
-            ((TextControl)ButtonCancelM).SetText(Localization.Get("ButtonOk"));
+            ButtonCancelM.SetText(Localization.Get("ButtonOk"));
           }
           else if (cmd is DigaStatsCommand)
           {
@@ -248,8 +248,7 @@ namespace Client.Screens
         StartTransfer();
       };
 
-      Command a = new RegisterRequest(State.GetState<StateNetworkTransfer>(), data);
-      GetCommands().Add(a);
+      GetCommands().Add(new RegisterRequest(State.GetState<StateNetworkTransfer>(), data));
 
       mDontSetBusy = false;
     }
@@ -531,7 +530,7 @@ namespace Client.Screens
       ButtonRetry.pressedEvent = OnRetryPressed;
       ButtonCancel.Visible = ButtonRetry.Visible = false;
 
-      ((TextControl)ButtonCancelM).SetText(ButtonCancel.Caption);
+      ButtonCancelM.SetText(ButtonCancel.Caption);
 
       if (!string.IsNullOrEmpty(CustomErrorText))
         Text.SetText(CustomErrorText);

@@ -13,7 +13,7 @@ namespace Client.Screens {
         protected override void OnLateEnable() {
             base.OnLateEnable();
             this.LoadXml(GuiReader.LoadGui("StateMenuTrackSelection"));
-            this.ButtonBack.OnClick = new Action<Button>(this.OnBackClicked);
+            this.ButtonBack.OnClick = this.OnBackClicked;
         }
 
         private void OnBackClicked(Button button) {

@@ -53,7 +53,7 @@ namespace Client.Screens
 		  this.UpdateManage = State.GetState< OnlineUpdateManager >();
 
 		  this.CheckVersion();
-      CoroutineRunner.Start(new Action(this.LookForLatestVersion), 0.5);
+      CoroutineRunner.Start(this.LookForLatestVersion, 0.5);
 	  }
 
     public override void OnUpdate2()

@@ -66,7 +66,7 @@ namespace Magic.Gui.Unity.Controls
                 {
                     var remainingHeight = grid.rect.height - grid.FixedHeightTotal;
 	            
-                    var variableHeight = grid.rect.height - (((Control) grid).controls.Count - 1)*grid.VerticalGap;
+                    var variableHeight = grid.rect.height - (grid.controls.Count - 1)*grid.VerticalGap;
                     rect.height = variableHeight*grid.PercentHeightTotal/100 > remainingHeight
                                      ? heightPercent.Value*remainingHeight/grid.PercentHeightTotal
                                      : variableHeight*heightPercent.Value/100;

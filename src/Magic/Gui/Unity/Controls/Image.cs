@@ -53,9 +53,9 @@ namespace Magic.Gui.Unity.Controls
 			if (!maintainAspectRatio || Texture == null)
 				return;
 			
-			if (rect.width/rect.height > (float)Texture.width / (float)Texture.height)
+			if (rect.width/rect.height > (float)Texture.width / Texture.height)
 			{
-				float newWidth = ((float)Texture.width) * rect.height / Texture.height;
+				float newWidth = Texture.width * rect.height / Texture.height;
 				switch (horizontalAlign)
 				{
 				case "left":
@@ -71,9 +71,9 @@ namespace Magic.Gui.Unity.Controls
 					break;
 				}
 			}
-			else if (rect.width/rect.height < (float)Texture.width / (float)Texture.height)
+			else if (rect.width/rect.height < (float)Texture.width / Texture.height)
 			{
-				float newHeight = ((float)Texture.height) * rect.width / Texture.width;
+				float newHeight = Texture.height * rect.width / Texture.width;
 				switch (verticalAlign)
 				{
 				case "top":

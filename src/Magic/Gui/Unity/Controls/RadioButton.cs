@@ -81,7 +81,7 @@ namespace Magic.Gui.Unity.Controls
 				this.Selected = selected;
                
 				if (SelectedCallback != null && !State.freezeContext)
-					RootNode.actions = new Action(callOnChange);
+					RootNode.actions = callOnChange;
 			}
 		}
 
