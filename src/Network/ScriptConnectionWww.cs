@@ -390,7 +390,7 @@ namespace Network
 		private void OnDisconnected(bool cleanClose)
 		{
 			State.GetState<Protocols.ProtocolUpdater>().OnConnectionClosed(this);
-			this.Owner().A(new DisconnectedEvent(cleanClose), true);
+			this.Owner().PostEvent(new DisconnectedEvent(cleanClose), true);
 		}
 
 		private static long ParseNumber(byte[] data, int position)
@@ -412,7 +412,7 @@ namespace Network
 		{
 			if (this.connectAttempts >= MaxConnectAttempts)
 			{
-				this.Owner().A(new ConnectionFailedEvent(), true);
+				this.Owner().PostEvent(new ConnectionFailedEvent(), true);
 				this.SetStatus(ConnectionState.DISCONNECTED);
 				AppLog.Error(LogCat.NETWORK, string.Concat(new object[]
 				{
@@ -541,7 +541,7 @@ namespace Network
 					if (this.sessionId != 0L)
 					{
 						AppLog.Log(LogCat.NETWORK, "ConnectionMux: open succeeded", null);
-						this.Owner().A(new ConnectionOpenedEvent(), true);
+						this.Owner().PostEvent(new ConnectionOpenedEvent(), true);
 						this.SetStatus(ConnectionState.CONNECTED);
 						this.openRequest = null;
 						return;
@@ -549,7 +549,7 @@ namespace Network
 				}
 				this.openRequest = null;
 				this.SetStatus(ConnectionState.DISCONNECTED);
-				this.Owner().A(new ConnectionFailedEvent(), true);
+				this.Owner().PostEvent(new ConnectionFailedEvent(), true);
 				AppLog.Error(LogCat.NETWORK, string.Concat(new object[]
 				{
 					"ConnectionWww: connecting to ",

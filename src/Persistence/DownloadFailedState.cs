@@ -14,9 +14,9 @@ namespace Persistence
 		private Rect mCancelRect;
 		private Rect mMessageRect;
 
-		public override void B()
+		public override void OnDrawGui()
 		{
-		  base.B();
+		  base.OnDrawGui();
 		  if (!mSplashLoadFailed && mSplashTexture == null)
 		  {
 		    mSplashTexture = SplashState.FindSplashTexture("SplashLoading.png");
@@ -36,7 +36,7 @@ namespace Persistence
 		  UnityEngine.GUI.Label(mMessageRect, label, mLabelStyle);
 		  if (UnityEngine.GUI.Button(mRetryRect, this.GetRetryText()))
 		  {
-		    this.J();
+		    this.Close();
 		  }
 		  if (UnityEngine.GUI.Button(mCancelRect, this.GetCancelText()))
 		  {

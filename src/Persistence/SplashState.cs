@@ -43,9 +43,9 @@ namespace Persistence
 			}
 		}
 
-		public override void B()
+		public override void OnDrawGui()
 		{
-			base.B();
+			base.OnDrawGui();
 			int downloaded, toBeDownloaded, done, loading;
 			State.GetState<AssetBundleManager>().GetLoadingStatistics(out downloaded, out toBeDownloaded, out done, out loading);
 			float scale = (UnityEngine.Screen.height / 320f);
@@ -62,7 +62,7 @@ namespace Persistence
 			mFailed = false;
 			if (mLoading == 0)
 			{
-				this.J();
+				this.Close();
 			}
 			foreach (string bundleId in precached)
 			{
@@ -83,7 +83,7 @@ namespace Persistence
 			}
 			else
 			{
-				this.J();
+				this.Close();
 			}
 		}
 	}

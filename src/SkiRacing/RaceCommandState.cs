@@ -54,16 +54,16 @@ namespace SkiRacing
 			RaceGameState race = State.GetState<RaceGameState>();
 			race.AddGhost(null);
 			race.StartRace();
-			if (((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.QUALIFYING)
+			if (((global::Client.Screens.IRaceContext)race).GetRaceType() == Magic.Game.Common.User.RaceType.QUALIFYING)
 			{
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, race.TrackId, (int)((global::Client.Screens.IRaceContext)race).H()));
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.GhostMode, race.GhostParam, race.TrackId, (int)((global::Client.Screens.IRaceContext)race).H()));
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, race.TrackId, (int)((global::Client.Screens.IRaceContext)race).GetWeather()));
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.GhostMode, race.GhostParam, race.TrackId, (int)((global::Client.Screens.IRaceContext)race).GetWeather()));
 			}
-			else if (((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.TOURNAMENT || ((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT)
+			else if (((global::Client.Screens.IRaceContext)race).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT || ((global::Client.Screens.IRaceContext)race).GetRaceType() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT)
 			{
-				bool isPrivate = ((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT;
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, ((global::Client.Screens.IRaceContext)race).G(), isPrivate));
-				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.GhostMode, race.GhostParam, ((global::Client.Screens.IRaceContext)race).G(), isPrivate));
+				bool isPrivate = ((global::Client.Screens.IRaceContext)race).GetRaceType() == Magic.Game.Common.User.RaceType.PRIVATETOURNAMENT;
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.NewGameRequest(null, ((global::Client.Screens.IRaceContext)race).GetTournamentId(), isPrivate));
+				State.GetState<global::Client.Screens.StateNetworkTransfer>().AddCommand(new global::GameServer.GetGhostCommand(null, race.GhostMode, race.GhostParam, ((global::Client.Screens.IRaceContext)race).GetTournamentId(), isPrivate));
 			}
 			this.AddChild<global::Client.Screens.StateNetworkTransfer>();
 		}

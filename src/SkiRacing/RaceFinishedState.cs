@@ -57,27 +57,27 @@ namespace SkiRacing
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			this.a((S.ConsoleState)GuiReader.LoadGui("StateGameRaceFinished"));
-			ButtonRestart.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
+			this.LoadXml((S.ConsoleState)GuiReader.LoadGui("StateGameRaceFinished"));
+			ButtonRestart.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
 			{
 				this.Restart();
 			});
-			ButtonReplay.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
+			ButtonReplay.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
 			{
 				this.LeaveResults(true);
 			});
-			ButtonStartMenu.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
+			ButtonStartMenu.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
 			{
 				this.LeaveResults(false);
 			});
-			ButtonRanking.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
+			ButtonRanking.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
 			{
 				this.ToggleRanking();
 			});
-			CanvasMenu.st = false;
+			CanvasMenu.IsVisible = false;
 			RaceGameState race = State.GetState<RaceGameState>();
-			this.isTournament = ((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.TOURNAMENT;
-			this.isTraining = ((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.TRAINING;
+			this.isTournament = ((global::Client.Screens.IRaceContext)race).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
+			this.isTraining = ((global::Client.Screens.IRaceContext)race).GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING;
 			System.Boolean won = true;
 			if (this.PreviousResult != null)
 			{
@@ -100,7 +100,7 @@ namespace SkiRacing
 					transform.localScale = UnityEngine.Vector3.one;
 				}
 			}
-			this.CanvasRankingRoot.st = false;
+			this.CanvasRankingRoot.IsVisible = false;
 			State.GetState<global::GameServer.AdTextureCache>().ShowInterstitial();
 			if (race.IsLocalGame())
 			{
@@ -109,13 +109,13 @@ namespace SkiRacing
 			if (this.isTraining)
 			{
 				this.LabelRankTitle.SetText(global::b.Localization.Get("LabelTraining"));
-				this.CanvasRankingSwitch.st = false;
+				this.CanvasRankingSwitch.IsVisible = false;
 				global::Client.Screens.RaceData result = race.CurrentTrack().PlayerSkier.RaceResult;
 				this.isNewBest = (this.PreviousResult == null || result.FinalTime <= this.PreviousResult.FinalTime);
 				C.GetRankingCommand.RankingEntry currentEntry = new C.GetRankingCommand.RankingEntry
 				{
-					Name = result.Track.ro,
-					Tag = result.Track.rO,
+					Name = result.Track.Label,
+					Tag = result.Track.Edition,
 					Level = result.FinalTime,
 					Id = ((!this.isNewBest) ? 2 : 1),
 					Score = -1f
@@ -128,8 +128,8 @@ namespace SkiRacing
 				{
 					C.GetRankingCommand.RankingEntry previousEntry = new C.GetRankingCommand.RankingEntry
 					{
-						Name = this.PreviousResult.Track.ro,
-						Tag = this.PreviousResult.Track.rO,
+						Name = this.PreviousResult.Track.Label,
+						Tag = this.PreviousResult.Track.Edition,
 						Level = this.PreviousResult.FinalTime,
 						Id = ((!this.isNewBest) ? 1 : 2),
 						Score = -1f
@@ -147,7 +147,7 @@ namespace SkiRacing
 				if (this.isNewBest)
 				{
 					XmlGameUserConfig xmlGameUserConfig = (XmlGameUserConfig)State.GetState<global::Client.Screens.UserConfigState>().Config();
-					XmlGameUserConfig.GhostDataPair ghostDataPair = System.Linq.Enumerable.FirstOrDefault<XmlGameUserConfig.GhostDataPair>(xmlGameUserConfig.TrainingGhosts, (XmlGameUserConfig.GhostDataPair pair) => pair.Track == ((global::Client.Screens.IRaceContext)race).g() && pair.Weather == ((global::Client.Screens.IRaceContext)race).H());
+					XmlGameUserConfig.GhostDataPair ghostDataPair = System.Linq.Enumerable.FirstOrDefault<XmlGameUserConfig.GhostDataPair>(xmlGameUserConfig.TrainingGhosts, (XmlGameUserConfig.GhostDataPair pair) => pair.Track == ((global::Client.Screens.IRaceContext)race).GetTrack() && pair.Weather == ((global::Client.Screens.IRaceContext)race).GetWeather());
 					if (ghostDataPair != null)
 					{
 						ghostDataPair.Data = result.Serialize();
@@ -157,8 +157,8 @@ namespace SkiRacing
 						xmlGameUserConfig.TrainingGhosts.Add(new XmlGameUserConfig.GhostDataPair
 						{
 							Data = result.Serialize(),
-							Track = ((global::Client.Screens.IRaceContext)race).g(),
-							Weather = ((global::Client.Screens.IRaceContext)race).H()
+							Track = ((global::Client.Screens.IRaceContext)race).GetTrack(),
+							Weather = ((global::Client.Screens.IRaceContext)race).GetWeather()
 						});
 					}
 					State.GetState<global::Client.Screens.UserConfigState>().Save();
@@ -171,12 +171,12 @@ namespace SkiRacing
 				this.LabelRankTitle.SetText((!this.isTournament) ? global::b.Localization.Get("LabelQualification") : global::b.Localization.Get("LabelTournament"));
 				this.UpdateCompetitionRanks();
 			}
-			this.LabelRankTitleSub.SetText(global::b.Localization.Get(((global::Client.Screens.IRaceContext)race).g()));
+			this.LabelRankTitleSub.SetText(global::b.Localization.Get(((global::Client.Screens.IRaceContext)race).GetTrack()));
 		}
 
-		public override void C()
+		public override void OnPreUpdate()
 		{
-			base.C();
+			base.OnPreUpdate();
 			if (!UnityEngine.Input.anyKey)
 			{
 				this.inputReleased = true;
@@ -203,27 +203,27 @@ namespace SkiRacing
 			}
 			foreach (Magic.Gui.Unity.Controls.Canvas canvas in this.rankRows)
 			{
-				canvas.M();
+				canvas.RemoveFromParent();
 			}
 			this.rankRows.Clear();
 			System.Int32 rowCount = (global::b.AppLog.GetPlatform() != MagicPlatform.MOBILE) ? entries.Count : System.Math.Min(entries.Count, 9);
-			System.Single? rowOffset = this.CanvasRank.j();
+			System.Single? rowOffset = this.CanvasRank.GetOffsetY();
 			for (System.Int32 i = 1; i < rowCount; i++)
 			{
-				Magic.Gui.Unity.Controls.Canvas row = this.CanvasRank.B(true) as Magic.Gui.Unity.Controls.Canvas;
+				Magic.Gui.Unity.Controls.Canvas row = this.CanvasRank.Clone(true) as Magic.Gui.Unity.Controls.Canvas;
 				if (row != null)
 				{
 					if (rowOffset != null)
 					{
-						rowOffset = rowOffset + this.CanvasRank.e();
+						rowOffset = rowOffset + this.CanvasRank.GetHeight();
 					}
-					row.c(rowOffset);
-					row.a(i < entries.Count);
-					if (row.d())
+					row.SetOffsetY(rowOffset);
+					row.SetEnabled(i < entries.Count);
+					if (row.isEnabled())
 					{
 						this.FillRankRow(row, entries[i], i);
 					}
-					this.CanvasRank.g().A(row);
+					this.CanvasRank.GetParent().AddChild(row);
 					this.rankRows.Add(row);
 				}
 			}
@@ -233,18 +233,18 @@ namespace SkiRacing
 		private void FillRankRow(Magic.Gui.Unity.Controls.Control row, global::GameServer.GetRankingCommand.RankingEntry entry, System.Int32 index)
 		{
 			RaceGameState race = State.GetState<RaceGameState>();
-			System.String playerName = race.CurrentTrack().PlayerSkier.RaceResult.Track.ro;
+			System.String playerName = race.CurrentTrack().PlayerSkier.RaceResult.Track.Label;
 			Magic.Gui.Unity.Controls.Image background = row.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBg");
 			Magic.Gui.Unity.Controls.Image highlight = row.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBgHl");
 			if (background != null && highlight != null)
 			{
 				System.Boolean isPlayer = playerName == entry.Name;
-				if (((global::Client.Screens.IRaceContext)race).f() == Magic.Game.Common.User.RaceType.TRAINING)
+				if (((global::Client.Screens.IRaceContext)race).GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING)
 				{
 					isPlayer &= ((!this.isNewBest) ? (index == 1) : (index == 0));
 				}
-				background.st = !isPlayer;
-				highlight.st = isPlayer;
+				background.IsVisible = !isPlayer;
+				highlight.IsVisible = isPlayer;
 			}
 			Magic.Gui.Unity.Controls.Label label = row.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelRank");
 			if (label != null)
@@ -352,9 +352,9 @@ namespace SkiRacing
 				this.ImageRanking.Texture = this.GetFlagTexture(State.GetState<global::GameServer.EditionSettings>().Edition);
 			}
 			this.ShowRanking((!this.showInternational) ? this.NationalRankings : this.InternationalRankings);
-			if (!this.F().NeedsLayout())
+			if (!this.GetGui().NeedsLayout())
 			{
-				this.CanvasRanking.m();
+				this.CanvasRanking.Relayout();
 			}
 		}
 
@@ -367,23 +367,23 @@ namespace SkiRacing
 
 		private void ShowRankingWhenReady()
 		{
-			if (this.CanvasRankingRoot.st)
+			if (this.CanvasRankingRoot.IsVisible)
 			{
 				return;
 			}
-			if (((ControlNode)this).A((ControlNode controlNode) => controlNode is global::Client.Screens.MessageState))
+			if (((ControlNode)this).HasChild((ControlNode controlNode) => controlNode is global::Client.Screens.MessageState))
 			{
 				return;
 			}
 			if (State.GetState<RaceGameState>().IsLocalGame())
 			{
-				this.CanvasMenu.st = true;
+				this.CanvasMenu.IsVisible = true;
 			}
 			else if (this.isTraining || !this.ShowNextMessage())
 			{
 				State.GetState<RaceGameState>().Controls.HideHud();
-				this.CanvasRankingRoot.st = true;
-				this.CanvasMenu.st = true;
+				this.CanvasRankingRoot.IsVisible = true;
+				this.CanvasMenu.IsVisible = true;
 			}
 		}
 
@@ -394,7 +394,7 @@ namespace SkiRacing
 				State.GetState<ModeGameMenu>().CompetitionRanks = new System.Collections.Generic.Dictionary<System.Int32, C.RankInfo>();
 			}
 			global::SkiRacing.IRaceResult result = State.GetState<RaceGameState>().CurrentTrack().PlayerSkier.RaceResult;
-			System.String playerName = result.Track.ro;
+			System.String playerName = result.Track.Label;
 			if (this.NationalRankings == null)
 			{
 				return;
@@ -403,9 +403,9 @@ namespace SkiRacing
 			{
 				if (this.NationalRankings[i].Name.Equals(playerName))
 				{
-					if (((global::Client.Screens.IRaceContext)State.GetState<RaceGameState>()).f() == Magic.Game.Common.User.RaceType.TOURNAMENT || ((global::Client.Screens.IRaceContext)State.GetState<RaceGameState>()).f() == Magic.Game.Common.User.RaceType.TOURNAMENT_CLOSED)
+					if (((global::Client.Screens.IRaceContext)State.GetState<RaceGameState>()).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT || ((global::Client.Screens.IRaceContext)State.GetState<RaceGameState>()).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT_CLOSED)
 					{
-						System.Int32 key = ((global::Client.Screens.IRaceContext)State.GetState<RaceGameState>()).G();
+						System.Int32 key = ((global::Client.Screens.IRaceContext)State.GetState<RaceGameState>()).GetTournamentId();
 						C.RankInfo rankInfo;
 						if (State.GetState<ModeGameMenu>().CompetitionRanks.TryGetValue(key, out rankInfo))
 						{

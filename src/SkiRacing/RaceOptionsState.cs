@@ -22,7 +22,7 @@ namespace SkiRacing
 
 		public override void OnDisable2()
 		{
-			((ControlNode)this).I();
+			((ControlNode)this).CloseChildren();
 			base.OnDisable2();
 		}
 
@@ -30,12 +30,12 @@ namespace SkiRacing
 		{
 			base.OnEnable2();
 			this.ControlsChanged = (this.GhostChanged = false);
-			this.a((global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptions"));
-			this.ButtonCatControls.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
-			this.ButtonCatGhost.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
-			this.ButtonCatSki.sh = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
+			this.LoadXml((global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptions"));
+			this.ButtonCatControls.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
+			this.ButtonCatGhost.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
+			this.ButtonCatSki.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
 			this.AddChild<SkiOptions>();
-			this.ImageSkiSelected.st = true;
+			this.ImageSkiSelected.IsVisible = true;
 			this.selectedButton = this.ButtonCatSki;
 		}
 
@@ -46,29 +46,29 @@ namespace SkiRacing
 				return;
 			}
 			this.selectedButton = button;
-			this.ImageSkiSelected.st = (this.ImageControlsSelected.st = (this.ImageGhostSelected.st = false));
+			this.ImageSkiSelected.IsVisible = (this.ImageControlsSelected.IsVisible = (this.ImageGhostSelected.IsVisible = false));
 			if (this.selectedButton == this.ButtonCatControls)
 			{
 				this.ChangeChildState<global::SkiRacing.ControlOptionsState>();
-				this.ImageControlsSelected.st = true;
+				this.ImageControlsSelected.IsVisible = true;
 				return;
 			}
 			if (this.selectedButton == this.ButtonCatGhost)
 			{
 				this.ChangeChildState<RaceGhostOptions>();
-				this.ImageGhostSelected.st = true;
+				this.ImageGhostSelected.IsVisible = true;
 				return;
 			}
 			if (this.selectedButton == this.ButtonCatSki)
 			{
 				this.ChangeChildState<SkiOptions>();
-				this.ImageSkiSelected.st = true;
+				this.ImageSkiSelected.IsVisible = true;
 			}
 		}
 
 		private void ChangeChildState<TType>() where TType : State
 		{
-			State state = ((ControlNode)this).B(0) as State;
+			State state = ((ControlNode)this).GetChild(0) as State;
 			if (state != null && !(state is TType))
 			{
 				state.ChangeState(State.GetState<TType>());

@@ -86,13 +86,13 @@ namespace App.AssetBundles
 		}
 
 
-		public override void C()
+		public override void OnPreUpdate()
 		{
-			base.C();
+			base.OnPreUpdate();
 
 			if (m_LoadingDone) return; // short circuit if no load has been requested since last postload
 			OnlineUpdateManager updateManager = State.GetState<OnlineUpdateManager>();
-			if (!((ControlNode)updateManager).h()) return;
+			if (!((ControlNode)updateManager).IsOpen()) return;
 
 			List<Action> done = new List<Action>();
 			List<string> failed = new List<string>();

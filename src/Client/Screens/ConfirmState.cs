@@ -21,24 +21,24 @@ namespace Client.Screens
             return confirmed;
         }
 
-        private void SetConfirmed(bool k)
+        private void SetConfirmed(bool value)
         {
-            confirmed = k;
+            confirmed = value;
         }
 
         public override void OnEnable2()
         {
             base.OnEnable2();
-            a((ConsoleState)GuiReader.LoadGui("StateConfirm"));
-            ButtonOk.sh = OnButtonClicked;
-            ButtonCancel.sh = OnButtonClicked;
-            lq = true;
+            LoadXml(GuiReader.LoadGui("StateConfirm"));
+            ButtonOk.OnClick = OnButtonClicked;
+            ButtonCancel.OnClick = OnButtonClicked;
+            IsModal = true;
         }
 
-        private void OnButtonClicked(Button k)
+        private void OnButtonClicked(Button button)
         {
-            SetConfirmed(k == ButtonOk);
-            J();
+            SetConfirmed(button == ButtonOk);
+            Close();
         }
     }
 }

@@ -38,11 +38,11 @@ namespace Client.Screens
         public override void OnEnable2()
         {
             base.OnEnable2();
-            B(true);
-            lq = false;
+            SetPersistent(true);
+            IsModal = false;
             ExitOnFinish = true;
             stopped = false;
-            b(true);
+            SetBusy(true);
             if (IsLoadingReady)
             {
                 StartLoading();
@@ -53,20 +53,20 @@ namespace Client.Screens
             }
         }
 
-        public override void OnEvent(object k, ref bool l)
+        public override void OnEvent(object evt, ref bool consumed)
         {
-            base.OnEvent(k, ref l);
-            if (k is LoadingCancelledEvent)
+            base.OnEvent(evt, ref consumed);
+            if (evt is LoadingCancelledEvent)
             {
-                ControlNode.f().C(CloseStates);
+                ControlNode.GetRoot().ForEachChild(CloseStates);
                 stopped = true;
             }
         }
 
-        public override void OnBackPressed(ref bool k)
+        public override void OnBackPressed(ref bool consumed)
         {
-            k = true;
-            if (CanvasCancelLoading != null && CanvasCancelLoading.st && ButtonCancelLoading != null && ButtonCancelLoading.st && ButtonCancelLoading.d())
+            consumed = true;
+            if (CanvasCancelLoading != null && CanvasCancelLoading.IsVisible && ButtonCancelLoading != null && ButtonCancelLoading.IsVisible && ButtonCancelLoading.isEnabled())
             {
                 CancelLoading();
             }
@@ -79,12 +79,12 @@ namespace Client.Screens
             {
                 return;
             }
-            switch (ControlNode.f().A())
+            switch (ControlNode.GetRoot().GetLoadingPhase())
             {
                 case LoadingPhase.BUNDLES:
                     break;
                 case LoadingPhase.POSTACTIONS:
-                    if (F() == null)
+                    if (GetGui() == null)
                     {
                         StartLoading();
                         CoroutineRunner.Stop();
@@ -93,18 +93,18 @@ namespace Client.Screens
                 case LoadingPhase.FINISHED:
                     if (ExitOnFinish)
                     {
-                        ((ControlNode)this).c().J();
+                        GetParent().Close();
                     }
                     else
                     {
-                        J();
+                        Close();
                     }
                     break;
                 default:
                     AppLog.Fatal();
                     break;
             }
-            if (F() != null)
+            if (GetGui() != null)
             {
                 UpdateProgress();
             }
@@ -112,69 +112,69 @@ namespace Client.Screens
 
         protected virtual void StartLoading()
         {
-            if (!((ControlNode)this).h() || F() != null)
+            if (!IsOpen() || GetGui() != null)
             {
                 return;
             }
-            a((ConsoleState)GuiReader.LoadGui("StateLoading"));
-            if (F() != null)
+            LoadXml(GuiReader.LoadGui("StateLoading"));
+            if (GetGui() != null)
             {
-                F().OnLayoutChanged = UpdateProgress;
-                F().Refresh();
+                GetGui().OnLayoutChanged = UpdateProgress;
+                GetGui().Refresh();
             }
-            ButtonCancelLoading.sh = OnCancelClicked;
-            b(false);
-            lq = true;
+            ButtonCancelLoading.OnClick = OnCancelClicked;
+            SetBusy(false);
+            IsModal = true;
             UpdateProgress();
         }
 
         private void CancelLoading()
         {
-            ControlNode.jv.H();
+            ControlNode.root.BroadcastCancel();
         }
 
-        private void CloseStates(ControlNode k)
+        private void CloseStates(ControlNode node)
         {
-            var l = k as State;
-            if (l == null)
+            var state = node as State;
+            if (state == null)
             {
-                k.C(CloseStates);
+                node.ForEachChild(CloseStates);
                 return;
             }
-            if (!l.e())
+            if (!state.IsPersistent())
             {
-                l.J();
+                state.Close();
             }
-            k.C(CloseStates);
+            node.ForEachChild(CloseStates);
         }
 
         private void UpdateProgress()
         {
             if (string.IsNullOrEmpty(loadingTitle))
             {
-                loadingTitle = Localization.Get(LabelTitel.E());
+                loadingTitle = Localization.Get(LabelTitel.GetI18NId());
             }
             if (string.IsNullOrEmpty(preparingTitle))
             {
-                preparingTitle = Localization.Get(LabelTitel.E() + ".Preparing");
+                preparingTitle = Localization.Get(LabelTitel.GetI18NId() + ".Preparing");
             }
 			
-			Int32 num, num2, num3, num4;
+			Int32 totalDownloaded, totalToBeDownloaded, downloaded, downloading;
 
-            State.GetState<AssetBundleManager>().GetLoadingStatistics(out num, out num2, out num3, out num4);
+            State.GetState<AssetBundleManager>().GetLoadingStatistics(out totalDownloaded, out totalToBeDownloaded, out downloaded, out downloading);
 			
-            bool flag = num2 > 0 && num < num2;
-            float num5 = flag ? Mathf.Clamp01(num / (float)num2) : ((num4 <= 0) ? 1f : Mathf.Clamp01(num3 / (float)num4));
-            LabelPercentage.st = (CanvasCancelLoading.st = flag);
-            LabelPercentage.SetText(!flag ? string.Empty : SplashState.FormatProgress(num, num2));
-            int num6 = Mathf.FloorToInt(Time.time) % 4;
-            string text = (ControlNode.f().A() != LoadingPhase.POSTACTIONS) ? loadingTitle : preparingTitle;
-            LabelTitel.SetText(text.PadRight(num6 + text.Length, '.'));
-            ImageLoading.Width = ImageBackground.H().width * num5;
-            ImageLoading.st = ((!flag || AppLog.GetPlatform() != MagicPlatform.MOBILE) && ImageLoading.H().width > 0f);
+            bool loadingBundles = totalToBeDownloaded > 0 && totalDownloaded < totalToBeDownloaded;
+            float progress = loadingBundles ? Mathf.Clamp01(totalDownloaded / (float)totalToBeDownloaded) : ((downloading <= 0) ? 1f : Mathf.Clamp01(downloaded / (float)downloading));
+            LabelPercentage.IsVisible = (CanvasCancelLoading.IsVisible = loadingBundles);
+            LabelPercentage.SetText(!loadingBundles ? string.Empty : SplashState.FormatProgress(totalDownloaded, totalToBeDownloaded));
+            int dots = Mathf.FloorToInt(Time.time) % 4;
+            string title = (ControlNode.GetRoot().GetLoadingPhase() != LoadingPhase.POSTACTIONS) ? loadingTitle : preparingTitle;
+            LabelTitel.SetText(title.PadRight(dots + title.Length, '.'));
+            ImageLoading.Width = ImageBackground.GetRect().width * progress;
+            ImageLoading.IsVisible = ((!loadingBundles || AppLog.GetPlatform() != MagicPlatform.MOBILE) && ImageLoading.GetRect().width > 0f);
         }
 
-        private void OnCancelClicked(Button k)
+        private void OnCancelClicked(Button button)
         {
             CancelLoading();
         }

@@ -15,20 +15,20 @@ namespace Client.Screens
 
         public override void OnEnable2()
         {
-            lq = true;
-            a((ConsoleState)GuiReader.LoadGui("StateMessage"));
-            ButtonOk.sh = OnButtonClicked;
+            IsModal = true;
+            LoadXml(GuiReader.LoadGui("StateMessage"));
+            ButtonOk.OnClick = OnButtonClicked;
             base.OnEnable2();
         }
 
-        public override void OnBackPressed(ref bool k)
+        public override void OnBackPressed(ref bool consumed)
         {
-            k = true;
+            consumed = true;
         }
 
-        private void OnButtonClicked(Button k)
+        private void OnButtonClicked(Button button)
         {
-            J();
+            Close();
         }
     }
 }

@@ -20,18 +20,18 @@ namespace Client.Screens
             if (transfer != null)
             {
                 State.GetState<ProfileController>().Config().IsOnline = !transfer.GetIsDone();
-                this.J();
+                this.Close();
             }
             base.OnChildClosed(child);
         }
 
         public override void OnEnable2()
         {
-            this.lq = true;
-            this.a(GuiReader.LoadGui("StateMenuProfileDelete"));
+            this.IsModal = true;
+            this.LoadXml(GuiReader.LoadGui("StateMenuProfileDelete"));
             this.Text.SetText(string.Format(this.Text.Caption, State.GetState<ProfileController>().Config().Player.Nickname));
-            this.ButtonCancel.sh = new System.Action<Button>(this.OnCancelClicked);
-            this.ButtonDelete.sh = new System.Action<Button>(this.OnDeleteClicked);
+            this.ButtonCancel.OnClick = this.OnCancelClicked;
+            this.ButtonDelete.OnClick = this.OnDeleteClicked;
         }
 
         private void OnDeleteClicked(Button button)
@@ -44,7 +44,7 @@ namespace Client.Screens
 
         private void OnCancelClicked(Button button)
         {
-            this.J();
+            this.Close();
         }
     }
 }

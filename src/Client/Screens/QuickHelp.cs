@@ -14,15 +14,15 @@ namespace Client.Screens
 
         public override void OnEnable2()
         {
-            this.lq = true;
-            this.a(GuiReader.LoadGui("StateMenuQuickHelp"));
-            this.ButtonOk.sh = new System.Action<Button>(this.OnOkClicked);
-            this.Text.SetText(global::b.Localization.Get(this.Text.E() + "." + base.c().GetType().Name));
+            this.IsModal = true;
+            this.LoadXml(GuiReader.LoadGui("StateMenuQuickHelp"));
+            this.ButtonOk.OnClick = this.OnOkClicked;
+            this.Text.SetText(global::b.Localization.Get(this.Text.GetI18NId() + "." + base.GetParent().GetType().Name));
         }
 
         private void OnOkClicked(Button button)
         {
-            this.J();
+            this.Close();
         }
     }
 }

@@ -28,9 +28,8 @@ namespace Client.Screens {
 
         /// <summary>The player's name, as the HUD labels a time.</summary>
         public string Label { get { return Name; } }
-        public string ro { get { return Name; } }
         /// <summary>The player's edition.</summary>
-        public string rO { get { return Description; } }
+        public string Edition { get { return Description; } }
     }
 
     [ProtoContract]
@@ -102,8 +101,8 @@ namespace Client.Screens {
 
         public override string ToString() {
             string result = "RaceData:";
-            int num = (this.KeyEvents != null) ? this.KeyEvents.GetStates().Count : 0;
-            result = result + " KeyEventsCount=" + num;
+            int keyEventsCount = (this.KeyEvents != null) ? this.KeyEvents.GetStates().Count : 0;
+            result = result + " KeyEventsCount=" + keyEventsCount;
             result = result + " OperatingSystem=" + this.OperatingSystem;
             result = result + " Credit=" + this.Credit;
             result = result + " PhysicsVersion=" + this.PhysicsVersion;
@@ -121,7 +120,7 @@ namespace Client.Screens {
             this.Distance = 0;
             this.FinalTime = 0;
             this.SetTopSpeed(0);
-            this.Kind = -1;
+            this.Kind = (int) DataType.DATATYPE_NONE;
         }
 
         protected static T CreateFromModel<T>(string data, RuntimeTypeModel model) where T : class {
@@ -158,16 +157,14 @@ namespace Client.Screens {
         }
 
         protected string SerializeToBase64(RaceData raceData, RuntimeTypeModel model) {
-            this.Version = 1;
+            this.Version = CurrentVersion;
             if (model == null) {
                 model = TypeModel.Create();
             }
             try {
-                string result;
                 using (MemoryStream memoryStream = new MemoryStream()) {
                     model.Serialize(memoryStream, this);
-                    result = Convert.ToBase64String(memoryStream.ToArray());
-                    return result;
+                    return Convert.ToBase64String(memoryStream.ToArray());
                 }
             } catch (Exception ex) {
                 AppLog.Error("RaceData.CreateSerializedString failed:", ex, null);

@@ -21,21 +21,21 @@ namespace Client.Screens
 
         public override void OnEnable2()
         {
-            this.a(GuiReader.LoadGui("StateMenuOptionsGraphics"));
+            this.LoadXml(GuiReader.LoadGui("StateMenuOptionsGraphics"));
             this.RadioButtonFullscreen.Selected = Screen.fullScreen;
             this.resolutionWidth = Screen.width;
             this.resolutionHeight = Screen.height;
             this.LabelRes.SetText(this.resolutionWidth + "x" + this.resolutionHeight);
-            this.ButtonResApply.sh = new System.Action<Button>(this.OnApplyClicked);
-            this.ButtonResInc.sh = new System.Action<Button>(this.OnIncreaseClicked);
-            this.ButtonResDec.sh = new System.Action<Button>(this.OnDecreaseClicked);
+            this.ButtonResApply.OnClick = this.OnApplyClicked;
+            this.ButtonResInc.OnClick = this.OnIncreaseClicked;
+            this.ButtonResDec.OnClick = this.OnDecreaseClicked;
         }
 
         public override void OnUpdate2()
         {
             if (this.ButtonResApply != null)
             {
-                this.ButtonResApply.a(this.resolutionWidth != Screen.width || this.resolutionHeight != Screen.height || this.RadioButtonFullscreen.Selected != Screen.fullScreen);
+                this.ButtonResApply.SetEnabled(this.resolutionWidth != Screen.width || this.resolutionHeight != Screen.height || this.RadioButtonFullscreen.Selected != Screen.fullScreen);
             }
             base.OnUpdate2();
         }

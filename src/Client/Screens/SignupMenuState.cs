@@ -12,15 +12,15 @@ namespace Client.Screens {
         }
 
         public override void OnEnable2() {
-            this.lq = true;
-            this.a(GuiReader.LoadGui("StateMenuSignup"));
-            this.ButtonBack.sh = new Action<Button>(this.OnBackClicked);
-            this.ButtonRegister.sh = new Action<Button>(this.OnRegisterClicked);
-            this.ButtonLogin.sh = new Action<Button>(this.OnLoginClicked);
+            this.IsModal = true;
+            this.LoadXml(GuiReader.LoadGui("StateMenuSignup"));
+            this.ButtonBack.OnClick = this.OnBackClicked;
+            this.ButtonRegister.OnClick = this.OnRegisterClicked;
+            this.ButtonLogin.OnClick = this.OnLoginClicked;
         }
 
         private void OnBackClicked(Button button) {
-            this.J();
+            this.Close();
         }
 
         private void OnRegisterClicked(Button button) {

@@ -12,8 +12,8 @@ namespace Client.Screens {
 
         protected override void OnLateEnable() {
             base.OnLateEnable();
-            this.a(GuiReader.LoadGui("StateMenuTrackSelection"));
-            this.ButtonBack.sh = new Action<Button>(this.OnBackClicked);
+            this.LoadXml(GuiReader.LoadGui("StateMenuTrackSelection"));
+            this.ButtonBack.OnClick = this.OnBackClicked;
         }
 
         private void OnBackClicked(Button button) {

@@ -32,18 +32,18 @@ namespace Client.Screens
             GetPositional(0, out playersStr);
             var groupsStr = "";
             GetPositional(1, out groupsStr);
-            var p = new b.ListReader(ref playersStr);
-            while (p.HasNext())
+            var parser = new b.ListReader(ref playersStr);
+            while (parser.HasNext())
             {
                 var item = default(GetRankingCommand.RankingEntry);
-                if (!item.Parse(p.Next())) return false;
+                if (!item.Parse(parser.Next())) return false;
                 Friends.Add(item);
             }
-            p = new b.ListReader(ref groupsStr);
-            while (p.HasNext())
+            parser = new b.ListReader(ref groupsStr);
+            while (parser.HasNext())
             {
                 var item = default(GetRankingCommand.RankingEntry);
-                if (!item.Parse(p.Next())) return false;
+                if (!item.Parse(parser.Next())) return false;
                 FriendRankings.Add(item);
             }
             return true;

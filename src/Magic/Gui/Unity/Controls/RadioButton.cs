@@ -32,16 +32,16 @@ namespace Magic.Gui.Unity.Controls
             GuiStyle.onNormal.background = GuiHelper.LoadTexture(image) ?? GuiStyle.onNormal.background;
             GuiStyle.onHover.background = GuiHelper.LoadTexture(imageOver) ?? GuiStyle.onHover.background;
             GuiStyle.onActive.background = GuiHelper.LoadTexture(imageDown) ?? GuiStyle.onActive.background;
-            GuiReader.TryGetString(node, "colorOver", out string _color, string.Empty);
-            GuiReader.TryGetString(node, "colorDown", out string _color2, string.Empty);
-            GuiReader.TryGetString(node, "colorSel", out string _color3, string.Empty);
-            GuiReader.TryGetString(node, "colorSelOver", out string _color4, string.Empty);
-            GuiReader.TryGetString(node, "colorSelDown", out string _color5, string.Empty);
-            GuiStyle.hover.textColor = GuiHelper.ParseColorOr(_color, GuiStyle.normal.textColor);
-            GuiStyle.active.textColor = GuiHelper.ParseColorOr(_color2, GuiStyle.normal.textColor);
-            GuiStyle.onNormal.textColor = GuiHelper.ParseColorOr(_color3, GuiStyle.normal.textColor);
-            GuiStyle.onHover.textColor = GuiHelper.ParseColorOr(_color4, GuiStyle.normal.textColor);
-            GuiStyle.onActive.textColor = GuiHelper.ParseColorOr(_color5, GuiStyle.normal.textColor);
+            GuiReader.TryGetString(node, "colorOver", out string colorOver, string.Empty);
+            GuiReader.TryGetString(node, "colorDown", out string colorDown, string.Empty);
+            GuiReader.TryGetString(node, "colorSel", out string colorSel, string.Empty);
+            GuiReader.TryGetString(node, "colorSelOver", out string colorSelOver, string.Empty);
+            GuiReader.TryGetString(node, "colorSelDown", out string colorSelDown, string.Empty);
+            GuiStyle.hover.textColor = GuiHelper.ParseColorOr(colorOver, GuiStyle.normal.textColor);
+            GuiStyle.active.textColor = GuiHelper.ParseColorOr(colorDown, GuiStyle.normal.textColor);
+            GuiStyle.onNormal.textColor = GuiHelper.ParseColorOr(colorSel, GuiStyle.normal.textColor);
+            GuiStyle.onHover.textColor = GuiHelper.ParseColorOr(colorSelOver, GuiStyle.normal.textColor);
+            GuiStyle.onActive.textColor = GuiHelper.ParseColorOr(colorSelDown, GuiStyle.normal.textColor);
             GuiStyle.border.left = GuiStyle.normal.background.width;
             GuiStyle.border.top = GuiStyle.normal.background.height;
             GuiStyle.padding.left = GuiStyle.normal.background.width + 5;
@@ -81,7 +81,7 @@ namespace Magic.Gui.Unity.Controls
 				this.Selected = selected;
                
 				if (SelectedCallback != null && !State.freezeContext)
-					RootNode.actions = new Action(callOnChange);
+					RootNode.actions = callOnChange;
 			}
 		}
 
