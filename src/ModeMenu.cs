@@ -150,13 +150,13 @@ public class ModeMenu : State
   {
 		if (this.ButtonHelp != null)
     {
-			this.ButtonHelp.IsVisible = show;
+			this.ButtonHelp.Visible = show;
     }
 	}
 
 	public virtual void SetContentEnabled(Boolean show)
   {
-		this.GetControl().IsVisible = show;
+		this.GetControl().Visible = show;
 	}
 
   public void LoginWithProfile(XmlProfile profile)

@@ -38,12 +38,12 @@ namespace Network
             this.GetRuntimeState().UpdateControlStates();
             this.panelSize = Canvas.Height ?? 250f;
             ButtonClear.SetText("Clear");
-            this.ButtonClear.OnPressed = delegate (Button button)
+            this.ButtonClear.OnClick = delegate (Button button)
             {
                 ConsoleLog.Clear();
             };
-            this.ButtonCollapse.OnPressed = new Action<Button>(this.OnCollapsePressed);
-            this.ButtonWordWrap.OnPressed = new Action<Button>(this.OnWordWrapPressed);
+            this.ButtonCollapse.OnClick = new Action<Button>(this.OnCollapsePressed);
+            this.ButtonWordWrap.OnClick = new Action<Button>(this.OnWordWrapPressed);
             this.ApplyDisplay(ConsolePanel.ViewMode.Down);
             this.ApplyCollapse(this.collapse);
             this.ApplyWordWrap(this.wordWrap);
@@ -76,7 +76,7 @@ namespace Network
             {
                 this.logCounter = ConsoleLog.LogCounter;
                 this.Text.SetText(ConsoleLog.GetLogTail(this.collapse));
-                this.CanvasText.ScrollPosition.y = Math.Max(this.CanvasText.ScrollPosition.y, this.Text.GetBounds().height - this.CanvasText.GetBounds().height);
+                this.CanvasText.ScrollPosition.y = Math.Max(this.CanvasText.ScrollPosition.y, this.Text.rect.height - this.CanvasText.rect.height);
             }
 
         }

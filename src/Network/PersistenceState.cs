@@ -22,7 +22,7 @@ namespace Network
     {
       var state = node as State;
       if (state != null && state.GetGui() != null)
-        state.GetGui().UpdateLocalisation();
+        state.GetGui().ApplyLocalization(true);
       node.ForEachChild(Relocalize);
     }
   }

@@ -101,7 +101,7 @@ namespace SkiRacing
 			this.LabelAutoAccelValue.SetText(global::b.Localization.Get((!this.autoAccel) ? "Off" : "On"));
 			this.LabelCamTiltValue.SetText(global::b.Localization.Get((!this.camTilt) ? "Off" : "On"));
 			this.ImageControls.Texture = (!this.tiltSteering || !this.autoAccel) ? ((!this.tiltSteering || this.autoAccel) ? ((this.tiltSteering || !this.autoAccel) ? (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Padmanual.png") as UnityEngine.Texture2D) : (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Padauto.png") as UnityEngine.Texture2D)) : (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Tiltmanual.png") as UnityEngine.Texture2D)) : (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Tiltauto.png") as UnityEngine.Texture2D);
-			this.CanvasTiltSettings.IsVisible = this.tiltSteering;
+			this.CanvasTiltSettings.Visible = this.tiltSteering;
 		}
 
 		private void OnTiltPressed(Magic.Gui.Unity.Controls.Button button)

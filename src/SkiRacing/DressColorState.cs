@@ -169,11 +169,11 @@ namespace SkiRacing
 			{
 				toggleDirection = null;
 			}
-			float closedOffset = (0f - CanvasToggleCustomize.GetRect().width) + ButtonToggleCustomize.GetRect().width;
+			float closedOffset = (0f - CanvasToggleCustomize.rect.width) + ButtonToggleCustomize.rect.width;
 			float openOffset = 0f;
-			if (CanvasToggleCustomize.GetOffsetX().HasValue)
+			if (CanvasToggleCustomize.Left.HasValue)
 			{
-				CanvasToggleCustomize.SetOffsetX(closedOffset * (1f - toggleProgress) + openOffset * toggleProgress);
+				CanvasToggleCustomize.Left = closedOffset * (1f - toggleProgress) + openOffset * toggleProgress;
 			}
 			CanvasToggleCustomizeLeft.Visible = !(toggleProgress == 0f);
 		}

@@ -34,7 +34,7 @@ namespace SkiRacing
 				int page = 0;
 				while (!done)
 				{
-					string topic = Localization.Get(LabelTopic.GetLocalizationKey() + ".Page" + page++, string.Empty);
+					string topic = Localization.Get(LabelTopic.GetI18NId() + ".Page" + page++, string.Empty);
 					if (string.IsNullOrEmpty(topic))
 					{
 						break;
@@ -59,10 +59,10 @@ namespace SkiRacing
 
 		private void ShowPage()
 		{
-			LabelTopic.SetText(Localization.Get(LabelTopic.GetLocalizationKey() + ".Page" + currentPage));
-			TextHelp.SetText(Localization.Get(TextHelp.GetLocalizationKey() + ".Page" + currentPage));
-			ButtonPrevPage.SetEnabled(currentPage - 1 >= 0);
-			ButtonNextPage.SetEnabled(currentPage + 1 < pageCount);
+			LabelTopic.SetText(Localization.Get(LabelTopic.GetI18NId() + ".Page" + currentPage));
+			TextHelp.SetText(Localization.Get(TextHelp.GetI18NId() + ".Page" + currentPage));
+			ButtonPrevPage.IsActive = currentPage - 1 >= 0;
+			ButtonNextPage.IsActive = currentPage + 1 < pageCount;
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace SkiRacing
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			string raw = Localization.Get(Text.GetLocalizationKey());
+			string raw = Localization.Get(Text.GetI18NId());
 			string[] lines = raw.Split(new string[1] { "<br/>" }, StringSplitOptions.None);
 			string text = string.Empty;
 			for (int i = 0; i < lines.Length; i++)

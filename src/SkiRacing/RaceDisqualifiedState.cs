@@ -26,7 +26,7 @@ namespace SkiRacing
 		{
 			base.OnEnable2();
 			SetGui((ConsoleState)GuiReader.LoadGui("StateGameRaceDisqualified"));
-			Text.SetText(Localization.Get(Text.GetKey() + "." + Reason));
+			Text.SetText(Localization.Get(Text.GetI18NId() + "." + Reason));
 			ButtonOk.OnClick = OnOkClicked;
 		}
 

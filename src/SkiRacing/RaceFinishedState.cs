@@ -74,7 +74,7 @@ namespace SkiRacing
 			{
 				this.ToggleRanking();
 			});
-			CanvasMenu.IsVisible = false;
+			CanvasMenu.Visible = false;
 			RaceGameState race = State.GetState<RaceGameState>();
 			this.isTournament = ((global::Client.Screens.IRaceContext)race).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
 			this.isTraining = ((global::Client.Screens.IRaceContext)race).GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING;
@@ -100,7 +100,7 @@ namespace SkiRacing
 					transform.localScale = UnityEngine.Vector3.one;
 				}
 			}
-			this.CanvasRankingRoot.IsVisible = false;
+			this.CanvasRankingRoot.Visible = false;
 			State.GetState<global::GameServer.AdTextureCache>().ShowInterstitial();
 			if (race.IsLocalGame())
 			{
@@ -109,7 +109,7 @@ namespace SkiRacing
 			if (this.isTraining)
 			{
 				this.LabelRankTitle.SetText(global::b.Localization.Get("LabelTraining"));
-				this.CanvasRankingSwitch.IsVisible = false;
+				this.CanvasRankingSwitch.Visible = false;
 				global::Client.Screens.RaceData result = race.CurrentTrack().PlayerSkier.RaceResult;
 				this.isNewBest = (this.PreviousResult == null || result.FinalTime <= this.PreviousResult.FinalTime);
 				C.GetRankingCommand.RankingEntry currentEntry = new C.GetRankingCommand.RankingEntry
@@ -207,7 +207,7 @@ namespace SkiRacing
 			}
 			this.rankRows.Clear();
 			System.Int32 rowCount = (global::b.AppLog.GetPlatform() != MagicPlatform.MOBILE) ? entries.Count : System.Math.Min(entries.Count, 9);
-			System.Single? rowOffset = this.CanvasRank.GetOffsetY();
+			System.Single? rowOffset = this.CanvasRank.Top;
 			for (System.Int32 i = 1; i < rowCount; i++)
 			{
 				Magic.Gui.Unity.Controls.Canvas row = this.CanvasRank.Clone(true) as Magic.Gui.Unity.Controls.Canvas;
@@ -215,15 +215,15 @@ namespace SkiRacing
 				{
 					if (rowOffset != null)
 					{
-						rowOffset = rowOffset + this.CanvasRank.GetHeight();
+						rowOffset = rowOffset + this.CanvasRank.Height;
 					}
-					row.SetOffsetY(rowOffset);
-					row.SetEnabled(i < entries.Count);
-					if (row.isEnabled())
+					row.Top = rowOffset;
+					row.IsActive = i < entries.Count;
+					if (row.IsActive)
 					{
 						this.FillRankRow(row, entries[i], i);
 					}
-					this.CanvasRank.GetParent().AddChild(row);
+					this.CanvasRank.parent.AddChild(row);
 					this.rankRows.Add(row);
 				}
 			}
@@ -243,8 +243,8 @@ namespace SkiRacing
 				{
 					isPlayer &= ((!this.isNewBest) ? (index == 1) : (index == 0));
 				}
-				background.IsVisible = !isPlayer;
-				highlight.IsVisible = isPlayer;
+				background.Visible = !isPlayer;
+				highlight.Visible = isPlayer;
 			}
 			Magic.Gui.Unity.Controls.Label label = row.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelRank");
 			if (label != null)
@@ -367,7 +367,7 @@ namespace SkiRacing
 
 		private void ShowRankingWhenReady()
 		{
-			if (this.CanvasRankingRoot.IsVisible)
+			if (this.CanvasRankingRoot.Visible)
 			{
 				return;
 			}
@@ -377,13 +377,13 @@ namespace SkiRacing
 			}
 			if (State.GetState<RaceGameState>().IsLocalGame())
 			{
-				this.CanvasMenu.IsVisible = true;
+				this.CanvasMenu.Visible = true;
 			}
 			else if (this.isTraining || !this.ShowNextMessage())
 			{
 				State.GetState<RaceGameState>().Controls.HideHud();
-				this.CanvasRankingRoot.IsVisible = true;
-				this.CanvasMenu.IsVisible = true;
+				this.CanvasRankingRoot.Visible = true;
+				this.CanvasMenu.Visible = true;
 			}
 		}
 

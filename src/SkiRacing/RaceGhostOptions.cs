@@ -70,10 +70,10 @@ namespace SkiRacing
             State.GetState<StartMenuState>().SkipIntro = true;
             raceState = State.GetState<RaceGameState>();
             ApplyGui(GuiReader.LoadGui("StateGameRaceOptionsGhost"));
-            ButtonShowGhost.Clicked = OnShowGhostPressed;
-            ButtonGhostType.Clicked = OnGhostTypePressed;
-            ButtonReplayOwnGhost.Clicked = ButtonReplay.Clicked = OnReplayPressed;
-            ButtonDelete.Clicked = OnDeletePressed;
+            ButtonShowGhost.OnClick = OnShowGhostPressed;
+            ButtonGhostType.OnClick = OnGhostTypePressed;
+            ButtonReplayOwnGhost.OnClick = ButtonReplay.OnClick = OnReplayPressed;
+            ButtonDelete.OnClick = OnDeletePressed;
             ButtonReplayOwnGhost.Visible = ButtonDelete.Visible = (raceState.GetRaceType() == RaceType.TRAINING);
             CanvasTraining.Visible = (raceState.GetRaceType() == RaceType.TRAINING);
             CanvasOnline.Visible = (CanvasTraining.Visible == false);
@@ -90,7 +90,7 @@ namespace SkiRacing
                 {
                     ghostMode = GetGhostCommand.GhostModes.NEXT;
                 }
-                LabelGhostTypeValue.SetText((Localization.Get((LabelGhostTypeValue.GetId() + ("." + ghostMode)))));
+                LabelGhostTypeValue.SetText((Localization.Get((LabelGhostTypeValue.id + ("." + ghostMode)))));
                 TextInput.SetText((userConfig.GhostParam));
                 TextInput.Visible = ((ghostMode == GetGhostCommand.GhostModes.NAME) || (ghostMode == GetGhostCommand.GhostModes.RANK) || (ghostMode == GetGhostCommand.GhostModes.TIME));
                 TextInput.Constrain = ((ghostMode == GetGhostCommand.GhostModes.RANK) ? ("digits") : (string.Empty));
@@ -105,10 +105,10 @@ namespace SkiRacing
 
             bool hasGhost = (string.IsNullOrEmpty(ghostData) == false);
 
-            ButtonShowGhost.SetEnabled(hasGhost);
+            ButtonShowGhost.IsActive = hasGhost;
 
-            ButtonDelete.SetEnabled(hasGhost);
-            ButtonReplayOwnGhost.SetEnabled(hasGhost);
+            ButtonDelete.IsActive = hasGhost;
+            ButtonReplayOwnGhost.IsActive = hasGhost;
 
         }
 
@@ -127,7 +127,7 @@ namespace SkiRacing
             if ((lastInput != TextInput.Caption))
             {
                 lastInput = TextInput.Caption;
-                ButtonReplay.SetEnabled(((TextInput.Visible == false) || (IsInputValid() == true)));
+                ButtonReplay.IsActive = ((TextInput.Visible == false) || (IsInputValid() == true));
             }
         }
 
@@ -140,7 +140,7 @@ namespace SkiRacing
                 case modeCount: ghostMode = GetGhostCommand.GhostModes._invalid + 1; break;
                 default: ghostMode = ((GetGhostCommand.GhostModes)((int)ghostMode + 1)); break;
             }
-            LabelGhostTypeValue.SetText((Localization.Get((LabelGhostTypeValue.GetId() + ("." + ghostMode)))));
+            LabelGhostTypeValue.SetText((Localization.Get((LabelGhostTypeValue.id + ("." + ghostMode)))));
             TextInput.SetText((((ghostMode == GetGhostCommand.GhostModes.TIME) ? ("01:00.0") : (string.Empty))));
             TextInput.Visible = (((ghostMode == GetGhostCommand.GhostModes.NAME) || (ghostMode == GetGhostCommand.GhostModes.RANK)) || (ghostMode == GetGhostCommand.GhostModes.TIME));
             TextInput.Constrain = ((ghostMode == GetGhostCommand.GhostModes.RANK) ? ("digits") : (string.Empty));
@@ -157,9 +157,9 @@ namespace SkiRacing
                 trainingGhosts.Remove(ownGhost);
 
                 bool enabled = false;
-                ButtonDelete.SetEnabled(enabled);
-                ButtonShowGhost.SetEnabled(enabled);
-                ButtonReplayOwnGhost.SetEnabled(enabled);
+                ButtonDelete.IsActive = enabled;
+                ButtonShowGhost.IsActive = enabled;
+                ButtonReplayOwnGhost.IsActive = enabled;
             }
 
         }

@@ -35,7 +35,7 @@ namespace SkiRacing
 			this.ButtonCatGhost.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
 			this.ButtonCatSki.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
 			this.AddChild<SkiOptions>();
-			this.ImageSkiSelected.IsVisible = true;
+			this.ImageSkiSelected.Visible = true;
 			this.selectedButton = this.ButtonCatSki;
 		}
 
@@ -46,23 +46,23 @@ namespace SkiRacing
 				return;
 			}
 			this.selectedButton = button;
-			this.ImageSkiSelected.IsVisible = (this.ImageControlsSelected.IsVisible = (this.ImageGhostSelected.IsVisible = false));
+			this.ImageSkiSelected.Visible = (this.ImageControlsSelected.Visible = (this.ImageGhostSelected.Visible = false));
 			if (this.selectedButton == this.ButtonCatControls)
 			{
 				this.ChangeChildState<global::SkiRacing.ControlOptionsState>();
-				this.ImageControlsSelected.IsVisible = true;
+				this.ImageControlsSelected.Visible = true;
 				return;
 			}
 			if (this.selectedButton == this.ButtonCatGhost)
 			{
 				this.ChangeChildState<RaceGhostOptions>();
-				this.ImageGhostSelected.IsVisible = true;
+				this.ImageGhostSelected.Visible = true;
 				return;
 			}
 			if (this.selectedButton == this.ButtonCatSki)
 			{
 				this.ChangeChildState<SkiOptions>();
-				this.ImageSkiSelected.IsVisible = true;
+				this.ImageSkiSelected.Visible = true;
 			}
 		}
 

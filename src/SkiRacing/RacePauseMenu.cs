@@ -43,10 +43,10 @@ namespace SkiRacing
             raceState.Controls.ResumePanel.SetActiveRecursively(true);
             ApplyGui(GuiReader.LoadGui("StateGameRacePaused"));
             CanvasResume.Visible = false;
-            ButtonRestart.Clicked = OnRestartPressed;
-            ButtonStartMenu.Clicked = OnStartMenuPressed;
-            ButtonReplay.Clicked = OnReplayPressed;
-            ButtonReplay.SetEnabled(raceState.CurrentTrack().HasData());
+            ButtonRestart.OnClick = OnRestartPressed;
+            ButtonStartMenu.OnClick = OnStartMenuPressed;
+            ButtonReplay.OnClick = OnReplayPressed;
+            ButtonReplay.IsActive = raceState.CurrentTrack().HasData();
         }
 
         public override void OnBackPressed(ref bool aDisallowExit)

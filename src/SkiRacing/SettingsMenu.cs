@@ -80,10 +80,10 @@ namespace SkiRacing {
 			base.OnEnable2();
 
 			//Init buttons
-			this.ButtonLanguage.ClickCallback = this.ButtonOnClick;
-			this.ButtonVibration.ClickCallback = this.ButtonOnClick;
-			this.ButtonMusic.ClickCallback = this.ButtonOnClick;
-			this.ButtonSound.ClickCallback = this.ButtonOnClick;
+			this.ButtonLanguage.OnClick = this.ButtonOnClick;
+			this.ButtonVibration.OnClick = this.ButtonOnClick;
+			this.ButtonMusic.OnClick = this.ButtonOnClick;
+			this.ButtonSound.OnClick = this.ButtonOnClick;
 			this.UpdateLabels();
 		}
 

@@ -36,8 +36,8 @@ namespace SkiRacing
             originalSettings = raceState.GetSkierSettings();
             currentSettings = new SkierSettings(originalSettings);
             ApplyGui(GuiReader.LoadGui("StateGameRaceOptionsSki"));
-            ButtonCarveMore.Clicked = OnMorePressed;
-            ButtonSpeedMore.Clicked = OnMorePressed;
+            ButtonCarveMore.OnClick = OnMorePressed;
+            ButtonSpeedMore.OnClick = OnMorePressed;
             SliderSki.ValueChanged = OnSliderChanged;
 
             UpdateLabels();
@@ -71,8 +71,8 @@ namespace SkiRacing
             LabelCarveValue.SetText((currentSettings.Speed.ToString()));
             LabelSpeedValue.SetText((currentSettings.Turns.ToString()));
             SliderSki.Value = (currentSettings.Turns);
-            ButtonSpeedMore.SetEnabled(currentSettings.Turns < 100);
-            ButtonCarveMore.SetEnabled(currentSettings.Speed < 100);
+            ButtonSpeedMore.IsActive = currentSettings.Turns < 100;
+            ButtonCarveMore.IsActive = currentSettings.Speed < 100;
         }
 
 

@@ -36,7 +36,7 @@ namespace SkiRacing
 
 		public override void OnUpdate2()
 		{
-			ButtonNext.SetEnabled(accepted);
+			ButtonNext.IsActive = accepted;
 			base.OnUpdate2();
 		}
 

@@ -332,11 +332,11 @@ namespace SkiRacing {
 			base.OnLateEnable();
 
 			//Init buttons
-			this.ButtonNextTrack.ClickCallback = this.ButtonPrevTrack.ClickCallback = this.onTrackChange;
-			this.ButtonTraining.ClickCallback = this.onRaceTypeChange;
-			this.ButtonQualification.ClickCallback = this.onRaceTypeChange;
-			this.ButtonTournament.ClickCallback = this.onRaceTypeChange;
-			this.ButtonWeather.ClickCallback = this.onWeatherChange;
+			this.ButtonNextTrack.OnClick = this.ButtonPrevTrack.OnClick = this.onTrackChange;
+			this.ButtonTraining.OnClick = this.onRaceTypeChange;
+			this.ButtonQualification.OnClick = this.onRaceTypeChange;
+			this.ButtonTournament.OnClick = this.onRaceTypeChange;
+			this.ButtonWeather.OnClick = this.onWeatherChange;
 			//Init state variables
 			this.clickedButton = null;
 
@@ -885,7 +885,7 @@ namespace SkiRacing {
 				rankingUrl = rankingUrl.Replace("[id]", editionId);
 
 				this.ButtonRanking.setVisible(true);
-				this.ButtonRanking.ClickCallback = (b => {
+				this.ButtonRanking.OnClick = (b => {
 					UnityEngine.Application.OpenURL(rankingUrl);
 				});
 			}

@@ -39,7 +39,7 @@ namespace StartMenu
 			}
 			if (child is RaceOptionsState)
 			{
-				ButtonSettings.SetText(Localization.Get(ButtonSettings.GetTextKey()));
+				ButtonSettings.SetText(Localization.Get(ButtonSettings.GetI18NId()));
 			}
 			base.OnChildClosed(child);
 		}

@@ -42,8 +42,8 @@ public class GuiTests
     var dialog = State.GetState<ExitDialog>();
     dialog.LoadXml(GuiReader.LoadGui("StateMenuExit"));
 
-    Assert.Equal("ButtonBack", dialog.ButtonBack.GetId());
-    Assert.Equal(new Rect(352f, 398f, 150f, 36f), dialog.ButtonBack.GetRect());
+    Assert.Equal("ButtonBack", dialog.ButtonBack.id);
+    Assert.Equal(new Rect(352f, 398f, 150f, 36f), dialog.ButtonBack.rect);
     Assert.Null(dialog.ButtonExit);
     Assert.Null(dialog.LabelExit);
     Assert.Null(dialog.LabelMissing);
@@ -65,7 +65,7 @@ public class GuiTests
     var page = (Canvas)Canvas.Create(layout);
     page.AddChild(Slider.Create(layout.FirstChild));
     page.Refresh();
-    Assert.Equal(200f, page.GetControlById<Slider>("SliderVolume").GetRect().height);
+    Assert.Equal(200f, page.GetControlById<Slider>("SliderVolume").rect.height);
   }
 
   [Fact]

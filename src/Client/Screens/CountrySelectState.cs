@@ -20,7 +20,7 @@ namespace Client.Screens {
         }
 
         private void OnCountryClicked(object sender) {
-            State.GetState<Registration>().OnInfoToggledIndex(Convert.ToInt32(((Button)sender).GetId().Replace("Button", string.Empty)));
+            State.GetState<Registration>().OnInfoToggledIndex(Convert.ToInt32(((Button)sender).id.Replace("Button", string.Empty)));
             this.Close();
         }
 
@@ -28,28 +28,28 @@ namespace Client.Screens {
             this.ButtonCountry.OnClick = this.OnCountryClicked;
             float offsetX = 0f;
             float offsetY = 0f;
-            float? rowY = this.ButtonCountry.GetOffsetY();
+            float? rowY = this.ButtonCountry.Top;
             for (int i = 1; i < this.countries.Count; i++) {
                 Button button = this.ButtonCountry.Clone(false) as Button;
                 if (button != null) {
-                    button.SetId("Button" + i);
+                    button.id = "Button" + i;
                     button.SetText(this.countries[i].Value);
                     if ((i % 2) != 0) {
-                        float? left = this.ButtonCountry.GetOffsetX();
-                        float? width = this.ButtonCountry.GetWidth();
+                        float? left = this.ButtonCountry.Left;
+                        float? width = this.ButtonCountry.Width;
                         float? right = (left.HasValue && width.HasValue) ? left.GetValueOrDefault() + width.GetValueOrDefault() : null;
                         float? columnX = (right.HasValue) ? right.GetValueOrDefault() + offsetX : null;
-                        button.SetOffsetX(columnX);
+                        button.Left = columnX;
                     } else {
-                        float? height = this.ButtonCountry.GetHeight();
+                        float? height = this.ButtonCountry.Height;
                         float? nextRow = (rowY.HasValue && height.HasValue) ? rowY.GetValueOrDefault() + height.GetValueOrDefault() : null;
                         rowY = (nextRow.HasValue) ? nextRow.GetValueOrDefault() + offsetY : null;
                     }
-                    button.SetOffsetY(rowY);
-                    this.ButtonCountry.GetParent().AddChild(button);
+                    button.Top = rowY;
+                    this.ButtonCountry.parent.AddChild(button);
                 }
             }
-            this.ButtonCountry.SetId("Button" + 0);
+            this.ButtonCountry.id = "Button" + 0;
             this.ButtonCountry.SetText(this.countries[0].Value);
         }
 

@@ -24,7 +24,7 @@ namespace Client.Screens
     {
 		  this.LoadXml(GuiReader.LoadGui("StateMenuCredits"));
       
-      GetControl().UpdateLocalisation();
+      GetControl().ApplyLocalization(true);
 
       Control control = this.GetControl();
 
@@ -67,7 +67,7 @@ namespace Client.Screens
       {
 			  text.Top = Screen.height - Top + 0.5f;
 
-			  isUpdating |= text.LayoutRegion.y + text.LayoutRegion.height > 0;
+			  isUpdating |= text.rect.y + text.rect.height > 0;
 		  }
 
 		  if (!isUpdating)

@@ -66,7 +66,7 @@ namespace Client.Screens
         public override void OnBackPressed(ref bool consumed)
         {
             consumed = true;
-            if (CanvasCancelLoading != null && CanvasCancelLoading.IsVisible && ButtonCancelLoading != null && ButtonCancelLoading.IsVisible && ButtonCancelLoading.isEnabled())
+            if (CanvasCancelLoading != null && CanvasCancelLoading.Visible && ButtonCancelLoading != null && ButtonCancelLoading.Visible && ButtonCancelLoading.IsActive)
             {
                 CancelLoading();
             }
@@ -165,13 +165,13 @@ namespace Client.Screens
 			
             bool loadingBundles = totalToBeDownloaded > 0 && totalDownloaded < totalToBeDownloaded;
             float progress = loadingBundles ? Mathf.Clamp01(totalDownloaded / (float)totalToBeDownloaded) : ((downloading <= 0) ? 1f : Mathf.Clamp01(downloaded / (float)downloading));
-            LabelPercentage.IsVisible = (CanvasCancelLoading.IsVisible = loadingBundles);
+            LabelPercentage.Visible = (CanvasCancelLoading.Visible = loadingBundles);
             LabelPercentage.SetText(!loadingBundles ? string.Empty : SplashState.FormatProgress(totalDownloaded, totalToBeDownloaded));
             int dots = Mathf.FloorToInt(Time.time) % 4;
             string title = (ControlNode.GetRoot().GetLoadingPhase() != LoadingPhase.POSTACTIONS) ? loadingTitle : preparingTitle;
             LabelTitel.SetText(title.PadRight(dots + title.Length, '.'));
-            ImageLoading.Width = ImageBackground.GetRect().width * progress;
-            ImageLoading.IsVisible = ((!loadingBundles || AppLog.GetPlatform() != MagicPlatform.MOBILE) && ImageLoading.GetRect().width > 0f);
+            ImageLoading.Width = ImageBackground.rect.width * progress;
+            ImageLoading.Visible = ((!loadingBundles || AppLog.GetPlatform() != MagicPlatform.MOBILE) && ImageLoading.rect.width > 0f);
         }
 
         private void OnCancelClicked(Button button)

@@ -75,7 +75,7 @@ namespace Client.Screens
 
     public override void OnBackPressed(ref Boolean consumed)
     {
-      if (this.ButtonBack != null && this.ButtonBack.IsVisible && this.ButtonBack.IsActive)
+      if (this.ButtonBack != null && this.ButtonBack.Visible && this.ButtonBack.IsActive)
       {
         consumed = true;
         this.ChangeState< MainMenu >();

@@ -86,7 +86,7 @@ namespace Client.Screens
             this.ButtonBack.OnClick = this.OnBackClicked;
             this.ButtonNext.SetText(global::b.Localization.Get(this.ButtonNext.GetI18NId() + (this.isSaveMode ? ".Register" : ".Save")));
             this.ButtonNext.OnClick = this.OnNextClicked;
-            this.ButtonNext.SetEnabled(false);
+            this.ButtonNext.IsActive = false;
             this.acceptedInfos = new List<bool>();
             int infoNumber = 1;
             while (true)
@@ -98,7 +98,7 @@ namespace Client.Screens
                 }
                 string infoText = global::b.Localization.Get("RegistrationInfoText" + infoNumber, string.Empty);
                 bool hasInfo = !string.IsNullOrEmpty(infoText);
-                canvasInfo.IsVisible = hasInfo;
+                canvasInfo.Visible = hasInfo;
                 if (hasInfo)
                 {
                     bool accepted = infoText.StartsWith("[+]");
@@ -109,8 +109,8 @@ namespace Client.Screens
                     Button button = canvasInfo.GetControlById<Button>("ButtonInfo");
                     Text text = canvasInfo.GetControlById<Text>("TextInfo");
                     AppLog.Assert((imageAccepted != null) && (imageDeclined != null) && (button != null) && (text != null));
-                    imageAccepted.IsVisible = accepted;
-                    imageDeclined.IsVisible = !accepted;
+                    imageAccepted.Visible = accepted;
+                    imageDeclined.Visible = !accepted;
                     button.OnClick = this.OnInfoClicked;
                     text.SetText(infoText);
                 }
@@ -130,7 +130,7 @@ namespace Client.Screens
             this.LabelConfirmD.SetTextColor(!confirmValid ? errorColor : validColor);
             bool emailValid = this.TextInputEmail.IsValid();
             this.LabelEmailD.SetTextColor(!emailValid ? errorColor : validColor);
-            if ((this.CanvasInputVisible != null) && this.CanvasInputVisible.IsVisible)
+            if ((this.CanvasInputVisible != null) && this.CanvasInputVisible.Visible)
             {
                 passwordValid = passwordInputValid;
             }
@@ -139,7 +139,7 @@ namespace Client.Screens
                 passwordValid = true;
             }
             bool passwordsValid = passwordValid && confirmValid;
-            this.ButtonNext.SetEnabled(nicknameValid && (passwordsValid && emailValid));
+            this.ButtonNext.IsActive = nicknameValid && (passwordsValid && emailValid);
         }
 
         protected virtual void OnSubmit()
@@ -165,14 +165,14 @@ namespace Client.Screens
 
         private void OnInfoClicked(Button button)
         {
-            Canvas canvas = button.GetParent() as Canvas;
-            Image imageAccepted = button.GetParent().GetControlById<Image>("ImageAccepted");
-            Image imageDeclined = button.GetParent().GetControlById<Image>("ImageDeclined");
+            Canvas canvas = button.parent as Canvas;
+            Image imageAccepted = button.parent.GetControlById<Image>("ImageAccepted");
+            Image imageDeclined = button.parent.GetControlById<Image>("ImageDeclined");
             AppLog.Assert((canvas != null) && (imageAccepted != null) && (imageDeclined != null));
-            imageAccepted.IsVisible = !imageAccepted.IsVisible;
-            imageDeclined.IsVisible = !imageDeclined.IsVisible;
-            int infoNumber = Convert.ToInt32(canvas.GetId().Replace("CanvasInfo", string.Empty));
-            this.acceptedInfos[infoNumber - 1] = imageAccepted.IsVisible;
+            imageAccepted.Visible = !imageAccepted.Visible;
+            imageDeclined.Visible = !imageDeclined.Visible;
+            int infoNumber = Convert.ToInt32(canvas.id.Replace("CanvasInfo", string.Empty));
+            this.acceptedInfos[infoNumber - 1] = imageAccepted.Visible;
         }
 
         private void OnBackClicked(Button button)

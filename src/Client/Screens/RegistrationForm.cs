@@ -129,16 +129,16 @@ namespace Client.Screens {
             this.ButtonCountryPrev.OnClick = this.OnCountryPrevClicked;
             this.ButtonCountryNext.OnClick = this.OnCountryNextClicked;
             this.ButtonChooseCountry.OnClick = this.OnChooseCountryClicked;
-            this.CanvasInputVisible.IsVisible = this.isSaveMode;
-            this.CanvasInputInvisible.IsVisible = !this.isSaveMode;
+            this.CanvasInputVisible.Visible = this.isSaveMode;
+            this.CanvasInputInvisible.Visible = !this.isSaveMode;
             this.ButtonChangePwd.OnClick = this.OnChangePasswordClicked;
-            this.ButtonDevFill.IsVisible = this.TextHint.IsVisible = AppLog.kc;
+            this.ButtonDevFill.Visible = this.TextHint.Visible = AppLog.kc;
             this.TextHint.SetText("Dev-Mode: press '#' or use button below to fill inputs.");
             this.ButtonDevFill.OnClick = this.OnDevFillClicked;
             if (!this.isSaveMode) {
                 this.TextInputNickname.SetText(State.GetState<ProfileController>().Config().Player.Nickname);
-                this.TextInputNickname.SetEnabled(false);
-                this.LabelNicknameD.IsVisible = false;
+                this.TextInputNickname.IsActive = false;
+                this.LabelNicknameD.Visible = false;
                 this.LabelTitel.SetText(Localization.Get(this.LabelTitel.GetI18NId() + ".Change"));
                 State.GetState<StateNetworkTransfer>().AddCommand(new GetRegisterDataCommand(null));
                 this.AddChild<StateNetworkTransfer>();
@@ -176,7 +176,7 @@ namespace Client.Screens {
             this.LabelPlaceD.SetTextColor(!placeValid ? Registration.errorColor : Registration.validColor);
             bool postcodeValid = this.TextInputPostcode.IsValid();
             this.LabelPostcodeD.SetTextColor(!postcodeValid ? Registration.errorColor : Registration.validColor);
-            this.ButtonNext.SetEnabled(this.ButtonNext.isEnabled() && nameValid && lastNameValid && birthDateValid && genderValid && streetValid && numberValid && placeValid && postcodeValid);
+            this.ButtonNext.IsActive = this.ButtonNext.IsActive && nameValid && lastNameValid && birthDateValid && genderValid && streetValid && numberValid && placeValid && postcodeValid;
         }
 
         private static int CompareCountries(KeyValuePair<string, string> first, KeyValuePair<string, string> second) {
@@ -224,8 +224,8 @@ namespace Client.Screens {
         }
 
         private void OnChangePasswordClicked(Button button) {
-            this.CanvasInputVisible.IsVisible = true;
-            this.CanvasInputInvisible.IsVisible = false;
+            this.CanvasInputVisible.Visible = true;
+            this.CanvasInputInvisible.Visible = false;
             this.TextInputPassword.SetText(string.Empty);
             this.TextInputConfirm.SetText(string.Empty);
         }

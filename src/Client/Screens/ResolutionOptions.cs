@@ -35,7 +35,7 @@ namespace Client.Screens
         {
             if (this.ButtonResApply != null)
             {
-                this.ButtonResApply.SetEnabled(this.resolutionWidth != Screen.width || this.resolutionHeight != Screen.height || this.RadioButtonFullscreen.Selected != Screen.fullScreen);
+                this.ButtonResApply.IsActive = this.resolutionWidth != Screen.width || this.resolutionHeight != Screen.height || this.RadioButtonFullscreen.Selected != Screen.fullScreen;
             }
             base.OnUpdate2();
         }

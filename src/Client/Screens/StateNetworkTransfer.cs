@@ -122,7 +122,7 @@ namespace Client.Screens
         SetIsDone(true);
 
         ShowDialog();
-        Text.SetText(Localization.Get(Text.GetKey() + ".ConnectFailed"));
+        Text.SetText(Localization.Get(Text.GetI18NId() + ".ConnectFailed"));
         ButtonCancelM.SetText(Localization.Get("ButtonOk"));
       }
       else if (evt is DisconnectedEvent)
@@ -131,7 +131,7 @@ namespace Client.Screens
         SetIsDone(true);
 
         ShowDialog();
-        Text.SetText(Localization.Get(Text.GetKey() + ".ConnectionClosed"));
+        Text.SetText(Localization.Get(Text.GetI18NId() + ".ConnectionClosed"));
         ButtonCancelM.SetText(Localization.Get("ButtonOk"));
       }
       else if (evt is ResetEvent)
@@ -140,7 +140,7 @@ namespace Client.Screens
         SetIsDone(true);
 
         ShowDialog();
-        Text.SetText(Localization.Get(Text.GetKey() + ".ConnectionError"));
+        Text.SetText(Localization.Get(Text.GetI18NId() + ".ConnectionError"));
         if (GetTransfer().IsRetryEnabled)
         {
           ButtonCancelM.Visible = false;
@@ -160,8 +160,8 @@ namespace Client.Screens
     public override void OnBackPressed(ref bool consumed)
     {
       consumed = true;
-      if (((ButtonCancel != null && ButtonCancel.IsEnabledAndDown() && ButtonCancel.Visible)) ||
-         ((ButtonCancelM != null && ButtonCancelM.IsEnabledAndDown() && ButtonCancelM.Visible)))
+      if (((ButtonCancel != null && ButtonCancel.IsActive && ButtonCancel.Visible)) ||
+         ((ButtonCancelM != null && ButtonCancelM.IsActive && ButtonCancelM.Visible)))
       {
         OnCancel();
       }
@@ -448,7 +448,7 @@ namespace Client.Screens
       ButtonCancel.Visible = ButtonRetry.Visible = false;
       if (GetTransfer() != null && GetCommands().CountCommands() > 0)
       {
-        Text.SetText(!string.IsNullOrEmpty(CustomErrorText) ? CustomErrorText : Localization.Get(Text.GetKey()));
+        Text.SetText(!string.IsNullOrEmpty(CustomErrorText) ? CustomErrorText : Localization.Get(Text.GetI18NId()));
         SetIsDone(false);
 
         GetTransfer().Retry();
@@ -526,8 +526,8 @@ namespace Client.Screens
         GetGui().Init();
       }
 
-      ButtonCancel.pressedEvent = ButtonCancelM.pressedEvent = OnCancelPressed;
-      ButtonRetry.pressedEvent = OnRetryPressed;
+      ButtonCancel.OnClick = ButtonCancelM.OnClick = OnCancelPressed;
+      ButtonRetry.OnClick = OnRetryPressed;
       ButtonCancel.Visible = ButtonRetry.Visible = false;
 
       ButtonCancelM.SetText(ButtonCancel.Caption);

@@ -113,8 +113,8 @@ namespace Client.Screens
           this.UpdateSkipped = false;
           this.BackState();
         };
-		  this.ButtonCancel.IsVisible = this.ButtonRetry.IsVisible = callback != null;
-		  this.ButtonCancelM.IsVisible = !this.ButtonCancel.IsVisible;
+		  this.ButtonCancel.Visible = this.ButtonRetry.Visible = callback != null;
+		  this.ButtonCancelM.Visible = !this.ButtonCancel.Visible;
 
 		  if (callback != null)
       {
@@ -123,7 +123,7 @@ namespace Client.Screens
 
 		  if (this.GetControl() != null)
       {
-			  this.GetControl().UpdateLocalisation();
+			  this.GetControl().ApplyLocalization(true);
       }
 
       this.TriggerButtonVisibility(false);

@@ -17,16 +17,6 @@ namespace Magic.Gui.Unity.Controls
 		{
 		}
 
-		public Action<Button> Clicked { get { return OnClick; } set { OnClick = value; } }
-		public Action<Button> ClickCallback { get { return OnClick; } set { OnClick = value; } }
-		public Action<Button> pressedEvent { get { return OnClick; } set { OnClick = value; } }
-		public Action<Button> onClick { get { return OnClick; } set { OnClick = value; } }
-		public Action<Button> buttonfunction { get { return OnClick; } set { OnClick = value; } }
-		public Action<Button> OnPressed { get { return OnClick; } set { OnClick = value; } }
-
-		public bool canInteract { get { return IsActive; } }
-		public bool IsEnabledAndDown() { return IsActive; }
-
 		public override void Draw()
 		{
 			base.Draw();

@@ -206,7 +206,7 @@ namespace Magic.Gui.Unity.Controls
                 }
                 if (this.cam == null)
                 {
-                    AppLog.Error(LogCat.GUI, "Failed to get camera '" + targetCamera + "' for canvas '" + this.getId() + "'", null);
+                    AppLog.Error(LogCat.GUI, "Failed to get camera '" + targetCamera + "' for canvas '" + this.id + "'", null);
                 }
             }
         }
@@ -259,40 +259,40 @@ namespace Magic.Gui.Unity.Controls
                 //canvas dimension
                 float canvasARatio = this.getNativeDim().width / this.getNativeDim().height;
                 //container dimension
-                float containerARatio = this.getParent().getBounds().width / this.getParent().getBounds().height;
+                float containerARatio = this.parent.rect.width / this.parent.rect.height;
 
                 //compare aspect ratios
                 if (this.maintainAspectRatio == "height"
                     || ((this.maintainAspectRatio == "both") && (containerARatio > canvasARatio)))
                 {
                     //base on height
-                    float width = this.getNativeDim().width / this.getNativeDim().height * this.getBounds().height;
+                    float width = this.getNativeDim().width / this.getNativeDim().height * this.rect.height;
                     //keep centered if centered horizontally, else keep the right edge if pinned right
                     if (this.getHorizontalCenter() != null)
                     {
-                        this.bounds.x += this.bounds.width / 2 - width / 2;
+                        this.rect.x += this.rect.width / 2 - width / 2;
                     }
                     else if (this.getRight() != null)
                     {
-                        this.bounds.x = (this.bounds.x + this.bounds.width) - width;
+                        this.rect.x = (this.rect.x + this.rect.width) - width;
                     }
-                    this.bounds.width = width;
+                    this.rect.width = width;
                 }
                 else if (this.maintainAspectRatio == "width"
                     || ((this.maintainAspectRatio == "both") && (containerARatio < canvasARatio)))
                 {
                     //base on width
-                    float height = this.getNativeDim().height / this.getNativeDim().width * this.getBounds().width;
+                    float height = this.getNativeDim().height / this.getNativeDim().width * this.rect.width;
                     //keep centered if centered vertically, else keep the bottom edge if pinned bottom
                     if (this.getVerticalCenter() != null)
                     {
-                        this.bounds.y += this.bounds.height / 2 - height / 2;
+                        this.rect.y += this.rect.height / 2 - height / 2;
                     }
                     else if (this.getBottom() != null)
                     {
-                        this.bounds.y = (this.bounds.y + this.bounds.height) - height;
+                        this.rect.y = (this.rect.y + this.rect.height) - height;
                     }
-                    this.bounds.height = height;
+                    this.rect.height = height;
                 }
             }
         }
@@ -306,16 +306,16 @@ namespace Magic.Gui.Unity.Controls
             //      Handle special case events
             //
             //  ESC
-            if ((evt is KeyEvent) && Input.GetKeyUp(KeyCode.Escape) && (this.getScreen().overlays.Count == 0) && (this.exitButton != null) && this.exitButton.isEnabled() && (this.exitButton.doesDraw) && (this.exitButton.buttonfunction != null))
+            if ((evt is KeyEvent) && Input.GetKeyUp(KeyCode.Escape) && (this.getScreen().overlays.Count == 0) && (this.exitButton != null) && this.exitButton.IsActive && (this.exitButton.Visible) && (this.exitButton.OnClick != null))
             {
                 dirty = true;
-                this.exitButton.buttonfunction.Invoke(this.exitButton);
+                this.exitButton.OnClick.Invoke(this.exitButton);
             }
             //  ENTER
-            if ((evt is KeyEvent) && (Input.GetKeyUp(KeyCode.KeypadEnter) || Input.GetKeyUp(KeyCode.Return)) && (this.enterButton != null) && this.enterButton.isEnabled() && (this.enterButton.doesDraw) && (this.enterButton.buttonfunction != null))
+            if ((evt is KeyEvent) && (Input.GetKeyUp(KeyCode.KeypadEnter) || Input.GetKeyUp(KeyCode.Return)) && (this.enterButton != null) && this.enterButton.IsActive && (this.enterButton.Visible) && (this.enterButton.OnClick != null))
             {
                 dirty = true;
-                this.enterButton.buttonfunction.Invoke(this.enterButton);
+                this.enterButton.OnClick.Invoke(this.enterButton);
             }
         }
 
@@ -339,7 +339,7 @@ namespace Magic.Gui.Unity.Controls
                 GUI.skin.verticalScrollbarThumb = this.cuVerThumbSkin ?? vebarthumb;
 
                 //start scrolling
-                this.ScrollPosition = GUI.BeginScrollView(this.bounds, this.ScrollPosition, this.scrollSize, GUI.skin.horizontalScrollbar, GUI.skin.verticalScrollbar);
+                this.ScrollPosition = GUI.BeginScrollView(this.rect, this.ScrollPosition, this.scrollSize, GUI.skin.horizontalScrollbar, GUI.skin.verticalScrollbar);
 
                 //revert skins
                 GUI.skin.horizontalScrollbar = hrbar;
@@ -374,11 +374,11 @@ namespace Magic.Gui.Unity.Controls
                 {
                     if (this.cuHorThumbSkin != null)
                     {
-                        this.cuHorThumbSkin.fixedHeight = this.customHorThumbHeight * this.getBounds().height / this.getNativeDim().height;
+                        this.cuHorThumbSkin.fixedHeight = this.customHorThumbHeight * this.rect.height / this.getNativeDim().height;
                     }
                     if (this.cuHorBarSkin != null)
                     {
-                        this.cuHorBarSkin.fixedHeight = this.customHorThumbHeight * this.getBounds().height / this.getNativeDim().height;
+                        this.cuHorBarSkin.fixedHeight = this.customHorThumbHeight * this.rect.height / this.getNativeDim().height;
                     }
                 }
 
@@ -386,11 +386,11 @@ namespace Magic.Gui.Unity.Controls
                 {
                     if (this.cuVerThumbSkin != null)
                     {
-                        this.cuVerThumbSkin.fixedWidth = this.customVerThumbWidth * this.getBounds().width / this.getNativeDim().width;
+                        this.cuVerThumbSkin.fixedWidth = this.customVerThumbWidth * this.rect.width / this.getNativeDim().width;
                     }
                     if (this.cuVerBarSkin != null)
                     {
-                        this.cuVerBarSkin.fixedWidth = this.customVerThumbWidth * this.getBounds().width / this.getNativeDim().width;
+                        this.cuVerBarSkin.fixedWidth = this.customVerThumbWidth * this.rect.width / this.getNativeDim().width;
                     }
                 }
             }
@@ -402,10 +402,10 @@ namespace Magic.Gui.Unity.Controls
 
             if (this.enterButton == null && !string.IsNullOrEmpty(this.enterState))
             {
-                this.enterButton = this.getGui().GetControlById<Button>(this.enterState);
+                this.enterButton = this.GetRoot().GetControlById<Button>(this.enterState);
                 if (this.enterButton == null)
                 {
-                    AppLog.Error(LogCat.GUI, String.Format("Failed to set '{0}' as button enter for canvas '{1}'", this.enterState, this.getId()), null);
+                    AppLog.Error(LogCat.GUI, String.Format("Failed to set '{0}' as button enter for canvas '{1}'", this.enterState, this.id), null);
                 }
                 this.enterState = string.Empty;
 
@@ -413,10 +413,10 @@ namespace Magic.Gui.Unity.Controls
 
             if (this.exitButton == null && !string.IsNullOrEmpty(this.exitState))
             {
-                this.exitButton = this.getGui().GetControlById<Button>(this.exitState);
+                this.exitButton = this.GetRoot().GetControlById<Button>(this.exitState);
                 if (this.exitButton == null)
                 {
-                    AppLog.Error(LogCat.GUI, String.Format("Failed to set '{0}' as button esc for canvas '{1}'", this.exitState, this.getId()), null);
+                    AppLog.Error(LogCat.GUI, String.Format("Failed to set '{0}' as button esc for canvas '{1}'", this.exitState, this.id), null);
                 }
                 this.exitState = string.Empty;
             }
@@ -430,7 +430,7 @@ namespace Magic.Gui.Unity.Controls
                 //activate
                 this.cam.orthographic = true;
                 //set the rect
-                this.cam.rect = new Rect(this.bounds.x / Screen.width, 1 - (this.bounds.y + this.bounds.height) / Screen.height, this.bounds.width / Screen.width, this.bounds.height / Screen.height);
+                this.cam.rect = new Rect(this.rect.x / Screen.width, 1 - (this.rect.y + this.rect.height) / Screen.height, this.rect.width / Screen.width, this.rect.height / Screen.height);
             }
         }
 
@@ -480,7 +480,7 @@ namespace Magic.Gui.Unity.Controls
             Vector2 low = new Vector2(float.MaxValue, float.MaxValue);
             findExtremities(this, ref low, ref high, true);
             //base scrollArea to bottom
-            this.ScrollPosition.y = this.getBounds().y - low.y + (high.y - low.y) - this.getBounds().height;
+            this.ScrollPosition.y = this.rect.y - low.y + (high.y - low.y) - this.rect.height;
         }
 
         /// <summary>
@@ -495,7 +495,7 @@ namespace Magic.Gui.Unity.Controls
             Vector2 low = new Vector2(float.MaxValue, float.MaxValue);
             findExtremities(this, ref low, ref high, true);
             //base scrollArea to top
-            this.ScrollPosition.y = this.getBounds().y - low.y;
+            this.ScrollPosition.y = this.rect.y - low.y;
         }
 
         /// <summary>
@@ -521,13 +521,13 @@ namespace Magic.Gui.Unity.Controls
             findExtremities(this, ref low, ref high, true);
 
             this.display = (
-                   (this.getBounds().x > low.x)
-                || (this.getBounds().y > low.y)
-                || (this.getBounds().x + this.getBounds().width < high.x)
-                || (this.getBounds().y + this.getBounds().height < high.y));
+                   (this.rect.x > low.x)
+                || (this.rect.y > low.y)
+                || (this.rect.x + this.rect.width < high.x)
+                || (this.rect.y + this.rect.height < high.y));
             if (this.display)
             {
-                this.ScrollPosition = !scrollPosition.HasValue ? new Vector2(this.getBounds().x - low.x, this.getBounds().y - low.y) : scrollPosition.Value;
+                this.ScrollPosition = !scrollPosition.HasValue ? new Vector2(this.rect.x - low.x, this.rect.y - low.y) : scrollPosition.Value;
                 this.scrollSize = new Rect(low.x, low.y, (high.x - low.x), (high.y - low.y));
             }
         }
@@ -537,19 +537,19 @@ namespace Magic.Gui.Unity.Controls
         /// </summary>
         private static void findExtremities(Control parent, ref Vector2 low, ref Vector2 high, bool ignoreWidth)
         {
-            if (!parent.doesDraw)
+            if (!parent.Visible)
                 return;
             //first evaluate parent
-            low.x = Mathf.Min(parent.getBounds().x, low.x);
-            low.y = Mathf.Min(parent.getBounds().y, low.y);
+            low.x = Mathf.Min(parent.rect.x, low.x);
+            low.y = Mathf.Min(parent.rect.y, low.y);
             //eval far edges unless ignored
             if (!ignoreWidth)
             {
-                high.x = Mathf.Max(parent.getBounds().x + parent.getBounds().width, high.x);
-                high.y = Mathf.Max(parent.getBounds().y + parent.getBounds().height, high.y);
+                high.x = Mathf.Max(parent.rect.x + parent.rect.width, high.x);
+                high.y = Mathf.Max(parent.rect.y + parent.rect.height, high.y);
             }
             //eval all children
-            foreach (Control child in parent.getChildren())
+            foreach (Control child in parent.controls)
             {
                 findExtremities(child, ref low, ref high, false);
             }

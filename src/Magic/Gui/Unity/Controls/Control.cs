@@ -67,25 +67,12 @@ namespace Magic.Gui.Unity.Controls
 
 		// ids, keys and tree
 
-		public string GetId() { return id; }
-		public string getId() { return id; }
-		public void SetId(string value) { id = value; }
-
 		/// <summary>Localisation key: the layout's key attribute, else the id.</summary>
 		public string GetI18NId() { return i18nId ?? id; }
-		public string GetKey() { return GetI18NId(); }
-		public string GetTextKey() { return GetI18NId(); }
-		public string GetLocalizationKey() { return GetI18NId(); }
 		public string getText() { return GetI18NId(); }
-
-		public Control GetParent() { return parent; }
-		public Control getParent() { return parent; }
-		public IEnumerable<Control> getChildren() { return controls; }
 
 		/// <summary>The root of the layout this control belongs to.</summary>
 		public Control GetRoot() { return parent == null ? this : parent.GetRoot(); }
-		public Control getGui() { return GetRoot(); }
-		public Control control { get { return GetRoot(); } }
 		public global::b.ConsoleState getScreen() { return GetRoot() as global::b.ConsoleState; }
 
 		public virtual void AddChild(Control c)
@@ -140,12 +127,7 @@ namespace Magic.Gui.Unity.Controls
 
 		// visibility and state
 
-		public bool IsVisible { get { return Visible; } set { Visible = value; } }
-		public bool doesDraw { get { return Visible; } }
 		public void setVisible(bool value) { Visible = value; }
-
-		public bool isEnabled() { return IsActive; }
-		public void SetEnabled(bool value) { IsActive = value; }
 
 		public bool IsMouseOver()
 		{
@@ -154,13 +136,6 @@ namespace Magic.Gui.Unity.Controls
 
 		// place
 
-		public ref Rect bounds { get { return ref rect; } }
-		public ref Rect size { get { return ref rect; } }
-		public Rect getBounds() { return rect; }
-		public Rect GetBounds() { return rect; }
-		public Rect GetRect() { return rect; }
-		public Rect LayoutRegion { get { return rect; } }
-		public Rect GetSize() { return rect; }
 		public Rect GetParentSize() { return parent != null ? parent.rect : new Rect(0f, 0f, UnityEngine.Screen.width, UnityEngine.Screen.height); }
 		public Rect getNativeDim() { return nativeDim; }
 
@@ -172,18 +147,8 @@ namespace Magic.Gui.Unity.Controls
 		public float? Top { get { return top; } set { top = value; bottomSetLast = false; Invalidate(); } }
 		public float? Right { get { return right; } set { right = value; rightSetLast = true; Invalidate(); } }
 		public float? Bottom { get { return bottom; } set { bottom = value; bottomSetLast = true; Invalidate(); } }
-		public float? Width { get { return widthPercent; } set { setWidth(value); Invalidate(); } }
-		public float? Height { get { return heightPercent; } set { setHeight(value); Invalidate(); } }
-		public float? GetOffsetY() { return top; }
-		public float? GetWidth() { return widthPercent; }
-		public float? GetHeight() { return heightPercent; }
-		public void SetOffsetX(float? value) { Left = value; }
-		public void SetOffsetY(float? value) { Top = value; }
-		public float? GetOffsetX() { return left; }
-		public void SetOffsetX(float value) { Left = value; }
-
-		public void setWidth(float? value) { widthPercent = value; }
-		public void setHeight(float? value) { heightPercent = value; }
+		public float? Width { get { return widthPercent; } set { widthPercent = value; Invalidate(); } }
+		public float? Height { get { return heightPercent; } set { heightPercent = value; Invalidate(); } }
 
 		/// <summary>Size used when the layout gives none; a control without one fills its parent.</summary>
 		public void setBounds(int width, int height)
@@ -191,8 +156,6 @@ namespace Magic.Gui.Unity.Controls
 			nativeDim = new Rect(0f, 0f, widthPercent ?? width, heightPercent ?? height);
 			hasDefaultSize = true;
 		}
-
-		public void SetDefaultSize(int width, int height) { setBounds(width, height); }
 
 		/// <summary>Lays the control out again inside its parent.</summary>
 		public void Invalidate()
@@ -262,8 +225,6 @@ namespace Magic.Gui.Unity.Controls
 			foreach (var child in controls)
 				child.ApplyLocalization(force);
 		}
-
-		public void UpdateLocalisation() { ApplyLocalization(true); }
 
 		// drawing
 

@@ -33,14 +33,14 @@ namespace Magic.Gui.Unity.Controls
                     {
                         AppLog.Warning(string.Format("GridItems in the same column need to have the same width ('{0}' and '{1}')", control.id, gridItem.id));
                         gridItem.fixedWidth = control.fixedWidth;
-                        gridItem.setWidth(control.widthPercent);
+                        gridItem.widthPercent = control.widthPercent;
                     }
                 }
                 if (!gridItem.fixedHeight || gridItem.heightPercent != 100)
                 {
                     AppLog.Warning(LogCat.GUI, string.Format("GridItem-height has to be 100% ('{0}')", gridItem.id));
                     gridItem.fixedHeight = true;
-                    gridItem.setHeight(100);
+                    gridItem.heightPercent = 100;
                 }
             }
             else

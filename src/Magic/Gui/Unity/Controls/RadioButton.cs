@@ -66,7 +66,7 @@ namespace Magic.Gui.Unity.Controls
                     return;
                 _selected = value;
                 if (_selected && !IsUngrouped)
-                    deselectForeignRadioButtons(control);
+                    deselectForeignRadioButtons(GetRoot());
             }
         }
         
@@ -89,7 +89,7 @@ namespace Magic.Gui.Unity.Controls
 		{
 			base.Resize (width, height);
 
-			IsUngrouped = string.IsNullOrEmpty(GroupName) || !hasGroupParent(this, control);
+			IsUngrouped = string.IsNullOrEmpty(GroupName) || !hasGroupParent(this, GetRoot());
 			GuiStyle.overflow.right = -(int)(rect.width - GuiStyle.normal.background.width);
 			GuiStyle.overflow.bottom = GuiStyle.overflow.top = -(int)((rect.height - GuiStyle.normal.background.height) / 2f);
 		}

@@ -18,7 +18,7 @@ namespace Magic.Gui.Unity.Controls
             SetWordWrap(true);
             GuiReader.TryGetBool(node, "autoHeight", out autoHeight, false);
 
-            SetDefaultSize(30, 18);
+            setBounds(30, 18);
         }
         public Text(Text other) : base(other)
         {
@@ -39,7 +39,7 @@ namespace Magic.Gui.Unity.Controls
             if (autoHeight && !string.IsNullOrEmpty(Caption))
             {
                 Refill();
-                ChangeSize(GetParent());
+                ChangeSize(parent);
             }
         }
 
@@ -61,7 +61,7 @@ namespace Magic.Gui.Unity.Controls
         {
             if (autoHeight && !string.IsNullOrEmpty(Caption))
             {
-                size.height = GuiStyle.CalcHeight(new GUIContent(Caption), size.width);
+                rect.height = GuiStyle.CalcHeight(new GUIContent(Caption), rect.width);
             }
         }
 
@@ -74,7 +74,7 @@ namespace Magic.Gui.Unity.Controls
                 canvas.Relayout();
                 return;
             }
-            ChangeSize(parent.GetParent());
+            ChangeSize(parent.parent);
         }
     }
 }

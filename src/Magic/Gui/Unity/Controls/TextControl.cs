@@ -62,7 +62,7 @@ namespace Magic.Gui.Unity.Controls
 					GuiStyle.font = font;
 					if (font == null)
 					{
-						global::b.AppLog.Log(LogCat.GUI, string.Format("Failed to get font '{0}' for label '{1}'", FontFamily, GetId()), null);
+						global::b.AppLog.Log(LogCat.GUI, string.Format("Failed to get font '{0}' for label '{1}'", FontFamily, id), null);
 					}
 				}
 				GuiStyle.fontSize = FontSize;
@@ -120,7 +120,7 @@ namespace Magic.Gui.Unity.Controls
 			base.ApplyLocalization(force);
 			if (force || string.IsNullOrEmpty(Caption))
 			{
-				StoreCaption(global::b.Localization.Translate(GetI18NId(), null) ?? global::b.Localization.Translate(GetId(), null) ?? Caption);
+				StoreCaption(global::b.Localization.Translate(GetI18NId(), null) ?? global::b.Localization.Translate(id, null) ?? Caption);
 			}
 		}
 
@@ -132,7 +132,7 @@ namespace Magic.Gui.Unity.Controls
         protected void ApplyFontSize()
         {
             if (!ScaleFont || isDesktopActive) return;
-            int fontSize = (int) Mathf.Floor(FontSize * GetSize().width / GetParentSize().width);
+            int fontSize = (int) Mathf.Floor(FontSize * rect.width / GetParentSize().width);
             if (global::b.AppLog.GetPlatform() != MagicPlatform.MOBILE)
             {
                 GuiStyle.fontSize = fontSize;

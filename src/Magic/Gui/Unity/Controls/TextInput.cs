@@ -88,7 +88,7 @@ namespace Magic.Gui.Unity.Controls
                 GuiHelper.ApplyScaleGrid(scaleGrid, border, GuiStyle.border);
             }
 
-            SetDefaultSize(160, 22);
+            setBounds(160, 22);
         }
 
         public TextInput(TextInput other) : base(other)
@@ -112,7 +112,7 @@ namespace Magic.Gui.Unity.Controls
                 GUI.skin.settings.selectionColor = selectionColor ?? GUI.skin.settings.selectionColor;
             }
             if (Caption == null) StoreCaption(string.Empty);
-            var text = DisplayAsPassword ? GUI.PasswordField(size, Caption, '*', GuiStyle) : GUI.TextField(size, Caption, GuiStyle);
+            var text = DisplayAsPassword ? GUI.PasswordField(rect, Caption, '*', GuiStyle) : GUI.TextField(rect, Caption, GuiStyle);
             if (text != Caption)
             {
                 StoreCaption(text);
@@ -153,7 +153,7 @@ namespace Magic.Gui.Unity.Controls
                 Event.current.type == EventType.KeyUp &&
                 (Input.GetKeyUp(KeyCode.KeypadEnter) || Input.GetKeyUp(KeyCode.Return)))
             {
-                if (enterButton != null && enterButton.IsActive && enterButton.canInteract && enterButton.onClick != null)
+                if (enterButton != null && enterButton.IsActive && enterButton.OnClick != null)
                 {
                     RootNode.delegateOnLateUpdate = SimulateButtonPress;
                 }
@@ -168,7 +168,7 @@ namespace Magic.Gui.Unity.Controls
                 enterButton = GetRoot().GetControlById<Button>(enterState);
                 if (enterButton == null)
                 {
-                    global::b.AppLog.Log(LogCat.GUI, string.Format("Failed to set '{0}' as button enter for input '{1}'", enterState, GetId()), null);
+                    global::b.AppLog.Log(LogCat.GUI, string.Format("Failed to set '{0}' as button enter for input '{1}'", enterState, id), null);
                 }
                 enterState = string.Empty;
             }
@@ -197,7 +197,7 @@ namespace Magic.Gui.Unity.Controls
 
         private void SimulateButtonPress()
         {
-            enterButton.onClick(enterButton);
+            enterButton.OnClick(enterButton);
         }
     }
 }
