@@ -10,7 +10,7 @@ namespace Magic.Gui.Unity.Controls
 
 		private Button(XmlNode node) : base(node, "button")
 		{
-			setBounds(80, 22);
+			SetDefaultSize(80, 22);
 		}
 
 		public Button(Button orig) : base(orig)

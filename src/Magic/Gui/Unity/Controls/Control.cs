@@ -151,7 +151,7 @@ namespace Magic.Gui.Unity.Controls
 		public float? Height { get { return heightPercent; } set { heightPercent = value; Invalidate(); } }
 
 		/// <summary>Size used when the layout gives none; a control without one fills its parent.</summary>
-		public void setBounds(int width, int height)
+		public void SetDefaultSize(int width, int height)
 		{
 			nativeDim = new Rect(0f, 0f, widthPercent ?? width, heightPercent ?? height);
 			hasDefaultSize = true;

@@ -28,7 +28,7 @@ namespace Magic.Gui.Unity.Controls
 			style.border.left = style.border.right = style.border.bottom = style.border.top = 0;
 			GuiHelper.ApplyScaleGrid(parameters, style.normal.background, style.border);
 			if (this.Texture != null)
-				setBounds(this.Texture.width, this.Texture.height);
+				SetDefaultSize(this.Texture.width, this.Texture.height);
 		}
 		public Image(Image orig) : base (orig)
 		{

@@ -16,7 +16,7 @@ namespace Magic.Gui.Unity.Controls
 		
 		protected Label(XmlNode node, string style) : base(node, style)
 		{
-		    setBounds(35, 18);
+		    SetDefaultSize(35, 18);
 		}
 
 		public override void Draw()

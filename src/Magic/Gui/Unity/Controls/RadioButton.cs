@@ -48,7 +48,7 @@ namespace Magic.Gui.Unity.Controls
             GuiStyle.padding.right = GuiStyle.padding.bottom = GuiStyle.padding.top = 0;
             GuiStyle.overflow.left = 0;
             GuiStyle.alignment = TextAnchor.MiddleLeft;
-            setBounds(57, 22);
+            SetDefaultSize(57, 22);
 		}
         public RadioButton(RadioButton orig) : base (orig)
         {

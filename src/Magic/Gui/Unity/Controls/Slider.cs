@@ -58,7 +58,7 @@ namespace Magic.Gui.Unity.Controls
                 this.sliderSize.x = Math.Max(texSlider.width, styleThumb.normal.background.width);
                 this.sliderSize.y = Math.Max(texSlider.height, styleThumb.normal.background.height);
             }
-            setBounds(!IsHorizontal ? 12 : 160, !IsHorizontal ? 160 : 12);
+            SetDefaultSize(!IsHorizontal ? 12 : 160, !IsHorizontal ? 160 : 12);
         }
         
         public bool IsHorizontal

@@ -18,7 +18,7 @@ namespace Magic.Gui.Unity.Controls
             SetWordWrap(true);
             GuiReader.TryGetBool(node, "autoHeight", out autoHeight, false);
 
-            setBounds(30, 18);
+            SetDefaultSize(30, 18);
         }
         public Text(Text other) : base(other)
         {

@@ -88,7 +88,7 @@ namespace Magic.Gui.Unity.Controls
                 GuiHelper.ApplyScaleGrid(scaleGrid, border, GuiStyle.border);
             }
 
-            setBounds(160, 22);
+            SetDefaultSize(160, 22);
         }
 
         public TextInput(TextInput other) : base(other)
