@@ -17,11 +17,6 @@ public class ControlNode : MonoBehaviour
   private bool mOpen;
   private bool mPersistent;
 
-  public static ControlNode GetRoot()
-  {
-    return root;
-  }
-
   /// <summary>Sends the event to every open node, depth first, until one consumes it.</summary>
   public static void BroadcastEvent(object evt, bool toAllStates)
   {
@@ -57,7 +52,6 @@ public class ControlNode : MonoBehaviour
   }
 
   public bool IsOpen() { return mOpen; }
-  public bool IsActive() { return mOpen; }
 
   /// <summary>A persistent node stays open when loading is cancelled.</summary>
   public bool IsPersistent() { return mPersistent; }

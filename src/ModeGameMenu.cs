@@ -143,7 +143,7 @@ public class ModeGameMenu : ModeMenu
 				dressCustomizer.Color1 = shadeColor;
 			}
 		}
-		if (State.GetState<DressColorState>().IsActive())
+		if (State.GetState<DressColorState>().IsOpen())
 		{
 			State.GetState<DressColorState>().SetDressColor(value);
 		}

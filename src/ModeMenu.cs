@@ -156,7 +156,7 @@ public class ModeMenu : State
 
 	public virtual void SetContentEnabled(Boolean show)
   {
-		this.GetControl().Visible = show;
+		this.GetGui().Visible = show;
 	}
 
   public void LoginWithProfile(XmlProfile profile)

@@ -195,12 +195,6 @@ public class State : ControlNode
     ChangeState(GetState<T>());
   }
 
-  /// <summary>Goes back from this state: closes it.</summary>
-  public void BackState()
-  {
-    Close();
-  }
-
   // GUI
 
   /// <summary>Shows the layout and fills the state's public control fields from it by id.</summary>
@@ -222,17 +216,13 @@ public class State : ControlNode
     mGui.Refresh();
   }
 
-  public void ApplyGui(Control gui) { LoadXml(gui); }
   public void SetGui(global::b.ConsoleState gui) { LoadXml(gui); }
 
   public global::b.ConsoleState GetGui() { return mGui; }
-  public global::b.ConsoleState GetControl() { return mGui; }
   public Magic.Gui.Unity.Controls.Canvas ContentCanvas() { return mGui as Magic.Gui.Unity.Controls.Canvas; }
 
   /// <summary>A busy state takes no input and blocks the GUI below it, as a modal one does.</summary>
   public void SetBusy(bool busy) { mBusy = busy; }
-  public void TriggerButtonVisibility(bool busy) { SetBusy(busy); }
-  public bool IsEnabled() { return IsOpen(); }
   /// <summary>Ends the modal state: closes it.</summary>
   public void ReleaseModal()
   {

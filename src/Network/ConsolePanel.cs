@@ -34,8 +34,8 @@ namespace Network
         public override void OnEnable2()
         {
             base.OnEnable2();
-            base.SetConsoleState((ConsoleState)global::Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateConsole"));
-            this.GetRuntimeState().UpdateControlStates();
+            base.LoadXml((ConsoleState)global::Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateConsole"));
+            this.GetGui().UpdateControlStates();
             this.panelSize = Canvas.Height ?? 250f;
             ButtonClear.SetText("Clear");
             this.ButtonClear.OnClick = delegate (Button button)

@@ -5,17 +5,6 @@ namespace Network
     /// </summary>
     public class PanelBase : State
     {
-        public void SetConsoleState(b.ConsoleState gui)
-        {
-            LoadXml(gui);
-        }
-
-        /// <summary>The panel's layout.</summary>
-        public b.ConsoleState GetRuntimeState()
-        {
-            return GetGui();
-        }
-
         public virtual void HandleInput()
         {
         }

@@ -38,7 +38,7 @@ namespace Network
                 {
                     continue;
                 }
-                if (command.Connection.IsActive())
+                if (command.Connection.IsOpen())
                 {
                     command.Connection.OnCommandCompleted(command);
                 }

@@ -41,7 +41,7 @@ namespace SkiRacing
             raceState.Controls.SaveVisibility();
             raceState.Controls.HideHud();
             raceState.Controls.ResumePanel.SetActiveRecursively(true);
-            ApplyGui(GuiReader.LoadGui("StateGameRacePaused"));
+            LoadXml(GuiReader.LoadGui("StateGameRacePaused"));
             CanvasResume.Visible = false;
             ButtonRestart.OnClick = OnRestartPressed;
             ButtonStartMenu.OnClick = OnStartMenuPressed;

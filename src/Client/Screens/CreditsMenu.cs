@@ -24,9 +24,9 @@ namespace Client.Screens
     {
 		  this.LoadXml(GuiReader.LoadGui("StateMenuCredits"));
       
-      GetControl().ApplyLocalization(true);
+      GetGui().ApplyLocalization(true);
 
-      Control control = this.GetControl();
+      Control control = this.GetGui();
 
       if (control != null)
       {

@@ -25,12 +25,12 @@ namespace Client.Screens
     public override void OnBackPressed(ref Boolean consumed)
     {
       consumed = true;
-      this.BackState();
+      this.Close();
     }
 
     private void ShowConnecting(Button obj)
     {
-      this.BackState();
+      this.Close();
     }
 
     private void Exit(Button obj)

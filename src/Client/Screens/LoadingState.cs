@@ -58,7 +58,7 @@ namespace Client.Screens
             base.OnEvent(evt, ref consumed);
             if (evt is LoadingCancelledEvent)
             {
-                ControlNode.GetRoot().ForEachChild(CloseStates);
+                ControlNode.root.ForEachChild(CloseStates);
                 stopped = true;
             }
         }
@@ -79,7 +79,7 @@ namespace Client.Screens
             {
                 return;
             }
-            switch (ControlNode.GetRoot().GetLoadingPhase())
+            switch (ControlNode.root.GetLoadingPhase())
             {
                 case LoadingPhase.BUNDLES:
                     break;
@@ -168,7 +168,7 @@ namespace Client.Screens
             LabelPercentage.Visible = (CanvasCancelLoading.Visible = loadingBundles);
             LabelPercentage.SetText(!loadingBundles ? string.Empty : SplashState.FormatProgress(totalDownloaded, totalToBeDownloaded));
             int dots = Mathf.FloorToInt(Time.time) % 4;
-            string title = (ControlNode.GetRoot().GetLoadingPhase() != LoadingPhase.POSTACTIONS) ? loadingTitle : preparingTitle;
+            string title = (ControlNode.root.GetLoadingPhase() != LoadingPhase.POSTACTIONS) ? loadingTitle : preparingTitle;
             LabelTitel.SetText(title.PadRight(dots + title.Length, '.'));
             ImageLoading.Width = ImageBackground.rect.width * progress;
             ImageLoading.Visible = ((!loadingBundles || AppLog.GetPlatform() != MagicPlatform.MOBILE) && ImageLoading.rect.width > 0f);

@@ -66,7 +66,7 @@ namespace Client.Screens
         }
         else if (IsLoginControlled())
         {
-          this.BackState();
+          this.Close();
         }
 
         return;
@@ -111,7 +111,7 @@ namespace Client.Screens
 
         if (this.LastState is SignupMenuState || IsLoginControlled())
         {
-          BackState();
+          Close();
         }
         else
         {
@@ -209,7 +209,7 @@ namespace Client.Screens
       }
       else
       {
-        this.BackState();
+        this.Close();
       }
     }
 

@@ -207,7 +207,7 @@ namespace Client.Screens
 
     public void AddCommand(Command inCommand)
     {
-      if (IsActive())
+      if (IsOpen())
       {
         AppLog.Warning("StateNetworkTransfer.AddCommand: don't add commands, if the state is active!");
       }
@@ -227,7 +227,7 @@ namespace Client.Screens
 
     public void AddRegisterCommand(RegisterData data)
     {
-      if (IsActive())
+      if (IsOpen())
       {
         AppLog.Warning("StateNetworkTransfer.AddCommandRegister: don't add commands, if the state is active!");
       }
@@ -256,7 +256,7 @@ namespace Client.Screens
     //Offline-Commands
     public void AddOfflineCommand(Command inCommand)
     {
-      if (IsActive())
+      if (IsOpen())
       {
         AppLog.Warning("StateNetworkTransfer.AddOfflineCommand: don't add commands, if the state is active!");
       }
@@ -381,7 +381,7 @@ namespace Client.Screens
     private void AddCommandLogin(string nickname, string password, bool login)
     {
       if (!login)
-      if (IsActive())
+      if (IsOpen())
       {
         AppLog.Warning("StateNetworkTransfer.AddCommandLogin: don't add commands, if the state is active!");
       }
@@ -407,7 +407,7 @@ namespace Client.Screens
     private void AddCommandLogin(string socialId, bool login)
     {
       if (!login)
-      if (IsActive())
+      if (IsOpen())
       {
         AppLog.Warning("StateNetworkTransfer.AddCommandLogin: don't add commands, if the state is active!");
       }
@@ -515,7 +515,7 @@ namespace Client.Screens
 
     private void ShowDialog()
     {
-      if (!IsActive() || GetGui() != null)
+      if (!IsOpen() || GetGui() != null)
       {
         return;
       }

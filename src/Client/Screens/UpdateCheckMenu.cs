@@ -26,7 +26,7 @@ namespace Client.Screens
 	  public override void OnChildClosed(ControlNode node)
     {
 		  base.OnChildClosed(node);
-      this.BackState();
+      this.Close();
 	  }
 
 	  public override void OnDisable2()
@@ -43,12 +43,12 @@ namespace Client.Screens
 		  if (!ConfigProject.Get< XmlProjectSectionApplication >().GsEnableUpdateManager)
       {
 			  this.UpdateSkipped = true;
-        this.BackState();
+        this.Close();
 			  return;
 		  }
       
       this.UpdateCommadQueueState = false;
-      this.TriggerButtonVisibility(true);
+      this.SetBusy(true);
       this.UpdateSkipped = false;
 		  this.UpdateManage = State.GetState< OnlineUpdateManager >();
 
@@ -84,7 +84,7 @@ namespace Client.Screens
         }
         
 			  this.UpdateSkipped = false;
-        this.BackState();
+        this.Close();
       }
       else if (result == OnlineUpdateManager.SetOnlineModeResult.RESTART_REQUIRED)
       {
@@ -96,22 +96,22 @@ namespace Client.Screens
     {
       CoroutineRunner.Stop();
 
-		  if (!this.IsEnabled() || (this.GetControl() != null && callback == null))
+		  if (!this.IsOpen() || (this.GetGui() != null && callback == null))
       {
         return;
       }
 
       this.LoadXml(GuiReader.LoadGui("StateNetworkTransfer"));
       
-      AppLog.Assert(this.GetControl() != null);
+      AppLog.Assert(this.GetGui() != null);
 
       this.ButtonCancelM.SetText(this.ButtonCancel.Caption);
-      this.ButtonRetry = this.GetControl().GetControlById<Button>("ButtonRetry");
+      this.ButtonRetry = this.GetGui().GetControlById<Button>("ButtonRetry");
       this.ButtonRetry.SetText(Localization.Text("ButtonOk"));
       this.ButtonCancel.OnClick = this.ButtonCancelM.OnClick = delegate
         {
           this.UpdateSkipped = false;
-          this.BackState();
+          this.Close();
         };
 		  this.ButtonCancel.Visible = this.ButtonRetry.Visible = callback != null;
 		  this.ButtonCancelM.Visible = !this.ButtonCancel.Visible;
@@ -121,12 +121,12 @@ namespace Client.Screens
 			  this.ButtonRetry.OnClick = delegate { callback.Invoke(); };
       }
 
-		  if (this.GetControl() != null)
+		  if (this.GetGui() != null)
       {
-			  this.GetControl().ApplyLocalization(true);
+			  this.GetGui().ApplyLocalization(true);
       }
 
-      this.TriggerButtonVisibility(false);
+      this.SetBusy(false);
 		  UpdateCommadQueueState = true;
 	  }
 
@@ -144,7 +144,7 @@ namespace Client.Screens
         {
 				  case OnlineUpdateManager.SetOnlineModeResult.SUCCESS:
 					  this.UpdateSkipped = true;
-            this.BackState();
+            this.Close();
 					  break;
 
 				  case OnlineUpdateManager.SetOnlineModeResult.MAINBUNDLEUPDATE_REQUIRED:
