@@ -105,7 +105,7 @@ public class ModeMenu : State
     Lod.CameraTransform = null;
     Lod.Enabled = true;
 
-    base.LoadXml(GuiReader.LoadGui("ModeMenu"));
+    base.SetGui(GuiReader.LoadGui("ModeMenu"));
 
     if (this.ButtonHelp != null)
     {

@@ -198,7 +198,7 @@ public class State : ControlNode
   // GUI
 
   /// <summary>Shows the layout and fills the state's public control fields from it by id.</summary>
-  public void LoadXml(Control gui)
+  public void SetGui(Control gui)
   {
     mGui = gui as global::b.ConsoleState;
     if (mGui == null)
@@ -216,7 +216,7 @@ public class State : ControlNode
     mGui.Refresh();
   }
 
-  public void SetGui(global::b.ConsoleState gui) { LoadXml(gui); }
+  public void SetGui(global::b.ConsoleState gui) { SetGui((Control)gui); }
 
   public global::b.ConsoleState GetGui() { return mGui; }
   public Magic.Gui.Unity.Controls.Canvas ContentCanvas() { return mGui as Magic.Gui.Unity.Controls.Canvas; }

@@ -69,7 +69,7 @@ namespace SkiRacing
             base.OnEnable2();
             State.GetState<StartMenuState>().SkipIntro = true;
             raceState = State.GetState<RaceGameState>();
-            LoadXml(GuiReader.LoadGui("StateGameRaceOptionsGhost"));
+            SetGui(GuiReader.LoadGui("StateGameRaceOptionsGhost"));
             ButtonShowGhost.OnClick = OnShowGhostPressed;
             ButtonGhostType.OnClick = OnGhostTypePressed;
             ButtonReplayOwnGhost.OnClick = ButtonReplay.OnClick = OnReplayPressed;

@@ -41,7 +41,7 @@ namespace SkiRacing
             raceState.Controls.SaveVisibility();
             raceState.Controls.HideHud();
             raceState.Controls.ResumePanel.SetActiveRecursively(true);
-            LoadXml(GuiReader.LoadGui("StateGameRacePaused"));
+            SetGui(GuiReader.LoadGui("StateGameRacePaused"));
             CanvasResume.Visible = false;
             ButtonRestart.OnClick = OnRestartPressed;
             ButtonStartMenu.OnClick = OnStartMenuPressed;

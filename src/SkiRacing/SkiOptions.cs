@@ -35,7 +35,7 @@ namespace SkiRacing
             RaceGameState raceState = State.GetState<RaceGameState>();
             originalSettings = raceState.GetSkierSettings();
             currentSettings = new SkierSettings(originalSettings);
-            LoadXml(GuiReader.LoadGui("StateGameRaceOptionsSki"));
+            SetGui(GuiReader.LoadGui("StateGameRaceOptionsSki"));
             ButtonCarveMore.OnClick = OnMorePressed;
             ButtonSpeedMore.OnClick = OnMorePressed;
             SliderSki.ValueChanged = OnSliderChanged;

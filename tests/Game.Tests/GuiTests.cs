@@ -40,7 +40,7 @@ public class GuiTests
   public void LoadingALayoutBindsTheStateFieldsById()
   {
     var dialog = State.GetState<ExitDialog>();
-    dialog.LoadXml(GuiReader.LoadGui("StateMenuExit"));
+    dialog.SetGui(GuiReader.LoadGui("StateMenuExit"));
 
     Assert.Equal("ButtonBack", dialog.ButtonBack.id);
     Assert.Equal(new Rect(352f, 398f, 150f, 36f), dialog.ButtonBack.rect);

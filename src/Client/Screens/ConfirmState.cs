@@ -29,7 +29,7 @@ namespace Client.Screens
         public override void OnEnable2()
         {
             base.OnEnable2();
-            LoadXml(GuiReader.LoadGui("StateConfirm"));
+            SetGui(GuiReader.LoadGui("StateConfirm"));
             ButtonOk.OnClick = OnButtonClicked;
             ButtonCancel.OnClick = OnButtonClicked;
             IsModal = true;

@@ -13,7 +13,7 @@ namespace Client.Screens
     public override void OnEnable2()
     {
       this.UpdateCommadQueueState = true;
-      base.LoadXml(GuiReader.LoadGui("StateMenuAgb"));
+      base.SetGui(GuiReader.LoadGui("StateMenuAgb"));
       this.ButtonBack.OnClick = this.ShowProfileSelection;
       this.ButtonNext.OnClick = this.ShowRegistration;
       this.ButtonNext.IsActive = false;

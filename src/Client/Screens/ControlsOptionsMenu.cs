@@ -10,7 +10,7 @@ namespace Client.Screens
 	  public override void OnEnable2()
     {
       base.OnEnable2();
-      this.LoadXml(GuiReader.LoadGui("StateMenuOptionsControls"));
+      this.SetGui(GuiReader.LoadGui("StateMenuOptionsControls"));
     }
   }
 }

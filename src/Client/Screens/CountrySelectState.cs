@@ -14,7 +14,7 @@ namespace Client.Screens {
 
         public override void OnEnable2() {
             this.IsModal = true;
-            this.LoadXml(GuiReader.LoadGui("StateMenuSelCountry"));
+            this.SetGui(GuiReader.LoadGui("StateMenuSelCountry"));
             this.ButtonClose.OnClick = this.OnCloseClicked;
             this.BuildCountryButtons();
         }

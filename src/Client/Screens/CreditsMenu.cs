@@ -22,7 +22,7 @@ namespace Client.Screens
 
 	  public override void OnEnable2()
     {
-		  this.LoadXml(GuiReader.LoadGui("StateMenuCredits"));
+		  this.SetGui(GuiReader.LoadGui("StateMenuCredits"));
       
       GetGui().ApplyLocalization(true);
 

@@ -16,7 +16,7 @@ namespace Client.Screens
     public override void OnEnable2()
     {
       base.OnEnable2();
-      base.LoadXml(GuiReader.LoadGui("StateMenuExit"));
+      base.SetGui(GuiReader.LoadGui("StateMenuExit"));
       this.ButtonBack.OnClick = this.ShowConnecting;
       this.ButtonExit.OnClick = this.Exit;
       this.UpdateCommadQueueState = true;

@@ -9,7 +9,7 @@ namespace Client.Screens
   {
 	  public override void OnEnable2()
     {
-      this.LoadXml(GuiReader.LoadGui("StateMenuOptionsGame"));
+      this.SetGui(GuiReader.LoadGui("StateMenuOptionsGame"));
     }
   }
 }

@@ -19,7 +19,7 @@ namespace Client.Screens
 	  {
       base.OnEnable2();
 
-      this.LoadXml(GuiReader.LoadGui("StateMenuHelp"));
+      this.SetGui(GuiReader.LoadGui("StateMenuHelp"));
       this.ButtonBack.OnClick = this.ShowConnecting;
 
       State.GetState< ModeMenu >().SetHelpEnabled(false);

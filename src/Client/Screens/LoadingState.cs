@@ -116,7 +116,7 @@ namespace Client.Screens
             {
                 return;
             }
-            LoadXml(GuiReader.LoadGui("StateLoading"));
+            SetGui(GuiReader.LoadGui("StateLoading"));
             if (GetGui() != null)
             {
                 GetGui().OnLayoutChanged = UpdateProgress;

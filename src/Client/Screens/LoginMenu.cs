@@ -139,7 +139,7 @@ namespace Client.Screens
       }
 
       this.UpdateCommadQueueState = true;
-      base.LoadXml(GuiReader.LoadGui("StateMenuLogin"));
+      base.SetGui(GuiReader.LoadGui("StateMenuLogin"));
 
       this.ButtonBack.OnClick = this.ShowProfileSelection;
       this.ButtonNext.OnClick = this.ShowToSelectionBeforeChoosingDevice;

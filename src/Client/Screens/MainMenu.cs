@@ -28,7 +28,7 @@ namespace Client.Screens
 	  protected override void OnLateEnable()
     {
 		  base.OnLateEnable();
-		  this.LoadXml(GuiReader.LoadGui("StateMenuMain"));
+		  this.SetGui(GuiReader.LoadGui("StateMenuMain"));
 		  this.ButtonOptions.OnClick = delegate { this.InvokeGuarded(delegate { this.ChangeState< OptionsMenu >(); }); };
 		  this.ButtonHelp.OnClick = delegate { this.InvokeGuarded(delegate { this.ChangeState< HelpMenu >(); }); };
 		  this.ButtonCredits.OnClick = delegate { this.InvokeGuarded(delegate { this.ChangeState< CreditsMenu >(); }); };

@@ -16,7 +16,7 @@ namespace Client.Screens
         public override void OnEnable2()
         {
             IsModal = true;
-            LoadXml(GuiReader.LoadGui("StateMessage"));
+            SetGui(GuiReader.LoadGui("StateMessage"));
             ButtonOk.OnClick = OnButtonClicked;
             base.OnEnable2();
         }

@@ -29,7 +29,7 @@ namespace Client.Screens
 	  public override void OnEnable2()
 	  {
       base.OnEnable2();
-      base.LoadXml(GuiReader.LoadGui("StateMenuOptions"));
+      base.SetGui(GuiReader.LoadGui("StateMenuOptions"));
       this.ButtonBack.OnClick = this.ShowConnecting;
 		  if (this.ButtonGame != null)
       {

@@ -28,7 +28,7 @@ namespace Client.Screens
         public override void OnEnable2()
         {
             this.IsModal = true;
-            this.LoadXml(GuiReader.LoadGui("StateMenuProfileDelete"));
+            this.SetGui(GuiReader.LoadGui("StateMenuProfileDelete"));
             this.Text.SetText(string.Format(this.Text.Caption, State.GetState<ProfileController>().Config().Player.Nickname));
             this.ButtonCancel.OnClick = this.OnCancelClicked;
             this.ButtonDelete.OnClick = this.OnDeleteClicked;

@@ -15,7 +15,7 @@ namespace Client.Screens
         public override void OnEnable2()
         {
             this.IsModal = true;
-            this.LoadXml(GuiReader.LoadGui("StateMenuQuickHelp"));
+            this.SetGui(GuiReader.LoadGui("StateMenuQuickHelp"));
             this.ButtonOk.OnClick = this.OnOkClicked;
             this.Text.SetText(global::b.Localization.Get(this.Text.GetI18NId() + "." + base.GetParent().GetType().Name));
         }

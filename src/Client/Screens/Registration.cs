@@ -82,7 +82,7 @@ namespace Client.Screens
         {
             base.OnEnable2();
             this.IsModal = true;
-            this.LoadXml(GuiReader.LoadGui("StateMenuRegister"));
+            this.SetGui(GuiReader.LoadGui("StateMenuRegister"));
             this.ButtonBack.OnClick = this.OnBackClicked;
             this.ButtonNext.SetText(global::b.Localization.Get(this.ButtonNext.GetI18NId() + (this.isSaveMode ? ".Register" : ".Save")));
             this.ButtonNext.OnClick = this.OnNextClicked;

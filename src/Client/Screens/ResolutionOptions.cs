@@ -21,7 +21,7 @@ namespace Client.Screens
 
         public override void OnEnable2()
         {
-            this.LoadXml(GuiReader.LoadGui("StateMenuOptionsGraphics"));
+            this.SetGui(GuiReader.LoadGui("StateMenuOptionsGraphics"));
             this.RadioButtonFullscreen.Selected = Screen.fullScreen;
             this.resolutionWidth = Screen.width;
             this.resolutionHeight = Screen.height;

@@ -13,7 +13,7 @@ namespace Client.Screens {
 
         public override void OnEnable2() {
             this.IsModal = true;
-            this.LoadXml(GuiReader.LoadGui("StateMenuSignup"));
+            this.SetGui(GuiReader.LoadGui("StateMenuSignup"));
             this.ButtonBack.OnClick = this.OnBackClicked;
             this.ButtonRegister.OnClick = this.OnRegisterClicked;
             this.ButtonLogin.OnClick = this.OnLoginClicked;

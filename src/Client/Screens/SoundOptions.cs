@@ -28,7 +28,7 @@ namespace Client.Screens
 
         public override void OnEnable2()
         {
-            this.LoadXml(GuiReader.LoadGui("StateMenuOptionsSound"));
+            this.SetGui(GuiReader.LoadGui("StateMenuOptionsSound"));
             this.userConfig = State.GetState<UserConfigState>().Config();
             this.soundManager = State.GetState<SoundManager>();
             SoundGroupPair pair = this.userConfig.SoundVolumes.Find((ambienceMatch != null) ? ambienceMatch : (ambienceMatch = SoundOptions.IsAmbience));

@@ -12,7 +12,7 @@ namespace Client.Screens {
 
         protected override void OnLateEnable() {
             base.OnLateEnable();
-            this.LoadXml(GuiReader.LoadGui("StateMenuTrackSelection"));
+            this.SetGui(GuiReader.LoadGui("StateMenuTrackSelection"));
             this.ButtonBack.OnClick = this.OnBackClicked;
         }
 

@@ -101,7 +101,7 @@ namespace Client.Screens
         return;
       }
 
-      this.LoadXml(GuiReader.LoadGui("StateNetworkTransfer"));
+      this.SetGui(GuiReader.LoadGui("StateNetworkTransfer"));
       
       AppLog.Assert(this.GetGui() != null);
 
