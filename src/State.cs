@@ -216,8 +216,6 @@ public class State : ControlNode
     mGui.Refresh();
   }
 
-  public void SetGui(global::b.ConsoleState gui) { SetGui((Control)gui); }
-
   public global::b.ConsoleState GetGui() { return mGui; }
   public Magic.Gui.Unity.Controls.Canvas ContentCanvas() { return mGui as Magic.Gui.Unity.Controls.Canvas; }
 

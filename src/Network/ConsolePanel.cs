@@ -34,7 +34,7 @@ namespace Network
         public override void OnEnable2()
         {
             base.OnEnable2();
-            base.SetGui((Control)(ConsoleState)global::Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateConsole"));
+            base.SetGui((ConsoleState)global::Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateConsole"));
             this.GetGui().UpdateControlStates();
             this.panelSize = Canvas.Height ?? 250f;
             ButtonClear.SetText("Clear");

@@ -47,7 +47,7 @@ namespace SkiRacing
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			this.SetGui((Control)(global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptionsControls"));
+			this.SetGui((global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptionsControls"));
 			RaceGameState race = State.GetState<RaceGameState>();
 			this.autoAccel = race.GetInput().GetAutoThrottle();
 			this.tiltSteering = race.GetInput().GetTiltSteering();

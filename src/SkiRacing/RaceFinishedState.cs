@@ -57,7 +57,7 @@ namespace SkiRacing
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			this.SetGui((Control)(S.ConsoleState)GuiReader.LoadGui("StateGameRaceFinished"));
+			this.SetGui((S.ConsoleState)GuiReader.LoadGui("StateGameRaceFinished"));
 			ButtonRestart.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
 			{
 				this.Restart();

@@ -30,7 +30,7 @@ namespace SkiRacing
 		{
 			base.OnEnable2();
 			this.ControlsChanged = (this.GhostChanged = false);
-			this.SetGui((Control)(global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptions"));
+			this.SetGui((global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptions"));
 			this.ButtonCatControls.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
 			this.ButtonCatGhost.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
 			this.ButtonCatSki.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(this.OnCategoryPressed);
