@@ -21,17 +21,17 @@ namespace Magic.Gui.Unity.Controls
             GuiReader.TryGetString(node, "upIcon", out var image, string.Empty);
             GuiReader.TryGetString(node, "overIcon", out var imageOver, string.Empty);
             GuiReader.TryGetString(node, "downIcon", out var imageDown, string.Empty);
-            var tex2d = GuiHelper.LoadTexture(image);
+            var tex2d = GuiHelper.LoadTextureFromSource(image, null);
             GuiStyle.normal.background = tex2d ?? GuiStyle.normal.background;
-            GuiStyle.hover.background = GuiHelper.LoadTexture(imageOver) ?? GuiStyle.hover.background;
-            GuiStyle.active.background = GuiHelper.LoadTexture(imageDown) ?? GuiStyle.active.background;
+            GuiStyle.hover.background = GuiHelper.LoadTextureFromSource(imageOver, null) ?? GuiStyle.hover.background;
+            GuiStyle.active.background = GuiHelper.LoadTextureFromSource(imageDown, null) ?? GuiStyle.active.background;
 
             GuiReader.TryGetString(node, "selectedUpIcon", out image, string.Empty);
             GuiReader.TryGetString(node, "selectedOverIcon", out imageOver, string.Empty);
             GuiReader.TryGetString(node, "selectedDownIcon", out imageDown, string.Empty);
-            GuiStyle.onNormal.background = GuiHelper.LoadTexture(image) ?? GuiStyle.onNormal.background;
-            GuiStyle.onHover.background = GuiHelper.LoadTexture(imageOver) ?? GuiStyle.onHover.background;
-            GuiStyle.onActive.background = GuiHelper.LoadTexture(imageDown) ?? GuiStyle.onActive.background;
+            GuiStyle.onNormal.background = GuiHelper.LoadTextureFromSource(image, null) ?? GuiStyle.onNormal.background;
+            GuiStyle.onHover.background = GuiHelper.LoadTextureFromSource(imageOver, null) ?? GuiStyle.onHover.background;
+            GuiStyle.onActive.background = GuiHelper.LoadTextureFromSource(imageDown, null) ?? GuiStyle.onActive.background;
             GuiReader.TryGetString(node, "colorOver", out string colorOver, string.Empty);
             GuiReader.TryGetString(node, "colorDown", out string colorDown, string.Empty);
             GuiReader.TryGetString(node, "colorSel", out string colorSel, string.Empty);

@@ -175,11 +175,6 @@ namespace Magic.Gui.Unity.Reader
 			}
 		}
 
-		public static Texture2D LoadTexture(string sourceString)
-		{
-			return LoadTextureFromSource(sourceString, null);
-		}
-
 		public static Texture2D LoadTextureFromSource(string sourceString, Dictionary<string, string> parameters)
 		{
 			if (string.IsNullOrEmpty(sourceString))
