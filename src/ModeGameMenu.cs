@@ -182,13 +182,13 @@ public class ModeGameMenu : ModeMenu
 		GameObject model = GameObject.Find(modelName);
 		if (model == null)
 		{
-			AppLog.LogError("Could not find skier model", null);
+			AppLog.Error("Could not find skier model", null);
 			return;
 		}
 		SkierModelInstance = UnityEngine.Object.Instantiate(model) as GameObject;
 		if (SkierModelInstance == null)
 		{
-			AppLog.LogError("Could not instantiate skier '" + modelName + "'", null);
+			AppLog.Error("Could not instantiate skier '" + modelName + "'", null);
 			return;
 		}
 		GameObject position = GameObject.Find("SkierPosition");

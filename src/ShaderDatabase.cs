@@ -37,7 +37,7 @@ public class ShaderDatabase : MonoBehaviour {
 				gos[i].renderer.material = new Material(Shaders[i]);
 			}
 			else
-				AppLog.Warn("Shader database contains empty entries",this);
+				AppLog.Warning("Shader database contains empty entries");
 		}
 	}
 }

@@ -35,7 +35,7 @@ namespace Network
         {
             base.OnEnable2();
             base.SetGui((ConsoleState)global::Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateConsole"));
-            this.GetGui().UpdateControlStates();
+            this.GetGui().Refresh();
             this.panelSize = Canvas.Height ?? 250f;
             ButtonClear.SetText("Clear");
             this.ButtonClear.OnClick = delegate (Button button)

@@ -62,7 +62,7 @@ namespace Network
             busyLogged = false;
             retryCount = 0;
             pendingData = data;
-            AppLog.Info(LogCat.NETWORK, "sending (http binary) to " + address, null);
+            AppLog.Log(LogCat.NETWORK, "sending (http binary) to " + address, null);
             request = TransportFactory.Create();
             request.Start(address, data);
         }
@@ -77,7 +77,7 @@ namespace Network
             retryCount = 0;
             pendingQuery = data;
             string url = address + "?" + data;
-            AppLog.Info(LogCat.NETWORK, "network request: " + address, null);
+            AppLog.Log(LogCat.NETWORK, "network request: " + address, null);
             request = TransportFactory.Create();
             request.Start(url);
         }
@@ -92,7 +92,7 @@ namespace Network
                     {
                         if (retryCount == 0 && !gaveUp)
                         {
-                            AppLog.Info(LogCat.NETWORK, "ConnectionHttp: a transmission error occured, starting with retry", null);
+                            AppLog.Log(LogCat.NETWORK, "ConnectionHttp: a transmission error occured, starting with retry", null);
                         }
                         retryCount++;
                         Retry();
@@ -148,7 +148,7 @@ namespace Network
 
         public void Cancel()
         {
-            AppLog.Info(LogCat.NETWORK, "ConnectionHttp.Cancel()", null);
+            AppLog.Log(LogCat.NETWORK, "ConnectionHttp.Cancel()", null);
             request = null;
             pendingQuery = string.Empty;
             pendingData = null;

@@ -44,7 +44,7 @@ namespace Network
                 }
                 else
                 {
-                    AppLog.Info(LogCat.NETWORK, "BatchRequest.DispatchEventsAndCallbacks: skipping " + command.Connection + ".OnMessage, state is not active", null);
+                    AppLog.Log(LogCat.NETWORK, "BatchRequest.DispatchEventsAndCallbacks: skipping " + command.Connection + ".OnMessage, state is not active", null);
                 }
             }
         }

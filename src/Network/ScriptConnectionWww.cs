@@ -520,7 +520,7 @@ namespace Network
 		{
 			if (this.openRequest.error != null)
 			{
-				AppLog.Warn(string.Concat(new object[]
+				AppLog.Warning(string.Concat(new object[]
 				{
 					"connecting attempt ",
 					this.connectAttempts,
@@ -528,7 +528,7 @@ namespace Network
 					MaxConnectAttempts,
 					" failed, error ",
 					this.openRequest.error
-				}), null);
+				}));
 				this.TryOpen();
 				return;
 			}

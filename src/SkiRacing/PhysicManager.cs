@@ -75,11 +75,11 @@ namespace SkiRacing
             Skiers = new List<Skier>();
             PhysicsWorld = new UnityPhysicsWorld();
             PhysicsWorld.timeStep = 0.033333335f;
-            AppLog.Info(LogCat.PHYSICS, "Initialized PhysicManager.", null);
+            AppLog.Log(LogCat.PHYSICS, "Initialized PhysicManager.", null);
 
             TrackPhysics = new TrackPhysics(PhysicsWorld, trackName);
             TrackPhysics.Load();
-            AppLog.Info(LogCat.PHYSICS, "Initialized PhysicTrack.", null);
+            AppLog.Log(LogCat.PHYSICS, "Initialized PhysicTrack.", null);
             CameraObject = trackRoot.transform.Find("Camera").gameObject;
             m_cameraFollow = CameraObject.GetComponent<SmoothFollowGame>();
             m_cameraLookAt = CameraObject.GetComponent<SmoothLookAtGame>();

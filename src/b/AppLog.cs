@@ -31,15 +31,12 @@ namespace b
 
     public static void Log(LogCat cat, string message, UnityEngine.Object context = null) { Write("INFO", cat + ": " + message); }
     public static void Log(string message, UnityEngine.Object context = null) { Write("INFO", message); }
-    public static void Info(LogCat cat, string message, UnityEngine.Object context = null) { Log(cat, message, context); }
 
     public static void Warning(string message) { Write("WARNING", message); }
     public static void Warning(LogCat cat, string message, UnityEngine.Object context = null) { Write("WARNING", cat + ": " + message); }
-    public static void Warn(string message, UnityEngine.Object context) { Warning(message); }
 
     public static void Error(string message, UnityEngine.Object context = null) { Write("ERROR", message); }
     public static void Error(string message, Exception ex, UnityEngine.Object context = null) { Write("ERROR", message + ": " + ex); }
-    public static void LogError(string message, UnityEngine.Object context) { Error(message, context); }
     public static void Error(LogCat cat, string message, UnityEngine.Object context = null) { Error(cat + ": " + message, context); }
     public static void Error(LogCat cat, string message, Exception ex, UnityEngine.Object context) { Error(cat + ": " + message, ex, context); }
 

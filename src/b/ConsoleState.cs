@@ -43,9 +43,6 @@ namespace b
       return mLayoutWidth != UnityEngine.Screen.width || mLayoutHeight != UnityEngine.Screen.height;
     }
 
-    public void Init() { Refresh(); }
-    public void UpdateControlStates() { Refresh(); }
-
     /// <summary>Draws the layout, laid out again when the screen size changed.</summary>
     public void Paint()
     {

@@ -51,7 +51,6 @@ namespace b
 
     public static string Get(string key, string defaultText) { return Translate(key, defaultText); }
     public static string Get(string key) { return Translate(key, key); }
-    public static string Text(string key) { return Get(key); }
 
     /// <summary>The keys matching the pattern, with their texts.</summary>
     public static List<KeyValuePair<string, string>> FindTexts(string pattern)

@@ -147,7 +147,7 @@ namespace Client.Screens
 
       if (this.ButtonPassword != null)
       {
-        String passwordUrl = Localization.Text("ForgottenPwdLink");
+        String passwordUrl = Localization.Get("ForgottenPwdLink");
         if (String.IsNullOrEmpty(passwordUrl))
         {
           this.ButtonPassword.IsActive = false;

@@ -136,18 +136,18 @@ namespace Client.Screens {
                 }
                 raceData = (RaceData) model.Deserialize(source, raceData, typeof (T));
             } catch (Exception ex) {
-                AppLog.Warn(ex.Message, null);
+                AppLog.Warning(ex.Message);
                 return default(T);
             }
             T t = raceData as T;
             if (t == null) {
-                AppLog.Warn("CreateFromModel failed.", null);
+                AppLog.Warning("CreateFromModel failed.");
                 return default(T);
             }
             if (raceData.Version >= 1) {
                 return t;
             }
-            AppLog.Warn("CreateFromModel wrong version: " + raceData.Version, null);
+            AppLog.Warning("CreateFromModel wrong version: " + raceData.Version);
             return default(T);
         }
 

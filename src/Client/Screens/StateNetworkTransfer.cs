@@ -523,7 +523,7 @@ namespace Client.Screens
       SetGui((ConsoleState)GuiReader.LoadGui("StateNetworkTransfer"));
       if (GetGui() != null)
       {
-        GetGui().Init();
+        GetGui().Refresh();
       }
 
       ButtonCancel.OnClick = ButtonCancelM.OnClick = OnCancelPressed;

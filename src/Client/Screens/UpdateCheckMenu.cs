@@ -70,7 +70,7 @@ namespace Client.Screens
         switch (AppLog.GetPlatform())
         {
           case MagicPlatform.MOBILE:
-            url = Localization.Text("UpdateUrl");
+            url = Localization.Get("UpdateUrl");
             url = url.Replace("[bundleId]", State.GetState< GameInfoState >().Package.ProductIdentifier);
             url = url.Replace("[platform]", Enum.GetName(typeof(MagicBuildTarget), AppLog.GetBuildTarget()));
             Application.OpenURL(url);
@@ -107,7 +107,7 @@ namespace Client.Screens
 
       this.ButtonCancelM.SetText(this.ButtonCancel.Caption);
       this.ButtonRetry = this.GetGui().GetControlById<Button>("ButtonRetry");
-      this.ButtonRetry.SetText(Localization.Text("ButtonOk"));
+      this.ButtonRetry.SetText(Localization.Get("ButtonOk"));
       this.ButtonCancel.OnClick = this.ButtonCancelM.OnClick = delegate
         {
           this.UpdateSkipped = false;
@@ -151,12 +151,12 @@ namespace Client.Screens
 					  this.CheckVersion(delegate { Retry(result); });
 					  
             String name = AppLog.GetPlatform() != MagicPlatform.MOBILE ? AppLog.GetPlatform().ToString() : AppLog.GetBuildTarget().ToString();
-					  this.Text.SetText(Localization.Text("StateMenuCheckVersion." + result + "." + name));
+					  this.Text.SetText(Localization.Get("StateMenuCheckVersion." + result + "." + name));
 					  break;
 
 				  case OnlineUpdateManager.SetOnlineModeResult.RESTART_REQUIRED:
 					  this.CheckVersion(delegate { Retry(result); });
-					  this.Text.SetText(Localization.Text("StateMenuCheckVersion." + result + "." + AppLog.GetPlatform()));
+					  this.Text.SetText(Localization.Get("StateMenuCheckVersion." + result + "." + AppLog.GetPlatform()));
 					  break;
 
           default:
@@ -176,8 +176,8 @@ namespace Client.Screens
         this.UpdateManage = null;
         this.UpdateSkipped = false;
         this.CheckVersion(null);
-        this.ButtonCancelM.SetText(Localization.Text("ButtonOk"));
-        this.Text.SetText(Localization.Text("StateMenuCheckVersion.NotLatestVersionHistory"));
+        this.ButtonCancelM.SetText(Localization.Get("ButtonOk"));
+        this.Text.SetText(Localization.Get("StateMenuCheckVersion.NotLatestVersionHistory"));
       }
 	  }
 
