@@ -43,14 +43,13 @@ namespace b
     }
 
     /// <summary>The text of the key, else the default.</summary>
-    public static string Translate(string key, string defaultText)
+    public static string Get(string key, string defaultText)
     {
       string text;
       return key != null && texts.TryGetValue(key, out text) ? text : defaultText;
     }
 
-    public static string Get(string key, string defaultText) { return Translate(key, defaultText); }
-    public static string Get(string key) { return Translate(key, key); }
+    public static string Get(string key) { return Get(key, key); }
 
     /// <summary>The keys matching the pattern, with their texts.</summary>
     public static List<KeyValuePair<string, string>> FindTexts(string pattern)

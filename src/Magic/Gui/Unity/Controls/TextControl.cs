@@ -120,7 +120,7 @@ namespace Magic.Gui.Unity.Controls
 			base.ApplyLocalization(force);
 			if (force || string.IsNullOrEmpty(Caption))
 			{
-				StoreCaption(global::b.Localization.Translate(GetI18NId(), null) ?? global::b.Localization.Translate(id, null) ?? Caption);
+				StoreCaption(global::b.Localization.Get(GetI18NId(), null) ?? global::b.Localization.Get(id, null) ?? Caption);
 			}
 		}
 
