@@ -13,8 +13,6 @@ public static class CoroutineRunner
     scheduler.Schedule(action, delay);
   }
 
-  public static void SetTimeout(Action action, double delay) { Start(action, delay); }
-
   /// <summary>Calls the action count times with its index, the first after delay seconds.</summary>
   public static void StartRepeat(Action<int> action, double delay, double interval, int count)
   {
@@ -26,9 +24,6 @@ public static class CoroutineRunner
   {
     scheduler.Clear();
   }
-
-  public static void RemoveTimeout() { Stop(); }
-  public static void CancelRepeat() { Stop(); }
 
   public static void Update()
   {

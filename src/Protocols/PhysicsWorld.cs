@@ -12,7 +12,6 @@ namespace Protocols
         public int stepCount;
         public float timeStep = 1f/50f;
         public float GetElapsedTime() { return stepCount * timeStep; }
-        public float GetTime() { return GetElapsedTime(); }
         public void SetElapsedTime(float elapsed) { stepCount = (int)(elapsed / timeStep); }
 
         private readonly List<PhysicsObject> bodies = new List<PhysicsObject>();

@@ -114,8 +114,8 @@ namespace SkiRacing
 				this.isNewBest = (this.PreviousResult == null || result.FinalTime <= this.PreviousResult.FinalTime);
 				C.GetRankingCommand.RankingEntry currentEntry = new C.GetRankingCommand.RankingEntry
 				{
-					Name = result.Track.Label,
-					Tag = result.Track.Edition,
+					Name = result.Track.Name,
+					Tag = result.Track.Description,
 					Level = result.FinalTime,
 					Id = ((!this.isNewBest) ? 2 : 1),
 					Score = -1f
@@ -128,8 +128,8 @@ namespace SkiRacing
 				{
 					C.GetRankingCommand.RankingEntry previousEntry = new C.GetRankingCommand.RankingEntry
 					{
-						Name = this.PreviousResult.Track.Label,
-						Tag = this.PreviousResult.Track.Edition,
+						Name = this.PreviousResult.Track.Name,
+						Tag = this.PreviousResult.Track.Description,
 						Level = this.PreviousResult.FinalTime,
 						Id = ((!this.isNewBest) ? 1 : 2),
 						Score = -1f
@@ -233,7 +233,7 @@ namespace SkiRacing
 		private void FillRankRow(Magic.Gui.Unity.Controls.Control row, global::GameServer.GetRankingCommand.RankingEntry entry, System.Int32 index)
 		{
 			RaceGameState race = State.GetState<RaceGameState>();
-			System.String playerName = race.CurrentTrack().PlayerSkier.RaceResult.Track.Label;
+			System.String playerName = race.CurrentTrack().PlayerSkier.RaceResult.Track.Name;
 			Magic.Gui.Unity.Controls.Image background = row.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBg");
 			Magic.Gui.Unity.Controls.Image highlight = row.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBgHl");
 			if (background != null && highlight != null)
@@ -394,7 +394,7 @@ namespace SkiRacing
 				State.GetState<ModeGameMenu>().CompetitionRanks = new System.Collections.Generic.Dictionary<System.Int32, C.RankInfo>();
 			}
 			global::SkiRacing.IRaceResult result = State.GetState<RaceGameState>().CurrentTrack().PlayerSkier.RaceResult;
-			System.String playerName = result.Track.Label;
+			System.String playerName = result.Track.Name;
 			if (this.NationalRankings == null)
 			{
 				return;

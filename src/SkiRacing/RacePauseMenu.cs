@@ -118,13 +118,13 @@ namespace SkiRacing
         {
             if ((aResuming == true))
             {
-                CoroutineRunner.SetTimeout(FinishResume, ResumeSeconds);
+                CoroutineRunner.Start(FinishResume, ResumeSeconds);
                 CoroutineRunner.StartRepeat(ShowCountdown, 0, 1.0, ResumeSeconds);
                 CanvasMenu.Visible = (false);
             }
             else
             {
-                CoroutineRunner.CancelRepeat();
+                CoroutineRunner.Stop();
                 CanvasResume.Visible = (false);
                 CanvasMenu.Visible = (true);
             }

@@ -84,7 +84,7 @@ namespace SkiRacing
             base.SetGui((ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceRacing"));
 
             RaceSession = State.GetState<RaceGameState>();
-            if (RaceSession.GetTouchPad() != null && RaceSession.GetTouchPad().IsVisible() && RaceSession.GetTouchPad().UsesTilt())
+            if (RaceSession.GetTouchPad() != null && RaceSession.GetTouchPad().IsEnabled && RaceSession.GetTouchPad().GetTiltSteering())
             { // enable the tilt camera
                 MobileTiltCam mobileTiltCam = RaceSession.CurrentTrack().CameraObject.GetComponentInChildren<MobileTiltCam>();
                 if (mobileTiltCam != null && RaceSession.IsLocalGame() == false)
@@ -226,10 +226,10 @@ namespace SkiRacing
                 playerTime = RaceSession.RankingEntries[1].Level;
             }
             RaceSession.Controls.SetState(HudController.HudState.BEFORE_STARTING, GhostRaceData != null, true);
-            RaceSession.Controls.PlayerText.text = PlayerSkier.RaceResult.Track.Label + ":" + timePadding + RaceGameState.FormatTime(playerTime);
+            RaceSession.Controls.PlayerText.text = PlayerSkier.RaceResult.Track.Name + ":" + timePadding + RaceGameState.FormatTime(playerTime);
             if (GhostRaceData != null)
             {
-                RaceSession.Controls.GhostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(ghostTime);
+                RaceSession.Controls.GhostText.text = GhostRaceData.Track.Name + ":" + timePadding + RaceGameState.FormatTime(ghostTime);
             }
         }
 
@@ -277,7 +277,7 @@ namespace SkiRacing
             int tournamentID = RaceSession.GetTournamentId();
             int weatherID = (int)RaceSession.GetWeather();
             Magic.Game.Common.User.RaceType type = RaceSession.GetRaceType();
-            float runTime = RaceSession.CurrentTrack().PhysicsWorld.GetTime();
+            float runTime = RaceSession.CurrentTrack().PhysicsWorld.GetElapsedTime();
             int result = raceResult.FinalTime <= 0 ? (int)(runTime * 1000.0f) : raceResult.FinalTime; // time in miliseconds 
             int distance = raceResult.Distance;
             int isFinish = 1;
@@ -322,14 +322,14 @@ namespace SkiRacing
                 if (GhostRaceData != null && ev.Checkpoint < GhostRaceData.CheckpointTimes.Count)
                 {
                     int ghostTime = GhostRaceData.CheckpointTimes[ev.Checkpoint];
-                    RaceSession.Controls.GhostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(ghostTime);
+                    RaceSession.Controls.GhostText.text = GhostRaceData.Track.Name + ":" + timePadding + RaceGameState.FormatTime(ghostTime);
                 }
             }
             else
             {
                 string time = RaceGameState.FormatTime(ev.Time);
                 
-                RaceSession.Controls.PlayerText.text = PlayerSkier.RaceResult.Track.Label + ":" + timePadding + time;
+                RaceSession.Controls.PlayerText.text = PlayerSkier.RaceResult.Track.Name + ":" + timePadding + time;
                 CheckpointMessageTimer = 3f;
                 if (GhostRaceData != null && ev.Checkpoint < GhostRaceData.CheckpointTimes.Count)
                 {
@@ -462,7 +462,7 @@ namespace SkiRacing
                 GUIText ghostText = RaceSession.Controls.GhostText;
                 if (ghostText != null)
                 {
-                    ghostText.text = GhostRaceData.Track.Label + ":" + timePadding + RaceGameState.FormatTime(ghostTime);
+                    ghostText.text = GhostRaceData.Track.Name + ":" + timePadding + RaceGameState.FormatTime(ghostTime);
                 }
             }
             if (CountdownTimer > 0f)
@@ -557,13 +557,13 @@ namespace SkiRacing
                 GUIText playerText = RaceSession.Controls.PlayerText;
                 if (playerText != null)
                 {
-                    float raceTime = RaceSession.CurrentTrack().PhysicsWorld.GetTime();
+                    float raceTime = RaceSession.CurrentTrack().PhysicsWorld.GetElapsedTime();
                     raceTime = Mathf.Max(raceTime, 0f);
                     string time = RaceGameState.FormatSeconds(raceTime);
                     playerText.text = string.Empty;
                     if (RaceSession.Controls.CurrentState != HudController.HudState.RACING)
                     {
-                        playerText.text = playerText.text + PlayerSkier.RaceResult.Track.Label + ":" + wideTimePadding;
+                        playerText.text = playerText.text + PlayerSkier.RaceResult.Track.Name + ":" + wideTimePadding;
                     }
                     playerText.text = playerText.text + time;
                 }
@@ -582,11 +582,11 @@ namespace SkiRacing
             { // nothing specified
                 return;
             }
-            if (!RaceSession.GetTouchPad().UsesTilt())
+            if (!RaceSession.GetTouchPad().GetTiltSteering())
             {
-                bool pressed = RaceSession.GetTouchPad().Pressed;
-                Vector2 touchStart = RaceSession.GetTouchPad().TouchStart;
-                Vector2 touchPosition = RaceSession.GetTouchPad().TouchPosition;
+                bool pressed = RaceSession.GetTouchPad().IsSteering;
+                Vector2 touchStart = RaceSession.GetTouchPad().steerStartPosition;
+                Vector2 touchPosition = RaceSession.GetTouchPad().steerPosition;
                 RaceSession.Controls.UpdatePad(pressed, touchStart, touchPosition);
             }
         }

@@ -58,13 +58,6 @@ namespace SkiRacing {
         	LoadSettings();
         }
         
-        // as the touch pad of a mobile player
-        public bool IsVisible() { return IsEnabled; }
-        public bool UsesTilt() { return GetTiltSteering(); }
-        public bool Pressed { get { return IsSteering; } }
-        public Vector2 TouchStart { get { return steerStartPosition; } }
-        public Vector2 TouchPosition { get { return steerPosition; } }
-
         public float GetSensitivity() {
 			return sensitivity;
 		}

@@ -188,7 +188,7 @@ public class RaceTests : RaceScene
     Key(KeyCode.Escape);
     Click("Restart");
     Assert.False(race.IsLocalGame());
-    Assert.Equal(0f, race.CurrentTrack().PhysicsWorld.GetTime());
+    Assert.Equal(0f, race.CurrentTrack().PhysicsWorld.GetElapsedTime());
     Key(KeyCode.Escape);
     Assert.Contains("Settings", Click("Start menu"));
   }
@@ -210,7 +210,7 @@ public class RaceTests : RaceScene
     Click("Start");
     Frames(100, KeyCode.UpArrow);
     Assert.DoesNotContain("EXCEPTION", Errors(() => { EngineLoop.Click(50, 30); Frames(3); }));
-    Assert.Equal(0f, race.CurrentTrack().PhysicsWorld.GetTime());
+    Assert.Equal(0f, race.CurrentTrack().PhysicsWorld.GetElapsedTime());
     Assert.Contains("DefaultUser:     0:00.000", Frames(3));
   }
 

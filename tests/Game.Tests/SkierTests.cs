@@ -212,13 +212,13 @@ public class SkierTests : IDisposable
     IRaceResult result = NewResult(5);
     EngineLoop.Hold(KeyCode.RightArrow, 150);
     FlagMissedEvent missed = Race(result, true, 600, KeyCode.UpArrow).Events.OfType<FlagMissedEvent>().Single();
-    float time = race.CurrentTrack().PhysicsWorld.GetTime();
+    float time = race.CurrentTrack().PhysicsWorld.GetElapsedTime();
     PositionSample position = race.CurrentTrack().PlayerSkier.GetPosition();
 
     PhysicsSkier replay = Race(result, false, 600);
 
     Assert.Equal((missed.Flag, missed.Behind), replay.Events.OfType<FlagMissedEvent>().Select(e => (e.Flag, e.Behind)).Single());
-    Assert.Equal(time, race.CurrentTrack().PhysicsWorld.GetTime());
+    Assert.Equal(time, race.CurrentTrack().PhysicsWorld.GetElapsedTime());
     Assert.Equal(position, replay.GetPosition());
   }
 

@@ -25,11 +25,6 @@ namespace Client.Screens {
 
         public TrackInfo() {
         }
-
-        /// <summary>The player's name, as the HUD labels a time.</summary>
-        public string Label { get { return Name; } }
-        /// <summary>The player's edition.</summary>
-        public string Edition { get { return Description; } }
     }
 
     [ProtoContract]

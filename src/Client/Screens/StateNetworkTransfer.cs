@@ -463,7 +463,7 @@ namespace Client.Screens
         mOldParallelCommands = null;
       }
 
-      CoroutineRunner.RemoveTimeout();
+      CoroutineRunner.Stop();
       ReleaseModal();
     }
 
