@@ -115,7 +115,7 @@ namespace SkiRacing
 				C.GetRankingCommand.RankingEntry currentEntry = new C.GetRankingCommand.RankingEntry
 				{
 					Name = result.Track.Name,
-					Tag = result.Track.Description,
+					Tag = result.Track.Edition,
 					Level = result.FinalTime,
 					Id = ((!this.isNewBest) ? 2 : 1),
 					Score = -1f
@@ -129,7 +129,7 @@ namespace SkiRacing
 					C.GetRankingCommand.RankingEntry previousEntry = new C.GetRankingCommand.RankingEntry
 					{
 						Name = this.PreviousResult.Track.Name,
-						Tag = this.PreviousResult.Track.Description,
+						Tag = this.PreviousResult.Track.Edition,
 						Level = this.PreviousResult.FinalTime,
 						Id = ((!this.isNewBest) ? 1 : 2),
 						Score = -1f

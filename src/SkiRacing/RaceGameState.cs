@@ -184,7 +184,7 @@ namespace SkiRacing
         {
             Magic.Game.Common.Profile.XmlProfile profile = State.GetState<ProfileController>().Config();
             RaceData.DataType kind = RaceType == RaceType.TRAINING ? RaceData.DataType.DATATYPE_TRAINING : RaceType == RaceType.QUALIFYING ? RaceData.DataType.DATATYPE_QUALIFYING : RaceData.DataType.DATATYPE_TOURNAMENT;
-            TrackInfo player = new TrackInfo { Name = profile.Player.Nickname, Description = State.GetState<EditionSettings>().Edition.Id };
+            TrackInfo player = new TrackInfo { Name = profile.Player.Nickname, Edition = State.GetState<EditionSettings>().Edition.Id };
             return new IRaceResult(kind, m_gameId, player, new SpeedInfo(), GetSkierSettings());
         }
 

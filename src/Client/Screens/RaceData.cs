@@ -19,7 +19,7 @@ namespace Client.Screens {
     [ProtoContract]
     public class TrackInfo {
         [ProtoMember(2)]
-        public string Description = string.Empty;
+        public string Edition = string.Empty;
         [ProtoMember(1)]
         public string Name = string.Empty;
 
