@@ -146,11 +146,6 @@ namespace Protocols
 			return controlEnabled;
 		}
 
-		public void SetControl(bool enabled)
-		{
-			SetHasControl(enabled);
-		}
-
 		public PhysicsObject GetBody()
 		{
 			return body;

@@ -248,11 +248,6 @@ namespace SkiRacing
             return TrackName;
         }
 
-        public string GetTrackName()
-        {
-            return TrackName;
-        }
-
         public int GetTournamentId()
         {
             return TournamentId;

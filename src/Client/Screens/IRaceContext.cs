@@ -14,8 +14,6 @@ namespace Client.Screens
         /// <summary>The track's name, also its text key.</summary>
         string GetTrack();
 
-        string GetTrackName();
-
         int GetTournamentId();
 
         bool HasRetries();
