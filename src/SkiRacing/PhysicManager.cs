@@ -124,7 +124,7 @@ namespace SkiRacing
         public void CreateSkier(IRaceResult result, bool ghost)
         {
             RaceGameState raceState = State.GetState<RaceGameState>();
-            string trackName = raceState.GetTrack();
+            string trackName = raceState.GetTrackName();
             Weather weather = raceState.GetWeather();
             if (String.IsNullOrEmpty(trackName))
             {

@@ -147,7 +147,7 @@ namespace SkiRacing
 				if (this.isNewBest)
 				{
 					XmlGameUserConfig xmlGameUserConfig = (XmlGameUserConfig)State.GetState<global::Client.Screens.UserConfigState>().Config();
-					XmlGameUserConfig.GhostDataPair ghostDataPair = System.Linq.Enumerable.FirstOrDefault<XmlGameUserConfig.GhostDataPair>(xmlGameUserConfig.TrainingGhosts, (XmlGameUserConfig.GhostDataPair pair) => pair.Track == ((global::Client.Screens.IRaceContext)race).GetTrack() && pair.Weather == ((global::Client.Screens.IRaceContext)race).GetWeather());
+					XmlGameUserConfig.GhostDataPair ghostDataPair = System.Linq.Enumerable.FirstOrDefault<XmlGameUserConfig.GhostDataPair>(xmlGameUserConfig.TrainingGhosts, (XmlGameUserConfig.GhostDataPair pair) => pair.Track == ((global::Client.Screens.IRaceContext)race).GetTrackName() && pair.Weather == ((global::Client.Screens.IRaceContext)race).GetWeather());
 					if (ghostDataPair != null)
 					{
 						ghostDataPair.Data = result.Serialize();
@@ -157,7 +157,7 @@ namespace SkiRacing
 						xmlGameUserConfig.TrainingGhosts.Add(new XmlGameUserConfig.GhostDataPair
 						{
 							Data = result.Serialize(),
-							Track = ((global::Client.Screens.IRaceContext)race).GetTrack(),
+							Track = ((global::Client.Screens.IRaceContext)race).GetTrackName(),
 							Weather = ((global::Client.Screens.IRaceContext)race).GetWeather()
 						});
 					}
@@ -171,7 +171,7 @@ namespace SkiRacing
 				this.LabelRankTitle.SetText((!this.isTournament) ? global::b.Localization.Get("LabelQualification") : global::b.Localization.Get("LabelTournament"));
 				this.UpdateCompetitionRanks();
 			}
-			this.LabelRankTitleSub.SetText(global::b.Localization.Get(((global::Client.Screens.IRaceContext)race).GetTrack()));
+			this.LabelRankTitleSub.SetText(global::b.Localization.Get(((global::Client.Screens.IRaceContext)race).GetTrackName()));
 		}
 
 		public override void OnPreUpdate()

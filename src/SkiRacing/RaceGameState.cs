@@ -243,7 +243,7 @@ namespace SkiRacing
             return Weather;
         }
 
-        public string GetTrack()
+        public string GetTrackName()
         {
             return TrackName;
         }

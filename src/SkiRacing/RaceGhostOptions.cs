@@ -233,7 +233,7 @@ namespace SkiRacing
         }
         bool MatchesCurrentRace(XmlGameUserConfig.GhostDataPair p)
         {
-            return ((p.Track == raceState.GetTrack()) && (p.Weather == raceState.GetWeather()));
+            return ((p.Track == raceState.GetTrackName()) && (p.Weather == raceState.GetWeather()));
         }
         private static string GetGhostData(XmlGameUserConfig.GhostDataPair p)
         {
@@ -241,11 +241,11 @@ namespace SkiRacing
         }
         bool MatchesCurrentRaceForDelete(XmlGameUserConfig.GhostDataPair p)
         {
-            return ((p.Track == raceState.GetTrack()) && (p.Weather == raceState.GetWeather()));
+            return ((p.Track == raceState.GetTrackName()) && (p.Weather == raceState.GetWeather()));
         }
         bool MatchesCurrentRaceForReplay(XmlGameUserConfig.GhostDataPair p)
         {
-            return ((p.Track == raceState.GetTrack()) && (p.Weather == raceState.GetWeather()));
+            return ((p.Track == raceState.GetTrackName()) && (p.Weather == raceState.GetWeather()));
         }
         private static string GetReplayGhostData(XmlGameUserConfig.GhostDataPair p)
         {

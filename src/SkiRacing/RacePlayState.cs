@@ -109,7 +109,7 @@ namespace SkiRacing
             if (RaceSession.GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING && RaceSession.IsLocalGame() == false)
             { // cleanup old data
                 RaceSession.AddGhost(null);
-                var ghosts = from pair in user.TrainingGhosts where (pair.Track == RaceSession.GetTrack() && pair.Weather == RaceSession.GetWeather()) select pair.Data;
+                var ghosts = from pair in user.TrainingGhosts where (pair.Track == RaceSession.GetTrackName() && pair.Weather == RaceSession.GetWeather()) select pair.Data;
                 string ghost = ghosts.FirstOrDefault();
                 if (!String.IsNullOrEmpty(ghost))
                 {

@@ -18,7 +18,7 @@ namespace SkiRacing
         public override void OnDisable2()
         {
             RaceGameState raceState = State.GetState<RaceGameState>();
-            if ((currentSettings.MatchesKey(raceState.GetTrack(), raceState.GetWeather()) == false))
+            if ((currentSettings.MatchesKey(raceState.GetTrackName(), raceState.GetWeather()) == false))
             {
                 currentSettings.ApplyBeginner();
             }

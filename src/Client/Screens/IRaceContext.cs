@@ -12,7 +12,7 @@ namespace Client.Screens
         Weather GetWeather();
 
         /// <summary>The track's name, also its text key.</summary>
-        string GetTrack();
+        string GetTrackName();
 
         int GetTournamentId();
 
