@@ -105,7 +105,7 @@ public class ModeMenu : State
     Lod.CameraTransform = null;
     Lod.Enabled = true;
 
-    base.LoadXml(GuiReader.LoadGui("ModeMenu"));
+    base.SetGui(GuiReader.LoadGui("ModeMenu"));
 
     if (this.ButtonHelp != null)
     {
@@ -150,13 +150,13 @@ public class ModeMenu : State
   {
 		if (this.ButtonHelp != null)
     {
-			this.ButtonHelp.IsVisible = show;
+			this.ButtonHelp.Visible = show;
     }
 	}
 
 	public virtual void SetContentEnabled(Boolean show)
   {
-		this.GetControl().IsVisible = show;
+		this.GetGui().Visible = show;
 	}
 
   public void LoginWithProfile(XmlProfile profile)

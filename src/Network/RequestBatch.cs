@@ -38,13 +38,13 @@ namespace Network
                 {
                     continue;
                 }
-                if (command.Connection.IsActive())
+                if (command.Connection.IsOpen())
                 {
                     command.Connection.OnCommandCompleted(command);
                 }
                 else
                 {
-                    AppLog.Info(LogCat.NETWORK, "BatchRequest.DispatchEventsAndCallbacks: skipping " + command.Connection + ".OnMessage, state is not active", null);
+                    AppLog.Log(LogCat.NETWORK, "BatchRequest.DispatchEventsAndCallbacks: skipping " + command.Connection + ".OnMessage, state is not active", null);
                 }
             }
         }

@@ -47,7 +47,7 @@ namespace SkiRacing
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			this.LoadXml((global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptionsControls"));
+			this.SetGui((global::b.ConsoleState)Magic.Gui.Unity.Reader.GuiReader.LoadGui("StateGameRaceOptionsControls"));
 			RaceGameState race = State.GetState<RaceGameState>();
 			this.autoAccel = race.GetInput().GetAutoThrottle();
 			this.tiltSteering = race.GetInput().GetTiltSteering();
@@ -101,7 +101,7 @@ namespace SkiRacing
 			this.LabelAutoAccelValue.SetText(global::b.Localization.Get((!this.autoAccel) ? "Off" : "On"));
 			this.LabelCamTiltValue.SetText(global::b.Localization.Get((!this.camTilt) ? "Off" : "On"));
 			this.ImageControls.Texture = (!this.tiltSteering || !this.autoAccel) ? ((!this.tiltSteering || this.autoAccel) ? ((this.tiltSteering || !this.autoAccel) ? (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Padmanual.png") as UnityEngine.Texture2D) : (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Padauto.png") as UnityEngine.Texture2D)) : (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Tiltmanual.png") as UnityEngine.Texture2D)) : (global::App.AssetBundles.AssetBundleManager.FindAsset("Gui/Textures/Steer_Tiltauto.png") as UnityEngine.Texture2D);
-			this.CanvasTiltSettings.IsVisible = this.tiltSteering;
+			this.CanvasTiltSettings.Visible = this.tiltSteering;
 		}
 
 		private void OnTiltPressed(Magic.Gui.Unity.Controls.Button button)

@@ -57,7 +57,7 @@ namespace SkiRacing
 		public override void OnEnable2()
 		{
 			base.OnEnable2();
-			this.LoadXml((S.ConsoleState)GuiReader.LoadGui("StateGameRaceFinished"));
+			this.SetGui((S.ConsoleState)GuiReader.LoadGui("StateGameRaceFinished"));
 			ButtonRestart.OnClick = new System.Action<Magic.Gui.Unity.Controls.Button>(delegate(Magic.Gui.Unity.Controls.Button button)
 			{
 				this.Restart();
@@ -74,7 +74,7 @@ namespace SkiRacing
 			{
 				this.ToggleRanking();
 			});
-			CanvasMenu.IsVisible = false;
+			CanvasMenu.Visible = false;
 			RaceGameState race = State.GetState<RaceGameState>();
 			this.isTournament = ((global::Client.Screens.IRaceContext)race).GetRaceType() == Magic.Game.Common.User.RaceType.TOURNAMENT;
 			this.isTraining = ((global::Client.Screens.IRaceContext)race).GetRaceType() == Magic.Game.Common.User.RaceType.TRAINING;
@@ -100,7 +100,7 @@ namespace SkiRacing
 					transform.localScale = UnityEngine.Vector3.one;
 				}
 			}
-			this.CanvasRankingRoot.IsVisible = false;
+			this.CanvasRankingRoot.Visible = false;
 			State.GetState<global::GameServer.AdTextureCache>().ShowInterstitial();
 			if (race.IsLocalGame())
 			{
@@ -109,12 +109,12 @@ namespace SkiRacing
 			if (this.isTraining)
 			{
 				this.LabelRankTitle.SetText(global::b.Localization.Get("LabelTraining"));
-				this.CanvasRankingSwitch.IsVisible = false;
+				this.CanvasRankingSwitch.Visible = false;
 				global::Client.Screens.RaceData result = race.CurrentTrack().PlayerSkier.RaceResult;
 				this.isNewBest = (this.PreviousResult == null || result.FinalTime <= this.PreviousResult.FinalTime);
 				C.GetRankingCommand.RankingEntry currentEntry = new C.GetRankingCommand.RankingEntry
 				{
-					Name = result.Track.Label,
+					Name = result.Track.Name,
 					Tag = result.Track.Edition,
 					Level = result.FinalTime,
 					Id = ((!this.isNewBest) ? 2 : 1),
@@ -128,7 +128,7 @@ namespace SkiRacing
 				{
 					C.GetRankingCommand.RankingEntry previousEntry = new C.GetRankingCommand.RankingEntry
 					{
-						Name = this.PreviousResult.Track.Label,
+						Name = this.PreviousResult.Track.Name,
 						Tag = this.PreviousResult.Track.Edition,
 						Level = this.PreviousResult.FinalTime,
 						Id = ((!this.isNewBest) ? 1 : 2),
@@ -147,7 +147,7 @@ namespace SkiRacing
 				if (this.isNewBest)
 				{
 					XmlGameUserConfig xmlGameUserConfig = (XmlGameUserConfig)State.GetState<global::Client.Screens.UserConfigState>().Config();
-					XmlGameUserConfig.GhostDataPair ghostDataPair = System.Linq.Enumerable.FirstOrDefault<XmlGameUserConfig.GhostDataPair>(xmlGameUserConfig.TrainingGhosts, (XmlGameUserConfig.GhostDataPair pair) => pair.Track == ((global::Client.Screens.IRaceContext)race).GetTrack() && pair.Weather == ((global::Client.Screens.IRaceContext)race).GetWeather());
+					XmlGameUserConfig.GhostDataPair ghostDataPair = System.Linq.Enumerable.FirstOrDefault<XmlGameUserConfig.GhostDataPair>(xmlGameUserConfig.TrainingGhosts, (XmlGameUserConfig.GhostDataPair pair) => pair.Track == ((global::Client.Screens.IRaceContext)race).GetTrackName() && pair.Weather == ((global::Client.Screens.IRaceContext)race).GetWeather());
 					if (ghostDataPair != null)
 					{
 						ghostDataPair.Data = result.Serialize();
@@ -157,7 +157,7 @@ namespace SkiRacing
 						xmlGameUserConfig.TrainingGhosts.Add(new XmlGameUserConfig.GhostDataPair
 						{
 							Data = result.Serialize(),
-							Track = ((global::Client.Screens.IRaceContext)race).GetTrack(),
+							Track = ((global::Client.Screens.IRaceContext)race).GetTrackName(),
 							Weather = ((global::Client.Screens.IRaceContext)race).GetWeather()
 						});
 					}
@@ -171,7 +171,7 @@ namespace SkiRacing
 				this.LabelRankTitle.SetText((!this.isTournament) ? global::b.Localization.Get("LabelQualification") : global::b.Localization.Get("LabelTournament"));
 				this.UpdateCompetitionRanks();
 			}
-			this.LabelRankTitleSub.SetText(global::b.Localization.Get(((global::Client.Screens.IRaceContext)race).GetTrack()));
+			this.LabelRankTitleSub.SetText(global::b.Localization.Get(((global::Client.Screens.IRaceContext)race).GetTrackName()));
 		}
 
 		public override void OnPreUpdate()
@@ -207,7 +207,7 @@ namespace SkiRacing
 			}
 			this.rankRows.Clear();
 			System.Int32 rowCount = (global::b.AppLog.GetPlatform() != MagicPlatform.MOBILE) ? entries.Count : System.Math.Min(entries.Count, 9);
-			System.Single? rowOffset = this.CanvasRank.GetOffsetY();
+			System.Single? rowOffset = this.CanvasRank.Top;
 			for (System.Int32 i = 1; i < rowCount; i++)
 			{
 				Magic.Gui.Unity.Controls.Canvas row = this.CanvasRank.Clone(true) as Magic.Gui.Unity.Controls.Canvas;
@@ -215,15 +215,15 @@ namespace SkiRacing
 				{
 					if (rowOffset != null)
 					{
-						rowOffset = rowOffset + this.CanvasRank.GetHeight();
+						rowOffset = rowOffset + this.CanvasRank.Height;
 					}
-					row.SetOffsetY(rowOffset);
-					row.SetEnabled(i < entries.Count);
-					if (row.isEnabled())
+					row.Top = rowOffset;
+					row.IsActive = i < entries.Count;
+					if (row.IsActive)
 					{
 						this.FillRankRow(row, entries[i], i);
 					}
-					this.CanvasRank.GetParent().AddChild(row);
+					this.CanvasRank.parent.AddChild(row);
 					this.rankRows.Add(row);
 				}
 			}
@@ -233,7 +233,7 @@ namespace SkiRacing
 		private void FillRankRow(Magic.Gui.Unity.Controls.Control row, global::GameServer.GetRankingCommand.RankingEntry entry, System.Int32 index)
 		{
 			RaceGameState race = State.GetState<RaceGameState>();
-			System.String playerName = race.CurrentTrack().PlayerSkier.RaceResult.Track.Label;
+			System.String playerName = race.CurrentTrack().PlayerSkier.RaceResult.Track.Name;
 			Magic.Gui.Unity.Controls.Image background = row.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBg");
 			Magic.Gui.Unity.Controls.Image highlight = row.GetControlById<Magic.Gui.Unity.Controls.Image>("ImageBgHl");
 			if (background != null && highlight != null)
@@ -243,8 +243,8 @@ namespace SkiRacing
 				{
 					isPlayer &= ((!this.isNewBest) ? (index == 1) : (index == 0));
 				}
-				background.IsVisible = !isPlayer;
-				highlight.IsVisible = isPlayer;
+				background.Visible = !isPlayer;
+				highlight.Visible = isPlayer;
 			}
 			Magic.Gui.Unity.Controls.Label label = row.GetControlById<Magic.Gui.Unity.Controls.Label>("LabelRank");
 			if (label != null)
@@ -367,7 +367,7 @@ namespace SkiRacing
 
 		private void ShowRankingWhenReady()
 		{
-			if (this.CanvasRankingRoot.IsVisible)
+			if (this.CanvasRankingRoot.Visible)
 			{
 				return;
 			}
@@ -377,13 +377,13 @@ namespace SkiRacing
 			}
 			if (State.GetState<RaceGameState>().IsLocalGame())
 			{
-				this.CanvasMenu.IsVisible = true;
+				this.CanvasMenu.Visible = true;
 			}
 			else if (this.isTraining || !this.ShowNextMessage())
 			{
 				State.GetState<RaceGameState>().Controls.HideHud();
-				this.CanvasRankingRoot.IsVisible = true;
-				this.CanvasMenu.IsVisible = true;
+				this.CanvasRankingRoot.Visible = true;
+				this.CanvasMenu.Visible = true;
 			}
 		}
 
@@ -394,7 +394,7 @@ namespace SkiRacing
 				State.GetState<ModeGameMenu>().CompetitionRanks = new System.Collections.Generic.Dictionary<System.Int32, C.RankInfo>();
 			}
 			global::SkiRacing.IRaceResult result = State.GetState<RaceGameState>().CurrentTrack().PlayerSkier.RaceResult;
-			System.String playerName = result.Track.Label;
+			System.String playerName = result.Track.Name;
 			if (this.NationalRankings == null)
 			{
 				return;

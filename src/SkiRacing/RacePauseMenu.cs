@@ -41,12 +41,12 @@ namespace SkiRacing
             raceState.Controls.SaveVisibility();
             raceState.Controls.HideHud();
             raceState.Controls.ResumePanel.SetActiveRecursively(true);
-            ApplyGui(GuiReader.LoadGui("StateGameRacePaused"));
+            SetGui(GuiReader.LoadGui("StateGameRacePaused"));
             CanvasResume.Visible = false;
-            ButtonRestart.Clicked = OnRestartPressed;
-            ButtonStartMenu.Clicked = OnStartMenuPressed;
-            ButtonReplay.Clicked = OnReplayPressed;
-            ButtonReplay.SetEnabled(raceState.CurrentTrack().HasData());
+            ButtonRestart.OnClick = OnRestartPressed;
+            ButtonStartMenu.OnClick = OnStartMenuPressed;
+            ButtonReplay.OnClick = OnReplayPressed;
+            ButtonReplay.IsActive = raceState.CurrentTrack().HasData();
         }
 
         public override void OnBackPressed(ref bool aDisallowExit)
@@ -118,13 +118,13 @@ namespace SkiRacing
         {
             if ((aResuming == true))
             {
-                CoroutineRunner.SetTimeout(FinishResume, ResumeSeconds);
+                CoroutineRunner.Start(FinishResume, ResumeSeconds);
                 CoroutineRunner.StartRepeat(ShowCountdown, 0, 1.0, ResumeSeconds);
                 CanvasMenu.Visible = (false);
             }
             else
             {
-                CoroutineRunner.CancelRepeat();
+                CoroutineRunner.Stop();
                 CanvasResume.Visible = (false);
                 CanvasMenu.Visible = (true);
             }

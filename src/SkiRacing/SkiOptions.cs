@@ -18,7 +18,7 @@ namespace SkiRacing
         public override void OnDisable2()
         {
             RaceGameState raceState = State.GetState<RaceGameState>();
-            if ((currentSettings.MatchesKey(raceState.GetTrack(), raceState.GetWeather()) == false))
+            if ((currentSettings.MatchesKey(raceState.GetTrackName(), raceState.GetWeather()) == false))
             {
                 currentSettings.ApplyBeginner();
             }
@@ -35,9 +35,9 @@ namespace SkiRacing
             RaceGameState raceState = State.GetState<RaceGameState>();
             originalSettings = raceState.GetSkierSettings();
             currentSettings = new SkierSettings(originalSettings);
-            ApplyGui(GuiReader.LoadGui("StateGameRaceOptionsSki"));
-            ButtonCarveMore.Clicked = OnMorePressed;
-            ButtonSpeedMore.Clicked = OnMorePressed;
+            SetGui(GuiReader.LoadGui("StateGameRaceOptionsSki"));
+            ButtonCarveMore.OnClick = OnMorePressed;
+            ButtonSpeedMore.OnClick = OnMorePressed;
             SliderSki.ValueChanged = OnSliderChanged;
 
             UpdateLabels();
@@ -71,8 +71,8 @@ namespace SkiRacing
             LabelCarveValue.SetText((currentSettings.Speed.ToString()));
             LabelSpeedValue.SetText((currentSettings.Turns.ToString()));
             SliderSki.Value = (currentSettings.Turns);
-            ButtonSpeedMore.SetEnabled(currentSettings.Turns < 100);
-            ButtonCarveMore.SetEnabled(currentSettings.Speed < 100);
+            ButtonSpeedMore.IsActive = currentSettings.Turns < 100;
+            ButtonCarveMore.IsActive = currentSettings.Speed < 100;
         }
 
 

@@ -22,11 +22,11 @@ namespace Client.Screens
 
 	  public override void OnEnable2()
     {
-		  this.LoadXml(GuiReader.LoadGui("StateMenuCredits"));
+		  this.SetGui(GuiReader.LoadGui("StateMenuCredits"));
       
-      GetControl().UpdateLocalisation();
+      GetGui().ApplyLocalization(true);
 
-      Control control = this.GetControl();
+      Control control = this.GetGui();
 
       if (control != null)
       {
@@ -67,7 +67,7 @@ namespace Client.Screens
       {
 			  text.Top = Screen.height - Top + 0.5f;
 
-			  isUpdating |= text.LayoutRegion.y + text.LayoutRegion.height > 0;
+			  isUpdating |= text.rect.y + text.rect.height > 0;
 		  }
 
 		  if (!isUpdating)

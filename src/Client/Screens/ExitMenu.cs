@@ -16,7 +16,7 @@ namespace Client.Screens
     public override void OnEnable2()
     {
       base.OnEnable2();
-      base.LoadXml(GuiReader.LoadGui("StateMenuExit"));
+      base.SetGui(GuiReader.LoadGui("StateMenuExit"));
       this.ButtonBack.OnClick = this.ShowConnecting;
       this.ButtonExit.OnClick = this.Exit;
       this.UpdateCommadQueueState = true;
@@ -25,12 +25,12 @@ namespace Client.Screens
     public override void OnBackPressed(ref Boolean consumed)
     {
       consumed = true;
-      this.BackState();
+      this.Close();
     }
 
     private void ShowConnecting(Button obj)
     {
-      this.BackState();
+      this.Close();
     }
 
     private void Exit(Button obj)

@@ -66,7 +66,7 @@ namespace Client.Screens
         }
         else if (IsLoginControlled())
         {
-          this.BackState();
+          this.Close();
         }
 
         return;
@@ -111,7 +111,7 @@ namespace Client.Screens
 
         if (this.LastState is SignupMenuState || IsLoginControlled())
         {
-          BackState();
+          Close();
         }
         else
         {
@@ -139,7 +139,7 @@ namespace Client.Screens
       }
 
       this.UpdateCommadQueueState = true;
-      base.LoadXml(GuiReader.LoadGui("StateMenuLogin"));
+      base.SetGui(GuiReader.LoadGui("StateMenuLogin"));
 
       this.ButtonBack.OnClick = this.ShowProfileSelection;
       this.ButtonNext.OnClick = this.ShowToSelectionBeforeChoosingDevice;
@@ -147,7 +147,7 @@ namespace Client.Screens
 
       if (this.ButtonPassword != null)
       {
-        String passwordUrl = Localization.Text("ForgottenPwdLink");
+        String passwordUrl = Localization.Get("ForgottenPwdLink");
         if (String.IsNullOrEmpty(passwordUrl))
         {
           this.ButtonPassword.IsActive = false;
@@ -209,7 +209,7 @@ namespace Client.Screens
       }
       else
       {
-        this.BackState();
+        this.Close();
       }
     }
 

@@ -19,17 +19,12 @@ namespace Client.Screens {
     [ProtoContract]
     public class TrackInfo {
         [ProtoMember(2)]
-        public string Description = string.Empty;
+        public string Edition = string.Empty;
         [ProtoMember(1)]
         public string Name = string.Empty;
 
         public TrackInfo() {
         }
-
-        /// <summary>The player's name, as the HUD labels a time.</summary>
-        public string Label { get { return Name; } }
-        /// <summary>The player's edition.</summary>
-        public string Edition { get { return Description; } }
     }
 
     [ProtoContract]
@@ -136,18 +131,18 @@ namespace Client.Screens {
                 }
                 raceData = (RaceData) model.Deserialize(source, raceData, typeof (T));
             } catch (Exception ex) {
-                AppLog.Warn(ex.Message, null);
+                AppLog.Warning(ex.Message);
                 return default(T);
             }
             T t = raceData as T;
             if (t == null) {
-                AppLog.Warn("CreateFromModel failed.", null);
+                AppLog.Warning("CreateFromModel failed.");
                 return default(T);
             }
             if (raceData.Version >= 1) {
                 return t;
             }
-            AppLog.Warn("CreateFromModel wrong version: " + raceData.Version, null);
+            AppLog.Warning("CreateFromModel wrong version: " + raceData.Version);
             return default(T);
         }
 

@@ -21,7 +21,7 @@ namespace Client.Screens
 
         public override void OnEnable2()
         {
-            this.LoadXml(GuiReader.LoadGui("StateMenuOptionsGraphics"));
+            this.SetGui(GuiReader.LoadGui("StateMenuOptionsGraphics"));
             this.RadioButtonFullscreen.Selected = Screen.fullScreen;
             this.resolutionWidth = Screen.width;
             this.resolutionHeight = Screen.height;
@@ -35,7 +35,7 @@ namespace Client.Screens
         {
             if (this.ButtonResApply != null)
             {
-                this.ButtonResApply.SetEnabled(this.resolutionWidth != Screen.width || this.resolutionHeight != Screen.height || this.RadioButtonFullscreen.Selected != Screen.fullScreen);
+                this.ButtonResApply.IsActive = this.resolutionWidth != Screen.width || this.resolutionHeight != Screen.height || this.RadioButtonFullscreen.Selected != Screen.fullScreen;
             }
             base.OnUpdate2();
         }

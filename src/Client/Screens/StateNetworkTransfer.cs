@@ -122,7 +122,7 @@ namespace Client.Screens
         SetIsDone(true);
 
         ShowDialog();
-        Text.SetText(Localization.Get(Text.GetKey() + ".ConnectFailed"));
+        Text.SetText(Localization.Get(Text.GetI18NId() + ".ConnectFailed"));
         ButtonCancelM.SetText(Localization.Get("ButtonOk"));
       }
       else if (evt is DisconnectedEvent)
@@ -131,7 +131,7 @@ namespace Client.Screens
         SetIsDone(true);
 
         ShowDialog();
-        Text.SetText(Localization.Get(Text.GetKey() + ".ConnectionClosed"));
+        Text.SetText(Localization.Get(Text.GetI18NId() + ".ConnectionClosed"));
         ButtonCancelM.SetText(Localization.Get("ButtonOk"));
       }
       else if (evt is ResetEvent)
@@ -140,7 +140,7 @@ namespace Client.Screens
         SetIsDone(true);
 
         ShowDialog();
-        Text.SetText(Localization.Get(Text.GetKey() + ".ConnectionError"));
+        Text.SetText(Localization.Get(Text.GetI18NId() + ".ConnectionError"));
         if (GetTransfer().IsRetryEnabled)
         {
           ButtonCancelM.Visible = false;
@@ -160,8 +160,8 @@ namespace Client.Screens
     public override void OnBackPressed(ref bool consumed)
     {
       consumed = true;
-      if (((ButtonCancel != null && ButtonCancel.IsEnabledAndDown() && ButtonCancel.Visible)) ||
-         ((ButtonCancelM != null && ButtonCancelM.IsEnabledAndDown() && ButtonCancelM.Visible)))
+      if (((ButtonCancel != null && ButtonCancel.IsActive && ButtonCancel.Visible)) ||
+         ((ButtonCancelM != null && ButtonCancelM.IsActive && ButtonCancelM.Visible)))
       {
         OnCancel();
       }
@@ -207,7 +207,7 @@ namespace Client.Screens
 
     public void AddCommand(Command inCommand)
     {
-      if (IsActive())
+      if (IsOpen())
       {
         AppLog.Warning("StateNetworkTransfer.AddCommand: don't add commands, if the state is active!");
       }
@@ -227,7 +227,7 @@ namespace Client.Screens
 
     public void AddRegisterCommand(RegisterData data)
     {
-      if (IsActive())
+      if (IsOpen())
       {
         AppLog.Warning("StateNetworkTransfer.AddCommandRegister: don't add commands, if the state is active!");
       }
@@ -256,7 +256,7 @@ namespace Client.Screens
     //Offline-Commands
     public void AddOfflineCommand(Command inCommand)
     {
-      if (IsActive())
+      if (IsOpen())
       {
         AppLog.Warning("StateNetworkTransfer.AddOfflineCommand: don't add commands, if the state is active!");
       }
@@ -381,7 +381,7 @@ namespace Client.Screens
     private void AddCommandLogin(string nickname, string password, bool login)
     {
       if (!login)
-      if (IsActive())
+      if (IsOpen())
       {
         AppLog.Warning("StateNetworkTransfer.AddCommandLogin: don't add commands, if the state is active!");
       }
@@ -407,7 +407,7 @@ namespace Client.Screens
     private void AddCommandLogin(string socialId, bool login)
     {
       if (!login)
-      if (IsActive())
+      if (IsOpen())
       {
         AppLog.Warning("StateNetworkTransfer.AddCommandLogin: don't add commands, if the state is active!");
       }
@@ -448,7 +448,7 @@ namespace Client.Screens
       ButtonCancel.Visible = ButtonRetry.Visible = false;
       if (GetTransfer() != null && GetCommands().CountCommands() > 0)
       {
-        Text.SetText(!string.IsNullOrEmpty(CustomErrorText) ? CustomErrorText : Localization.Get(Text.GetKey()));
+        Text.SetText(!string.IsNullOrEmpty(CustomErrorText) ? CustomErrorText : Localization.Get(Text.GetI18NId()));
         SetIsDone(false);
 
         GetTransfer().Retry();
@@ -463,7 +463,7 @@ namespace Client.Screens
         mOldParallelCommands = null;
       }
 
-      CoroutineRunner.RemoveTimeout();
+      CoroutineRunner.Stop();
       ReleaseModal();
     }
 
@@ -515,7 +515,7 @@ namespace Client.Screens
 
     private void ShowDialog()
     {
-      if (!IsActive() || GetGui() != null)
+      if (!IsOpen() || GetGui() != null)
       {
         return;
       }
@@ -523,11 +523,11 @@ namespace Client.Screens
       SetGui((ConsoleState)GuiReader.LoadGui("StateNetworkTransfer"));
       if (GetGui() != null)
       {
-        GetGui().Init();
+        GetGui().Refresh();
       }
 
-      ButtonCancel.pressedEvent = ButtonCancelM.pressedEvent = OnCancelPressed;
-      ButtonRetry.pressedEvent = OnRetryPressed;
+      ButtonCancel.OnClick = ButtonCancelM.OnClick = OnCancelPressed;
+      ButtonRetry.OnClick = OnRetryPressed;
       ButtonCancel.Visible = ButtonRetry.Visible = false;
 
       ButtonCancelM.SetText(ButtonCancel.Caption);

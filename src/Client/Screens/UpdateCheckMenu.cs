@@ -26,7 +26,7 @@ namespace Client.Screens
 	  public override void OnChildClosed(ControlNode node)
     {
 		  base.OnChildClosed(node);
-      this.BackState();
+      this.Close();
 	  }
 
 	  public override void OnDisable2()
@@ -43,12 +43,12 @@ namespace Client.Screens
 		  if (!ConfigProject.Get< XmlProjectSectionApplication >().GsEnableUpdateManager)
       {
 			  this.UpdateSkipped = true;
-        this.BackState();
+        this.Close();
 			  return;
 		  }
       
       this.UpdateCommadQueueState = false;
-      this.TriggerButtonVisibility(true);
+      this.SetBusy(true);
       this.UpdateSkipped = false;
 		  this.UpdateManage = State.GetState< OnlineUpdateManager >();
 
@@ -70,7 +70,7 @@ namespace Client.Screens
         switch (AppLog.GetPlatform())
         {
           case MagicPlatform.MOBILE:
-            url = Localization.Text("UpdateUrl");
+            url = Localization.Get("UpdateUrl");
             url = url.Replace("[bundleId]", State.GetState< GameInfoState >().Package.ProductIdentifier);
             url = url.Replace("[platform]", Enum.GetName(typeof(MagicBuildTarget), AppLog.GetBuildTarget()));
             Application.OpenURL(url);
@@ -84,7 +84,7 @@ namespace Client.Screens
         }
         
 			  this.UpdateSkipped = false;
-        this.BackState();
+        this.Close();
       }
       else if (result == OnlineUpdateManager.SetOnlineModeResult.RESTART_REQUIRED)
       {
@@ -96,37 +96,37 @@ namespace Client.Screens
     {
       CoroutineRunner.Stop();
 
-		  if (!this.IsEnabled() || (this.GetControl() != null && callback == null))
+		  if (!this.IsOpen() || (this.GetGui() != null && callback == null))
       {
         return;
       }
 
-      this.LoadXml(GuiReader.LoadGui("StateNetworkTransfer"));
+      this.SetGui(GuiReader.LoadGui("StateNetworkTransfer"));
       
-      AppLog.Assert(this.GetControl() != null);
+      AppLog.Assert(this.GetGui() != null);
 
       this.ButtonCancelM.SetText(this.ButtonCancel.Caption);
-      this.ButtonRetry = this.GetControl().GetControlById<Button>("ButtonRetry");
-      this.ButtonRetry.SetText(Localization.Text("ButtonOk"));
+      this.ButtonRetry = this.GetGui().GetControlById<Button>("ButtonRetry");
+      this.ButtonRetry.SetText(Localization.Get("ButtonOk"));
       this.ButtonCancel.OnClick = this.ButtonCancelM.OnClick = delegate
         {
           this.UpdateSkipped = false;
-          this.BackState();
+          this.Close();
         };
-		  this.ButtonCancel.IsVisible = this.ButtonRetry.IsVisible = callback != null;
-		  this.ButtonCancelM.IsVisible = !this.ButtonCancel.IsVisible;
+		  this.ButtonCancel.Visible = this.ButtonRetry.Visible = callback != null;
+		  this.ButtonCancelM.Visible = !this.ButtonCancel.Visible;
 
 		  if (callback != null)
       {
 			  this.ButtonRetry.OnClick = delegate { callback.Invoke(); };
       }
 
-		  if (this.GetControl() != null)
+		  if (this.GetGui() != null)
       {
-			  this.GetControl().UpdateLocalisation();
+			  this.GetGui().ApplyLocalization(true);
       }
 
-      this.TriggerButtonVisibility(false);
+      this.SetBusy(false);
 		  UpdateCommadQueueState = true;
 	  }
 
@@ -144,19 +144,19 @@ namespace Client.Screens
         {
 				  case OnlineUpdateManager.SetOnlineModeResult.SUCCESS:
 					  this.UpdateSkipped = true;
-            this.BackState();
+            this.Close();
 					  break;
 
 				  case OnlineUpdateManager.SetOnlineModeResult.MAINBUNDLEUPDATE_REQUIRED:
 					  this.CheckVersion(delegate { Retry(result); });
 					  
             String name = AppLog.GetPlatform() != MagicPlatform.MOBILE ? AppLog.GetPlatform().ToString() : AppLog.GetBuildTarget().ToString();
-					  this.Text.SetText(Localization.Text("StateMenuCheckVersion." + result + "." + name));
+					  this.Text.SetText(Localization.Get("StateMenuCheckVersion." + result + "." + name));
 					  break;
 
 				  case OnlineUpdateManager.SetOnlineModeResult.RESTART_REQUIRED:
 					  this.CheckVersion(delegate { Retry(result); });
-					  this.Text.SetText(Localization.Text("StateMenuCheckVersion." + result + "." + AppLog.GetPlatform()));
+					  this.Text.SetText(Localization.Get("StateMenuCheckVersion." + result + "." + AppLog.GetPlatform()));
 					  break;
 
           default:
@@ -176,8 +176,8 @@ namespace Client.Screens
         this.UpdateManage = null;
         this.UpdateSkipped = false;
         this.CheckVersion(null);
-        this.ButtonCancelM.SetText(Localization.Text("ButtonOk"));
-        this.Text.SetText(Localization.Text("StateMenuCheckVersion.NotLatestVersionHistory"));
+        this.ButtonCancelM.SetText(Localization.Get("ButtonOk"));
+        this.Text.SetText(Localization.Get("StateMenuCheckVersion.NotLatestVersionHistory"));
       }
 	  }
 

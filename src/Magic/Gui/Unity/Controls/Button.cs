@@ -10,22 +10,12 @@ namespace Magic.Gui.Unity.Controls
 
 		private Button(XmlNode node) : base(node, "button")
 		{
-			setBounds(80, 22);
+			SetDefaultSize(80, 22);
 		}
 
 		public Button(Button orig) : base(orig)
 		{
 		}
-
-		public Action<Button> Clicked { get { return OnClick; } set { OnClick = value; } }
-		public Action<Button> ClickCallback { get { return OnClick; } set { OnClick = value; } }
-		public Action<Button> pressedEvent { get { return OnClick; } set { OnClick = value; } }
-		public Action<Button> onClick { get { return OnClick; } set { OnClick = value; } }
-		public Action<Button> buttonfunction { get { return OnClick; } set { OnClick = value; } }
-		public Action<Button> OnPressed { get { return OnClick; } set { OnClick = value; } }
-
-		public bool canInteract { get { return IsActive; } }
-		public bool IsEnabledAndDown() { return IsActive; }
 
 		public override void Draw()
 		{
